@@ -1,0 +1,423 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using System.Runtime.CompilerServices;
+using WeifenLuo.WinFormsUI.Docking;
+using App.Docking;
+using App.Docking2;
+using App.Docking3;
+using App.Docking5;
+using Common2;
+using Docking.Views;
+using ImageFilters2;
+using ImageViewer3;
+using PropertyGridDocking;
+using Settings;
+using fu;
+
+namespace App.Docking4
+{
+	public partial class MainForm : Form, Hosting.IDockHost
+	{
+		#region Private Methods
+
+		private ImageDockContent OpenDocument(string path, string[] paths, AnimatedImagePanel.DeviceState deviceState)
+		{
+			TraceLine((string)yba(xwr(228410), path));
+			if (!xwf(path))
+			{
+				TraceLine((string)yba(xwr(228436), path));
+				RequestClose((string)xwr(228456));
+				return null;
+			}
+
+			// The device state goes on the dock theme before any image is processed, so the new
+			// document picks it up.
+			GetDockTheme().abvo = deviceState;
+			yxz(GetDockTheme(), null);
+
+			ImageDockContent document = null;
+			// When no path list is given, the single path is wrapped in a one-element array; a
+			// negative return or a null document both count as failure.
+			if (ProcessImageAt(ref document, path, paths ?? new string[] { path }, 0) < 0 || document == null)
+			{
+				TraceLine((string)yba(xwr(228484), path));
+				ReportShutdown((string)xwr(228518), 2);
+				return null;
+			}
+
+			TraceLine((string)yba(xwr(228552), path));
+			ShowDocumentWithCallback(document, new Action<ImageDockContent>(xvv));
+			ToggleItemSelection(document);
+			yvr(document, xwr(228596));
+			TraceLine((string)yba(xwr(228654), path));
+			return document;
+		}
+
+		/// <summary>
+		/// Disposed and null entries are skipped, and an empty or null list gives an empty string.
+		/// </summary>
+		private string GetDocumentNames(List<ImageDockContent> documents)
+		{
+			if (documents == null || documents.Count == 0)
+				return string.Empty;
+
+			List<string> names = new List<string>();
+			for (int i = 0; i < documents.Count; i++)
+			{
+				ImageDockContent document = documents[i];
+				if (document != null && !document.IsDisposed)
+					names.Add(System.IO.Path.GetFileName(document.Text));
+			}
+			return string.Join(Resources2.ResourceStrings.agwv(7648), names.ToArray());
+		}
+
+		/// <summary>
+		/// Level 0 gives 1.0, levels 1-4 give 1.5, 5-10 give 2.0, 11 gives 3.0, and negative or
+		/// above-11 levels fall back to 1.5; for example, level 7 gives 2.0.
+		/// </summary>
+		private static double ComputeZoomFactor(int level)
+		{
+			if (level == 0)
+				return 1d;
+			else if (level < 5)
+				return 1.5d;
+			else if (level <= 10)
+				return 2d;
+			else if (level == 11)
+				return 3d;
+			else
+				return 1.5d;
+		}
+
+		private void RenderThumbnail(int width, int height, string name)
+		{
+			Bitmap bitmap = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+			Graphics graphics = (Graphics)xzq(bitmap);
+			try
+			{
+				xzs(graphics, yya());
+			}
+			finally
+			{
+				if (graphics != null)
+					xxy(graphics);
+			}
+
+			ImageDockContent document = new ImageDockContent(bitmap, this, this);
+			ykz(document, name);
+			ytx(document, dockPanel);
+			yty(document);
+			SubscribeDocumentEvents(document);
+			// A fixed starting scale is set after the document is docked and its events are wired.
+			document.Scale = 0.1769f;
+			yuc(document);
+			ygk(document);
+			TraceLine((string)yba(xwr(228688), name));
+		}
+
+		/// <summary>
+		/// Restores a panel from a saved layout string. A known panel type is created only when its
+		/// matching setting is on, and a null result leaves that panel out of the rebuilt layout.
+		/// The finally block logs both the requested string and the type that was chosen.
+		/// </summary>
+		private DockContent CreateDockContent(string persistString)
+		{
+			ylo(yba(xwr(228736), persistString ?? xwr(180264)));
+			DockContent content = null;
+			try
+			{
+				if (ynf(persistString, typeof(HistogramPanel).ToString()))
+				{
+					if (((WindowSettings)Binder).ShowBorder)
+						content = EnsurePrimaryView();
+					else
+						content = null;
+				}
+				else if (ynf(persistString, typeof(PreviewDockContent).ToString()))
+				{
+					if (((WindowSettings)Binder).ShowGrid)
+						content = EnsureSecondaryView();
+					else
+						content = null;
+				}
+				else if (ynf(persistString, typeof(PropertyGridPanel).ToString()))
+				{
+					if (((WindowSettings)Binder).IsLocked)
+						content = EnsureTextEditor();
+					else
+						content = null;
+				}
+				else if (ynf(persistString, typeof(DocumentPanel).ToString()))
+				{
+					if (((WindowSettings)Binder).ShowStatus)
+						content = GetOrCreateWatcher();
+					else
+						content = null;
+				}
+				else if (ynf(persistString, typeof(ToolDockContent).ToString()))
+				{
+					if (((WindowSettings)Binder).abab)
+						content = EnsureGridView();
+					else
+						content = null;
+				}
+				else if (ynf(persistString, xwq(xwp(33554694)).ToString()))
+				{
+					// These two persisted types are never restored.
+					content = null;
+				}
+				else if (ynf(persistString, xwq(xwp(33554872)).ToString()))
+				{
+					content = null;
+				}
+
+				return content;
+			}
+			finally
+			{
+				ylo(ycz(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
+			}
+		}
+
+		private void SaveDocument()
+		{
+			// Re-entry guard: proceeds only when a save was requested and none is already running;
+			// isMenuVisible and isToolbarVisible are both set for the duration of the save.
+			if (!isIconVisible || isMenuVisible || isToolbarVisible)
+				return;
+
+			// A missing or disposed dock panel, or a target that fails the xwf check, cancels the
+			// pending request instead of leaving it set.
+			if (dockPanel == null || ycg(dockPanel) || !xwf(CachedHint))
+			{
+				isIconVisible = false;
+				return;
+			}
+
+			isMenuVisible = true;
+			isToolbarVisible = true;
+			try
+			{
+				ylo(xwr(228868));
+				ytb(dockPanel, CachedHint, DocumentTag);
+				RefreshContents();
+				AttachHostEvents();
+				ClearState();
+				ylo(xwr(228946));
+			}
+			catch (Exception ex)
+			{
+				ylo(xwr(229020));
+				LogException(ex);
+				isAutoSizeSuppressed = false;
+			}
+			finally
+			{
+				isIconVisible = false;
+				isMenuVisible = false;
+			}
+		}
+
+		private DocumentPanel GetOrCreateWatcher()
+		{
+			// A new panel is created when none exists or the cached one has been disposed, so one
+			// instance is reused across layout loads.
+			if (ActiveContent == null || ycg(ActiveContent))
+			{
+				ActiveContent = new DocumentPanel(this);
+				ymd(ActiveContent, xwr(145752));
+				yho(ActiveContent, new EventHandler(OnDockStateChanged));
+				yhy(ActiveContent, new EventHandler(OnSettingsChanged));
+			}
+			return (DocumentPanel)ActiveContent;
+		}
+
+		private void SubscribeDocumentEvents(ImageDockContent document)
+		{
+			yyb(document, new EventHandler(OnContentDocked));
+			yyc(document, new EventHandler(OnContentClosed));
+			yyd(document, new ImageDockContent.ChangeHandler(HandlePointer));
+			yye(document, new ImageDockContent.ChangeHandler(OnContentDragged));
+			yyf(document, new ImageDockContent.ChangeHandler(SetBoundsText));
+		}
+
+		private void UnsubscribeDocumentEvents(ImageDockContent document)
+		{
+			yyb(document, new EventHandler(OnContentDocked));
+			yyc(document, new EventHandler(OnContentClosed));
+			yyd(document, new ImageDockContent.ChangeHandler(HandlePointer));
+			yye(document, new ImageDockContent.ChangeHandler(OnContentDragged));
+			yyf(document, new ImageDockContent.ChangeHandler(SetBoundsText));
+		}
+
+		#endregion Private Methods
+
+		public void SetFitToScreen(bool fitToScreen = false)
+		{
+			FitToScreenContext context = new FitToScreenContext();
+			context.fitToScreen = fitToScreen;
+			context.Owner = this;
+			// The layout is applied only if the yyn check passes; otherwise nothing happens.
+			if (!yyn(this, DockState2.Unknown))
+				return;
+			RunWithBusyState(new Action(context.ApplyLayout));
+		}
+
+		/// <summary>
+		/// The calls that end the busy state run in finally, so the busy state is undone even when
+		/// the action throws.
+		/// </summary>
+		private void RunWithBusyState(Action action)
+		{
+			yyo();
+			yyp();
+			try
+			{
+				action();
+			}
+			finally
+			{
+				yyq();
+				yyr();
+			}
+		}
+
+		public void ReportTimingStatus()
+		{
+			long start = yys();
+			bool pending;
+			// Three outcomes are logged with elapsed time; only the pending case runs xek and logs
+			// a second timing after it.
+			if (ProcessPageState(out pending))
+			{
+				yyv(yyu(xwr(229588), (object)yyt(start)));
+				return;
+			}
+
+			if (!pending)
+			{
+				yyv(yyu(xwr(229214), (object)yyt(start)));
+				return;
+			}
+
+			yyv(yyu(xwr(229334), (object)yyt(start)));
+			xek();
+			yyv(yyu(xwr(229468), (object)yyt(start)));
+		}
+
+		public bool TryOpenDocument(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, out string error)
+		{
+			return TryOpenDocumentCore(document, request, activate, false, out error);
+		}
+
+		public bool TryOpenDocumentCore(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, bool reload, out string error)
+		{
+			error = null;
+			if (document == null || !ymc(document))
+			{
+				error = (string)xwr(229696);
+				return false;
+			}
+
+			if (GetToolbarRenderer() == null)
+			{
+				error = (string)xwr(229752);
+				return false;
+			}
+
+			if (xyd(yyg(document)))
+			{
+				error = (string)xwr(229822);
+				return false;
+			}
+
+			if (!xwj(ytk(yyg(document)), xwr(117392), StringComparison.OrdinalIgnoreCase))
+			{
+				error = (string)xwr(229872);
+				return false;
+			}
+
+			request.Make = (string)yyg(document);
+			if (!yyw(request.Make, request.CropX, request.Model))
+			{
+				error = (string)yba(request.Make, xwr(229952));
+				return false;
+			}
+
+			bool result;
+			try
+			{
+				// The decode settings are applied to a copy, so the caller's request keeps its
+				// original values while the document gets its own options object.
+				FilterPanel.DecodeRequest options = ImageCodec.CopyState(request, true);
+				options.Make = (string)yyg(document);
+				if (xyd(options.Model))
+					options.Model = (string)document.ThumbnailSource;
+				// Contrast outside 0..2 is reset to 0, and 0 is also the value that allows
+				// LoadContent below.
+				if (options.Contrast < 0 || options.Contrast > 2)
+					options.Contrast = 0;
+
+				document.Options = options;
+				ykz(document, ytf(options.Make));
+				yvq(document, true);
+				yvn(document, options.ColorCount);
+				yvo(document, options.RawWidth);
+				yyx(document);
+				yyy(document);
+
+				if (!yjz(document) && options.Contrast == 0)
+					LoadContent(document);
+
+				// When yyz returns false, the toolbar renderer state is rebuilt from the request
+				// and then copied back into the document options, so after this block
+				// document.Options reflects the renderer rather than the copy made above.
+				if (!yyz(document, !reload))
+				{
+					GetToolbarRenderer().CloneState(request, ref GetToolbarRenderer().State);
+					yma(GetToolbarRenderer());
+					yza(GetToolbarRenderer(), GetToolbarRenderer().State);
+					GetToolbarRenderer().CloneState(GetToolbarRenderer().State, ref document.Options);
+					ykz(document, ytf(GetToolbarRenderer().State.Make));
+					yvq(document, true);
+					yzc(document, yzb(GetToolbarRenderer()));
+					yzd(document, yzb(GetToolbarRenderer()));
+					yzf(document, yze(GetToolbarRenderer()));
+					yzh(document, yzg(GetToolbarRenderer()));
+					yzj(document, yzi(GetToolbarRenderer()));
+					document.PreviewOwner = GetToolbarRenderer().Output;
+					document.PreviewHost = yzk(GetToolbarRenderer());
+					document.CurrentMetadata = yzl(GetToolbarRenderer());
+					yzo(document, yzm(GetToolbarRenderer()), yzn(document.Options));
+					yvn(document, GetToolbarRenderer().State.ColorCount);
+					yvo(document, GetToolbarRenderer().State.RawWidth);
+					yub(document, null);
+
+					// Profiles other than Default, Linear and Nearest leave the value passed to
+					// yub as null.
+					if (GetToolbarRenderer().State.Profile == Rendering4.RenderMode.Default)
+						yub(document, yzp(document));
+					else if (GetToolbarRenderer().State.Profile == Rendering4.RenderMode.Linear)
+						yub(document, yzq(document));
+					else if (GetToolbarRenderer().State.Profile == Rendering4.RenderMode.Nearest)
+						yub(document, yzr(document));
+				}
+
+				yty(document);
+				yym(document);
+				if (activate)
+					yjv(document);
+				result = true;
+			}
+			catch (ApplicationException ex)
+			{
+				error = (string)ygi(ex);
+				result = false;
+			}
+			return result;
+		}
+	}
+}

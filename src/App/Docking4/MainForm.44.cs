@@ -1,0 +1,354 @@
+using System;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+using Animation;
+using App.Docking3;
+using App.Reporting2;
+using App.Rendering;
+using App.Ui2;
+using ex;
+using gg;
+using gq;
+using hp;
+using hq;
+using hu;
+using hx;
+using ImageFilters2;
+using Imaging.Raster;
+using Loading;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace App.Docking4
+{
+	public partial class MainForm : Form, IDockHost
+	{
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void RefreshActiveContent()
+		{
+			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
+			ImageDockContent content = activeDocument as ImageDockContent;
+			if (content == null)
+			{
+				return;
+			}
+			// The view is refreshed only when the active content passes the ymc check, the same
+			// check that TryReadEntry requires before reading.
+			if (ymc(content))
+			{
+				UpdateActiveContent(value: true);
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void UpdateContent()
+		{
+			if (ActiveContent == null || ycg(ActiveContent))
+			{
+				return;
+			}
+			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
+			yjr(ActiveContent, activeDocument as ImageDockContent);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void ReportFailure(object e)
+		{
+			// Logging runs only when one of the two settings compares equal to the enabling value,
+			// ignoring case.
+			if (!xwj(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !xwj(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
+			{
+				return;
+			}
+			// Failures while writing the log are swallowed so that reporting an error never raises
+			// another one.
+			try
+			{
+				string text = (string)xwi(yax(yaw()), xwr(190316));
+				ycd(text, ycz(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz()));
+			}
+			catch
+			{
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private ColorPanel GetCachedResult(ImageDockContent content, Rectangle bounds, ImageOptions options)
+		{
+			if (!TryGetPixelData(content, out ushort[] pixels, out int width, out int height, out int counter, out int size))
+			{
+				return null;
+			}
+			int tabIndex = GetTabIndex(content);
+			// Rebuilds the cached panel when any input differs from the last build: the source
+			// document, the pixel array (compared against pendingKey through ProcessInputEvent),
+			// the tab or page index, the bounds, the options, or the frame dimensions and engine
+			// values. If only some of these were checked, a stale image could be shown after a
+			// page change or a resize.
+			if (cachedDocument2 == null || lastSource != content || !ProcessInputEvent(pendingKey, lastOffset, pixels, tabIndex) || !AreRectanglesEqual(lastBounds, bounds) || floatingWindow != options || lastIndex != width || columnOffset != height || dockGripWidth != counter || dockGripHeight != size)
+			{
+				cachedDocument2 = LoadImageFrame(pixels, width, height, counter, size, bounds);
+				ApplyImageLayerOptions(GetDocumentModel(cachedDocument2), options);
+				// The keys are stored only after a successful rebuild, so a load that throws
+				// leaves the old keys in place and the next call tries again.
+				lastSource = content;
+				pendingKey = pixels;
+				lastBounds = bounds;
+				floatingWindow = options;
+				lastIndex = width;
+				columnOffset = height;
+				dockGripWidth = counter;
+				dockGripHeight = size;
+				lastOffset = tabIndex;
+			}
+			return (ColorPanel)cachedDocument2;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool TryGetPixelData(ImageDockContent content, out ushort[] pixels, out int width, out int height, out int counter, out int size)
+		{
+			pixels = null;
+			width = 0;
+			height = 0;
+			counter = (content == null) ? 0 : GetEngineCounter(content);
+			size = (content == null) ? 0 : GetEngineSize(content);
+			if (content == null)
+			{
+				return false;
+			}
+			BitmapSource source = (BitmapSource)yvh(content);
+			if (source != null && source.__n7c6a740254b805e87c47cff0(out RasterBuffer raster))
+			{
+				pixels = (ushort[])yvm(raster);
+				width = yvi(raster);
+				height = yvj(raster);
+				counter = yvk(raster);
+				size = yvl(raster);
+			}
+			// Falls back to reading from disk when the in-memory raster is missing, empty, or too
+			// short for width times height. Example: 640x480 needs at least 307200 samples.
+			if (pixels == null || width <= 0 || height <= 0 || pixels.Length < width * height)
+			{
+				if (!TryReadEntry(content, out pixels, out width, out height))
+				{
+					return false;
+				}
+				// The engine values are read again because the fallback read may have updated the
+				// content.
+				counter = GetEngineCounter(content);
+				size = GetEngineSize(content);
+			}
+			if (width <= 0 || height <= 0 || pixels == null)
+			{
+				return false;
+			}
+			// A buffer longer than width times height is accepted. Only a shorter one is rejected.
+			return pixels.Length >= width * height;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private bool TryReadEntry(ImageDockContent content, out ushort[] pixels, out int width, out int height)
+		{
+			pixels = null;
+			width = 0;
+			height = 0;
+			if (content == null || !ymc(content))
+			{
+				return false;
+			}
+			AnimationClip clip = (AnimationClip)zct(content);
+			bool isSequence = clip != null && ywt(clip) == ImageKind.Sequence;
+			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
+			// value, clamped to the range 0 to 2.
+			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.qbi));
+			MatchMode mode = (MatchMode)modeValue;
+			string[] paths = null;
+			int frameIndex = 0;
+			if (isSequence)
+			{
+				paths = (string[])zcy(clip);
+				frameIndex = xyl(0, GetPageIndex(clip));
+			}
+			// If the sequence gives no paths, the single path from the options is used. If that is
+			// also empty, nothing is read.
+			if (paths == null || paths.Length == 0)
+			{
+				if (xyd(content.Options.qag))
+				{
+					return false;
+				}
+				paths = new string[1] { content.Options.qag };
+			}
+			FrameSource frameSource = null;
+			try
+			{
+				if (!ResultFactory.TryBuildArray(paths, content.Options, mode, out frameSource, out string text))
+				{
+					return false;
+				}
+				if (!frameSource.__na9cdf8cc53aa3ffd1474964c(frameIndex, out ImageBuffer frame, out text))
+				{
+					return false;
+				}
+				if (!PixelDecoder.TryDecode(frame, out pixels, out text))
+				{
+					return false;
+				}
+				width = GetFrameWidth(frame);
+				height = GetFrameHeight(frame);
+				content.PreviewOwner = pixels;
+				yvo(content, GetFrameBitDepth(frame));
+				yvn(content, GetFrameChannelCount(frame));
+				// Width, height and bit depth from the frame fill in only values that are not yet
+				// positive, so settings the user has entered take precedence. Row bytes are always
+				// overwritten.
+				if (content.Options.qaj <= 0)
+				{
+					content.Options.qaj = width;
+				}
+				if (content.Options.qak <= 0)
+				{
+					content.Options.qak = height;
+				}
+				if (content.Options.qai <= 0)
+				{
+					content.Options.qai = GetFrameBitDepth(frame);
+				}
+				content.Options.qap = GetFrameRowBytes(frame);
+				// The storage format is applied as a Bayer pattern only when it parses as one,
+				// ignoring case. Any other text leaves the current pattern unchanged.
+				if (!xyd(GetFrameStorageFormat(frame)) && Enum.TryParse<FilterPanel.BayerPattern>((string)GetFrameStorageFormat(frame), ignoreCase: true, out FilterPanel.BayerPattern result))
+				{
+					content.Options.qar = result;
+				}
+				if (!xyd(GetFrameCompression(frame)))
+				{
+					content.Options.qag = (string)GetFrameCompression(frame);
+				}
+				yzo(content, pixels, DecodeFrame(frame, content.Options));
+				return true;
+			}
+			finally
+			{
+				// The frame source is released on every exit path, including the early false
+				// returns.
+				if (frameSource != null)
+				{
+					xxy(frameSource);
+				}
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private int GetTabIndex(ImageDockContent content)
+		{
+			if (content == null)
+			{
+				// int.MinValue means "no page". It is also the value ResetState writes, so an
+				// empty cache and a document without pages compare consistently.
+				return int.MinValue;
+			}
+			if (yjt(content))
+			{
+				return yxu(content);
+			}
+			AnimationClip clip = (AnimationClip)zct(content);
+			if (clip == null || !ywy(clip))
+			{
+				return int.MinValue;
+			}
+			return GetPageIndex(clip);
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private void ResetState(ImageDockContent content)
+		{
+			if (content == null)
+			{
+				return;
+			}
+			// Each cache is cleared only when it belongs to the content being reset, so caches
+			// held for other documents survive.
+			if (lastSource == content)
+			{
+				cachedDocument2 = null;
+				lastSource = null;
+				pendingKey = null;
+				lastBounds = Rectangle.Empty;
+				floatingWindow = default(ImageOptions);
+				lastIndex = 0;
+				columnOffset = 0;
+				dockGripWidth = 0;
+				dockGripHeight = 0;
+				lastOffset = int.MinValue;
+			}
+			if (documentPane == content)
+			{
+				autoHidePane = null;
+				documentPane = null;
+				lastHandle = null;
+				lastRegion = Rectangle.Empty;
+				lastStatus = default(ImageOptions);
+				hashValue = 0;
+				lastClickX = int.MinValue;
+				pendingLabel = string.Empty;
+			}
+			if (activeSource == content)
+			{
+				bottomAutoHidePane = null;
+				activeSource = null;
+				activeBounds = Rectangle.Empty;
+				activeMode = default(ImageOptions);
+				activeIndex = int.MinValue;
+				activeLevel = 0;
+				activeOffset = 0;
+				activeLength = 0;
+			}
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private ImageDescriptor GetThumbnail(ImageDockContent content, Bitmap bitmap, Rectangle region, ImageOptions options)
+		{
+			if (content == null || bitmap == null)
+			{
+				return null;
+			}
+			// The cache key uses the bitmap's reference and hash code, not its pixels. A bitmap
+			// edited in place therefore keeps its cached thumbnail.
+			int hash = bitmap.GetHashCode();
+			int tabIndex = GetTabIndex(content);
+			string text = (string)zek(content);
+			// With default options, stored metadata whose size matches the bitmap is returned
+			// directly, and the thumbnail cache is left untouched.
+			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == xzx(bitmap) && GetLayerHeight(content.CurrentMetadata) == xzz(bitmap))
+			{
+				SetLayerName(content.CurrentMetadata, ysa(content));
+				return (ImageDescriptor)content.CurrentMetadata;
+			}
+			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && ynf(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
+			{
+				return (ImageDescriptor)autoHidePane;
+			}
+			autoHidePane = ResizeImageRegion(bitmap, region, options);
+			SetLayerName(autoHidePane, ysa(content));
+			documentPane = content;
+			lastHandle = bitmap;
+			lastRegion = region;
+			lastStatus = options;
+			hashValue = hash;
+			lastClickX = tabIndex;
+			pendingLabel = text;
+			return (ImageDescriptor)autoHidePane;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private Bitmap GetPreviewBitmap(ImageDockContent content)
+		{
+			if (content == null)
+			{
+				return null;
+			}
+			return (Bitmap)GetEngineBuffer(content);
+		}
+	}
+}

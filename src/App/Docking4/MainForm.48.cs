@@ -1,0 +1,417 @@
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking5;
+using WeifenLuo.WinFormsUI.Docking;
+using Process = System.Diagnostics.Process;
+
+namespace App.Docking4
+{
+    public partial class MainForm : Form, Hosting.IImageHost
+    {
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void TraverseAndActivate(DockElement e)
+        {
+            // Walks the dock panel's contents from last to first, so removing one with zbl/zbt
+            // does not shift the indexes still to be visited.
+            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            {
+                // The panel's list may hold items that are not DockElement, so they are skipped
+                // before the cast on the next line.
+                if (!(ykx(yen(dockPanel), i) is DockElement))
+                    continue;
+
+                DockElement o = (DockElement)ykx(yen(dockPanel), i);
+
+                // Contents flagged by yjy, other than e, are removed with zbl then zbt when zeu
+                // allows it; those that zeu refuses are left alone and skip the zoom reset below.
+                if (yjy(o) == true && o != e)
+                {
+                    if (zeu(o) == false)
+                        continue;
+
+                    TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
+                    zbl(o);
+                    zbt(o);
+                    continue;
+                }
+
+                // Only contents flagged by yjz with a yvf value that passes zev get their zoom
+                // reset; e is never reset, and a null e means every qualifying content is reset.
+                if (yjz(o) == false)
+                    continue;
+                if (o == e)
+                    continue;
+                if (yvf(o) == null)
+                    continue;
+                if (zev(yvf(o)) == false)
+                    continue;
+
+                TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
+                ResetZoom(yvf(o));
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void ShowContent(DockElement e)
+        {
+            if (e == null)
+                return;
+            if (dockPanel == null)
+                return;
+            // Returns early when ycg(e) is true or yjy(e) is false, as well as when e or the panel
+            // is null.
+            if (ycg(e))
+                return;
+            if (!yjy(e))
+                return;
+
+            // The content is added to the panel again when zas gives null or its dock state is
+            // Hidden, so yty never runs on content outside the panel.
+            if (zas(e) == null || yev(e) == DockState.Hidden)
+                ytx(e, dockPanel);
+
+            yty(e);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void ShowContent2(DockElement e)
+        {
+            // Same as ShowContentOrRestore with true.
+            PlaceContent(e, null, true);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void ShowContentOrRestore(DockElement e, bool h)
+        {
+            PlaceContent(e, null, h);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void PlaceContent(DockElement e, DockElement h, bool i)
+        {
+            // The thumbnail refresh and the zea call on CurrentItem only happen when e is usable;
+            // h is handled on its own and is shown even when e is null.
+            if (e != null && !ycg(e) && yjy(e))
+            {
+                RefreshThumbnail(e, true);
+
+                // When i is true, zea runs on CurrentItem, which may be a different content from
+                // e.
+                if (i && CurrentItem != null && !ycg(CurrentItem))
+                    zea(CurrentItem);
+            }
+
+            if (h != null)
+            {
+                if (ycg(h))
+                    return;
+                yty(h);
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void WriteDiagnostics(DockElement e)
+        {
+            int panes = 0, shown = 0, closable = 0, busy = 0, activeBatch = 0, totalBatch = 0;
+            long sumTotal = 0L;
+            int cacheCount;
+            long cacheBytes;
+
+            // Counts only contents that pass yjt. activeBatch stays 0 when e is null or is not
+            // among those contents.
+            for (int i = 0; i < yku(yen(dockPanel)); i++)
+            {
+                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                if (o == null)
+                    continue;
+                if (!yjt(o))
+                    continue;
+
+                panes++;
+                if (yea(o) && yev(o) != DockState.Hidden)
+                    shown++;
+                if (zeu(o))
+                    closable++;
+                if (IsEngineBusy(o))
+                    busy++;
+
+                int batch = GetEngineBatchSize(o);
+                totalBatch += batch;
+                sumTotal += GetEngineTotalBytes(o);
+                if (o == e)
+                    activeBatch = batch;
+            }
+
+            AnimatedImagePanel.GetCacheStats(out cacheCount, out cacheBytes);
+            // activeTotal and activeUsed are 0 when e is null; the engine queries are only made on
+            // a non-null e.
+            long activeTotal = e != null ? GetEngineTotalBytes(e) : 0L;
+            long activeUsed = e != null ? GetEngineUsedBytes(e) : 0L;
+            bool pendingShown = pendingContent != null && !ycg(pendingContent) && yea(pendingContent);
+            bool activeShown = activeDocument != null && !ycg(activeDocument) && yea(activeDocument);
+            bool hasImage = xoo(e);
+
+            // The process object is passed to xxy in the finally block, so it is released even
+            // when reading the figures or formatting the string throws.
+            Process p = (Process)ybn();
+            try
+            {
+                RefreshProcessInfo(p);
+                // Bytes to MiB, for example 52428800 / 1048576.0 = 50.0.
+                double workingSet = GetProcessWorkingSet(p) / 1048576.0;
+                uint guiCount = GetGuiResources(GetProcessHandle(p), 0u);
+
+                // The values in the array are matched to the placeholders by position; reordering
+                // one without the other gives wrong labels in the output.
+                exportPath = yzs("Panes:{0}|DockAll:{1}|AllExcepLast:{2}|AllExcfep:{3}|ExcepTabPane:{4}|ExcepTabAll:{5}|AllTabsInExcpPane:{6}|SumTabSMB:{7}|SumTabsAEP-MB:{8}|SumActiveTabSMB:{9}|SumTabsAEP-MB:{10}|Workingset:{11}|GUI:{12}|WM_PAINT:{13}|WM_PAINT_PANE:{14}|WM_PAINT_WINDOW:{15}|WM_PAINT_TAB:{16}|WM_LAYOUT_WINDOW:{17}|WM_LAYOUT_PANE:{18}|WM_PERFORM_LAYOUT:{19}|WM_INVALIDATE:{20}|WM_SETFOCUS:{21}|WM_KILLFOCUS:{22}|WM_SETFOCUS-Pane:{23}|WM_KILLFOCUS-Pane:{24}|WM_WINDOWPOS:{25}|isDebug?:{26}|hasValueE?:{27}|PaneActive?:{28}",
+                    new object[]
+                    {
+                        panes, shown, closable, busy, activeBatch, totalBatch, cacheCount,
+                        cacheBytes / 1048576.0, activeTotal / 1048576.0, sumTotal / 1048576.0, activeUsed / 1048576.0,
+                        workingSet, guiCount,
+                        System.Threading.Interlocked.Read(ref PaintEventCount),
+                        System.Threading.Interlocked.Read(ref LayoutEventCount),
+                        System.Threading.Interlocked.Read(ref ChildPaintCount),
+                        System.Threading.Interlocked.Read(ref ChildLayoutCount),
+                        System.Threading.Interlocked.Read(ref CaptionClickCount),
+                        System.Threading.Interlocked.Read(ref TimerTickCount),
+                        System.Threading.Interlocked.Read(ref ResizeCount),
+                        System.Threading.Interlocked.Read(ref ActivateCount),
+                        System.Threading.Interlocked.Read(ref HandleCreatedCount),
+                        System.Threading.Interlocked.Read(ref DeactivateCount),
+                        System.Threading.Interlocked.Read(ref MessageCount),
+                        System.Threading.Interlocked.Read(ref NonClientCount),
+                        System.Threading.Interlocked.Read(ref FocusCount),
+                        pendingShown ? 1 : 0,
+                        activeShown ? 1 : 0,
+                        hasImage ? 1 : 0
+                    });
+            }
+            finally
+            {
+                if (p != null)
+                {
+                    xxy(p);
+                }
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void ResetCounters()
+        {
+            // Each counter is set to zero on its own, so a count made between two of these lines
+            // can survive in one counter and be lost in another.
+            _ = System.Threading.Interlocked.Exchange(ref HandleCreatedCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref TimerTickCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref ChildPaintCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref NonClientCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref PaintEventCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref ResizeCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref ChildLayoutCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref CaptionClickCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref LayoutEventCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref ActivateCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref MessageCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref FocusCount, 0);
+            _ = System.Threading.Interlocked.Exchange(ref DeactivateCount, 0);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void HandleWindowMessage(Message e)
+        {
+            const int WM_SIZE = 5, WM_PAINT = 15, WM_ERASEBKGND = 20, WM_WINDOWPOSCHANGED = 71, WM_TIMER = 275;
+            int msg = e.Msg;
+
+            // Only these five messages are counted; any other message returns before the parent
+            // walk, to keep the cost per message small.
+            if (msg == WM_SIZE)
+                System.Threading.Interlocked.Increment(ref HandleCreatedCount);
+            else if (msg == WM_PAINT)
+                System.Threading.Interlocked.Increment(ref CaptionClickCount);
+            else if (msg == WM_ERASEBKGND)
+                System.Threading.Interlocked.Increment(ref TimerTickCount);
+            else if (msg == WM_WINDOWPOSCHANGED)
+                System.Threading.Interlocked.Increment(ref ActivateCount);
+            else if (msg == WM_TIMER)
+                System.Threading.Interlocked.Increment(ref ResizeCount);
+            else
+                return;
+
+            // Walks up the parent chain from the control that owns the handle. The first match
+            // decides the bucket: a DockElement comes before ContentHost, which comes before the
+            // dock panel.
+            Control ec = (Control)ykk(e.HWnd);
+
+            while (ec != null)
+            {
+                if (ec is DockElement)
+                {
+                    System.Threading.Interlocked.Increment(ref DeactivateCount);
+                    return;
+                }
+
+                if ((object)ec == ContentHost)
+                {
+                    System.Threading.Interlocked.Increment(ref NonClientCount);
+                    return;
+                }
+
+                if ((object)ec == dockPanel)
+                {
+                    System.Threading.Interlocked.Increment(ref MessageCount);
+                    return;
+                }
+
+                ec = (Control)ykl(ec);
+            }
+
+            // Counted here when no control is found for the handle, or when no ancestor matches
+            // any of the three.
+            System.Threading.Interlocked.Increment(ref FocusCount);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void CountPaint(object e, PaintEventArgs h)
+        {
+            System.Threading.Interlocked.Increment(ref PaintEventCount);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void CountLayout(object e, LayoutEventArgs h)
+        {
+            System.Threading.Interlocked.Increment(ref LayoutEventCount);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void CountChildPaint(object e, PaintEventArgs h)
+        {
+            System.Threading.Interlocked.Increment(ref ChildPaintCount);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void CountChildLayout(object e, LayoutEventArgs h)
+        {
+            System.Threading.Interlocked.Increment(ref ChildLayoutCount);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void HideContent(DockElement e)
+        {
+            // Does the same as TraverseAndActivate; the two bodies have to be changed together to
+            // keep the same behavior.
+            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            {
+                if (!(ykx(yen(dockPanel), i) is DockElement))
+                    continue;
+
+                DockElement o = (DockElement)ykx(yen(dockPanel), i);
+
+                if (yjy(o) == true && o != e)
+                {
+                    if (zeu(o) == false)
+                        continue;
+
+                    TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
+                    zbl(o);
+                    zbt(o);
+                    continue;
+                }
+
+                if (yjz(o) == false)
+                    continue;
+                if (o == e)
+                    continue;
+                if (yvf(o) == null)
+                    continue;
+                if (zev(yvf(o)) == false)
+                    continue;
+
+                TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
+                ResetZoom(yvf(o));
+            }
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void DisposeContents()
+        {
+            // Runs backward for the same reason as the other loops, because zbl and zbt can remove
+            // the current item. Unlike HideContent, no content is spared.
+            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            {
+                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                if (o == null)
+                    continue;
+
+                if (yjy(o) == true && zeu(o) == true)
+                {
+                    zbl(o);
+                    zbt(o);
+                    continue;
+                }
+
+                if (yjz(o) == false)
+                    continue;
+                if (yvf(o) == null)
+                    continue;
+                if (zev(yvf(o)) == false)
+                    continue;
+
+                ResetZoom(yvf(o));
+            }
+            // The view mode is updated only after the whole loop has finished.
+            UpdateViewMode(false);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private void ClearLayoutState()
+        {
+            // The auto-hide target goes through xye before the loop, ahead of any content being
+            // removed.
+            if (autoHideTarget != null)
+                xye(autoHideTarget);
+
+            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            {
+                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                if (o == null)
+                    continue;
+
+                // Here every content flagged by yjy is removed, without the zeu check that the
+                // other loops use.
+                if (yjy(o) == true)
+                {
+                    zbl(o);
+                    zbt(o);
+                    continue;
+                }
+
+                if (yjz(o) == false)
+                    continue;
+                if (yvf(o) == null)
+                    continue;
+                if (zev(yvf(o)) == false)
+                    continue;
+                // Contents for which ymc is true keep their zoom.
+                if (ymc(o))
+                    continue;
+
+                ResetZoom(yvf(o));
+            }
+            UpdateViewMode(false);
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        public void HandleFileDrop(object e, DragEventArgs h)
+        {
+            // The cache is flagged as invalid before the dropped files are read, so it is marked
+            // even when reading the drop data throws.
+            cacheInvalid = true;
+            // The FileDrop data is cast to string[]; when the drop holds no file list, f is null
+            // and is passed on to ProcessFiles as null.
+            string[] f = (string[])GetDragDataFormat(GetDragData(h), DataFormats.FileDrop, false);
+            ProcessFiles(f);
+
+        }
+
+    }
+}

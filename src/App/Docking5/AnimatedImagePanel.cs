@@ -1,0 +1,409 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using WeifenLuo.WinFormsUI.Docking;
+using Imaging9;
+
+namespace App.Docking5
+{
+    public partial class AnimatedImagePanel : DockContent
+    {
+        private object ownerState;
+        private object userState;
+        private static readonly object entriesLock = new object();
+        private static readonly Dictionary<string, CacheEntry> entryCache = new Dictionary<string, CacheEntry>();
+        private static int activeOperations;
+        public int DisplayIndex;
+        public object Payload;
+        
+        /// <summary>
+        /// Interlocked keeps the count right when operations begin and end on different threads.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)] public static void BeginOperation() { Interlocked.Increment(ref activeOperations); }
+
+        [MethodImpl(MethodImplOptions.NoInlining)] public static void EndOperation() { Interlocked.Decrement(ref activeOperations); }
+
+        /// <summary>
+        /// Volatile.Read makes sure this sees the latest count written by other threads.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool HasActiveOperations() { return Volatile.Read(ref activeOperations) > 0; }
+
+        private static readonly object cacheLock = new object();
+        
+        private bool isBusy;
+        private object statusSource;
+        private int frameCount;
+        private object formPanel;
+        private object titleLabel;
+        private object pathBox;
+        private object infoPanel;
+        private object nameLabel;
+        private object sizeLabel;
+        private object toolStrip;
+        private object exportButton;
+        private object previewPane;
+        private object applyButton;
+        private object statusLabel;
+        private object fileLink;
+        private object enabledCheck;
+        private bool isLoaded;
+        private object tagSource;
+        private bool isReadOnly;
+        private static readonly Color activeColor;
+        private static readonly Color inactiveColor;
+        private object currentImage;
+        private int cachedStride;
+        public DeviceState Device;
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string ResolveText(object value, object context)
+        {
+            return acbs(context) ? (string)(value ?? string.Empty) : (string)acbu(context, acbt(149886), value);
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object value) { return (string)acbv(value); }
+
+        private object headerLabel;
+        private object commandHost;
+        private object dialogHost;
+        private object logBox;
+        private object heightBox;
+        private object firstSource;
+        private object secondSource;
+        private object backupResource;
+        private object buttonPanel;
+        private object overlayHandle;
+        private object dropTarget;
+        private object sourceBox;
+        private object autoRefreshCheck;
+        public object Cell20Text;
+        public object Cell21Text;
+        public object Cell22Text;
+        public object Cell10Text;
+        public object Cell11Text;
+        public object Cell12Text;
+        public object Cell02Text;
+        public object Cell01Text;
+        public object Cell00Text;
+        private object groupBox;
+        private object cacheToggle;
+        private object captionLabel;
+        private object footerBar;
+        private object aspectBox;
+        private object detailPane;
+        public object closeButton;
+        public object RefreshButton;
+        private object cancelButton;
+        private object dropdownPanel;
+        private object countSource;
+        private object errorLabel;
+        private object iconStrip;
+        private object noticeBar;
+        private object bindingSource;
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void InitializeControls()
+        {
+            // Each control may be absent, so each caption is set only when its field is not null.
+            acbx(this, acbw(acbt(130096)));
+            if (footerBar != null) acbx(footerBar, acbw(acbt(243514)));
+            if (detailPane != null) acbx(detailPane, acbw(acbt(128918)));
+            if (dropdownPanel != null) acbx(dropdownPanel, acbw(acbt(243536)));
+            if (cacheToggle != null) acbx(cacheToggle, acbw(acbt(243566)));
+            if (errorLabel != null) acbx(errorLabel, acbw(acbt(162846)));
+            if (dialogHost != null) acbx(dialogHost, acbw(acbt(138802)));
+            if (logBox != null) acbx(logBox, acbw(acbt(138830)));
+            if (closeButton != null) acbx(closeButton, acbw(acbt(162730)));
+            if (buttonPanel != null) acbx(buttonPanel, acbw(acbt(7600)));
+            if (RefreshButton != null) acbx(RefreshButton, acbw(acbt(162766)));
+            if (groupBox != null) acbx(groupBox, acbw(acbt(243588)));
+            if (captionLabel != null) acbx(captionLabel, acbw(acbt(243612)));
+            if (nameLabel != null) acbx(nameLabel, acbw(acbt(162902)));
+            if (titleLabel != null) acbx(titleLabel, acbw(acbt(162810)));
+            if (sizeLabel != null) acbx(sizeLabel, acbw(acbt(243634)));
+            if (enabledCheck != null) acbx(enabledCheck, acbw(acbt(162700)));
+            if (RefreshButton != null && bindingSource != null) acby(bindingSource, RefreshButton, acbw(acbt(243656)));
+            // The selection is loaded only after every caption has been set.
+            LoadSelection();
+        }
+
+        protected override CreateParams CreateParams
+        {
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            get
+            {
+                CreateParams createParams = (CreateParams)acbz(this);
+                // The flag is OR'd in, so style bits already set by the base class are kept.
+                accb(createParams, acca(createParams) | 0x02000000);
+                return createParams;
+            }
+        }
+
+        /// <summary>
+        /// The whole lookup, existence check and read happen under one lock, so two callers asking
+        /// for the same key cannot both read the file and race to store it.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool TryReadCached(object path, object method, out byte[] bytes, out string error)
+        {
+            bytes = null;
+            error = null;
+            if (acbs(path))
+            {
+                error = (string)acbt(243696);
+                return false;
+            }
+            // When bypassCache is set, the stored entry is not returned, but the fresh read below
+            // still replaces it, so later callers get the new bytes.
+            bool bypassCache = accc();
+            // The key is built from both path and method, so one path read two ways gets two
+            // separate entries.
+            string key = (string)accd(path, method);
+            object sync = entriesLock;
+            bool lockTaken = false;
+            try
+            {
+                Monitor.Enter(sync, ref lockTaken);
+                CacheEntry entry;
+                if (!bypassCache && entryCache.TryGetValue(key, out entry))
+                {
+                    bytes = (byte[])entry.acjg;
+                    return true;
+                }
+                // A missing path is reported and nothing is cached, so a later call checks again
+                // instead of getting a stored failure.
+                if (!acce(path))
+                {
+                    error = (string)acch(path, acbt(243736));
+                    return false;
+                }
+                DateTime? modified = accf(path);
+                byte[] data = (byte[])accg(path);
+                entryCache[key] = new CacheEntry { acjg = data, acjh = modified };
+                bytes = data;
+                return true;
+            }
+            finally
+            {
+                // Release only if Enter actually took the lock; releasing an unheld monitor would
+                // throw.
+                if (lockTaken)
+                {
+                    acci(sync);
+                }
+            }
+        }
+        
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool TryGetFileLength(object path, object method, out long length, out string error)
+        {
+            length = 0L;
+            error = null;
+            // A path that passes both checks is measured directly. If that throws, the error is
+            // returned with no fallback to the cache.
+            if (!acbs(path) && acce(path))
+            {
+                try
+                {
+                    length = accj(new FileInfo((string)path));
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    error = (string)acck(ex);
+                    return false;
+                }
+            }
+            // Any other path goes through the cached read, and its length is the byte count of
+            // what was read.
+            byte[] bytes;
+            if (TryReadCached(path, method, out bytes, out error))
+            {
+                length = bytes.Length;
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Levels 0 to 11 map to a factor, for example level 7 gives 2.0. Any other level,
+        /// including negatives, returns 0.0, which callers must not divide by.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)] public static double GetScaleFactor(int level) { switch (level) { case 0: return 1.0; case 1: case 2: case 3: case 4: return 1.5; case 5: case 6: case 7: case 8: case 9: case 10: return 2.0; case 11: return 3.0; } return 0.0; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static long ComputeLength(DeviceState state)
+        {
+            // This returns 0 when the header cannot be parsed, the same value as a zero-length
+            // result.
+            return ImageInfo.TryParseHeader(state, out var info, out var _) ? accl(info) : 0L;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static bool ValidateSpec(DeviceState state, object names, bool allowMultiple, out string message)
+        {
+            message = (string)acbw(acbt(243842));
+            string[] files = (string[])accm(state, names);
+            // With no files there is nothing to check, so this passes and keeps the default
+            // message.
+            if (files.Length == 0)
+            {
+                return true;
+            }
+            long expected = accn(state);
+            // A non-positive frame size would make the division and modulo below meaningless or
+            // throw, so it fails here first.
+            if (expected <= 0L)
+            {
+                message = (string)acbw(acbt(243894));
+                return false;
+            }
+
+            // In this mode every file must be exactly one frame long.
+            if (state.acjp == 2)
+            {
+                int mismatches = 0;
+                int failures = 0;
+                long firstLength = 0L;
+                long knownLength = -1L;
+                long minLength = long.MaxValue;
+                long maxLength = 0L;
+                for (int index = 0; index < files.Length; index++)
+                {
+                    long length;
+                    string readError;
+                    if (!TryGetFileLength(files[index], state.acjn, out length, out readError))
+                    {
+                        // An unreadable file counts both as a mismatch and as a failure, so
+                        // allMatch is false whenever any read fails.
+                        mismatches++;
+                        failures++;
+                        continue;
+                    }
+                    // knownLength stays -1 only when no file could be read at all, which selects
+                    // the last, failures-only detail.
+                    if (knownLength < 0L) knownLength = length;
+                    if (length < minLength) minLength = length;
+                    if (length > maxLength) maxLength = length;
+                    if (index == 0) firstLength = length;
+                    if (length != expected) mismatches++;
+                }
+                bool allMatch = mismatches == 0;
+                string detail;
+                // With a single file the detail shows firstLength, which stays 0 if that file
+                // could not be read.
+                if (files.Length <= 1)
+                {
+                    detail = (string)accr(acbw(acbt(163778)), firstLength);
+                }
+                else if (allMatch)
+                {
+                    detail = (string)acco(acbw(acbt(243950)), files.Length, expected);
+                }
+                else if (knownLength >= 0L && minLength == maxLength)
+                {
+                    detail = (string)accp(acbw(acbt(244012)), knownLength, mismatches, files.Length);
+                }
+                else if (knownLength >= 0L)
+                {
+                    detail = (string)accq(acbw(acbt(244080)), new object[] { minLength, maxLength, mismatches, files.Length });
+                }
+                else
+                {
+                    detail = (string)acco(acbw(acbt(244158)), failures, files.Length);
+                }
+                message = (string)accq(acbw(acbt(244216)), new object[] { files.Length, allMatch ? acbw(acbt(164046)) : acbw(acbt(164014)), expected, expected, detail });
+                return allMatch;
+            }
+
+            if (allowMultiple && files.Length > 1)
+            {
+                int invalid = 0;
+                long frames = -1L;
+                bool consistent = true;
+                for (int index = 0; index < files.Length; index++)
+                {
+                    long length;
+                    string readError;
+                    // A file is invalid if it is unreadable, shorter than one frame, or not a
+                    // whole number of frames. A zero-length file falls under "shorter".
+                    if (!TryGetFileLength(files[index], state.acjn, out length, out readError) || length < expected || length % expected != 0L)
+                    {
+                        invalid++;
+                        continue;
+                    }
+                    // For example, with expected 1000 and length 3000 this is 3 frames. A later
+                    // file with 2000 bytes gives 2, which clears consistent but is still valid.
+                    long count = length / expected;
+                    if (frames < 0L) frames = count;
+                    else if (frames != count) consistent = false;
+                }
+                bool allValid = invalid == 0;
+                // The frame breakdown is shown only when every valid file had the same count.
+                // frames > 0 also rules out the case where no file was valid.
+                string sizeText = consistent && frames > 0L
+                    ? (string)accp(acbt(164122), expected, frames, expected * frames)
+                    : (string)accr(acbw(acbt(164226)), expected);
+                string countText = allValid
+                    ? (string)accr(acbw(acbt(163896)), files.Length)
+                    : (string)acco(acbw(acbt(163832)), invalid, files.Length);
+                message = (string)accq(acbw(acbt(164358)), new object[] { files.Length, allValid ? acbw(acbt(164046)) : acbw(acbt(164014)), sizeText, countText });
+                return allValid;
+            }
+
+            long fileLength;
+            string error;
+            // Only the first file is checked here. When allowMultiple is false, any other names
+            // are ignored.
+            if (!TryGetFileLength(files[0], state.acjn, out fileLength, out error))
+            {
+                message = error;
+                return false;
+            }
+            // For example, with expected 1000, a length of 2500 gives 2 frames with 500 left over,
+            // which is not exact. A length of 500 gives 0 frames with 500 left over.
+            long frameTotal = fileLength / expected;
+            long remainder = fileLength % expected;
+            string kindText = remainder == 0L && frameTotal > 1L ? (string)acbw(acbt(164472)) : (string)acbw(acbt(164424));
+            // The fileLength >= expected test makes an empty file fail, even though its remainder
+            // is 0.
+            bool exact = fileLength >= expected && remainder == 0L;
+            // This is the byte count of the whole frames only, so it is below fileLength whenever
+            // there is a remainder.
+            long required = expected * frameTotal;
+            string lengthText = remainder == 0L
+                ? (string)accr(acbw(acbt(163778)), fileLength)
+                : (string)acco(acbw(acbt(164506)), fileLength, remainder);
+            message = (string)accq(acbw(acbt(244276)), new object[] { kindText, exact ? frameTotal.ToString() : acch(frameTotal.ToString(), acbt(164628)), exact ? acbw(acbt(164046)) : acbw(acbt(164014)), expected, frameTotal, required, lengthText });
+            return exact;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static string[] FilterNames(DeviceState state, object names)
+        {
+            // Explicit names take precedence, then the state's list, then the single state path.
+            // Null and empty entries are dropped at each level.
+            if (names != null && ((Array)names).Length != 0)
+            {
+                // A non-empty names value that is not a string sequence fails this cast and
+                // throws.
+                return ((IEnumerable<string>)names).Where(name => !string.IsNullOrEmpty(name)).ToArray();
+            }
+            if (state.acjo != null && state.acjo.Length != 0)
+            {
+                return state.acjo.Where(name => !string.IsNullOrEmpty(name)).ToArray();
+            }
+            if (acbs(state.acjm))
+            {
+                // An unset single path yields an empty array, never an array holding an empty
+                // name.
+                return new string[0];
+            }
+            return new string[] { state.acjm };
+        }
+    }
+}

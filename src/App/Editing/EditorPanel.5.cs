@@ -1,0 +1,406 @@
+using System;
+using System.Windows.Forms;
+using Animation;
+using App.Docking3;
+using App.Docking4;
+using App.Docking5;
+using Contracts;
+using ImageFilters2;
+using Imaging7;
+using Rendering5;
+
+namespace App.Editing
+{
+	public partial class EditorPanel : UserControl, ILayoutHost
+	{
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void ProcessActiveBuffer()
+		{
+			if (TitleLabel == null)
+				return;
+			if (currentItem == null)
+				return;
+			string e;
+			if (!TryGetError(out e))
+			{
+				SetErrorText(TitleLabel, e);
+				return;
+			}
+			SetErrorText(TitleLabel, null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private AnimatedImagePanel.DeviceState BuildSyncRecord(ImageDockContent e)
+		{
+			AnimatedImagePanel.DeviceState record = e.Metrics;
+			if (TitleLabel != null)
+			{
+				record.Width = ToInt32Value(GetWidthValue(TitleLabel));
+				record.Height = ToInt32Value(GetHeightValue(TitleLabel));
+			}
+			if (SubtitleLabel != null)
+			{
+				// SelectionKey's length bounds the preset index, so a selection of -1 or past the
+				// end still maps to a valid preset.
+				record.PresetIndex = Clamp(GetSelectedIndex(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
+			}
+			// When auto is checked every margin read from BufferD becomes zero, so the spin values
+			// are ignored entirely.
+			bool auto = BufferD != null ? IsAutoChecked(BufferD) : false;
+			if (BufferD != null)
+			{
+				record.MarginLeft = auto ? 0 : ToInt32Value(GetLowerBound(BufferD));
+			}
+			// The three remaining margins are reset first so that only the side the preset uses
+			// keeps a value; a preset using neither leaves them all at zero.
+			record.MarginTop = 0;
+			record.MarginRight = 0;
+			record.MarginBottom = 0;
+			if (UsesVerticalMargins(record.PresetIndex) && BufferD != null)
+			{
+				record.MarginTop = auto ? 0 : ToInt32Value(GetUpperBound(BufferD));
+			}
+			else if (UsesHorizontalMargins(record.PresetIndex) && BufferD != null)
+			{
+				// Horizontal presets share one upper-bound value between the right and bottom
+				// margins.
+				record.MarginRight = record.MarginBottom = auto ? 0 : ToInt32Value(GetUpperBound(BufferD));
+			}
+			record.Scale = GetPresetScale(record.PresetIndex);
+			return record;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void DrainPrimaryBuffer()
+		{
+			if (StatusLabel == null)
+				return;
+			if (ItemBz == null)
+				return;
+			string e;
+			if (!TryResolveTarget(out e))
+			{
+				SetErrorText(StatusLabel, e);
+				return;
+			}
+			SetErrorText(StatusLabel, null);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private bool TryResolveTarget(out string e)
+		{
+			e = null;
+			ImageDockContent content = GetActiveContent(ItemBz);
+			if (content == null)
+				return true;
+			if (IsNullOrEmptyText(GetSourcePath(content)))
+				return true;
+
+			FilterPanel.DecodeRequest request = content.Options;
+			request.CropX = ToInt32Value(GetNumericValue(SummaryText));
+			// The usable length is the byte count left after CropX; a zero or negative result
+			// means the source could not be measured, and the error from ComputeOffset is returned
+			// as it stands.
+			long length = ComputeOffset(content, request, out e);
+			if (length <= 0L)
+				return false;
+
+			int height = ToInt32Value(GetWidthValue(StatusLabel));
+			int top = ToInt32Value(GetHeightValue(StatusLabel));
+			request.RawHeight = height;
+			request.TopMargin = top;
+			request.RawWidth = ToRawWidth(GetSelectedIndex(HintText));
+			request.Pattern = ToPattern(GetSelectedIndex(NoteText));
+			request.WhiteLevel = ComputeWhiteLevel(request);
+			request.LeftMargin = IsChecked(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
+			// Incomplete dimensions or level are treated as "not yet entered" and report no error,
+			// so the header is only built once all three are positive.
+			if (height <= 0)
+				return true;
+			if (top <= 0)
+				return true;
+			if (request.WhiteLevel <= 0)
+				return true;
+
+			ImageHeader header;
+			if (!ImageHeader.TryCreate(request, MatchMode.Default, out header, out e))
+				return false;
+			// Frame size comes from the header built out of the request, so a zero or negative
+			// size falls through to the generic error below rather than dividing by zero.
+			long frameSize = GetFrameByteCount(header);
+			if (frameSize > 0L)
+			{
+				// Some content must match one frame exactly; otherwise the data must hold a whole
+				// number of frames, e.g. 3,000 bytes with a 1,000-byte frame passes, 2,500 does
+				// not.
+				if (RequiresExactLength(content))
+				{
+					if (length == frameSize)
+						return true;
+				}
+				else if (length >= frameSize && length % frameSize == 0L)
+				{
+					return true;
+				}
+			}
+			e = (string)GetResource(135834);
+			return false;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static bool IsValidHandle(object e)
+		{
+			if (e == null)
+				return false;
+			if (!IsLoaded(e) || !HasClip(e))
+				return false;
+			AnimationClip clip = GetClip(e);
+			if (clip == null)
+				return false;
+			return GetMatchMode(clip) == MatchMode.Exact;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static long ComputeOffset(object e, FilterPanel.DecodeRequest request, out string error)
+		{
+			error = null;
+			if (e == null)
+				return 0L;
+			if (IsNullOrEmptyText(GetSourcePath(e)))
+				return 0L;
+			int length;
+			if (!FilterPanel.TryComputeLength(GetSourcePath(e), request.CropX, request.Model, out length, out error))
+				return 0L;
+			// Subtracting CropX can go negative when the offset passes the end of the data; MaxOf
+			// keeps it at zero so callers see it as a failure.
+			return MaxOf(0, length - request.CropX);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void StoreRecord(AnimatedImagePanel.DeviceState e)
+		{
+			if (ItemBz == null)
+				return;
+			AnimatedImagePanel panel = GetAnimatedPanel(ItemBz);
+			if (panel == null)
+				return;
+			AnimatedImagePanel.DeviceState settings = panel.Settings;
+			// The settings are copied into a local and assigned back because DeviceState is copied
+			// on read; editing panel.Settings in place would not stick.
+			panel.CopySettings(e, ref settings);
+			panel.Settings = settings;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void UpdateRecordFlags(ref AnimatedImagePanel.DeviceState e)
+		{
+			// Mode 2 is left untouched here, and the same mode makes CommitEntry load the cached
+			// data directly instead of going through ProcessImage.
+			if (e.PlaybackMode == 2)
+				return;
+			if (IsNullOrEmptyText(e.FilePath))
+				return;
+			if (e.Width <= 0)
+				return;
+			if (e.Height <= 0)
+				return;
+			if (e.Scale <= 0d)
+				return;
+			long fileLength;
+			string error;
+			if (!AnimatedImagePanel.TryGetFileLength(e.FilePath, e.CacheKey, out fileLength, out error))
+				return;
+			long frameLength = GetFrameLength(e);
+			if (frameLength <= 0L)
+				return;
+			if (fileLength <= 0L)
+				return;
+			// A length that is not a whole number of frames leaves the playback and loop modes
+			// unchanged rather than guessing a frame count.
+			if (fileLength % frameLength != 0L)
+				return;
+			// For example, 4,096 bytes with a 1,024-byte frame gives 4 frames, which turns on both
+			// playback and looping; a single frame turns both off.
+			long frames = fileLength / frameLength;
+			e.PlaybackMode = frames > 1L ? 1 : 0;
+			e.LoopMode = frames > 1L ? 1 : 0;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private bool CommitEntry(ImageDockContent e, bool show)
+		{
+			if (e == null || ItemBz == null)
+				return false;
+			if (GetAnimatedPanel(ItemBz) == null)
+				return false;
+			ImageDockContent item = e;
+			bool result = false;
+			// BeginUpdate and EndUpdate bracket every change so the content leaves update mode
+			// even when loading throws.
+			BeginUpdate(e);
+			try
+			{
+				if (NeedsReset(e))
+				{
+					ResetOptions(e);
+					ResetMetrics(e);
+					ResetView(e);
+				}
+				AnimatedImagePanel.DeviceState metrics = e.Metrics;
+				if (metrics.PlaybackMode == 2)
+				{
+					result = ApplyEntry(e, true);
+					item = e;
+				}
+				else
+				{
+					// ProcessImage may replace item through the ref, so later steps use item
+					// rather than e.
+					int status = ((MainForm)ItemBz).ProcessImage(ref item, metrics.FilePath, metrics.FileNames, false);
+					result = status >= 0 && item != null;
+					if (result)
+					{
+						currentItem = item;
+						ReleaseEntry(item, show);
+					}
+				}
+			}
+			finally
+			{
+				EndUpdate(e);
+			}
+			// This runs after EndUpdate so that closing happens outside the update bracket, and
+			// only when loading succeeded and the item is still open.
+			if (result && item != null && !IsClosed(item))
+				SetEntryActive(item);
+			return result;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void ReleaseEntry(ImageDockContent e, bool show)
+		{
+			if (e == null)
+				return;
+			if (IsClosed(e))
+				return;
+			RefreshView(e);
+			if (show)
+				ShowView(e);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void SetEntryActive(ImageDockContent e)
+		{
+			if (e == null)
+				return;
+			if (IsClosed(e))
+				return;
+			// The close is requested on the content before the host removes it.
+			e.RequestClose(true);
+			if (ItemBz != null)
+				CloseContent(ItemBz, e);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private bool FinishEntry(ImageDockContent e)
+		{
+			if (e == null)
+				return false;
+			bool result = false;
+			BeginUpdate(e);
+			try
+			{
+				result = ApplyEntry(e, true);
+			}
+			finally
+			{
+				EndUpdate(e);
+			}
+			if (result)
+				SetEntryActive(e);
+			return result;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private bool ApplyEntry(ImageDockContent e, bool show)
+		{
+			AnimatedImagePanel.DeviceState metrics = e.Metrics;
+			// Only the first file name is read; a null or empty list fails without showing an
+			// error.
+			if (metrics.FileNames == null)
+				return false;
+			if (metrics.FileNames.Length == 0)
+				return false;
+			string fileName = metrics.FileNames[0];
+			byte[] data;
+			string error;
+			if (!AnimatedImagePanel.TryReadCached(fileName, metrics.CacheKey, out data, out error))
+			{
+				ShowError(error);
+				return false;
+			}
+			if (LoadFrames(GetAnimatedPanel(ItemBz), data, metrics) < 0)
+				return false;
+			SetFrameCount(e, GetFrameCount(GetAnimatedPanel(ItemBz)));
+			ActivateContent(e);
+			RefreshView(e);
+			if (show)
+				ShowView(e);
+			return true;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private void HandleEntryChange(ImageDockContent e)
+		{
+			if (e == null)
+				return;
+			if (IsClosed(e))
+				return;
+			SaveState(e);
+			// State is saved first and always cleared on every path; the preview is redrawn only
+			// for a pending, unmodified entry.
+			if (IsModified(e))
+			{
+				ClearState(e);
+				return;
+			}
+			if (!IsPending(e))
+			{
+				ClearState(e);
+				return;
+			}
+			ClearState(e);
+			if (ItemBz == null)
+				return;
+			var preview = GetPreview(ItemBz);
+			if (preview == null)
+				return;
+			InvalidatePreview(preview);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static bool RecordsDiffer(AnimatedImagePanel.DeviceState a, AnimatedImagePanel.DeviceState b)
+		{
+			return a.Width != b.Width
+				|| a.Height != b.Height
+				|| a.PresetIndex != b.PresetIndex
+				|| a.MarginLeft != b.MarginLeft
+				|| a.MarginTop != b.MarginTop
+				|| a.MarginRight != b.MarginRight
+				|| a.MarginBottom != b.MarginBottom
+				|| !(a.Scale == b.Scale);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static bool HandlesDiffer(AnimatedImagePanel.DeviceState a, AnimatedImagePanel.DeviceState b)
+		{
+			return a.OwnerId != b.OwnerId || a.HandleId != b.HandleId || !MatricesEqual(a.Matrix, b.Matrix);
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void SetRecordMatrix(ref AnimatedImagePanel.DeviceState e, int size)
+		{
+			e.Matrix = CreateMatrix(size);
+		}
+	}
+}

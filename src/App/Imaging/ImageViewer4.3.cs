@@ -1,0 +1,383 @@
+using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Windows.Forms;
+using PixelScope2;
+
+namespace App.Imaging
+{
+	public partial class ImageViewer4 : Form
+	{
+		private void PaintImage2(object sender, PaintEventArgs e)
+		{
+			// When IsLoaded is set the native renderer draws the viewport, so GDI+ painting is
+			// skipped entirely.
+			if (IsLoaded)
+			{
+				ApplyControlLayout((Control)ViewportControl, false);
+				return;
+			}
+			if (BackupImage == null || CurrentImage == null)
+			{
+				return;
+			}
+			Graphics graphics = e.Graphics;
+			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ViewportControl));
+			Pen pen = new Pen(Color.FromArgb(0, 0, 0));
+			// Drawn size is the natural size times ZoomScale, truncated toward zero; e.g. 1000 px
+			// at 0.333 zoom gives 333 px.
+			int width = (int)(NaturalWidth * ZoomScale);
+			int height = (int)(NaturalHeight * ZoomScale);
+			int left;
+			// A picture wider than the view is placed at the viewport's scroll position, otherwise
+			// centred; e.g. a 400 px view and 300 px picture give left = 50.
+			if (rectangle.Width < width)
+			{
+				left = elh(ViewportControl).X;
+			}
+			else
+			{
+				left = (rectangle.Width - width) / 2;
+			}
+			int top;
+			if (rectangle.Height < height)
+			{
+				top = elh(ViewportControl).Y;
+			}
+			else
+			{
+				top = (rectangle.Height - height) / 2;
+			}
+			// Below 1x the picture is smoothed with bilinear filtering; at 1x and above
+			// nearest-neighbour keeps pixels as hard squares.
+			if (ZoomScale < 1f)
+			{
+				graphics.InterpolationMode = InterpolationMode.Bilinear;
+			}
+			else
+			{
+				graphics.InterpolationMode = InterpolationMode.NearestNeighbor;
+			}
+			// Half pixel offset lines pixel centres up with the destination grid, so
+			// nearest-neighbour blocks stay even.
+			graphics.PixelOffsetMode = PixelOffsetMode.Half;
+			elt(graphics, CurrentImage, left, top, width, height);
+			ekl(ViewportControl);
+			elu(pen);
+		}
+
+		/// <summary>
+		/// Sends one frame to the native renderer. useHost picks the ScrollHost settings
+		/// (imageWidth, MinScale, the A colours when the grid is off); otherwise the viewport
+		/// settings (NaturalWidth, ZoomScale, the B colours).
+		/// </summary>
+		private void ApplyControlLayout(Control control, bool useHost)
+		{
+			// Nothing is presented for a missing control or one failing the elv/ehe checks, or one
+			// with zero width or height.
+			if (control == null || elv(control) || !ehe(control))
+			{
+				return;
+			}
+			Size size = eku(control);
+			if (size.Width <= 0)
+			{
+				return;
+			}
+			size = eku(control);
+			if (size.Height <= 0)
+			{
+				return;
+			}
+			// The grid is only consulted for the host; the viewport always uses the B colours and
+			// the hint and title flags.
+			bool showGrid = useHost ? ShowGrid : false;
+			bool primary = useHost && !showGrid;
+			uint borderColor = primary ? BorderColorA : BorderColorB;
+			uint fillColor = primary ? FillColorA : FillColorB;
+			uint textColor = primary ? TextColorA : TextColorB;
+			bool showBorder = primary ? ShowBorder : ShowHint;
+			bool showLabel = primary ? ShowLabel : ShowTitle;
+			int sourceWidth = useHost ? imageWidth : NaturalWidth;
+			int sourceHeight = useHost ? imageHeight : NaturalHeight;
+			float scale = useHost ? MinScale : ZoomScale;
+			Point scrollPosition = elh(useHost ? ScrollHost : ViewportControl);
+			// Drawn size is at least 1 px, so a tiny scale never passes an empty rectangle to the
+			// renderer.
+			int width = egz(1, (int)(sourceWidth * scale));
+			int height = egz(1, (int)(sourceHeight * scale));
+			size = eku(control);
+			int left;
+			if (size.Width < width)
+			{
+				left = scrollPosition.X;
+			}
+			else
+			{
+				size = eku(control);
+				left = (size.Width - width) / 2;
+			}
+			size = eku(control);
+			int top;
+			if (size.Height < height)
+			{
+				top = scrollPosition.Y;
+			}
+			else
+			{
+				size = eku(control);
+				top = (size.Height - height) / 2;
+			}
+			// Filter level rises as the scale falls: 6 below 0.25, 4 below 0.5, 0 otherwise; e.g.
+			// scale 0.3 gives 4.
+			int filterLevel;
+			if (scale < 0.25f)
+			{
+				filterLevel = 6;
+			}
+			else if (scale < 0.5f)
+			{
+				filterLevel = 4;
+			}
+			else
+			{
+				filterLevel = 0;
+			}
+			IntPtr handle = ehd(control);
+			size = eku(control);
+			int controlWidth = size.Width;
+			size = eku(control);
+			string message;
+			PixelScopeInterop.PresentCachedTexture(borderColor, handle, controlWidth, size.Height, new RectangleF((float)left, (float)top, (float)width, (float)height), out message, scale < 1f, elx(elw(control)), (uint)filterLevel, fillColor, textColor, showBorder, showLabel);
+		}
+
+		/// <summary>
+		/// With the native renderer each requested control is presented directly; otherwise they
+		/// are handed to ekl and the form to elp.
+		/// </summary>
+		private void UpdateScrollState(bool updateHost, bool updateViewport)
+		{
+			if (IsLoaded)
+			{
+				if (updateHost)
+				{
+					ApplyControlLayout((Control)ScrollHost, true);
+				}
+				if (updateViewport)
+				{
+					ApplyControlLayout((Control)ViewportControl, false);
+				}
+				return;
+			}
+			if (updateHost)
+			{
+				ekl(ScrollHost);
+			}
+			if (updateViewport)
+			{
+				ekl(ViewportControl);
+			}
+			elp(this);
+		}
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			// Only with the native renderer are both pictures passed to ely and the fields
+			// cleared.
+			if (IsLoaded)
+			{
+				object backup = BackupImage;
+				if (backup != null)
+				{
+					ely(backup);
+				}
+				object current = CurrentImage;
+				if (current != null)
+				{
+					ely(current);
+				}
+				BackupImage = null;
+				CurrentImage = null;
+			}
+			base.OnFormClosed(e);
+		}
+
+		/// <summary>
+		/// Maps a point to picture pixels on the ScrollHost at MinScale, clamping it into the drawn
+		/// area first, and returns the snapped position in form coordinates.
+		/// </summary>
+		private void ComputeViewOffset(Point location, out Point imagePoint, out Point clientPoint)
+		{
+			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ScrollHost));
+			int width = (int)(imageWidth * MinScale);
+			int height = (int)(imageHeight * MinScale);
+			int left;
+			if (rectangle.Width < width)
+			{
+				left = elh(ScrollHost).X;
+			}
+			else
+			{
+				left = (rectangle.Width - width) / 2;
+			}
+			int top;
+			if (rectangle.Height < height)
+			{
+				top = elh(ScrollHost).Y;
+			}
+			else
+			{
+				top = (rectangle.Height - height) / 2;
+			}
+			int x = ekx(egz(left, location.X), left + width - 1);
+			int y = ekx(egz(top, location.Y), top + height - 1);
+			// E.g. left 50, MinScale 0.5, point x 150 gives picture pixel 200; 200 * 0.5 + 50 maps
+			// back to 150.
+			x = (int)((x - left) / MinScale);
+			y = (int)((y - top) / MinScale);
+			imagePoint = new Point(x, y);
+			clientPoint = ema(this, new Point((int)(x * MinScale + left), (int)(y * MinScale + top)));
+		}
+
+		/// <summary>
+		/// Same mapping as ComputeViewOffset for the viewport at ZoomScale.
+		/// </summary>
+		private void ComputeFitOffset(Point location, out Point imagePoint, out Point clientPoint)
+		{
+			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ViewportControl));
+			int width = (int)(NaturalWidth * ZoomScale);
+			int height = (int)(NaturalHeight * ZoomScale);
+			int left;
+			if (rectangle.Width < width)
+			{
+				left = elh(ViewportControl).X;
+			}
+			else
+			{
+				left = (rectangle.Width - width) / 2;
+			}
+			int top;
+			if (rectangle.Height < height)
+			{
+				top = elh(ViewportControl).Y;
+			}
+			else
+			{
+				top = (rectangle.Height - height) / 2;
+			}
+			int x = ekx(egz(left, location.X), left + width - 1);
+			int y = ekx(egz(top, location.Y), top + height - 1);
+			x = (int)((x - left) / ZoomScale);
+			y = (int)((y - top) / ZoomScale);
+			imagePoint = new Point(x, y);
+			clientPoint = ema(this, new Point((int)(x * ZoomScale + left), (int)(y * ZoomScale + top)));
+		}
+
+		private void HandleMouseDown(object sender, MouseEventArgs e)
+		{
+			if (!IsZoomEnabled)
+			{
+				return;
+			}
+			Point imagePoint;
+			Point scrollPosition;
+			// A left drag pans both the host and the viewport; a right drag pans only the
+			// viewport.
+			if (e.Button == MouseButtons.Left)
+			{
+				IsPanning = true;
+				IsDragging = true;
+				ComputeViewOffset(new Point(e.X, e.Y), out imagePoint, out DragOrigin);
+				ComputeFitOffset(new Point(e.X, e.Y), out imagePoint, out PointerAnchor);
+				scrollPosition = elh(ScrollHost);
+				// Scroll origins are stored negated, matching the sign used when they are added
+				// back in HandleMouseMove.
+				int hostX = -scrollPosition.X;
+				scrollPosition = elh(ScrollHost);
+				int hostY = -scrollPosition.Y;
+				scrollPosition = elh(ViewportControl);
+				int viewX = -scrollPosition.X;
+				scrollPosition = elh(ViewportControl);
+				int viewY = -scrollPosition.Y;
+				ScrollOrigin = new Point(hostX, hostY);
+				ScrollOffset = new Point(viewX, viewY);
+				ehj(ViewportControl, ClickHandle);
+				return;
+			}
+			if (e.Button != MouseButtons.Right)
+			{
+				return;
+			}
+			IsPanning = false;
+			IsDragging = true;
+			ComputeFitOffset(new Point(e.X, e.Y), out imagePoint, out PointerAnchor);
+			scrollPosition = elh(ViewportControl);
+			int offsetX = -scrollPosition.X;
+			scrollPosition = elh(ViewportControl);
+			int offsetY = -scrollPosition.Y;
+			ScrollOffset = new Point(offsetX, offsetY);
+			ehj(ViewportControl, ClickHandle);
+		}
+
+		private void HandleMouseMove(object sender, MouseEventArgs e)
+		{
+			if (IsPanning && IsDragging)
+			{
+				Rectangle hostRect = new Rectangle(new Point(0, 0), elg(ScrollHost));
+				int hostWidth = (int)(imageWidth * MinScale);
+				int hostHeight = (int)(imageHeight * MinScale);
+				Point imagePoint;
+				Point clientPoint;
+				ComputeFitOffset(new Point(e.X, e.Y), out imagePoint, out clientPoint);
+				// The pointer offset comes from the viewport mapping and is applied unscaled to
+				// both controls.
+				int deltaX = clientPoint.X - PointerAnchor.X;
+				int deltaY = clientPoint.Y - PointerAnchor.Y;
+				// Each scroll value is clamped between 0 and the picture's excess over the
+				// control; egz runs first, so when the picture is smaller the upper bound wins and
+				// can go negative.
+				int hostX = ekx(hostWidth - hostRect.Width, egz(-deltaX + ScrollOrigin.X, 0));
+				int hostY = ekx(hostHeight - hostRect.Height, egz(-deltaY + ScrollOrigin.Y, 0));
+				Rectangle viewRect = new Rectangle(new Point(0, 0), elg(ViewportControl));
+				int viewWidth = (int)(NaturalWidth * ZoomScale);
+				int viewHeight = (int)(NaturalHeight * ZoomScale);
+				int viewX = ekx(viewWidth - viewRect.Width, egz(-deltaX + ScrollOffset.X, 0));
+				int viewY = ekx(viewHeight - viewRect.Height, egz(-deltaY + ScrollOffset.Y, 0));
+				eli(ScrollHost, new Point(hostX, hostY));
+				eli(ViewportControl, new Point(viewX, viewY));
+				UpdateScrollState(true, true);
+				return;
+			}
+			if (!IsDragging)
+			{
+				return;
+			}
+			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ViewportControl));
+			int width = (int)(NaturalWidth * ZoomScale);
+			int height = (int)(NaturalHeight * ZoomScale);
+			Point point;
+			Point pointer;
+			ComputeFitOffset(new Point(e.X, e.Y), out point, out pointer);
+			int x = ekx(width - rectangle.Width, egz(-(pointer.X - PointerAnchor.X) + ScrollOffset.X, 0));
+			int y = ekx(height - rectangle.Height, egz(-(pointer.Y - PointerAnchor.Y) + ScrollOffset.Y, 0));
+			eli(ViewportControl, new Point(x, y));
+			UpdateScrollState(false, true);
+		}
+
+		private void HandleMouseUp(object sender, MouseEventArgs e)
+		{
+			// Host handling ends only while ClickPending is set; otherwise IsPanning stays true
+			// until the next press.
+			if (IsPanning && ClickPending)
+			{
+				ehj(ScrollHost, PaintHandle);
+				IsPanning = false;
+			}
+			if (IsDragging && IsZoomEnabled)
+			{
+				ehj(ViewportControl, PaintHandle);
+				IsDragging = false;
+			}
+		}
+	}
+}
