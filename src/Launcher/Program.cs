@@ -417,7 +417,7 @@ namespace Launcher
                     // 设置应用程序级异常处理（捕获 UI线程异常）
                     Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
 
-                    it.Bootstrapper.agzk();
+                    Diagnostics2.Bootstrapper.agzk();
 
                     // 订阅应用程序异常
                     Application.ThreadException += OnThreadException;

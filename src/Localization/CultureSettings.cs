@@ -362,6 +362,6 @@ namespace Localization
 
         internal static object GetResourceValue(object name) => AppStorage.StorageLocator.GetStoragePath(name);
 
-        internal static void InitializeEnvironment() => it.Bootstrapper.agzk();
+        internal static void InitializeEnvironment() => Diagnostics2.Bootstrapper.agzk();
     }
 }
