@@ -358,6 +358,12 @@ namespace Metrics
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void Initialize(LatencyStats stats)
+        {
+            Diagnostics2.Bootstrapper.Initialize();
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Color GetDefaultTint()
         {
             return Color.Gray;

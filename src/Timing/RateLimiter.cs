@@ -107,6 +107,16 @@ namespace Timing
             Bootstrapper.Initialize();
         }
 
+        /// <summary>
+        /// The instance initialiser: a new limiter is stopped, with no start tick.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void InitializeInstance(RateLimiter limiter)
+        {
+            limiter.running = false;
+            limiter.startTicks = 0;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int ComputeNextDelay(int e)
         {

@@ -178,6 +178,22 @@ namespace App.Settings
 		}
 
 		#endregion
+
+		/// <summary>
+		/// How the entry's value is edited: the input control the dialog builds for it.
+		/// </summary>
+		public enum EntryKind
+		{
+			Text = 0,
+			Hide = 1,
+			Number = 2,
+			NumberButton = 3,
+			Date = 4,
+			Time = 5,
+			CheckBox = 6,
+			Options = 7
+		}
+
 		public class ChangeEventArgs : EventArgs
 		{
 			readonly string _originalValue;

@@ -278,5 +278,13 @@ namespace Licensing.Model
         {
             Diagnostics2.Bootstrapper.Initialize();
         }
+
+        /// <summary>
+        /// The instance initialiser: a new licence has an empty feature list.
+        /// </summary>
+        internal static void InitializeInstance(LicenseInfo license)
+        {
+            license.features = new List<string>();
+        }
     }
 }
