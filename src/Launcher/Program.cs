@@ -1791,6 +1791,26 @@ namespace Launcher
                     }
                 }
 
+                /* PipeServer.Stop 注释
+                 * 停止接收连接：标记停止，唤醒等待中的连接调用，并等待后台线程结束
+                 */
+                internal void Stop()
+                {
+                    lock (syncRoot)
+                    {
+                        if (stopRequest != null)
+                            return;
+                        stopRequest = new object();
+                    }
+
+                    // The retry wait ends on the stop event; a listener blocked in
+                    // WaitForConnection returns once the wake-up client connects.
+                    stopEvent.Set();
+                    WakeListener();
+                    if (listenerThread != null && listenerThread != Thread.CurrentThread)
+                        listenerThread.Join(1000);
+                }
+
                 /* PipeServer.WakeListener 注释
                  * 连接一次自身管道，使等待中的连接调用返回
                  */
