@@ -81,6 +81,10 @@ namespace App.Reporting2
         {
             Diagnostics2.Bootstrapper.agzk();
         }
+
+        internal static void afpg(object buffer)
+        {
+        }
         #endregion
     }
 }

@@ -92,5 +92,10 @@ namespace Imaging.Raster
 		{
 			Bootstrapper.EnsureInitialized();
 		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void Register(object buffer)
+		{
+		}
 	}
 }
