@@ -205,13 +205,13 @@ namespace ClipboardProfiles
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object ConvertToString(object profile)
 		{
-			return ProfileSerializer.ProfileToJson(profile);
+			return ProfileSerializer.ProfileToJson((PixelScopeParameterProfile)profile);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object CloneProfile(object profile)
 		{
-			return ProfileSerializer.ParseProfileOrNull(profile);
+			return ProfileSerializer.ParseProfileOrNull((PixelScopeParameterProfile)profile);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -265,7 +265,7 @@ namespace ClipboardProfiles
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static object ParseProfile(object json)
 		{
-			return ProfileSerializer.ParseProfileJson(json);
+			return ProfileSerializer.ParseProfileJson((string)json);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -148,17 +148,17 @@ namespace ParameterValidation
                 }
 
                 var state = default(AnimatedImagePanel.DeviceState);
-                state.acjs = yuv.width;
-                state.acjt = yuv.height;
-                state.acjr = yuv.format;
-                state.acju = string.Equals(yuv.yRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.yRowStrideBytes : 0;
+                state.Width = yuv.width;
+                state.Height = yuv.height;
+                state.Format = yuv.format;
+                state.YRowStride = string.Equals(yuv.yRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.yRowStrideBytes : 0;
                 // The UV stride is passed on only for formats 3, 4 and 10 and only in the explicit
                 // stride mode; otherwise 0 is set.
-                state.acjv = IsSupportedYuvFormat(yuv.format) && string.Equals(yuv.uvRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.uvRowStrideBytes : 0;
+                state.UvRowStride = IsSupportedYuvFormat(yuv.format) && string.Equals(yuv.uvRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.uvRowStrideBytes : 0;
                 // Formats 1, 2, 8, 9 and 11 carry the UV stride in both of the next two fields;
                 // any other format leaves them at 0.
-                state.acjw = IsSupportedStandard(yuv.format) && string.Equals(yuv.uvRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.uvRowStrideBytes : 0;
-                state.acjx = IsSupportedStandard(yuv.format) && string.Equals(yuv.uvRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.uvRowStrideBytes : 0;
+                state.ChromaRowStride = IsSupportedStandard(yuv.format) && string.Equals(yuv.uvRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.uvRowStrideBytes : 0;
+                state.VRowStride = IsSupportedStandard(yuv.format) && string.Equals(yuv.uvRowStrideMode, LookupString(152574), StringComparison.OrdinalIgnoreCase) ? yuv.uvRowStrideBytes : 0;
 
                 ImageInfo info;
                 string infoError;

@@ -45,6 +45,9 @@ namespace PixelScope
         {
             Diagnostics2.Bootstrapper.EnsureInitialized();
         }
+
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void InitializeInstance(PixelScopeParameterProfile instance);
     }
 
     public sealed partial class RawDecodeProfile
@@ -71,6 +74,9 @@ namespace PixelScope
         {
             Diagnostics2.Bootstrapper.EnsureInitialized();
         }
+
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void InitializeInstance(RawDecodeProfile instance);
     }
 
     public sealed partial class RawDemosaicProfile
@@ -89,5 +95,8 @@ namespace PixelScope
         {
             Diagnostics2.Bootstrapper.EnsureInitialized();
         }
+
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void InitializeInstance(RawDemosaicProfile instance);
     }
 }

@@ -506,11 +506,32 @@ namespace ProfileBridge
                 yRowStrideBytes = Max(0, state.YRowStride),
                 uvRowStrideMode = uvStride <= 0 ? (string)LookupString(152866) : (string)LookupString(152574),
                 uvRowStrideBytes = Max(0, uvStride),
-                standard = state.Standard,
+                standard = state.MatrixPreset,
                 manualMatrix = state.ManualMatrix,
                 matrix = matrix,
-                framesPerSecond = state.FramesPerSecond <= 0.0 ? 30.0 : state.FramesPerSecond
+                framesPerSecond = state.FrameRate <= 0.0 ? 30.0 : state.FrameRate
             };
+        }
+        /// <summary>
+        /// The state's 3x3 matrix, stored in fixed point with 10 fractional bits, as nine
+        /// row-major coefficients; a state without one gives the profile default.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static double[] ComputeYuvMatrix(App.Docking5.AnimatedImagePanel.DeviceState state)
+        {
+            if (state.ColorMatrix == null)
+            {
+                return new PixelScope.YuvDecodeProfile().matrix;
+            }
+            double[] matrix = new double[9];
+            for (int row = 0; row < 3; row++)
+            {
+                for (int column = 0; column < 3; column++)
+                {
+                    matrix[row * 3 + column] = state.ColorMatrix[row, column] / 1024d;
+                }
+            }
+            return matrix;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static ushort[] CloneLut(object lut)

@@ -5,7 +5,7 @@ using App.Docking3;
 using App.Docking5;
 using App.Licensing;
 using Common2;
-using dl;
+using CurveControls;
 using ei;
 using Globalization2;
 using ImageFilters2;
@@ -17,7 +17,6 @@ using ProfileFiltering;
 using PropertyMapping;
 using Rendering4;
 using Resources2;
-using State;
 using StateSnapshots;
 
 namespace ProfileMapping
@@ -132,11 +131,11 @@ namespace ProfileMapping
 
             // Labels and Matrix are replaced with copies, so later edits to the page's arrays do
             // not reach the snapshot's arrays.
-            if (snapshot.Options.Labels != null)
-                page.Metrics.Labels = (string[])CloneArray(snapshot.Options.Labels);
+            if (snapshot.Options.FileNames != null)
+                page.Metrics.FileNames = (string[])CloneArray(snapshot.Options.FileNames);
 
-            if (snapshot.Options.Matrix != null)
-                page.Metrics.Matrix = (int[,])CloneArray(snapshot.Options.Matrix);
+            if (snapshot.Options.ColorMatrix != null)
+                page.Metrics.ColorMatrix = (int[,])CloneArray(snapshot.Options.ColorMatrix);
 
             // Resources are released on every copy. The extra state reset happens only while the
             // page is selected.
@@ -275,7 +274,7 @@ namespace ProfileMapping
             snapshot.Options.Format = GetYuvFormat(yuvDecode);
             // An explicit stride is used only when the mode matches that resource string, ignoring
             // case. Any other mode stores 0.
-            snapshot.Options.YStride = StringsEqualIgnoreCase(GetYRowStrideMode(yuvDecode), GetString(152574), StringComparison.OrdinalIgnoreCase)
+            snapshot.Options.YRowStride = StringsEqualIgnoreCase(GetYRowStrideMode(yuvDecode), GetString(152574), StringComparison.OrdinalIgnoreCase)
                 ? GetYRowStrideBytes(yuvDecode)
                 : 0;
 
@@ -286,23 +285,23 @@ namespace ProfileMapping
             // One UV stride value feeds different fields depending on the format group. Planar
             // formats use UvStride, and subsampled formats use separate U and V strides. A format
             // in neither group gets 0 in all three.
-            snapshot.Options.UvStride = IsPlanar(GetYuvFormat(yuvDecode)) ? uvStride : 0;
-            snapshot.Options.UStride = IsSubsampled(GetYuvFormat(yuvDecode)) ? uvStride : 0;
-            snapshot.Options.VStride = IsSubsampled(GetYuvFormat(yuvDecode)) ? uvStride : 0;
-            snapshot.Options.Standard = GetStandard(yuvDecode);
+            snapshot.Options.UvRowStride = IsPlanar(GetYuvFormat(yuvDecode)) ? uvStride : 0;
+            snapshot.Options.ChromaRowStride = IsSubsampled(GetYuvFormat(yuvDecode)) ? uvStride : 0;
+            snapshot.Options.VRowStride = IsSubsampled(GetYuvFormat(yuvDecode)) ? uvStride : 0;
+            snapshot.Options.MatrixPreset = GetStandard(yuvDecode);
             snapshot.Options.ManualMatrix = IsManualMatrix(yuvDecode);
             // The two flags are always set as opposites of each other.
-            snapshot.Options.AutoMatrix = !IsManualMatrix(yuvDecode);
-            snapshot.Options.FramesPerSecond = GetYuvFramesPerSecond(yuvDecode);
-            snapshot.Options.ScaleFactor = GetStandardMatrix(GetYuvFormat(yuvDecode));
-            snapshot.Options.Matrix = new int[3, 3];
+            snapshot.Options.PresetMatrix = !IsManualMatrix(yuvDecode);
+            snapshot.Options.FrameRate = GetYuvFramesPerSecond(yuvDecode);
+            snapshot.Options.Scale = GetStandardMatrix(GetYuvFormat(yuvDecode));
+            snapshot.Options.ColorMatrix = new int[3, 3];
 
             // The profile matrix is a flat row-major array of at least nine values. Element [row,
             // column] is taken from index row * 3 + column.
             for (int row = 0; row < 3; row++)
             {
                 for (int column = 0; column < 3; column++)
-                    SetMatrixElement(snapshot.Options.Matrix, row, column, RoundToFixed(((double[])GetMatrix(yuvDecode))[row * 3 + column]));
+                    SetMatrixElement(snapshot.Options.ColorMatrix, row, column, RoundToFixed(((double[])GetMatrix(yuvDecode))[row * 3 + column]));
             }
         }
 
@@ -420,6 +419,11 @@ namespace ProfileMapping
             // Array.Clone makes a shallow copy. That is enough for the value-type arrays used
             // here.
             return ((Array)array).Clone();
+        }
+
+        internal static void SetMatrixElement(object matrix, int row, int column, int value)
+        {
+            ((int[,])matrix)[row, column] = value;
         }
 
         internal static void ResetTarget(object target)
@@ -668,7 +672,7 @@ namespace ProfileMapping
 
         internal static object BuildToneCurve(int uiMode, object controlPoints, int bitDepth, int interpolationVersion)
         {
-            return ConversionHelper.BuildCurve(uiMode, controlPoints, bitDepth, interpolationVersion);
+            return ConversionHelper.CreateLookupTable(uiMode, controlPoints, bitDepth, interpolationVersion);
         }
 
         internal static object GetLut(object profile)

@@ -14,6 +14,8 @@ using ButtonControls;
 using CheckListDialogs;
 using ClipboardProfiles;
 using ComboBoxRendering;
+using dk;
+using dn;
 using Common;
 using Diagnostics2;
 using Globalization2;
@@ -1475,7 +1477,7 @@ namespace RawProfileEditor
         {
             using (TextEntryDialog dialog = new TextEntryDialog(suggested, names))
             {
-                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText() : null;
+                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText : null;
             }
         }
 
@@ -1530,6 +1532,9 @@ namespace RawProfileEditor
             applyWithDecodeMenuItem.Enabled = CanApplyDecodeSettings(entry);
             deleteMenuItem.Enabled = entry != null && profiles.IsCurrentProfile(entry.Label);
         }
+
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void RegisterInstance(object instance);
 
         internal static void InitializeLibrary()
         {

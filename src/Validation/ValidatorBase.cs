@@ -12,6 +12,9 @@ public abstract partial class ValidatorBase : ComponentBase
         aemv(this);
     }
 
+    /// <summary>Instance hook; nothing implements it.</summary>
+    static partial void aemv(ValidatorBase instance);
+
     public abstract ImageKind Kind { get; }
 
     public abstract bool TryValidate(ImageBuffer image, ImageDockContent content, out string message);

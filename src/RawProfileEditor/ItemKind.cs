@@ -1,0 +1,10 @@
+namespace RawProfileEditor
+{
+    /// <summary>The fixed entries of the profile combo box.</summary>
+    internal enum ItemKind
+    {
+        Document,
+        Default,
+        Custom
+    }
+}
