@@ -226,10 +226,10 @@ namespace ImageProcessing
         public BlendMode SharpenProgressSink { get; set; }
         public BlendMode GetProgressSink() => SharpenProgressSink;
         public void SetProgressSink(BlendMode value) => SharpenProgressSink = value;
-        public float SharpenOffsetX { get; set; }
+        public float SharpenOffsetX { get; set; } = 1f;
         public float GetOffsetX() => SharpenOffsetX;
         public void SetOffsetX(float value) => SharpenOffsetX = value;
-        public float SharpenOffsetY { get; set; }
+        public float SharpenOffsetY { get; set; } = 1f;
         public float GetOffsetY() => SharpenOffsetY;
         public void SetOffsetY(float value) => SharpenOffsetY = value;
         public float SharpenPadding { get; set; } = 1f;

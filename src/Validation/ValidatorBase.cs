@@ -17,7 +17,7 @@ public abstract partial class ValidatorBase : ComponentBase
 
     public abstract ImageKind Kind { get; }
 
-    public abstract bool TryValidate(ImageBuffer image, ImageDockContent content, out string message);
+    public abstract override bool TryValidate(ImageBuffer image, ImageDockContent content, out string message);
 
     public virtual bool CanValidate(ImageBuffer image, ImageDockContent content)
     {

@@ -225,9 +225,9 @@ namespace App.Editing
 			{
 				this.SetItemEnabled(this.ItemAc, sectionActive && !modeOne);
 			}
-			if (this.gen != null)
+			if (this.ItemAb != null)
 			{
-				this.SetItemEnabled(this.gen, anyMode);
+				this.SetItemEnabled(this.ItemAb, anyMode);
 			}
 			if (this.ItemAd != null)
 			{

@@ -63,7 +63,7 @@ namespace App.Editing
             hlk(adjustments, hdt(ItemY));
             hll(adjustments, (float) hiq(hip(ItemZ)));
             hlm(adjustments, hdt(ItemAa));
-            hln(adjustments, (float) hiq(hip(gen)));
+            hln(adjustments, (float) hiq(hip(ItemAb)));
             hlo(adjustments, hdy(hip(ItemAc)));
             hlp(adjustments, hdy(hip(ItemAd)));
             hlq(adjustments, hkr(ItemAe) == 1 ? de.BoundsBox.Inner
