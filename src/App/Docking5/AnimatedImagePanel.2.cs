@@ -66,7 +66,7 @@ namespace App.Docking5
 
 				// Width is acjs and height is acjt. A zero or negative size fails before any
 				// bitmap is allocated.
-				if (state.acjs <= 0 || state.acjt <= 0)
+				if (state.Width <= 0 || state.Height <= 0)
 				{
 					if (isRelease && acfj(pData, IntPtr.Zero))
 					{
@@ -81,7 +81,7 @@ namespace App.Docking5
 
 				if (resultBmp == null)
 				{
-					resultBmp = new Bitmap(state.acjs, state.acjt, PixelFormat.Format32bppRgb);
+					resultBmp = new Bitmap(state.Width, state.Height, PixelFormat.Format32bppRgb);
 					isResultBitmapAlive = true;
 					resultBmpIsDeepcopy = true;
 				}
@@ -89,7 +89,7 @@ namespace App.Docking5
 				{
 					// A caller-supplied bitmap must match the frame size exactly and be 24bpp or
 					// 32bpp RGB; anything else returns -1 without drawing.
-					if (resultBmp.Width != state.acjs || resultBmp.Height != state.acjt)
+					if (resultBmp.Width != state.Width || resultBmp.Height != state.Height)
 					{
 						if (isRelease && acfj(pData, IntPtr.Zero))
 						{
@@ -133,7 +133,7 @@ namespace App.Docking5
 					// For a new bitmap or a 32bpp target, the converters write into a 24bpp
 					// scratch bitmap, since every converter takes a three-byte-per-pixel stride;
 					// its pixels are copied across afterwards.
-					tmp_resultProcBmp = new Bitmap(state.acjs, state.acjt, PixelFormat.Format24bppRgb);
+					tmp_resultProcBmp = new Bitmap(state.Width, state.Height, PixelFormat.Format24bppRgb);
 					resultProcBmp = tmp_resultProcBmp;
 				}
 
@@ -157,53 +157,53 @@ namespace App.Docking5
 							ptrIn = hIn.AddrOfPinnedObject();
 						}
 
-						resultProcBmpLockBits = resultProcBmp.LockBits(new Rectangle(0, 0, state.acjs, state.acjt), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+						resultProcBmpLockBits = resultProcBmp.LockBits(new Rectangle(0, 0, state.Width, state.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
 						cachedStride = resultProcBmpLockBits.Stride;
 
 						IntPtr resultProcBmpLockBits_Scan0Ptr = resultProcBmpLockBits.Scan0;
-						switch (state.acjr)
+						switch (state.Format)
 						{
 							case 0:
-								YuvConverter.ConvertMixedBufferToBgr(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.ConvertMixedBufferToBgr(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 1:
-								YuvConverter.ConvertYuvToBytes(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.ConvertYuvToBytes(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 2:
-								YuvConverter.ConvertYuvToBytesAlternate(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.ConvertYuvToBytesAlternate(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 3:
-								YuvConverter.DecodeRowsBackward(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeRowsBackward(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 4:
-								YuvConverter.DecodeRows(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeRows(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 5:
-								YuvConverter.DecodeYuvBlock(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeYuvBlock(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 6:
-								YuvConverter.DecodeBlockSecondary(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeBlockSecondary(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 7:
-								YuvConverter.DecodeYuvBlockReversed(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeYuvBlockReversed(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 8:
-								YuvConverter.DecodeBlockPrimary(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeBlockPrimary(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 9:
-								YuvConverter.EncodeTileExtended(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.EncodeTileExtended(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 10:
-								YuvConverter.DecodeRowsForward(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeRowsForward(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 11:
-								if (acfv(state.acjs))
+								if (acfv(state.Width))
 								{
-									YuvConverter.ConvertFrameViaHelper(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+									YuvConverter.ConvertFrameViaHelper(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								}
 								else
 								{
-									YuvConverter.EncodeTile(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+									YuvConverter.EncodeTile(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								}
 
 								break;
@@ -211,7 +211,7 @@ namespace App.Docking5
 
 						// A format index outside 0 to 11 matches no case and writes nothing, so it
 						// counts as a failure even though no exception was thrown.
-						result = (state.acjr >= 0) && (state.acjr <= 11);
+						result = (state.Format >= 0) && (state.Format <= 11);
 					}
 					catch (Exception)
 					{
@@ -283,7 +283,7 @@ namespace App.Docking5
 
 			// With all four padding fields zero or negative the layout is already packed, so no
 			// copy is made and the caller keeps using the original pointer.
-			if (state.acju <= 0 && state.acjv <= 0 && state.acjw <= 0 && state.acjx <= 0)
+			if (state.YRowStride <= 0 && state.UvRowStride <= 0 && state.ChromaRowStride <= 0 && state.VRowStride <= 0)
 			{
 				return false;
 			}
@@ -291,7 +291,7 @@ namespace App.Docking5
 			// The same header with padding cleared gives the packed layout: offsets, strides and
 			// total size for the destination.
 			DeviceState packedState = state;
-			packedState.acju = packedState.acjv = packedState.acjw = packedState.acjx = 0;
+			packedState.YRowStride = packedState.UvRowStride = packedState.ChromaRowStride = packedState.VRowStride = 0;
 
 			ImageInfo packedInfo;
 			if (!ImageInfo.TryParseHeader(packedState, out packedInfo, out error))
@@ -395,38 +395,38 @@ namespace App.Docking5
 			// nothing is selected.
 			if (abur && abux != null && ((ComboBox)abux).SelectedIndex >= 0 && ((ComboBox)abux).SelectedIndex < ((int[])abvi).Length)
 			{
-				abvo.acjp = ((int[])abvi)[((ComboBox)abux).SelectedIndex];
+				abvo.Mode = ((int[])abvi)[((ComboBox)abux).SelectedIndex];
 			}
 			else
 			{
-				abvo.acjp = 0;
+				abvo.Mode = 0;
 			}
 
-			if (abvo.acjp != 0)
+			if (abvo.Mode != 0)
 			{
-				abvo.acjq = 1;
+				abvo.FrameLayout = 1;
 			}
 
-			abvo.acjy = true;
-			abvo.acjz = true;
-			abvo.acka = true;
-			abvo.acjr = ((ComboBox)aspectBox).SelectedIndex;
-			abvo.ackh = ((ComboBox)countSource).SelectedIndex;
-			abvo.ackg = acgp(abwn);
-			abvo.ackf = acgp(groupBox);
+			abvo.IsEnabled = true;
+			abvo.IsVisible = true;
+			abvo.IsLocked = true;
+			abvo.Format = ((ComboBox)aspectBox).SelectedIndex;
+			abvo.MatrixPreset = ((ComboBox)countSource).SelectedIndex;
+			abvo.ManualMatrix = acgp(abwn);
+			abvo.PresetMatrix = acgp(groupBox);
 
 			// The per-pixel byte factor depends on the selected format: 1, 1.5, 2 or 3. An index
 			// above 11 keeps the previous factor.
 			switch (((ComboBox)aspectBox).SelectedIndex)
 			{
 				case 0:
-					abvo.ackd = 1d;
+					abvo.Scale = 1d;
 					break;
 				case 1:
 				case 2:
 				case 3:
 				case 4:
-					abvo.ackd = 1.5;
+					abvo.Scale = 1.5;
 					break;
 				case 5:
 				case 6:
@@ -434,10 +434,10 @@ namespace App.Docking5
 				case 8:
 				case 9:
 				case 10:
-					abvo.ackd = 2d;
+					abvo.Scale = 2d;
 					break;
 				case 11:
-					abvo.ackd = 3d;
+					abvo.Scale = 3d;
 					break;
 			}
 
@@ -445,26 +445,26 @@ namespace App.Docking5
 			{
 				// Text that does not parse throws, and the catch below shows the exception
 				// message.
-				abvo.acjs = int.Parse(((Control)commandHost).Text);
-				abvo.acjt = int.Parse(((Control)heightBox).Text);
+				abvo.Width = int.Parse(((Control)commandHost).Text);
+				abvo.Height = int.Parse(((Control)heightBox).Text);
 				// The frame rate defaults to 30 when its field is absent; it must lie between 0.1
 				// and 300.
-				abvo.ackb = abuk == null ? 30d : double.Parse(((Control)abuk).Text);
+				abvo.FrameRate = abuk == null ? 30d : double.Parse(((Control)abuk).Text);
 				// This is a packed 24bpp stride of three bytes per pixel; RenderPointer overwrites
 				// it with the real stride from LockBits.
-				cachedStride = 3 * abvo.acjs;
-				abvo.acke = new int[3, 3];
-				abvo.acke[0, 0] = int.Parse(((Control)Cell00Text).Text);
-				abvo.acke[0, 1] = int.Parse(((Control)Cell01Text).Text);
-				abvo.acke[0, 2] = int.Parse(((Control)Cell02Text).Text);
-				abvo.acke[1, 0] = int.Parse(((Control)Cell10Text).Text);
-				abvo.acke[1, 1] = int.Parse(((Control)Cell11Text).Text);
-				abvo.acke[1, 2] = int.Parse(((Control)Cell12Text).Text);
-				abvo.acke[2, 0] = int.Parse(((Control)Cell20Text).Text);
-				abvo.acke[2, 1] = int.Parse(((Control)Cell21Text).Text);
-				abvo.acke[2, 2] = int.Parse(((Control)abwe).Text);
+				cachedStride = 3 * abvo.Width;
+				abvo.ColorMatrix = new int[3, 3];
+				abvo.ColorMatrix[0, 0] = int.Parse(((Control)Cell00Text).Text);
+				abvo.ColorMatrix[0, 1] = int.Parse(((Control)Cell01Text).Text);
+				abvo.ColorMatrix[0, 2] = int.Parse(((Control)Cell02Text).Text);
+				abvo.ColorMatrix[1, 0] = int.Parse(((Control)Cell10Text).Text);
+				abvo.ColorMatrix[1, 1] = int.Parse(((Control)Cell11Text).Text);
+				abvo.ColorMatrix[1, 2] = int.Parse(((Control)Cell12Text).Text);
+				abvo.ColorMatrix[2, 0] = int.Parse(((Control)Cell20Text).Text);
+				abvo.ColorMatrix[2, 1] = int.Parse(((Control)Cell21Text).Text);
+				abvo.ColorMatrix[2, 2] = int.Parse(((Control)abwe).Text);
 
-				if (abvo.acjs <= 0 || abvo.acjt <= 0)
+				if (abvo.Width <= 0 || abvo.Height <= 0)
 				{
 					MessageDialogs.ShowMessage(acbw(acbt(165190)), acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
@@ -477,7 +477,7 @@ namespace App.Docking5
 					return false;
 				}
 
-				if (abvo.ackb < 0.1 || abvo.ackb > 300d)
+				if (abvo.FrameRate < 0.1 || abvo.FrameRate > 300d)
 				{
 					MessageDialogs.ShowMessage(acbw(acbt(245106)), acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
@@ -511,7 +511,7 @@ namespace App.Docking5
 			bool enabled = level > 1;
 			abur = enabled;
 			abut = level;
-			abus = filters != null && filters.Length != 0 ? filters.Where(FilterSet.acki.acko).ToArray() : abvo.acjo;
+			abus = filters != null && filters.Length != 0 ? filters.Where(FilterSet.Instance.IsPathAllowed).ToArray() : abvo.FileNames;
 
 			if (errorLabel != null)
 			{
@@ -520,7 +520,7 @@ namespace App.Docking5
 
 			if (!enabled)
 			{
-				abvo.acjp = 0;
+				abvo.Mode = 0;
 			}
 
 			LayoutControls();
@@ -543,14 +543,14 @@ namespace App.Docking5
 		public void ComputeScale()
 		{
 			// Mode 2 is never replaced by detection.
-			if (acbs(abvo.acjm) || abvo.acjs <= 0 || abvo.acjt <= 0 || abvo.ackd <= 0d || abvo.acjp == 2)
+			if (acbs(abvo.FilePath) || abvo.Width <= 0 || abvo.Height <= 0 || abvo.Scale <= 0d || abvo.Mode == 2)
 			{
 				return;
 			}
 
 			long fileLength;
 			string error;
-			if (!TryGetFileLength(abvo.acjm, abvo.acjn, out fileLength, out error))
+			if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
 			{
 				return;
 			}
@@ -568,13 +568,13 @@ namespace App.Docking5
 			long frameCount = fileLength / frameSize;
 			if (frameCount > 1L)
 			{
-				abvo.acjp = 1;
-				abvo.acjq = 1;
+				abvo.Mode = 1;
+				abvo.FrameLayout = 1;
 			}
 			else
 			{
-				abvo.acjp = 0;
-				abvo.acjq = 0;
+				abvo.Mode = 0;
+				abvo.FrameLayout = 0;
 			}
 
 			LayoutControls();

@@ -53,7 +53,7 @@ namespace App.Docking5
             long frameSize = GetFrameSize(info);
             long fileLength;
             string message;
-            if (!TryGetFileLength(abvo.FilePath, abvo.FileOffset, out fileLength, out message))
+            if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out message))
             {
                 SetText(iconStrip, Translate(GetString(245148)));
                 return;
@@ -71,7 +71,7 @@ namespace App.Docking5
         /// </summary>
         private void HandleRefresh(object sender, EventArgs e)
         {
-            abvo.AspectIndex = GetSelectedIndex(aspectBox);
+            abvo.Format = GetSelectedIndex(aspectBox);
             CommitInputs();
             SyncSettings();
         }
@@ -344,7 +344,7 @@ namespace App.Docking5
                     return false;
                 long fileLength;
                 string error;
-                if (!TryGetFileLength(abvo.FilePath, abvo.FileOffset, out fileLength, out error))
+                if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
                     return false;
                 int width, height;
                 if (!int.TryParse((string)GetText(commandHost), out width))
@@ -387,7 +387,7 @@ namespace App.Docking5
             List<FrameInfo> candidates = new List<FrameInfo>();
             bool ready = IsDeviceReady();
             // Before the aspect list exists, the stored aspect index is used.
-            int aspect = aspectBox != null ? GetSelectedIndex(aspectBox) : abvo.AspectIndex;
+            int aspect = aspectBox != null ? GetSelectedIndex(aspectBox) : abvo.Format;
             // The current size goes in first, followed by the divisor-table entries and then the
             // standard sizes.
             AddResolutionEntry(candidates, width, height, fileLength, aspect, Translate(GetString(135908)), ready);

@@ -16,7 +16,7 @@ namespace App.Docking5
         {
             DeviceState state = ReadState();
             // True when any of these four state fields is positive.
-            return state.acju > 0 || state.acjv > 0 || state.acjw > 0 || state.acjx > 0;
+            return state.YRowStride > 0 || state.UvRowStride > 0 || state.ChromaRowStride > 0 || state.VRowStride > 0;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -85,8 +85,8 @@ namespace App.Docking5
                 return;
 
             DeviceState state = ReadState();
-            state.acjs = width;
-            state.acjt = height;
+            state.Width = width;
+            state.Height = height;
             ImageInfo info;
             string error;
             // The header parse decides bytes per frame for this size. The file must hold a whole
@@ -353,7 +353,7 @@ namespace App.Docking5
                 int value;
                 if (int.TryParse(((Control)commandHost).Text, out value))
                 {
-                    abvo.acjs = value;
+                    abvo.Width = value;
                     CommitInputs();
                     SyncSettings();
                 }
@@ -372,7 +372,7 @@ namespace App.Docking5
                 int value;
                 if (int.TryParse(((Control)heightBox).Text, out value))
                 {
-                    abvo.acjt = value;
+                    abvo.Height = value;
                     CommitInputs();
                     SyncSettings();
                 }
@@ -387,12 +387,12 @@ namespace App.Docking5
         {
             try
             {
-                if (string.IsNullOrEmpty(abvo.acjm as string))
+                if (string.IsNullOrEmpty(abvo.FilePath as string))
                     return;
 
                 long fileLength;
                 string error;
-                if (!TryGetFileLength(abvo.acjm, abvo.acjn, out fileLength, out error))
+                if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
                     return;
 
                 double bytesPerPixel = GetScaleFactor2(((ListControl)aspectBox).SelectedIndex);
@@ -419,7 +419,7 @@ namespace App.Docking5
                     return;
 
                 ((Control)heightBox).Text = height.ToString();
-                abvo.acjt = (int)height;
+                abvo.Height = (int)height;
             }
             catch (Exception)
             {
@@ -431,12 +431,12 @@ namespace App.Docking5
         {
             try
             {
-                if (string.IsNullOrEmpty(abvo.acjm as string))
+                if (string.IsNullOrEmpty(abvo.FilePath as string))
                     return;
 
                 long fileLength;
                 string error;
-                if (!TryGetFileLength(abvo.acjm, abvo.acjn, out fileLength, out error))
+                if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
                     return;
 
                 double bytesPerPixel = GetScaleFactor2(((ListControl)aspectBox).SelectedIndex);
@@ -459,7 +459,7 @@ namespace App.Docking5
                     return;
 
                 ((Control)commandHost).Text = width.ToString();
-                abvo.acjs = (int)width;
+                abvo.Width = (int)width;
             }
             catch (Exception)
             {

@@ -421,33 +421,33 @@ namespace App.Docking5
         }
 
         /// <summary>
-        /// This is a value type, so assigning it copies every field. Tags and Grid are arrays,
+        /// This is a value type, so assigning it copies every field. FileNames and ColorMatrix are arrays,
         /// though, so copies still share the same array objects.
         /// </summary>
         public struct DeviceState
         {
-            public string Caption;
-            public string Description;
-            public String[] Tags;
-            public Int32 Left;
-            public Int32 Top;
-            public Int32 Right;
-            public Int32 Bottom;
-            public Int32 MinWidth;
-            public Int32 MinHeight;
-            public Int32 MaxWidth;
-            public Int32 MaxHeight;
-            public Int32 Padding;
+            public string FilePath;
+            public string CacheKey;
+            public String[] FileNames;
+            public Int32 Mode;
+            public Int32 FrameLayout;
+            public Int32 Format;
+            public Int32 Width;
+            public Int32 Height;
+            public Int32 YRowStride;
+            public Int32 UvRowStride;
+            public Int32 ChromaRowStride;
+            public Int32 VRowStride;
             public Boolean IsEnabled;
             public Boolean IsVisible;
             public Boolean IsLocked;
-            public Double Opacity;
-            public Boolean IsScaled;
+            public Double FrameRate;
+            public Boolean Repeat;
             public Double Scale;
-            public Int32[,] Grid;
-            public Boolean IsDirty;
-            public Boolean IsPinned;
-            public Int32 ZOrder;
+            public Int32[,] ColorMatrix;
+            public Boolean PresetMatrix;
+            public Boolean ManualMatrix;
+            public Int32 MatrixPreset;
         }
 
         private partial class CacheEntry

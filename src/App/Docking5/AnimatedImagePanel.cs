@@ -171,7 +171,7 @@ namespace App.Docking5
                 CacheEntry entry;
                 if (!bypassCache && entryCache.TryGetValue(key, out entry))
                 {
-                    bytes = (byte[])entry.acjg;
+                    bytes = (byte[])entry.Payload;
                     return true;
                 }
                 // A missing path is reported and nothing is cached, so a later call checks again
@@ -183,7 +183,7 @@ namespace App.Docking5
                 }
                 DateTime? modified = accf(path);
                 byte[] data = (byte[])accg(path);
-                entryCache[key] = new CacheEntry { acjg = data, acjh = modified };
+                entryCache[key] = new CacheEntry { Payload = data, LastUpdated = modified };
                 bytes = data;
                 return true;
             }
@@ -264,7 +264,7 @@ namespace App.Docking5
             }
 
             // In this mode every file must be exactly one frame long.
-            if (state.acjp == 2)
+            if (state.Mode == 2)
             {
                 int mismatches = 0;
                 int failures = 0;
@@ -276,7 +276,7 @@ namespace App.Docking5
                 {
                     long length;
                     string readError;
-                    if (!TryGetFileLength(files[index], state.acjn, out length, out readError))
+                    if (!TryGetFileLength(files[index], state.CacheKey, out length, out readError))
                     {
                         // An unreadable file counts both as a mismatch and as a failure, so
                         // allMatch is false whenever any read fails.
@@ -331,7 +331,7 @@ namespace App.Docking5
                     string readError;
                     // A file is invalid if it is unreadable, shorter than one frame, or not a
                     // whole number of frames. A zero-length file falls under "shorter".
-                    if (!TryGetFileLength(files[index], state.acjn, out length, out readError) || length < expected || length % expected != 0L)
+                    if (!TryGetFileLength(files[index], state.CacheKey, out length, out readError) || length < expected || length % expected != 0L)
                     {
                         invalid++;
                         continue;
@@ -359,7 +359,7 @@ namespace App.Docking5
             string error;
             // Only the first file is checked here. When allowMultiple is false, any other names
             // are ignored.
-            if (!TryGetFileLength(files[0], state.acjn, out fileLength, out error))
+            if (!TryGetFileLength(files[0], state.CacheKey, out fileLength, out error))
             {
                 message = error;
                 return false;
@@ -393,17 +393,17 @@ namespace App.Docking5
                 // throws.
                 return ((IEnumerable<string>)names).Where(name => !string.IsNullOrEmpty(name)).ToArray();
             }
-            if (state.acjo != null && state.acjo.Length != 0)
+            if (state.FileNames != null && state.FileNames.Length != 0)
             {
-                return state.acjo.Where(name => !string.IsNullOrEmpty(name)).ToArray();
+                return state.FileNames.Where(name => !string.IsNullOrEmpty(name)).ToArray();
             }
-            if (acbs(state.acjm))
+            if (acbs(state.FilePath))
             {
                 // An unset single path yields an empty array, never an array holding an empty
                 // name.
                 return new string[0];
             }
-            return new string[] { state.acjm };
+            return new string[] { state.FilePath };
         }
     }
 }
