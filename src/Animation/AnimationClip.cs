@@ -28,6 +28,8 @@ namespace Animation
         /// array show through GetTags.
         /// </summary>
         private string[] tags;
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void OnCreated(AnimationClip instance);
         public ImageKind Kind { get => kind; set => kind = value; }
         public string GetLabel() => label;
         public void SetLabel(string value) => label = value;

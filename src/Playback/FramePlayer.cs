@@ -15,6 +15,9 @@ namespace Playback
         private int frameRate;
         private bool repeat;
 
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void Register(FramePlayer instance);
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         public FramePlayer(App.Docking3.ImageDockContent content)
         {

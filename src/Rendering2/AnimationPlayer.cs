@@ -553,5 +553,8 @@ namespace Rendering2
 		private EventHandler<ErrorEventArgs> errorRaised;
 
 		private string lastMessage;
+
+		/// <summary>Instance hook; nothing implements it.</summary>
+		static partial void RegisterInstance(AnimationPlayer instance);
 	}
 }

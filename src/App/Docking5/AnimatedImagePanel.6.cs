@@ -458,6 +458,9 @@ namespace App.Docking5
             /// </summary>
             public Nullable<DateTime> LastUpdated;
 
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void InitializeEntry(CacheEntry instance);
+
             [MethodImpl(MethodImplOptions.NoInlining)]
             public CacheEntry()
             {
@@ -496,6 +499,9 @@ namespace App.Docking5
             public static Func<String, Boolean> IncludedFilter;
             public static Func<String, Boolean> AcceptedFilter;
             public static Func<String, Boolean> AllowedFilter;
+
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void InitializeInstance(FilterSet instance);
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             static FilterSet()

@@ -34,6 +34,9 @@ namespace App.Packaging
         private bool rateStarted;
         private bool suspended;
 
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void SetupFilters(StackSampler instance);
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public StackSampler(hu.FrameSource source)
             : this(source, null, null, null) { }
@@ -179,7 +182,7 @@ namespace App.Packaging
         {
             ThrowIfDisposed();
             StopPrefetch();
-            videoPlayer.Rewind();
+            videoPlayer.Stop();
             return GetElapsedFrame(out image, out hostMessage);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -189,7 +192,7 @@ namespace App.Packaging
         {
             ThrowIfDisposed();
             StopPrefetch();
-            videoPlayer.Stop();
+            videoPlayer.Rewind();
             return GetElapsedFrame(out image, out hostMessage);
         }
 

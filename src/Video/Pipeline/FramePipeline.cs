@@ -6,7 +6,7 @@ using hp;
 using hu;
 using hx;
 using ir;
-using it;
+using Diagnostics2;
 
 namespace Video.Pipeline
 {
@@ -48,6 +48,8 @@ namespace Video.Pipeline
         int frameCount;
         int nextFrame;
         string lastError;
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void afwk(FramePipeline instance);
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public FramePipeline(
             FrameSource source,
@@ -896,6 +898,8 @@ namespace Video.Pipeline
         private sealed partial class QueuedFrame
         {
             ImageBuffer frame;
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void afxv(QueuedFrame instance);
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public QueuedFrame(
                 ImageBuffer frame)
