@@ -9,10 +9,11 @@ using Rendering5;
 namespace Formatting
 {
     /// <summary>
-    /// What a sampler plays: the files (parts), the kind of frame they give, the frame rate and
-    /// whether playback repeats. Built before the source, so a bad request fails without one.
+    /// How a frame sequence is played back: its frame rate (repeat count per second) and looping,
+    /// with the files (parts) and the kind of frame they give. Built before the source, so a bad
+    /// request fails without one.
     /// </summary>
-    public sealed class FormatSpec
+    public sealed partial class FormatSpec
     {
         private string[] parts;
         private int repeatCount;
@@ -29,8 +30,16 @@ namespace Formatting
         /// <summary>The name shown for the sampler: the first file's name.</summary>
         public string GetSuffix() => Path.GetFileName(parts[0]);
 
-        /// <summary>Holds a frame rate to 1..300; 0 becomes 1 and 1000 becomes 300.</summary>
-        public static int ClampRepeat(int value) => Math.Max(1, Math.Min(300, value));
+        /// <summary>
+        /// Limits a frame rate to 1..300 frames per second, the range the frame player accepts;
+        /// 0 becomes 1 and 1000 becomes 300.
+        /// </summary>
+        public static int ClampRepeat(int rate)
+        {
+            if (rate < 1) return 1;
+            if (rate > 300) return 300;
+            return rate;
+        }
 
         /// <summary>From the multi-frame YUV setup: its file list, else its one path.</summary>
         public static bool TryCreateFromRequest(AnimatedImagePanel.DeviceState state, out FormatSpec spec, out string error)
