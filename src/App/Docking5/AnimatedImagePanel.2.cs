@@ -68,9 +68,9 @@ namespace App.Docking5
 				// bitmap is allocated.
 				if (state.Width <= 0 || state.Height <= 0)
 				{
-					if (isRelease && acfj(pData, IntPtr.Zero))
+					if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 					{
-						acfo(pData);
+						FreeHGlobalMemory(pData);
 					}
 					return -1;
 				}
@@ -91,9 +91,9 @@ namespace App.Docking5
 					// 32bpp RGB; anything else returns -1 without drawing.
 					if (resultBmp.Width != state.Width || resultBmp.Height != state.Height)
 					{
-						if (isRelease && acfj(pData, IntPtr.Zero))
+						if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 						{
-							acfo(pData);
+							FreeHGlobalMemory(pData);
 						}
 						return -1;
 					}
@@ -103,9 +103,9 @@ namespace App.Docking5
 					}
 					else if (resultBmp.PixelFormat != PixelFormat.Format24bppRgb)
 					{
-						if (isRelease && acfj(pData, IntPtr.Zero))
+						if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 						{
-							acfo(pData);
+							FreeHGlobalMemory(pData);
 						}
 						return -1;
 					}
@@ -116,9 +116,9 @@ namespace App.Docking5
 				// used.
 				if (PixelScopeInterop.ProcessYuvToBitmap(pData, state, resultBmp, out errstr, 0u))
 				{
-					if (isRelease && acfj(pData, IntPtr.Zero))
+					if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 					{
-						acfo(pData);
+						FreeHGlobalMemory(pData);
 					}
 
 					currentImage = resultBmp;
@@ -197,7 +197,7 @@ namespace App.Docking5
 								YuvConverter.DecodeRowsForward(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 11:
-								if (acfv(state.Width))
+								if (IsSupportedFormat(state.Width))
 								{
 									YuvConverter.ConvertFrameViaHelper(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								}
@@ -232,9 +232,9 @@ namespace App.Docking5
 
 					// This must run after the converters, which read pData directly when no
 					// repacked buffer was built.
-					if (isRelease && acfj(pData, IntPtr.Zero))
+					if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 					{
-						acfo(pData);
+						FreeHGlobalMemory(pData);
 					}
 
 					if (resultBmpIsDeepcopy && result)
@@ -301,22 +301,22 @@ namespace App.Docking5
 
 			// The whole padded frame is copied out of unmanaged memory first, so every later row
 			// copy works on managed arrays with bounds checks.
-			byte[] source = new byte[accl(sourceInfo)];
+			byte[] source = new byte[ReadBufferInt(sourceInfo)];
 			Marshal.Copy(pData, source, 0, source.Length);
 
-			converted = new byte[accl(packedInfo)];
-			CopyRows(source, acga(sourceInfo), acez(sourceInfo), converted, acga(packedInfo), acez(packedInfo), acgb(sourceInfo), acgc(sourceInfo));
+			converted = new byte[ReadBufferInt(packedInfo)];
+			CopyRows(source, GetRowCount(sourceInfo), GetSampleCount(sourceInfo), converted, GetRowCount(packedInfo), GetSampleCount(packedInfo), GetRowStride(sourceInfo), GetPixelOffset(sourceInfo));
 
 			// The second and third CopyRows calls copy the remaining planes: one extra plane, or
 			// two separate ones, depending on the layout the header reports.
-			if (acge(sourceInfo))
+			if (IsEnabledFlag(sourceInfo))
 			{
-				CopyRows(source, acgf(sourceInfo), acfb(sourceInfo), converted, acgf(packedInfo), acfb(packedInfo), acgg(sourceInfo), acgh(sourceInfo));
+				CopyRows(source, GetLeftValue(sourceInfo), GetBitDepth(sourceInfo), converted, GetLeftValue(packedInfo), GetBitDepth(packedInfo), GetTopValue(sourceInfo), GetRightValue(sourceInfo));
 			}
-			else if (acgi(sourceInfo))
+			else if (IsDirtyFlag(sourceInfo))
 			{
-				CopyRows(source, acgj(sourceInfo), acfa(sourceInfo), converted, acgj(packedInfo), acfa(packedInfo), acgk(sourceInfo), acgh(sourceInfo));
-				CopyRows(source, acgl(sourceInfo), acgm(sourceInfo), converted, acgl(packedInfo), acgm(packedInfo), acgn(sourceInfo), acgh(sourceInfo));
+				CopyRows(source, GetBottomValue(sourceInfo), GetChannelCount(sourceInfo), converted, GetBottomValue(packedInfo), GetChannelCount(packedInfo), GetHeightValue(sourceInfo), GetRightValue(sourceInfo));
+				CopyRows(source, GetWidthValue(sourceInfo), GetDepthValue(sourceInfo), converted, GetWidthValue(packedInfo), GetDepthValue(packedInfo), GetLengthValue(sourceInfo), GetRightValue(sourceInfo));
 			}
 
 			return true;
@@ -412,8 +412,8 @@ namespace App.Docking5
 			abvo.IsLocked = true;
 			abvo.Format = ((ComboBox)aspectBox).SelectedIndex;
 			abvo.MatrixPreset = ((ComboBox)countSource).SelectedIndex;
-			abvo.ManualMatrix = acgp(abwn);
-			abvo.PresetMatrix = acgp(groupBox);
+			abvo.ManualMatrix = IsRadioChecked(abwn);
+			abvo.PresetMatrix = IsRadioChecked(groupBox);
 
 			// The per-pixel byte factor depends on the selected format: 1, 1.5, 2 or 3. An index
 			// above 11 keeps the previous factor.
@@ -466,20 +466,20 @@ namespace App.Docking5
 
 				if (abvo.Width <= 0 || abvo.Height <= 0)
 				{
-					MessageDialogs.ShowMessage(acbw(acbt(165190)), acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+					MessageDialogs.ShowMessage(ForwardGetValue(LookupResourceValue(165190)), ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
 				string error;
 				if (!TryReadSettings(ref abvo, out error))
 				{
-					MessageDialogs.ShowMessage(error, acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+					MessageDialogs.ShowMessage(error, ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
 				if (abvo.FrameRate < 0.1 || abvo.FrameRate > 300d)
 				{
-					MessageDialogs.ShowMessage(acbw(acbt(245106)), acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+					MessageDialogs.ShowMessage(ForwardGetValue(LookupResourceValue(245106)), ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
@@ -491,7 +491,7 @@ namespace App.Docking5
 			}
 			catch (Exception ex)
 			{
-				MessageDialogs.ShowMessage(ex.Message, acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+				MessageDialogs.ShowMessage(ex.Message, ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 				result = false;
 			}
 
@@ -515,7 +515,7 @@ namespace App.Docking5
 
 			if (errorLabel != null)
 			{
-				acek(errorLabel, true);
+				SetVisible(errorLabel, true);
 			}
 
 			if (!enabled)
@@ -543,7 +543,7 @@ namespace App.Docking5
 		public void ComputeScale()
 		{
 			// Mode 2 is never replaced by detection.
-			if (acbs(abvo.FilePath) || abvo.Width <= 0 || abvo.Height <= 0 || abvo.Scale <= 0d || abvo.Mode == 2)
+			if (IsNullOrEmptyString(abvo.FilePath) || abvo.Width <= 0 || abvo.Height <= 0 || abvo.Scale <= 0d || abvo.Mode == 2)
 			{
 				return;
 			}
@@ -555,7 +555,7 @@ namespace App.Docking5
 				return;
 			}
 
-			long frameSize = accn(abvo);
+			long frameSize = GetPageStateLength(abvo);
 			// The file holds whole frames only when its length is an exact multiple of the frame
 			// size. Otherwise the current mode is left as is.
 			if (frameSize <= 0L || fileLength <= 0L || fileLength % frameSize != 0L)

@@ -62,10 +62,10 @@ namespace App.Docking5
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ResolveText(object value, object context)
         {
-            return acbs(context) ? (string)(value ?? string.Empty) : (string)acbu(context, acbt(149886), value);
+            return IsNullOrEmptyString(context) ? (string)(value ?? string.Empty) : (string)ConcatThreeStrings(context, LookupResourceValue(149886), value);
         }
         
-        [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object value) { return (string)acbv(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object value) { return (string)GetGlobalValue(value); }
 
         private object headerLabel;
         private object commandHost;
@@ -109,24 +109,24 @@ namespace App.Docking5
         private void InitializeControls()
         {
             // Each control may be absent, so each caption is set only when its field is not null.
-            acbx(this, acbw(acbt(130096)));
-            if (footerBar != null) acbx(footerBar, acbw(acbt(243514)));
-            if (detailPane != null) acbx(detailPane, acbw(acbt(128918)));
-            if (dropdownPanel != null) acbx(dropdownPanel, acbw(acbt(243536)));
-            if (cacheToggle != null) acbx(cacheToggle, acbw(acbt(243566)));
-            if (errorLabel != null) acbx(errorLabel, acbw(acbt(162846)));
-            if (dialogHost != null) acbx(dialogHost, acbw(acbt(138802)));
-            if (logBox != null) acbx(logBox, acbw(acbt(138830)));
-            if (closeButton != null) acbx(closeButton, acbw(acbt(162730)));
-            if (buttonPanel != null) acbx(buttonPanel, acbw(acbt(7600)));
-            if (RefreshButton != null) acbx(RefreshButton, acbw(acbt(162766)));
-            if (groupBox != null) acbx(groupBox, acbw(acbt(243588)));
-            if (captionLabel != null) acbx(captionLabel, acbw(acbt(243612)));
-            if (nameLabel != null) acbx(nameLabel, acbw(acbt(162902)));
-            if (titleLabel != null) acbx(titleLabel, acbw(acbt(162810)));
-            if (sizeLabel != null) acbx(sizeLabel, acbw(acbt(243634)));
-            if (enabledCheck != null) acbx(enabledCheck, acbw(acbt(162700)));
-            if (RefreshButton != null && bindingSource != null) acby(bindingSource, RefreshButton, acbw(acbt(243656)));
+            SetControlText(this, ForwardGetValue(LookupResourceValue(130096)));
+            if (footerBar != null) SetControlText(footerBar, ForwardGetValue(LookupResourceValue(243514)));
+            if (detailPane != null) SetControlText(detailPane, ForwardGetValue(LookupResourceValue(128918)));
+            if (dropdownPanel != null) SetControlText(dropdownPanel, ForwardGetValue(LookupResourceValue(243536)));
+            if (cacheToggle != null) SetControlText(cacheToggle, ForwardGetValue(LookupResourceValue(243566)));
+            if (errorLabel != null) SetControlText(errorLabel, ForwardGetValue(LookupResourceValue(162846)));
+            if (dialogHost != null) SetControlText(dialogHost, ForwardGetValue(LookupResourceValue(138802)));
+            if (logBox != null) SetControlText(logBox, ForwardGetValue(LookupResourceValue(138830)));
+            if (closeButton != null) SetControlText(closeButton, ForwardGetValue(LookupResourceValue(162730)));
+            if (buttonPanel != null) SetControlText(buttonPanel, ForwardGetValue(LookupResourceValue(7600)));
+            if (RefreshButton != null) SetControlText(RefreshButton, ForwardGetValue(LookupResourceValue(162766)));
+            if (groupBox != null) SetControlText(groupBox, ForwardGetValue(LookupResourceValue(243588)));
+            if (captionLabel != null) SetControlText(captionLabel, ForwardGetValue(LookupResourceValue(243612)));
+            if (nameLabel != null) SetControlText(nameLabel, ForwardGetValue(LookupResourceValue(162902)));
+            if (titleLabel != null) SetControlText(titleLabel, ForwardGetValue(LookupResourceValue(162810)));
+            if (sizeLabel != null) SetControlText(sizeLabel, ForwardGetValue(LookupResourceValue(243634)));
+            if (enabledCheck != null) SetControlText(enabledCheck, ForwardGetValue(LookupResourceValue(162700)));
+            if (RefreshButton != null && bindingSource != null) SetToolTipText(bindingSource, RefreshButton, ForwardGetValue(LookupResourceValue(243656)));
             // The selection is loaded only after every caption has been set.
             LoadSelection();
         }
@@ -136,9 +136,9 @@ namespace App.Docking5
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                CreateParams createParams = (CreateParams)acbz(this);
+                CreateParams createParams = (CreateParams)GetFormCreateParams(this);
                 // The flag is OR'd in, so style bits already set by the base class are kept.
-                accb(createParams, acca(createParams) | 0x02000000);
+                SetExStyle(createParams, GetExStyle(createParams) | 0x02000000);
                 return createParams;
             }
         }
@@ -152,17 +152,17 @@ namespace App.Docking5
         {
             bytes = null;
             error = null;
-            if (acbs(path))
+            if (IsNullOrEmptyString(path))
             {
-                error = (string)acbt(243696);
+                error = (string)LookupResourceValue(243696);
                 return false;
             }
             // When bypassCache is set, the stored entry is not returned, but the fresh read below
             // still replaces it, so later callers get the new bytes.
-            bool bypassCache = accc();
+            bool bypassCache = IsHelperReady();
             // The key is built from both path and method, so one path read two ways gets two
             // separate entries.
-            string key = (string)accd(path, method);
+            string key = (string)InvokeHelper(path, method);
             object sync = entriesLock;
             bool lockTaken = false;
             try
@@ -176,13 +176,13 @@ namespace App.Docking5
                 }
                 // A missing path is reported and nothing is cached, so a later call checks again
                 // instead of getting a stored failure.
-                if (!acce(path))
+                if (!FileExists(path))
                 {
-                    error = (string)acch(path, acbt(243736));
+                    error = (string)ConcatTwoStrings(path, LookupResourceValue(243736));
                     return false;
                 }
-                DateTime? modified = accf(path);
-                byte[] data = (byte[])accg(path);
+                DateTime? modified = GetFileLastWriteUtc(path);
+                byte[] data = (byte[])ReadFileBytes(path);
                 entryCache[key] = new CacheEntry { Payload = data, LastUpdated = modified };
                 bytes = data;
                 return true;
@@ -193,7 +193,7 @@ namespace App.Docking5
                 // throw.
                 if (lockTaken)
                 {
-                    acci(sync);
+                    ReleaseMonitor(sync);
                 }
             }
         }
@@ -205,16 +205,16 @@ namespace App.Docking5
             error = null;
             // A path that passes both checks is measured directly. If that throws, the error is
             // returned with no fallback to the cache.
-            if (!acbs(path) && acce(path))
+            if (!IsNullOrEmptyString(path) && FileExists(path))
             {
                 try
                 {
-                    length = accj(new FileInfo((string)path));
+                    length = GetFileLength(new FileInfo((string)path));
                     return true;
                 }
                 catch (Exception ex)
                 {
-                    error = (string)acck(ex);
+                    error = (string)GetExceptionMessage(ex);
                     return false;
                 }
             }
@@ -240,26 +240,26 @@ namespace App.Docking5
         {
             // This returns 0 when the header cannot be parsed, the same value as a zero-length
             // result.
-            return ImageInfo.TryParseHeader(state, out var info, out var _) ? accl(info) : 0L;
+            return ImageInfo.TryParseHeader(state, out var info, out var _) ? ReadBufferInt(info) : 0L;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool ValidateSpec(DeviceState state, object names, bool allowMultiple, out string message)
         {
-            message = (string)acbw(acbt(243842));
-            string[] files = (string[])accm(state, names);
+            message = (string)ForwardGetValue(LookupResourceValue(243842));
+            string[] files = (string[])ComputeWithPageState(state, names);
             // With no files there is nothing to check, so this passes and keeps the default
             // message.
             if (files.Length == 0)
             {
                 return true;
             }
-            long expected = accn(state);
+            long expected = GetPageStateLength(state);
             // A non-positive frame size would make the division and modulo below meaningless or
             // throw, so it fails here first.
             if (expected <= 0L)
             {
-                message = (string)acbw(acbt(243894));
+                message = (string)ForwardGetValue(LookupResourceValue(243894));
                 return false;
             }
 
@@ -298,25 +298,25 @@ namespace App.Docking5
                 // could not be read.
                 if (files.Length <= 1)
                 {
-                    detail = (string)accr(acbw(acbt(163778)), firstLength);
+                    detail = (string)FormatWithObject(ForwardGetValue(LookupResourceValue(163778)), firstLength);
                 }
                 else if (allMatch)
                 {
-                    detail = (string)acco(acbw(acbt(243950)), files.Length, expected);
+                    detail = (string)FormatThreeArgs(ForwardGetValue(LookupResourceValue(243950)), files.Length, expected);
                 }
                 else if (knownLength >= 0L && minLength == maxLength)
                 {
-                    detail = (string)accp(acbw(acbt(244012)), knownLength, mismatches, files.Length);
+                    detail = (string)FormatFourArgs(ForwardGetValue(LookupResourceValue(244012)), knownLength, mismatches, files.Length);
                 }
                 else if (knownLength >= 0L)
                 {
-                    detail = (string)accq(acbw(acbt(244080)), new object[] { minLength, maxLength, mismatches, files.Length });
+                    detail = (string)FormatWithArray(ForwardGetValue(LookupResourceValue(244080)), new object[] { minLength, maxLength, mismatches, files.Length });
                 }
                 else
                 {
-                    detail = (string)acco(acbw(acbt(244158)), failures, files.Length);
+                    detail = (string)FormatThreeArgs(ForwardGetValue(LookupResourceValue(244158)), failures, files.Length);
                 }
-                message = (string)accq(acbw(acbt(244216)), new object[] { files.Length, allMatch ? acbw(acbt(164046)) : acbw(acbt(164014)), expected, expected, detail });
+                message = (string)FormatWithArray(ForwardGetValue(LookupResourceValue(244216)), new object[] { files.Length, allMatch ? ForwardGetValue(LookupResourceValue(164046)) : ForwardGetValue(LookupResourceValue(164014)), expected, expected, detail });
                 return allMatch;
             }
 
@@ -346,12 +346,12 @@ namespace App.Docking5
                 // The frame breakdown is shown only when every valid file had the same count.
                 // frames > 0 also rules out the case where no file was valid.
                 string sizeText = consistent && frames > 0L
-                    ? (string)accp(acbt(164122), expected, frames, expected * frames)
-                    : (string)accr(acbw(acbt(164226)), expected);
+                    ? (string)FormatFourArgs(LookupResourceValue(164122), expected, frames, expected * frames)
+                    : (string)FormatWithObject(ForwardGetValue(LookupResourceValue(164226)), expected);
                 string countText = allValid
-                    ? (string)accr(acbw(acbt(163896)), files.Length)
-                    : (string)acco(acbw(acbt(163832)), invalid, files.Length);
-                message = (string)accq(acbw(acbt(164358)), new object[] { files.Length, allValid ? acbw(acbt(164046)) : acbw(acbt(164014)), sizeText, countText });
+                    ? (string)FormatWithObject(ForwardGetValue(LookupResourceValue(163896)), files.Length)
+                    : (string)FormatThreeArgs(ForwardGetValue(LookupResourceValue(163832)), invalid, files.Length);
+                message = (string)FormatWithArray(ForwardGetValue(LookupResourceValue(164358)), new object[] { files.Length, allValid ? ForwardGetValue(LookupResourceValue(164046)) : ForwardGetValue(LookupResourceValue(164014)), sizeText, countText });
                 return allValid;
             }
 
@@ -368,7 +368,7 @@ namespace App.Docking5
             // which is not exact. A length of 500 gives 0 frames with 500 left over.
             long frameTotal = fileLength / expected;
             long remainder = fileLength % expected;
-            string kindText = remainder == 0L && frameTotal > 1L ? (string)acbw(acbt(164472)) : (string)acbw(acbt(164424));
+            string kindText = remainder == 0L && frameTotal > 1L ? (string)ForwardGetValue(LookupResourceValue(164472)) : (string)ForwardGetValue(LookupResourceValue(164424));
             // The fileLength >= expected test makes an empty file fail, even though its remainder
             // is 0.
             bool exact = fileLength >= expected && remainder == 0L;
@@ -376,9 +376,9 @@ namespace App.Docking5
             // there is a remainder.
             long required = expected * frameTotal;
             string lengthText = remainder == 0L
-                ? (string)accr(acbw(acbt(163778)), fileLength)
-                : (string)acco(acbw(acbt(164506)), fileLength, remainder);
-            message = (string)accq(acbw(acbt(244276)), new object[] { kindText, exact ? frameTotal.ToString() : acch(frameTotal.ToString(), acbt(164628)), exact ? acbw(acbt(164046)) : acbw(acbt(164014)), expected, frameTotal, required, lengthText });
+                ? (string)FormatWithObject(ForwardGetValue(LookupResourceValue(163778)), fileLength)
+                : (string)FormatThreeArgs(ForwardGetValue(LookupResourceValue(164506)), fileLength, remainder);
+            message = (string)FormatWithArray(ForwardGetValue(LookupResourceValue(244276)), new object[] { kindText, exact ? frameTotal.ToString() : ConcatTwoStrings(frameTotal.ToString(), LookupResourceValue(164628)), exact ? ForwardGetValue(LookupResourceValue(164046)) : ForwardGetValue(LookupResourceValue(164014)), expected, frameTotal, required, lengthText });
             return exact;
         }
 
@@ -397,7 +397,7 @@ namespace App.Docking5
             {
                 return state.FileNames.Where(name => !string.IsNullOrEmpty(name)).ToArray();
             }
-            if (acbs(state.FilePath))
+            if (IsNullOrEmptyString(state.FilePath))
             {
                 // An unset single path yields an empty array, never an array holding an empty
                 // name.
