@@ -393,40 +393,40 @@ namespace App.Docking5
 
 			// The index is range-checked against the array, because SelectedIndex is -1 when
 			// nothing is selected.
-			if (abur && abux != null && ((ComboBox)abux).SelectedIndex >= 0 && ((ComboBox)abux).SelectedIndex < ((int[])abvi).Length)
+			if (isBusy && infoPanel != null && ((ComboBox)infoPanel).SelectedIndex >= 0 && ((ComboBox)infoPanel).SelectedIndex < ((int[])tagSource).Length)
 			{
-				abvo.Mode = ((int[])abvi)[((ComboBox)abux).SelectedIndex];
+				Device.Mode = ((int[])tagSource)[((ComboBox)infoPanel).SelectedIndex];
 			}
 			else
 			{
-				abvo.Mode = 0;
+				Device.Mode = 0;
 			}
 
-			if (abvo.Mode != 0)
+			if (Device.Mode != 0)
 			{
-				abvo.FrameLayout = 1;
+				Device.FrameLayout = 1;
 			}
 
-			abvo.IsEnabled = true;
-			abvo.IsVisible = true;
-			abvo.IsLocked = true;
-			abvo.Format = ((ComboBox)aspectBox).SelectedIndex;
-			abvo.MatrixPreset = ((ComboBox)countSource).SelectedIndex;
-			abvo.ManualMatrix = IsRadioChecked(abwn);
-			abvo.PresetMatrix = IsRadioChecked(groupBox);
+			Device.IsEnabled = true;
+			Device.IsVisible = true;
+			Device.IsLocked = true;
+			Device.Format = ((ComboBox)aspectBox).SelectedIndex;
+			Device.MatrixPreset = ((ComboBox)countSource).SelectedIndex;
+			Device.ManualMatrix = IsRadioChecked(captionLabel);
+			Device.PresetMatrix = IsRadioChecked(groupBox);
 
 			// The per-pixel byte factor depends on the selected format: 1, 1.5, 2 or 3. An index
 			// above 11 keeps the previous factor.
 			switch (((ComboBox)aspectBox).SelectedIndex)
 			{
 				case 0:
-					abvo.Scale = 1d;
+					Device.Scale = 1d;
 					break;
 				case 1:
 				case 2:
 				case 3:
 				case 4:
-					abvo.Scale = 1.5;
+					Device.Scale = 1.5;
 					break;
 				case 5:
 				case 6:
@@ -434,10 +434,10 @@ namespace App.Docking5
 				case 8:
 				case 9:
 				case 10:
-					abvo.Scale = 2d;
+					Device.Scale = 2d;
 					break;
 				case 11:
-					abvo.Scale = 3d;
+					Device.Scale = 3d;
 					break;
 			}
 
@@ -445,39 +445,39 @@ namespace App.Docking5
 			{
 				// Text that does not parse throws, and the catch below shows the exception
 				// message.
-				abvo.Width = int.Parse(((Control)commandHost).Text);
-				abvo.Height = int.Parse(((Control)heightBox).Text);
+				Device.Width = int.Parse(((Control)commandHost).Text);
+				Device.Height = int.Parse(((Control)heightBox).Text);
 				// The frame rate defaults to 30 when its field is absent; it must lie between 0.1
 				// and 300.
-				abvo.FrameRate = abuk == null ? 30d : double.Parse(((Control)abuk).Text);
+				Device.FrameRate = userState == null ? 30d : double.Parse(((Control)userState).Text);
 				// This is a packed 24bpp stride of three bytes per pixel; RenderPointer overwrites
 				// it with the real stride from LockBits.
-				cachedStride = 3 * abvo.Width;
-				abvo.ColorMatrix = new int[3, 3];
-				abvo.ColorMatrix[0, 0] = int.Parse(((Control)Cell00Text).Text);
-				abvo.ColorMatrix[0, 1] = int.Parse(((Control)Cell01Text).Text);
-				abvo.ColorMatrix[0, 2] = int.Parse(((Control)Cell02Text).Text);
-				abvo.ColorMatrix[1, 0] = int.Parse(((Control)Cell10Text).Text);
-				abvo.ColorMatrix[1, 1] = int.Parse(((Control)Cell11Text).Text);
-				abvo.ColorMatrix[1, 2] = int.Parse(((Control)Cell12Text).Text);
-				abvo.ColorMatrix[2, 0] = int.Parse(((Control)Cell20Text).Text);
-				abvo.ColorMatrix[2, 1] = int.Parse(((Control)Cell21Text).Text);
-				abvo.ColorMatrix[2, 2] = int.Parse(((Control)abwe).Text);
+				cachedStride = 3 * Device.Width;
+				Device.ColorMatrix = new int[3, 3];
+				Device.ColorMatrix[0, 0] = int.Parse(((Control)Cell00Text).Text);
+				Device.ColorMatrix[0, 1] = int.Parse(((Control)Cell01Text).Text);
+				Device.ColorMatrix[0, 2] = int.Parse(((Control)Cell02Text).Text);
+				Device.ColorMatrix[1, 0] = int.Parse(((Control)Cell10Text).Text);
+				Device.ColorMatrix[1, 1] = int.Parse(((Control)Cell11Text).Text);
+				Device.ColorMatrix[1, 2] = int.Parse(((Control)Cell12Text).Text);
+				Device.ColorMatrix[2, 0] = int.Parse(((Control)Cell20Text).Text);
+				Device.ColorMatrix[2, 1] = int.Parse(((Control)Cell21Text).Text);
+				Device.ColorMatrix[2, 2] = int.Parse(((Control)Cell22Text).Text);
 
-				if (abvo.Width <= 0 || abvo.Height <= 0)
+				if (Device.Width <= 0 || Device.Height <= 0)
 				{
 					MessageDialogs.ShowMessage(ForwardGetValue(LookupResourceValue(165190)), ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
 				string error;
-				if (!TryReadSettings(ref abvo, out error))
+				if (!TryReadSettings(ref Device, out error))
 				{
 					MessageDialogs.ShowMessage(error, ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
-				if (abvo.FrameRate < 0.1 || abvo.FrameRate > 300d)
+				if (Device.FrameRate < 0.1 || Device.FrameRate > 300d)
 				{
 					MessageDialogs.ShowMessage(ForwardGetValue(LookupResourceValue(245106)), ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
@@ -509,9 +509,9 @@ namespace App.Docking5
 		{
 			// Levels 0 and 1 disable the selector and force mode 0.
 			bool enabled = level > 1;
-			abur = enabled;
-			abut = level;
-			abus = filters != null && filters.Length != 0 ? filters.Where(FilterSet.Instance.IsPathAllowed).ToArray() : abvo.FileNames;
+			isBusy = enabled;
+			frameCount = level;
+			statusSource = filters != null && filters.Length != 0 ? filters.Where(FilterSet.Instance.IsPathAllowed).ToArray() : Device.FileNames;
 
 			if (errorLabel != null)
 			{
@@ -520,7 +520,7 @@ namespace App.Docking5
 
 			if (!enabled)
 			{
-				abvo.Mode = 0;
+				Device.Mode = 0;
 			}
 
 			LayoutControls();
@@ -543,19 +543,19 @@ namespace App.Docking5
 		public void ComputeScale()
 		{
 			// Mode 2 is never replaced by detection.
-			if (IsNullOrEmptyString(abvo.FilePath) || abvo.Width <= 0 || abvo.Height <= 0 || abvo.Scale <= 0d || abvo.Mode == 2)
+			if (IsNullOrEmptyString(Device.FilePath) || Device.Width <= 0 || Device.Height <= 0 || Device.Scale <= 0d || Device.Mode == 2)
 			{
 				return;
 			}
 
 			long fileLength;
 			string error;
-			if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
+			if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
 			{
 				return;
 			}
 
-			long frameSize = GetPageStateLength(abvo);
+			long frameSize = GetPageStateLength(Device);
 			// The file holds whole frames only when its length is an exact multiple of the frame
 			// size. Otherwise the current mode is left as is.
 			if (frameSize <= 0L || fileLength <= 0L || fileLength % frameSize != 0L)
@@ -568,13 +568,13 @@ namespace App.Docking5
 			long frameCount = fileLength / frameSize;
 			if (frameCount > 1L)
 			{
-				abvo.Mode = 1;
-				abvo.FrameLayout = 1;
+				Device.Mode = 1;
+				Device.FrameLayout = 1;
 			}
 			else
 			{
-				abvo.Mode = 0;
-				abvo.FrameLayout = 0;
+				Device.Mode = 0;
+				Device.FrameLayout = 0;
 			}
 
 			LayoutControls();

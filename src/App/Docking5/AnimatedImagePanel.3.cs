@@ -20,19 +20,19 @@ namespace App.Docking5
         {
             if (iconStrip == null)
                 return;
-            // When abur is set the strip is hidden and nothing else is computed.
-            if (abur)
+            // When isBusy is set the strip is hidden and nothing else is computed.
+            if (isBusy)
             {
                 SetVisible(iconStrip, false);
                 return;
             }
             SetVisible(iconStrip, true);
-            if (string.IsNullOrEmpty(abvo.FilePath))
+            if (string.IsNullOrEmpty(Device.FilePath))
             {
                 SetText(iconStrip, Translate(GetString(245148)));
                 return;
             }
-            // Width and height come from the text boxes, not from abvo, so the strip follows what
+            // Width and height come from the text boxes, not from Device, so the strip follows what
             // the user is typing before it is committed.
             int width, height;
             if (!int.TryParse((string)GetText(commandHost), out width)
@@ -53,7 +53,7 @@ namespace App.Docking5
             long frameSize = GetFrameSize(info);
             long fileLength;
             string message;
-            if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out message))
+            if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out message))
             {
                 SetText(iconStrip, Translate(GetString(245148)));
                 return;
@@ -71,13 +71,13 @@ namespace App.Docking5
         /// </summary>
         private void HandleRefresh(object sender, EventArgs e)
         {
-            abvo.Format = GetSelectedIndex(aspectBox);
+            Device.Format = GetSelectedIndex(aspectBox);
             CommitInputs();
             SyncSettings();
         }
 
         /// <summary>
-        /// Swaps the width and height texts, then stores them in abvo.
+        /// Swaps the width and height texts, then stores them in Device.
         /// </summary>
         private void HandleCommit(object sender, EventArgs e)
         {
@@ -85,11 +85,11 @@ namespace App.Docking5
             SetText(commandHost, GetText(heightBox));
             SetText(heightBox, width);
             // The swap has already happened in the boxes, so a parse failure leaves them swapped
-            // while abvo keeps its old values; the error is only reported.
+            // while Device keeps its old values; the error is only reported.
             try
             {
-                abvo.Width = ToInt32(GetText(commandHost));
-                abvo.Height = ToInt32(GetText(heightBox));
+                Device.Width = ToInt32(GetText(commandHost));
+                Device.Height = ToInt32(GetText(heightBox));
             }
             catch (Exception ex)
             {
@@ -99,11 +99,11 @@ namespace App.Docking5
 
         private void HandleSourceChanged(object sender, EventArgs e)
         {
-            ExecuteCommand(((MainForm)abuj).CachedSlot42);
+            ExecuteCommand(((MainForm)ownerState).CachedSlot42);
         }
 
         /// <summary>
-        /// Puts the per-source texts into the coefficient grid cells; abwe is the cell at row 2,
+        /// Puts the per-source texts into the coefficient grid cells; Cell22Text is the cell at row 2,
         /// column 2.
         /// </summary>
         private void RefreshLabels()
@@ -143,13 +143,13 @@ namespace App.Docking5
             {
                 SetText(Cell02Text, GetString(245350));
                 SetText(Cell12Text, GetString(245362));
-                SetText(abwe, GetString(124858));
+                SetText(Cell22Text, GetString(124858));
             }
             else
             {
                 SetText(Cell02Text, GetString(124858));
                 SetText(Cell12Text, GetString(124858));
-                SetText(abwe, GetString(124858));
+                SetText(Cell22Text, GetString(124858));
             }
         }
 
@@ -226,7 +226,7 @@ namespace App.Docking5
             SetEnabled(Cell12Text, false);
             SetEnabled(Cell20Text, false);
             SetEnabled(Cell21Text, false);
-            SetEnabled(abwe, false);
+            SetEnabled(Cell22Text, false);
         }
 
         /// <summary>
@@ -234,7 +234,7 @@ namespace App.Docking5
         /// </summary>
         private void EnableControls(object sender, EventArgs e)
         {
-            if (!IsOptionChecked(abwn))
+            if (!IsOptionChecked(captionLabel))
                 return;
             SetEnabled(Cell00Text, true);
             SetEnabled(Cell01Text, true);
@@ -244,48 +244,48 @@ namespace App.Docking5
             SetEnabled(Cell12Text, true);
             SetEnabled(Cell20Text, true);
             SetEnabled(Cell21Text, true);
-            SetEnabled(abwe, true);
+            SetEnabled(Cell22Text, true);
         }
 
         /// <summary>
-        /// Writes one of three preset 3x3 coefficient sets into abvo.ColorMatrix.
+        /// Writes one of three preset 3x3 coefficient sets into Device.ColorMatrix.
         /// </summary>
         private void ApplyPattern(int pattern)
         {
             switch (pattern)
             {
                 case 0:
-                    abvo.ColorMatrix[0, 0] = 1024;
-                    abvo.ColorMatrix[0, 1] = 0;
-                    abvo.ColorMatrix[0, 2] = 1436;
-                    abvo.ColorMatrix[1, 0] = 1024;
-                    abvo.ColorMatrix[1, 1] = -352;
-                    abvo.ColorMatrix[1, 2] = -731;
-                    abvo.ColorMatrix[2, 0] = 1024;
-                    abvo.ColorMatrix[2, 1] = 1815;
-                    abvo.ColorMatrix[2, 2] = 0;
+                    Device.ColorMatrix[0, 0] = 1024;
+                    Device.ColorMatrix[0, 1] = 0;
+                    Device.ColorMatrix[0, 2] = 1436;
+                    Device.ColorMatrix[1, 0] = 1024;
+                    Device.ColorMatrix[1, 1] = -352;
+                    Device.ColorMatrix[1, 2] = -731;
+                    Device.ColorMatrix[2, 0] = 1024;
+                    Device.ColorMatrix[2, 1] = 1815;
+                    Device.ColorMatrix[2, 2] = 0;
                     break;
                 case 1:
-                    abvo.ColorMatrix[0, 0] = 1024;
-                    abvo.ColorMatrix[0, 1] = 0;
-                    abvo.ColorMatrix[0, 2] = 1613;
-                    abvo.ColorMatrix[1, 0] = 1024;
-                    abvo.ColorMatrix[1, 1] = -192;
-                    abvo.ColorMatrix[1, 2] = -479;
-                    abvo.ColorMatrix[2, 0] = 1024;
-                    abvo.ColorMatrix[2, 1] = 1900;
-                    abvo.ColorMatrix[2, 2] = 0;
+                    Device.ColorMatrix[0, 0] = 1024;
+                    Device.ColorMatrix[0, 1] = 0;
+                    Device.ColorMatrix[0, 2] = 1613;
+                    Device.ColorMatrix[1, 0] = 1024;
+                    Device.ColorMatrix[1, 1] = -192;
+                    Device.ColorMatrix[1, 2] = -479;
+                    Device.ColorMatrix[2, 0] = 1024;
+                    Device.ColorMatrix[2, 1] = 1900;
+                    Device.ColorMatrix[2, 2] = 0;
                     break;
                 case 2:
-                    abvo.ColorMatrix[0, 0] = 1024;
-                    abvo.ColorMatrix[0, 1] = 0;
-                    abvo.ColorMatrix[0, 2] = 1510;
-                    abvo.ColorMatrix[1, 0] = 1024;
-                    abvo.ColorMatrix[1, 1] = -169;
-                    abvo.ColorMatrix[1, 2] = -585;
-                    abvo.ColorMatrix[2, 0] = 1024;
-                    abvo.ColorMatrix[2, 1] = 1927;
-                    abvo.ColorMatrix[2, 2] = 0;
+                    Device.ColorMatrix[0, 0] = 1024;
+                    Device.ColorMatrix[0, 1] = 0;
+                    Device.ColorMatrix[0, 2] = 1510;
+                    Device.ColorMatrix[1, 0] = 1024;
+                    Device.ColorMatrix[1, 1] = -169;
+                    Device.ColorMatrix[1, 2] = -585;
+                    Device.ColorMatrix[2, 0] = 1024;
+                    Device.ColorMatrix[2, 1] = 1927;
+                    Device.ColorMatrix[2, 2] = 0;
                     break;
                 // Any unknown index, including -1 when nothing is selected, falls back to preset
                 // 0, so the matrix is never left half-filled.
@@ -305,8 +305,8 @@ namespace App.Docking5
                 return;
             // The preset index is saved before it is applied, so the stored choice and the matrix
             // always agree.
-            abvo.MatrixPreset = GetSelectedIndex(countSource);
-            ApplyPattern(abvo.MatrixPreset);
+            Device.MatrixPreset = GetSelectedIndex(countSource);
+            ApplyPattern(Device.MatrixPreset);
             RefreshGridText();
         }
 
@@ -316,15 +316,15 @@ namespace App.Docking5
         /// </summary>
         private void RefreshGridText()
         {
-            SetText(Cell00Text, abvo.ColorMatrix[0, 0].ToString());
-            SetText(Cell01Text, abvo.ColorMatrix[0, 1].ToString());
-            SetText(Cell02Text, abvo.ColorMatrix[0, 2].ToString());
-            SetText(Cell10Text, abvo.ColorMatrix[1, 0].ToString());
-            SetText(Cell11Text, abvo.ColorMatrix[1, 1].ToString());
-            SetText(Cell12Text, abvo.ColorMatrix[1, 2].ToString());
-            SetText(Cell20Text, abvo.ColorMatrix[2, 0].ToString());
-            SetText(Cell21Text, abvo.ColorMatrix[2, 1].ToString());
-            SetText(abwe, abvo.ColorMatrix[2, 2].ToString());
+            SetText(Cell00Text, Device.ColorMatrix[0, 0].ToString());
+            SetText(Cell01Text, Device.ColorMatrix[0, 1].ToString());
+            SetText(Cell02Text, Device.ColorMatrix[0, 2].ToString());
+            SetText(Cell10Text, Device.ColorMatrix[1, 0].ToString());
+            SetText(Cell11Text, Device.ColorMatrix[1, 1].ToString());
+            SetText(Cell12Text, Device.ColorMatrix[1, 2].ToString());
+            SetText(Cell20Text, Device.ColorMatrix[2, 0].ToString());
+            SetText(Cell21Text, Device.ColorMatrix[2, 1].ToString());
+            SetText(Cell22Text, Device.ColorMatrix[2, 2].ToString());
         }
 
         private void HandleReset(object sender, EventArgs e)
@@ -340,11 +340,11 @@ namespace App.Docking5
         {
             try
             {
-                if (string.IsNullOrEmpty(abvo.FilePath))
+                if (string.IsNullOrEmpty(Device.FilePath))
                     return false;
                 long fileLength;
                 string error;
-                if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
+                if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
                     return false;
                 int width, height;
                 if (!int.TryParse((string)GetText(commandHost), out width))
@@ -387,14 +387,14 @@ namespace App.Docking5
             List<FrameInfo> candidates = new List<FrameInfo>();
             bool ready = IsDeviceReady();
             // Before the aspect list exists, the stored aspect index is used.
-            int aspect = aspectBox != null ? GetSelectedIndex(aspectBox) : abvo.Format;
+            int aspect = aspectBox != null ? GetSelectedIndex(aspectBox) : Device.Format;
             // The current size goes in first, followed by the divisor-table entries and then the
             // standard sizes.
             AddResolutionEntry(candidates, width, height, fileLength, aspect, Translate(GetString(135908)), ready);
-            int rows = GetLength(abup, 0);
+            int rows = GetLength(Payload, 0);
             for (int row = 0; row < rows; row++)
             {
-                AddResolutionsForDivisors(candidates, GetItem(abup, row, 0), GetItem(abup, row, 1), fileLength, aspect, ready);
+                AddResolutionsForDivisors(candidates, GetItem(Payload, row, 0), GetItem(Payload, row, 1), fileLength, aspect, ready);
             }
             AddStandardResolutions(candidates, fileLength, aspect, ready);
             // False only when no candidate fits; the caller's fields are then left untouched.

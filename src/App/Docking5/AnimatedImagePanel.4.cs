@@ -27,7 +27,7 @@ namespace App.Docking5
             // The entered size goes in first, so it is listed before the standard sizes.
             AddResolution(candidates, width, height, fileLength, ToText(Resources2.ResourceStrings.agwv(135908)), singleFrameOnly);
 
-            int[,] standardSizes = (int[,])abup;
+            int[,] standardSizes = (int[,])Payload;
             int[] divisors = (int[])cacheLock;
             for (int row = 0; row < standardSizes.GetLength(0); row++)
             {
@@ -334,7 +334,7 @@ namespace App.Docking5
             ((Control)heightBox).Text = height.ToString();
             // Side of a square with the same pixel area, at least 1. For 1920x1080 it is
             // sqrt(2073600) = 1440.
-            abuo = Math.Max(1, (int)Math.Sqrt((long)width * (long)height));
+            DisplayIndex = Math.Max(1, (int)Math.Sqrt((long)width * (long)height));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -353,7 +353,7 @@ namespace App.Docking5
                 int value;
                 if (int.TryParse(((Control)commandHost).Text, out value))
                 {
-                    abvo.Width = value;
+                    Device.Width = value;
                     CommitInputs();
                     SyncSettings();
                 }
@@ -372,7 +372,7 @@ namespace App.Docking5
                 int value;
                 if (int.TryParse(((Control)heightBox).Text, out value))
                 {
-                    abvo.Height = value;
+                    Device.Height = value;
                     CommitInputs();
                     SyncSettings();
                 }
@@ -387,12 +387,12 @@ namespace App.Docking5
         {
             try
             {
-                if (string.IsNullOrEmpty(abvo.FilePath as string))
+                if (string.IsNullOrEmpty(Device.FilePath as string))
                     return;
 
                 long fileLength;
                 string error;
-                if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
+                if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
                     return;
 
                 double bytesPerPixel = GetScaleFactor2(((ListControl)aspectBox).SelectedIndex);
@@ -419,7 +419,7 @@ namespace App.Docking5
                     return;
 
                 ((Control)heightBox).Text = height.ToString();
-                abvo.Height = (int)height;
+                Device.Height = (int)height;
             }
             catch (Exception)
             {
@@ -431,12 +431,12 @@ namespace App.Docking5
         {
             try
             {
-                if (string.IsNullOrEmpty(abvo.FilePath as string))
+                if (string.IsNullOrEmpty(Device.FilePath as string))
                     return;
 
                 long fileLength;
                 string error;
-                if (!TryGetFileLength(abvo.FilePath, abvo.CacheKey, out fileLength, out error))
+                if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
                     return;
 
                 double bytesPerPixel = GetScaleFactor2(((ListControl)aspectBox).SelectedIndex);
@@ -459,7 +459,7 @@ namespace App.Docking5
                     return;
 
                 ((Control)commandHost).Text = width.ToString();
-                abvo.Width = (int)width;
+                Device.Width = (int)width;
             }
             catch (Exception)
             {

@@ -29,7 +29,7 @@ namespace App.Docking5
             buttonPanel = new Button();
             overlayHandle = new RadioButton();
             dropTarget = new RadioButton();
-            thirdOption = new RadioButton();
+            sourceBox = new RadioButton();
             autoRefreshCheck = new Label();
             Cell20Text = new TextBox();
             Cell21Text = new TextBox();
@@ -42,12 +42,12 @@ namespace App.Docking5
             Cell00Text = new TextBox();
             groupBox = new RadioButton();
             cacheToggle = new GroupBox();
-            customOption = new RadioButton();
+            captionLabel = new RadioButton();
             footerBar = new GroupBox();
             aspectBox = new z.ChoiceBox();
             detailPane = new GroupBox();
             closeButton = new Button();
-            actionButton = new Button();
+            RefreshButton = new Button();
             cancelButton = new GroupBox();
             dropdownPanel = new GroupBox();
             countSource = new z.ChoiceBox();
@@ -143,7 +143,7 @@ namespace App.Docking5
             buttonPanel.UseVisualStyleBackColor = true;
 
             overlayHandle.AutoSize = true;
-            // overlayHandle, dropTarget and thirdOption share errorLabel as their parent, so they
+            // overlayHandle, dropTarget and sourceBox share errorLabel as their parent, so they
             // form one mutually exclusive radio group with overlayHandle selected first.
             overlayHandle.Checked = true;
             overlayHandle.Location = new Point(22, 20);
@@ -166,17 +166,17 @@ namespace App.Docking5
             dropTarget.UseVisualStyleBackColor = true;
             dropTarget.Click += new System.EventHandler(OnSecondCellChanged);
 
-            thirdOption.AutoSize = true;
-            thirdOption.Location = new Point(22, 64);
-            thirdOption.Name = (string)LookupString(245820);
-            thirdOption.Size = new Size(233, 16);
-            thirdOption.TabIndex = 29;
-            thirdOption.Text = (string)LookupString(245842);
-            thirdOption.UseVisualStyleBackColor = true;
-            thirdOption.Click += new System.EventHandler(OnThirdCellChanged);
+            sourceBox.AutoSize = true;
+            sourceBox.Location = new Point(22, 64);
+            sourceBox.Name = (string)LookupString(245820);
+            sourceBox.Size = new Size(233, 16);
+            sourceBox.TabIndex = 29;
+            sourceBox.Text = (string)LookupString(245842);
+            sourceBox.UseVisualStyleBackColor = true;
+            sourceBox.Click += new System.EventHandler(OnThirdCellChanged);
 
             noticeBar.AutoSize = true;
-            // noticeBar sits at y 77 under thirdOption at y 64 with a height of 16, so the two
+            // noticeBar sits at y 77 under sourceBox at y 64 with a height of 16, so the two
             // overlap by three pixels inside errorLabel.
             noticeBar.Location = new Point(22, 77);
             noticeBar.Name = (string)LookupString(245878);
@@ -276,7 +276,7 @@ namespace App.Docking5
             Cell00Text.Text = (string)LookupString(245314);
 
             groupBox.AutoSize = true;
-            // groupBox and customOption are the two radio buttons inside cacheToggle. The default
+            // groupBox and captionLabel are the two radio buttons inside cacheToggle. The default
             // one starts checked and matches the disabled grid.
             groupBox.Checked = true;
             groupBox.Location = new Point(16, 16);
@@ -288,9 +288,9 @@ namespace App.Docking5
             groupBox.UseVisualStyleBackColor = true;
             groupBox.Click += new System.EventHandler(ResetControls);
 
-            // customOption is added before its properties are set; this is fine because properties
+            // captionLabel is added before its properties are set; this is fine because properties
             // can be set on a child after it joins the container.
-            cacheToggle.Controls.Add(customOption);
+            cacheToggle.Controls.Add(captionLabel);
             cacheToggle.Controls.Add(Cell20Text);
             cacheToggle.Controls.Add(groupBox);
             cacheToggle.Controls.Add(Cell21Text);
@@ -308,14 +308,14 @@ namespace App.Docking5
             cacheToggle.TabStop = false;
             cacheToggle.Text = (string)LookupString(246380);
 
-            customOption.AutoSize = true;
-            customOption.Location = new Point(87, 16);
-            customOption.Name = (string)LookupString(130712);
-            customOption.Size = new Size(59, 16);
-            customOption.TabIndex = 56;
-            customOption.Text = (string)LookupString(246412);
-            customOption.UseVisualStyleBackColor = true;
-            customOption.Click += new System.EventHandler(EnableControls);
+            captionLabel.AutoSize = true;
+            captionLabel.Location = new Point(87, 16);
+            captionLabel.Name = (string)LookupString(130712);
+            captionLabel.Size = new Size(59, 16);
+            captionLabel.TabIndex = 56;
+            captionLabel.Text = (string)LookupString(246412);
+            captionLabel.UseVisualStyleBackColor = true;
+            captionLabel.Click += new System.EventHandler(EnableControls);
 
             footerBar.Controls.Add(aspectBox);
             footerBar.Location = new Point(12, 113);
@@ -353,7 +353,7 @@ namespace App.Docking5
             aspectBox.SelectedIndexChanged += new System.EventHandler(HandleRefresh);
 
             detailPane.Controls.Add(closeButton);
-            detailPane.Controls.Add(actionButton);
+            detailPane.Controls.Add(RefreshButton);
             detailPane.Controls.Add(heightBox);
             detailPane.Controls.Add(commandHost);
             detailPane.Controls.Add(dialogHost);
@@ -373,16 +373,16 @@ namespace App.Docking5
             closeButton.UseVisualStyleBackColor = true;
             closeButton.Click += new System.EventHandler(HandleCommit);
 
-            actionButton.Location = new Point(14, 86);
-            actionButton.Name = (string)LookupString(170882);
-            actionButton.Size = new Size(132, 30);
-            actionButton.TabIndex = 80;
-            actionButton.Text = (string)LookupString(170900);
-            // The tooltip text is attached only to actionButton; bindingSource shows no tip for
+            RefreshButton.Location = new Point(14, 86);
+            RefreshButton.Name = (string)LookupString(170882);
+            RefreshButton.Size = new Size(132, 30);
+            RefreshButton.TabIndex = 80;
+            RefreshButton.Text = (string)LookupString(170900);
+            // The tooltip text is attached only to RefreshButton; bindingSource shows no tip for
             // any other control.
-            bindingSource.SetToolTip(actionButton, (string)LookupString(246470));
-            actionButton.UseVisualStyleBackColor = true;
-            actionButton.Click += new System.EventHandler(HandleActionClick);
+            bindingSource.SetToolTip(RefreshButton, (string)LookupString(246470));
+            RefreshButton.UseVisualStyleBackColor = true;
+            RefreshButton.Click += new System.EventHandler(HandleRefreshRequest);
 
             cancelButton.Controls.Add(firstSource);
             cancelButton.Controls.Add(secondSource);
@@ -424,7 +424,7 @@ namespace App.Docking5
             errorLabel.Controls.Add(noticeBar);
             errorLabel.Controls.Add(overlayHandle);
             errorLabel.Controls.Add(dropTarget);
-            errorLabel.Controls.Add(thirdOption);
+            errorLabel.Controls.Add(sourceBox);
             errorLabel.Location = new Point(12, 12);
             errorLabel.Name = (string)LookupString(170618);
             errorLabel.Size = new Size(324, 95);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -67,43 +68,43 @@ namespace App.Docking5
         
         [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object value) { return (string)GetGlobalValue(value); }
 
-        private object headerLabel;
-        private object commandHost;
-        private object dialogHost;
-        private object logBox;
-        private object heightBox;
-        private object firstSource;
-        private object secondSource;
-        private object backupResource;
-        private object buttonPanel;
-        private object overlayHandle;
-        private object dropTarget;
-        private object sourceBox;
-        private object autoRefreshCheck;
-        public object Cell20Text;
-        public object Cell21Text;
-        public object Cell22Text;
-        public object Cell10Text;
-        public object Cell11Text;
-        public object Cell12Text;
-        public object Cell02Text;
-        public object Cell01Text;
-        public object Cell00Text;
-        private object groupBox;
-        private object cacheToggle;
-        private object captionLabel;
-        private object footerBar;
-        private object aspectBox;
-        private object detailPane;
-        public object closeButton;
-        public object RefreshButton;
-        private object cancelButton;
-        private object dropdownPanel;
-        private object countSource;
-        private object errorLabel;
-        private object iconStrip;
-        private object noticeBar;
-        private object bindingSource;
+        private Container headerLabel;
+        private TextBox commandHost;
+        private Label dialogHost;
+        private Label logBox;
+        private TextBox heightBox;
+        private CheckBox firstSource;
+        private CheckBox secondSource;
+        private CheckBox backupResource;
+        private Button buttonPanel;
+        private RadioButton overlayHandle;
+        private RadioButton dropTarget;
+        private RadioButton sourceBox;
+        private Label autoRefreshCheck;
+        public TextBox Cell20Text;
+        public TextBox Cell21Text;
+        public TextBox Cell22Text;
+        public TextBox Cell10Text;
+        public TextBox Cell11Text;
+        public TextBox Cell12Text;
+        public TextBox Cell02Text;
+        public TextBox Cell01Text;
+        public TextBox Cell00Text;
+        private RadioButton groupBox;
+        private GroupBox cacheToggle;
+        private RadioButton captionLabel;
+        private GroupBox footerBar;
+        private z.ChoiceBox aspectBox;
+        private GroupBox detailPane;
+        public Button closeButton;
+        public Button RefreshButton;
+        private GroupBox cancelButton;
+        private GroupBox dropdownPanel;
+        private z.ChoiceBox countSource;
+        private GroupBox errorLabel;
+        private Label iconStrip;
+        private CheckBox noticeBar;
+        private ToolTip bindingSource;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeControls()
