@@ -29,17 +29,17 @@ namespace App.Docking5
             SetVisible(iconStrip, true);
             if (string.IsNullOrEmpty(Device.FilePath))
             {
-                SetText(iconStrip, Translate(GetString(245148)));
+                SetControlText(iconStrip, ForwardGetValue(LookupResourceValue(245148)));
                 return;
             }
             // Width and height come from the text boxes, not from Device, so the strip follows what
             // the user is typing before it is committed.
             int width, height;
-            if (!int.TryParse((string)GetText(commandHost), out width)
-                || !int.TryParse((string)GetText(heightBox), out height)
+            if (!int.TryParse((string)GetControlText(commandHost), out width)
+                || !int.TryParse((string)GetControlText(heightBox), out height)
                 || width <= 0 || height <= 0)
             {
-                SetText(iconStrip, Translate(GetString(245148)));
+                SetControlText(iconStrip, ForwardGetValue(LookupResourceValue(245148)));
                 return;
             }
             DeviceState state = ReadState();
@@ -47,22 +47,22 @@ namespace App.Docking5
             string error;
             if (!ImageInfo.TryParseHeader(state, out info, out error))
             {
-                SetText(iconStrip, Translate(GetString(245148)));
+                SetControlText(iconStrip, ForwardGetValue(LookupResourceValue(245148)));
                 return;
             }
-            long frameSize = GetFrameSize(info);
+            long frameSize = ReadBufferInt(info);
             long fileLength;
             string message;
             if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out message))
             {
-                SetText(iconStrip, Translate(GetString(245148)));
+                SetControlText(iconStrip, ForwardGetValue(LookupResourceValue(245148)));
                 return;
             }
             // For example, a 1,000,000-byte file with 115,200-byte frames gives 8 whole frames and
             // 78,400 leftover bytes.
             long frames = fileLength / frameSize;
             long remainder = fileLength % frameSize;
-            SetText(iconStrip, string.Format((string)Translate(GetString(245226)), frames, remainder));
+            SetControlText(iconStrip, string.Format((string)ForwardGetValue(LookupResourceValue(245226)), frames, remainder));
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace App.Docking5
         /// </summary>
         private void HandleRefresh(object sender, EventArgs e)
         {
-            Device.Format = GetSelectedIndex(aspectBox);
+            Device.Format = GetListSelectedIndex(aspectBox);
             CommitInputs();
             SyncSettings();
         }
@@ -81,19 +81,19 @@ namespace App.Docking5
         /// </summary>
         private void HandleCommit(object sender, EventArgs e)
         {
-            string width = (string)GetText(commandHost);
-            SetText(commandHost, GetText(heightBox));
-            SetText(heightBox, width);
+            string width = (string)GetControlText(commandHost);
+            SetControlText(commandHost, GetControlText(heightBox));
+            SetControlText(heightBox, width);
             // The swap has already happened in the boxes, so a parse failure leaves them swapped
             // while Device keeps its old values; the error is only reported.
             try
             {
-                Device.Width = ToInt32(GetText(commandHost));
-                Device.Height = ToInt32(GetText(heightBox));
+                Device.Width = ParseInt(GetControlText(commandHost));
+                Device.Height = ParseInt(GetControlText(heightBox));
             }
             catch (Exception ex)
             {
-                MessageDialogs.ShowMessage(ex.Message, Translate(GetString(245282)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(ex.Message, ForwardGetValue(LookupResourceValue(245282)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
             }
         }
 
@@ -113,43 +113,43 @@ namespace App.Docking5
             if (firstSource == null || secondSource == null || backupResource == null)
                 return;
 
-            if (IsChecked(firstSource))
+            if (IsCheckBoxChecked(firstSource))
             {
-                SetText(Cell00Text, GetString(245314));
-                SetText(Cell10Text, GetString(245314));
-                SetText(Cell20Text, GetString(245314));
+                SetControlText(Cell00Text, LookupResourceValue(245314));
+                SetControlText(Cell10Text, LookupResourceValue(245314));
+                SetControlText(Cell20Text, LookupResourceValue(245314));
             }
             else
             {
-                SetText(Cell00Text, GetString(124858));
-                SetText(Cell10Text, GetString(124858));
-                SetText(Cell20Text, GetString(124858));
+                SetControlText(Cell00Text, LookupResourceValue(124858));
+                SetControlText(Cell10Text, LookupResourceValue(124858));
+                SetControlText(Cell20Text, LookupResourceValue(124858));
             }
 
-            if (IsChecked(secondSource))
+            if (IsCheckBoxChecked(secondSource))
             {
-                SetText(Cell01Text, GetString(124858));
-                SetText(Cell11Text, GetString(245326));
-                SetText(Cell21Text, GetString(245338));
+                SetControlText(Cell01Text, LookupResourceValue(124858));
+                SetControlText(Cell11Text, LookupResourceValue(245326));
+                SetControlText(Cell21Text, LookupResourceValue(245338));
             }
             else
             {
-                SetText(Cell01Text, GetString(124858));
-                SetText(Cell11Text, GetString(124858));
-                SetText(Cell21Text, GetString(124858));
+                SetControlText(Cell01Text, LookupResourceValue(124858));
+                SetControlText(Cell11Text, LookupResourceValue(124858));
+                SetControlText(Cell21Text, LookupResourceValue(124858));
             }
 
-            if (IsChecked(backupResource))
+            if (IsCheckBoxChecked(backupResource))
             {
-                SetText(Cell02Text, GetString(245350));
-                SetText(Cell12Text, GetString(245362));
-                SetText(Cell22Text, GetString(124858));
+                SetControlText(Cell02Text, LookupResourceValue(245350));
+                SetControlText(Cell12Text, LookupResourceValue(245362));
+                SetControlText(Cell22Text, LookupResourceValue(124858));
             }
             else
             {
-                SetText(Cell02Text, GetString(124858));
-                SetText(Cell12Text, GetString(124858));
-                SetText(Cell22Text, GetString(124858));
+                SetControlText(Cell02Text, LookupResourceValue(124858));
+                SetControlText(Cell12Text, LookupResourceValue(124858));
+                SetControlText(Cell22Text, LookupResourceValue(124858));
             }
         }
 
@@ -200,7 +200,7 @@ namespace App.Docking5
         {
             if (e.KeyCode == Keys.Return)
             {
-                PerformClick(buttonPanel);
+                ClickButton(buttonPanel);
             }
         }
 
@@ -214,19 +214,19 @@ namespace App.Docking5
         /// </summary>
         private void ResetControls(object sender, EventArgs e)
         {
-            if (!IsOptionChecked(groupBox))
+            if (!IsRadioChecked(groupBox))
                 return;
-            ApplyPattern(GetSelectedIndex(countSource));
+            ApplyPattern(GetListSelectedIndex(countSource));
             RefreshGridText();
-            SetEnabled(Cell00Text, false);
-            SetEnabled(Cell01Text, false);
-            SetEnabled(Cell02Text, false);
-            SetEnabled(Cell10Text, false);
-            SetEnabled(Cell11Text, false);
-            SetEnabled(Cell12Text, false);
-            SetEnabled(Cell20Text, false);
-            SetEnabled(Cell21Text, false);
-            SetEnabled(Cell22Text, false);
+            SetControlEnabled(Cell00Text, false);
+            SetControlEnabled(Cell01Text, false);
+            SetControlEnabled(Cell02Text, false);
+            SetControlEnabled(Cell10Text, false);
+            SetControlEnabled(Cell11Text, false);
+            SetControlEnabled(Cell12Text, false);
+            SetControlEnabled(Cell20Text, false);
+            SetControlEnabled(Cell21Text, false);
+            SetControlEnabled(Cell22Text, false);
         }
 
         /// <summary>
@@ -234,17 +234,17 @@ namespace App.Docking5
         /// </summary>
         private void EnableControls(object sender, EventArgs e)
         {
-            if (!IsOptionChecked(captionLabel))
+            if (!IsRadioChecked(captionLabel))
                 return;
-            SetEnabled(Cell00Text, true);
-            SetEnabled(Cell01Text, true);
-            SetEnabled(Cell02Text, true);
-            SetEnabled(Cell10Text, true);
-            SetEnabled(Cell11Text, true);
-            SetEnabled(Cell12Text, true);
-            SetEnabled(Cell20Text, true);
-            SetEnabled(Cell21Text, true);
-            SetEnabled(Cell22Text, true);
+            SetControlEnabled(Cell00Text, true);
+            SetControlEnabled(Cell01Text, true);
+            SetControlEnabled(Cell02Text, true);
+            SetControlEnabled(Cell10Text, true);
+            SetControlEnabled(Cell11Text, true);
+            SetControlEnabled(Cell12Text, true);
+            SetControlEnabled(Cell20Text, true);
+            SetControlEnabled(Cell21Text, true);
+            SetControlEnabled(Cell22Text, true);
         }
 
         /// <summary>
@@ -301,11 +301,11 @@ namespace App.Docking5
         /// </summary>
         private void HandleSelectionChanged2(object sender, EventArgs e)
         {
-            if (!IsOptionChecked(groupBox))
+            if (!IsRadioChecked(groupBox))
                 return;
             // The preset index is saved before it is applied, so the stored choice and the matrix
             // always agree.
-            Device.MatrixPreset = GetSelectedIndex(countSource);
+            Device.MatrixPreset = GetListSelectedIndex(countSource);
             ApplyPattern(Device.MatrixPreset);
             RefreshGridText();
         }
@@ -316,15 +316,15 @@ namespace App.Docking5
         /// </summary>
         private void RefreshGridText()
         {
-            SetText(Cell00Text, Device.ColorMatrix[0, 0].ToString());
-            SetText(Cell01Text, Device.ColorMatrix[0, 1].ToString());
-            SetText(Cell02Text, Device.ColorMatrix[0, 2].ToString());
-            SetText(Cell10Text, Device.ColorMatrix[1, 0].ToString());
-            SetText(Cell11Text, Device.ColorMatrix[1, 1].ToString());
-            SetText(Cell12Text, Device.ColorMatrix[1, 2].ToString());
-            SetText(Cell20Text, Device.ColorMatrix[2, 0].ToString());
-            SetText(Cell21Text, Device.ColorMatrix[2, 1].ToString());
-            SetText(Cell22Text, Device.ColorMatrix[2, 2].ToString());
+            SetControlText(Cell00Text, Device.ColorMatrix[0, 0].ToString());
+            SetControlText(Cell01Text, Device.ColorMatrix[0, 1].ToString());
+            SetControlText(Cell02Text, Device.ColorMatrix[0, 2].ToString());
+            SetControlText(Cell10Text, Device.ColorMatrix[1, 0].ToString());
+            SetControlText(Cell11Text, Device.ColorMatrix[1, 1].ToString());
+            SetControlText(Cell12Text, Device.ColorMatrix[1, 2].ToString());
+            SetControlText(Cell20Text, Device.ColorMatrix[2, 0].ToString());
+            SetControlText(Cell21Text, Device.ColorMatrix[2, 1].ToString());
+            SetControlText(Cell22Text, Device.ColorMatrix[2, 2].ToString());
         }
 
         private void HandleReset(object sender, EventArgs e)
@@ -347,9 +347,9 @@ namespace App.Docking5
                 if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
                     return false;
                 int width, height;
-                if (!int.TryParse((string)GetText(commandHost), out width))
+                if (!int.TryParse((string)GetControlText(commandHost), out width))
                     return false;
-                if (!int.TryParse((string)GetText(heightBox), out height))
+                if (!int.TryParse((string)GetControlText(heightBox), out height))
                     return false;
                 if (width <= 0 || height <= 0)
                     return false;
@@ -365,7 +365,7 @@ namespace App.Docking5
                 string message;
                 if (!ImageInfo.TryParseHeader(state, out info, out message))
                     return false;
-                long frameSize = GetFrameSize(info);
+                long frameSize = ReadBufferInt(info);
                 // A file shorter than one frame is rejected even though 0 frames would divide
                 // evenly.
                 if (frameSize <= 0L || fileLength < frameSize)
@@ -387,11 +387,11 @@ namespace App.Docking5
             List<FrameInfo> candidates = new List<FrameInfo>();
             bool ready = IsDeviceReady();
             // Before the aspect list exists, the stored aspect index is used.
-            int aspect = aspectBox != null ? GetSelectedIndex(aspectBox) : Device.Format;
+            int aspect = aspectBox != null ? GetListSelectedIndex(aspectBox) : Device.Format;
             // The current size goes in first, followed by the divisor-table entries and then the
             // standard sizes.
-            AddResolutionEntry(candidates, width, height, fileLength, aspect, Translate(GetString(135908)), ready);
-            int rows = GetLength(Payload, 0);
+            AddResolutionEntry(candidates, width, height, fileLength, aspect, ForwardGetValue(LookupResourceValue(135908)), ready);
+            int rows = GetArrayLength(Payload, 0);
             for (int row = 0; row < rows; row++)
             {
                 AddResolutionsForDivisors(candidates, GetItem(Payload, row, 0), GetItem(Payload, row, 1), fileLength, aspect, ready);
@@ -403,14 +403,14 @@ namespace App.Docking5
 
             if (interactive)
             {
-                using (ResolutionDialog dialog = new ResolutionDialog((string)Translate(GetString(135978)), candidates, width, height))
+                using (ResolutionDialog dialog = new ResolutionDialog((string)ForwardGetValue(LookupResourceValue(135978)), candidates, width, height))
                 {
                     // The dialog is made topmost if this panel or its owner form is, so it cannot
                     // open hidden behind them.
-                    SetTopMost(dialog, IsTopMost(this) || GetOwnerForm(this) != null && IsFormTopMost(GetOwnerForm(this)));
-                    if (dialog.ShowDialog(GetDialogOwner()) == DialogResult.OK && GetSelectedFrame(dialog) != null)
+                    SetFormTopMost(dialog, GetFormTopMost(this) || FindParentForm(this) != null && IsFormTopMost(FindParentForm(this)));
+                    if (dialog.ShowDialog(GetDialogOwner()) == DialogResult.OK && GetSourceValue(dialog) != null)
                     {
-                        UpdateSizeFields(GetFrameWidth(GetSelectedFrame(dialog)), GetFrameHeight(GetSelectedFrame(dialog)));
+                        UpdateSizeFields(GetItemWidth(GetSourceValue(dialog)), GetItemHeight(GetSourceValue(dialog)));
                     }
                 }
                 // Returns true even when the dialog is cancelled; true means candidates existed,
@@ -422,7 +422,7 @@ namespace App.Docking5
             // PickBestResolution may return null, in which case the size fields keep their values.
             if (best != null)
             {
-                UpdateSizeFields(GetFrameWidth(best), GetFrameHeight(best));
+                UpdateSizeFields(GetItemWidth(best), GetItemHeight(best));
             }
             return true;
         }

@@ -67,31 +67,31 @@ namespace App.Docking5
             this.SuspendLayout();
 
             commandHost.Location = new Point(63, 20);
-            commandHost.Name = (string)LookupString(245624);
+            commandHost.Name = (string)LookupResourceValue(245624);
             commandHost.Size = new Size(83, 21);
             commandHost.TabIndex = 1;
-            commandHost.Text = (string)LookupString(167696);
+            commandHost.Text = (string)LookupResourceValue(167696);
             commandHost.TextChanged += new System.EventHandler(OnWidthTextChanged);
 
             dialogHost.AutoSize = true;
             dialogHost.Location = new Point(14, 23);
-            dialogHost.Name = (string)LookupString(7672);
+            dialogHost.Name = (string)LookupResourceValue(7672);
             dialogHost.Size = new Size(35, 12);
             dialogHost.TabIndex = 2;
-            dialogHost.Text = (string)LookupString(143300);
+            dialogHost.Text = (string)LookupResourceValue(143300);
 
             logBox.AutoSize = true;
             logBox.Location = new Point(14, 48);
-            logBox.Name = (string)LookupString(7698);
+            logBox.Name = (string)LookupResourceValue(7698);
             logBox.Size = new Size(41, 12);
             logBox.TabIndex = 3;
-            logBox.Text = (string)LookupString(143322);
+            logBox.Text = (string)LookupResourceValue(143322);
 
             heightBox.Location = new Point(63, 45);
-            heightBox.Name = (string)LookupString(245652);
+            heightBox.Name = (string)LookupResourceValue(245652);
             heightBox.Size = new Size(83, 21);
             heightBox.TabIndex = 4;
-            heightBox.Text = (string)LookupString(167708);
+            heightBox.Text = (string)LookupResourceValue(167708);
             heightBox.TextChanged += new System.EventHandler(OnHeightTextChanged);
 
             firstSource.AutoSize = true;
@@ -100,10 +100,10 @@ namespace App.Docking5
             firstSource.Checked = true;
             firstSource.CheckState = CheckState.Checked;
             firstSource.Location = new Point(22, 19);
-            firstSource.Name = (string)LookupString(245682);
+            firstSource.Name = (string)LookupResourceValue(245682);
             firstSource.Size = new Size(30, 16);
             firstSource.TabIndex = 19;
-            firstSource.Text = (string)LookupString(177008);
+            firstSource.Text = (string)LookupResourceValue(177008);
             firstSource.UseVisualStyleBackColor = true;
             // The checkbox handlers are wired crosswise: firstSource raises OnThirdSourceChanged,
             // secondSource raises OnFirstSourceChanged, and backupResource raises
@@ -114,10 +114,10 @@ namespace App.Docking5
             secondSource.Checked = true;
             secondSource.CheckState = CheckState.Checked;
             secondSource.Location = new Point(60, 19);
-            secondSource.Name = (string)LookupString(245702);
+            secondSource.Name = (string)LookupResourceValue(245702);
             secondSource.Size = new Size(36, 16);
             secondSource.TabIndex = 20;
-            secondSource.Text = (string)LookupString(206500);
+            secondSource.Text = (string)LookupResourceValue(206500);
             secondSource.UseVisualStyleBackColor = true;
             secondSource.Click += new System.EventHandler(OnFirstSourceChanged);
 
@@ -125,10 +125,10 @@ namespace App.Docking5
             backupResource.Checked = true;
             backupResource.CheckState = CheckState.Checked;
             backupResource.Location = new Point(107, 20);
-            backupResource.Name = (string)LookupString(245722);
+            backupResource.Name = (string)LookupResourceValue(245722);
             backupResource.Size = new Size(36, 16);
             backupResource.TabIndex = 21;
-            backupResource.Text = (string)LookupString(206550);
+            backupResource.Text = (string)LookupResourceValue(206550);
             backupResource.UseVisualStyleBackColor = true;
             backupResource.Click += new System.EventHandler(OnSecondSourceChanged);
 
@@ -136,10 +136,10 @@ namespace App.Docking5
             // button has no Click handler, so in a floating dock window it does nothing by itself.
             buttonPanel.DialogResult = DialogResult.OK;
             buttonPanel.Location = new Point(109, 501);
-            buttonPanel.Name = (string)LookupString(7848);
+            buttonPanel.Name = (string)LookupResourceValue(7848);
             buttonPanel.Size = new Size(132, 30);
             buttonPanel.TabIndex = 25;
-            buttonPanel.Text = (string)LookupString(7840);
+            buttonPanel.Text = (string)LookupResourceValue(7840);
             buttonPanel.UseVisualStyleBackColor = true;
 
             overlayHandle.AutoSize = true;
@@ -147,7 +147,7 @@ namespace App.Docking5
             // form one mutually exclusive radio group with overlayHandle selected first.
             overlayHandle.Checked = true;
             overlayHandle.Location = new Point(22, 20);
-            overlayHandle.Name = (string)LookupString(245742);
+            overlayHandle.Name = (string)LookupResourceValue(245742);
             overlayHandle.Size = new Size(77, 16);
             overlayHandle.TabIndex = 26;
             overlayHandle.TabStop = true;
@@ -159,19 +159,19 @@ namespace App.Docking5
 
             dropTarget.AutoSize = true;
             dropTarget.Location = new Point(22, 42);
-            dropTarget.Name = (string)LookupString(245764);
+            dropTarget.Name = (string)LookupResourceValue(245764);
             dropTarget.Size = new Size(215, 16);
             dropTarget.TabIndex = 27;
-            dropTarget.Text = (string)LookupString(245786);
+            dropTarget.Text = (string)LookupResourceValue(245786);
             dropTarget.UseVisualStyleBackColor = true;
             dropTarget.Click += new System.EventHandler(OnSecondCellChanged);
 
             sourceBox.AutoSize = true;
             sourceBox.Location = new Point(22, 64);
-            sourceBox.Name = (string)LookupString(245820);
+            sourceBox.Name = (string)LookupResourceValue(245820);
             sourceBox.Size = new Size(233, 16);
             sourceBox.TabIndex = 29;
-            sourceBox.Text = (string)LookupString(245842);
+            sourceBox.Text = (string)LookupResourceValue(245842);
             sourceBox.UseVisualStyleBackColor = true;
             sourceBox.Click += new System.EventHandler(OnThirdCellChanged);
 
@@ -179,29 +179,29 @@ namespace App.Docking5
             // noticeBar sits at y 77 under sourceBox at y 64 with a height of 16, so the two
             // overlap by three pixels inside errorLabel.
             noticeBar.Location = new Point(22, 77);
-            noticeBar.Name = (string)LookupString(245878);
+            noticeBar.Name = (string)LookupResourceValue(245878);
             noticeBar.Size = new Size(174, 16);
             noticeBar.TabIndex = 30;
-            noticeBar.Text = (string)LookupString(245932);
+            noticeBar.Text = (string)LookupResourceValue(245932);
             noticeBar.UseVisualStyleBackColor = true;
 
             iconStrip.AutoSize = true;
             // iconStrip has the same location as dropTarget, so the label and that radio button
             // draw on top of each other.
             iconStrip.Location = new Point(22, 42);
-            iconStrip.Name = (string)LookupString(245992);
+            iconStrip.Name = (string)LookupResourceValue(245992);
             iconStrip.Size = new Size(137, 12);
             iconStrip.TabIndex = 31;
-            iconStrip.Text = (string)LookupString(246024);
+            iconStrip.Text = (string)LookupResourceValue(246024);
 
             autoRefreshCheck.AutoSize = true;
             autoRefreshCheck.Location = new Point(33, 341);
-            autoRefreshCheck.Name = (string)LookupString(130050);
+            autoRefreshCheck.Name = (string)LookupResourceValue(130050);
             autoRefreshCheck.Size = new Size(65, 12);
             // autoRefreshCheck is a Label with the same TabIndex as noticeBar; since they sit in
             // different containers the tab order does not clash.
             autoRefreshCheck.TabIndex = 30;
-            autoRefreshCheck.Text = (string)LookupString(246074);
+            autoRefreshCheck.Text = (string)LookupResourceValue(246074);
 
             // The nine grid cells start disabled and hold preset values; ResetControls and
             // EnableControls switch between this locked default state and editable custom entry.
@@ -209,82 +209,82 @@ namespace App.Docking5
             // The grid is 3 by 3 with columns at x 14, 57 and 100 and rows at y 38, 65 and 92, a
             // 43 pixel step across and 27 down, each cell 38 by 21.
             Cell20Text.Location = new Point(14, 92);
-            Cell20Text.Name = (string)LookupString(246098);
+            Cell20Text.Name = (string)LookupResourceValue(246098);
             Cell20Text.Size = new Size(38, 21);
             // Tab indexes run from 46 at Cell00 up to 54 at Cell20, but Cell02 and Cell01 come
             // before Cell10, so tabbing moves right to left along each row in the order 00, 01,
             // 02, then 12, 11, 10, then 22, 21, 20.
             Cell20Text.TabIndex = 54;
-            Cell20Text.Text = (string)LookupString(245314);
+            Cell20Text.Text = (string)LookupResourceValue(245314);
 
             Cell21Text.Enabled = false;
             Cell21Text.Location = new Point(57, 92);
-            Cell21Text.Name = (string)LookupString(246126);
+            Cell21Text.Name = (string)LookupResourceValue(246126);
             Cell21Text.Size = new Size(38, 21);
             Cell21Text.TabIndex = 53;
-            Cell21Text.Text = (string)LookupString(245338);
+            Cell21Text.Text = (string)LookupResourceValue(245338);
 
             Cell22Text.Enabled = false;
             Cell22Text.Location = new Point(100, 92);
-            Cell22Text.Name = (string)LookupString(246154);
+            Cell22Text.Name = (string)LookupResourceValue(246154);
             Cell22Text.Size = new Size(38, 21);
             Cell22Text.TabIndex = 52;
             // Cell22 and Cell01 use one caption string and Cell20, Cell10 and Cell00 use another,
             // so cells that share a value also share one lookup.
-            Cell22Text.Text = (string)LookupString(124858);
+            Cell22Text.Text = (string)LookupResourceValue(124858);
 
             Cell10Text.Enabled = false;
             Cell10Text.Location = new Point(14, 65);
-            Cell10Text.Name = (string)LookupString(246182);
+            Cell10Text.Name = (string)LookupResourceValue(246182);
             Cell10Text.Size = new Size(38, 21);
             Cell10Text.TabIndex = 51;
-            Cell10Text.Text = (string)LookupString(245314);
+            Cell10Text.Text = (string)LookupResourceValue(245314);
 
             Cell11Text.Enabled = false;
             Cell11Text.Location = new Point(57, 65);
-            Cell11Text.Name = (string)LookupString(246210);
+            Cell11Text.Name = (string)LookupResourceValue(246210);
             Cell11Text.Size = new Size(38, 21);
             Cell11Text.TabIndex = 50;
-            Cell11Text.Text = (string)LookupString(245326);
+            Cell11Text.Text = (string)LookupResourceValue(245326);
 
             Cell12Text.Enabled = false;
             Cell12Text.Location = new Point(100, 65);
-            Cell12Text.Name = (string)LookupString(246238);
+            Cell12Text.Name = (string)LookupResourceValue(246238);
             Cell12Text.Size = new Size(38, 21);
             Cell12Text.TabIndex = 49;
-            Cell12Text.Text = (string)LookupString(245362);
+            Cell12Text.Text = (string)LookupResourceValue(245362);
 
             Cell02Text.Enabled = false;
             Cell02Text.Location = new Point(100, 38);
-            Cell02Text.Name = (string)LookupString(246266);
+            Cell02Text.Name = (string)LookupResourceValue(246266);
             Cell02Text.Size = new Size(38, 21);
             Cell02Text.TabIndex = 48;
-            Cell02Text.Text = (string)LookupString(245350);
+            Cell02Text.Text = (string)LookupResourceValue(245350);
 
             Cell01Text.Enabled = false;
             Cell01Text.Location = new Point(57, 38);
-            Cell01Text.Name = (string)LookupString(246294);
+            Cell01Text.Name = (string)LookupResourceValue(246294);
             Cell01Text.Size = new Size(38, 21);
             Cell01Text.TabIndex = 47;
-            Cell01Text.Text = (string)LookupString(124858);
+            Cell01Text.Text = (string)LookupResourceValue(124858);
 
             Cell00Text.Enabled = false;
             Cell00Text.Location = new Point(14, 38);
-            Cell00Text.Name = (string)LookupString(246322);
+            Cell00Text.Name = (string)LookupResourceValue(246322);
             Cell00Text.Size = new Size(38, 21);
             Cell00Text.TabIndex = 46;
-            Cell00Text.Text = (string)LookupString(245314);
+            Cell00Text.Text = (string)LookupResourceValue(245314);
 
             groupBox.AutoSize = true;
             // groupBox and captionLabel are the two radio buttons inside cacheToggle. The default
             // one starts checked and matches the disabled grid.
             groupBox.Checked = true;
             groupBox.Location = new Point(16, 16);
-            groupBox.Name = (string)LookupString(246350);
+            groupBox.Name = (string)LookupResourceValue(246350);
             groupBox.Size = new Size(65, 16);
             groupBox.TabIndex = 55;
             groupBox.TabStop = true;
-            groupBox.Text = (string)LookupString(136506);
+            groupBox.Text = (string)LookupResourceValue(136506);
             groupBox.UseVisualStyleBackColor = true;
             groupBox.Click += new System.EventHandler(ResetControls);
 
@@ -302,28 +302,28 @@ namespace App.Docking5
             cacheToggle.Controls.Add(Cell11Text);
             cacheToggle.Controls.Add(Cell12Text);
             cacheToggle.Location = new Point(34, 365);
-            cacheToggle.Name = (string)LookupString(120140);
+            cacheToggle.Name = (string)LookupResourceValue(120140);
             cacheToggle.Size = new Size(152, 121);
             cacheToggle.TabIndex = 56;
             cacheToggle.TabStop = false;
-            cacheToggle.Text = (string)LookupString(246380);
+            cacheToggle.Text = (string)LookupResourceValue(246380);
 
             captionLabel.AutoSize = true;
             captionLabel.Location = new Point(87, 16);
-            captionLabel.Name = (string)LookupString(130712);
+            captionLabel.Name = (string)LookupResourceValue(130712);
             captionLabel.Size = new Size(59, 16);
             captionLabel.TabIndex = 56;
-            captionLabel.Text = (string)LookupString(246412);
+            captionLabel.Text = (string)LookupResourceValue(246412);
             captionLabel.UseVisualStyleBackColor = true;
             captionLabel.Click += new System.EventHandler(EnableControls);
 
             footerBar.Controls.Add(aspectBox);
             footerBar.Location = new Point(12, 113);
-            footerBar.Name = (string)LookupString(170554);
+            footerBar.Name = (string)LookupResourceValue(170554);
             footerBar.Size = new Size(160, 48);
             footerBar.TabIndex = 57;
             footerBar.TabStop = false;
-            footerBar.Text = (string)LookupString(143548);
+            footerBar.Text = (string)LookupResourceValue(143548);
 
             // DropDownList keeps the user from typing, so SelectedIndex is always -1 or a valid
             // index into the twelve entries added below.
@@ -331,21 +331,21 @@ namespace App.Docking5
             aspectBox.FormattingEnabled = true;
             aspectBox.Items.AddRange(new object[]
             {
-                LookupString(138316),
-                LookupString(138350),
-                LookupString(138394),
-                LookupString(138432),
-                LookupString(138466),
-                LookupString(138500),
-                LookupString(138538),
-                LookupString(138576),
-                LookupString(138614),
-                LookupString(138658),
-                LookupString(138696),
-                LookupString(138730)
+                LookupResourceValue(138316),
+                LookupResourceValue(138350),
+                LookupResourceValue(138394),
+                LookupResourceValue(138432),
+                LookupResourceValue(138466),
+                LookupResourceValue(138500),
+                LookupResourceValue(138538),
+                LookupResourceValue(138576),
+                LookupResourceValue(138614),
+                LookupResourceValue(138658),
+                LookupResourceValue(138696),
+                LookupResourceValue(138730)
             });
             aspectBox.Location = new Point(10, 18);
-            aspectBox.Name = (string)LookupString(246428);
+            aspectBox.Name = (string)LookupResourceValue(246428);
             aspectBox.Size = new Size(140, 20);
             aspectBox.TabIndex = 0;
             // No SelectedIndex is set here, so HandleRefresh does not run during construction; it
@@ -359,28 +359,28 @@ namespace App.Docking5
             detailPane.Controls.Add(dialogHost);
             detailPane.Controls.Add(logBox);
             detailPane.Location = new Point(178, 113);
-            detailPane.Name = (string)LookupString(170800);
+            detailPane.Name = (string)LookupResourceValue(170800);
             detailPane.Size = new Size(158, 158);
             detailPane.TabIndex = 78;
             detailPane.TabStop = false;
-            detailPane.Text = (string)LookupString(170822);
+            detailPane.Text = (string)LookupResourceValue(170822);
 
             closeButton.Location = new Point(14, 122);
-            closeButton.Name = (string)LookupString(7822);
+            closeButton.Name = (string)LookupResourceValue(7822);
             closeButton.Size = new Size(132, 30);
             closeButton.TabIndex = 81;
-            closeButton.Text = (string)LookupString(170844);
+            closeButton.Text = (string)LookupResourceValue(170844);
             closeButton.UseVisualStyleBackColor = true;
             closeButton.Click += new System.EventHandler(HandleCommit);
 
             RefreshButton.Location = new Point(14, 86);
-            RefreshButton.Name = (string)LookupString(170882);
+            RefreshButton.Name = (string)LookupResourceValue(170882);
             RefreshButton.Size = new Size(132, 30);
             RefreshButton.TabIndex = 80;
-            RefreshButton.Text = (string)LookupString(170900);
+            RefreshButton.Text = (string)LookupResourceValue(170900);
             // The tooltip text is attached only to RefreshButton; bindingSource shows no tip for
             // any other control.
-            bindingSource.SetToolTip(RefreshButton, (string)LookupString(246470));
+            bindingSource.SetToolTip(RefreshButton, (string)LookupResourceValue(246470));
             RefreshButton.UseVisualStyleBackColor = true;
             RefreshButton.Click += new System.EventHandler(HandleRefreshRequest);
 
@@ -390,19 +390,19 @@ namespace App.Docking5
             // cancelButton, detailPane and dropdownPanel share TabIndex 81, and so does
             // closeButton inside detailPane; among equal indexes WinForms tabs in z-order.
             cancelButton.Location = new Point(12, 223);
-            cancelButton.Name = (string)LookupString(170020);
+            cancelButton.Name = (string)LookupResourceValue(170020);
             cancelButton.Size = new Size(160, 48);
             cancelButton.TabIndex = 81;
             cancelButton.TabStop = false;
-            cancelButton.Text = (string)LookupString(246612);
+            cancelButton.Text = (string)LookupResourceValue(246612);
 
             dropdownPanel.Controls.Add(countSource);
             dropdownPanel.Location = new Point(12, 170);
-            dropdownPanel.Name = (string)LookupString(246650);
+            dropdownPanel.Name = (string)LookupResourceValue(246650);
             dropdownPanel.Size = new Size(160, 48);
             dropdownPanel.TabIndex = 81;
             dropdownPanel.TabStop = false;
-            dropdownPanel.Text = (string)LookupString(246672);
+            dropdownPanel.Text = (string)LookupResourceValue(246672);
 
             // countSource has three fixed entries and, like aspectBox, no initial selection, so
             // HandleSelectionChanged2 is not raised until a selection is made.
@@ -410,12 +410,12 @@ namespace App.Docking5
             countSource.FormattingEnabled = true;
             countSource.Items.AddRange(new object[]
             {
-                LookupString(130584),
-                LookupString(130610),
-                LookupString(130636)
+                LookupResourceValue(130584),
+                LookupResourceValue(130610),
+                LookupResourceValue(130636)
             });
             countSource.Location = new Point(10, 18);
-            countSource.Name = (string)LookupString(246718);
+            countSource.Name = (string)LookupResourceValue(246718);
             countSource.Size = new Size(140, 20);
             countSource.TabIndex = 0;
             countSource.SelectedIndexChanged += new System.EventHandler(HandleSelectionChanged2);
@@ -426,11 +426,11 @@ namespace App.Docking5
             errorLabel.Controls.Add(dropTarget);
             errorLabel.Controls.Add(sourceBox);
             errorLabel.Location = new Point(12, 12);
-            errorLabel.Name = (string)LookupString(170618);
+            errorLabel.Name = (string)LookupResourceValue(170618);
             errorLabel.Size = new Size(324, 95);
             errorLabel.TabIndex = 58;
             errorLabel.TabStop = false;
-            errorLabel.Text = (string)LookupString(246748);
+            errorLabel.Text = (string)LookupResourceValue(246748);
 
             this.AutoHidePortion = 0.5;
             this.AutoScaleDimensions = new SizeF(6f, 12f);
@@ -450,22 +450,22 @@ namespace App.Docking5
             this.DoubleBuffered = true;
             // Character set 134 selects the GB2312 code page for the font, which suits the Chinese
             // literal caption above.
-            this.Font = new Font((string)LookupString(117278), 9f, FontStyle.Regular, GraphicsUnit.Point, 134);
+            this.Font = new Font((string)LookupResourceValue(117278), 9f, FontStyle.Regular, GraphicsUnit.Point, 134);
             // A fixed dialog border with no minimize or maximize box keeps the hand-placed layout
             // at its designed 348 by 543 client size.
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             // HideOnClose keeps the form and its entered values alive when the user closes it, so
             // reopening shows the same state and does not build the controls again.
             this.HideOnClose = true;
-            this.Icon = (Icon)componentResourceManager.GetObject((string)LookupString(171306));
+            this.Icon = (Icon)componentResourceManager.GetObject((string)LookupResourceValue(171306));
             // KeyPreview lets HandleKeyDown see keystrokes before the focused text box or button
             // does.
             this.KeyPreview = true;
             this.MaximizeBox = false;
             this.MinimizeBox = false;
-            this.Name = (string)LookupString(246796);
+            this.Name = (string)LookupResourceValue(246796);
             this.ShowHint = DockState.Float;
-            this.Text = (string)LookupString(246814);
+            this.Text = (string)LookupResourceValue(246814);
             this.KeyDown += new KeyEventHandler(HandleKeyDown);
             // Layout resumes children first and the form last, each with false followed by
             // PerformLayout, so one layout pass runs after all positions are final. Group boxes

@@ -118,6 +118,12 @@ namespace App.Docking5
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static int GetItem(object e, int h, int i)
+        {
+            return ((int[,])e)[h, i];
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetListCount(object e)
         {
             return ((System.Collections.Generic.List<Rendering.FrameInfo>)e).Count;
@@ -235,12 +241,6 @@ namespace App.Docking5
         internal static void DisposeForm(object e, bool h)
         {
             ((AnimatedImagePanel)e).Dispose(h);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static RuntimeTypeHandle ResolveTypeHandle(int token)
-        {
-            return Reflection.TypeResolver.GetTypeHandle(token);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

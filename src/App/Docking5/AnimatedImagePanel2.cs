@@ -582,27 +582,9 @@ public partial class AnimatedImagePanel : DockContent
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object CalculateLayout(object text, int x, int y)
-	{
-		return CreateLabel(text, x, y);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void SetControlWidth(object control, int width)
 	{
 		((Control)control).Width = width;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object MeasureLayout(object text, int x, int y)
-	{
-		return CreateTextBox(text, x, y);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object ResolveLayout(object text, int x, int y)
-	{
-		return CreateHintLabel(text, x, y);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -683,7 +665,7 @@ public partial class AnimatedImagePanel : DockContent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void ProcessPendingState(object value)
 	{
-		ReleaseObject(value);
+		DisposeObject(value);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -803,7 +785,7 @@ public partial class AnimatedImagePanel : DockContent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void ProcessImageData(object source, object destination)
 	{
-		ConvertBitmapPixels(source, destination);
+		ConvertBitmapPixels((Bitmap)source, (Bitmap)destination);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -843,7 +825,7 @@ public partial class AnimatedImagePanel : DockContent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void ProcessRegion(object source, int sourceOffset, int sourceStride, object destination, int destinationOffset, int destinationStride, int width, int height)
 	{
-		CopyRows(source, sourceOffset, sourceStride, destination, destinationOffset, destinationStride, width, height);
+		CopyRows((byte[])source, sourceOffset, sourceStride, (byte[])destination, destinationOffset, destinationStride, width, height);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
