@@ -118,6 +118,12 @@ namespace App.Docking5
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static int GetItem(object e, int h, int i)
+        {
+            return ((int[,])e)[h, i];
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetListCount(object e)
         {
             return ((System.Collections.Generic.List<Rendering.FrameInfo>)e).Count;
@@ -235,12 +241,6 @@ namespace App.Docking5
         internal static void DisposeForm(object e, bool h)
         {
             ((AnimatedImagePanel)e).Dispose(h);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static RuntimeTypeHandle ResolveTypeHandle(int token)
-        {
-            return Reflection.TypeResolver.GetTypeHandle(token);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -421,33 +421,33 @@ namespace App.Docking5
         }
 
         /// <summary>
-        /// This is a value type, so assigning it copies every field. Tags and Grid are arrays,
+        /// This is a value type, so assigning it copies every field. FileNames and ColorMatrix are arrays,
         /// though, so copies still share the same array objects.
         /// </summary>
         public struct DeviceState
         {
-            public string Caption;
-            public string Description;
-            public String[] Tags;
-            public Int32 Left;
-            public Int32 Top;
-            public Int32 Right;
-            public Int32 Bottom;
-            public Int32 MinWidth;
-            public Int32 MinHeight;
-            public Int32 MaxWidth;
-            public Int32 MaxHeight;
-            public Int32 Padding;
+            public string FilePath;
+            public string CacheKey;
+            public String[] FileNames;
+            public Int32 Mode;
+            public Int32 FrameLayout;
+            public Int32 Format;
+            public Int32 Width;
+            public Int32 Height;
+            public Int32 YRowStride;
+            public Int32 UvRowStride;
+            public Int32 ChromaRowStride;
+            public Int32 VRowStride;
             public Boolean IsEnabled;
             public Boolean IsVisible;
             public Boolean IsLocked;
-            public Double Opacity;
-            public Boolean IsScaled;
+            public Double FrameRate;
+            public Boolean Repeat;
             public Double Scale;
-            public Int32[,] Grid;
-            public Boolean IsDirty;
-            public Boolean IsPinned;
-            public Int32 ZOrder;
+            public Int32[,] ColorMatrix;
+            public Boolean PresetMatrix;
+            public Boolean ManualMatrix;
+            public Int32 MatrixPreset;
         }
 
         private partial class CacheEntry
@@ -457,6 +457,9 @@ namespace App.Docking5
             /// Null until a time is assigned.
             /// </summary>
             public Nullable<DateTime> LastUpdated;
+
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void InitializeEntry(CacheEntry instance);
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public CacheEntry()
@@ -496,6 +499,9 @@ namespace App.Docking5
             public static Func<String, Boolean> IncludedFilter;
             public static Func<String, Boolean> AcceptedFilter;
             public static Func<String, Boolean> AllowedFilter;
+
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void InitializeInstance(FilterSet instance);
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             static FilterSet()
