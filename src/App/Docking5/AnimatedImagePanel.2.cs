@@ -66,11 +66,11 @@ namespace App.Docking5
 
 				// Width is acjs and height is acjt. A zero or negative size fails before any
 				// bitmap is allocated.
-				if (state.acjs <= 0 || state.acjt <= 0)
+				if (state.Width <= 0 || state.Height <= 0)
 				{
-					if (isRelease && acfj(pData, IntPtr.Zero))
+					if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 					{
-						acfo(pData);
+						FreeHGlobalMemory(pData);
 					}
 					return -1;
 				}
@@ -81,7 +81,7 @@ namespace App.Docking5
 
 				if (resultBmp == null)
 				{
-					resultBmp = new Bitmap(state.acjs, state.acjt, PixelFormat.Format32bppRgb);
+					resultBmp = new Bitmap(state.Width, state.Height, PixelFormat.Format32bppRgb);
 					isResultBitmapAlive = true;
 					resultBmpIsDeepcopy = true;
 				}
@@ -89,11 +89,11 @@ namespace App.Docking5
 				{
 					// A caller-supplied bitmap must match the frame size exactly and be 24bpp or
 					// 32bpp RGB; anything else returns -1 without drawing.
-					if (resultBmp.Width != state.acjs || resultBmp.Height != state.acjt)
+					if (resultBmp.Width != state.Width || resultBmp.Height != state.Height)
 					{
-						if (isRelease && acfj(pData, IntPtr.Zero))
+						if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 						{
-							acfo(pData);
+							FreeHGlobalMemory(pData);
 						}
 						return -1;
 					}
@@ -103,9 +103,9 @@ namespace App.Docking5
 					}
 					else if (resultBmp.PixelFormat != PixelFormat.Format24bppRgb)
 					{
-						if (isRelease && acfj(pData, IntPtr.Zero))
+						if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 						{
-							acfo(pData);
+							FreeHGlobalMemory(pData);
 						}
 						return -1;
 					}
@@ -116,9 +116,9 @@ namespace App.Docking5
 				// used.
 				if (PixelScopeInterop.ProcessYuvToBitmap(pData, state, resultBmp, out errstr, 0u))
 				{
-					if (isRelease && acfj(pData, IntPtr.Zero))
+					if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 					{
-						acfo(pData);
+						FreeHGlobalMemory(pData);
 					}
 
 					currentImage = resultBmp;
@@ -133,7 +133,7 @@ namespace App.Docking5
 					// For a new bitmap or a 32bpp target, the converters write into a 24bpp
 					// scratch bitmap, since every converter takes a three-byte-per-pixel stride;
 					// its pixels are copied across afterwards.
-					tmp_resultProcBmp = new Bitmap(state.acjs, state.acjt, PixelFormat.Format24bppRgb);
+					tmp_resultProcBmp = new Bitmap(state.Width, state.Height, PixelFormat.Format24bppRgb);
 					resultProcBmp = tmp_resultProcBmp;
 				}
 
@@ -157,53 +157,53 @@ namespace App.Docking5
 							ptrIn = hIn.AddrOfPinnedObject();
 						}
 
-						resultProcBmpLockBits = resultProcBmp.LockBits(new Rectangle(0, 0, state.acjs, state.acjt), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+						resultProcBmpLockBits = resultProcBmp.LockBits(new Rectangle(0, 0, state.Width, state.Height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
 						cachedStride = resultProcBmpLockBits.Stride;
 
 						IntPtr resultProcBmpLockBits_Scan0Ptr = resultProcBmpLockBits.Scan0;
-						switch (state.acjr)
+						switch (state.Format)
 						{
 							case 0:
-								YuvConverter.ConvertMixedBufferToBgr(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.ConvertMixedBufferToBgr(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 1:
-								YuvConverter.ConvertYuvToBytes(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.ConvertYuvToBytes(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 2:
-								YuvConverter.ConvertYuvToBytesAlternate(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.ConvertYuvToBytesAlternate(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 3:
-								YuvConverter.DecodeRowsBackward(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeRowsBackward(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 4:
-								YuvConverter.DecodeRows(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeRows(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 5:
-								YuvConverter.DecodeYuvBlock(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeYuvBlock(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 6:
-								YuvConverter.DecodeBlockSecondary(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeBlockSecondary(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 7:
-								YuvConverter.DecodeYuvBlockReversed(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeYuvBlockReversed(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 8:
-								YuvConverter.DecodeBlockPrimary(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeBlockPrimary(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 9:
-								YuvConverter.EncodeTileExtended(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.EncodeTileExtended(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 10:
-								YuvConverter.DecodeRowsForward(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+								YuvConverter.DecodeRowsForward(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								break;
 							case 11:
-								if (acfv(state.acjs))
+								if (IsSupportedFormat(state.Width))
 								{
-									YuvConverter.ConvertFrameViaHelper(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+									YuvConverter.ConvertFrameViaHelper(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								}
 								else
 								{
-									YuvConverter.EncodeTile(ptrIn, state.acke, state.acjs, state.acjt, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
+									YuvConverter.EncodeTile(ptrIn, state.ColorMatrix, state.Width, state.Height, cachedStride, ref resultProcBmpLockBits_Scan0Ptr);
 								}
 
 								break;
@@ -211,7 +211,7 @@ namespace App.Docking5
 
 						// A format index outside 0 to 11 matches no case and writes nothing, so it
 						// counts as a failure even though no exception was thrown.
-						result = (state.acjr >= 0) && (state.acjr <= 11);
+						result = (state.Format >= 0) && (state.Format <= 11);
 					}
 					catch (Exception)
 					{
@@ -232,9 +232,9 @@ namespace App.Docking5
 
 					// This must run after the converters, which read pData directly when no
 					// repacked buffer was built.
-					if (isRelease && acfj(pData, IntPtr.Zero))
+					if (isRelease && IsHandleDifferent(pData, IntPtr.Zero))
 					{
-						acfo(pData);
+						FreeHGlobalMemory(pData);
 					}
 
 					if (resultBmpIsDeepcopy && result)
@@ -283,7 +283,7 @@ namespace App.Docking5
 
 			// With all four padding fields zero or negative the layout is already packed, so no
 			// copy is made and the caller keeps using the original pointer.
-			if (state.acju <= 0 && state.acjv <= 0 && state.acjw <= 0 && state.acjx <= 0)
+			if (state.YRowStride <= 0 && state.UvRowStride <= 0 && state.ChromaRowStride <= 0 && state.VRowStride <= 0)
 			{
 				return false;
 			}
@@ -291,7 +291,7 @@ namespace App.Docking5
 			// The same header with padding cleared gives the packed layout: offsets, strides and
 			// total size for the destination.
 			DeviceState packedState = state;
-			packedState.acju = packedState.acjv = packedState.acjw = packedState.acjx = 0;
+			packedState.YRowStride = packedState.UvRowStride = packedState.ChromaRowStride = packedState.VRowStride = 0;
 
 			ImageInfo packedInfo;
 			if (!ImageInfo.TryParseHeader(packedState, out packedInfo, out error))
@@ -301,22 +301,22 @@ namespace App.Docking5
 
 			// The whole padded frame is copied out of unmanaged memory first, so every later row
 			// copy works on managed arrays with bounds checks.
-			byte[] source = new byte[accl(sourceInfo)];
+			byte[] source = new byte[ReadBufferInt(sourceInfo)];
 			Marshal.Copy(pData, source, 0, source.Length);
 
-			converted = new byte[accl(packedInfo)];
-			CopyRows(source, acga(sourceInfo), acez(sourceInfo), converted, acga(packedInfo), acez(packedInfo), acgb(sourceInfo), acgc(sourceInfo));
+			converted = new byte[ReadBufferInt(packedInfo)];
+			CopyRows(source, GetRowCount(sourceInfo), GetSampleCount(sourceInfo), converted, GetRowCount(packedInfo), GetSampleCount(packedInfo), GetRowStride(sourceInfo), GetPixelOffset(sourceInfo));
 
 			// The second and third CopyRows calls copy the remaining planes: one extra plane, or
 			// two separate ones, depending on the layout the header reports.
-			if (acge(sourceInfo))
+			if (IsEnabledFlag(sourceInfo))
 			{
-				CopyRows(source, acgf(sourceInfo), acfb(sourceInfo), converted, acgf(packedInfo), acfb(packedInfo), acgg(sourceInfo), acgh(sourceInfo));
+				CopyRows(source, GetLeftValue(sourceInfo), GetBitDepth(sourceInfo), converted, GetLeftValue(packedInfo), GetBitDepth(packedInfo), GetTopValue(sourceInfo), GetRightValue(sourceInfo));
 			}
-			else if (acgi(sourceInfo))
+			else if (IsDirtyFlag(sourceInfo))
 			{
-				CopyRows(source, acgj(sourceInfo), acfa(sourceInfo), converted, acgj(packedInfo), acfa(packedInfo), acgk(sourceInfo), acgh(sourceInfo));
-				CopyRows(source, acgl(sourceInfo), acgm(sourceInfo), converted, acgl(packedInfo), acgm(packedInfo), acgn(sourceInfo), acgh(sourceInfo));
+				CopyRows(source, GetBottomValue(sourceInfo), GetChannelCount(sourceInfo), converted, GetBottomValue(packedInfo), GetChannelCount(packedInfo), GetHeightValue(sourceInfo), GetRightValue(sourceInfo));
+				CopyRows(source, GetWidthValue(sourceInfo), GetDepthValue(sourceInfo), converted, GetWidthValue(packedInfo), GetDepthValue(packedInfo), GetLengthValue(sourceInfo), GetRightValue(sourceInfo));
 			}
 
 			return true;
@@ -393,40 +393,40 @@ namespace App.Docking5
 
 			// The index is range-checked against the array, because SelectedIndex is -1 when
 			// nothing is selected.
-			if (abur && abux != null && ((ComboBox)abux).SelectedIndex >= 0 && ((ComboBox)abux).SelectedIndex < ((int[])abvi).Length)
+			if (isBusy && infoPanel != null && ((ComboBox)infoPanel).SelectedIndex >= 0 && ((ComboBox)infoPanel).SelectedIndex < ((int[])tagSource).Length)
 			{
-				abvo.acjp = ((int[])abvi)[((ComboBox)abux).SelectedIndex];
+				Device.Mode = ((int[])tagSource)[((ComboBox)infoPanel).SelectedIndex];
 			}
 			else
 			{
-				abvo.acjp = 0;
+				Device.Mode = 0;
 			}
 
-			if (abvo.acjp != 0)
+			if (Device.Mode != 0)
 			{
-				abvo.acjq = 1;
+				Device.FrameLayout = 1;
 			}
 
-			abvo.acjy = true;
-			abvo.acjz = true;
-			abvo.acka = true;
-			abvo.acjr = ((ComboBox)aspectBox).SelectedIndex;
-			abvo.ackh = ((ComboBox)countSource).SelectedIndex;
-			abvo.ackg = acgp(abwn);
-			abvo.ackf = acgp(groupBox);
+			Device.IsEnabled = true;
+			Device.IsVisible = true;
+			Device.IsLocked = true;
+			Device.Format = ((ComboBox)aspectBox).SelectedIndex;
+			Device.MatrixPreset = ((ComboBox)countSource).SelectedIndex;
+			Device.ManualMatrix = IsRadioChecked(captionLabel);
+			Device.PresetMatrix = IsRadioChecked(groupBox);
 
 			// The per-pixel byte factor depends on the selected format: 1, 1.5, 2 or 3. An index
 			// above 11 keeps the previous factor.
 			switch (((ComboBox)aspectBox).SelectedIndex)
 			{
 				case 0:
-					abvo.ackd = 1d;
+					Device.Scale = 1d;
 					break;
 				case 1:
 				case 2:
 				case 3:
 				case 4:
-					abvo.ackd = 1.5;
+					Device.Scale = 1.5;
 					break;
 				case 5:
 				case 6:
@@ -434,10 +434,10 @@ namespace App.Docking5
 				case 8:
 				case 9:
 				case 10:
-					abvo.ackd = 2d;
+					Device.Scale = 2d;
 					break;
 				case 11:
-					abvo.ackd = 3d;
+					Device.Scale = 3d;
 					break;
 			}
 
@@ -445,41 +445,41 @@ namespace App.Docking5
 			{
 				// Text that does not parse throws, and the catch below shows the exception
 				// message.
-				abvo.acjs = int.Parse(((Control)commandHost).Text);
-				abvo.acjt = int.Parse(((Control)heightBox).Text);
+				Device.Width = int.Parse(((Control)commandHost).Text);
+				Device.Height = int.Parse(((Control)heightBox).Text);
 				// The frame rate defaults to 30 when its field is absent; it must lie between 0.1
 				// and 300.
-				abvo.ackb = abuk == null ? 30d : double.Parse(((Control)abuk).Text);
+				Device.FrameRate = userState == null ? 30d : double.Parse(((Control)userState).Text);
 				// This is a packed 24bpp stride of three bytes per pixel; RenderPointer overwrites
 				// it with the real stride from LockBits.
-				cachedStride = 3 * abvo.acjs;
-				abvo.acke = new int[3, 3];
-				abvo.acke[0, 0] = int.Parse(((Control)Cell00Text).Text);
-				abvo.acke[0, 1] = int.Parse(((Control)Cell01Text).Text);
-				abvo.acke[0, 2] = int.Parse(((Control)Cell02Text).Text);
-				abvo.acke[1, 0] = int.Parse(((Control)Cell10Text).Text);
-				abvo.acke[1, 1] = int.Parse(((Control)Cell11Text).Text);
-				abvo.acke[1, 2] = int.Parse(((Control)Cell12Text).Text);
-				abvo.acke[2, 0] = int.Parse(((Control)Cell20Text).Text);
-				abvo.acke[2, 1] = int.Parse(((Control)Cell21Text).Text);
-				abvo.acke[2, 2] = int.Parse(((Control)abwe).Text);
+				cachedStride = 3 * Device.Width;
+				Device.ColorMatrix = new int[3, 3];
+				Device.ColorMatrix[0, 0] = int.Parse(((Control)Cell00Text).Text);
+				Device.ColorMatrix[0, 1] = int.Parse(((Control)Cell01Text).Text);
+				Device.ColorMatrix[0, 2] = int.Parse(((Control)Cell02Text).Text);
+				Device.ColorMatrix[1, 0] = int.Parse(((Control)Cell10Text).Text);
+				Device.ColorMatrix[1, 1] = int.Parse(((Control)Cell11Text).Text);
+				Device.ColorMatrix[1, 2] = int.Parse(((Control)Cell12Text).Text);
+				Device.ColorMatrix[2, 0] = int.Parse(((Control)Cell20Text).Text);
+				Device.ColorMatrix[2, 1] = int.Parse(((Control)Cell21Text).Text);
+				Device.ColorMatrix[2, 2] = int.Parse(((Control)Cell22Text).Text);
 
-				if (abvo.acjs <= 0 || abvo.acjt <= 0)
+				if (Device.Width <= 0 || Device.Height <= 0)
 				{
-					MessageDialogs.ShowMessage(acbw(acbt(165190)), acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+					MessageDialogs.ShowMessage(ForwardGetValue(LookupResourceValue(165190)), ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
 				string error;
-				if (!TryReadSettings(ref abvo, out error))
+				if (!TryReadSettings(ref Device, out error))
 				{
-					MessageDialogs.ShowMessage(error, acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+					MessageDialogs.ShowMessage(error, ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
-				if (abvo.ackb < 0.1 || abvo.ackb > 300d)
+				if (Device.FrameRate < 0.1 || Device.FrameRate > 300d)
 				{
-					MessageDialogs.ShowMessage(acbw(acbt(245106)), acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+					MessageDialogs.ShowMessage(ForwardGetValue(LookupResourceValue(245106)), ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 					return false;
 				}
 
@@ -491,7 +491,7 @@ namespace App.Docking5
 			}
 			catch (Exception ex)
 			{
-				MessageDialogs.ShowMessage(ex.Message, acbw(acbt(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+				MessageDialogs.ShowMessage(ex.Message, ForwardGetValue(LookupResourceValue(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 				result = false;
 			}
 
@@ -509,18 +509,18 @@ namespace App.Docking5
 		{
 			// Levels 0 and 1 disable the selector and force mode 0.
 			bool enabled = level > 1;
-			abur = enabled;
-			abut = level;
-			abus = filters != null && filters.Length != 0 ? filters.Where(FilterSet.acki.acko).ToArray() : abvo.acjo;
+			isBusy = enabled;
+			frameCount = level;
+			statusSource = filters != null && filters.Length != 0 ? filters.Where(FilterSet.Instance.IsPathAllowed).ToArray() : Device.FileNames;
 
 			if (errorLabel != null)
 			{
-				acek(errorLabel, true);
+				SetVisible(errorLabel, true);
 			}
 
 			if (!enabled)
 			{
-				abvo.acjp = 0;
+				Device.Mode = 0;
 			}
 
 			LayoutControls();
@@ -543,19 +543,19 @@ namespace App.Docking5
 		public void ComputeScale()
 		{
 			// Mode 2 is never replaced by detection.
-			if (acbs(abvo.acjm) || abvo.acjs <= 0 || abvo.acjt <= 0 || abvo.ackd <= 0d || abvo.acjp == 2)
+			if (IsNullOrEmptyString(Device.FilePath) || Device.Width <= 0 || Device.Height <= 0 || Device.Scale <= 0d || Device.Mode == 2)
 			{
 				return;
 			}
 
 			long fileLength;
 			string error;
-			if (!TryGetFileLength(abvo.acjm, abvo.acjn, out fileLength, out error))
+			if (!TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
 			{
 				return;
 			}
 
-			long frameSize = accn(abvo);
+			long frameSize = GetPageStateLength(Device);
 			// The file holds whole frames only when its length is an exact multiple of the frame
 			// size. Otherwise the current mode is left as is.
 			if (frameSize <= 0L || fileLength <= 0L || fileLength % frameSize != 0L)
@@ -568,13 +568,13 @@ namespace App.Docking5
 			long frameCount = fileLength / frameSize;
 			if (frameCount > 1L)
 			{
-				abvo.acjp = 1;
-				abvo.acjq = 1;
+				Device.Mode = 1;
+				Device.FrameLayout = 1;
 			}
 			else
 			{
-				abvo.acjp = 0;
-				abvo.acjq = 0;
+				Device.Mode = 0;
+				Device.FrameLayout = 0;
 			}
 
 			LayoutControls();
