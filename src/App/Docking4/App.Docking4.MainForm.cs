@@ -10,13 +10,13 @@ namespace App.Docking4
     {
         private void OnResetClicked(object sender, EventArgs args)
         {
-            SendReport((string)xwr(239116));
+            WriteLog((string)xwr(239116));
             UpdateLayoutState();
         }
 
         private void OnExportClicked(object sender, EventArgs args)
         {
-            SendReport((string)xwr(239148));
+            WriteLog((string)xwr(239148));
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace App.Docking4
                 var disposable = enumerator as IDisposable;
                 if (disposable != null)
                 {
-                    xxy(disposable);
+                    DisposeObject(disposable);
                 }
             }
         }
@@ -142,13 +142,13 @@ namespace App.Docking4
         {
             var request = new FocusRequest();
             request.target = (Control)cachedSlot163;
-            if ((request.target == null) || ycg(request.target))
+            if ((request.target == null) || IsControlDisposed(request.target))
             {
                 return;
             }
             if (CanControlFocus(request.target))
             {
-                ydl(this, new Action(request.FocusTarget));
+                BeginInvokeDelegate(this, new Action(request.FocusTarget));
             }
         }
 

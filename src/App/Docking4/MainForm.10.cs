@@ -21,7 +21,7 @@ namespace App.Docking4 {
       if (dockPanel is null || IsObjectDisposed(dockPanel)) {
         return;
       }
-      TrackResizedControl(sender as Control);
+      TrackControl(sender as Control);
       // Without matching content, tracking is reset so a later match starts again from the arming
       // step.
       if (!ContainsMatchingContent()) {
@@ -32,7 +32,7 @@ namespace App.Docking4 {
       Control? control = sender as Control;
       bool expanded = control is not null
         && IsControlVisible(control)
-        && GetControlWidth(control) > 1
+        && zgbc(control) > 1
         && GetControlHeight(control) > 1;
       if (!expanded) {
         // A collapse ends the tracking only when it was armed and no auto-hide content is showing.
@@ -155,7 +155,7 @@ namespace App.Docking4 {
       if (dockPanel is null || IsObjectDisposed(dockPanel)) {
         return;
       }
-      if (!HasWindowHandle(this) || IsShuttingDown(this)) {
+      if (!ybw(this) || IsShuttingDown(this)) {
         return;
       }
       // The flag is set before posting and cleared only if posting throws. Otherwise it stays set
@@ -205,7 +205,7 @@ namespace App.Docking4 {
       }
       // A control counts as docked only when it is visible and larger than 1 pixel in both width
       // and height.
-      return IsControlVisible(control) && GetControlWidth(control) > 1 && GetControlHeight(control) > 1;
+      return IsControlVisible(control) && zgbc(control) > 1 && GetControlHeight(control) > 1;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -264,27 +264,27 @@ namespace App.Docking4 {
         AttachDeactivateHandler(form, OnFormClosed);
         AttachReleaseHandler(form, OnFormClosing);
       }
-      if (IsHandleReady(form)) {
-        RefreshNativeFrame(GetHandle(form));
+      if (ybw(form)) {
+        RefreshNativeFrame(xwl(form));
       }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnFormActivated(object? sender, EventArgs e) {
       Form? form = sender as Form;
-      if (form is null || !IsHandleReady(form)) {
+      if (form is null || !ybw(form)) {
         return;
       }
-      RefreshNativeFrame(GetHandle(form));
+      RefreshNativeFrame(xwl(form));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnFormClosed(object? sender, EventArgs e) {
       Form? form = sender as Form;
-      if (form is null || !IsHandleReady(form)) {
+      if (form is null || !ybw(form)) {
         return;
       }
-      RefreshNativeFrame(GetHandle(form));
+      RefreshNativeFrame(xwl(form));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -325,8 +325,8 @@ namespace App.Docking4 {
         if (!restored && !bounds.IsEmpty) {
           TrySetBounds(bounds);
         }
-        SetVisible(cachedSlot94, false);
-        SetTag(RightControl, ActivateTag);
+        SetControlVisible(cachedSlot94, false);
+        SetButtonImage(RightControl, ActivateTag);
         UpdateFullScreenButton();
         UpdateWindowRegion();
       } finally {
@@ -342,7 +342,7 @@ namespace App.Docking4 {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ApplyMaximizedLayout() {
-      Rectangle bounds = GetScreenBounds(GetScreenOf(this));
+      Rectangle bounds = GetScreenBounds(ycqc(this));
       bool overlayUpdated = TryUpdateOverlay(bounds);
       bool laidOut = false;
       try {
@@ -356,9 +356,9 @@ namespace App.Docking4 {
         SetMaximizedBounds(this, bounds);
         ApplyBorderStyle(FormBorderStyle.None, false);
         if (GetWindowState(this) != FormWindowState.Maximized)
-          SetWindowState(this, FormWindowState.Maximized);
-        SetVisible(cachedSlot94, false);
-        SetTag(RightControl, AlternateState);
+          SetFormWindowState(this, FormWindowState.Maximized);
+        SetControlVisible(cachedSlot94, false);
+        SetButtonImage(RightControl, AlternateState);
         UpdateFullScreenButton();
         UpdateWindowRegion();
       } finally {

@@ -26,10 +26,10 @@ namespace App.Docking4
             }
             // Tracing needs both the setting to match and ShouldTrace(e) to agree, so the log
             // calls below cost nothing when either is off.
-            bool logEnabled = StringEquals(ReadSetting(DecodeString(193180)), DecodeString(124864), StringComparison.OrdinalIgnoreCase) && ShouldTrace(e);
+            bool logEnabled = TextEquals(ReadSetting(DecodeString(193180)), DecodeString(124864), StringComparison.OrdinalIgnoreCase) && ShouldTrace(e);
             if (logEnabled)
             {
-                this.Log(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor enter SyntaxMemberId=", h.ToString(), " activated=", this.HasFocus(e).ToString(), " size=",
+                this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor enter SyntaxMemberId=", h.ToString(), " activated=", this.HasFocus(e).ToString(), " size=",
                     this.GetElementSize(e).Width.ToString(), "x", this.GetElementSize(e).Height.ToString(), " kind=", (string)this.GetKindName(e) }));
             }
             // The dock panel is focused before the element so the element's focus comes from
@@ -52,13 +52,13 @@ namespace App.Docking4
                 }
                 if (logEnabled)
                 {
-                    this.Log(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor activate begin SyntaxMemberId=", h.ToString(), " size=", size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)this.GetKindName(e) }));
+                    this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor activate begin SyntaxMemberId=", h.ToString(), " size=", size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)this.GetKindName(e) }));
                 }
                 return true;
             }
             if (logEnabled)
             {
-                this.Log(this.Concat(new string[] { (string)DecodeString(197562), this.HasFocus(e).ToString(), " size=",
+                this.WriteLog(this.Concat(new string[] { (string)DecodeString(197562), this.HasFocus(e).ToString(), " size=",
                     size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)this.GetKindName(e) }));
             }
             return false;
@@ -92,7 +92,7 @@ namespace App.Docking4
             // text-entry control. This lets Space, arrows, Home and End keep their editing meaning
             // inside fields. A false result from HandleNavigationKey lets the key continue to the
             // checks below.
-            if (!this.IsInputCaptured() && keys2 == Keys.None && this.IsHandledKey(keys)
+            if (!this.IsInputCaptured() && keys2 == Keys.None && this.IsNavigationKey(keys)
                 && !this.IsTextEditingControl(this.GetFocusedControl()) && this.HandleNavigationKey(keys))
             {
                 return true;
@@ -310,14 +310,14 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsInteractiveHandle(IntPtr e)
         {
-            if (this.IsInEditor(this.GetFocusedControl()))
+            if (this.IsSpecialControl(this.GetFocusedControl()))
             {
                 return true;
             }
             // Child handles are resolved with ControlFromChildHandle, so a native child window
             // maps to its owning control.
             Control control = e == IntPtr.Zero ? null : (Control)ControlFromChildHandle(e);
-            return this.IsInEditor(control);
+            return this.IsSpecialControl(control);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -390,7 +390,7 @@ namespace App.Docking4
         {
             ActiveDocumentTracker tracker = new ActiveDocumentTracker();
             tracker.owner = this;
-            if (dockPanel == null || this.IsObjectDisposed(dockPanel) || !this.HasHandle(dockPanel))
+            if (dockPanel == null || this.IsObjectDisposed(dockPanel) || !this.ybw(dockPanel))
             {
                 return;
             }
@@ -406,10 +406,10 @@ namespace App.Docking4
             tracker.generation = ++this.dockIndex2;
             // The message goes to the dock panel before the callback is posted. The posted
             // callback then runs after the current input has been processed.
-            SendMessage(this.GetHandle(dockPanel), 11, 0, 0);
+            SendMessage(this.xwl(dockPanel), 11, 0, 0);
             try
             {
-                PostInvoke(this, new Action(tracker.ApplyActiveDocument));
+                BeginInvokeAction(this, new Action(tracker.ApplyActiveDocument));
             }
             catch (InvalidOperationException)
             {

@@ -1,4 +1,5 @@
 using App.Docking;
+using App.Docking3;
 using App.Docking2;
 using App.Docking5;
 using Common2;

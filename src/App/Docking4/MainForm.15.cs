@@ -71,7 +71,7 @@ namespace App.Docking4 {
                         }
                     }
                 }
-                Graphics graphics = (Graphics)GraphicsFromImage(result);
+                Graphics graphics = (Graphics)CreateGraphicsFromImage(result);
                 try {
                     SetSmoothingMode(graphics, SmoothingMode.AntiAlias);
                     SetInterpolationMode(graphics, InterpolationMode.HighQualityBicubic);
@@ -113,8 +113,8 @@ namespace App.Docking4 {
 
         private void SetLabels() {
             string text = (string)ToDisplayString(GetBaseText());
-            SetText(cachedSlot54, CombineText(text, GetResourceString(6676)));
-            SetText(cachedSlot55, CombineText(text, GetResourceString(6644)));
+            SetMenuItemChecked(cachedSlot54, CombineText(text, LookupString(6676)));
+            SetMenuItemChecked(cachedSlot55, CombineText(text, LookupString(6644)));
         }
 
         /// <summary>
@@ -128,11 +128,11 @@ namespace App.Docking4 {
             ApplyStateValue(text);
             SaveStateValue(text);
             LoadLabelTexts();
-            MessageDialogs.ShowMessage(Localize(GetResourceString(200842)), Localize(GetResourceString(200890)), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, true);
+            MessageDialogs.ShowMessage(Translate(LookupString(200842)), Translate(LookupString(200890)), MessageBoxButtons.OK, MessageBoxIcon.Asterisk, true);
         }
 
         private string ReadLabelText() {
-            return (string)CombinePath(GetDirectoryName(GetExecutablePath()), GetResourceString(200934));
+            return (string)CombinePath(GetDirectoryName(GetExecutablePath()), LookupString(200934));
         }
 
         /// <summary>
@@ -142,9 +142,9 @@ namespace App.Docking4 {
         private static string FormatColor(Color color) {
             return (string)ConcatStrings(new string[5] {
                 color.R.ToString(),
-                (string)GetResourceString(7648),
+                (string)LookupString(7648),
                 color.G.ToString(),
-                (string)GetResourceString(7648),
+                (string)LookupString(7648),
                 color.B.ToString()
             });
         }
@@ -166,7 +166,7 @@ namespace App.Docking4 {
             }
             Rectangle rectangle = new Rectangle(defaultLocation, defaultSize);
             Screen screen = FindContainingScreen(rectangle);
-            bounds = GetScreenArea(screen);
+            bounds = GetScreenWorkingArea(screen);
             return bounds;
         }
 
@@ -189,14 +189,14 @@ namespace App.Docking4 {
                 Screen[] candidates = (Screen[])GetAllScreens();
                 for (int j = 0; j < candidates.Length; j++) {
                     Screen candidate = candidates[j];
-                    Rectangle area = GetScreenArea(candidate);
+                    Rectangle area = GetScreenWorkingArea(candidate);
                     if (area.Equals(((WindowSettings)Binder).Bounds)) {
                         return candidate;
                     }
                 }
             }
             if (e.Width > 0 && e.Height > 0) {
-                return (Screen)ScreenFromRectangle(e);
+                return (Screen)GetScreenFromRectangle(e);
             }
             return (Screen)GetPrimaryScreen();
         }
@@ -239,19 +239,19 @@ namespace App.Docking4 {
             Point location = GetStartLocation();
             if (isClientSizeChanged) {
                 Rectangle area = GetWorkingArea();
-                Screen screen = (Screen)ScreenFromRectangle(area);
+                Screen screen = (Screen)GetScreenFromRectangle(area);
                 Rectangle inflated = ComputeInflatedBounds(screen);
                 SetOpacity(this, 0.0);
-                SetWindowState(this, FormWindowState.Normal);
+                SetFormWindowState(this, FormWindowState.Normal);
                 SetBorderStyle(this, FormBorderStyle.None);
                 TrySetBounds(new Rectangle(location, inflated.Size));
             } else {
                 SetOpacity(this, 0.0);
-                SetWindowState(this, FormWindowState.Normal);
+                SetFormWindowState(this, FormWindowState.Normal);
                 SetBorderStyle(this, FormBorderStyle.None);
                 TrySetBounds(new Rectangle(location, defaultSize));
             }
-            WriteLog((string)GetResourceString(200986));
+            WriteLog((string)LookupString(200986));
         }
 
         private void ToggleMaximize() {
@@ -267,13 +267,13 @@ namespace App.Docking4 {
             // isPending blocks re-entry here and in ApplyWindowState until the work completes. The
             // window stays transparent until UpdateVisualState restores the opacity.
             isPending = true;
-            WriteLog((string)GetResourceString(201042));
-            TraceMessage(GetResourceString(201098));
+            WriteLog((string)LookupString(201042));
+            WriteLog(LookupString(201098));
             SetOpacity(this, 0.0);
             SuspendFormLayout(this);
             try {
                 Rectangle area = GetWorkingArea();
-                Screen screen = (Screen)ScreenFromRectangle(area);
+                Screen screen = (Screen)GetScreenFromRectangle(area);
                 Rectangle inflated = ComputeInflatedBounds(screen);
                 SetFormBounds(this, inflated);
                 if (isClientSizeChanged) {
@@ -282,21 +282,21 @@ namespace App.Docking4 {
                     // holds a normal-size rectangle for restoring later.
                     previousBounds = ComputeCenteredBounds();
                     TrySetBounds(previousBounds);
-                    SetWindowState(this, FormWindowState.Maximized);
+                    SetFormWindowState(this, FormWindowState.Maximized);
                     // The window is maximized first and then its position is set through
                     // SetWindowPos to the inflated screen rectangle, so it covers the whole
                     // monitor.
                     SetWindowPos(GetWindowHandle(this), IntPtr.Zero, inflated.X, inflated.Y, inflated.Width, inflated.Height, 548u);
                     ActivateHandle();
-                    AssignTag(RightControl, AlternateState);
+                    SetButtonImage(RightControl, AlternateState);
                     UpdateFullScreenButton();
                 } else {
                     Rectangle centered = ComputeCenteredBounds();
-                    SetWindowState(this, FormWindowState.Normal);
+                    SetFormWindowState(this, FormWindowState.Normal);
                     SetBorderStyle(this, FormBorderStyle.None);
                     TrySetBounds(centered);
                     previousBounds = centered;
-                    AssignTag(RightControl, ActivateTag);
+                    SetButtonImage(RightControl, ActivateTag);
                     UpdateFullScreenButton();
                 }
             } finally {
@@ -305,8 +305,8 @@ namespace App.Docking4 {
                 ResumeFormLayout(this);
             }
             ShowForm(this, true);
-            WriteLog((string)GetResourceString(201174));
-            TraceMessage(GetResourceString(201226));
+            WriteLog((string)LookupString(201174));
+            WriteLog(LookupString(201226));
             ScheduleUpdate();
         }
 
@@ -332,8 +332,8 @@ namespace App.Docking4 {
             isDeferred = false;
             SetOpacity(this, 1.0);
             UpdateLayout();
-            WriteLog((string)GetResourceString(201312));
-            TraceMessage(GetResourceString(201358));
+            WriteLog((string)LookupString(201312));
+            WriteLog(LookupString(201358));
             EnsureVisible();
         }
 

@@ -8,30 +8,7 @@ namespace App.Docking4
 {
     public partial class MainForm : Form, Hosting.IImageHost
     {
-        private readonly bool enableNcPaint;
-        private int isScheduled;
-        private readonly object clock;
-        private int captureX;
-        private bool deferredLayout;
-        private readonly bool AllowRedraw;
-        private bool isPending;
-        private int actionIndex;
-        private bool hasPendingLayout;
-        private bool isLayoutPending;
-        private int queueCounter;
-        private bool captureActive;
-        private object captureOwner;
-        private int captureMode;
-        private int dragIndex;
-        private IntPtr dragHandle;
-        private bool isAttached;
-        private bool isDropPending;
-        private readonly HashSet<IntPtr> handleSet;
-        private object auxiliaryControl;
-        public object dockPanel;
-        private object activeContent3;
         private object toolWindow;
-        private object StatusItem;
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void WriteLog(string message)
         {
@@ -52,7 +29,7 @@ namespace App.Docking4
                 string text4 = ((StatusItem != null) ? ((string)GetTypeName(GetRuntimeType(StatusItem))) : ((string)LoadString(180264)));
                 string text5 = ((activeContent3 != null) ? ((string)GetTypeName(GetRuntimeType(GetContentControl(activeContent3)))) : ((string)LoadString(180264)));
                 string text6 = ((dockPanel != null && GetActiveContent(dockPanel) != null) ? ((string)GetTypeDisplayName(GetActiveContent(dockPanel).GetType())) : ((string)LoadString(180264)));
-                AppendLogText(ReadLabelText(), ConcatAll(new string[] { GetElapsed(clock).TotalMilliseconds.ToString((string)LoadString(158038)), (string)LoadString(158202), message, (string)LoadString(187246), GetHandleState(this).ToString(), (string)LoadString(183658), GetFocusState(this).ToString(), (string)LoadString(201394), (string)GetTypeName(GetRuntimeType(this)), (string)LoadString(201420), text2, (string)LoadString(201448), text3, (string)LoadString(201478), text4, (string)LoadString(201508), text5, (string)LoadString(201540), text, (string)LoadString(201566), text6, (string)GetLineBreak() }));
+                AppendLogText(ReadLabelText(), ConcatAll(new string[] { GetElapsed(clock).TotalMilliseconds.ToString((string)LoadString(158038)), (string)LoadString(158202), message, (string)LoadString(187246), GetHandleState(this).ToString(), (string)LoadString(183658), GetFocusState(this).ToString(), (string)LoadString(201394), (string)GetTypeName(GetRuntimeType(this)), (string)LoadString(201420), text2, (string)LoadString(201448), text3, (string)LoadString(201478), text4, (string)LoadString(201508), text5, (string)LoadString(201540), text, (string)LoadString(201566), text6, (string)yaz() }));
             }
             catch
             {

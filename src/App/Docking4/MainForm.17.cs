@@ -38,12 +38,12 @@ namespace App.Docking4 {
                 parts[3] = e.WParam.ToInt64().ToString((string)LoadText(190880));
                 parts[4] = (string)LoadText(201886);
                 parts[5] = e.LParam.ToInt64().ToString((string)LoadText(190880));
-                SendReport((string)ConcatAll(parts));
+                WriteLog((string)ConcatAll(parts));
             }
             if (e.Msg == 0x0215 /*WM_CAPTURECHANGED*/) {
                 // base.WndProc runs before ScheduleRefresh, so the refresh is queued after default
                 // capture handling has finished.
-                SendReport((string)ConcatPair(LoadText(201910), DescribeWindow(e.LParam)));
+                WriteLog((string)ConcatPair(LoadText(201910), DescribeWindow(e.LParam)));
                 base.WndProc(ref e);
                 ScheduleRefresh();
                 return;
@@ -167,7 +167,7 @@ namespace App.Docking4 {
                     ApplyRestoredBounds(bounds);
                     SetFormFlag(this, true);
                     SetItemVisible(this.cachedSlot94, true);
-                    SetItemState(this.RightControl, AlternateState);
+                    SetButtonImage(this.RightControl, AlternateState);
                     UpdateFullScreenButton();
                     UpdateWindowRegion();
                 }
@@ -198,7 +198,7 @@ namespace App.Docking4 {
                     this.isMouseActive = false;
                     this.isCaptureEnabled = false;
                     SetItemVisible(this.cachedSlot94, false);
-                    SetItemState(this.RightControl, ActivateTag);
+                    SetButtonImage(this.RightControl, ActivateTag);
                     UpdateFullScreenButton();
                     UpdateLayout();
                 }
@@ -383,7 +383,7 @@ namespace App.Docking4 {
                         SetItemVisible(this.cachedSlot94, false);
                     }
                     if (GetItemState(this.RightControl) != ActivateTag) {
-                        SetItemState(this.RightControl, ActivateTag);
+                        SetButtonImage(this.RightControl, ActivateTag);
                     }
                 }
                 else if (isMaximizedFromHidden) {

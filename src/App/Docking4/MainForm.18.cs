@@ -22,7 +22,7 @@ namespace App.Docking4 {
 			try {
 				SetBorderStyle(FormBorderStyle.None);
 				SetSlotState(cachedSlot94, false);
-				SetControlState(RightControl, ActivateTag);
+				SetButtonImage(RightControl, ActivateTag);
 				UpdateFullScreenButton();
 				UpdateLayoutState();
 			} finally {
@@ -57,7 +57,7 @@ namespace App.Docking4 {
 				UpdateLayoutState();
 				ScheduleDeferredAction();
 				SetSlotState(cachedSlot94, false);
-				SetControlState(RightControl, AlternateState);
+				SetButtonImage(RightControl, AlternateState);
 				UpdateFullScreenButton();
 			} finally {
 				web = false;

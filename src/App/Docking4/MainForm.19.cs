@@ -150,7 +150,7 @@ namespace App.Docking4
 			{
 				if (this.lastTickOwner != null)
 				{
-					this.SendReport((string)this.GetString(202052));
+					this.WriteLog((string)this.GetString(202052));
 					this.ReleaseTickOwner(this.lastTickOwner);
 					this.lastTickOwner = null;
 				}

@@ -10,9 +10,9 @@ namespace App.Docking4
         private void UpdateMenuState()
         {
             if (Selection == null) { return; }
-            DockElement element = FindHostContent();
+            ImageDockContent element = FindHostContent();
             bool hasContent = element != null && ysb(element) != null;
-            ylx(Selection, false);
+            SetControlVisible(Selection, false);
             if (!hasContent)
             {
                 ClearButtons();

@@ -33,9 +33,9 @@ namespace App.Docking4
 		private void MenuMouseDown(object e, MouseEventArgs h)
 		{
 			MenuStrip ms = e as MenuStrip;
-			bool state = yda(ms, xxz(h));
+			bool state = IsHitFree(ms, xxz(h));
 			
-			SendReport((string)ybt(new string[]
+			WriteLog((string)ybt(new string[]
 			{
 				(string)xwr(194938), ydb(h).ToString(), 
 				(string)xwr(194986), ydc(h).ToString(), 
@@ -50,9 +50,9 @@ namespace App.Docking4
 		private void ToolStripMouseDown(object e, MouseEventArgs h)
 		{
 			ToolStrip ts = e as ToolStrip;
-			bool state = yda(ts, xxz(h));
+			bool state = IsHitFree(ts, xxz(h));
 			
-			SendReport((string)ybt(new string[]
+			WriteLog((string)ybt(new string[]
 			{
 				(string)xwr(195042), 
 				ydb(h).ToString(), 
@@ -81,7 +81,7 @@ namespace App.Docking4
 				return;
 			}
 			
-			SendReport((string)ybt(new string[]
+			WriteLog((string)ybt(new string[]
 			{
 				(string)xwr(195096), 
 				(string)ydf(e), 
@@ -115,7 +115,7 @@ namespace App.Docking4
 						anchorPoint = val;
 						dragOrigin = pt;
 						CaptureMouse();
-						SendReport((string)(left ? xwr(195236) : xwr(195192)));
+						WriteLog((string)(left ? xwr(195236) : xwr(195192)));
 						return;
 					}
 
@@ -132,7 +132,7 @@ namespace App.Docking4
 					anchorPoint = val;
 					dragOrigin = pt;
 					CaptureMouse();
-					SendReport((string)xwr(195326));
+					WriteLog((string)xwr(195326));
 				}
 			}
 			finally
@@ -150,14 +150,14 @@ namespace App.Docking4
 		private bool IsPointInMenu(MenuStrip e)
 		{
 			if (e == null) { return false; }
-			if (ycg(e)) { return false; }
+			if (IsControlDisposed(e)) { return false; }
 			if (!ydh(e)) { return false; }
 			if (allowResize) { return false; }
 			if (!IsCoveringScreen()) { return false; }
 
 			Point h = GetCursorPosition();
 			Screen screen = (Screen)ycq(h);
-			Rectangle zero = ybk(screen);
+			Rectangle zero = GetScreenBounds(screen);
 
 			if (h.Y < zero.Top) { return false; }
 			// Only the top one or two pixel rows of the screen count, so the menu drag starts only
@@ -168,20 +168,20 @@ namespace App.Docking4
 			Rectangle bounds = xyr(e);
 			if (!bounds.Contains(point)) { return false; }
 			
-			return yda(e, point);
+			return IsHitFree(e, point);
 		}
 
 		private bool BeginMenuDrag(MenuStrip e, bool h)
 		{
 			if (e == null) { return false; }
-			if (ycg(e)) { return false; }
+			if (IsControlDisposed(e)) { return false; }
 			if (allowResize) { return false; }
 			if (!IsCoveringScreen()) { return false; }
 
 			Point cursor = GetCursorPosition();
 			Point point = ydi(e, cursor);
 			
-			SendReport((string)ybt(new string[]
+			WriteLog((string)ybt(new string[]
 			{
 				(string)xwr(195386),
 				(string)(h ? xwr(195466) : xwr(124864)),
@@ -201,7 +201,7 @@ namespace App.Docking4
 		{
 			if (isLocked || isMaximizable || isDragging2)
 			{
-				SendReport((string)xwr(195472));
+				WriteLog((string)xwr(195472));
 				ToggleBorderlessMode();
 				return true;
 			}
@@ -236,7 +236,7 @@ namespace App.Docking4
 				return false;
 			}
 
-			SendReport((string)xwr(195532));
+			WriteLog((string)xwr(195532));
 
 			if (!BeginMenuDrag((MenuStrip)ContentPanel, false))
 			{
@@ -297,7 +297,7 @@ namespace App.Docking4
 
 			// The drag step runs only when the cursor has moved since the last tick, so a still
 			// mouse costs nothing every 10 ms.
-			if (ydk(point, lastMouseLocation))
+			if (ArePointsEqual(point, lastMouseLocation))
 			{
 				return;
 			}
@@ -324,7 +324,7 @@ namespace App.Docking4
 
 			try
 			{
-				ydl(this, new MethodInvoker(ProcessPendingActions));
+				BeginInvokeDelegate(this, new MethodInvoker(ProcessPendingActions));
 			}
 			catch (InvalidOperationException)
 			{
@@ -351,13 +351,13 @@ namespace App.Docking4
 			}
 
 			IntPtr e = GetCapture();
-			if (!ydm(e, xwl(this)))
+			if (!AreHandlesEqual(e, xwl(this)))
 			{
 				return;
 			}
 
 			SetCapture(xwl(this));
-			SendReport((string)ycz(xwr(195596), DescribeWindow(e), xwr(195638), DescribeWindow(GetCapture())));
+			WriteLog((string)ycz(xwr(195596), DescribeWindow(e), xwr(195638), DescribeWindow(GetCapture())));
 		}
 
 		/// <summary>
@@ -371,9 +371,9 @@ namespace App.Docking4
 
 		private bool IsWithinDragThreshold(Point e)
 		{
-			int num = ydn(e.X - dragOrigin.X);
-			int num2 = ydn(e.Y - dragOrigin.Y);
-			Size size = ybs();
+			int num = GetAbsoluteValue(e.X - dragOrigin.X);
+			int num2 = GetAbsoluteValue(e.Y - dragOrigin.Y);
+			Size size = GetDragSize();
 
 			// The threshold is half the size from ybs in each axis, never below 1; for example a
 			// 4x4 size gives 2 pixels horizontally and vertically.
@@ -396,22 +396,22 @@ namespace App.Docking4
 			// 161 is WM_NCLBUTTONDOWN and 2 is HTCAPTION, so after releasing capture this hands
 			// the press to Windows as a title-bar drag of the window.
 			SendMessage(xwl(this), 161, 2, 0);
-			ydp(this, ybk(ydo()));
+			SetMaximizedBounds(this, GetScreenBounds(GetPrimaryScreen()));
 			ApplyBorderStyle(FormBorderStyle.None, false);
-			ydq(cachedSlot94, false);
-			ydr(RightControl, ActivateTag);
+			SetMenuItemChecked(cachedSlot94, false);
+			SetButtonImage(RightControl, ActivateTag);
 			UpdateFullScreenButton();
 		}
 
 		private void CheckCaptureOwner()
 		{
-			if (!ybu(GetCapture(), xwl(this)))
+			if (!AreHandlesEqual(GetCapture(), xwl(this)))
 			{
 				return;
 			}
 
 			ReleaseCapture();
-			SendReport((string)xwr(195656));
+			WriteLog((string)xwr(195656));
 		}
 
 		private void EndDrag()
@@ -429,7 +429,7 @@ namespace App.Docking4
 				Point point = GetCursorPosition();
 				// The offset is taken only for a real single release when no press is pending;
 				// with a cursor at (500,30) and window at (400,0) it is (100,30).
-				dragOffset = new Point(point.X - yds(this).X, point.Y - yds(this).Y);
+				dragOffset = new Point(point.X - GetFormLocation(this).X, point.Y - GetFormLocation(this).Y);
 			}
 
 			isPressed = false;

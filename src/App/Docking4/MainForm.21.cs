@@ -118,7 +118,7 @@ namespace App.Docking4
         private bool ContainsDocumentNamed(string name)
         {
             // A blank name is reported as free, as is any name when no dock panel exists yet.
-            if (this.IsBlankName(name))
+            if (this.IsEmptyEntry(name))
                 return false;
             if (this.dockPanel == null)
                 return false;
@@ -127,7 +127,7 @@ namespace App.Docking4
                 ImageDockContent document = content as ImageDockContent;
                 if (document == null)
                     continue;
-                if (string.Equals(this.GetContentName(document), name, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(this.GetCaptionText(document), name, StringComparison.OrdinalIgnoreCase))
                     return true;
             }
             return false;
@@ -154,7 +154,7 @@ namespace App.Docking4
                 // otherwise width and height must both be equal.
                 if (size.Width != -1 && (image.Width != size.Width || image.Height != size.Height))
                     continue;
-                names.Add(this.GetContentName(content));
+                names.Add(this.GetCaptionText(content));
                 images.Add(image);
             }
             ItemPickerForm picker = new ItemPickerForm();
@@ -225,8 +225,8 @@ namespace App.Docking4
             ((WindowSettings)this.Binder).Location = bounds.Location;
             ((WindowSettings)this.Binder).WindowSize = bounds.Size;
             ((WindowSettings)this.Binder).IsEnabled = coversScreen;
-            ((WindowSettings)this.Binder).Title = this.GetScreenName(screen);
-            ((WindowSettings)this.Binder).Bounds = this.GetScreenArea(screen);
+            ((WindowSettings)this.Binder).Title = this.GetDeviceName(screen);
+            ((WindowSettings)this.Binder).Bounds = this.GetScreenWorkingArea(screen);
 
             if (this.pendingContent != null && !this.IsObjectDisposed(this.pendingContent))
             {

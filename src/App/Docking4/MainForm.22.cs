@@ -30,7 +30,7 @@ namespace App.Docking4
             isClientSizeChanged = ((WindowSettings)Binder).IsEnabled;
             // The working area comes from the screen that contains the saved window rectangle, so
             // placement follows the monitor the window was last on.
-            bounds = GetScreenArea(FindContainingScreen(new Rectangle(defaultLocation, defaultSize)));
+            bounds = GetScreenWorkingArea(FindContainingScreen(new Rectangle(defaultLocation, defaultSize)));
             TraceStep(DecryptString(209668));
             // The same settings are read again here so the window-placement fields hold values
             // from the matching settings before the panel state is restored.
@@ -40,14 +40,14 @@ namespace App.Docking4
                 defaultLocation = ((WindowSettings)Binder).Location;
                 defaultSize = ((WindowSettings)Binder).WindowSize;
                 isClientSizeChanged = ((WindowSettings)Binder).IsEnabled;
-                bounds = GetScreenArea(FindContainingScreen(new Rectangle(defaultLocation, defaultSize)));
+                bounds = GetScreenWorkingArea(FindContainingScreen(new Rectangle(defaultLocation, defaultSize)));
                 if (isClientSizeChanged)
                 {
-                    ApplyControlState(RightControl, AlternateState);
+                    SetButtonImage(RightControl, AlternateState);
                 }
                 else
                 {
-                    ApplyControlState(RightControl, ActivateTag);
+                    SetButtonImage(RightControl, ActivateTag);
                 }
                 UpdateFullScreenButton();
                 // The saved source state is copied, so later edits to the open document do not

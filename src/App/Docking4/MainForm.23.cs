@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
+using Hosting;
+
 namespace App.Docking4
 {
     public partial class MainForm : Form, IImageHost

@@ -7,6 +7,8 @@ using System.Security.Cryptography;
 using App.Docking3;
 using WeifenLuo.WinFormsUI.Docking;
 
+using Hosting;
+
 namespace App.Docking4
 {
     public partial class MainForm : Form, IImageHost
@@ -29,7 +31,7 @@ namespace App.Docking4
                 {
                     continue;
                 }
-                if (EntryEquals(items[index], (string)LoadString(177236), StringComparison.Ordinal))
+                if (TextEquals(items[index], (string)LoadString(177236), StringComparison.Ordinal))
                 {
                     continue;
                 }
@@ -56,7 +58,7 @@ namespace App.Docking4
                 {
                     continue;
                 }
-                if (EntryEquals(entry, (string)LoadString(177236), StringComparison.Ordinal))
+                if (TextEquals(entry, (string)LoadString(177236), StringComparison.Ordinal))
                 {
                     continue;
                 }
@@ -87,12 +89,12 @@ namespace App.Docking4
                 {
                     continue;
                 }
-                if (EntryEquals(entry, (string)LoadString(177236), StringComparison.Ordinal))
+                if (TextEquals(entry, (string)LoadString(177236), StringComparison.Ordinal))
                 {
                     continue;
                 }
                 found = true;
-                if (!IsAcceptedEntry(entry))
+                if (!IsSpecialSetting(entry))
                 {
                     return false;
                 }
@@ -107,31 +109,31 @@ namespace App.Docking4
         private static bool IsSpecialSetting(object entry)
         {
             string name = (string)GetEntryName(entry);
-            if (NameEquals(name, (string)LoadString(117344), StringComparison.OrdinalIgnoreCase))
+            if (TextEquals(name, (string)LoadString(117344), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (NameEquals(name, (string)LoadString(117332), StringComparison.OrdinalIgnoreCase))
+            if (TextEquals(name, (string)LoadString(117332), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (NameEquals(name, (string)LoadString(117416), StringComparison.OrdinalIgnoreCase))
+            if (TextEquals(name, (string)LoadString(117416), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (NameEquals(name, (string)LoadString(117356), StringComparison.OrdinalIgnoreCase))
+            if (TextEquals(name, (string)LoadString(117356), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (NameEquals(name, (string)LoadString(117368), StringComparison.OrdinalIgnoreCase))
+            if (TextEquals(name, (string)LoadString(117368), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            if (NameEquals(name, (string)LoadString(117430), StringComparison.OrdinalIgnoreCase))
+            if (TextEquals(name, (string)LoadString(117430), StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
-            return NameEquals(name, (string)LoadString(117380), StringComparison.OrdinalIgnoreCase);
+            return TextEquals(name, (string)LoadString(117380), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -144,7 +146,7 @@ namespace App.Docking4
             {
                 return false;
             }
-            if (EntryEquals(value, (string)LoadString(177236), StringComparison.Ordinal))
+            if (TextEquals(value, (string)LoadString(177236), StringComparison.Ordinal))
             {
                 return false;
             }
@@ -161,13 +163,13 @@ namespace App.Docking4
 
         private static bool MatchesConfigName(object entry)
         {
-            return NameEquals((string)GetEntryName(entry), (string)LoadString(117392), StringComparison.OrdinalIgnoreCase);
+            return TextEquals((string)GetEntryName(entry), (string)LoadString(117392), StringComparison.OrdinalIgnoreCase);
         }
 
         private static bool IsAlternateName(object entry)
         {
             string name = (string)GetEntryName(entry);
-            return NameEquals(name, (string)LoadString(117404), StringComparison.OrdinalIgnoreCase) || NameEquals(name, (string)LoadString(117444), StringComparison.OrdinalIgnoreCase);
+            return TextEquals(name, (string)LoadString(117404), StringComparison.OrdinalIgnoreCase) || TextEquals(name, (string)LoadString(117444), StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -195,7 +197,7 @@ namespace App.Docking4
             {
                 return;
             }
-            AppendLogText(GetTraceLogPath(), string.Concat(GetCurrentTime().ToString((string)LoadString(125708)), (string)LoadString(8688), message, GetLineBreak()));
+            AppendLogText(ReadStartupPath(), string.Concat(ycr().ToString((string)LoadString(125708)), (string)LoadString(8688), message, yaz()));
         }
 
         /// <summary>
@@ -209,7 +211,7 @@ namespace App.Docking4
             {
                 return;
             }
-            AppendLogText(GetInfoLogPath(), string.Concat(GetCurrentTime().ToString((string)LoadString(125708)), (string)LoadString(8688), message, GetLineBreak()));
+            AppendLogText(ReadDataPath(), string.Concat(ycr().ToString((string)LoadString(125708)), (string)LoadString(8688), message, yaz()));
         }
 
         private void LogWarning(string message)
@@ -218,7 +220,7 @@ namespace App.Docking4
             {
                 return;
             }
-            AppendLogText(GetWarningLogPath(), string.Concat(GetCurrentTime().ToString((string)LoadString(125708)), (string)LoadString(8688), message, GetLineBreak()));
+            AppendLogText(ReadLogPath(), string.Concat(ycr().ToString((string)LoadString(125708)), (string)LoadString(8688), message, yaz()));
         }
 
         private void LogMessage(string message)
@@ -389,7 +391,7 @@ namespace App.Docking4
         {
             if (!traceEnabled)
             {
-                QueueName(name);
+                ShowError(name);
                 return false;
             }
             TraceLine(string.Concat((string)LoadString(214616), name));
@@ -410,13 +412,13 @@ namespace App.Docking4
                 {
                     string path = (string)((object[])inputPaths)[index];
                     TraceLine(string.Concat((string)LoadString(216330), path));
-                    DockElement content = new DockElement(path, (IImageHost)this, this);
-                    SetControlText(content, GetDisplayName(path));
-                    ShowInPanel(content, dockPanel);
+                    ImageDockContent content = new ImageDockContent(path, (IImageHost)this, this);
+                    SetControlText(content, GetFileName(path));
+                    ytx(content, dockPanel);
                     ConfigureContent(content);
                     SubscribeDocumentEvents(content);
                     OpenTrace(content);
-                    TraceLine(string.Concat((string)LoadString(216368), GetContentTitle(content), (string)LoadString(181062), GetContentSource(content)));
+                    TraceLine(string.Concat((string)LoadString(216368), GetCaptionText(content), (string)LoadString(181062), GetContentSource(content)));
                 }
                 FinishLoading();
                 // Layout is applied once before the active document is chosen and again afterwards
@@ -425,8 +427,8 @@ namespace App.Docking4
                 ApplyRearrangeLayout(null, EventArgs.Empty);
                 // When there is no active content, the title is replaced by a fixed placeholder,
                 // which avoids casting null.
-                TraceLine(string.Concat((string)LoadString(216396), GetDocumentNames(contentList), (string)LoadString(183400), GetActiveContent(dockPanel) == null ? (string)LoadString(180264) : GetContentTitle((DockContent)GetActiveContent(dockPanel))));
-                DockElement active = GetActiveContent(dockPanel) as DockElement;
+                TraceLine(string.Concat((string)LoadString(216396), GetDocumentNames(contentList), (string)LoadString(183400), GetActiveContent(dockPanel) == null ? (string)LoadString(180264) : GetCaptionText((DockContent)GetActiveContent(dockPanel))));
+                ImageDockContent active = GetActiveContent(dockPanel) as ImageDockContent;
                 if (active == null)
                 {
                     ApplyRearrangeLayout(null, EventArgs.Empty);
@@ -437,13 +439,13 @@ namespace App.Docking4
                     ApplyAction(active, fa.ActionKind.Refresh);
                     ApplyAction(active, fa.ActionKind.Refresh);
                     UpdateControl(active);
-                    TraceLine(string.Concat((string)LoadString(216454), GetContentTitle(active), (string)LoadString(181062), GetContentSource(active)));
+                    TraceLine(string.Concat((string)LoadString(216454), GetCaptionText(active), (string)LoadString(181062), GetContentSource(active)));
                     ApplyRearrangeLayout(null, EventArgs.Empty);
                 }
-                TraceLine(string.Concat((string)LoadString(216514), GetDocumentNames(contentList), (string)LoadString(183400), GetActiveContent(dockPanel) == null ? (string)LoadString(180264) : GetContentTitle((DockContent)GetActiveContent(dockPanel))));
+                TraceLine(string.Concat((string)LoadString(216514), GetDocumentNames(contentList), (string)LoadString(183400), GetActiveContent(dockPanel) == null ? (string)LoadString(180264) : GetCaptionText((DockContent)GetActiveContent(dockPanel))));
                 // The layout image is saved only when a cache path is set. A false result is
                 // traced and does not stop the close that follows.
-                if (!IsPathEmpty(contentStateCache))
+                if (!IsNullOrEmptyText(contentStateCache))
                 {
                     bool saved = SaveControlImage((Control)dockPanel, (string)contentStateCache);
                     TraceLine(string.Concat((string)LoadString(216574), saved.ToString(), (string)LoadString(215382), contentStateCache));
@@ -452,7 +454,7 @@ namespace App.Docking4
             }
             catch (Exception error)
             {
-                TraceLine(string.Concat((string)LoadString(216670), GetMemberName(GetExceptionType(error)), (string)LoadString(123126), GetExceptionMessage(error)));
+                TraceLine(string.Concat((string)LoadString(216670), GetTypeName(GetExceptionType(error)), (string)LoadString(123126), GetExceptionMessage(error)));
                 ReportShutdown((string)LoadString(216722), 4);
             }
         }
@@ -469,19 +471,19 @@ namespace App.Docking4
                 {
                     string path = (string)((object[])inputPaths)[index];
                     TraceLine(string.Concat((string)LoadString(216330), path));
-                    DockElement content = new DockElement(path, (IImageHost)this, this);
-                    SetControlText(content, GetDisplayName(path));
-                    ShowInPanel(content, dockPanel);
+                    ImageDockContent content = new ImageDockContent(path, (IImageHost)this, this);
+                    SetControlText(content, GetFileName(path));
+                    ytx(content, dockPanel);
                     ConfigureContent(content);
                     SubscribeDocumentEvents(content);
                     OpenTrace(content);
-                    TraceLine(string.Concat((string)LoadString(216368), GetContentTitle(content), (string)LoadString(181062), GetContentSource(content)));
+                    TraceLine(string.Concat((string)LoadString(216368), GetCaptionText(content), (string)LoadString(181062), GetContentSource(content)));
                 }
                 FinishLoading();
                 ApplyFullLayout(null, EventArgs.Empty);
                 TraceLine(string.Concat((string)LoadString(216772), GetDocumentNames(contentList), (string)LoadString(215272), GetDocumentNames(DockPanes)));
                 LogContentSizes((string)LoadString(216814), DockPanes);
-                if (!IsPathEmpty(contentStateCache))
+                if (!IsNullOrEmptyText(contentStateCache))
                 {
                     bool saved = SaveControlImage((Control)dockPanel, (string)contentStateCache);
                     TraceLine(string.Concat((string)LoadString(216846), saved.ToString(), (string)LoadString(215382), contentStateCache));
@@ -490,7 +492,7 @@ namespace App.Docking4
             }
             catch (Exception error)
             {
-                TraceLine(string.Concat((string)LoadString(216938), GetMemberName(GetExceptionType(error)), (string)LoadString(123126), GetExceptionMessage(error)));
+                TraceLine(string.Concat((string)LoadString(216938), GetTypeName(GetExceptionType(error)), (string)LoadString(123126), GetExceptionMessage(error)));
                 ReportShutdown((string)LoadString(216986), 4);
             }
         }

@@ -13,7 +13,7 @@ namespace App.Docking4
     using Hosting;
     using ImageDecoders;
     using ImageFilters2;
-    using Imaging.Raster;
+    using global::Imaging.Raster;
     using Imaging10;
     using Imaging11;
     using Imaging3;
@@ -109,7 +109,7 @@ namespace App.Docking4
             // bitmap is used only as a check and is disposed straight away.
             if (!yrr(yav(xwr(157544))))
             {
-                BitmapSource source = (BitmapSource)yvh(content);
+                BitmapSource source = (BitmapSource)GetBitmapSource(content);
                 RasterBuffer raster;
                 if (source == null || !source.TryGetRaster(out raster))
                 {
@@ -172,18 +172,18 @@ namespace App.Docking4
                 content = new ImageDockContent(bitmap, (IDockHost)this, this);
                 bitmap = null;
                 content.Options = ImageCodec.CopyState(request, true);
-                yvn(content, request.ColorCount);
-                yvo(content, request.RawWidth);
+                SetColorCount(content, request.ColorCount);
+                SetRawWidth(content, request.RawWidth);
                 yuk(content, files[0]);
-                ykz(content, yvp(files, mode));
-                yvq(content, true);
+                SetControlText(content, yvpn(files, mode));
+                SetDocumentFlag(content, true);
 
                 StackSampler sampler;
                 // If the sampler cannot be set up, the half-built content is torn down and content
                 // is set to null, so the caller never gets a page without a player.
                 if (!ResultResolver.TryDispatchResult(request, mode, files, this.captionHeight, this.allowCache, content, out sampler, out error))
                 {
-                    ygw(content);
+                    DisposeObject(content);
                     content = null;
                     return false;
                 }
@@ -224,7 +224,7 @@ namespace App.Docking4
             {
                 return;
             }
-            if (ycg(content))
+            if (IsControlDisposed(content))
             {
                 return;
             }
@@ -240,7 +240,7 @@ namespace App.Docking4
             {
                 // The step runs before each read of the log so that the log text can move on
                 // between polls.
-                ytt();
+                xek();
                 string log = (string)yua(content);
                 // A log line is written only when the rendering log text changes, which keeps
                 // repeated polls out of the warning log.
@@ -253,7 +253,7 @@ namespace App.Docking4
                 {
                     break;
                 }
-                yug(50);
+                WaitMilliseconds(50);
             }
         }
 
@@ -284,7 +284,7 @@ namespace App.Docking4
             {
                 if (frames != null)
                 {
-                    xxy(frames);
+                    DisposeObject(frames);
                 }
             }
         }
@@ -319,7 +319,7 @@ namespace App.Docking4
                 request = ImageCodec.CopyState(this.GetToolbarRenderer().State, true);
                 request.Make = files[0];
             }
-            xcl(ref request);
+            FilterPanel.pgk(ref request);
             // Contrast is set after the xcl step so that the step cannot overwrite it. Stacks use
             // 2 and single files use 1.
             request.Contrast = 2;
@@ -332,16 +332,16 @@ namespace App.Docking4
 
             content = new ImageDockContent(bitmap, (IDockHost)this, this);
             content.Options = ImageCodec.CopyState(request, true);
-            yvn(content, request.ColorCount);
-            yvo(content, request.RawWidth);
+            SetColorCount(content, request.ColorCount);
+            SetRawWidth(content, request.RawWidth);
             yuk(content, files[0]);
-            ykz(content, yvp(files, MatchMode.Multiple));
-            yvq(content, true);
+            SetControlText(content, yvpn(files, MatchMode.Multiple));
+            SetDocumentFlag(content, true);
 
             StackSampler sampler;
             if (!ResultResolver.TryDispatchResult(request, MatchMode.Multiple, files, yvt(request), yvu(request), content, out sampler, out error))
             {
-                ygw(content);
+                DisposeObject(content);
                 content = null;
                 return false;
             }
@@ -403,7 +403,7 @@ namespace App.Docking4
             }
             catch (Exception ex)
             {
-                error = (string)ygi(ex);
+                error = (string)GetErrorMessage(ex);
                 return false;
             }
 
@@ -450,7 +450,7 @@ namespace App.Docking4
 
             FilterPanel.DecodeRequest settings = ImageCodec.CopyState(request, true);
             settings.Make = path;
-            xcl(ref settings);
+            FilterPanel.pgk(ref settings);
             // This is the single-file counterpart of the stack setting in TryCreateEntry.
             settings.Contrast = 1;
 
@@ -462,16 +462,16 @@ namespace App.Docking4
 
             content = new ImageDockContent(bitmap, (IDockHost)this, this);
             content.Options = ImageCodec.CopyState(settings, true);
-            yvn(content, settings.ColorCount);
-            yvo(content, settings.RawWidth);
+            SetColorCount(content, settings.ColorCount);
+            SetRawWidth(content, settings.RawWidth);
             yuk(content, path);
-            ykz(content, string.Concat(ytf(path), xwr(137094), pageCount.ToString(), xwr(124074)));
-            yvq(content, true);
+            SetControlText(content, string.Concat(GetFileName(path), xwr(137094), pageCount.ToString(), xwr(124074)));
+            SetDocumentFlag(content, true);
 
             StackSampler sampler;
             if (!ResultResolver.TryDispatchResult(settings, MatchMode.Single, new string[] { path }, yvt(settings), yvu(settings), content, out sampler, out error))
             {
-                ygw(content);
+                DisposeObject(content);
                 content = null;
                 return false;
             }
@@ -508,7 +508,7 @@ namespace App.Docking4
             {
                 if (frames != null)
                 {
-                    xxy(frames);
+                    DisposeObject(frames);
                 }
             }
         }

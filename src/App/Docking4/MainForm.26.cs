@@ -74,7 +74,7 @@ namespace App.Docking4
                     height = 2160;
                 }
 
-                int offset = ywa(files[0]);
+                int offset = ParseFrameNumber(files[0]);
                 if (!ImageHeader.TryCreate(width, height, 8, extension, offset, false, mode, out header, out error))
                 {
                     return false;
@@ -85,10 +85,10 @@ namespace App.Docking4
             bool looping = false;
             if (showOptions)
             {
-                ImageOptionsDialog dialog = new ImageOptionsDialog(ywb(header), ywc(header), (string)ywd(header), ywe(header), ywf(header), ywg(header), mode, frameRate, looping);
+                ImageOptionsDialog dialog = new ImageOptionsDialog(ywb(header), ywc(header), (string)ywdc(header), ywe(header), ywf(header), ywg(header), mode, frameRate, looping);
                 try
                 {
-                    if (yjk(dialog, this) != DialogResult.OK)
+                    if (ShowDialogFor(dialog, this) != DialogResult.OK)
                     {
                         error = (string)xwr(221766);
                         return false;
@@ -111,7 +111,7 @@ namespace App.Docking4
                     // TryCreate.
                     if (dialog != null)
                     {
-                        xxy(dialog);
+                        DisposeObject(dialog);
                     }
                 }
             }
@@ -130,14 +130,14 @@ namespace App.Docking4
 
             content = new ImageDockContent(preview, this, this);
             yuk(content, files[0]);
-            ykz(content, yun(files, mode, frameCount));
+            SetControlText(content, yun(files, mode, frameCount));
 
             StackSampler sampler;
             // If validation fails, the content that was already built is released and the out
             // parameter is reset to null. The caller never receives a half-initialised view.
             if (!ResultResolver.TryValidateResult(header, files, frameRate, looping, content, out sampler, out error))
             {
-                ygw(content);
+                DisposeObject(content);
                 content = null;
                 return false;
             }
@@ -176,7 +176,7 @@ namespace App.Docking4
                     long length = yvv(new FileInfo(files[index]));
                     if (length != ywq(header))
                     {
-                        error = (string)ybt(new string[] { (string)xwr(222004), (string)ytf(files[index]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), length.ToString() });
+                        error = (string)ybt(new string[] { (string)xwr(222004), (string)GetFileName(files[index]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), length.ToString() });
                         return false;
                     }
                 }
@@ -200,7 +200,7 @@ namespace App.Docking4
                     return true;
                 }
 
-                error = (string)ybt(new string[] { (string)xwr(222262), (string)ytf(files[0]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
+                error = (string)ybt(new string[] { (string)xwr(222262), (string)GetFileName(files[0]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
                 return false;
             }
 
@@ -209,7 +209,7 @@ namespace App.Docking4
             // length of 3000 gives three frames, while 2500 or 800 is rejected.
             if (fileLength < ywq(header) || fileLength % ywq(header) != 0L)
             {
-                error = (string)ybt(new string[] { (string)xwr(222352), (string)ytf(files[0]), (string)xwr(222470), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
+                error = (string)ybt(new string[] { (string)xwr(222352), (string)GetFileName(files[0]), (string)xwr(222470), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
                 return false;
             }
 
@@ -219,7 +219,7 @@ namespace App.Docking4
             // a file has to be opened in SingleFrame mode.
             if (frames <= 1L || frames > int.MaxValue)
             {
-                error = (string)yba(xwr(222498), ytf(files[0]));
+                error = (string)yba(xwr(222498), GetFileName(files[0]));
                 return false;
             }
 
@@ -250,7 +250,7 @@ namespace App.Docking4
                 return false;
             }
 
-            int firstOffset = ywa(files[0]);
+            int firstOffset = ParseFrameNumber(files[0]);
             // The loop starts at 1 because files[0] is the reference that the others are compared
             // with.
             for (int index = 1; index < files.Length; index++)
@@ -259,24 +259,24 @@ namespace App.Docking4
                 int otherHeight;
                 if (!TryParseDimensions(files[index], out otherWidth, out otherHeight) || otherWidth != width || otherHeight != height)
                 {
-                    error = (string)yba(xwr(222980), ytf(files[index]));
+                    error = (string)yba(xwr(222980), GetFileName(files[index]));
                     return false;
                 }
 
                 string otherExtension = (string)yvz(files[index]);
                 if (!xwj(extension, otherExtension, StringComparison.OrdinalIgnoreCase))
                 {
-                    error = (string)yba(xwr(223154), ytf(files[index]));
+                    error = (string)yba(xwr(223154), GetFileName(files[index]));
                     return false;
                 }
 
-                int offset = ywa(files[index]);
+                int offset = ParseFrameNumber(files[index]);
                 // Offsets only have to match when at least one of them is positive. A sequence
                 // where both the first and the current name report zero passes, but any nonzero
                 // offset must be identical across all files.
                 if ((firstOffset > 0 || offset > 0) && firstOffset != offset)
                 {
-                    error = (string)yba(xwr(223282), ytf(files[index]));
+                    error = (string)yba(xwr(223282), GetFileName(files[index]));
                     return false;
                 }
             }
@@ -291,7 +291,7 @@ namespace App.Docking4
         {
             width = 0;
             height = 0;
-            string name = (string)ywr(path) ?? string.Empty;
+            string name = (string)GetFileName(path) ?? string.Empty;
             Match match = (Match)yws(name, xwr(223446));
             if (!yrw(match))
             {
@@ -322,7 +322,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int ParseFrameNumber(object path)
         {
-            string name = (string)ywr(path) ?? string.Empty;
+            string name = (string)GetFileName(path) ?? string.Empty;
             Match match = (Match)yws(name, xwr(223520));
             if (!yrw(match))
             {
@@ -383,7 +383,7 @@ namespace App.Docking4
             }
             else
             {
-                text = (string)ytf(((object[])files)[0]);
+                text = (string)GetFileName(((object[])files)[0]);
             }
 
             // A sequence is labelled with its file count. A multi-frame file only gets a count

@@ -12,6 +12,7 @@ using Hosting;
 using ImageFilters2;
 using ImageProcessing;
 using ImageViewer2;
+using Rendering5;
 using ar;
 using at;
 using fa;
@@ -159,7 +160,7 @@ namespace App.Docking4
                 // The length is only read when the save reported success, so a stale file from an
                 // earlier run is not counted after a failed save.
                 long length = saved && File.Exists(path) ? new FileInfo(path).Length : 0L;
-                TraceLine(string.Concat(new string[] { ResourceStrings.GetString(224690), saved ? ResourceStrings.GetString(224748) : ResourceStrings.GetString(224732), ResourceStrings.GetString(215382), path, ResourceStrings.GetString(224086), length.ToString(), ResourceStrings.GetString(181062), GetDocumentLabel(document) }));
+                TraceLine(string.Concat(new string[] { ResourceStrings.GetString(224690), saved ? ResourceStrings.GetString(224748) : ResourceStrings.GetString(224732), ResourceStrings.GetString(215382), path, ResourceStrings.GetString(224086), length.ToString(), ResourceStrings.GetString(181062), GetCaptionText(document) }));
                 // Every path out of this method requests a close, with a status text chosen by the
                 // outcome.
                 RequestClose(saved ? ResourceStrings.GetString(224756) : ResourceStrings.GetString(219440));
@@ -187,7 +188,7 @@ namespace App.Docking4
                 ApplyAction(document, ActionKind.Duplicate);
                 int countAfter = dockPanel.Contents.Count;
                 bool increased = countAfter > countBefore;
-                TraceLine(string.Concat(new string[] { ResourceStrings.GetString(224996), increased ? ResourceStrings.GetString(224748) : ResourceStrings.GetString(224732), ResourceStrings.GetString(225040), countBefore.ToString(), ResourceStrings.GetString(195638), countAfter.ToString(), ResourceStrings.GetString(181062), GetDocumentLabel(document) }));
+                TraceLine(string.Concat(new string[] { ResourceStrings.GetString(224996), increased ? ResourceStrings.GetString(224748) : ResourceStrings.GetString(224732), ResourceStrings.GetString(225040), countBefore.ToString(), ResourceStrings.GetString(195638), countAfter.ToString(), ResourceStrings.GetString(181062), GetCaptionText(document) }));
                 RequestClose(increased ? ResourceStrings.GetString(225060) : ResourceStrings.GetString(224940));
             }
             catch (Exception ex)
@@ -246,7 +247,7 @@ namespace App.Docking4
                 Bitmap leftBitmap = GetContentBitmap(left);
                 Bitmap rightBitmap = GetContentBitmap(right);
                 bool bothAvailable = leftBitmap != null && rightBitmap != null;
-                TraceLine(string.Concat(new string[] { ResourceStrings.GetString(225332), documents.Count.ToString(), ResourceStrings.GetString(220078), bothAvailable.ToString(), ResourceStrings.GetString(125014), GetDocumentTitle(left), ResourceStrings.GetString(123942), GetDocumentTitle(right), ResourceStrings.GetString(225396), IsDeviceDocument(left).ToString(), ResourceStrings.GetString(225426), IsDeviceDocument(right).ToString(), ResourceStrings.GetString(225458), leftBitmap != null ? string.Concat(leftBitmap.Width.ToString(), ResourceStrings.GetString(115682), leftBitmap.Height.ToString()) : ResourceStrings.GetString(180264), ResourceStrings.GetString(225482), rightBitmap != null ? string.Concat(rightBitmap.Width.ToString(), ResourceStrings.GetString(115682), rightBitmap.Height.ToString()) : ResourceStrings.GetString(180264) }));
+                TraceLine(string.Concat(new string[] { ResourceStrings.GetString(225332), documents.Count.ToString(), ResourceStrings.GetString(220078), bothAvailable.ToString(), ResourceStrings.GetString(125014), GetCaptionText(left), ResourceStrings.GetString(123942), GetCaptionText(right), ResourceStrings.GetString(225396), IsDeviceDocument(left).ToString(), ResourceStrings.GetString(225426), IsDeviceDocument(right).ToString(), ResourceStrings.GetString(225458), leftBitmap != null ? string.Concat(leftBitmap.Width.ToString(), ResourceStrings.GetString(115682), leftBitmap.Height.ToString()) : ResourceStrings.GetString(180264), ResourceStrings.GetString(225482), rightBitmap != null ? string.Concat(rightBitmap.Width.ToString(), ResourceStrings.GetString(115682), rightBitmap.Height.ToString()) : ResourceStrings.GetString(180264) }));
                 if (leftBitmap != null)
                 {
                     leftBitmap.Dispose();
@@ -283,7 +284,7 @@ namespace App.Docking4
                 // be null here; whichever source was obtained is disposed before returning.
                 if (!TryGetContentInfo(context.leftDoc, out leftSource, out leftInfo) || !TryGetContentInfo(context.rightDoc, out rightSource, out rightInfo))
                 {
-                    TraceLine(string.Concat(new string[] { ResourceStrings.GetString(225648), context.docCount.ToString(), ResourceStrings.GetString(125014), GetDocumentTitle(context.leftDoc), ResourceStrings.GetString(123942), GetDocumentTitle(context.rightDoc), ResourceStrings.GetString(225742), leftInfo ?? string.Empty, ResourceStrings.GetString(225768), rightInfo ?? string.Empty }));
+                    TraceLine(string.Concat(new string[] { ResourceStrings.GetString(225648), context.docCount.ToString(), ResourceStrings.GetString(125014), GetCaptionText(context.leftDoc), ResourceStrings.GetString(123942), GetCaptionText(context.rightDoc), ResourceStrings.GetString(225742), leftInfo ?? string.Empty, ResourceStrings.GetString(225768), rightInfo ?? string.Empty }));
                     if (leftSource != null)
                     {
                         leftSource.Dispose();

@@ -49,7 +49,7 @@ namespace App.Docking4
 			}
 
 			TraceLine((string)yba(xwr(228552), path));
-			ShowDocumentWithCallback(document, new Action<ImageDockContent>(xvv));
+			ShowDocumentWithCallback(document, new Action<ImageDockContent>(AddPage));
 			ToggleItemSelection(document);
 			yvr(document, xwr(228596));
 			TraceLine((string)yba(xwr(228654), path));
@@ -95,21 +95,21 @@ namespace App.Docking4
 		private void RenderThumbnail(int width, int height, string name)
 		{
 			Bitmap bitmap = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-			Graphics graphics = (Graphics)xzq(bitmap);
+			Graphics graphics = (Graphics)CreateGraphicsFromImage(bitmap);
 			try
 			{
-				xzs(graphics, yya());
+				ClearGraphics(graphics, yya());
 			}
 			finally
 			{
 				if (graphics != null)
-					xxy(graphics);
+					DisposeObject(graphics);
 			}
 
 			ImageDockContent document = new ImageDockContent(bitmap, this, this);
-			ykz(document, name);
+			SetControlText(document, name);
 			ytx(document, dockPanel);
-			yty(document);
+			RefreshDocument(document);
 			SubscribeDocumentEvents(document);
 			// A fixed starting scale is set after the document is docked and its events are wired.
 			document.Scale = 0.1769f;
@@ -125,7 +125,7 @@ namespace App.Docking4
 		/// </summary>
 		private DockContent CreateDockContent(string persistString)
 		{
-			ylo(yba(xwr(228736), persistString ?? xwr(180264)));
+			WriteLog(yba(xwr(228736), persistString ?? xwr(180264)));
 			DockContent content = null;
 			try
 			{
@@ -164,12 +164,12 @@ namespace App.Docking4
 					else
 						content = null;
 				}
-				else if (ynf(persistString, xwq(xwp(33554694)).ToString()))
+				else if (ynf(persistString, typeof(FilterPanel).ToString()))
 				{
 					// These two persisted types are never restored.
 					content = null;
 				}
-				else if (ynf(persistString, xwq(xwp(33554872)).ToString()))
+				else if (ynf(persistString, typeof(AnimatedImagePanel).ToString()))
 				{
 					content = null;
 				}
@@ -178,7 +178,7 @@ namespace App.Docking4
 			}
 			finally
 			{
-				ylo(ycz(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
+				WriteLog(ycz(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
 			}
 		}
 
@@ -191,7 +191,7 @@ namespace App.Docking4
 
 			// A missing or disposed dock panel, or a target that fails the xwf check, cancels the
 			// pending request instead of leaving it set.
-			if (dockPanel == null || ycg(dockPanel) || !xwf(CachedHint))
+			if (dockPanel == null || IsControlDisposed(dockPanel) || !xwf(CachedHint))
 			{
 				isIconVisible = false;
 				return;
@@ -201,16 +201,16 @@ namespace App.Docking4
 			isToolbarVisible = true;
 			try
 			{
-				ylo(xwr(228868));
+				WriteLog(xwr(228868));
 				ytb(dockPanel, CachedHint, DocumentTag);
 				RefreshContents();
 				AttachHostEvents();
 				ClearState();
-				ylo(xwr(228946));
+				WriteLog(xwr(228946));
 			}
 			catch (Exception ex)
 			{
-				ylo(xwr(229020));
+				WriteLog(xwr(229020));
 				LogException(ex);
 				isAutoSizeSuppressed = false;
 			}
@@ -225,12 +225,12 @@ namespace App.Docking4
 		{
 			// A new panel is created when none exists or the cached one has been disposed, so one
 			// instance is reused across layout loads.
-			if (ActiveContent == null || ycg(ActiveContent))
+			if (ActiveContent == null || IsControlDisposed(ActiveContent))
 			{
 				ActiveContent = new DocumentPanel(this);
-				ymd(ActiveContent, xwr(145752));
-				yho(ActiveContent, new EventHandler(OnDockStateChanged));
-				yhy(ActiveContent, new EventHandler(OnSettingsChanged));
+				SetContentText(ActiveContent, xwr(145752));
+				AddDockStateChangedHandler(ActiveContent, new EventHandler(OnDockStateChanged));
+				AddSettingsChangedHandler(ActiveContent, new EventHandler(OnSettingsChanged));
 			}
 			return (DocumentPanel)ActiveContent;
 		}
@@ -246,11 +246,11 @@ namespace App.Docking4
 
 		private void UnsubscribeDocumentEvents(ImageDockContent document)
 		{
-			yyb(document, new EventHandler(OnContentDocked));
-			yyc(document, new EventHandler(OnContentClosed));
-			yyd(document, new ImageDockContent.ChangeHandler(HandlePointer));
-			yye(document, new ImageDockContent.ChangeHandler(OnContentDragged));
-			yyf(document, new ImageDockContent.ChangeHandler(SetBoundsText));
+			RemoveDocumentDocked(document, new EventHandler(OnContentDocked));
+			RemoveDocumentResized(document, new EventHandler(OnContentClosed));
+			RemoveDocumentActivated(document, new ImageDockContent.ChangeHandler(HandlePointer));
+			RemoveDocumentDropped(document, new ImageDockContent.ChangeHandler(OnContentDragged));
+			RemoveDocumentPosition(document, new ImageDockContent.ChangeHandler(SetBoundsText));
 		}
 
 		#endregion Private Methods
@@ -261,7 +261,7 @@ namespace App.Docking4
 			context.fitToScreen = fitToScreen;
 			context.Owner = this;
 			// The layout is applied only if the yyn check passes; otherwise nothing happens.
-			if (!yyn(this, DockState2.Unknown))
+			if (!EnsureDockState(this, DockState2.Unknown))
 				return;
 			RunWithBusyState(new Action(context.ApplyLayout));
 		}
@@ -272,7 +272,7 @@ namespace App.Docking4
 		/// </summary>
 		private void RunWithBusyState(Action action)
 		{
-			yyo();
+			BeginWork();
 			yyp();
 			try
 			{
@@ -280,32 +280,32 @@ namespace App.Docking4
 			}
 			finally
 			{
-				yyq();
+				EndWork();
 				yyr();
 			}
 		}
 
 		public void ReportTimingStatus()
 		{
-			long start = yys();
+			long start = GetTimestamp();
 			bool pending;
 			// Three outcomes are logged with elapsed time; only the pending case runs xek and logs
 			// a second timing after it.
 			if (ProcessPageState(out pending))
 			{
-				yyv(yyu(xwr(229588), (object)yyt(start)));
+				WriteLog(yyu(xwr(229588), (object)yyt(start)));
 				return;
 			}
 
 			if (!pending)
 			{
-				yyv(yyu(xwr(229214), (object)yyt(start)));
+				WriteLog(yyu(xwr(229214), (object)yyt(start)));
 				return;
 			}
 
-			yyv(yyu(xwr(229334), (object)yyt(start)));
+			WriteLog(yyu(xwr(229334), (object)yyt(start)));
 			xek();
-			yyv(yyu(xwr(229468), (object)yyt(start)));
+			WriteLog(yyu(xwr(229468), (object)yyt(start)));
 		}
 
 		public bool TryOpenDocument(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, out string error)
@@ -362,10 +362,10 @@ namespace App.Docking4
 					options.Contrast = 0;
 
 				document.Options = options;
-				ykz(document, ytf(options.Make));
-				yvq(document, true);
-				yvn(document, options.ColorCount);
-				yvo(document, options.RawWidth);
+				SetControlText(document, GetFileName(options.Make));
+				SetDocumentFlag(document, true);
+				SetColorCount(document, options.ColorCount);
+				SetRawWidth(document, options.RawWidth);
 				yyx(document);
 				yyy(document);
 
@@ -381,32 +381,32 @@ namespace App.Docking4
 					yma(GetToolbarRenderer());
 					yza(GetToolbarRenderer(), GetToolbarRenderer().State);
 					GetToolbarRenderer().CloneState(GetToolbarRenderer().State, ref document.Options);
-					ykz(document, ytf(GetToolbarRenderer().State.Make));
-					yvq(document, true);
-					yzc(document, yzb(GetToolbarRenderer()));
-					yzd(document, yzb(GetToolbarRenderer()));
+					SetControlText(document, GetFileName(GetToolbarRenderer().State.Make));
+					SetDocumentFlag(document, true);
+					SetDocumentImage(document, GetPanelImage(GetToolbarRenderer()));
+					SetDocumentOriginal(document, GetPanelImage(GetToolbarRenderer()));
 					yzf(document, yze(GetToolbarRenderer()));
 					yzh(document, yzg(GetToolbarRenderer()));
 					yzj(document, yzi(GetToolbarRenderer()));
 					document.PreviewOwner = GetToolbarRenderer().Output;
-					document.PreviewHost = yzk(GetToolbarRenderer());
-					document.CurrentMetadata = yzl(GetToolbarRenderer());
+					document.PreviewHost = GetPanelHost(GetToolbarRenderer());
+					document.CurrentMetadata = GetPanelMetadata(GetToolbarRenderer());
 					yzo(document, yzm(GetToolbarRenderer()), yzn(document.Options));
-					yvn(document, GetToolbarRenderer().State.ColorCount);
-					yvo(document, GetToolbarRenderer().State.RawWidth);
-					yub(document, null);
+					SetColorCount(document, GetToolbarRenderer().State.ColorCount);
+					SetRawWidth(document, GetToolbarRenderer().State.RawWidth);
+					ApplyRenderer(document, null);
 
 					// Profiles other than Default, Linear and Nearest leave the value passed to
 					// yub as null.
 					if (GetToolbarRenderer().State.Profile == Rendering4.RenderMode.Default)
-						yub(document, yzp(document));
+						ApplyRenderer(document, GetDefaultRenderer(document));
 					else if (GetToolbarRenderer().State.Profile == Rendering4.RenderMode.Linear)
-						yub(document, yzq(document));
+						ApplyRenderer(document, GetPrimaryRenderer(document));
 					else if (GetToolbarRenderer().State.Profile == Rendering4.RenderMode.Nearest)
-						yub(document, yzr(document));
+						ApplyRenderer(document, GetSecondaryRenderer(document));
 				}
 
-				yty(document);
+				RefreshDocument(document);
 				yym(document);
 				if (activate)
 					yjv(document);
@@ -414,7 +414,7 @@ namespace App.Docking4
 			}
 			catch (ApplicationException ex)
 			{
-				error = (string)ygi(ex);
+				error = (string)GetErrorMessage(ex);
 				result = false;
 			}
 			return result;

@@ -11,7 +11,7 @@ public partial class MainForm : Form, IDockHost
 {
 	private void StartUp()
 	{
-		SendReport((string)ResolveString(195692));
+		WriteLog((string)ResolveString(195692));
 		StopPollTimer();
 		isDragging2 = false;
 		isMaximizable = false;
@@ -55,7 +55,7 @@ public partial class MainForm : Form, IDockHost
 			if (IsWithinDragThreshold(current))
 			{
 				isDragging2 = false;
-				SendReport((string)ResolveString(195734));
+				WriteLog((string)ResolveString(195734));
 				ResetDragState();
 			}
 			return;
@@ -70,7 +70,7 @@ public partial class MainForm : Form, IDockHost
 			{
 				return;
 			}
-			SendReport(string.Concat((string)ResolveString(195814), x.ToString(), (string)ResolveString(195870), y.ToString()));
+			WriteLog(string.Concat((string)ResolveString(195814), x.ToString(), (string)ResolveString(195870), y.ToString()));
 			isDragging2 = false;
 			isLocked = false;
 			isCaptionHot = true;
@@ -97,7 +97,7 @@ public partial class MainForm : Form, IDockHost
 		if (elapsed >= 35d)
 		{
 			lastTickC = now;
-			SendReport((string)ResolveString(195882));
+			WriteLog((string)ResolveString(195882));
 		}
 	}
 
@@ -125,7 +125,7 @@ public partial class MainForm : Form, IDockHost
 
 	private void ToggleBorderlessMode()
 	{
-		SendReport((string)ResolveString(195920));
+		WriteLog((string)ResolveString(195920));
 		StopPollTimer();
 		bool wasDragging = isDragging2;
 		isDragging2 = false;
@@ -143,12 +143,12 @@ public partial class MainForm : Form, IDockHost
 		{
 			ResetLayout2();
 		}
-		SendReport(string.Concat((string)ResolveString(195966), wasDragging.ToString()));
+		WriteLog(string.Concat((string)ResolveString(195966), wasDragging.ToString()));
 	}
 
 	private void ScheduleRefresh()
 	{
-		SendReport((string)ResolveString(196026));
+		WriteLog((string)ResolveString(196026));
 		if (!isLocked && !isMaximizable && !isDragging2)
 		{
 			return;
@@ -169,7 +169,7 @@ public partial class MainForm : Form, IDockHost
 		// Set before BeginInvoke so repeated calls queue at most one refresh; cleared again if the
 		// handle cannot accept the invoke.
 		isDirty3 = true;
-		SendReport((string)ResolveString(196072));
+		WriteLog((string)ResolveString(196072));
 		try
 		{
 			BeginInvoke(new MethodInvoker(RefreshDisplay));
@@ -260,7 +260,7 @@ public partial class MainForm : Form, IDockHost
 		isTooltipVisible = true;
 		clickDeadlineTicks = DateTime.Now.AddMilliseconds(1200.0).Ticks;
 		ReportRectangle((string)ResolveString(196124), bounds);
-		SendReport((string)ResolveString(196182));
+		WriteLog((string)ResolveString(196182));
 		bool composed = TryUpdateOverlay(bounds);
 		bool layoutStarted = false;
 		// Counted before the try so the finally block can always undo it; the decrement is clamped
@@ -291,7 +291,7 @@ public partial class MainForm : Form, IDockHost
 				{
 					restored = ApplyRestoredBounds(bounds);
 				}
-				SendReport((string)ResolveString(196252));
+				WriteLog((string)ResolveString(196252));
 				if (restored)
 				{
 					ReportRectangle((string)ResolveString(196322), bounds);
@@ -300,13 +300,13 @@ public partial class MainForm : Form, IDockHost
 				{
 					ApplyWindowPosition(bounds);
 				}
-				SendReport((string)ResolveString(196396));
+				WriteLog((string)ResolveString(196396));
 				if (FormBorderStyle != FormBorderStyle.None)
 				{
 					SetBorderStyle(FormBorderStyle.None);
 				}
-				SetSlotFlag(cachedSlot94, false);
-				BindActivation(RightControl, ActivateTag);
+				SetMenuItemChecked(cachedSlot94, false);
+				SetButtonImage(RightControl, ActivateTag);
 				UpdateFullScreenButton();
 				ActivateHandle();
 			}
@@ -318,9 +318,9 @@ public partial class MainForm : Form, IDockHost
 				}
 				ResumeLayout(false);
 			}
-			SendReport((string)ResolveString(196466));
-			SendReport((string)ResolveString(196536));
-			SendReport((string)ResolveString(196606));
+			WriteLog((string)ResolveString(196466));
+			WriteLog((string)ResolveString(196536));
+			WriteLog((string)ResolveString(196606));
 		}
 		finally
 		{

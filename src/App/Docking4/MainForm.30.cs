@@ -12,7 +12,7 @@ namespace App.Docking4
     using gq;
     using Hosting;
     using ImageFilters2;
-    using Imaging.Raster;
+    using global::Imaging.Raster;
     using Imaging3;
 
     public partial class MainForm : System.Windows.Forms.Form, IDockHost
@@ -34,23 +34,23 @@ namespace App.Docking4
 
             if (document == null ||
                 !IsContentSelected(document) ||
-                IsNullOrEmptyText(GetDocumentPath(document)) ||
+                IsNullOrEmptyText(yyg(document)) ||
                 GetToolbarRenderer() == null)
             {
                 WriteLog(FormatArray(LookupString(230092), new object[]
                 {
                     document == null,
                     document != null && IsContentSelected(document),
-                    document == null || IsNullOrEmptyText(GetDocumentPath(document)),
+                    document == null || IsNullOrEmptyText(yyg(document)),
                     GetToolbarRenderer() == null
                 }));
 
                 return false;
             }
 
-            var extension = (string)GetExtension(GetDocumentPath(document));
+            var extension = (string)ytk(yyg(document));
 
-            if (!EqualsText(extension, LookupString(117392), StringComparison.OrdinalIgnoreCase))
+            if (!TextEquals(extension, LookupString(117392), StringComparison.OrdinalIgnoreCase))
             {
                 WriteLog(FormatText(LookupString(230282), extension));
                 return false;
@@ -64,19 +64,19 @@ namespace App.Docking4
 
             // The document path is stored in Make, so IsEquivalentItem compares paths by Make,
             // ignoring case.
-            request.Make = (string)GetDocumentPath(document);
+            request.Make = (string)yyg(document);
 
             // Options are replaced before the decoded check, so an already decoded document still
             // takes the current toolbar settings.
             document.Options = ImageCodec.CopyState(request, true);
 
             // An already decoded document is only redrawn; its pixel buffer is not decoded again.
-            if (IsDecoded(document))
+            if (IsLayoutReady(document))
             {
                 RefreshDocument(document);
-                InvalidateDocument(document);
+                InvalidateContent(document);
 
-                WriteLog(FormatValue(LookupString(230370), ElapsedSince(started)));
+                WriteLog(FormatValue(LookupString(230370), yyt(started)));
                 return true;
             }
 
@@ -93,11 +93,11 @@ namespace App.Docking4
 
             // If the settings no longer match the cached buffer, stop before the renderer state is
             // touched.
-            if (!MatchesRequest(document, request))
+            if (!IsEquivalentItem(document, request))
             {
                 WriteLog(FormatArray(LookupString(230616), new object[]
                 {
-                    ElapsedSince(stepStart),
+                    yyt(stepStart),
                     request.Profile,
                     request.Exif,
                     request.RawHeight,
@@ -107,7 +107,7 @@ namespace App.Docking4
                 return false;
             }
 
-            WriteLog(FormatValue(LookupString(230834), ElapsedSince(stepStart)));
+            WriteLog(FormatValue(LookupString(230834), yyt(stepStart)));
 
             stepStart = GetTimestamp();
 
@@ -119,13 +119,13 @@ namespace App.Docking4
 
             if (!GetToolbarRenderer().TryDecodeFrame(request, (ushort[])GetPixelData(buffer), out result, out error))
             {
-                WriteLog(FormatValues(LookupString(230926), ElapsedSince(stepStart), error));
+                WriteLog(FormatValues(LookupString(230926), yyt(stepStart), error));
                 return false;
             }
 
             WriteLog(FormatValues(
                 LookupString(231050),
-                ElapsedSince(stepStart),
+                yyt(stepStart),
                 result == null ? string.Empty : ToDisplayText(GetResultImage(result))));
 
             stepStart = GetTimestamp();
@@ -135,11 +135,11 @@ namespace App.Docking4
 
             if (!GetToolbarRenderer().TryExtractPreview(request, (ushort[])GetPixelData(buffer), out preview, out previewError))
             {
-                WriteLog(FormatValues(LookupString(231146), ElapsedSince(stepStart), previewError));
+                WriteLog(FormatValues(LookupString(231146), yyt(stepStart), previewError));
                 return false;
             }
 
-            WriteLog(FormatValue(LookupString(231290), ElapsedSince(stepStart)));
+            WriteLog(FormatValue(LookupString(231290), yyt(stepStart)));
 
             stepStart = GetTimestamp();
 
@@ -162,13 +162,13 @@ namespace App.Docking4
             ApplyLayout(document, ComputeLayout(document));
             RefreshDocument(document);
 
-            WriteLog(FormatValue(LookupString(231384), ElapsedSince(stepStart)));
+            WriteLog(FormatValue(LookupString(231384), yyt(stepStart)));
 
             stepStart = GetTimestamp();
 
-            InvalidateDocument(document);
+            InvalidateContent(document);
 
-            WriteLog(FormatValues(LookupString(231484), ElapsedSince(stepStart), ElapsedSince(started)));
+            WriteLog(FormatValues(LookupString(231484), yyt(stepStart), yyt(started)));
             return true;
         }
 
@@ -221,8 +221,8 @@ namespace App.Docking4
             // Null Make or Model counts as empty. Make ignores case and Model does not, so "abc"
             // and "ABC" match only as Make.
             return
-                EqualsText(current.Make ?? string.Empty, request.Make ?? string.Empty, StringComparison.OrdinalIgnoreCase) &&
-                EqualsText(current.Model ?? string.Empty, request.Model ?? string.Empty, StringComparison.Ordinal) &&
+                TextEquals(current.Make ?? string.Empty, request.Make ?? string.Empty, StringComparison.OrdinalIgnoreCase) &&
+                TextEquals(current.Model ?? string.Empty, request.Model ?? string.Empty, StringComparison.Ordinal) &&
                 current.RawHeight == request.RawHeight &&
                 current.TopMargin == request.TopMargin &&
                 current.RawWidth == request.RawWidth &&
@@ -290,7 +290,7 @@ namespace App.Docking4
             {
 
                 // Blank entries and this one fixed name are left out of the sorted result.
-                if (!IsBlank(items[index]) && !ValueEquals(items[index], LookupString(177236), StringComparison.Ordinal))
+                if (!IsBlank(items[index]) && !TextEquals(items[index], LookupString(177236), StringComparison.Ordinal))
                 {
 
                     names.Add((string)items[index]);
@@ -375,13 +375,13 @@ namespace App.Docking4
 
             if (cachedSlot125 != null)
             {
-                SetToolStripItemText(cachedSlot125, string.Empty);
+                SetControlTextItem(cachedSlot125, string.Empty);
                 SetToolStripItemVisible(cachedSlot125, false);
             }
 
             if (cachedSlot126 != null)
             {
-                SetToolStripItemText(cachedSlot126, string.Empty);
+                SetControlTextItem(cachedSlot126, string.Empty);
                 SetToolStripItemVisible(cachedSlot126, false);
             }
 
@@ -412,19 +412,19 @@ namespace App.Docking4
             // exceptions end the release quietly.
             try
             {
-                if (dockPanel != null && !IsDisposed(dockPanel))
+                if (dockPanel != null && !IsObjectDisposed(dockPanel))
                 {
                     PerformControlLayout(dockPanel);
                     UpdateControl(dockPanel);
                 }
 
-                if ((object)item != null && !IsDisposed(item))
+                if ((object)item != null && !IsObjectDisposed(item))
                 {
                     PerformControlLayout(item);
                     UpdateControl(item);
                 }
 
-                if (ContentHost != null && !IsDisposed(ContentHost))
+                if (ContentHost != null && !IsObjectDisposed(ContentHost))
                 {
                     UpdateControl(ContentHost);
                 }
@@ -433,7 +433,7 @@ namespace App.Docking4
                 // current when it is tested.
                 ProcessPendingEvents();
 
-                if ((object)item != null && !IsDisposed(item) && IsContentFloating(item))
+                if ((object)item != null && !IsObjectDisposed(item) && IsContentFloating(item))
                 {
                     item.RequestClose(true);
                 }
@@ -463,7 +463,7 @@ namespace App.Docking4
             currentItem2 = null;
 
             // Falls back to the active document when the stored item is gone.
-            if ((object)item == null || IsDisposed(item))
+            if ((object)item == null || IsObjectDisposed(item))
             {
                 item = dockPanel != null ? GetActiveDocument(dockPanel) as ImageDockContent : null;
             }
@@ -474,7 +474,7 @@ namespace App.Docking4
         private void AttachItem(ImageDockContent item)
         {
             // A missing or disposed item clears every dependent view with null.
-            if ((object)item == null || IsDisposed(item))
+            if ((object)item == null || IsObjectDisposed(item))
             {
                 Activate(null);
                 UpdateZoomLabel(null);
@@ -492,7 +492,7 @@ namespace App.Docking4
 
             if (pendingContent != null)
             {
-                if (!IsDisposed(pendingContent))
+                if (!IsObjectDisposed(pendingContent))
                 {
                     AddContentToCollection(pendingContent, item);
                 }
@@ -500,7 +500,7 @@ namespace App.Docking4
 
             if (CurrentItem != null)
             {
-                if (!IsDisposed(CurrentItem))
+                if (!IsObjectDisposed(CurrentItem))
                 {
                     AddContentToContainer(CurrentItem, item);
                 }
@@ -508,7 +508,7 @@ namespace App.Docking4
 
             if (ActiveContent != null)
             {
-                if (!IsDisposed(ActiveContent))
+                if (!IsObjectDisposed(ActiveContent))
                 {
                     // While activeCount is above zero, the item is only cached instead of being
                     // attached to the host.

@@ -37,7 +37,7 @@ namespace App.Docking4
                 path = state.acjm;
             }
             int count = state.acjo != null ? state.acjo.Length : 0;
-            string name = (string)ytf(path);
+            string name = (string)GetFileName(path);
             // An empty or null name is replaced by "" so the concatenation below always has a
             // string to work with.
             if (xyd(name))
@@ -127,7 +127,7 @@ namespace App.Docking4
         }
         private void OpenDocument(ref ImageDockContent content, string path, int total, string[] files = null, FormOptions options = null)
         {
-            yyo();
+            BeginWork();
             FilterPanel replacement = null;
             FilterPanel original = GetToolbarRenderer();
             bool wasVisible = false;
@@ -135,7 +135,7 @@ namespace App.Docking4
             bool applied = false;
             try
             {
-                if (original != null && !ycg(original))
+                if (original != null && !IsControlDisposed(original))
                 {
                     // The original panel is swapped for a copy here. Settings made during this
                     // load then go to the copy, and the copy's state reaches the original only
@@ -276,11 +276,11 @@ namespace App.Docking4
                     // A new progress window is created when none exists, the previous one was
                     // disposed, or its bar has already reached its maximum. The current count
                     // equals the maximum once a batch is finished.
-                    if (actionOwner == null || ycg(actionOwner) || zax(((SetupForm)actionOwner).progressBar) == zay(((SetupForm)actionOwner).progressBar))
+                    if (actionOwner == null || IsControlDisposed(actionOwner) || zax(((SetupForm)actionOwner).progressBar) == zay(((SetupForm)actionOwner).progressBar))
                     {
                         if (actionOwner != null)
                         {
-                            ylc(actionOwner);
+                            DisposeObject(actionOwner);
                         }
                         actionOwner = new SetupForm();
                         ((SetupForm)actionOwner).HelpTarget = GetToolbarRenderer().LastError;
@@ -294,13 +294,13 @@ namespace App.Docking4
                         ygs(((SetupForm)actionOwner).cancelButton, false);
                         yxp(actionOwner);
                     }
-                    message = (string)ycz(GetToolbarRenderer().LastError, " - ", ywr(GetToolbarRenderer().State.Make), ")");
-                    yxx(yzb(GetToolbarRenderer()), message, yxe());
+                    message = (string)ycz(GetToolbarRenderer().LastError, " - ", GetFileName(GetToolbarRenderer().State.Make), ")");
+                    yxx(GetPanelImage(GetToolbarRenderer()), message, yxe());
                     object progress = ((SetupForm)actionOwner).progressBar;
                     zaz(progress, zax(progress) + 1);
                     object status = ((SetupForm)actionOwner).statusLabel;
                     position = zax(((SetupForm)actionOwner).progressBar);
-                    ykz(status, yru(position.ToString(), "/", total.ToString()));
+                    SetControlText(status, yru(position.ToString(), "/", total.ToString()));
                     // The buttons are enabled only on the last file of the batch, when the count
                     // equals total.
                     if (zax(((SetupForm)actionOwner).progressBar) == total)
@@ -321,7 +321,7 @@ namespace App.Docking4
                 }
                 if (mode == Rendering4.RenderMode.normal)
                 {
-                    bitmap = (System.Drawing.Bitmap)yzb(GetToolbarRenderer());
+                    bitmap = (System.Drawing.Bitmap)GetPanelImage(GetToolbarRenderer());
                 }
                 else if (mode == Rendering4.RenderMode.rotate180)
                 {
@@ -335,7 +335,7 @@ namespace App.Docking4
                 // exception below is thrown only when all three are null.
                 if (bitmap == null)
                 {
-                    bitmap = (System.Drawing.Bitmap)(yzb(GetToolbarRenderer()) ?? yze(GetToolbarRenderer()) ?? yzg(GetToolbarRenderer()));
+                    bitmap = (System.Drawing.Bitmap)(GetPanelImage(GetToolbarRenderer()) ?? yze(GetToolbarRenderer()) ?? yzg(GetToolbarRenderer()));
                 }
                 if (bitmap == null)
                 {
@@ -353,22 +353,22 @@ namespace App.Docking4
                 }
                 content = new ImageDockContent(bitmap, this, this);
                 content.ThumbnailSource = id;
-                ykz(content, ytf(GetToolbarRenderer().State.Make));
-                yvq(content, true);
-                yzc(content, yzb(GetToolbarRenderer()));
-                yzd(content, yzb(GetToolbarRenderer()));
+                SetControlText(content, GetFileName(GetToolbarRenderer().State.Make));
+                SetDocumentFlag(content, true);
+                SetDocumentImage(content, GetPanelImage(GetToolbarRenderer()));
+                SetDocumentOriginal(content, GetPanelImage(GetToolbarRenderer()));
                 yzf(content, yze(GetToolbarRenderer()));
                 yzj(content, yzi(GetToolbarRenderer()));
                 yzh(content, yzg(GetToolbarRenderer()));
                 content.PreviewOwner = GetToolbarRenderer().Output;
-                content.PreviewHost = yzk(GetToolbarRenderer());
-                content.CurrentMetadata = yzl(GetToolbarRenderer());
+                content.PreviewHost = GetPanelHost(GetToolbarRenderer());
+                content.CurrentMetadata = GetPanelMetadata(GetToolbarRenderer());
                 // Output is cleared after being handed to the content. This keeps one owner for
                 // it, and the next load does not reuse it.
                 GetToolbarRenderer().Output = null;
                 yuk(content, path);
-                yvn(content, GetToolbarRenderer().State.ColorCount);
-                yvo(content, GetToolbarRenderer().State.RawWidth);
+                SetColorCount(content, GetToolbarRenderer().State.ColorCount);
+                SetRawWidth(content, GetToolbarRenderer().State.RawWidth);
                 // content.Options receives a copy of the state and is passed by ref. LoadContent
                 // later builds its own request from it.
                 GetToolbarRenderer().CloneState(GetToolbarRenderer().State, ref content.Options);
@@ -382,7 +382,7 @@ namespace App.Docking4
                 // The original panel is restored only if it was swapped out and still exists. Its
                 // state is written back only when the decode settings were accepted, so a
                 // cancelled dialog leaves the original settings unchanged.
-                if (replacement != null && replacement != original && original != null && !ycg(original))
+                if (replacement != null && replacement != original && original != null && !IsControlDisposed(original))
                 {
                     if (applied)
                     {
@@ -390,7 +390,7 @@ namespace App.Docking4
                         yma(original);
                     }
                     SetToolbarRenderer(original);
-                    if (wasVisible && dockPanel != null && !ycg(dockPanel))
+                    if (wasVisible && dockPanel != null && !IsControlDisposed(dockPanel))
                     {
                         // With DockState.Unknown there is no recorded dock state to return to, so
                         // a plain show on the dock panel is used instead.
@@ -404,7 +404,7 @@ namespace App.Docking4
                         }
                     }
                 }
-                yyq();
+                EndWork();
             }
         }
         /// <summary>
@@ -414,7 +414,7 @@ namespace App.Docking4
         private void LoadContent(ImageDockContent content)
         {
             FilterPanel.DecodeRequest request;
-            if ((object)content == null || ycg(content))
+            if ((object)content == null || IsControlDisposed(content))
             {
                 return;
             }
@@ -472,21 +472,21 @@ namespace App.Docking4
                 // from disposing a bitmap that is still in use.
                 bitmap = null;
                 content.ThumbnailSource = id;
-                ykz(content, ytf(path));
-                yvq(content, true);
+                SetControlText(content, GetFileName(path));
+                SetDocumentFlag(content, true);
                 yuk(content, path);
-                yvn(content, request.ColorCount);
-                yvo(content, request.RawWidth);
+                SetColorCount(content, request.ColorCount);
+                SetRawWidth(content, request.RawWidth);
                 content.Options = request;
                 if (!ResultResolver.TryDispatchResult(request, Rendering5.MatchMode.None, new string[] { path }, 1, false, content, out sampler, out error))
                 {
-                    ygw(content);
+                    DisposeObject(content);
                     return false;
                 }
                 ImageBuffer buffer; AnimationPlayer player;
                 if (!sampler.TryReadCurrent(out buffer, out error))
                 {
-                    ygw(content);
+                    DisposeObject(content);
                     return false;
                 }
                 player = new AnimationPlayer(sampler, 5);
@@ -499,10 +499,10 @@ namespace App.Docking4
             }
             catch (System.Exception ex)
             {
-                error = (string)ygi(ex);
+                error = (string)GetErrorMessage(ex);
                 if ((object)content != null)
                 {
-                    ygw(content);
+                    DisposeObject(content);
                 }
                 return false;
             }
@@ -510,11 +510,11 @@ namespace App.Docking4
             {
                 if (sampler != null)
                 {
-                    zbd(sampler);
+                    DisposeObject(sampler);
                 }
                 if (bitmap != null)
                 {
-                    yge(bitmap);
+                    DisposeObject(bitmap);
                 }
             }
         }
@@ -525,7 +525,7 @@ namespace App.Docking4
         private void UpdateRecentInfo(ImageDockContent content)
         {
             hu.FrameSource source = null;
-            if ((object)content == null || ycg(content))
+            if ((object)content == null || IsControlDisposed(content))
             {
                 return;
             }
@@ -568,7 +568,7 @@ namespace App.Docking4
                 // The source is released on every path, including the early returns and the catch.
                 if (source != null)
                 {
-                    xxy(source);
+                    DisposeObject(source);
                 }
             }
         }
@@ -597,7 +597,7 @@ namespace App.Docking4
             }
             catch (System.Exception ex)
             {
-                MessageDialogs.ShowMessage(ygi(ex), ymh("Kann Zieldatei nicht lesen"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(GetErrorMessage(ex), ymh("Kann Zieldatei nicht lesen"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
             }
             // With a size of 1000 and a header value of 200, the difference is 800, and the file

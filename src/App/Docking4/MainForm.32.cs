@@ -80,8 +80,8 @@ namespace App.Docking4
                 if (LoadImageData(GetDockTheme(), data, imageInfo.Metrics) < 0)
                     return -1;
 
-                SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
-                SetContentCaption(imageInfo, GetDisplayName(GetDockTheme().CurrentSettings.SourcePath));
+                SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
                 SetContentLoaded(imageInfo, true);
                 SetContentData(imageInfo, data);
                 // With visibleDockContent false, the content is fully updated but left in place
@@ -144,9 +144,9 @@ namespace App.Docking4
                 if (LoadImageData(GetDockTheme(), data, imageInfo.Metrics) < 0)
                     return -1;
 
-                SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                 SetContentText(imageInfo, itemText);
-                SetContentCaption(imageInfo, GetDisplayName(GetDockTheme().CurrentSettings.SourcePath));
+                SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
                 // For file and decoder sources the raw buffer is not kept as content data. The
                 // bytes are held as the single frame added next.
                 SetContentData(imageInfo, null);
@@ -217,7 +217,7 @@ namespace App.Docking4
             if (LoadImageData(GetDockTheme(), decoded, imageInfo.Metrics) < 0)
                 return -1;
 
-            SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
+            SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
             SetContentText(imageInfo, itemText);
             SetContentCaption(imageInfo, GetSettingsTitle(imageInfo.Metrics));
             SetContentMultiFrame(imageInfo, true);
@@ -261,7 +261,7 @@ namespace App.Docking4
                 // gets a fresh GUID, formatted with a looked-up format string.
                 if (imageInfo == null || IsBlank(imageInfo.ThumbnailSource))
                 {
-                    Guid id = NewGuid();
+                    Guid id = zau();
                     cacheKey = id.ToString((string)LookupString(150940));
                 }
                 else
@@ -376,7 +376,7 @@ namespace App.Docking4
 
                             imageInfo = new ImageDockContent((Bitmap)GetPanelImage(GetDockTheme()), this, this);
                             RegisterContent(imageInfo);
-                            SetContentCaption(imageInfo, GetDisplayName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
                             imageInfo.ThumbnailSource = cacheKey;
                             SetContentText(imageInfo, itemText);
                             SetContentLoaded(imageInfo, true);
@@ -391,9 +391,9 @@ namespace App.Docking4
                                 return -1;
 
                             GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
-                            SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                            SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                             SetContentText(imageInfo, itemText);
-                            SetContentCaption(imageInfo, GetDisplayName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
                             SetContentLoaded(imageInfo, true);
                             SetContentData(imageInfo, data);
                         }
@@ -449,7 +449,7 @@ namespace App.Docking4
                             SetContentData(imageInfo, null);
                             imageInfo.ThumbnailSource = cacheKey;
                             SetContentText(imageInfo, itemText);
-                            SetContentCaption(imageInfo, GetDisplayName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
                             GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
                         }
                         else
@@ -460,9 +460,9 @@ namespace App.Docking4
                             if (LoadImageData(GetDockTheme(), data, GetDockTheme().CurrentSettings) < 0)
                                 return -1;
 
-                            SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                            SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                             SetContentText(imageInfo, itemText);
-                            SetContentCaption(imageInfo, GetDisplayName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
                             SetContentData(imageInfo, null);
                         }
 
@@ -533,7 +533,7 @@ namespace App.Docking4
                                     if (LoadImageData(GetDockTheme(), decoded, GetDockTheme().CurrentSettings) < 0)
                                         return -1;
 
-                                    SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                                    SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                                     SetContentText(imageInfo, itemText);
                                     SetContentCaption(imageInfo, GetSettingsTitle(GetDockTheme().CurrentSettings));
                                     SetContentData(imageInfo, null);
@@ -596,7 +596,7 @@ namespace App.Docking4
 
             using (var image1 = new Bitmap(rect.Width, rect.Height, PixelFormat.Format24bppRgb))
             {
-                using (var g = (Graphics)GraphicsFromImage(image1))
+                using (var g = (Graphics)CreateGraphicsFromImage(image1))
                 {
                     // The screen pixels are copied into the bitmap before the save dialog opens,
                     // so the dialog itself is never captured.

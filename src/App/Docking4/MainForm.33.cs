@@ -53,13 +53,13 @@ namespace App.Docking4
             if (this.dockPanel == null)
                 return 0;
 
-            if (ycg(this.dockPanel))
+            if (IsControlDisposed(this.dockPanel))
                 return 0;
 
             int e = 0;
             foreach (DockContent h in ((DockPanel)this.dockPanel).Documents)
             {
-                if (h is ImageDockContent doc && !ycg(doc))
+                if (h is ImageDockContent doc && !IsControlDisposed(doc))
                     e++;
             }
             return e;
@@ -70,7 +70,7 @@ namespace App.Docking4
             if (e == null)
                 return;
 
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return;
 
             // The left and right slots are exclusive: a content placed on the left is removed from
@@ -87,7 +87,7 @@ namespace App.Docking4
             if (e == null)
                 return;
 
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return;
 
             this.floatingCache = e;
@@ -132,7 +132,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateLayout2()
         {
-            if (!yyn(this, fu.DockState2.Compare))
+            if (!EnsureDockState(this, fu.DockState2.Compare))
                 return;
 
             // Captured before AnimateDocks so the slots are reset only if they held a live pane
@@ -171,7 +171,7 @@ namespace App.Docking4
             if (e == null)
                 return false;
 
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return false;
 
             if (!yea(e) || !ydh(e))
@@ -227,7 +227,7 @@ namespace App.Docking4
         {
             // An existing hover region that is still open and passes zcl short-circuits the
             // search, so no new pair is chosen.
-            if (this.hoverRegion != null && !ycg(this.hoverRegion) && zcl(this.hoverRegion))
+            if (this.hoverRegion != null && !IsControlDisposed(this.hoverRegion) && zcl(this.hoverRegion))
                 return true;
 
             ImageDockContent e, h;
@@ -276,7 +276,7 @@ namespace App.Docking4
             if (this.cachedSlot124 == null)
                 return true;
 
-            yzz(this.cachedSlot124, ycz(xwr(233736), ytf(ysa(j) ?? string.Empty), xwr(233764), ytf(ysa(i) ?? string.Empty)));
+            yzz(this.cachedSlot124, ycz(xwr(233736), GetFileName(ysa(j) ?? string.Empty), xwr(233764), GetFileName(ysa(i) ?? string.Empty)));
             this.ApplyDocumentTitle(null);
 
             return true;
@@ -291,7 +291,7 @@ namespace App.Docking4
             if (current == null)
                 return false;
 
-            if (ycg(current))
+            if (IsControlDisposed(current))
                 return false;
 
             bool h = zcl(current);
@@ -311,12 +311,12 @@ namespace App.Docking4
             var screen = (Screen)yix(this);
             e.Location = ybi(screen);
             e.WindowState = FormWindowState.Maximized;
-            yty(e);
+            RefreshDocument(e);
             yxp(e);
             yjj(e, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ConfigureContentWindow(ImageViewer4 e)
+        private void ConfigureContentWindow(App.Imaging.ImageViewer4 e)
         {
             e.StartPosition = FormStartPosition.CenterScreen;
             var screen = (Screen)yix(this);
@@ -325,7 +325,7 @@ namespace App.Docking4
             e.WindowState = FormWindowState.Maximized;
             yxp(e);
             yjj(e, true);
-            yty(e);
+            RefreshDocument(e);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Bitmap GetContentBitmap(ImageDockContent e)
@@ -362,7 +362,7 @@ namespace App.Docking4
             j = null;
             i = null;
 
-            if (e == null || ycg(e))
+            if (e == null || IsControlDisposed(e))
             {
                 // A null or ycg content produces an error message in i instead of a frame source.
                 i = (string)xwr(233776);
@@ -371,7 +371,7 @@ namespace App.Docking4
 
             // Content types are tried in order: document, then image view for ymc contents, with
             // the bitmap entry as the last fallback.
-            if (yjt(e))
+            if (HasMetrics(e))
                 return this.TryOpenDocument(e, out j, out i);
 
             if (ymc(e))

@@ -180,7 +180,7 @@ namespace App.Docking4
             // Gain entry applies only to raw documents.
             if (!IsRawDocument(axin_src))
             {
-                ShowError(MakeError(LoadString(233996)));
+                ShowError(ToDisplayString(LoadString(233996)));
                 return;
             }
 
@@ -201,7 +201,7 @@ namespace App.Docking4
             // ColorMatrix entries are passed in the order 0, 1, 2, 3, even though they are read as
             // 0, 3, 1, 2.
             CodeEntryDialog li = new CodeEntryDialog(raw, matrix0, matrix1, matrix2, matrix3);
-            SetStartPosition(li, FormStartPosition.CenterParent);
+            yjh(li, FormStartPosition.CenterParent);
             if (ShowModal(li) != DialogResult.OK)
                 return;
 
@@ -292,7 +292,7 @@ namespace App.Docking4
             }
             catch (Exception ex)
             {
-                ShowError(ErrorFromException(ex));
+                ShowError(GetErrorMessage(ex));
             }
             ApplyRawData(command, output);
         }

@@ -240,9 +240,9 @@ namespace App.Docking4
 				return;
 			}
 			// RedrawWindow needs a native handle; without one there is nothing to repaint.
-			if (HasHandle(dockPanel))
+			if (ybw(dockPanel))
 			{
-				RedrawWindow(GetHandle(dockPanel), IntPtr.Zero, IntPtr.Zero, 1441u);
+				RedrawWindow(xwl(dockPanel), IntPtr.Zero, IntPtr.Zero, 1441u);
 			}
 		}
 

@@ -82,7 +82,7 @@ namespace App.Docking4
                     // one.
                     bitmap = imageContent.CloneImage(true);
                     if (bitmap == null)
-                        throw new InvalidOperationException(Localize("<unreadable>"));
+                        throw new InvalidOperationException(Translate("<unreadable>"));
                 }
             }
             catch (Exception ex)
@@ -90,7 +90,7 @@ namespace App.Docking4
                 // On failure the partial copy is released before the message is shown.
                 if (bitmap != null)
                     bitmap.Dispose();
-                MessageDialogs.ShowMessage(Localize("<unreadable>") + ex.Message, Localize("<unreadable>"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(Translate("<unreadable>") + ex.Message, Translate("<unreadable>"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return;
             }
 
@@ -105,7 +105,7 @@ namespace App.Docking4
             }
             catch (Exception ex)
             {
-                MessageDialogs.ShowMessage(Localize("保存失敗： ") + ex.Message, Localize("<unreadable>"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(Translate("保存失敗： ") + ex.Message, Translate("<unreadable>"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
             }
         }
 

@@ -6,88 +6,14 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 
+using Hosting;
+
 namespace App.Docking4
 {
     public partial class MainForm : Form, IImageHost
     {
-        public object ActiveContent2;
-
-        private object LastSelected;
-
-        private readonly List<DockElement> allContents;
-
-        private bool IsLocked;
-
-        private bool isActive;
-
-        private object refreshTimer;
-
-        private object cachedActivePane;
-
-        private int retryCount;
-
-        private bool isControlAdded;
-
-        private bool isCaptionHot;
-
-        public object dockPanel;
-
-        private object cachedSlot34;
-
-        private object ZoomInButton;
-
-        private object ZoomOutButton;
-
-        private object FitWidthButton;
-
-        private object ActualSizeButton;
-
-        private object FitPageButton;
-
-        private object RotateLeftButton;
-
-        public object CachedSlot74;
-
-        private object FlipButton;
-
-        private object PrintButton;
-
-        private object SaveButton;
-
-        private object OpenButton;
-
-        public object CachedSlot79;
-
-        private object NextButton;
-
-        private object PreviousButton;
-
-        public object CachedSlot82;
-
-        private object LastButton;
-
-        private object ShowLabelsButton;
-
-        public object CachedSlot85;
-
-        private object HelpButton;
-
-        private object SettingsButton;
-
-        private object ExportButton;
-
-        private object ShareButton;
-
-        private object ShowGridButton;
-
-        private object CommentButton;
-
-        private object SearchButton;
-
-        public List<DockElement> DockPanes;
-
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ToggleItemSelection(DockElement e)
+        private void ToggleItemSelection(ImageDockContent e)
         {
             if (e == null)
                 return;
@@ -105,7 +31,7 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowCurrentImage(DockElement e)
+        public void ShowCurrentImage(ImageDockContent e)
         {
             if (e == null)
             {
@@ -129,7 +55,7 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ConfigureRefreshTimer(DockElement e)
+        private void ConfigureRefreshTimer(ImageDockContent e)
         {
             if (IsFormDisposed(this) || IsFormDisposing(this))
                 return;
@@ -177,10 +103,10 @@ namespace App.Docking4
                 {
                     if (this.retryCount > 0)
                         this.isControlAdded = true;
-                    this.ConfigureRefreshTimer((DockElement)this.cachedActivePane);
+                    this.ConfigureRefreshTimer((ImageDockContent)this.cachedActivePane);
                     return;
                 }
-                DockElement pending = (DockElement)this.cachedActivePane;
+                ImageDockContent pending = (ImageDockContent)this.cachedActivePane;
                 DockContent dockContent1 = GetActiveContent(this.dockPanel) as DockContent;
                 // If there is no active DockContent, the pending pane is dropped, so a later tick
                 // cannot render a pane that lost focus.
@@ -204,14 +130,14 @@ namespace App.Docking4
             {
                 // Any exception from rendering is reported and not rethrown, so one bad pane does
                 // not break the timer path.
-                ReportError(ConcatStrings(GetResourceString(235342), GetTypeName(GetExceptionType(ex)), GetResourceString(123126), GetExceptionMessage(ex)));
+                WriteLog(ConcatStrings(LookupString(235342), GetTypeName(GetExceptionType(ex)), LookupString(123126), GetExceptionMessage(ex)));
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void ApplyToCurrent(Action<DockElement> e)
+        private void ApplyToCurrent(Action<ImageDockContent> e)
         {
-            DockElement va = this.FindHostContent();
+            ImageDockContent va = this.FindHostContent();
             if (va == null || va.Image == null || e == null)
                 return;
             e.Invoke(va);
@@ -219,7 +145,7 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void UpdatePanelState(DockElement e)
+        private void UpdatePanelState(ImageDockContent e)
         {
             // Image-dependent buttons are enabled only when the element has an image source.
             // Fit-width and actual-size are always enabled and never checked.
@@ -277,12 +203,12 @@ namespace App.Docking4
         {
             if (e == null)
                 return;
-            SetAutoSize(e, false);
-            SetDisplayStyle(e, ToolStripItemDisplayStyle.None);
+            yqj(e, false);
+            ypx(e, ToolStripItemDisplayStyle.None);
             SetItemImage(e, null);
-            SetPadding(e, new Padding(0));
-            SetItemSize(e, new Size(24, 24));
-            SetItemTag(e, (object)h);
+            ypp(e, new Padding(0));
+            ypq(e, new Size(24, 24));
+            yqk(e, (object)h);
             // Removing before adding keeps a single handler when a button is configured more than
             // once.
             RemovePaintHandler(e, new PaintEventHandler(this.PaintButtonFrame));
@@ -294,13 +220,13 @@ namespace App.Docking4
         {
             if (e == null)
                 return;
-            SetAutoSize(e, false);
-            SetDisplayStyle(e, ToolStripItemDisplayStyle.None);
+            yqj(e, false);
+            ypx(e, ToolStripItemDisplayStyle.None);
             SetItemImage(e, null);
-            SetMargin(e, Padding.Empty);
-            SetPadding(e, new Padding(0));
-            SetItemSize(e, new Size(22, 22));
-            SetItemTag(e, (object)h);
+            ypo(e, Padding.Empty);
+            ypp(e, new Padding(0));
+            ypq(e, new Size(22, 22));
+            yqk(e, (object)h);
             RemovePaintHandler(e, new PaintEventHandler(DrawToolStripButton));
             AddPaintHandler(e, new PaintEventHandler(DrawToolStripButton));
         }
@@ -312,7 +238,7 @@ namespace App.Docking4
                 return;
             // The active or inactive look is carried only by the icon tag. The checked state is
             // not used.
-            SetItemTag(this.CachedSlot85, (object)(e ? IconKind.ViewModeActive : IconKind.ViewMode));
+            yqk(this.CachedSlot85, (object)(e ? IconKind.ViewModeActive : IconKind.ViewMode));
             InvalidateItem(this.CachedSlot85);
         }
 
@@ -324,8 +250,8 @@ namespace App.Docking4
             // Checked is always cleared, so the label state shows only through the icon tag and
             // tooltip.
             SetItemChecked(this.ShowLabelsButton, false);
-            SetItemTag(this.ShowLabelsButton, (object)(e ? IconKind.ShowLabelsActive : IconKind.ShowLabels));
-            SetToolTipText(this.ShowLabelsButton, Localize(e ? GetResourceString(1674) : GetResourceString(2606)));
+            yqk(this.ShowLabelsButton, (object)(e ? IconKind.ShowLabelsActive : IconKind.ShowLabels));
+            ymj(this.ShowLabelsButton, Translate(e ? LookupString(1674) : LookupString(2606)));
             InvalidateItem(this.ShowLabelsButton);
         }
 
@@ -336,20 +262,20 @@ namespace App.Docking4
             if (toolStripButton == null)
                 return;
             // Items without an IconKind tag are left to default painting.
-            if (!(GetItemTag(toolStripButton) is IconKind))
+            if (!(ymk(toolStripButton) is IconKind))
                 return;
-            Graphics graphics1 = (Graphics)GetGraphics(h);
+            Graphics graphics1 = (Graphics)yaa(h);
             SetSmoothingMode(graphics1, SmoothingMode.AntiAlias);
             SetPixelOffsetMode(graphics1, PixelOffsetMode.Half);
             // Width and height minus one keep the frame inside the item bounds. For a 24×24 button
             // this gives a 23×23 rectangle at (0,0).
-            Rectangle rectangle1 = new Rectangle(0, 0, GetItemWidth(toolStripButton) - 1, GetItemHeight(toolStripButton) - 1);
-            if (IsItemSelected(toolStripButton))
+            Rectangle rectangle1 = new Rectangle(0, 0, zgb(toolStripButton) - 1, zgc(toolStripButton) - 1);
+            if (zgg(toolStripButton))
             {
                 SolidBrush sb = new SolidBrush(ColorFromRgb(68, 78, 90));
                 try
                 {
-                    FillRectangle(graphics1, sb, rectangle1);
+                    yfy(graphics1, sb, rectangle1);
                 }
                 finally
                 {
@@ -359,10 +285,10 @@ namespace App.Docking4
             }
             // The icon is inset by 3 px on each side. For the 23×23 frame this is a 17×17 area at
             // (3,3).
-            Rectangle re = InflateRect(rectangle1, -3, -3);
+            Rectangle re = zge(rectangle1, -3, -3);
             // The enabled flag is passed on, so disabled buttons are drawn differently by DrawIcon
             // and not by the frame.
-            DrawIcon(graphics1, re, (IconKind)GetItemTag(toolStripButton), IsItemEnabled(toolStripButton));
+            DrawIconByKind(graphics1, re, (IconKind)ymk(toolStripButton), IsItemEnabled(toolStripButton));
         }
     }
 }

@@ -12,7 +12,7 @@ namespace App.Docking4
 
         private static void DrawCloseIcon(object graphics, Rectangle bounds, Color penColor, Color dotColor)
         {
-            GraphicsState state = (GraphicsState)BeginSmooth(graphics, bounds);
+            GraphicsState state = (GraphicsState)BeginIconState(graphics, bounds);
             using (Pen pen = new Pen(penColor, 1.5F))
             {
                 SetPenStartCap(pen, LineCap.Flat);
@@ -197,7 +197,7 @@ namespace App.Docking4
         /// </summary>
         private static void DrawAddIcon(object graphics, Rectangle bounds, bool plus, Color penColor)
         {
-            GraphicsState state = (GraphicsState)BeginSmooth(graphics, bounds);
+            GraphicsState state = (GraphicsState)BeginIconState(graphics, bounds);
             using (Pen pen = (Pen)CreatePen(penColor))
             {
                 DrawPenEllipse(graphics, pen, 2.7F, 2.7F, 8.2F, 8.2F);
@@ -214,7 +214,7 @@ namespace App.Docking4
 
         private static void DrawInfoIcon2(object graphics, Rectangle bounds, Color penColor, Color dotColor)
         {
-            GraphicsState state = (GraphicsState)BeginSmooth(graphics, bounds);
+            GraphicsState state = (GraphicsState)BeginIconState(graphics, bounds);
             using (Pen pen = (Pen)CreatePen(penColor))
             {
                 // The frame runs from 1.9 to 14.1, which leaves equal 1.9-unit margins on the
@@ -226,10 +226,10 @@ namespace App.Docking4
             {
                 // The two 1.2-unit squares at x 7.25 form a colon between the glyphs drawn at 3.55
                 // and 10.25.
-                FillDigitGlyph(graphics, brush, 3.55F);
+                DrawPauseIcon(graphics, brush, 3.55F);
                 FillRect(graphics, brush, 7.25F, 6.15F, 1.2F, 1.2F);
                 FillRect(graphics, brush, 7.25F, 9.05F, 1.2F, 1.2F);
-                FillDigitGlyph(graphics, brush, 10.25F);
+                DrawPauseIcon(graphics, brush, 10.25F);
             }
 
             RestoreGraphics(graphics, state);
@@ -247,7 +247,7 @@ namespace App.Docking4
 
         private static void DrawResizeIcon(object graphics, Rectangle bounds, Color penColor)
         {
-            GraphicsState state = (GraphicsState)BeginSmooth(graphics, bounds);
+            GraphicsState state = (GraphicsState)BeginIconState(graphics, bounds);
             using (Pen pen = (Pen)CreatePen(penColor))
             {
                 // Each corner bracket has legs 3.5 units long, which leaves gaps of 3.4 units
@@ -283,7 +283,7 @@ namespace App.Docking4
 
         private static void DrawFrameIcon(object graphics, Rectangle bounds, Color penColor)
         {
-            GraphicsState state = (GraphicsState)BeginSmooth(graphics, bounds);
+            GraphicsState state = (GraphicsState)BeginIconState(graphics, bounds);
             using (Pen pen = new Pen(penColor, 1.55F))
             {
                 // Square caps make each dash reach past its end points by half the pen width.
@@ -292,10 +292,10 @@ namespace App.Docking4
                 SetPenLineJoin(pen, LineJoin.Miter);
                 // The four edges go round clockwise and share corner points. The true flag marks
                 // the horizontal edges.
-                DrawDashedSegment(graphics, pen, 2.7F, 2.9F, 13.3F, 2.9F, true);
-                DrawDashedSegment(graphics, pen, 13.3F, 2.9F, 13.3F, 13.1F, false);
-                DrawDashedSegment(graphics, pen, 13.3F, 13.1F, 2.7F, 13.1F, true);
-                DrawDashedSegment(graphics, pen, 2.7F, 13.1F, 2.7F, 2.9F, false);
+                DrawDashedLine(graphics, pen, 2.7F, 2.9F, 13.3F, 2.9F, true);
+                DrawDashedLine(graphics, pen, 13.3F, 2.9F, 13.3F, 13.1F, false);
+                DrawDashedLine(graphics, pen, 13.3F, 13.1F, 2.7F, 13.1F, true);
+                DrawDashedLine(graphics, pen, 2.7F, 13.1F, 2.7F, 2.9F, false);
             }
 
             RestoreGraphics(graphics, state);

@@ -26,7 +26,7 @@ namespace App.Docking4
 				{
 					zim(xxo(zef(button)), button);
 				}
-				ygw(button);
+				DisposeObject(button);
 			}
 			zio(buttons);
 			// Reset the cached value so it cannot outlive the buttons it was built for.
@@ -179,7 +179,7 @@ namespace App.Docking4
 			{
 				ybf(ybh(builder, ((int)content.Options.qaw).ToString()), ':');
 			}
-			if (yjt(content))
+			if (HasMetrics(content))
 			{
 				ybf(ybh(ybh(builder, xwr(235490)), content.Metrics.acjr.ToString()), ':');
 			}
@@ -251,12 +251,12 @@ namespace App.Docking4
 			}
 			finally
 			{
-				xxy(brush);
+				DisposeObject(brush);
 			}
 			
 			// Inset by one pixel so the icon stays inside the one-pixel border drawn afterwards.
 			inner = zge(bounds, -1, -1);
-			zir(graphics, inner, kind);
+			DrawRoleSegments(graphics, inner, kind);
 			
 			// The width and height are reduced by one because DrawRectangle covers Width+1 by
 			// Height+1 pixels. Without this the right and bottom edges would be clipped. The max
@@ -269,7 +269,7 @@ namespace App.Docking4
 			}
 			finally
 			{
-				xxy(pen);
+				DisposeObject(pen);
 			}
 		}
 		
@@ -303,9 +303,9 @@ namespace App.Docking4
 				firstWidth = third + (remainder > 0 ? 1 : 0);
 				secondWidth = third;
 				thirdWidth = xyl(1, bounds.Width - firstWidth - secondWidth);
-				zit(graphics, new Rectangle(bounds.X, bounds.Y, firstWidth, bounds.Height), xzd(220, 70, 70));
-				zit(graphics, new Rectangle(bounds.X + firstWidth, bounds.Y, secondWidth, bounds.Height), xzd(70, 205, 80));
-				zit(graphics, new Rectangle(bounds.X + firstWidth + secondWidth, bounds.Y, thirdWidth, bounds.Height), xzd(90, 130, 235));
+				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y, firstWidth, bounds.Height), xzd(220, 70, 70));
+				FillRectangle2(graphics, new Rectangle(bounds.X + firstWidth, bounds.Y, secondWidth, bounds.Height), xzd(70, 205, 80));
+				FillRectangle2(graphics, new Rectangle(bounds.X + firstWidth + secondWidth, bounds.Y, thirdWidth, bounds.Height), xzd(90, 130, 235));
 				return;
 			}
 			
@@ -316,10 +316,10 @@ namespace App.Docking4
 				// to those cells and no gap is left.
 				halfWidth = xyl(1, bounds.Width / 2);
 				halfHeight = xyl(1, bounds.Height / 2);
-				zit(graphics, new Rectangle(bounds.X, bounds.Y, halfWidth, halfHeight), xzd(220, 70, 70));
-				zit(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y, bounds.Right - (bounds.X + halfWidth), halfHeight), xzd(155, 220, 115));
-				zit(graphics, new Rectangle(bounds.X, bounds.Y + halfHeight, halfWidth, bounds.Bottom - (bounds.Y + halfHeight)), xzd(95, 210, 185));
-				zit(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y + halfHeight, bounds.Right - (bounds.X + halfWidth), bounds.Bottom - (bounds.Y + halfHeight)), xzd(90, 130, 235));
+				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y, halfWidth, halfHeight), xzd(220, 70, 70));
+				FillRectangle2(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y, bounds.Right - (bounds.X + halfWidth), halfHeight), xzd(155, 220, 115));
+				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y + halfHeight, halfWidth, bounds.Bottom - (bounds.Y + halfHeight)), xzd(95, 210, 185));
+				FillRectangle2(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y + halfHeight, bounds.Right - (bounds.X + halfWidth), bounds.Bottom - (bounds.Y + halfHeight)), xzd(90, 130, 235));
 				return;
 			}
 			
@@ -332,13 +332,13 @@ namespace App.Docking4
 			}
 			
 			// Any other kind is drawn as a single flat colour chosen for that kind.
-			zit(graphics, bounds, ziv(kind));
+			FillRectangle2(graphics, bounds, ziv(kind));
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void DrawRoleBackground(object graphics, Rectangle bounds, BitmapCacheKey kind)
 		{
-			zit(graphics, bounds, ziv(kind));
+			FillRectangle2(graphics, bounds, ziv(kind));
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -361,7 +361,7 @@ namespace App.Docking4
 				}
 				finally
 				{
-					xxy(brush);
+					DisposeObject(brush);
 				}
 			}
 		}

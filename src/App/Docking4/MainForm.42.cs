@@ -27,7 +27,7 @@ namespace App.Docking4
                 && (e.Options.Mode == Rendering4.RenderMode.Overlay || e.Options.Mode == Rendering4.RenderMode.Difference)
                 && IsLayoutReady(e))
             {
-                ApplyDockState(e, ImageDockContent.ColorAdjustment.None, SideForKind(kind));
+                ApplyDockState(e, ImageDockContent.ColorAdjustment.None, MapContentSide(kind));
                 if (h)
                 {
                     UpdateMenuState();
@@ -92,13 +92,13 @@ namespace App.Docking4
                 {
                     SetDisplayedImage(e, icon);
                 }
-                SetColorAdjustment(e, AdjustmentForKind(kind));
+                SetColorAdjustment(e, MapDockState(kind));
                 cachedSlot105 = null;
                 // Release the old bitmap only when nothing still uses it: not on screen and not
                 // owned by the per-kind cache, which frees its own entries.
                 if (previous != null && (object)previous != (object)GetDisplayedImage(e) && !ContainsThumbnail(previous))
                 {
-                    DisposeBitmap(previous);
+                    DisposeObject(previous);
                 }
                 e.RequestClose(false);
                 if (h)
@@ -137,7 +137,7 @@ namespace App.Docking4
                 && (object)previous != (object)GetDisplayedImage(e)
                 && !ContainsThumbnail(previous))
             {
-                DisposeBitmap(previous);
+                DisposeObject(previous);
             }
             InvalidateContent(e);
             e.RequestClose(false);
@@ -259,7 +259,7 @@ namespace App.Docking4
                 {
                     continue;
                 }
-                DisposeBitmap(current);
+                DisposeObject(current);
             }
             ClearBitmapCache(bitmapByKind);
             cachedSlot108 = null;
@@ -279,7 +279,7 @@ namespace App.Docking4
         private bool TryPrepareThumbnail()
         {
             ImageDockContent content = (ImageDockContent)cachedSlot108;
-            if (content == null || IsClosed(content))
+            if (content == null || IsControlDisposed(content))
             {
                 return false;
             }

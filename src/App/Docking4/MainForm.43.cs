@@ -275,7 +275,7 @@ namespace App.Docking4
             {
                 var parts = new string[6];
                 parts[0] = ResolveString(236412);
-                parts[1] = content == null ? ResolveString(180264) : GetContentTitle(content);
+                parts[1] = content == null ? ResolveString(180264) : GetCaptionText(content);
                 parts[2] = ResolveString(183658);
                 parts[3] = (content != null && IsContentLoaded(content)).ToString();
                 parts[4] = ResolveString(181062);
@@ -287,7 +287,7 @@ namespace App.Docking4
             {
                 TraceLine(string.Concat(
                     ResolveString(236492),
-                    content == null ? ResolveString(180264) : GetContentTitle(content),
+                    content == null ? ResolveString(180264) : GetCaptionText(content),
                     ResolveString(236552),
                     IsLocked.ToString()));
             }
@@ -298,7 +298,7 @@ namespace App.Docking4
             // arrow cursor is restored.
             if (content == null)
             {
-                SetVisible(StatusItem, true);
+                SetControlVisible(StatusItem, true);
                 UpdateStatusItem(StatusItem);
                 SetControlCursor(this, GetArrowCursor());
                 SetEnabled(CachedSlot74, false);
@@ -310,7 +310,7 @@ namespace App.Docking4
             else
             {
                 ReleaseResource(content);
-                SetVisible(StatusItem, false);
+                SetControlVisible(StatusItem, false);
                 SaveDocument();
                 if (IsRenderable(content))
                 {

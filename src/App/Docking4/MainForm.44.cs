@@ -19,6 +19,8 @@ using Imaging.Raster;
 using Loading;
 using WeifenLuo.WinFormsUI.Docking;
 
+using Hosting;
+
 namespace App.Docking4
 {
 	public partial class MainForm : Form, IDockHost
@@ -43,7 +45,7 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void UpdateContent()
 		{
-			if (ActiveContent == null || ycg(ActiveContent))
+			if (ActiveContent == null || IsControlDisposed(ActiveContent))
 			{
 				return;
 			}
@@ -116,7 +118,7 @@ namespace App.Docking4
 			{
 				return false;
 			}
-			BitmapSource source = (BitmapSource)yvh(content);
+			BitmapSource source = (BitmapSource)GetBitmapSource(content);
 			if (source != null && source.__n7c6a740254b805e87c47cff0(out RasterBuffer raster))
 			{
 				pixels = (ushort[])yvm(raster);
@@ -197,8 +199,8 @@ namespace App.Docking4
 				width = GetFrameWidth(frame);
 				height = GetFrameHeight(frame);
 				content.PreviewOwner = pixels;
-				yvo(content, GetFrameBitDepth(frame));
-				yvn(content, GetFrameChannelCount(frame));
+				SetRawWidth(content, GetFrameBitDepth(frame));
+				SetColorCount(content, GetFrameChannelCount(frame));
 				// Width, height and bit depth from the frame fill in only values that are not yet
 				// positive, so settings the user has entered take precedence. Row bytes are always
 				// overwritten.
@@ -234,7 +236,7 @@ namespace App.Docking4
 				// returns.
 				if (frameSource != null)
 				{
-					xxy(frameSource);
+					DisposeObject(frameSource);
 				}
 			}
 		}
@@ -248,7 +250,7 @@ namespace App.Docking4
 				// empty cache and a document without pages compare consistently.
 				return int.MinValue;
 			}
-			if (yjt(content))
+			if (HasMetrics(content))
 			{
 				return yxu(content);
 			}

@@ -13,66 +13,6 @@ namespace App.Docking4
 {
     public partial class MainForm : Form, IDockHost
     {
-        private object cachedDocument2;
-
-        private object lastSource;
-
-        private object pendingKey;
-
-        private Rectangle lastBounds;
-
-        private ImageOptions floatingWindow;
-
-        private int lastIndex;
-
-        private int columnOffset;
-
-        private int dockGripWidth;
-
-        private int dockGripHeight;
-
-        private int lastOffset;
-
-        private object autoHidePane;
-
-        private object documentPane;
-
-        private object lastHandle;
-
-        private Rectangle lastRegion;
-
-        private ImageOptions lastStatus;
-
-        private int hashValue;
-
-        private int lastClickX;
-
-        private object pendingLabel;
-
-        private object bottomAutoHidePane;
-
-        private object activeSource;
-
-        private Rectangle activeBounds;
-
-        private ImageOptions activeMode;
-
-        private int activeIndex;
-
-        private int activeLevel;
-
-        private int activeOffset;
-
-        private int activeLength;
-
-        private int changeCount;
-
-        private object currentItem;
-
-        private object captionCache;
-
-        private object iconCache;
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageDescriptor GetTileDescriptor(ImageDockContent content, Rectangle region, ImageOptions mode)
         {
@@ -80,7 +20,7 @@ namespace App.Docking4
             {
                 return null;
             }
-            if (!yjt(content))
+            if (!HasMetrics(content))
             {
                 return null;
             }
@@ -372,7 +312,7 @@ namespace App.Docking4
             // The field is cleared after yge so that a second call does nothing.
             if (entry != null && ((CacheEntry)entry).WorkBitmap != null)
             {
-                yge(((CacheEntry)entry).WorkBitmap);
+                DisposeObject(((CacheEntry)entry).WorkBitmap);
                 ((CacheEntry)entry).WorkBitmap = null;
             }
         }
@@ -448,20 +388,6 @@ namespace App.Docking4
             }
             ShutdownWorker(captionCache);
             captionCache = entry;
-        }
-
-        [AsyncStateMachine(typeof(ProcessStateMachine))]
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ProcessWorkItem(CacheEntry entry)
-        {
-            // State -1 is the initial state of the async state machine, and Start runs it
-            // synchronously up to its first await.
-            ProcessStateMachine stateMachine = default;
-            stateMachine.Builder = zcn();
-            stateMachine.Owner = this;
-            stateMachine.workItem = entry;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
         }
     }
 }

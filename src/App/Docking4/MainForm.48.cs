@@ -9,18 +9,18 @@ namespace App.Docking4
     public partial class MainForm : Form, Hosting.IImageHost
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void TraverseAndActivate(DockElement e)
+        public void TraverseAndActivate(ImageDockContent e)
         {
             // Walks the dock panel's contents from last to first, so removing one with zbl/zbt
             // does not shift the indexes still to be visited.
             for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
             {
-                // The panel's list may hold items that are not DockElement, so they are skipped
+                // The panel's list may hold items that are not ImageDockContent, so they are skipped
                 // before the cast on the next line.
-                if (!(ykx(yen(dockPanel), i) is DockElement))
+                if (!(ykx(yen(dockPanel), i) is ImageDockContent))
                     continue;
 
-                DockElement o = (DockElement)ykx(yen(dockPanel), i);
+                ImageDockContent o = (ImageDockContent)ykx(yen(dockPanel), i);
 
                 // Contents flagged by yjy, other than e, are removed with zbl then zbt when zeu
                 // allows it; those that zeu refuses are left alone and skip the zoom reset below.
@@ -52,15 +52,15 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowContent(DockElement e)
+        public void ShowContent(ImageDockContent e)
         {
             if (e == null)
                 return;
             if (dockPanel == null)
                 return;
-            // Returns early when ycg(e) is true or yjy(e) is false, as well as when e or the panel
+            // Returns early when IsControlDisposed(e) is true or yjy(e) is false, as well as when e or the panel
             // is null.
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return;
             if (!yjy(e))
                 return;
@@ -70,47 +70,47 @@ namespace App.Docking4
             if (zas(e) == null || yev(e) == DockState.Hidden)
                 ytx(e, dockPanel);
 
-            yty(e);
+            RefreshDocument(e);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowContent2(DockElement e)
+        public void ShowContent2(ImageDockContent e)
         {
             // Same as ShowContentOrRestore with true.
             PlaceContent(e, null, true);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowContentOrRestore(DockElement e, bool h)
+        public void ShowContentOrRestore(ImageDockContent e, bool h)
         {
             PlaceContent(e, null, h);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void PlaceContent(DockElement e, DockElement h, bool i)
+        private void PlaceContent(ImageDockContent e, ImageDockContent h, bool i)
         {
             // The thumbnail refresh and the zea call on CurrentItem only happen when e is usable;
             // h is handled on its own and is shown even when e is null.
-            if (e != null && !ycg(e) && yjy(e))
+            if (e != null && !IsControlDisposed(e) && yjy(e))
             {
                 RefreshThumbnail(e, true);
 
                 // When i is true, zea runs on CurrentItem, which may be a different content from
                 // e.
-                if (i && CurrentItem != null && !ycg(CurrentItem))
+                if (i && CurrentItem != null && !IsControlDisposed(CurrentItem))
                     zea(CurrentItem);
             }
 
             if (h != null)
             {
-                if (ycg(h))
+                if (IsControlDisposed(h))
                     return;
-                yty(h);
+                RefreshDocument(h);
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void WriteDiagnostics(DockElement e)
+        public void WriteDiagnostics(ImageDockContent e)
         {
             int panes = 0, shown = 0, closable = 0, busy = 0, activeBatch = 0, totalBatch = 0;
             long sumTotal = 0L;
@@ -121,10 +121,10 @@ namespace App.Docking4
             // among those contents.
             for (int i = 0; i < yku(yen(dockPanel)); i++)
             {
-                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                ImageDockContent o = ykx(yen(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
-                if (!yjt(o))
+                if (!HasMetrics(o))
                     continue;
 
                 panes++;
@@ -147,8 +147,8 @@ namespace App.Docking4
             // a non-null e.
             long activeTotal = e != null ? GetEngineTotalBytes(e) : 0L;
             long activeUsed = e != null ? GetEngineUsedBytes(e) : 0L;
-            bool pendingShown = pendingContent != null && !ycg(pendingContent) && yea(pendingContent);
-            bool activeShown = activeDocument != null && !ycg(activeDocument) && yea(activeDocument);
+            bool pendingShown = pendingContent != null && !IsControlDisposed(pendingContent) && yea(pendingContent);
+            bool activeShown = activeDocument != null && !IsControlDisposed(activeDocument) && yea(activeDocument);
             bool hasImage = xoo(e);
 
             // The process object is passed to xxy in the finally block, so it is released even
@@ -191,7 +191,7 @@ namespace App.Docking4
             {
                 if (p != null)
                 {
-                    xxy(p);
+                    DisposeObject(p);
                 }
             }
         }
@@ -238,13 +238,13 @@ namespace App.Docking4
                 return;
 
             // Walks up the parent chain from the control that owns the handle. The first match
-            // decides the bucket: a DockElement comes before ContentHost, which comes before the
+            // decides the bucket: a ImageDockContent comes before ContentHost, which comes before the
             // dock panel.
             Control ec = (Control)ykk(e.HWnd);
 
             while (ec != null)
             {
-                if (ec is DockElement)
+                if (ec is ImageDockContent)
                 {
                     System.Threading.Interlocked.Increment(ref DeactivateCount);
                     return;
@@ -295,16 +295,16 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void HideContent(DockElement e)
+        public void HideContent(ImageDockContent e)
         {
             // Does the same as TraverseAndActivate; the two bodies have to be changed together to
             // keep the same behavior.
             for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
             {
-                if (!(ykx(yen(dockPanel), i) is DockElement))
+                if (!(ykx(yen(dockPanel), i) is ImageDockContent))
                     continue;
 
-                DockElement o = (DockElement)ykx(yen(dockPanel), i);
+                ImageDockContent o = (ImageDockContent)ykx(yen(dockPanel), i);
 
                 if (yjy(o) == true && o != e)
                 {
@@ -338,7 +338,7 @@ namespace App.Docking4
             // the current item. Unlike HideContent, no content is spared.
             for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
             {
-                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                ImageDockContent o = ykx(yen(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
 
@@ -372,7 +372,7 @@ namespace App.Docking4
 
             for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
             {
-                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                ImageDockContent o = ykx(yen(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
 

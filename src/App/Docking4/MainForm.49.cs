@@ -69,9 +69,9 @@ namespace App.Docking4
             if (_va == null) { return; }
             // A document without a file path has no location on disk to show, so nothing is
             // opened.
-            if (!IsEmptyText(GetFilePath(_va)))
+            if (!IsNullOrEmptyText(yyg(_va)))
             {
-                OpenPath((System.String)GetFilePath(_va));
+                OpenPath((System.String)yyg(_va));
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -95,7 +95,7 @@ namespace App.Docking4
             ImageDockContent? _va = dockPanel == null ? null : GetActiveDocument(dockPanel) as ImageDockContent;
             // Counts as readable only when the active content is an image document with a
             // non-empty file path.
-            return (_va != null) && !IsEmptyText(GetFilePath(_va));
+            return (_va != null) && !IsNullOrEmptyText(yyg(_va));
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ApplyDocumentTitle(ImageDockContent e)
@@ -105,12 +105,12 @@ namespace App.Docking4
             if (cachedSlot124 == null) { return; }
             // The label acts as a link only when a document with a file path is given; a null
             // document turns the link off.
-            System.Boolean b = (e != null && !IsEmptyText(GetFilePath(e)));
+            System.Boolean b = (e != null && !IsNullOrEmptyText(yyg(e)));
             // Each property is written only when it differs, so repeated calls with the same
             // document do not cause needless repaints.
             if (IsLabelLink(cachedSlot124) != b) { SetLabelLink(cachedSlot124, b); }
-            System.String text = b ? (System.String)ToText(LookupString(238912)) : System.String.Empty;
-            if (!EqualsText(GetLabelText(cachedSlot124), text, System.StringComparison.Ordinal))
+            System.String text = b ? (System.String)ToDisplayString(LookupString(238912)) : System.String.Empty;
+            if (!TextEquals(GetItemText(cachedSlot124), text, System.StringComparison.Ordinal))
             {
                 SetLabelText(cachedSlot124, text);
             }
@@ -128,7 +128,7 @@ namespace App.Docking4
             // ordinal comparison.
             if (f != null)
             {
-                if (!EqualsText(GetControlText(f), o, System.StringComparison.Ordinal))
+                if (!TextEquals(GetText(f), o, System.StringComparison.Ordinal))
                 {
                     SetControlText(f, o);
                 }
@@ -138,15 +138,15 @@ namespace App.Docking4
         private void OpenPath(System.String w)
         {
             // An empty path is ignored before any file system access.
-            if (IsEmptyText(w)) { return; }
+            if (IsNullOrEmptyText(w)) { return; }
             try
             {
                 System.String w0 = (System.String)ResolveFullPath(w);
                 // When the path names an existing file, the shell is started with arguments built
                 // around the full path; otherwise the parent folder is tried.
-                if (FileExists(w0))
+                if (xwf(w0))
                 {
-                    System.Diagnostics.ProcessStartInfo f0 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)Concat3(LookupString(238986), w0, LookupString(158534)));
+                    System.Diagnostics.ProcessStartInfo f0 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)yru(LookupString(238986), w0, LookupString(158534)));
                     // Shell execution lets the command be resolved the way the shell resolves it,
                     // rather than as a path to an executable.
                     SetUseShellExecute(f0, true);
@@ -156,8 +156,8 @@ namespace App.Docking4
                 System.String w1 = (System.String)GetDirectoryName(w0);
                 // Stops quietly when the path has no parent folder or that folder does not exist,
                 // so a deleted document shows no error.
-                if (IsEmptyText(w1) || !DirectoryExists(w1)) { return; }
-                System.Diagnostics.ProcessStartInfo f1 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)Concat3(LookupString(158534), w1, LookupString(158534)));
+                if (IsNullOrEmptyText(w1) || !DirectoryExists(w1)) { return; }
+                System.Diagnostics.ProcessStartInfo f1 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)yru(LookupString(158534), w1, LookupString(158534)));
                 SetUseShellExecute(f1, true);
                 StartProcess(f1);
             }
@@ -165,7 +165,7 @@ namespace App.Docking4
             {
                 // Any failure in resolving the path or starting the process is shown as a warning
                 // message instead of propagating out of the handler.
-                MessageDialogs.ShowMessage(Concat2(ToText(LookupString(239008)), GetErrorMessage(e)), ToText(LookupString(239070)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, true);
+                MessageDialogs.ShowMessage(yba(ToDisplayString(LookupString(239008)), GetErrorMessage(e)), ToDisplayString(LookupString(239070)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, true);
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -275,7 +275,7 @@ namespace App.Docking4
             FilterPanel.DecodeRequest ov;
             if (null == e) { return; }
             // A disposed document is skipped before its animation is read.
-            if (IsDisposedDocument(e)) { return; }
+            if (IsObjectDisposed(e)) { return; }
             System.Object source;
             if (UsesRecord(e))
             {
@@ -334,7 +334,7 @@ namespace App.Docking4
                 // The flag is set only after LayoutAll returns, so FinishLayout runs only when
                 // layout was actually started.
                 isMaximized = true;
-                SetWindowState(this, System.Windows.Forms.FormWindowState.Minimized);
+                SetFormWindowState(this, System.Windows.Forms.FormWindowState.Minimized);
             }
             finally
             {

@@ -17,7 +17,7 @@ namespace App.Docking4
             {
                 if (ycv(this) != FormBorderStyle.None)
                     return false;
-                var screenBounds = ybk(GetScreenFromControl(this));
+                var screenBounds = GetScreenBounds(ycqc(this));
                 return ycw(this).Equals(screenBounds);
             }
 
@@ -29,7 +29,7 @@ namespace App.Docking4
             // read by ToggleFullScreen and the button.
             if (allowResize)
                 return;
-            var screen = (Screen)GetScreenFromControl(this);
+            var screen = (Screen)ycqc(this);
             var restoreBounds = ybi(screen);
             var simulatedMaximized = TryUpdateOverlay(restoreBounds);
             var foundMaximizedApp = false;
@@ -52,10 +52,10 @@ namespace App.Docking4
                     TrySetBounds(restoreBounds);
                 allowResize = true;
                 isCaptureEnabled = false;
-                ydp(this, restoreBounds);
+                SetMaximizedBounds(this, restoreBounds);
                 ydy(this, true);
-                ydq(cachedSlot94, true);
-                ydr(RightControl, AlternateState);
+                SetMenuItemChecked(cachedSlot94, true);
+                SetButtonImage(RightControl, AlternateState);
                 UpdateFullScreenButton();
                 UpdateWindowRegion();
             }
@@ -84,10 +84,10 @@ namespace App.Docking4
             if (!allowResize)
                 return;
             restoringToScreenMaximized = previousWindowState == FormWindowState.Maximized;
-            screen = (Screen)GetScreenFromControl(this);
+            screen = (Screen)ycqc(this);
             // Target bounds are computed before any state changes. A maximized restore uses the
             // screen rectangle from ybk.
-            restoreToBounds = restoringToScreenMaximized ? ybk(screen) : ComputeStartBounds();
+            restoreToBounds = restoringToScreenMaximized ? GetScreenBounds(screen) : ComputeStartBounds();
             simulatedMaximized = TryUpdateOverlay(restoreToBounds);
             foundMaximizedApp = false;
             try
@@ -100,8 +100,8 @@ namespace App.Docking4
                 ApplyBorderStyle(FormBorderStyle.None, false);
                 if (restoringToScreenMaximized)
                 {
-                    var bounds = ybk(screen);
-                    ydp(this, bounds);
+                    var bounds = GetScreenBounds(screen);
+                    SetMaximizedBounds(this, bounds);
                     if (WindowState != FormWindowState.Maximized)
                         yef(this, FormWindowState.Maximized);
                     // isCaptureEnabled is true only after returning to a maximized window.
@@ -117,8 +117,8 @@ namespace App.Docking4
                     isCaptureEnabled = false;
                     UpdateLayout();
                 }
-                ydq(cachedSlot94, false);
-                ydr(RightControl, restoringToScreenMaximized ? AlternateState : ActivateTag);
+                SetMenuItemChecked(cachedSlot94, false);
+                SetButtonImage(RightControl, restoringToScreenMaximized ? AlternateState : ActivateTag);
                 UpdateFullScreenButton();
                 UpdateWindowRegion();
             }

@@ -333,12 +333,12 @@ namespace App.Docking4
             {
                 if (IsCaptureMode())
                 {
-                    SendReport((string)GetText(239772));
+                    WriteLog((string)GetText(239772));
                     CaptureMouse();
                 }
                 else
                 {
-                    SendReport((string)GetText(239826));
+                    WriteLog((string)GetText(239826));
                     ToggleBorderlessMode();
                 }
             }
@@ -481,7 +481,7 @@ namespace App.Docking4
             #region Log
 
             {
-                LogText(GetText(240030));
+                WriteLog(GetText(240030));
             }
 
             #endregion
@@ -489,7 +489,7 @@ namespace App.Docking4
             #region Look
 
             {
-                ApplyTheme(this);
+                ApplyThemeTo(this);
             }
 
             #endregion
@@ -498,7 +498,7 @@ namespace App.Docking4
 
             {
                 WriteLog((string)GetText(240090));
-                LogText(GetText(240146));
+                WriteLog(GetText(240146));
             }
 
             #endregion

@@ -24,7 +24,7 @@ namespace App.Docking4
 
             public bool UpdateLayered(Rectangle bounds, Form owner)
             {
-                if (IsDisposed(this))
+                if (IsObjectDisposed(this))
                 {
                     return false;
                 }
@@ -75,7 +75,7 @@ namespace App.Docking4
                         }
                         SetOwner(this, owner);
                         SetBounds(this, bounds);
-                        IntPtr handle = GetHandle(this);
+                        IntPtr handle = xwl(this);
                         bool redrawSuspended = false;
                         bool positioned = false;
                         try
@@ -144,7 +144,7 @@ namespace App.Docking4
             /// </summary>
             public void Release()
             {
-                if (IsDisposed(this))
+                if (IsObjectDisposed(this))
                 {
                     return;
                 }
@@ -383,7 +383,7 @@ namespace App.Docking4
                 ((Form)target).ShowInTaskbar = value;
             }
 
-            internal static void SetStartPosition(object target, FormStartPosition value)
+            internal static void yjh(object target, FormStartPosition value)
             {
                 ((Form)target).StartPosition = value;
             }
@@ -418,7 +418,7 @@ namespace App.Docking4
                 return ((CaptureContext)target).IsValid();
             }
 
-            internal static IntPtr GetHandle(object target)
+            internal static IntPtr xwl(object target)
             {
                 return ((Control)target).Handle;
             }
@@ -448,21 +448,6 @@ namespace App.Docking4
                 return ((Screen)target).Bounds;
             }
 
-            internal static int GetEntryCount(object target)
-            {
-                return ((List<MonitorLayout>)target).Count;
-            }
-
-            internal static void ClearEntries(object target)
-            {
-                ((List<MonitorLayout>)target).Clear();
-            }
-
-            internal static MonitorInfo ToScreenInfo(Rectangle rectangle)
-            {
-                return FindMonitorInfo(rectangle);
-            }
-
             internal static Rectangle UnionRectangles(Rectangle first, Rectangle second)
             {
                 return Rectangle.Union(first, second);
@@ -473,7 +458,7 @@ namespace App.Docking4
                 return Rectangle.Intersect(first, second);
             }
 
-            internal static bool IsDisposed(object target)
+            internal static bool IsObjectDisposed(object target)
             {
                 return ((Control)target).IsDisposed;
             }

@@ -9,6 +9,40 @@ namespace App.Docking4
     {
         private sealed partial class MessageFilter : IMessageFilter
         {
+            private readonly MainForm form;
+
+            public MessageFilter(MainForm form)
+            {
+                this.form = form;
+            }
+
+            /// <summary>
+            /// Sees key presses meant for any window of the application, floating panes included:
+            /// Ctrl+J toggles the document panel, and the playback keys step or play the current
+            /// document unless a text box or the editor has them.
+            /// </summary>
+            public bool PreFilterMessage(ref Message m)
+            {
+                const int WmKeyDown = 0x0100;
+                if (m.Msg != WmKeyDown || form.IsDisposed)
+                {
+                    return false;
+                }
+                Keys keys = (Keys)(int)(long)m.WParam & Keys.KeyCode;
+                Keys modifiers = Control.ModifierKeys;
+                if (modifiers == Keys.Control && keys == Keys.J)
+                {
+                    SetHostFlag(form, !form.HasDocumentPane());
+                    return true;
+                }
+                if (modifiers != Keys.None || !IsHostKey(keys)
+                    || TryHandleMessage(form, m.HWnd) || TryHandleSecondaryMessage(form, m.HWnd))
+                {
+                    return false;
+                }
+                return TryHandleKey(form, keys);
+            }
+
             /// <summary>
             /// Each helper casts its object argument to MainForm. Passing any other type throws
             /// InvalidCastException.

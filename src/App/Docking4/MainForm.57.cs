@@ -11,6 +11,30 @@ namespace App.Docking4
     public partial class MainForm : System.Windows.Forms.Form, Hosting.IDockHost
     {
         /// <summary>
+        /// A still picture of the window laid over its client area while the window changes
+        /// state, so the change shows without flicker. It takes no input.
+        /// </summary>
+        private sealed class OverlayWindow : Control
+        {
+            public OverlayWindow()
+            {
+                SetStyle(ControlStyles.OptimizedDoubleBuffer | ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint, true);
+                SetStyle(ControlStyles.Selectable, false);
+            }
+        }
+
+        /// <summary>
+        /// The main menu strip. In the borderless window it also stands where the caption would
+        /// be: a press on its empty area is handed to the window (MenuMouseDown) to move it.
+        /// </summary>
+        private sealed class SystemMenuStrip : MenuStrip
+        {
+            public SystemMenuStrip(MainForm owner)
+            {
+            }
+        }
+
+        /// <summary>
         /// A button that can be clicked but never becomes the focused control, so keyboard focus
         /// stays where it was.
         /// </summary>

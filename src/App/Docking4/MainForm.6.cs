@@ -271,7 +271,7 @@ namespace App.Docking4
             // edges. Otherwise the tag object is asked to paint the frame around the content
             // first, so uncovered parts are not left unpainted.
             bool covered = clientLeft <= contentLeft && clientTop <= contentTop && clientRight >= contentRight && clientBottom >= contentBottom;
-            if (!covered && layout.Tag != null && !ycg(layout.Tag))
+            if (!covered && layout.Tag != null && !IsControlDisposed(layout.Tag))
             {
                 Rectangle frame = targetArea;
                 // The frame and content rectangles were built relative to the target origin and

@@ -69,13 +69,13 @@ namespace App.Docking4
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetControlText(object e)
+            internal static object GetText(object e)
             {
                 return ((Control)e).Text;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object GetMemberName(object e)
+            internal static object GetTypeName(object e)
             {
                 return ((MemberInfo)e).Name;
             }
@@ -214,7 +214,7 @@ namespace App.Docking4
                     InvokeAction(refresh);
                     // Posting requires a live handle. Without one, or on a disposed owner,
                     // BeginInvoke would throw, so the flag is cleared here instead.
-                    if (HasHandle(Owner) && !IsOwnerDisposed(Owner))
+                    if (ybw(Owner) && !IsOwnerDisposed(Owner))
                     {
                         // The flag stays true here on purpose. RunRefreshSafely clears it after
                         // the second pass.
@@ -255,7 +255,7 @@ namespace App.Docking4
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool HasHandle(object e)
+            internal static bool ybw(object e)
             {
                 return ((Control)e).IsHandleCreated;
             }

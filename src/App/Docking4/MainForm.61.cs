@@ -5,6 +5,8 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Resources2;
 
+using Hosting;
+
 namespace App.Docking4
 {
 	public partial class MainForm : Form, IImageHost

@@ -200,7 +200,7 @@ namespace App.Docking4
             // Every icon routine follows the same pattern. It captures the state here and restores
             // it at the end, so the transform does not carry over to later drawing on the same
             // Graphics.
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var pen = CreateOutlinePen(stroke))
             {
                 // This first polyline traces the folder tab and the top edge of the back panel.
@@ -230,7 +230,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DrawDocumentIcon(Graphics g, Rectangle rect, Color stroke, Color fillColor)
         {
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var pen = CreateOutlinePen(stroke))
             using (var fill = new SolidBrush(fillColor))
             {
@@ -262,7 +262,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DrawRotateIcon(Graphics g, Rectangle rect, Color stroke, Color fillColor)
         {
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var fill = new SolidBrush(fillColor))
             {
                 using (var back = new GraphicsPath())
@@ -301,7 +301,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DrawInfoIcon(Graphics g, Rectangle rect, Color stroke, Color fillColor)
         {
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var pen = CreateOutlinePen(stroke))
             {
                 // The circle is centered at (8, 7.6), since 2.8 + 10.4 / 2 = 8.
@@ -320,7 +320,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DrawListIcon(Graphics g, Rectangle rect, Color stroke, Color fillColor)
         {
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var fill = new SolidBrush(fillColor))
             {
                 // Each bar is 1.8 wide and ends at y = 13.7. With the 0.9 pen spanning 13.55 to
@@ -340,7 +340,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DrawCornerArrowIcon(Graphics g, Rectangle rect, Color stroke)
         {
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var pen = CreateOutlinePen(stroke))
             {
                 // The front sheet is drawn as an outlined rectangle.
@@ -360,13 +360,13 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static void DrawArrowShapeIcon(Graphics g, Rectangle rect, Color stroke, Color fillColor)
         {
-            var state = BeginIconTransform(g, rect);
+            var state = BeginIconState(g, rect);
             using (var fill = new SolidBrush(fillColor))
             {
                 // The points trace the arrow clockwise from the tip at (2.2, 8). They go up the
                 // head, along the shaft, and down the other side of the head. The shape is
                 // symmetric about y = 8.
-                FillIconPolygon(g, new[]
+                FillTriangle(g, new[]
                 {
                     new PointF(2.2f, 8f),
                     new PointF(7f, 3.9f),

@@ -44,7 +44,7 @@ namespace App.Docking4
             }
 
             SetControlText(BottomControl, i);
-            SetToolTipText(BottomControl, string.IsNullOrEmpty(i) ? GetString(121206) : FormatText(GetString(235216), i));
+            SetStripToolTip(BottomControl, string.IsNullOrEmpty(i) ? GetString(121206) : FormatText(GetString(235216), i));
             // An empty caption leaves the window title empty rather than showing the formatted
             // template with nothing in it.
             SetFormText(this, string.IsNullOrEmpty(i) ? string.Empty : FormatText(GetString(235256), i));
@@ -54,7 +54,7 @@ namespace App.Docking4
         {
         }
 
-        private void ApplyItem(DockElement e)
+        private void ApplyItem(ImageDockContent e)
         {
             UpdateFromItem((OptionSet)(e != null ? GetItem(e) : null));
         }
@@ -97,9 +97,9 @@ namespace App.Docking4
         /// </summary>
         private void SetBoundsText(object e, PositionEventArgs h)
         {
-            DockElement i;
+            ImageDockContent i;
 
-            i = e as DockElement;
+            i = e as ImageDockContent;
             if (IsActiveElement(i))
             {
                 SetItemText(cachedSlot125, string.Format(GetString(235290), new object[] { h.Location.X, h.Location.Y, h.ClientRectangle.Width, h.ClientRectangle.Height }));
@@ -111,9 +111,9 @@ namespace App.Docking4
         /// null, the element that ResolveTargetElement returns, and the focused element when that
         /// is a different one. Any other element falls to the last branch.
         /// </summary>
-        public void Activate(DockElement e)
+        public void Activate(ImageDockContent e)
         {
-            DockElement h, i;
+            ImageDockContent h, i;
             bool j, o, y;
             int x;
 
@@ -327,7 +327,7 @@ namespace App.Docking4
         }
 
         /// <summary>
-        /// Counts only documents that are DockElement instances and are not disposed, so closing or
+        /// Counts only documents that are ImageDockContent instances and are not disposed, so closing or
         /// foreign documents do not raise the tier. A missing or disposed dock panel counts as
         /// zero.
         /// </summary>
@@ -344,7 +344,7 @@ namespace App.Docking4
 
             foreach (DockContent k in ((DockPanel)dockPanel).Documents)
             {
-                DockElement i = k as DockElement;
+                ImageDockContent i = k as ImageDockContent;
 
                 if (i == null || IsControlDisposed(i))
                     continue;
@@ -359,7 +359,7 @@ namespace App.Docking4
         /// The status item is shown and refreshed only when there is no element; any element hides
         /// it.
         /// </summary>
-        public void ToggleVisibility(DockElement e)
+        public void ToggleVisibility(ImageDockContent e)
         {
             if (e != null)
             {
@@ -378,7 +378,7 @@ namespace App.Docking4
         /// activeCount is positive or isActive is set, so activations made during those phases do
         /// not reorder the list.
         /// </summary>
-        public void RegisterContent(DockElement e)
+        public void RegisterContent(ImageDockContent e)
         {
             if (e == null)
             {

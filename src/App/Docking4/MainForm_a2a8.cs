@@ -30,13 +30,13 @@ namespace App.Docking4
                 // The pending flag is cleared before any other checks. This lets every early
                 // return below queue a fresh update.
                 Owner.isLayoutPending = false;
-                if (IsOwnerDisposed(Owner) || !HasHandle(Owner))
+                if (IsOwnerDisposed(Owner) || !ybw(Owner))
                 {
                     return;
                 }
                 // The window handle was recreated since this update was queued. Layout work is
                 // queued again against the new handle instead of being applied now.
-                if (HandlesDiffer(GetHandle(Owner), queuedHandle))
+                if (HandlesDiffer(xwl(Owner), queuedHandle))
                 {
                     if (Owner.hasPendingLayout)
                     {
@@ -69,13 +69,13 @@ namespace App.Docking4
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static bool HasHandle(object e)
+            internal static bool ybw(object e)
             {
                 return ((Control)e).IsHandleCreated;
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static IntPtr GetHandle(object e)
+            internal static IntPtr xwl(object e)
             {
                 return ((Control)e).Handle;
             }
@@ -194,7 +194,7 @@ namespace App.Docking4
                 }
                 ShowMessage(ConcatStrings(new string[]
                 {
-                    (string)GetResourceString(273396), activated.ToString(), (string)GetResourceString(183658), IsVisible(doc).ToString(), (string)GetResourceString(183478), GetClientSize(doc).Width.ToString(), (string)GetResourceString(115682), GetClientSize(doc).Height.ToString(), (string)GetResourceString(181062), (string)GetDocumentTitle(doc)
+                    (string)LookupString(273396), activated.ToString(), (string)LookupString(183658), IsVisible(doc).ToString(), (string)LookupString(183478), GetClientSize(doc).Width.ToString(), (string)LookupString(115682), GetClientSize(doc).Height.ToString(), (string)LookupString(181062), (string)GetCaptionText(doc)
                 }));
             }
 
@@ -205,7 +205,7 @@ namespace App.Docking4
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static object GetResourceString(int e)
+            internal static object LookupString(int e)
             {
                 return ResourceStrings.GetString(e);
             }
@@ -223,7 +223,7 @@ namespace App.Docking4
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static object GetDocumentTitle(object e)
+            internal static object GetCaptionText(object e)
             {
                 return ((ImageDockContent)e).GetTitle();
             }
@@ -270,12 +270,12 @@ namespace App.Docking4
             internal void ShowErrorAndExit()
             {
                 // The reason is traced before exiting with code 0.
-                owner.TraceLine((string)ConcatStrings(GetResourceString(214590), reason));
+                owner.TraceLine((string)ConcatStrings(LookupString(214590), reason));
                 ExitApplication(0);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static object GetResourceString(int e)
+            internal static object LookupString(int e)
             {
                 return ResourceStrings.GetString(e);
             }
@@ -306,7 +306,7 @@ namespace App.Docking4
                 // once.
                 StopTimer(exitTimer);
                 DisposeComponent(exitTimer);
-                errorReporter.owner.RequestCloseAfter((string)ConcatStrings(errorReporter.reason, GetResourceString(273500)), 0);
+                errorReporter.owner.RequestCloseAfter((string)ConcatStrings(errorReporter.reason, LookupString(273500)), 0);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -322,7 +322,7 @@ namespace App.Docking4
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static object GetResourceString(int e)
+            internal static object LookupString(int e)
             {
                 return ResourceStrings.GetString(e);
             }
@@ -347,12 +347,12 @@ namespace App.Docking4
             {
                 // The message is traced first, then the stored exit code is passed on rather than
                 // a fixed 0.
-                owner.TraceLine((string)ConcatStrings(GetResourceString(214590), reason));
+                owner.TraceLine((string)ConcatStrings(LookupString(214590), reason));
                 ExitApplication(exitCode);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static object GetResourceString(int e)
+            internal static object LookupString(int e)
             {
                 return ResourceStrings.GetString(e);
             }
@@ -389,6 +389,11 @@ namespace App.Docking4
 
             private System.Runtime.CompilerServices.TaskAwaiter<Bitmap[]> awaiter;
 
+            void System.Runtime.CompilerServices.IAsyncStateMachine.SetStateMachine(System.Runtime.CompilerServices.IAsyncStateMachine stateMachine)
+            {
+                builder.SetStateMachine(stateMachine);
+            }
+
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             void System.Runtime.CompilerServices.IAsyncStateMachine.MoveNext()
             {
@@ -416,14 +421,14 @@ namespace App.Docking4
                         // existing contents are disposed.
                         if (comparePair.leftDoc == comparePair.rightDoc)
                         {
-                            ShowMessageBox(RunWym(LookupBoxed(273520)));
+                            ShowMessageBox(Translate(LookupString(273520)));
                             SetCompleted();
                             return;
                         }
                         // Existing contents are disposed only after both documents have passed the
                         // null and same-document checks.
                         mainForm.DisposeContents();
-                        if (CheckTzw(comparePair.leftDoc) && CheckTzw(comparePair.rightDoc))
+                        if (HasMetrics(comparePair.leftDoc) && HasMetrics(comparePair.rightDoc))
                         {
                             // Both device states are reset to default before CopySettings fills
                             // them by reference. This way no settings from an earlier comparison
@@ -435,11 +440,11 @@ namespace App.Docking4
                             ImageViewerForm fullScreenViewer;
                             try
                             {
-                                fullScreenViewer = new ImageViewerForm(mainForm.leftDocument, mainForm.rightDocument, mainForm, (ImageAdjustments)CallXhi(comparePair.leftDoc), (ImageAdjustments)CallXhi(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
+                                fullScreenViewer = new ImageViewerForm(mainForm.leftDocument, mainForm.rightDocument, mainForm, (ImageAdjustments)GetAdjustments(comparePair.leftDoc), (ImageAdjustments)GetAdjustments(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
                             }
                             catch (Exception ex)
                             {
-                                ShowMessageBox(FormatText(RunWym(LookupBoxed(273594)), GetExceptionMessage(ex)));
+                                ShowMessageBox(FormatText(Translate(LookupString(273594)), GetExceptionMessage(ex)));
                                 SetCompleted();
                                 return;
                             }
@@ -447,10 +452,10 @@ namespace App.Docking4
                             // main form. It is shown before TopMost is set, so it covers the main
                             // window on that monitor.
                             SetBorderStyle(fullScreenViewer, FormBorderStyle.None);
-                            SetStartPosition(fullScreenViewer, FormStartPosition.CenterScreen);
-                            Screen screen = (Screen)GetScreenFromControl(mainForm);
+                            yjh(fullScreenViewer, FormStartPosition.CenterScreen);
+                            Screen screen = (Screen)ycqc(mainForm);
                             SetDesktopBounds(fullScreenViewer, GetScreenBounds(screen));
-                            SetWindowState(fullScreenViewer, FormWindowState.Maximized);
+                            SetFormWindowState(fullScreenViewer, FormWindowState.Maximized);
                             FocusControl(fullScreenViewer);
                             ShowControl(fullScreenViewer);
                             SetTopMost(fullScreenViewer, true);
@@ -461,9 +466,9 @@ namespace App.Docking4
                         // This path is taken only when neither document passes CheckTzm or
                         // CheckTzu and both pass CheckUbb. The viewer is then built from
                         // per-document state rather than from frame sources or rendered bitmaps.
-                        if (!CheckTzm(comparePair.leftDoc) && !CheckTzm(comparePair.rightDoc) && !CheckTzu(comparePair.leftDoc) && !CheckTzu(comparePair.rightDoc) && CheckUbb(comparePair.leftDoc) && CheckUbb(comparePair.rightDoc))
+                        if (!IsRawDocument(comparePair.leftDoc) && !IsRawDocument(comparePair.rightDoc) && !IsFrameDocument(comparePair.leftDoc) && !IsFrameDocument(comparePair.rightDoc) && CheckUbb(comparePair.leftDoc) && CheckUbb(comparePair.rightDoc))
                         {
-                            ImageViewer4 stateViewer = new ImageViewer4(GetUba(comparePair.leftDoc), GetUbtSize(comparePair.leftDoc), GetUbrValue(comparePair.leftDoc), (uint)(int)GetUasState(comparePair.leftDoc), CheckUat(comparePair.leftDoc), CheckUau(comparePair.leftDoc), GetUba(comparePair.rightDoc), GetUbtSize(comparePair.rightDoc), GetUbrValue(comparePair.rightDoc), (uint)(int)GetUasState(comparePair.rightDoc), CheckUat(comparePair.rightDoc), CheckUau(comparePair.rightDoc), (string)GetControlText(comparePair.leftDoc), (string)GetControlText(comparePair.rightDoc));
+                            ImageViewer4 stateViewer = new ImageViewer4(GetUba(comparePair.leftDoc), GetUbtSize(comparePair.leftDoc), GetUbrValue(comparePair.leftDoc), (uint)(int)GetUasState(comparePair.leftDoc), CheckUat(comparePair.leftDoc), CheckUau(comparePair.leftDoc), GetUba(comparePair.rightDoc), GetUbtSize(comparePair.rightDoc), GetUbrValue(comparePair.rightDoc), (uint)(int)GetUasState(comparePair.rightDoc), CheckUat(comparePair.rightDoc), CheckUau(comparePair.rightDoc), (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
                             mainForm.ConfigureContentWindow(stateViewer);
                             SetCompleted();
                             return;
@@ -481,12 +486,12 @@ namespace App.Docking4
                         bool sourcesMatch = hasSources && CallXhn(comparePair.leftDoc, comparePair.rightDoc, leftSource, rightSource);
                         if (hasSources)
                         {
-                            if (sourcesMatch || CheckNf3(leftSource) || CheckNf3(rightSource) || CheckTzm(comparePair.leftDoc) || CheckTzm(comparePair.rightDoc) || CheckTzu(comparePair.leftDoc) || CheckTzu(comparePair.rightDoc))
+                            if (sourcesMatch || CheckNf3(leftSource) || CheckNf3(rightSource) || IsRawDocument(comparePair.leftDoc) || IsRawDocument(comparePair.rightDoc) || IsFrameDocument(comparePair.leftDoc) || IsFrameDocument(comparePair.rightDoc))
                             {
                                 ImageViewerForm sourceViewer;
                                 try
                                 {
-                                    sourceViewer = new ImageViewerForm(leftSource, rightSource, mainForm, (ImageAdjustments)CallXhi(comparePair.leftDoc), (ImageAdjustments)CallXhi(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
+                                    sourceViewer = new ImageViewerForm(leftSource, rightSource, mainForm, (ImageAdjustments)GetAdjustments(comparePair.leftDoc), (ImageAdjustments)GetAdjustments(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
                                     // Once the viewer is constructed it is taken to own both
                                     // sources. Nulling the locals stops the cleanup code below
                                     // from disposing sources the viewer is still using.
@@ -505,7 +510,7 @@ namespace App.Docking4
                                     {
                                         DisposeObject(rightSource);
                                     }
-                                    ShowMessageBox(FormatText(RunWym(LookupBoxed(273660)), GetExceptionMessage(ex)));
+                                    ShowMessageBox(FormatText(Translate(LookupString(273660)), GetExceptionMessage(ex)));
                                     SetCompleted();
                                     return;
                                 }
@@ -581,7 +586,7 @@ namespace App.Docking4
                         {
                             DisposeImage(failedRight);
                         }
-                        ShowMessageBox(FormatText(RunWym(LookupBoxed(273720)), GetExceptionMessage(ex)));
+                        ShowMessageBox(FormatText(Translate(LookupString(273720)), GetExceptionMessage(ex)));
                         SetCompleted();
                         return;
                     }
@@ -599,22 +604,22 @@ namespace App.Docking4
                         {
                             DisposeImage(partialRight);
                         }
-                        ShowMessageBox(RunWym(LookupBoxed(273790)));
+                        ShowMessageBox(Translate(LookupString(273790)));
                         SetCompleted();
                         return;
                     }
                     ImageViewer4 compareViewer;
                     try
                     {
-                        compareViewer = new ImageViewer4(imageHolder.leftImage, imageHolder.rightImage, (string)GetControlText(comparePair.leftDoc), (string)GetControlText(comparePair.rightDoc));
+                        compareViewer = new ImageViewer4(imageHolder.leftImage, imageHolder.rightImage, (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
                     }
                     catch
                     {
                         // If the viewer constructor fails, both bitmaps are disposed before
                         // rethrowing. The rethrow reaches the outer catch, which faults the
                         // builder.
-                        DisposeImageTwo(imageHolder.leftImage);
-                        DisposeImageTwo(imageHolder.rightImage);
+                        DisposeImage(imageHolder.leftImage);
+                        DisposeImage(imageHolder.rightImage);
                         throw;
                     }
                     // The holder's FormClosed handler is attached so the bitmaps are handled when

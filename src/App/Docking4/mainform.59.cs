@@ -50,7 +50,7 @@ namespace App.Docking4
 					{
 						activeNames = (string)ConcatStrings(activeNames, LookupString(7648));
 					}
-					activeNames = (string)ConcatStrings(activeNames, GetControlText(doc));
+					activeNames = (string)ConcatStrings(activeNames, GetText(doc));
 				}
 
 				// All readings must be taken before the viewer is closed, because closing may
@@ -187,7 +187,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetControlText(object control)
+			internal static object GetText(object control)
 			{
 				return ((Control)control).Text;
 			}
@@ -380,7 +380,7 @@ namespace App.Docking4
 					{
 						selectedNames = (string)ConcatStrings(selectedNames, LookupString(7648));
 					}
-					selectedNames = (string)ConcatStrings(selectedNames, GetControlText(doc));
+					selectedNames = (string)ConcatStrings(selectedNames, GetText(doc));
 				}
 				// Diagnostics are written after the scan, so anything they change on the target is
 				// not seen by the count above.
@@ -396,11 +396,11 @@ namespace App.Docking4
 					(string)LookupString(220078),
 					changed.ToString(),
 					(string)LookupString(194802),
-					(string)GetControlText(target),
+					(string)GetText(target),
 					(string)LookupString(273012),
-					(string)((activeBefore == null) ? LookupString(180264) : GetControlText(activeBefore)),
+					(string)((activeBefore == null) ? LookupString(180264) : GetText(activeBefore)),
 					(string)LookupString(273050),
-					(string)((activeAfter == null) ? LookupString(180264) : GetControlText(activeAfter)),
+					(string)((activeAfter == null) ? LookupString(180264) : GetText(activeAfter)),
 					(string)LookupString(273086),
 					HasContent(target).ToString(),
 					(string)LookupString(273116),
@@ -462,7 +462,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetControlText(object control)
+			internal static object GetText(object control)
 			{
 				return ((Control)control).Text;
 			}
@@ -530,7 +530,7 @@ namespace App.Docking4
 					(string)LookupOption(273298),
 					textEditing.ToString(),
 					(string)LookupOption(194802),
-					(string)GetControlText(target),
+					(string)GetText(target),
 					(string)LookupOption(272720),
 					frameBefore.ToString(),
 					(string)LookupOption(272750),
@@ -538,7 +538,7 @@ namespace App.Docking4
 					(string)LookupOption(273086),
 					ready.ToString(),
 					(string)LookupOption(273330),
-					(string)((Owner.GetFocusedControl() == null) ? LookupOption(180264) : GetMemberName(Owner.GetFocusedControl().GetType()))
+					(string)((Owner.GetFocusedControl() == null) ? LookupOption(180264) : GetTypeName(Owner.GetFocusedControl().GetType()))
 				}));
 
 				// The temporary text box is removed from the form and disposed after logging,

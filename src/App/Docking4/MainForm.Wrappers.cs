@@ -1,0 +1,1331 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Drawing.Drawing2D;
+using System.Diagnostics;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking5;
+using ImageFilters2;
+using Resources2;
+using Settings;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace App.Docking4
+{
+    /// <summary>
+    /// Short helpers over framework and document calls, as the other pieces of the main window
+    /// call them.
+    /// </summary>
+    public partial class MainForm
+    {
+        internal static bool xyd(object text) => string.IsNullOrEmpty((string)text);
+        internal static object ycz(object a, object b, object c, object d) => string.Concat((string)a, (string)b, (string)c, (string)d);
+        internal static object yru(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
+        internal static int zao(object text) => ((string)text).Length;
+        internal static char zam(object text, int index) => ((string)text)[index];
+        internal static bool zan(char c) => char.IsDigit(c);
+        internal static object zap(object text, int start, int length) => ((string)text).Substring(start, length);
+        internal static object zaq(object text, char[] chars) => ((string)text).TrimStart(chars);
+        internal static int zal(object a, object b, StringComparison comparison) => string.Compare((string)a, (string)b, comparison);
+        internal static char zar(char c) => char.ToLowerInvariant(c);
+        internal static Guid zau() => Guid.NewGuid();
+        internal static object yzs(object format, object[] args) => string.Format((string)format, args);
+        internal static long yvv(object file) => ((FileInfo)file).Length;
+        internal static object GetFileName(object path) => Path.GetFileName((string)path);
+        internal static object GetErrorMessage(object exception) => ((Exception)exception).Message;
+        internal static object ymh(object text) => Localization.CultureSettings.ResolveCultureName(text);
+
+        internal static void DisposeObject(object target) => ((IDisposable)target).Dispose();
+        internal static void SetControlText(object control, object text) => ((Control)control).Text = (string)text;
+        internal static bool yea(object control) => ((Control)control).Visible;
+        internal static void ylb(object content) => ((DockContent)content).Hide();
+        internal static object zas(object content) => ((DockContent)content).DockPanel;
+        internal static bool zat(object content) => ((DockContent)content).IsHidden;
+        internal static DockState yev(object content) => ((DockContent)content).DockState;
+        internal static void ytx(object content, object dockPanel) => ((DockContent)content).Show((DockPanel)dockPanel);
+        internal static void yla(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
+
+        // The progress window of a batch of raw files (Installer.SetupForm).
+        internal static int zax(object bar) => ((ProgressBar)bar).Value;
+        internal static int zay(object bar) => ((ProgressBar)bar).Maximum;
+        internal static void zaz(object bar, int value) => ((ProgressBar)bar).Value = value;
+        internal static void zba(object bar, int maximum) => ((ProgressBar)bar).Maximum = maximum;
+        internal static void ygs(object control, bool enabled) => ((Control)control).Enabled = enabled;
+        internal static void yxp(object form) => ((Form)form).Show();
+        internal static void ylz(object form, object owner) => ((Form)form).Owner = (Form)owner;
+        internal static void yjh(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
+        internal static void zbb(object form) => ((Form)form).Refresh();
+        internal static object yxe() => SystemFonts.DefaultFont;
+
+        /// <summary>Writes a line of text into the top left corner of an image.</summary>
+        internal static void yxx(object image, object text, object font)
+        {
+            if (image == null)
+                return;
+            using (Graphics graphics = Graphics.FromImage((Image)image))
+            {
+                graphics.DrawString((string)text, (Font)font, Brushes.White, 2f, 2f);
+            }
+        }
+
+        /// <summary>The cursor shows the work in progress until EndWork.</summary>
+        private void BeginWork() => Cursor.Current = Cursors.WaitCursor;
+
+        private void EndWork() => Cursor.Current = Cursors.Default;
+
+        // The raw-open dialog (FilterPanel) and what a document takes over from it.
+        internal static bool zav(object panel, bool showErrors) => ((FilterPanel)panel).TryValidateSource(showErrors);
+        internal static object zaw(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
+        internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
+        internal static void yma(object panel) => ((FilterPanel)panel).UpdateControls();
+        internal static void ysj(object panel) => ((FilterPanel)panel).SaveSettings();
+        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.MainBitmap : ((AnimatedImagePanel)panel).Bitmap;
+        internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
+        internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
+        internal static object yzi(object panel) => ((FilterPanel)panel).MaskBitmap;
+        internal static object GetPanelHost(object panel) => ((FilterPanel)panel).OutputHost;
+        internal static object GetPanelMetadata(object panel) => ((FilterPanel)panel).ColorTable;
+        internal static object yzm(object panel) => ((FilterPanel)panel).ScaledPixels;
+        internal static int yzn(FilterPanel.DecodeRequest request) => request.RawWidth;
+        internal static void SetDocumentImage(object content, object image) => ((ImageDockContent)content).NormalImage = (Bitmap)image;
+        internal static void SetDocumentOriginal(object content, object image) => ((ImageDockContent)content).SourceImage = image;
+        internal static void yzf(object content, object image) => ((ImageDockContent)content).HoverImage = (Bitmap)image;
+        internal static void yzj(object content, object image) => ((ImageDockContent)content).DisabledImage = (Bitmap)image;
+        internal static void yzh(object content, object image) => ((ImageDockContent)content).PressedImage = (Bitmap)image;
+        internal static void yzo(object content, object pixels, int bitDepth) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
+        internal static void SetDocumentFlag(object content, bool value) => ((ImageDockContent)content).IsRaw = value;
+        internal static void SetColorCount(object content, int count) => ((ImageDockContent)content).ColorCount = count;
+        internal static void SetRawWidth(object content, int width) => ((ImageDockContent)content).RawWidth = width;
+        internal static void yuk(object content, object path) => ((ImageDockContent)content).SourcePath = (string)path;
+        internal static object yyg(object content) => ((ImageDockContent)content).SourcePath;
+        internal static bool ymc(object content) => ((ImageDockContent)content).IsRaw;
+        internal static void zbc(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
+
+        /// <summary>Shows one of the program's own images (by resource name) as the document's icon.</summary>
+        internal static void yvr(object content, object name)
+        {
+            Bitmap image = PixelScope.Properties.Resources.ResourceManager.GetObject((string)name) as Bitmap;
+            if (image != null)
+            {
+                ((Form)content).Icon = Icon.FromHandle(image.GetHicon());
+            }
+        }
+
+        internal static hp.ImageKind zbe(object source) => ((hu.FrameSource)source).Kind;
+        internal static int zbf(object source) => ((hu.FrameSource)source).FrameCount;
+        internal static int yvw(object header) => ((Imaging7.ImageHeader)header).GetPaletteSize();
+        internal static int yvx(object header) => ((Imaging7.ImageHeader)header).GetByteCount();
+        internal static object zbg(object value) => Convert.ToString(value);
+
+        /// <summary>Applies the settings a series of files shares, once its first file was accepted.</summary>
+        private void LoadOptions(FormOptions options)
+        {
+            if (options != null && options.IsEnabled)
+            {
+                GetToolbarRenderer().State = ImageCodec.CopyState(options.Configuration, true);
+            }
+        }
+
+        /// <summary>Keeps the accepted settings, so the other files of the series open with them.</summary>
+        private void SaveOptions(FormOptions options)
+        {
+            if (options != null)
+            {
+                options.Configuration = ImageCodec.CopyState(GetToolbarRenderer().State, true);
+                options.IsEnabled = true;
+            }
+        }
+
+        internal static string xwr(int id) => ResourceStrings.GetString(id);
+        internal static string yba(object a, object b) => string.Concat((string)a, (string)b);
+        internal static bool xwf(object path) => File.Exists((string)path);
+        internal static bool ynf(object a, object b) => string.Equals((string)a, (string)b);
+        internal static bool xwj(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
+        internal static string ygh(Type type) => type.ToString();
+        internal static string ytk(object path) => Path.GetExtension((string)path);
+        internal static Color yya() => SystemColors.AppWorkspace;
+        internal static long yyt(long start) => (Stopwatch.GetTimestamp() - start) * 1000 / Stopwatch.Frequency;
+        internal static string yyu(object format, object value) => string.Format((string)format, value);
+        internal static void xek() => Application.DoEvents();
+
+        /// <summary>The file holds at least the bytes before the image that its settings skip.</summary>
+        internal static bool yyw(object path, int offset, object name) => File.Exists((string)path) && new FileInfo((string)path).Length > offset;
+
+        /// <summary>Saves the dock layout as XML in the given file and encoding.</summary>
+        internal static void ytb(object dockPanel, object path, object encoding) => ((DockPanel)dockPanel).SaveAsXml((string)path, (System.Text.Encoding)encoding);
+
+        /// <summary>A licensed feature: true when the licence covers it, else the licence message shows.</summary>
+        internal static bool EnsureDockState(object owner, fu.DockState2 state) => Session.SessionGuard.ShowConfirmation(owner, state);
+
+        private bool HasDockState(fu.DockState2 state) => EnsureDockState(this, state);
+
+        private bool IsInDockState(fu.DockState2 state) => EnsureDockState(this, state);
+
+        private void yyp() => ((DockPanel)dockPanel).SuspendLayout(true);
+
+        private void yyr() => ((DockPanel)dockPanel).ResumeLayout(true, true);
+
+        internal static void SetContentText(object content, object text) => ((DockContent)content).Text = (string)text;
+        internal static void AddDockStateChangedHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged += handler;
+        internal static void AddSettingsChangedHandler(object content, EventHandler handler) => ((DockContent)content).VisibleChanged += handler;
+        internal static void yxz(object panel, object files) => ((AnimatedImagePanel)panel).Attachments = (string[])files;
+
+        // A document's own events, subscribed when it opens and removed when it closes.
+        internal static void yyb(object document, EventHandler handler) => ((DockContent)document).DockStateChanged += handler;
+        internal static void RemoveDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged -= handler;
+        internal static void yyc(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
+        internal static void RemoveDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).RemoveResized(handler);
+        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
+        internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
+        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
+        internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
+        internal static void yyf(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
+        internal static void RemoveDocumentPosition(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveClosing(handler);
+
+        /// <summary>A document with several layers was activated: menus and toolbar follow it.</summary>
+        private void HandlePointer(object sender, DockingEvents.PositionEventArgs e) => Activate(sender as ImageDockContent);
+
+        // What a document is asked to do as it opens.
+        internal static void RefreshDocument(object document) => ((ImageDockContent)document).RefreshContent();
+        internal static void yuc(object document) => ((ImageDockContent)document).CenterImage();
+        internal static void ygk(object document) => ((Control)document).Invalidate();
+        internal static void yyx(object document) => ((ImageDockContent)document).ResetDirty();
+        internal static void yyy(object document) => ((ImageDockContent)document).ClearPendingFlags();
+        internal static bool yjz(object document) => ((ImageDockContent)document).FrameSource != null;
+        internal static bool yyz(object document, bool useCache) => ((ImageDockContent)document).TryReload(useCache);
+        internal static void yym(object document) => ((ImageDockContent)document).UpdateState();
+        internal static void yjv(object document) => ((DockContent)document).Activate();
+        internal static void ApplyRenderer(object document, object renderer) => ((ImageDockContent)document).ActiveTool = renderer;
+        internal static object GetDefaultRenderer(object document) => ((ImageDockContent)document).DefaultRenderer;
+        internal static object GetPrimaryRenderer(object document) => ((ImageDockContent)document).PrimaryRenderer;
+        internal static object GetSecondaryRenderer(object document) => ((ImageDockContent)document).SecondaryRenderer;
+
+        internal static string LookupString(int id) => ResourceStrings.GetString(id);
+        internal static string Translate(object text) => (string)Localization.CultureSettings.ResolveCultureName(text);
+
+        internal static void ShowError(object message) =>
+            MessageDialogs.ShowMessage((string)message, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+
+        internal static void CopyBytes(byte[] source, int sourceIndex, byte[] target, int targetIndex, int count) =>
+            Buffer.BlockCopy(source, sourceIndex, target, targetIndex, count);
+
+        internal static void WaitMilliseconds(int milliseconds) => System.Threading.Thread.Sleep(milliseconds);
+        internal static bool IsBlank(object value) => value == null || string.IsNullOrEmpty(value as string);
+        internal static void SetText(object control, object text) => ((Control)control).Text = (string)text;
+        internal static void StopTimer(object timer) => ((Timer)timer).Stop();
+
+        /// <summary>The paths sorted by name, or an empty list for none.</summary>
+        internal static string[] SortedOrEmpty(string[] paths, bool descending)
+        {
+            if (paths == null)
+                return new string[0];
+            string[] sorted = (string[])paths.Clone();
+            Array.Sort(sorted, StringComparer.OrdinalIgnoreCase);
+            if (descending)
+                Array.Reverse(sorted);
+            return sorted;
+        }
+
+        // The YUV panel (AnimatedImagePanel) and the frame settings it works with.
+        internal static int GetBufferSize(AnimatedImagePanel.DeviceState state) => AnimatedImagePanel.GetFrameSize(state);
+        internal static int LoadImageData(object panel, byte[] data, AnimatedImagePanel.DeviceState state) => ((AnimatedImagePanel)panel).RenderFromBytes(data, state);
+        internal static object GetPanelPath(object panel) => ((AnimatedImagePanel)panel).CurrentSettings.SourcePath;
+        internal static void ResetPanel(object panel) => ((AnimatedImagePanel)panel).ComputeScale();
+        internal static void SetPanelAttachments(object panel, int count, string[] attachments) => ((AnimatedImagePanel)panel).ApplyLevelWithFilters(count, attachments);
+        internal static void ApplyPanelSettings(object panel) => ((AnimatedImagePanel)panel).SaveSettings();
+        internal static void PreparePanel(object panel) => ((AnimatedImagePanel)panel).LoadSettings();
+        internal static void PrepareFile(object path) => AnimatedImagePanel.PrepareFile((string)path);
+        internal static int GetDecodedSize(object decoder) => ((Decoding2.ImageDecoder)decoder).FrameSize;
+
+        internal static string GetSettingsTitle(AnimatedImagePanel.DeviceState state) =>
+            string.Concat(Path.GetFileName(state.SourcePath), " (", state.Attachments == null ? 0 : state.Attachments.Length, ")");
+
+        internal static string FormatSizeMismatch(AnimatedImagePanel.DeviceState state, long expected, long actual) =>
+            string.Concat(state.SourcePath, ": ", expected.ToString(), " / ", actual.ToString());
+
+        // A session of a series of YUV files: the settings of its first file serve the others.
+        private void RestoreItemState(ImageSession session)
+        {
+            if (session != null && session.IsDirty)
+                GetDockTheme().CurrentSettings = session.Model;
+        }
+
+        private static void SetItemSource(ImageSession session, object text)
+        {
+            if (session == null)
+                return;
+            session.Model.SourcePath = (string)text;
+        }
+
+        private static bool ShouldRetry(ImageSession session, object text) => session == null || !session.IsDirty;
+
+        private static void ResetSession(ImageSession session)
+        {
+            if (session != null)
+                session.IsDirty = false;
+        }
+
+        // The document of a YUV file.
+        internal static void SetContentCaption(object content, object text) => ((DockContent)content).TabText = (string)text;
+        internal static void SetContentLoaded(object content, bool value) => ((ImageDockContent)content).IsLoaded = value;
+        internal static void SetContentData(object content, byte[] data) => ((ImageDockContent)content).Data = data;
+        internal static void SetContentMultiFrame(object content, bool value) => ((ImageDockContent)content).IsMultiFrame = value;
+        internal static void ClearContentFrames(object content) => ((ImageDockContent)content).RecycleFrames();
+        internal static void AddContentFrame(object content, byte[] data, int index) => ((ImageDockContent)content).SetBuffer(data, index);
+        internal static bool ShouldRefreshPreview(object timer) => timer is Timer t && t.Enabled;
+        internal static void RefreshPreview(object content) => ((ImageDockContent)content).RefreshContent();
+        internal static void StopPreview(object content) => ((ImageDockContent)content).DetachSource();
+        internal static void ResetContent(object content) => ((ImageDockContent)content).ResetState();
+        internal static void UpdateContentLayout(object content) => ((ImageDockContent)content).RefreshDockLayout();
+        internal static bool NeedsNewContent(object content) => ((ImageDockContent)content).IsDisposed || !((ImageDockContent)content).IsMultiFrame;
+        internal static bool IsContentShown(object content) => ((DockContent)content).DockPanel != null && !((DockContent)content).IsHidden;
+        private void ShowContentDocked(object content) => ((DockContent)content).Show((DockPanel)dockPanel, DockState.Document);
+        internal static void FocusContent(object content) => ((Control)content).Focus();
+
+        private void SetBusy(bool busy) => UseWaitCursor = busy;
+
+        private void ReleaseBuffers() => GC.Collect();
+
+        // Capturing the dock area into an image file (CaptureToFile).
+        private Rectangle ComputeDockBounds() => ((Control)dockPanel).RectangleToScreen(((Control)dockPanel).ClientRectangle);
+        internal static void CopyScreenRegion(object graphics, Point source, Point target, Size size) => ((Graphics)graphics).CopyFromScreen(source, target, size);
+        internal static void SetDialogCaption(object dialog, object text) => ((FileDialog)dialog).Title = (string)text;
+        internal static void SetDialogFilter(object dialog, object filter) => ((FileDialog)dialog).Filter = (string)filter;
+        internal static void SetDialogExtension(object dialog, object extension) => ((FileDialog)dialog).DefaultExt = (string)extension;
+        internal static void SetDialogOption(object dialog, bool value) => ((FileDialog)dialog).AddExtension = value;
+        internal static DialogResult ShowDialogFor(object dialog, object owner) => ((CommonDialog)dialog).ShowDialog((IWin32Window)owner);
+        internal static object GetDialogFileName(object dialog) => ((FileDialog)dialog).FileName;
+        internal static void SaveImage(object image, object path, ImageFormat format) => ((Image)image).Save((string)path, format);
+        internal static ImageFormat GetSaveFormat() => ImageFormat.Png;
+
+        internal static object GetItemState(object button) => ((ButtonBase)button).Image;
+        internal static void SetImage(object item, object image) => ((ToolStripItem)item).Image = (Image)image;
+        internal static Image GetIcon(IconKind kind) => RenderIcon(kind);
+        internal static Color ColorFromRgb(int red, int green, int blue) => Color.FromArgb(red, green, blue);
+        internal static Color ColorWithAlpha(int alpha, Color color) => Color.FromArgb(alpha, color);
+        internal static Color GetPixelColor(object bitmap, int x, int y) => ((Bitmap)bitmap).GetPixel(x, y);
+        internal static void SetPixelColor(object bitmap, int x, int y, Color color) => ((Bitmap)bitmap).SetPixel(x, y, color);
+        internal static void SetSmoothingMode(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
+        internal static void SetInterpolationMode(object graphics, InterpolationMode mode) => ((Graphics)graphics).InterpolationMode = mode;
+        internal static void SetPixelOffsetMode(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
+        internal static Color GetClearColor() => Color.Transparent;
+        internal static void DrawImageRect(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
+
+        // The images of the program's resources (blank where the art is missing).
+        internal static object ResourceImage(string name) => PixelScope.Properties.Resources.ResourceManager.GetObject(name);
+        internal static object GetSlot90Image() => ResourceImage("slot90");
+        internal static object GetSlot91Image() => ResourceImage("slot91");
+        internal static object GetSlot92Image() => ResourceImage("slot92");
+        internal static object GetSlot93Image() => ResourceImage("slot93");
+        internal static object GetSlot111Image() => ResourceImage("slot111");
+        internal static object GetSlot113Image() => ResourceImage("slot113");
+        internal static object GetSlot114Image() => ResourceImage("slot114");
+        internal static object GetSlot116Image() => ResourceImage("slot116");
+        internal static object GetBlockImage() => ResourceImage("block");
+        internal static object GetAuthorImage() => ResourceImage("author");
+
+        // The language of the texts (Help menu).
+        internal static string ToDisplayString(object value) => value == null ? string.Empty : value.ToString();
+        internal static string GetBaseText() => Localization.CultureSettings.GetUiCultureName();
+        internal static bool CombineText(object current, object name) => string.Equals((string)current, (string)name, StringComparison.OrdinalIgnoreCase);
+        internal static void ApplyStateValue(object cultureName) => Localization.CultureSettings.ApplyCulture(cultureName);
+        internal static void SaveStateValue(object cultureName) => Localization.CultureSettings.PersistCulture(cultureName);
+
+        internal static string CombinePath(object directory, object name) => Path.Combine((string)directory, (string)name);
+        internal static string GetDirectoryName(object path) => Path.GetDirectoryName((string)path);
+        internal static string GetExecutablePath() => Application.ExecutablePath;
+        internal static Rectangle GetVirtualScreenBounds() => SystemInformation.VirtualScreen;
+        internal static bool IsNullOrEmptyText(object text) => string.IsNullOrEmpty((string)text);
+        internal static bool TextEquals(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
+        internal static string GetDeviceName(object screen) => ((Screen)screen).DeviceName;
+        internal static int MinOf(int a, int b) => Math.Min(a, b);
+        internal static int MaxOf(int a, int b) => Math.Max(a, b);
+        internal static void SetOpacity(object form, double opacity) => ((Form)form).Opacity = opacity;
+        internal static double GetFormOpacity(object form) => ((Form)form).Opacity;
+        internal static bool IsFormDisposed(object form) => ((Form)form).IsDisposed;
+        internal static bool IsFormMinimized(object form) => ((Form)form).WindowState == FormWindowState.Minimized;
+        internal static bool IsFormVisible(object form) => ((Form)form).Visible;
+        internal static void SuspendFormLayout(object form) => ((Form)form).SuspendLayout();
+        internal static void ResumeFormLayout(object form) => ((Form)form).ResumeLayout();
+        internal static void SetFormBounds(object form, Rectangle bounds) => ((Form)form).Bounds = bounds;
+        internal static IntPtr GetWindowHandle(object control) => ((Control)control).Handle;
+        internal static void ShowForm(object form, bool visible) => ((Form)form).Visible = visible;
+        internal static void BeginInvokeAction(object control, Action action) => ((Control)control).BeginInvoke(action);
+
+        // The view buttons of the bottom tool strip (one a BitmapCacheKey).
+        internal static int zin(List<ToolStripButton> list) => list.Count;
+        internal static void zio(List<ToolStripButton> list) => list.Clear();
+        internal static object zef(object item) => ((ToolStripItem)item).Owner;
+        internal static ToolStripItemCollection xxo(object strip) => ((ToolStrip)strip).Items;
+        internal static void zim(ToolStripItemCollection items, object item) => items.Remove((ToolStripItem)item);
+        internal static int zik(ToolStripItemCollection items, object item) => items.IndexOf((ToolStripItem)item);
+        internal static void zil(ToolStripItemCollection items, int index, object item) => items.Insert(index, (ToolStripItem)item);
+        internal static void ypn(object item, object name) => ((ToolStripItem)item).Name = (string)name;
+        internal static void ypx(object item, ToolStripItemDisplayStyle style) => ((ToolStripItem)item).DisplayStyle = style;
+        internal static void yqj(object item, bool autoSize) => ((ToolStripItem)item).AutoSize = autoSize;
+        internal static void ypq(object item, Size size) => ((ToolStripItem)item).Size = size;
+        internal static void ypo(object item, Padding margin) => ((ToolStripItem)item).Margin = margin;
+        internal static void ypp(object item, Padding padding) => ((ToolStripItem)item).Padding = padding;
+        internal static void ymi(object item, object text) => ((ToolStripItem)item).Text = (string)text;
+        internal static void ypu(object item, object text) => ((ToolStripItem)item).AccessibleName = (string)text;
+        internal static void ymj(object item, object text) => ((ToolStripItem)item).ToolTipText = (string)text;
+        internal static void yqk(object item, object tag) => ((ToolStripItem)item).Tag = tag;
+        internal static object ymk(object item) => ((ToolStripItem)item).Tag;
+        internal static void yqf(object button, bool checkOnClick) => ((ToolStripButton)button).CheckOnClick = checkOnClick;
+        internal static void ypv(object item, ToolStripItemAlignment alignment) => ((ToolStripItem)item).Alignment = alignment;
+        internal static void zdm(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
+        internal static void ypt(object item, EventHandler handler) => ((ToolStripItem)item).Click += handler;
+        internal static void yql(object item, PaintEventHandler handler) => ((ToolStripItem)item).Paint += handler;
+        internal static int zgb(object item) => ((ToolStripItem)item).Width;
+        internal static int zgc(object item) => ((ToolStripItem)item).Height;
+        internal static bool zgd(object item) => ((ToolStripItem)item).Pressed;
+        internal static bool zgg(object item) => ((ToolStripItem)item).Selected;
+        internal static bool zgh(object button) => ((ToolStripButton)button).Checked;
+        internal static object yaa(PaintEventArgs args) => args.Graphics;
+        internal static void yna(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
+        internal static void yfs(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
+        internal static Color xzd(int red, int green, int blue) => Color.FromArgb(red, green, blue);
+        internal static void yfy(object graphics, object brush, Rectangle bounds) => ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
+        internal static void zis(object graphics, object pen, Rectangle bounds) => ((Graphics)graphics).DrawRectangle((Pen)pen, bounds);
+        internal static Rectangle zge(Rectangle bounds, int dx, int dy) => Rectangle.Inflate(bounds, dx, dy);
+        internal static int xyl(int a, int b) => Math.Max(a, b);
+        internal static object ybh(object builder, object text) => ((System.Text.StringBuilder)builder).Append((string)text);
+        internal static object ybf(object builder, char c) => ((System.Text.StringBuilder)builder).Append(c);
+
+        /// <summary>Width of a view button: the colour strips of the three-channel views are wider.</summary>
+        internal static Size zip(BitmapCacheKey kind) => kind == BitmapCacheKey.Rgb || kind == BitmapCacheKey.Bayer ? new Size(30, 20) : new Size(20, 20);
+
+        internal static string ziq(BitmapCacheKey kind) => kind.ToString();
+
+        private string GetTooltipText(ImageDockContent content, BitmapCacheKey kind) =>
+            content == null ? kind.ToString() : string.Concat(kind.ToString(), " - ", content.Text);
+
+        /// <summary>The colour a single-colour view button is filled with.</summary>
+        internal static Color ziv(BitmapCacheKey kind)
+        {
+            switch (kind)
+            {
+                case BitmapCacheKey.Red: return Color.FromArgb(220, 70, 70);
+                case BitmapCacheKey.Green: return Color.FromArgb(70, 205, 80);
+                case BitmapCacheKey.Blue: return Color.FromArgb(90, 130, 235);
+                case BitmapCacheKey.Plane0: return Color.FromArgb(220, 70, 70);
+                case BitmapCacheKey.Plane1: return Color.FromArgb(155, 220, 115);
+                case BitmapCacheKey.Plane2: return Color.FromArgb(95, 210, 185);
+                case BitmapCacheKey.Plane3: return Color.FromArgb(90, 130, 235);
+                default: return Color.FromArgb(120, 120, 120);
+            }
+        }
+
+        /// <summary>The gradient of a grey, alpha or heat map view button.</summary>
+        internal static void ziu(object graphics, Rectangle bounds, BitmapCacheKey kind)
+        {
+            Color start = kind == BitmapCacheKey.Heatmap ? Color.FromArgb(40, 60, 200) : Color.Black;
+            Color end = kind == BitmapCacheKey.Heatmap ? Color.FromArgb(230, 60, 40) : Color.White;
+            using (LinearGradientBrush brush = new LinearGradientBrush(bounds, start, end, LinearGradientMode.Horizontal))
+            {
+                ((Graphics)graphics).FillRectangle(brush, bounds);
+            }
+        }
+
+        /// <summary>The views a document offers: the channels of a colour image, the filter planes of a raw one, the comparisons of an overlay.</summary>
+        private BitmapCacheKey[] xno(ImageDockContent content)
+        {
+            if (content == null)
+                return new BitmapCacheKey[0];
+            if (HasOverlay(content))
+                return new[] { BitmapCacheKey.SplitLeft, BitmapCacheKey.SplitTop, BitmapCacheKey.SplitRight, BitmapCacheKey.SplitBottom, BitmapCacheKey.Difference, BitmapCacheKey.Blend };
+            if (ymc(content))
+                return new[] { BitmapCacheKey.Bayer, BitmapCacheKey.Plane0, BitmapCacheKey.Plane1, BitmapCacheKey.Plane2, BitmapCacheKey.Plane3 };
+            Image image = GetDisplayedImage(content) as Image;
+            if (image != null && (image.PixelFormat == PixelFormat.Format8bppIndexed || image.PixelFormat == PixelFormat.Format16bppGrayScale))
+                return new[] { BitmapCacheKey.Grayscale, BitmapCacheKey.Heatmap };
+            if (image != null && Image.IsAlphaPixelFormat(image.PixelFormat))
+                return new[] { BitmapCacheKey.Rgb, BitmapCacheKey.Red, BitmapCacheKey.Green, BitmapCacheKey.Blue, BitmapCacheKey.Alpha };
+            return new[] { BitmapCacheKey.Rgb, BitmapCacheKey.Red, BitmapCacheKey.Green, BitmapCacheKey.Blue };
+        }
+
+        /// <summary>The view chosen for the document in its current render mode, else its first view.</summary>
+        private BitmapCacheKey ResolveKind(ImageDockContent content)
+        {
+            if (content == null)
+                return BitmapCacheKey.Rgb;
+            Dictionary<Rendering4.RenderMode, BitmapCacheKey> byMode;
+            BitmapCacheKey kind;
+            if (contentToolStateMap.TryGetValue(content, out byMode) && byMode.TryGetValue(content.Options.Mode, out kind))
+                return kind;
+            if (contentToolMap.TryGetValue(content, out kind))
+                return kind;
+            BitmapCacheKey[] kinds = xno(content);
+            return kinds.Length == 0 ? BitmapCacheKey.Rgb : kinds[0];
+        }
+
+        private void StoreKind(ImageDockContent content, BitmapCacheKey kind)
+        {
+            contentToolMap[content] = kind;
+            Dictionary<Rendering4.RenderMode, BitmapCacheKey> byMode;
+            if (!contentToolStateMap.TryGetValue(content, out byMode))
+            {
+                byMode = new Dictionary<Rendering4.RenderMode, BitmapCacheKey>();
+                contentToolStateMap[content] = byMode;
+            }
+            byMode[content.Options.Mode] = kind;
+        }
+
+        // What a document shows and how (the view of BitmapCacheKey).
+        internal static object GetDisplayedImage(object content) => ((ImageDockContent)content).ActiveImage;
+        internal static void SetDisplayedImage(object content, object image) => ((ImageDockContent)content).ActiveImage = (Bitmap)image;
+        internal static bool HasOverlay(object content) => ((ImageDockContent)content).HasMultipleLayers;
+        internal static bool IsLayoutReady(object content) => ((ImageDockContent)content).IsReady();
+        internal static bool IsPinned(object content) => ((ImageDockContent)content).IsPinned;
+        internal static bool IsDisplaySuspended(object content) => ((ImageDockContent)content).IsSuspended;
+        internal static bool IsSplitMode(object content) => ((ImageDockContent)content).IsSplitView;
+        internal static void SetColorAdjustment(object content, ImageDockContent.ColorAdjustment adjustment) => ((ImageDockContent)content).Adjustment = adjustment;
+        internal static void InvalidateContent(object content) => ((Control)content).Invalidate();
+        internal static int GetDockWidth(object content) => ((ImageDockContent)content).Metrics.Width;
+        internal static object GetOverlayImage(object content) => ((ImageDockContent)content).HoverImage;
+        internal static object GetDifferenceImage(object content) => ((ImageDockContent)content).PressedImage;
+        internal static object GetBaseImage(object content) => ((ImageDockContent)content).NormalImage;
+        internal static void UpdateCompareImages(object content) => ((ImageDockContent)content).UpdateDisplay();
+        internal static bool HasMetrics(object content) => ((ImageDockContent)content).HasMetrics;
+
+        /// <summary>The views shown straight from the document's own rendering, with at most a colour adjustment.</summary>
+        internal static bool IsDirectKind(BitmapCacheKey kind) =>
+            kind == BitmapCacheKey.Rgb || kind == BitmapCacheKey.Grayscale || kind == BitmapCacheKey.Bayer || kind == BitmapCacheKey.Composite;
+
+        /// <summary>The bitmap of a view, rendered once and kept per view (bitmapByKind).</summary>
+        private Bitmap LoadBitmapFor(ImageDockContent content, Bitmap icon, BitmapCacheKey kind)
+        {
+            Bitmap bitmap;
+            if (bitmapByKind.TryGetValue(kind, out bitmap) && bitmap != null)
+                return bitmap;
+            bitmap = ConvertToRgb24(icon, kind);
+            if (bitmap != null)
+                bitmapByKind[kind] = bitmap;
+            return bitmap;
+        }
+
+        /// <summary>Drops the cached bitmaps of the other views, keeping the one now shown.</summary>
+        private void PruneBitmapCache(BitmapCacheKey kind, Bitmap keep)
+        {
+            List<BitmapCacheKey> stale = new List<BitmapCacheKey>();
+            foreach (KeyValuePair<BitmapCacheKey, Bitmap> entry in bitmapByKind)
+            {
+                if (entry.Key != kind && entry.Value != keep)
+                    stale.Add(entry.Key);
+            }
+            foreach (BitmapCacheKey key in stale)
+            {
+                Bitmap bitmap = bitmapByKind[key];
+                bitmapByKind.Remove(key);
+                if (bitmap != null && (object)bitmap != cachedSlot105 && (object)bitmap != cachedBitmap)
+                    bitmap.Dispose();
+            }
+        }
+
+        // Moving the borderless window by its menu strip, and the trace of it.
+        internal static DateTime ycr() => DateTime.Now;
+        internal static string yaz() => Environment.NewLine;
+        internal static string yaw() => Application.ExecutablePath;
+        internal static string yax(object path) => Path.GetDirectoryName((string)path);
+        internal static string xwi(object directory, object name) => Path.Combine((string)directory, (string)name);
+        internal static void ycd(object path, object text) => File.AppendAllText((string)path, (string)text);
+        internal static string ybt(string[] parts) => string.Concat(parts);
+        internal static Point xxz(MouseEventArgs args) => args.Location;
+        internal static MouseButtons ydb(MouseEventArgs args) => args.Button;
+        internal static int ydc(MouseEventArgs args) => args.Clicks;
+        internal static int ydd(MouseEventArgs args) => args.X;
+        internal static int yde(MouseEventArgs args) => args.Y;
+        internal static string ydf(object control) => ((Control)control).Name;
+        internal static void yaf(object form) => ((Form)form).Activate();
+        internal static Point xyi(object control, Point point) => ((Control)control).PointToClient(point);
+        internal static Point ydi(object control, Point point) => ((Control)control).PointToClient(point);
+        internal static void ydg(object control) => ((Control)control).Update();
+        internal static object xya(object strip, Point point) => ((ToolStrip)strip).GetItemAt(point);
+        internal static bool ydh(object control) => ((Control)control).Visible;
+        internal static object ycq(Point point) => Screen.FromPoint(point);
+        internal static Rectangle xyr(object control) => ((Control)control).ClientRectangle;
+        internal static bool ycx() => (Control.MouseButtons & MouseButtons.Left) == MouseButtons.Left;
+        internal static void xxm(object timer, int interval) => ((Timer)timer).Interval = interval;
+        internal static void xxn(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
+        internal static void xyf(object timer) => ((Timer)timer).Start();
+        internal static void xye(object timer) => ((Timer)timer).Stop();
+        internal static bool ydj(object control) => ((Control)control).IsDisposed;
+        internal static bool ybw(object control) => ((Control)control).IsHandleCreated;
+        internal static Point xyt() => Control.MousePosition;
+        internal static IntPtr xwl(object control) => ((Control)control).Handle;
+        internal static string DescribeWindow(IntPtr handle) => "0x" + handle.ToInt64().ToString("X");
+
+        private void SetStripToolTip(Control control, string text)
+        {
+            if (OverflowItem != null)
+                OverflowItem.SetToolTip(control, text);
+        }
+
+        internal static bool IsObjectDisposed(object control) => ((Control)control).IsDisposed;
+        internal static bool IsFormDisposing(object form) => ((Form)form).Disposing;
+        internal static void ShowForm(object form) => ((Form)form).Show();
+        internal static object GetActiveContent(object dockPanel) => ((DockPanel)dockPanel).ActiveContent;
+        internal static string GetTypeName(Type type) => type.Name;
+        internal static Type GetExceptionType(object exception) => exception.GetType();
+        internal static string GetExceptionMessage(object exception) => ((Exception)exception).Message;
+        internal static void SetDock(object control, DockStyle dock) => ((Control)control).Dock = dock;
+        internal static Control.ControlCollection GetControls(object control) => ((Control)control).Controls;
+        internal static void SetShowInTaskbar(object form, bool value) => ((Form)form).ShowInTaskbar = value;
+        internal static void SetTimerInterval(object timer, int interval) => ((Timer)timer).Interval = interval;
+        internal static void AddTimerTick(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
+        internal static void SetItemEnabled(object item, bool enabled) => ((ToolStripItem)item).Enabled = enabled;
+        internal static void SetItemChecked(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
+        internal static void InvalidateItem(object item) => ((ToolStripItem)item).Invalidate();
+        internal static void SetItemImage(object item, object image) => ((ToolStripItem)item).Image = (Image)image;
+        internal static bool IsItemEnabled(object item) => ((ToolStripItem)item).Enabled;
+
+        internal static void UpdateButton(object item, bool visible, bool enabled)
+        {
+            ((ToolStripItem)item).Visible = visible;
+            ((ToolStripItem)item).Enabled = enabled;
+        }
+
+        // The status pane (ToolDockContent) shows the details of the current image (FileDetailsForm).
+        internal static void AttachElement(object form, object content) => ((FileTools.FileDetailsForm)form).UpdateFileDetails((ImageDockContent)content);
+        internal static void ClearStatus(object pane) => ((App.Docking.ToolDockContent)pane).HostPanel.Controls.Clear();
+        internal static void RefreshStatus(object pane) => ((Control)pane).Refresh();
+        internal static bool IsDocument(object content) => ((DockContent)content).DockState == DockState.Document;
+        internal static bool IsEmbedded(object content) => ((DockContent)content).DockPanel != null && !((DockContent)content).IsFloat;
+        internal static object GetImageSource(object content) => ((ImageDockContent)content).SourceImage;
+        internal static bool CanFitPage(object content) => ((ImageDockContent)content).ActiveImage != null;
+        internal static bool CanRotate(object content) => ((ImageDockContent)content).ActiveImage != null;
+
+        /// <summary>The pane selected before the given one, in the order they were last selected.</summary>
+        private ImageDockContent FindPreviousPane(ImageDockContent content)
+        {
+            int index = DockPanes.IndexOf(content);
+            return index > 0 ? DockPanes[index - 1] : null;
+        }
+
+        // Documents as the compare windows and the raw tools read them.
+        internal static object GetDocumentBitmap(object document) => ((ImageDockContent)document).LoadBitmap(true);
+        internal static string GetDocumentName(object document) => ((Control)document).Text;
+        internal static void ReleaseBitmap(object bitmap) => ((IDisposable)bitmap).Dispose();
+        internal static bool IsRawDocument(object document) => ((ImageDockContent)document).IsRaw;
+        internal static bool IsFrameDocument(object document) => ((ImageDockContent)document).HasFrame;
+        internal static object GetPlainBitmap(object document) => ((ImageDockContent)document).GetBitmap();
+        internal static object GetClip(object document) => ((ImageDockContent)document).Frame;
+        internal static hp.ImageKind GetImageKind(object clip) => ((Animation.AnimationClip)clip).Kind;
+        internal static int GetFrameCount(object clip) => ((Animation.AnimationClip)clip).FrameCount;
+        internal static Rendering5.MatchMode GetMatchMode(object clip) => ((Animation.AnimationClip)clip).MatchMode;
+        internal static object GetPatternNames(object clip) => ((Animation.AnimationClip)clip).PatternNames;
+        internal static object CloneArray(object array) => ((Array)array).Clone();
+        internal static bool IsEmptyValue(object value) => string.IsNullOrEmpty(value as string);
+        internal static bool IsSupported(object value) => !string.IsNullOrEmpty(value as string);
+        internal static bool HasSource(object source) => source != null;
+        internal static string LoadString(int id) => ResourceStrings.GetString(id);
+        internal static string ConcatAll(string[] parts) => string.Concat(parts);
+        internal static DialogResult ShowModal(object form) => ((Form)form).ShowDialog();
+        internal static gq.BitmapSource GetBitmapSource(object document) => (gq.BitmapSource)((ImageDockContent)document).Source2;
+        internal static object GetPixels(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Samples;
+        internal static int GetWidth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
+        internal static int GetHeight(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
+        internal static int GetBayerPattern(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Pattern;
+        internal static int GetBitDepth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
+        internal static double Power(double x, double y) => Math.Pow(x, y);
+        internal static double LimitTo(double maximum, double value) => Math.Min(maximum, Math.Max(0d, value));
+        internal static PixelFormat GetPixelFormat(object image) => ((Image)image).PixelFormat;
+
+        /// <summary>The gains are usable when each lies above 0 and at most 16 times unity (1024).</summary>
+        internal static int ValidateGains(CodeEntryDialog dialog) =>
+            dialog.value1 > 0 && dialog.value2 > 0 && dialog.value3 > 0 && dialog.value4 > 0
+            && dialog.value1 <= 16384 && dialog.value2 <= 16384 && dialog.value3 <= 16384 && dialog.value4 <= 16384 ? 0 : -1;
+
+        /// <summary>The black levels entered as text are whole numbers of at least 0.</summary>
+        internal static int ValidateLevels(CodeEntryDialog dialog)
+        {
+            foreach (string part in dialog.Levels.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                int level;
+                if (!int.TryParse(part, out level) || level < 0)
+                    return -1;
+            }
+            return 0;
+        }
+
+        /// <summary>Writes the new raw samples (16-bit, low byte first) back to the raw document and reloads it.</summary>
+        private void ApplyRawData(string command, byte[] output)
+        {
+            ImageDockContent document = GetActiveDocument(dockPanel) as ImageDockContent;
+            if (document == null)
+                return;
+            document.SetBuffer(output, 0);
+            document.ReloadImage();
+        }
+
+        /// <summary>Turns the document's image into an 8-bit indexed image of its grey levels.</summary>
+        private static void ConvertToIndexed(ImageDockContent document)
+        {
+            Bitmap source = document.ActiveImage;
+            if (source == null)
+                return;
+            Bitmap indexed = new Bitmap(source.Width, source.Height, PixelFormat.Format8bppIndexed);
+            ColorPalette palette = indexed.Palette;
+            for (int i = 0; i < 256; i++)
+                palette.Entries[i] = Color.FromArgb(i, i, i);
+            indexed.Palette = palette;
+            BitmapData data = indexed.LockBits(new Rectangle(0, 0, source.Width, source.Height), ImageLockMode.WriteOnly, PixelFormat.Format8bppIndexed);
+            try
+            {
+                byte[] row = new byte[data.Stride];
+                for (int y = 0; y < source.Height; y++)
+                {
+                    for (int x = 0; x < source.Width; x++)
+                    {
+                        Color c = source.GetPixel(x, y);
+                        row[x] = (byte)((c.R * 299 + c.G * 587 + c.B * 114) / 1000);
+                    }
+                    System.Runtime.InteropServices.Marshal.Copy(row, 0, data.Scan0 + y * data.Stride, data.Stride);
+                }
+            }
+            finally
+            {
+                indexed.UnlockBits(data);
+            }
+            document.ActiveImage = indexed;
+            document.Invalidate();
+        }
+
+        internal static string DecodeString(int id) => ResourceStrings.GetString(id);
+        internal static string ReadSetting(object name) => Environment.GetEnvironmentVariable((string)name);
+        internal static string Concat(string[] parts) => string.Concat(parts);
+        internal static bool ShouldTrace(object element) => element != null;
+        internal static bool HasFocus(object control) => ((Control)control).ContainsFocus;
+        internal static Size GetElementSize(object control) => ((Control)control).Size;
+        internal static string GetKindName(object element) => element.GetType().Name;
+        internal static void FocusElement(object control) => ((Control)control).Focus();
+        internal static void PrepareActivation(object content) => ((DockContent)content).Activate();
+        private bool IsInputCaptured() => Capture;
+        internal static object ControlFromHandle(IntPtr handle) => Control.FromHandle(handle);
+        internal static object ControlFromChildHandle(IntPtr handle) => Control.FromChildHandle(handle);
+        internal static object GetParent(object control) => ((Control)control).Parent;
+
+        // The playback keys: a clip plays or steps, a document of several images browses.
+        internal static bool IsPlayable(ImageDockContent element) => new Playback.FramePlayer(element).IsAnimated();
+        internal static bool IsBrowsable(ImageDockContent element) => element.ItemCount > 1;
+
+        internal static void TogglePlayback(Playback.FramePlayer player)
+        {
+            if (player.IsPlaying)
+                player.Pause();
+            else
+                player.Play();
+        }
+
+        internal static void StepBackward(Playback.FramePlayer player) => player.SeekFrame(Math.Max(0, player.CurrentFrame() - 1));
+        internal static void StepForward(Playback.FramePlayer player) => player.SeekFrame(Math.Min(player.FrameCount - 1, player.CurrentFrame() + 1));
+        internal static void GoToFirstFrame(Playback.FramePlayer player) => player.SeekFrame(0);
+        internal static void GoToLastFrame(Playback.FramePlayer player) => player.SeekFrame(player.FrameCount - 1);
+        internal static void ActivateImage(ImageDockContent element) => element.RequestActivation();
+        internal static void ShowPreviousImage(ImageDockContent element) => element.RequestPrevious();
+        internal static void ShowNextImage(ImageDockContent element) => element.RequestNext();
+        internal static void ShowFirstImage(ImageDockContent element) => element.ResetPosition();
+        internal static void ShowLastImage(ImageDockContent element) => element.RequestLast();
+
+        internal static bool IsContentSelected(object content) => ((ImageDockContent)content).IsSelected;
+        internal static string FormatArray(object format, object[] args) => string.Format((string)format, args);
+        internal static string FormatText(object format, object value) => string.Format((string)format, value);
+        internal static string FormatValue(object format, object value) => string.Format((string)format, value);
+        internal static string FormatValues(object format, object first, object second) => string.Format((string)format, first, second);
+        internal static string FormatValues(object format, object first, object second, object third) => string.Format((string)format, first, second, third);
+        internal static object GetPixelData(object buffer) => ((App.Reporting2.ImageBuffer)buffer).Pixels;
+        internal static string ToDisplayText(object value) => value == null ? string.Empty : value.ToString();
+        internal static object GetResultImage(object result) => ((Imaging3.BitmapConverter.BitmapResult)result).Bitmap;
+        internal static int GetCropValue(FilterPanel.DecodeRequest request) => request.CropY;
+        internal static object ToArrayObject(List<string> list) => list.ToArray();
+        internal static void RestartTimer(object timer)
+        {
+            ((Timer)timer).Stop();
+            ((Timer)timer).Start();
+        }
+        internal static void SetLabelText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
+        internal static string ConcatText(object a, object b, object c, object d) => string.Concat((string)a, (string)b, (string)c, (string)d);
+        internal static void SetControlTextItem(object item, object text) => ((ToolStripItem)item).Text = (string)text;
+        internal static void SetToolStripItemVisible(object item, bool visible) => ((ToolStripItem)item).Visible = visible;
+        internal static void UpdateControl(object control) => ((Control)control).Update();
+        internal static void PerformControlLayout(object control) => ((Control)control).PerformLayout();
+        internal static bool IsContentFloating(object content) => ((DockContent)content).IsFloat;
+
+        /// <summary>The layout a raw document is shown with: fitted to its pane.</summary>
+        internal static object ComputeLayout(object document) => ((ImageDockContent)document).GetScale();
+        internal static void ApplyLayout(object document, object scale) => ((ImageDockContent)document).Zoom = (double)scale;
+
+        // A new current document reaches the side panes.
+        internal static void AddContentToCollection(object histogram, object content) => ((App.Docking2.HistogramPanel)histogram).SetActiveElement((ImageDockContent)content);
+        internal static void AddContentToContainer(object pane, object content) => ((App.Docking.ToolDockContent)pane).ShowDetails((ImageDockContent)content);
+        internal static void AttachHostContent(object panel, object content) => ((global::Docking.Views.DocumentPanel)panel).UpdateItem((ImageDockContent)content);
+
+        // Start-up of the type and the strings, images and messages of the window's self-test.
+        internal static void InitializeRuntime() => Diagnostics2.Bootstrapper.EnsureInitialized();
+        internal static string GetText(int id) => ResourceStrings.GetString(id);
+        internal static string GetText(object control) => ((Control)control).Text;
+        internal static object ResolveValue(object text) => text;
+        internal static Image GetCursorBrush() => RenderIcon(IconKind.Close);
+        internal static Image GetHighlightBrush() => RenderIcon(IconKind.FullScreen);
+        internal static Image GetOverlayFont() => RenderIcon(IconKind.Restore);
+        internal static Image GetBorderPen() => RenderIcon(IconKind.Back);
+        internal static Image GetFillBrush() => RenderIcon(IconKind.Settings);
+        internal static Image GetLogoImage() => LoadDefaultIcon();
+        internal static string NormalizeText(object text) => ((string)text).Trim();
+        internal static string ToLowerText(object text) => ((string)text).ToLowerInvariant();
+        internal static string ToUpperText(object text) => ((string)text).ToUpperInvariant();
+        internal static string GetSuffix(object path) => Path.GetExtension((string)path);
+        internal static int ParseInt(object text) => int.Parse((string)text, System.Globalization.CultureInfo.InvariantCulture);
+        internal static int CreatePattern(int bitDepth) => bitDepth <= 8 ? 1 : 2;
+        internal static int ReadPixel(int bytesPerSample, int bitDepth) => (1 << bitDepth) - 1;
+        internal static bool HasSample(FilterPanel.DecodeRequest request, int bitDepth) => request.BlackLevel >= 0 && request.BlackLevel < (1 << bitDepth);
+        internal static bool ContainsText(object text, object part) => ((string)text).IndexOf((string)part, StringComparison.OrdinalIgnoreCase) >= 0;
+        internal static bool IsShown(object control) => ((Control)control).Visible;
+        internal static void ActivateWindow(object form) => ((Form)form).Activate();
+        private bool IsCaptureMode() => captureActive;
+        internal static void RunOnUiThread(object control, Action action) => ((Control)control).BeginInvoke(action);
+        internal static void ApplyThemeTo(object form) => ((MainForm)form).ApplyColors();
+        internal static void DisposeTimer(object timer) => ((IDisposable)timer).Dispose();
+        internal static string GetCaption(object content) => ((DockContent)content).TabText;
+        internal static DockState GetPageState(object content) => ((DockContent)content).DockState;
+        internal static string DescribeObject(object content) => ((Control)content).Name;
+        internal static void SendKeysWait(object keys) => SendKeys.SendWait((string)keys);
+        internal static void ShowPage(object content) => ((DockContent)content).Show();
+        internal static void ActivatePage(object content) => ((DockContent)content).Activate();
+        internal static void FocusPage(object content) => ((Control)content).Focus();
+
+        /// <summary>Orders file names as people read them: digit runs by their value.</summary>
+        private int CompareNames(string left, string right) => CompareEntries(left, right);
+
+        // The overlay shown while the window changes state (OverlayWindow).
+        private string ResolveString(int id) => ResourceStrings.GetString(id);
+
+        /// <summary>The snapshot of a pane kept from before, taken out of the list of closed records.</summary>
+        private DockRecord FindSnapshot(IntPtr handle)
+        {
+            for (int i = 0; i < closedRecords.Count; i++)
+            {
+                if (closedRecords[i].Handle == handle)
+                {
+                    DockRecord record = closedRecords[i];
+                    closedRecords.RemoveAt(i);
+                    return record;
+                }
+            }
+            return null;
+        }
+
+        private Bitmap CaptureControlImage(Control control)
+        {
+            if (control.Width <= 0 || control.Height <= 0)
+                return null;
+            Bitmap bitmap = new Bitmap(control.Width, control.Height);
+            control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, control.Size));
+            return bitmap;
+        }
+
+        /// <summary>Takes the snapshots of the panes beside the active document for the new picture.</summary>
+        private void CaptureDockPanes(Bitmap capture) => UpdateOverlayLayout();
+
+        /// <summary>Draws the picture of the window, then the pane snapshots beside the active document.</summary>
+        private void PaintContent(object sender, PaintEventArgs e)
+        {
+            if (cachedSlot4 == null)
+                return;
+            Rectangle area = new Rectangle(Point.Empty, cachedSlot4.Size);
+            if (cachedSlot5 != null)
+                ArrangeItems(e.Graphics, cachedSlot4, cachedSlot5, area, new Rectangle(Point.Empty, activeContent2.Size));
+            else
+                e.Graphics.DrawImage(cachedSlot4, area);
+            foreach (DockRecord record in dockRecords)
+            {
+                if (record.Owner != null)
+                    e.Graphics.DrawImage(record.Owner, record.WorkArea, record.Bounds, GraphicsUnit.Pixel);
+            }
+        }
+
+        /// <summary>A hidden overlay lets go of its picture.</summary>
+        private void UpdateActiveState(object sender, EventArgs e)
+        {
+            if (activeContent2 != null && !activeContent2.Visible && cachedSlot4 != null)
+                ReleaseBitmaps();
+        }
+
+        // Opening a sequence of raw frames through the image options dialog (App.Imaging5.ImageHeader).
+        internal static object yvs(object array) => ((Array)array).Clone();
+        internal static string yvz(object path) => Path.GetExtension((string)path);
+        internal static int ywb(object header) => ((App.Imaging5.ImageHeader)header).Width;
+        internal static int ywc(object header) => ((App.Imaging5.ImageHeader)header).Height;
+        internal static string ywdc(object header) => ((App.Imaging5.ImageHeader)header).GetCompression();
+        internal static int ywe(object header) => ((App.Imaging5.ImageHeader)header).BitDepth;
+        internal static int ywf(object header) => ((App.Imaging5.ImageHeader)header).Stride;
+        internal static bool ywg(object header) => ((App.Imaging5.ImageHeader)header).Planar;
+        internal static long ywq(object header) => ((App.Imaging5.ImageHeader)header).GetDataSize();
+        internal static Rendering5.MatchMode ywh(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetPalette();
+        internal static int ywi(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetScale();
+        internal static bool ywj(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Repeat;
+        internal static int ywk(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetWidth();
+        internal static int ywl(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetHeight();
+        internal static int ywm(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).BitDepth;
+        internal static string ywn(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetFormat();
+        internal static int ywo(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Stride;
+        internal static bool ywp(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Planar;
+        internal static string yun(string[] files, Rendering5.MatchMode mode, int frameCount) =>
+            string.Concat(Path.GetFileName(files[0]), " (", frameCount.ToString(), ")");
+        internal static void yuo(object content, object player) => ((ImageDockContent)content).Attach((Rendering2.AnimationPlayer)player);
+        internal static void yuh(object player) => ((Rendering2.AnimationPlayer)player).Start();
+        internal static object yws(object text, object pattern) => System.Text.RegularExpressions.Regex.Match((string)text, (string)pattern);
+        internal static bool yrw(object match) => ((System.Text.RegularExpressions.Match)match).Success;
+        internal static object yrx(object match) => ((System.Text.RegularExpressions.Match)match).Groups;
+        internal static object yry(object groups, int index) => ((System.Text.RegularExpressions.GroupCollection)groups)[index];
+        internal static object yrz(object group) => ((System.Text.RegularExpressions.Group)group).Value;
+
+        // Following the panes and floating windows of the dock panel.
+
+        internal static bool IsControlVisible(object control) => ((Control)control).Visible;
+        internal static int zgbc(object control) => ((Control)control).Width;
+        internal static object GetActiveAutoHideContent(object dockPanel) => ((DockPanel)dockPanel).ActiveAutoHideContent;
+        internal static Rectangle GetClientBounds(object control) => ((Control)control).ClientRectangle;
+        internal static Rectangle ToScreenBounds(object control, Rectangle bounds) => ((Control)control).RectangleToScreen(bounds);
+        internal static Rectangle ToClientBounds(object control, Rectangle bounds) => ((Control)control).RectangleToClient(bounds);
+        internal static bool BoundsMatch(Rectangle a, Rectangle b) => a == b;
+        internal static Rectangle CombineBounds(Rectangle a, Rectangle b) => Rectangle.Union(a, b);
+        internal static void InvalidateControl(object control, bool children) => ((Control)control).Invalidate(children);
+        internal static void InvalidateRegion(object control, Rectangle area, bool children) => ((Control)control).Invalidate(area, children);
+        internal static bool IsShuttingDown(object form) => ((Form)form).Disposing || ((Form)form).IsDisposed;
+        internal static void PostAction(object control, Action action) => ((Control)control).BeginInvoke(action);
+        internal static bool PropertyEquals(System.Reflection.PropertyInfo a, System.Reflection.PropertyInfo b) => a == b;
+        internal static object GetPropertyValue(System.Reflection.PropertyInfo property, object target, object[] index) => property.GetValue(target, index);
+        internal static void DetachContentHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged -= handler;
+        internal static void DetachReleaseHandler(object component, EventHandler handler) => ((System.ComponentModel.Component)component).Disposed -= handler;
+        internal static void AttachReleaseHandler(object component, EventHandler handler) => ((System.ComponentModel.Component)component).Disposed += handler;
+        internal static void AttachActivatedHandler(object form, EventHandler handler) => ((Form)form).Activated += handler;
+        internal static void DetachActivatedHandler(object form, EventHandler handler) => ((Form)form).Activated -= handler;
+        internal static void AttachDeactivateHandler(object form, EventHandler handler) => ((Form)form).Deactivate += handler;
+        internal static void DetachDeactivateHandler(object form, EventHandler handler) => ((Form)form).Deactivate -= handler;
+        internal static DockState GetDockState(object content) => ((DockContent)content).DockState;
+        internal static object GetContentPane(object content) => ((DockContent)content).Pane;
+        internal static object GetFloatWindow(object pane) => ((DockPane)pane).FloatWindow;
+        internal static void SetControlVisible(object item, bool visible)
+        {
+            if (item is ToolStripItem toolItem)
+                toolItem.Visible = visible;
+            else
+                ((Control)item).Visible = visible;
+        }
+        internal static object ycqc(object control) => Screen.FromControl((Control)control);
+        internal static Size GetFrameBorderSize() => SystemInformation.FrameBorderSize;
+        internal static void ResizePane(object content, int size) => ((DockContent)content).AutoHidePortion = size;
+
+        // The start-up arguments and the trace of a layout run.
+        internal static bool IsEmptyEntry(object entry) => string.IsNullOrWhiteSpace((string)entry);
+        internal static bool IsExistingEntry(object entry) => File.Exists((string)entry) || Directory.Exists((string)entry);
+        internal static string GetEntryName(object entry) => Path.GetExtension((string)entry);
+        internal static bool IsFlagSyntax(object value) => ((string)value).StartsWith("-", StringComparison.Ordinal);
+        internal static bool IsFlagAlias(object value) => ((string)value).StartsWith("/", StringComparison.Ordinal);
+        internal static bool IsFlagKeyword(object value) => ((string)value).StartsWith("--", StringComparison.Ordinal);
+        internal static System.Reflection.Assembly GetEntryAssembly() => System.Reflection.Assembly.GetEntryAssembly() ?? typeof(MainForm).Assembly;
+        internal static string GetAssemblyDirectory(System.Reflection.Assembly assembly) => Path.GetDirectoryName(assembly.Location);
+        internal static void AppendLogText(object path, object text) => File.AppendAllText((string)path, (string)text);
+        internal static void SetExitCode(int code) => Environment.ExitCode = code;
+        internal static void ExitProcess(int code) => Environment.Exit(code);
+        internal static void InvokeOnControl(object control, MethodInvoker method) => ((Control)control).Invoke(method);
+        internal static void ConfigureContent(object content) => ((ImageDockContent)content).Prepare();
+        internal static string GetContentSource(object content) => ((ImageDockContent)content).SourcePath;
+        internal static string GetCaptionText(object content) => ((Control)content).Text;
+        internal static void FinishLoading() => Application.DoEvents();
+        internal static void ApplyAction(object content, fa.ActionKind action) => ((ImageDockContent)content).HandleChange(action);
+
+        internal static DockContentCollection GetContents(object dockPanel) => ((DockPanel)dockPanel).Contents;
+        internal static int GetCount(DockContentCollection contents) => contents.Count;
+        internal static object GetItem(DockContentCollection contents, int index) => contents[index];
+        internal static void CloseContent(object content) => ((DockContent)content).Close();
+        internal static void ClearItems(List<ImageDockContent> list) => list.Clear();
+
+        /// <summary>Ctrl+O: the chosen files open as the files given to the window do.</summary>
+        private void ImportFiles()
+        {
+            cachedSlot8.Multiselect = true;
+            if (cachedSlot8.ShowDialog(this) == DialogResult.OK)
+                ProcessFiles(cachedSlot8.FileNames);
+        }
+
+        internal static object GetCursorTarget(object item) => ((ToolStripItem)item).Owner;
+        internal static object GetDefaultCursor() => Cursors.Default;
+        internal static void SetLabelLink(object label, bool isLink) => ((ToolStripLabel)label).IsLink = isLink;
+        internal static string GetItemText(object item) => ((ToolStripItem)item).Text;
+        internal static bool DirectoryExists(object path) => Directory.Exists((string)path);
+        internal static bool UsesRecord(object content) => ((ImageDockContent)content).HasMetrics;
+        internal static object GetAnimation(object content) => ((ImageDockContent)content).Frame;
+        internal static bool CanAnimate(object clip) => ((Animation.AnimationClip)clip).Kind == hp.ImageKind.Animated;
+        internal static bool IsAnimationPaused(object clip) => ((Animation.AnimationClip)clip).IsPaused;
+        internal static object GetViewer(object content) => ((ImageDockContent)content).PreviewOwner;
+        internal static bool HasOptions(object content) => ((ImageDockContent)content).IsRaw;
+
+        // Documents named, picked and saved with the window.
+        private void SetDocumentName(ImageDockContent document, string name)
+        {
+            document.Text = name;
+            document.TabText = name;
+        }
+
+        /// <summary>A name fit for a document title: the characters a file name cannot hold are dropped.</summary>
+        private string NormalizeDocumentName(string name)
+        {
+            foreach (char c in Path.GetInvalidFileNameChars())
+                name = name.Replace(c.ToString(), string.Empty);
+            return name.Trim();
+        }
+
+        private Bitmap GetContentImage(ImageDockContent content) => content.ActiveImage;
+        private void SetPickerTitle(SelectionDialogs.ItemPickerForm picker, string caption) => picker.HeaderText = caption;
+        private void SetPickerItems(SelectionDialogs.ItemPickerForm picker, System.Collections.ArrayList names) => picker.Items = names;
+        private void CommitSession(object panel) => ((FilterPanel)panel).SaveSettings();
+        private void CommitRecord(object panel) => ((AnimatedImagePanel)panel).CommitInputs();
+        private Rectangle GetFormBounds(object form) => ((Form)form).Bounds;
+        private void SaveSettings(object settings, object path) => ((WindowSettings)settings).Save((string)path);
+        private void SaveDockLayout(object dockPanel, object path) => ((DockPanel)dockPanel).SaveAsXml((string)path);
+
+        // What the histogram pane and the status pane keep between sessions.
+        private int ReadMaxRetries(object pane) => ((App.Docking2.HistogramPanel)pane).MaxRetries;
+        private int ReadBaseDelay(object pane) => ((App.Docking2.HistogramPanel)pane).BaseDelay;
+        private int ReadSecondaryDelay(object pane) => ((App.Docking2.HistogramPanel)pane).SecondaryDelay;
+        private int ReadTertiaryDelay(object pane) => ((App.Docking2.HistogramPanel)pane).TertiaryDelay;
+        private double ReadAspectRatio(object pane) => ((App.Docking2.HistogramPanel)pane).AspectRatio;
+        private bool ReadIsEnhanced(object pane) => ((App.Docking2.HistogramPanel)pane).IsEnhanced;
+        private string ReadCaptionText(object pane) => ((App.Docking2.HistogramPanel)pane).CaptionText;
+        private string ReadHeaderText(object pane) => ((App.Docking2.HistogramPanel)pane).HeaderText;
+        private string ReadFooterText(object pane) => ((App.Docking.ToolDockContent)pane).FooterText;
+        private string ReadPrefixText(object pane) => ((App.Docking.ToolDockContent)pane).PrefixText;
+
+        // Documents opened from a stack of files (MainForm.25).
+        internal static object yvf(object content) => ((ImageDockContent)content).FrameSource;
+        internal static string yua(object content) => ((Control)content).Text;
+        internal static object yci(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
+        internal static string yvg(object content) => ((ImageDockContent)content).ErrorText;
+        internal static string yav(object name) => Environment.GetEnvironmentVariable((string)name);
+        internal static bool yrr(object value) => string.Equals((string)value, "1", StringComparison.Ordinal) || string.Equals((string)value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
+        internal static int yvi(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
+        internal static int yvj(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
+        internal static int yvk(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
+        internal static int yvl(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Pattern;
+        internal static object yvm(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Samples;
+        internal static string yvpn(string[] files, Rendering5.MatchMode mode) =>
+            files.Length == 1 ? Path.GetFileName(files[0]) : string.Concat(Path.GetFileName(files[0]), " (", files.Length.ToString(), ")");
+        internal static int yvt(FilterPanel.DecodeRequest request) => request.ShutterCount;
+        internal static bool yvu(FilterPanel.DecodeRequest request) => request.HasThumbnail;
+
+        // Drawing on the 16-unit icon grid (BeginIconState).
+        internal static object SaveGraphics(object graphics) => ((Graphics)graphics).Save();
+        internal static void RestoreGraphics(object graphics, GraphicsState state) => ((Graphics)graphics).Restore(state);
+        internal static void TranslateGraphics(object graphics, float x, float y) => ((Graphics)graphics).TranslateTransform(x, y);
+        internal static void ScaleGraphics(object graphics, float x, float y) => ((Graphics)graphics).ScaleTransform(x, y);
+        internal static object CreatePen(Color color) => new Pen(color, 1.65f);
+        internal static void SetPenStartCap(object pen, LineCap cap) => ((Pen)pen).StartCap = cap;
+        internal static void SetPenEndCap(object pen, LineCap cap) => ((Pen)pen).EndCap = cap;
+        internal static void SetPenLineJoin(object pen, LineJoin join) => ((Pen)pen).LineJoin = join;
+        internal static void DrawPenLine(object graphics, object pen, float x1, float y1, float x2, float y2) => ((Graphics)graphics).DrawLine((Pen)pen, x1, y1, x2, y2);
+        internal static void DrawPenLines(object graphics, object pen, PointF[] points) => ((Graphics)graphics).DrawLines((Pen)pen, points);
+        internal static void DrawPenRect(object graphics, object pen, float x, float y, float width, float height) => ((Graphics)graphics).DrawRectangle((Pen)pen, x, y, width, height);
+        internal static void DrawPenEllipse(object graphics, object pen, float x, float y, float width, float height) => ((Graphics)graphics).DrawEllipse((Pen)pen, x, y, width, height);
+        internal static void DrawPenArc(object graphics, object pen, float x, float y, float width, float height, float start, float sweep) => ((Graphics)graphics).DrawArc((Pen)pen, x, y, width, height, start, sweep);
+        internal static void FillRect(object graphics, object brush, float x, float y, float width, float height) => ((Graphics)graphics).FillRectangle((Brush)brush, x, y, width, height);
+        internal static void FillPolygon(object graphics, object brush, PointF[] points) => ((Graphics)graphics).FillPolygon((Brush)brush, points);
+
+        internal static void FillTriangle(object graphics, PointF[] points, Color color)
+        {
+            using (SolidBrush brush = new SolidBrush(color))
+            {
+                ((Graphics)graphics).FillPolygon(brush, points);
+            }
+        }
+
+        internal static void zhs(object path) => ((GraphicsPath)path).StartFigure();
+        internal static void zii(object path, float x1, float y1, float x2, float y2) => ((GraphicsPath)path).AddLine(x1, y1, x2, y2);
+        internal static void zij(object path, float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4) => ((GraphicsPath)path).AddBezier(x1, y1, x2, y2, x3, y3, x4, y4);
+        internal static void zht(object path, PointF p1, PointF p2, PointF p3, PointF p4) => ((GraphicsPath)path).AddBezier(p1, p2, p3, p4);
+        internal static void zhp(object graphics, object pen, object path) => ((Graphics)graphics).DrawPath((Pen)pen, (GraphicsPath)path);
+        internal static void zif(object graphics, object brush, object path) => ((Graphics)graphics).FillPath((Brush)brush, (GraphicsPath)path);
+        internal static Color ymy(int alpha, Color color) => Color.FromArgb(alpha, color);
+        internal static int xyn(int a, int b) => Math.Min(a, b);
+        internal static int yet(ToolStripItemCollection items) => items.Count;
+
+        // The icons of the tool buttons whose art the other icon routines do not draw.
+        private static void DrawViewImageIcon(Graphics g, Rectangle rect, bool list, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 2f, 3f, 12f, 10f);
+                if (list)
+                {
+                    g.DrawLine(pen, 4.5f, 6f, 11.5f, 6f);
+                    g.DrawLine(pen, 4.5f, 8f, 11.5f, 8f);
+                    g.DrawLine(pen, 4.5f, 10f, 11.5f, 10f);
+                }
+                else
+                {
+                    g.DrawLines(pen, new[] { new PointF(3f, 12f), new PointF(7f, 7.5f), new PointF(9.5f, 10f), new PointF(11f, 8.5f), new PointF(13f, 11f) });
+                }
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawToolWindowsIcon(Graphics g, Rectangle rect, Color stroke, Color fill, Color accent)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 2f, 2.5f, 12f, 11f);
+                g.DrawLine(pen, 10f, 2.5f, 10f, 13.5f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawMeasureRulerIcon(Graphics g, Rectangle rect, Color stroke, Color fill, Color accent)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 1.5f, 5.5f, 13f, 5f);
+                for (float x = 4f; x < 14f; x += 2.5f)
+                    g.DrawLine(pen, x, 5.5f, x, 8f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawCropRegionIcon(Graphics g, Rectangle rect, bool crop, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                if (crop)
+                {
+                    g.DrawLines(pen, new[] { new PointF(4.5f, 1.5f), new PointF(4.5f, 11.5f), new PointF(14.5f, 11.5f) });
+                    g.DrawLines(pen, new[] { new PointF(1.5f, 4.5f), new PointF(11.5f, 4.5f), new PointF(11.5f, 14.5f) });
+                }
+                else
+                {
+                    g.DrawLine(pen, 2.5f, 13.5f, 13.5f, 2.5f);
+                }
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawPenDotIcon(Graphics g, Rectangle rect, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            using (SolidBrush brush = new SolidBrush(fill))
+            {
+                g.DrawLine(pen, 3f, 13f, 11f, 5f);
+                g.FillEllipse(brush, 10.5f, 2f, 3.5f, 3.5f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawMarkerIcon(Graphics g, Rectangle rect, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawLine(pen, 8f, 2f, 8f, 14f);
+                g.DrawLine(pen, 2f, 8f, 14f, 8f);
+                g.DrawEllipse(pen, 5f, 5f, 6f, 6f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawRecorderIcon(Graphics g, Rectangle rect, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 1.5f, 4.5f, 9f, 7f);
+                g.DrawPolygon(pen, new[] { new PointF(10.5f, 8f), new PointF(14.5f, 5f), new PointF(14.5f, 11f) });
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawTriggerIcon(Graphics g, Rectangle rect, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawLines(pen, new[] { new PointF(9f, 1.5f), new PointF(4.5f, 8.5f), new PointF(8f, 8.5f), new PointF(7f, 14.5f), new PointF(11.5f, 7f), new PointF(8f, 7f), new PointF(9f, 1.5f) });
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawRectangleShapeIcon(Graphics g, Rectangle rect, bool focus, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 2.5f, 3.5f, 11f, 9f);
+                if (focus)
+                    g.DrawRectangle(pen, 6.5f, 6.5f, 3f, 3f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawCircleShapeIcon(Graphics g, Rectangle rect, bool channels, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                if (channels)
+                {
+                    g.DrawEllipse(pen, 1.5f, 2f, 8f, 8f);
+                    g.DrawEllipse(pen, 6.5f, 2f, 8f, 8f);
+                    g.DrawEllipse(pen, 4f, 6f, 8f, 8f);
+                }
+                else
+                {
+                    g.DrawEllipse(pen, 2.5f, 2.5f, 11f, 11f);
+                }
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawGridIcon(Graphics g, Rectangle rect, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 2f, 2f, 12f, 12f);
+                g.DrawLine(pen, 6f, 2f, 6f, 14f);
+                g.DrawLine(pen, 10f, 2f, 10f, 14f);
+                g.DrawLine(pen, 2f, 6f, 14f, 6f);
+                g.DrawLine(pen, 2f, 10f, 14f, 10f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawNightVisionIcon(Graphics g, Rectangle rect, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (SolidBrush brush = new SolidBrush(fill))
+            using (SolidBrush cut = new SolidBrush(Color.FromArgb(48, 48, 48)))
+            {
+                g.FillEllipse(brush, 2f, 2f, 12f, 12f);
+                g.FillEllipse(cut, 5.5f, 0.5f, 10f, 10f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawPseudocolorIcon(Graphics g, Rectangle rect, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (LinearGradientBrush brush = new LinearGradientBrush(new RectangleF(2f, 2f, 12f, 12f), Color.FromArgb(40, 60, 200), Color.FromArgb(230, 60, 40), LinearGradientMode.Horizontal))
+            {
+                g.FillRectangle(brush, 2f, 4f, 12f, 8f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawImageLabIcon(Graphics g, Rectangle rect, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawLines(pen, new[] { new PointF(6f, 1.5f), new PointF(6f, 6f), new PointF(2f, 14f), new PointF(14f, 14f), new PointF(10f, 6f), new PointF(10f, 1.5f) });
+                g.DrawLine(pen, 4.5f, 1.5f, 11.5f, 1.5f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawProcessingProfileIcon(Graphics g, Rectangle rect, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawLine(pen, 2f, 4f, 14f, 4f);
+                g.DrawLine(pen, 2f, 8f, 14f, 8f);
+                g.DrawLine(pen, 2f, 12f, 14f, 12f);
+                g.DrawEllipse(pen, 4f, 2.5f, 3f, 3f);
+                g.DrawEllipse(pen, 9f, 6.5f, 3f, 3f);
+                g.DrawEllipse(pen, 6f, 10.5f, 3f, 3f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawPixelFormatIcon(Graphics g, Rectangle rect, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawRectangle(pen, 2f, 2f, 5f, 5f);
+                g.DrawRectangle(pen, 9f, 2f, 5f, 5f);
+                g.DrawRectangle(pen, 2f, 9f, 5f, 5f);
+                g.DrawRectangle(pen, 9f, 9f, 5f, 5f);
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawResetViewIcon(Graphics g, Rectangle rect, Color stroke)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                g.DrawArc(pen, 2.5f, 2.5f, 11f, 11f, 300f, 300f);
+                g.DrawLines(pen, new[] { new PointF(10.5f, 1.5f), new PointF(11.5f, 4.5f), new PointF(8.5f, 5f) });
+            }
+            g.Restore(state);
+        }
+
+        private static void DrawRectangleSelectionIcon(Graphics g, Rectangle rect, Color stroke, Color fill)
+        {
+            GraphicsState state = BeginIconState(g, rect);
+            using (Pen pen = CreateOutlinePen(stroke))
+            {
+                pen.DashStyle = DashStyle.Dash;
+                g.DrawRectangle(pen, 2.5f, 3.5f, 11f, 9f);
+            }
+            g.Restore(state);
+        }
+
+        // The compare windows (ImageViewer2.ImageViewerForm, App.Imaging.ImageViewer4).
+        internal static void ShowMessageBox(object text) =>
+            MessageDialogs.ShowMessage((string)text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
+        internal static object GetAdjustments(object document) => ((ImageDockContent)document).Adjustments;
+        internal static object CallEqr(object document) => ((ImageDockContent)document).Layout;
+        internal static bool CheckUbb(object document) => ((ImageDockContent)document).ActiveImage != null;
+        internal static Bitmap GetUba(object document) => ((ImageDockContent)document).ActiveImage;
+        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).ActiveImage.Size;
+        internal static double GetUbrValue(object document) => ((ImageDockContent)document).Zoom;
+        internal static int GetUasState(object document) => ((ImageDockContent)document).ColorCount;
+        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsPinned;
+        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsSelected;
+        internal static bool CallXhn(object left, object right, object leftSource, object rightSource) =>
+            string.Equals(((ImageDockContent)left).SourcePath, ((ImageDockContent)right).SourcePath, StringComparison.OrdinalIgnoreCase);
+        internal static bool CheckNf3(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
+        internal static void FocusControl(object control) => ((Control)control).Focus();
+        internal static void ShowControl(object control) => ((Control)control).Show();
+        internal static void SetTopMost(object form, bool value) => ((Form)form).TopMost = value;
+        internal static void DisposeImage(object image)
+        {
+            if (image != null)
+                ((Image)image).Dispose();
+        }
+        internal static void AddFormClosed(object form, FormClosedEventHandler handler) => ((Form)form).FormClosed += handler;
+        internal static object GetFrameSequence(object source) => ((Reading.IFrameSource)source).FrameCount;
+        internal static int GetFrameCount(Reading.IFrameSource source) => source.FrameCount;
+
+        // The values of a frame sequence's descriptor (Imaging.Metadata.ImageDescriptor) in the trace.
+        internal static object GetMetadataValue1(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Manufacturer;
+        internal static object GetMetadataValue2(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Compression;
+        internal static object GetMetadataValue3(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Planes;
+        internal static object GetMetadataValue4(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Height;
+        internal static object GetMetadataValue5(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Stride;
+        internal static object GetMetadataValue6(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Alignment;
+        internal static object GetMetadataValue7(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Offset;
+        internal static object GetMetadataValue8(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Layout;
+        internal static object GetMetadataValue9(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Frames;
+        internal static bool SaveBitmapSource(gq.BitmapSource source, string path, ImageFormat format) => source.TrySaveBitmap(path, format);
+        internal static bool IsDeviceDocument(object document) => ((ImageDockContent)document).HasMetrics;
+    }
+}
