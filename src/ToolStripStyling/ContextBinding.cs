@@ -4,7 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using App.Theming;
 
-namespace ToolStripStyling
+namespace Items
 {
 	public partial class ContextBinding : ToolStripProfessionalRenderer
 	{
@@ -36,7 +36,7 @@ namespace ToolStripStyling
 			this.colors = value;
 		}
 
-		public ContextBinding(ProfessionalColorTable colorTable, bool useCustomColors = true)
+		public ContextBinding(ProfessionalColorTable colorTable, bool useCustomColors = true) : base(colorTable)
 		{
 			InitializeRenderer();
 			// Forced on while bmg runs; the caller's choice is applied only afterwards, on the
@@ -301,6 +301,19 @@ namespace ToolStripStyling
 		internal static void InitializeRenderer()
 		{
 			Diagnostics2.Bootstrapper.agzk();
+		}
+
+		/// <summary>
+		/// A table that wraps a scheme gives the renderer its colours when custom colours are on;
+		/// any other table leaves them to SetColors.
+		/// </summary>
+		internal static void bmg(object renderer, object colorTable)
+		{
+			ProviderWrapper wrapper = colorTable as ProviderWrapper;
+			if (wrapper != null && ((ContextBinding)renderer).UseCustomColors())
+			{
+				((ContextBinding)renderer).SetColors(wrapper.Scheme);
+			}
 		}
 
 		internal static object GetRenderGraphics(object e)

@@ -21,6 +21,11 @@ namespace Ui.Wheel
             Ui.Input.MouseWheelRouter.RouteWheel(this, e.Delta);
         }
 
+        internal static void InitializeWheelControl(object e)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
+
         internal static int GetWheelDelta(object e)
         {
             return ((System.Windows.Forms.MouseEventArgs)e).Delta;
