@@ -454,7 +454,7 @@ namespace RawProfileEditor
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.ShowImageMargin = false;
             ContextBinding renderer = new ContextBinding(new ProviderWrapper(PanelHost.GetScheme(null)), true);
-            renderer.ApplyScheme(PanelHost.GetScheme(null));
+            renderer.SetColors(PanelHost.GetScheme(null));
             menu.Renderer = renderer;
             ToolStripMenuItem saveNamedItem = new ToolStripMenuItem(JoinText(LookupString(140798), LookupString(140848)));
             ToolStripMenuItem saveDefaultItem = new ToolStripMenuItem(JoinText(LookupString(140864), LookupString(140914)));
@@ -481,7 +481,7 @@ namespace RawProfileEditor
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.ShowImageMargin = false;
             ContextBinding renderer = new ContextBinding(new ProviderWrapper(PanelHost.GetScheme(null)), true);
-            renderer.ApplyScheme(PanelHost.GetScheme(null));
+            renderer.SetColors(PanelHost.GetScheme(null));
             menu.Renderer = renderer;
             deleteMenuItem = new ToolStripMenuItem(JoinText(LookupString(141138), LookupString(141186)));
             applyWithDecodeMenuItem = new ToolStripMenuItem(JoinText(LookupString(141202), LookupString(141300)));

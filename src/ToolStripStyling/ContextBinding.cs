@@ -39,10 +39,8 @@ namespace Items
 		public ContextBinding(ProfessionalColorTable colorTable, bool useCustomColors = true) : base(colorTable)
 		{
 			InitializeRenderer();
-			// Forced on while bmg runs; the caller's choice is applied only afterwards, on the
-			// next line.
+			// On by default; the caller's choice is applied on the next line.
 			this.useCustomColors = true;
-			bmg(this, colorTable);
 			this.SetUseCustomColors(useCustomColors);
 		}
 
@@ -301,19 +299,6 @@ namespace Items
 		internal static void InitializeRenderer()
 		{
 			Diagnostics2.Bootstrapper.agzk();
-		}
-
-		/// <summary>
-		/// A table that wraps a scheme gives the renderer its colours when custom colours are on;
-		/// any other table leaves them to SetColors.
-		/// </summary>
-		internal static void bmg(object renderer, object colorTable)
-		{
-			ProviderWrapper wrapper = colorTable as ProviderWrapper;
-			if (wrapper != null && ((ContextBinding)renderer).UseCustomColors())
-			{
-				((ContextBinding)renderer).SetColors(wrapper.Scheme);
-			}
 		}
 
 		internal static object GetRenderGraphics(object e)

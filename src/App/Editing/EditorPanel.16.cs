@@ -502,7 +502,7 @@ namespace App.Editing
 
         internal static void BindItem(object binding, object scheme)
         {
-            ((ContextBinding)binding).bmb((ColorScheme)scheme);
+            ((ContextBinding)binding).SetColors((ColorScheme)scheme);
         }
 
         internal static void SetRenderer(object strip, object renderer)
