@@ -61,5 +61,10 @@ namespace ColorPicker
             for (int i = 0; i < colors.Length; i++) { Rectangle cell = new Rectangle(left + i * 28, 6, 22, 20); if (cell.Contains(point)) { return i; } }
             return -1;
         }
+
+        internal static void PrepareControl(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

@@ -15,6 +15,8 @@ namespace Controls
         private bool adjustmentEnabled;
         public event EventHandler SelectionChanged;
 
+        public void AddSelectionChanged(EventHandler handler) => SelectionChanged += handler;
+
         public OptionStrip(string text, string[] items)
         {
             // This is set before any colours are applied, so RefreshButtons draws the enabled
@@ -203,6 +205,11 @@ namespace Controls
                 // code while the row is disabled.
                 button.Enabled = adjustmentEnabled;
             }
+        }
+
+        private static void InitializeComponent()
+        {
+            Diagnostics2.Bootstrapper.agzk();
         }
     }
 }

@@ -9,8 +9,21 @@ using Ui.Fonts;
 
 namespace Controls2
 {
-	public partial class CheckToggleButton : Button, IThemedControl
+	public partial class CheckToggleButton : Button, bb.AdjustmentSlider
 	{
+		/// <summary>
+		/// What the button stands for in its host: Details draws the tool glyph in blue, the
+		/// others the font glyph in the text colour.
+		/// </summary>
+		public enum OwnerHost
+		{
+			Details,
+			ZoomIn,
+			ZoomOut,
+			Auto,
+			Reset
+		}
+
 		private readonly CheckToggleButton.OwnerHost host;
 
 		private bool hovered;
@@ -641,6 +654,11 @@ namespace Controls2
 			// The font family is resolved once and shared by every instance for the life of the
 			// process.
 			iconFontFamily = GetFontFamilyValue();
+		}
+
+		internal static void PrepareControl(object control)
+		{
+			Diagnostics2.Bootstrapper.agzk();
 		}
 	}
 }

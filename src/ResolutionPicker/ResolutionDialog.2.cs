@@ -237,5 +237,10 @@ namespace ResolutionPicker
                 }
             }
         }
+
+        internal static void InitializeSlider(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

@@ -529,5 +529,10 @@ namespace ResolutionPicker
                 name = value;
             }
         }
+
+        internal static void InitializeRow(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

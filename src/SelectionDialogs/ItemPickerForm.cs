@@ -209,5 +209,10 @@ namespace SelectionDialogs
             this.DialogResult = DialogResult.OK;
             this.Close();
         }
+
+        internal static void PrepareWindow(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

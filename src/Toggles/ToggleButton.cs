@@ -76,5 +76,10 @@ namespace Toggles
 				e.Graphics.DrawLine(checkPen, centerX, centerY + 5, centerX + 10, centerY - 4);
 			}
 		}
+
+		internal static void hwh(object control)
+		{
+			Diagnostics2.Bootstrapper.agzk();
+		}
 	}
 }

@@ -112,5 +112,10 @@ namespace Widgets
 		{
 			Diagnostics2.Bootstrapper.agzk();
 		}
+
+		internal static void ifw(object control)
+		{
+			Diagnostics2.Bootstrapper.agzk();
+		}
 	}
 }

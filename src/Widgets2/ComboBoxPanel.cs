@@ -589,5 +589,10 @@ namespace Widgets2 {
         internal static void InvokeHandler(object p1, object p2, object p3) {
             ((EventHandler)p1).Invoke(p2, (EventArgs)p3);
         }
+
+        internal static void jdl(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

@@ -166,5 +166,10 @@ namespace be
                 e.DrawLine(pen, h, tipY, h + 9, baseY);
             }
         }
+
+        internal static void hux(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

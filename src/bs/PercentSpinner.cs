@@ -315,5 +315,10 @@ namespace bs
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnResetClick(object e, EventArgs h) { Value = storedValue; }
+
+        internal static void ConfigureControl(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

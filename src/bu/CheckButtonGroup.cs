@@ -19,6 +19,8 @@ namespace bu {
     /// </summary>
     public new event EventHandler Click;
 
+    public void AddClick(EventHandler handler) => Click += handler;
+
     /// <summary>
     /// Initializes a new instance of the <see cref="CheckButtonGroup"/> class.
     /// </summary>
@@ -205,6 +207,11 @@ namespace bu {
         button.FlatAppearance.MouseOverBackColor = enabled ? ThemeColors.Gray52 : ThemeColors.Gray38Secondary;
         button.FlatAppearance.MouseDownBackColor = enabled ? ThemeColors.Gray58 : ThemeColors.Gray38Secondary;
       }
+    }
+
+    internal static void InitializeControlStyle(object control)
+    {
+      Diagnostics2.Bootstrapper.agzk();
     }
   }
 }

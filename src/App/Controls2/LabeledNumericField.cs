@@ -401,5 +401,10 @@ namespace App.Controls2
 			}
 			handler(this, EventArgs.Empty);
 		}
+
+		internal static void InitializeSurface(object control)
+		{
+			Diagnostics2.Bootstrapper.agzk();
+		}
 	}
 }

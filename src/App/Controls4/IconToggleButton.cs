@@ -10,6 +10,19 @@ namespace App.Controls4
 {
     public partial class IconToggleButton : Button, bb.AdjustmentSlider
     {
+        /// <summary>
+        /// The icon a button draws: Maximize, Close and Minimize have their own drawings, the
+        /// others the icon font's glyph.
+        /// </summary>
+        public enum IconKind
+        {
+            Maximize,
+            Close,
+            Minimize,
+            Reset,
+            Lock
+        }
+
         private readonly IconKind kind;
         private bool hovered;
         private bool pressed;
@@ -279,6 +292,11 @@ namespace App.Controls4
         {
             g.DrawLine(p, x - size, y, x + size, y);
             g.DrawLine(p, x, y - size, x, y + size);
+        }
+
+        internal static void ipl(object button)
+        {
+            Diagnostics2.Bootstrapper.agzk();
         }
 
         static IconToggleButton()

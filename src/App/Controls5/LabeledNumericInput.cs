@@ -214,5 +214,10 @@ namespace App.Controls5 {
                 enter(this, EventArgs.Empty);
             }
         }
+
+        internal static void PrepareControl(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

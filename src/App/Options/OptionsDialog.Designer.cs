@@ -292,5 +292,10 @@ namespace App.Options
         {
             ((System.Windows.Forms.Control)form).PerformLayout();
         }
+
+        internal static void AttachWindow(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

@@ -11,7 +11,7 @@ namespace App.Sidebar
         private readonly Panel header;
         private readonly Panel leftBlock;
         private readonly Label titleLabel;
-        private readonly ca.CheckIndicator checkIndicator;
+        private readonly CheckIndicator checkIndicator;
         private readonly Widgets.ExpandToggle expandToggle;
         private readonly FlowLayoutPanel body;
         private readonly Timer layoutTimer;
@@ -95,7 +95,7 @@ namespace App.Sidebar
 
             if (this.showCheckBox)
             {
-                checkIndicator = new ca.CheckIndicator();
+                checkIndicator = new CheckIndicator();
                 checkIndicator.Checked = true;
                 checkIndicator.Size = new Size(30, 20);
                 checkIndicator.Location = new Point(6, 5);
@@ -536,6 +536,11 @@ namespace App.Sidebar
         private void OnResize(object sender, EventArgs e)
         {
             ScheduleLayout();
+        }
+
+        internal static void ici(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
         }
     }
 }

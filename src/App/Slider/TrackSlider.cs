@@ -362,5 +362,10 @@ namespace App.Slider
 
 			return j;
 		}
+
+        internal static void hyg(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

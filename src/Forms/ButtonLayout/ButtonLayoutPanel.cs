@@ -57,5 +57,10 @@ namespace Forms.ButtonLayout
 
             Controls.Add(buttonPanel);
         }
+
+        internal static void ApplyTheme(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

@@ -16,6 +16,8 @@ namespace Forms.TooltipLayout
 
         public event EventHandler Activated;
 
+        public void AddActivated(EventHandler handler) => Activated += handler;
+
         public TooltipLayoutPanel()
         {
             Bootstrapper.agzk();
@@ -95,6 +97,11 @@ namespace Forms.TooltipLayout
 
             firstButton.SetBounds(left, top, firstWidth, height);
             secondButton.SetBounds(firstButton.Right + gap, top, secondWidth, height);
+        }
+
+        internal static void ApplyTheme(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
         }
     }
 }

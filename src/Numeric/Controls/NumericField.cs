@@ -37,6 +37,10 @@ namespace Numeric.Controls
             remove => submitted = (EventHandler)Delegate.Remove(submitted, value);
         }
 
+        public void AddValueChanged(EventHandler handler) => ValueChanged += handler;
+
+        public void AddSubmitted(EventHandler handler) => Submitted += handler;
+
         public NumericField(string contentText, string titleText, string unitText, decimal minimum, decimal maximum, decimal value, decimal secondaryValue)
         {
             // The second row starts visible, which matches the 82-pixel height set below.
@@ -389,6 +393,11 @@ namespace Numeric.Controls
             }
 
             return value;
+        }
+
+        internal static void ApplyDefaultStyle(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
         }
     }
 }
