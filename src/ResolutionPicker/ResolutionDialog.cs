@@ -97,8 +97,8 @@ namespace ResolutionPicker
 
             AddColumn("Width", Localize("Width"), 110);
             AddColumn("Height", Localize("Height"), 110);
-            AddColumn("RefreshRate", Localize("Refresh (Hz)"), 110);
-            AddColumn("AspectRatio", "Shape", 90);
+            AddColumn("FrameCount", Localize("Frames"), 110);
+            AddColumn("MegapixelsText", "MP", 90);
 
             scrollBar = new SliderControl();
             // Placed flush against the grid's right edge, in the 28 pixels left over by the
@@ -172,6 +172,8 @@ namespace ResolutionPicker
             return selectedImage;
         }
 
+        public FrameInfo SelectedFrame => selectedImage;
+
         private void SetSelectedImage(FrameInfo value)
         {
             selectedImage = value;
@@ -201,7 +203,17 @@ namespace ResolutionPicker
             SyncScrollBar();
             // Flags 0x0001, 0x0002 and 0x0040 keep size and position and show the window, so only
             // the z-order changes.
-            SetWindowPos(Handle, TopMost ? (IntPtr)HWND_TOPMOST : (IntPtr)HWND_TOP, 0, 0, 0, 0, 0x0001 | 0x0002 | 0x0040);
+            // user32 is missing under Mono; the dialog is shown and raised below all the same.
+            try
+            {
+                SetWindowPos(Handle, TopMost ? (IntPtr)HWND_TOPMOST : (IntPtr)HWND_TOP, 0, 0, 0, 0, 0x0001 | 0x0002 | 0x0040);
+            }
+            catch (DllNotFoundException)
+            {
+            }
+            catch (EntryPointNotFoundException)
+            {
+            }
             BringToFront();
             Activate();
         }

@@ -1,0 +1,56 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace Tests.P3
+{
+    /// <summary>
+    /// Shows a dialog modally, as its callers do, and runs the user's steps once it is on screen.
+    /// A failed step or a dialog that never closes ends the dialog with Abort and fails the test.
+    /// </summary>
+    internal static class DialogRunner
+    {
+        public static DialogResult Run(Form dialog, Action<Form> steps)
+        {
+            Exception failure = null;
+            dialog.Shown += (s, e) => dialog.BeginInvoke(new Action(() =>
+            {
+                try
+                {
+                    steps(dialog);
+                }
+                catch (Exception ex)
+                {
+                    failure = ex;
+                    dialog.DialogResult = DialogResult.Abort;
+                }
+            }));
+            using (Timer guard = new Timer { Interval = 20000 })
+            {
+                guard.Tick += (s, e) =>
+                {
+                    guard.Stop();
+                    failure = failure ?? new TimeoutException("the dialog did not close");
+                    dialog.DialogResult = DialogResult.Abort;
+                };
+                guard.Start();
+                DialogResult result = dialog.ShowDialog();
+                if (failure != null)
+                {
+                    throw new Exception("dialog step failed: " + failure.Message, failure);
+                }
+                return result;
+            }
+        }
+
+        public static T Find<T>(Control parent) where T : Control
+        {
+            return All<T>(parent).First();
+        }
+
+        public static T[] All<T>(Control parent) where T : Control
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All<Control>(c))).OfType<T>().ToArray();
+        }
+    }
+}
