@@ -310,10 +310,16 @@ namespace Common
         {
             if (hwnd == IntPtr.Zero) return;
             int useDarkMode = 1;
-            DwmSetWindowAttribute(hwnd, DwmAttribute.UseImmersiveDarkMode, ref useDarkMode, 4);
-            SetWindowAttribute(hwnd, DwmAttribute.BorderColor, ThemeApplier.DarkestShade);
-            SetWindowAttribute(hwnd, DwmAttribute.CaptionColor, ThemeApplier.DarkestShade);
-            SetWindowAttribute(hwnd, DwmAttribute.TextColor, ThemeApplier.LightText);
+            // Without dwmapi (Mono on Linux) the title bar keeps the system look.
+            try
+            {
+                DwmSetWindowAttribute(hwnd, DwmAttribute.UseImmersiveDarkMode, ref useDarkMode, 4);
+                SetWindowAttribute(hwnd, DwmAttribute.BorderColor, ThemeApplier.DarkestShade);
+                SetWindowAttribute(hwnd, DwmAttribute.CaptionColor, ThemeApplier.DarkestShade);
+                SetWindowAttribute(hwnd, DwmAttribute.TextColor, ThemeApplier.LightText);
+            }
+            catch (DllNotFoundException) { }
+            catch (EntryPointNotFoundException) { }
         }
 
         /// <summary>

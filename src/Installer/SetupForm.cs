@@ -32,6 +32,12 @@ namespace Installer
             ApplyLocalizedTexts();
         }
 
+        // The instance hook run before the window is styled: the start-up step must have run.
+        private static void PrepareForm(Form form)
+        {
+            Bootstrapper.EnsureInitialized();
+        }
+
         private static string ToText(object value)
         {
             return (string)CultureSettings.ResolveCultureName(value);

@@ -676,6 +676,13 @@ namespace LicensingUi
             Bootstrapper.agzk();
         }
 
+        // The instance hook run before the window is styled: the start-up step must have run.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void InitializeFormHost(object form)
+        {
+            ResetHost();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static object GetOrdinalComparer()
         {
@@ -1289,6 +1296,12 @@ namespace LicensingUi
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            internal static void InitializePanelHost(object panel)
+            {
+                ResetHostSession();
+            }
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void SetDoubleBuffered(object control, bool value)
             {
                 ((BufferedTableLayoutPanel)control).DoubleBuffered = value;
@@ -1416,6 +1429,12 @@ namespace LicensingUi
             internal static void ResetDialogHost()
             {
                 Bootstrapper.agzk();
+            }
+
+            [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+            internal static void InitializeDialogHost(object dialog)
+            {
+                ResetDialogHost();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -164,6 +164,13 @@ namespace ResourceViewer
             Diagnostics2.Bootstrapper.EnsureInitialized();
         }
 
+        // The instance hook run before the window is styled: the start-up step must have run.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void ConfigureWindow(object form)
+        {
+            RunStartupCheck();
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void ApplyFormStyle(object form)
         {

@@ -226,6 +226,12 @@ namespace SystemInfo
             ApplyLabelColors(this);
         }
 
+        // The instance hook run before the window is styled: the start-up step must have run.
+        private static void InitializeLayout(Form form)
+        {
+            Bootstrapper.EnsureInitialized();
+        }
+
         private static string ResolveText(string text)
         {
             return (string)CultureSettings.ResolveCultureName(text);
@@ -467,6 +473,14 @@ namespace SystemInfo
             {
                 Bootstrapper.Initialize();
                 InitializeData(this);
+            }
+
+            // The instance initialiser: every value starts empty, never null.
+            private static void InitializeData(SystemData data)
+            {
+                data.OsVersion = data.OsBitness = data.DisplayScale = data.ScreenResolution = data.TotalMemory = string.Empty;
+                data.ProcessorName = data.ProcessorCores = data.HardwareId = data.HardwareIdDetail = string.Empty;
+                data.GraphicsCardName = data.ManufacturerName = string.Empty;
             }
 
             public static SystemData Collect(Control owner)

@@ -279,6 +279,16 @@ namespace App.Ui
         static string LookupResource(int id)
             => (string)ResourceStrings.Get(id);
 
+        // The instance hook run before the window is styled: the start-up step must have run.
+        static void PrepareWindow(Form form)
+            => Bootstrapper.EnsureInitialized();
+
+        static void SetCell(string[,] rows, int row, int column, string text)
+            => rows[row, column] = text;
+
+        static object GetCell(string[,] rows, int row, int column)
+            => rows[row, column];
+
         static string ResolveText(object text)
             => (string)CultureSettings.ResolveCultureName(text);
     }
