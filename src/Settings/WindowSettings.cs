@@ -45,6 +45,24 @@ namespace Settings
         public FilterPanel.DecodeRequest RawDecode;
         public AnimatedImagePanel.DeviceState Device;
 
+        // The names the main window uses for the fields above: the decode settings, the display
+        // settings, the interface language, the grid view pane (shown, not kept across starts)
+        // and the two filter options (a new document for each result, keeping the previous image).
+        public FilterPanel.DecodeRequest CoreState { get { return RawDecode; } set { RawDecode = value; } }
+        public FilterPanel.DecodeRequest FilterState { get { return RawDecode; } set { RawDecode = value; } }
+        public FilterPanel.DecodeRequest SourceState { get { return RawDecode; } set { RawDecode = value; } }
+        public AnimatedImagePanel.DeviceState ExtendedState { get { return Device; } set { Device = value; } }
+        public AnimatedImagePanel.DeviceState PanelState { get { return Device; } set { Device = value; } }
+        public string State { get { return (string)CultureLabel; } set { CultureLabel = value; } }
+        public bool ShowActiveView { get { return IsModified; } set { IsModified = value; } }
+        public bool ShowToolWindow { get { return IsModified; } set { IsModified = value; } }
+        public bool SpellCheckEnabled { get { return IsModified; } }
+        public bool IsExpanded { get { return IsModified; } }
+        public bool abab { get { return IsModified; } }
+        public bool AutoSaveEnabled { get { return ShowToolbar; } set { ShowToolbar = value; } }
+        public bool CreateNewDocumentOnChange { get { return ShowToolbar; } }
+        public bool RememberOnChange { get { return ShowPalette; } }
+
         public WindowSettings()
         {
             Bootstrapper.Initialize();
@@ -124,6 +142,14 @@ namespace Settings
             {
                 target.Kernel = (int[,])source.Kernel.Clone();
             }
+        }
+
+        /// <summary>
+        /// The display flags start off: no pane is forced open and the layout is not locked.
+        /// </summary>
+        private static void ApplyDefaults(WindowSettings settings)
+        {
+            settings.ShowBorder = settings.ShowGrid = settings.ShowStatus = settings.IsLocked = settings.IsModified = false;
         }
 
         internal static string LoadResource(int id)
