@@ -1,6 +1,8 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using App.Licensing;
+using ei;
 using Licensing.Messages;
 using Licensing.Parsing;
 using Licensing2;
@@ -46,6 +48,16 @@ namespace Tests.P2
                 // The program checks stored tokens against its built-in key, which refuses it too.
                 Assert.ThrowsAny<Exception>(() => LicenseParser.ParseLicense(token, LicenseMessages.LookupText(PublicKeyBase64(other.ExportParameters(false)))));
             }
+        }
+
+        [Fact]
+        public void WithoutALicenceTheHighQualityModeIsDowngraded()
+        {
+            Assert.False(LicenseChecks.CheckLicense());
+            Assert.Equal(DemosaicMode.Bilinear, LicenseChecks.NormalizeState(DemosaicMode.HighQuality));
+            Assert.Equal(DemosaicMode.DcbVng, LicenseChecks.NormalizeState(DemosaicMode.DcbVng));
+            Assert.False(LicenseChecks.IsValidState(DemosaicMode.HighQuality));
+            Assert.True(LicenseChecks.IsValidState(DemosaicMode.Manual));
         }
 
         [Fact]
