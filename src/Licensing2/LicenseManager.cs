@@ -103,9 +103,10 @@ namespace Licensing2
         }
 
         /// <summary>
-        /// Checks the current licence against its expiry date and its offline allowance (the last
-        /// online confirmation plus the licence's offline days). A licence past either is dropped,
-        /// and the reason is returned; otherwise the result is empty.
+        /// Checks the current licence against the end of its validity and its offline allowance
+        /// (the last online confirmation plus the licence's offline days; none means no limit). A
+        /// licence past either is dropped, and the reason is returned; otherwise the result is
+        /// empty. The validity ends at the date the licence dialog's status row turns at.
         /// </summary>
         public static string GetExpirationMessage()
         {
@@ -115,7 +116,7 @@ namespace Licensing2
                     return string.Empty;
 
                 DateTime now = DateTime.UtcNow;
-                DateTime expiry = currentLicense.GetExpiryDate();
+                DateTime expiry = currentLicense.GetIssuedDate();
                 if (expiry != DateTime.MinValue && expiry <= now)
                 {
                     refreshState = RefreshState.Revoked;
@@ -127,7 +128,7 @@ namespace Licensing2
                 // otherwise the second.
                 int offlineDays = currentLicense.GetMaxUsers() > 0 ? currentLicense.GetMaxUsers() : currentLicense.GetSeatCount();
                 DateTime lastOnline = storedState == null ? DateTime.MinValue : storedState.LastSuccessfulOnlineCheckAtUtc;
-                if (refreshState != RefreshState.Active && (lastOnline == DateTime.MinValue || lastOnline.AddDays(Math.Max(0, offlineDays)) <= now))
+                if (offlineDays > 0 && refreshState != RefreshState.Active && (lastOnline == DateTime.MinValue || lastOnline.AddDays(offlineDays) <= now))
                 {
                     refreshState = RefreshState.Suspended;
                     currentLicense = null;
@@ -142,14 +143,14 @@ namespace Licensing2
         /// </summary>
         public static string GetLicenseExpiryText(LicenseInfo license)
         {
-            if (license == null || license.GetExpiryDate() == DateTime.MinValue)
+            if (license == null || license.GetIssuedDate() == DateTime.MinValue)
                 return string.Empty;
 
-            TimeSpan left = license.GetExpiryDate() - DateTime.UtcNow;
+            TimeSpan left = license.GetIssuedDate() - DateTime.UtcNow;
             if (left.TotalDays > 30d)
                 return string.Empty;
 
-            return string.Format(CultureInfo.CurrentCulture, "The licence expires on {0}.", license.GetExpiryDate().ToLocalTime().ToShortDateString());
+            return string.Format(CultureInfo.CurrentCulture, "The licence expires on {0}.", license.GetIssuedDate().ToLocalTime().ToShortDateString());
         }
 
         /// <summary>
