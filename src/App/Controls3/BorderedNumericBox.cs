@@ -8,7 +8,7 @@ namespace App.Controls3
     /// Number box of the editor's fields: the wheel scrolls the panel around it, the border turns
     /// light while Highlighted (the field has a tip), and typed text can be committed at once.
     /// </summary>
-    public class BorderedNumericBox : Ui.Wheel.WheelNumericUpDown
+    public class BorderedNumericBox : global::Ui.Wheel.WheelNumericUpDown
     {
         private bool highlighted;
 

@@ -320,7 +320,7 @@ namespace App.Docking2
 
             internal static object GetFontResource()
             {
-                return Ui.Fonts.AppFonts.CreateRegularFont();
+                return global::Ui.Fonts.AppFonts.CreateRegularFont();
             }
 
             internal static void SetFont(object control, object font)

@@ -196,7 +196,7 @@ namespace App.Slider
 				// notch gives -120 rather than 65416.
 				int h = (Int16) (((Int64) e.WParam) >> 16 & 0xFFFF);
 
-				Ui.Input.MouseWheelRouter.RouteWheel(this, h);
+				global::Ui.Input.MouseWheelRouter.RouteWheel(this, h);
 
 				// The message is consumed here and never reaches base.WndProc, so wheel input is
 				// passed to the router instead of changing the slider value.
@@ -212,7 +212,7 @@ namespace App.Slider
 		/// Raises the MouseWheel event.
 		/// </summary>
 		protected override void OnMouseWheel(System.Windows.Forms.MouseEventArgs e) {
-			Ui.Input.MouseWheelRouter.RouteWheel(this, e.Delta);
+			global::Ui.Input.MouseWheelRouter.RouteWheel(this, e.Delta);
 		}
 
 
