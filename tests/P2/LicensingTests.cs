@@ -9,6 +9,7 @@ using Licensing2;
 using Licensing3;
 using LicenseVerification;
 using MachineId;
+using Session;
 using Xunit;
 
 namespace Tests.P2
@@ -58,6 +59,13 @@ namespace Tests.P2
             Assert.Equal(DemosaicMode.DcbVng, LicenseChecks.NormalizeState(DemosaicMode.DcbVng));
             Assert.False(LicenseChecks.IsValidState(DemosaicMode.HighQuality));
             Assert.True(LicenseChecks.IsValidState(DemosaicMode.Manual));
+        }
+
+        [Fact]
+        public void WithoutALicenceNoFeatureIsOpen()
+        {
+            Assert.False(SessionGuard.CheckSessionAccess(fu.DockState2.Export));
+            Assert.False(SessionGuard.CheckSessionAccess(fu.DockState2.Video_Capture));
         }
 
         [Fact]
