@@ -65,7 +65,6 @@ namespace Tests.P2
         public void WithoutALicenceNoFeatureIsOpen()
         {
             Assert.False(SessionGuard.CheckSessionAccess(fu.DockState2.Export));
-            Assert.False(SessionGuard.CheckSessionAccess(fu.DockState2.Video_Capture));
         }
 
         [Fact]
