@@ -95,7 +95,7 @@ namespace Settings
             RawDecode.HasThumbnail = true;
             RawDecode.IsLoaded = false;
 
-            // Ensures Device has a 3x3 Kernel and positive sizes; RawDecode is validated later, in
+            // Ensures Device has a 3x3 ColorMatrix and positive sizes; RawDecode is validated later, in
             // Save or Load.
             ValidateDeviceSettings();
         }
@@ -119,28 +119,28 @@ namespace Settings
         }
 
         /// <summary>
-        /// Copies display and playback fields while resetting offsets and scrolling to 0;
-        /// ZoomFactor is recomputed from ZoomIndex.
+        /// Copies the frame setup while resetting the row strides to 0 (worked out from the size);
+        /// Scale is recomputed from Format.
         /// </summary>
         internal static void CopyExtendedState(AnimatedImagePanel.DeviceState source, ref AnimatedImagePanel.DeviceState target)
         {
-            target.ZoomIndex = source.ZoomIndex;
+            target.Format = source.Format;
             target.Width = source.Width;
             target.Height = source.Height;
-            target.OffsetX = 0;
-            target.OffsetY = 0;
-            target.ScrollX = 0;
-            target.ScrollY = 0;
+            target.YRowStride = 0;
+            target.UvRowStride = 0;
+            target.ChromaRowStride = 0;
+            target.VRowStride = 0;
             target.FrameRate = source.FrameRate;
-            target.ZoomFactor = AnimatedImagePanel.GetScaleFactor(source.ZoomIndex);
-            target.IsPlaying = source.IsPlaying;
-            target.IsPaused = source.IsPaused;
-            target.FrameIndex = source.FrameIndex;
-            // The kernel is cloned, so target never shares the source array; a missing or smaller
-            // than 3x3 source kernel leaves target's kernel unchanged.
-            if (source.Kernel != null && source.Kernel.GetLength(0) >= 3 && source.Kernel.GetLength(1) >= 3)
+            target.Scale = AnimatedImagePanel.GetScaleFactor(source.Format);
+            target.PresetMatrix = source.PresetMatrix;
+            target.ManualMatrix = source.ManualMatrix;
+            target.MatrixPreset = source.MatrixPreset;
+            // The matrix is cloned, so target never shares the source array; a missing or smaller
+            // than 3x3 source matrix leaves target's matrix unchanged.
+            if (source.ColorMatrix != null && source.ColorMatrix.GetLength(0) >= 3 && source.ColorMatrix.GetLength(1) >= 3)
             {
-                target.Kernel = (int[,])source.Kernel.Clone();
+                target.ColorMatrix = (int[,])source.ColorMatrix.Clone();
             }
         }
 
@@ -152,6 +152,14 @@ namespace Settings
             settings.ShowBorder = settings.ShowGrid = settings.ShowStatus = settings.IsLocked = settings.IsModified = false;
         }
 
+        /// <summary>
+        /// The colour matrix of a new frame setup: 3x3, all zero, as the multi-frame panel starts it.
+        /// </summary>
+        private static object CreateDefaultKernel()
+        {
+            return new int[3, 3];
+        }
+
         internal static string LoadResource(int id)
         {
             return (string)ResourceStrings.GetString(id);
@@ -161,11 +169,11 @@ namespace Settings
         {
             ValidateDecodeSettings();
             ValidateDeviceSettings();
-            // Both validations run before writing, so RawImage, CurveTable and Kernel are non-null
+            // Both validations run before writing, so RawImage, CurveTable and ColorMatrix are non-null
             // and large enough for the fixed indexes read below.
             FileStream fileStream = new FileStream(path, FileMode.Create);
             XmlTextWriter xmlTextWriter = new XmlTextWriter(fileStream, Encoding.Unicode);
-            xmlTextWriter.Formatting = Formatting.Indented;
+            xmlTextWriter.Formatting = System.Xml.Formatting.Indented;
             xmlTextWriter.WriteStartDocument();
             xmlTextWriter.WriteComment(LoadResource(240962));
             xmlTextWriter.WriteStartElement(LoadResource(6846));
@@ -227,23 +235,23 @@ namespace Settings
 
             xmlTextWriter.WriteStartElement(LoadResource(242068));
             xmlTextWriter.WriteAttributeString(LoadResource(117842), Device.Mode.ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242086), Device.ZoomIndex.ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242086), Device.Format.ToString());
             xmlTextWriter.WriteAttributeString(LoadResource(151254), Device.Width.ToString());
             xmlTextWriter.WriteAttributeString(LoadResource(151268), Device.Height.ToString());
             xmlTextWriter.WriteAttributeString(LoadResource(242006), Device.FrameRate.ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242016), Device.IsLooping.ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242104), Device.IsPlaying.ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242134), Device.IsPaused.ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242162), Device.FrameIndex.ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242188), Device.Kernel[0, 0].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242202), Device.Kernel[0, 1].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242216), Device.Kernel[0, 2].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242230), Device.Kernel[1, 0].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242244), Device.Kernel[1, 1].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242258), Device.Kernel[1, 2].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242272), Device.Kernel[2, 0].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242286), Device.Kernel[2, 1].ToString());
-            xmlTextWriter.WriteAttributeString(LoadResource(242300), Device.Kernel[2, 2].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242016), Device.Repeat.ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242104), Device.PresetMatrix.ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242134), Device.ManualMatrix.ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242162), Device.MatrixPreset.ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242188), Device.ColorMatrix[0, 0].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242202), Device.ColorMatrix[0, 1].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242216), Device.ColorMatrix[0, 2].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242230), Device.ColorMatrix[1, 0].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242244), Device.ColorMatrix[1, 1].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242258), Device.ColorMatrix[1, 2].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242272), Device.ColorMatrix[2, 0].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242286), Device.ColorMatrix[2, 1].ToString());
+            xmlTextWriter.WriteAttributeString(LoadResource(242300), Device.ColorMatrix[2, 2].ToString());
             xmlTextWriter.WriteEndElement();
 
             xmlTextWriter.WriteEndElement();
@@ -341,7 +349,8 @@ namespace Settings
         }
 
         /// <summary>
-        /// Also forces zoom, pan and resize on, and starts playback when neither playing nor paused
+        /// Also switches the setup on (enabled, visible, locked), and takes the preset matrix when
+        /// neither the preset nor the manual matrix
         /// is set.
         /// </summary>
         private void ValidateDeviceSettings()
@@ -358,29 +367,29 @@ namespace Settings
             {
                 Device.FrameRate = 30.0;
             }
-            if (Device.ZoomIndex < 0)
+            if (Device.Format < 0)
             {
-                Device.ZoomIndex = 1;
+                Device.Format = 1;
             }
             // Runs after ZoomIndex is repaired, so the factor comes from a valid index.
-            if (Device.ZoomFactor <= 0.0)
+            if (Device.Scale <= 0.0)
             {
-                Device.ZoomFactor = AnimatedImagePanel.GetScaleFactor(Device.ZoomIndex);
+                Device.Scale = AnimatedImagePanel.GetScaleFactor(Device.Format);
             }
-            Device.AllowZoom = true;
-            Device.AllowPan = true;
-            Device.AllowResize = true;
+            Device.IsEnabled = true;
+            Device.IsVisible = true;
+            Device.IsLocked = true;
             if (Device.Mode < 0 || Device.Mode > 2)
             {
                 Device.Mode = 0;
             }
-            if (Device.Kernel == null || Device.Kernel.GetLength(0) < 3 || Device.Kernel.GetLength(1) < 3)
+            if (Device.ColorMatrix == null || Device.ColorMatrix.GetLength(0) < 3 || Device.ColorMatrix.GetLength(1) < 3)
             {
-                Device.Kernel = (int[,])CreateDefaultKernel();
+                Device.ColorMatrix = (int[,])CreateDefaultKernel();
             }
-            if (!Device.IsPlaying && !Device.IsPaused)
+            if (!Device.PresetMatrix && !Device.ManualMatrix)
             {
-                Device.IsPlaying = true;
+                Device.PresetMatrix = true;
             }
         }
 
@@ -534,31 +543,31 @@ namespace Settings
                         throw new ApplicationException("");
                     }
                     Device.Mode = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(117842)));
-                    Device.ZoomIndex = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242086)));
+                    Device.Format = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242086)));
                     Device.Width = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(151254)));
                     // Uses a second attribute as fallback when the height attribute is missing or
                     // empty.
                     Device.Height = Convert.ToInt16(ReadStringAttribute(xmlTextReader, LoadResource(151268), xmlTextReader.GetAttribute(LoadResource(242314))));
-                    Device.AllowZoom = true;
-                    Device.AllowPan = true;
-                    Device.AllowResize = true;
+                    Device.IsEnabled = true;
+                    Device.IsVisible = true;
+                    Device.IsLocked = true;
                     Device.FrameRate = Convert.ToDouble(xmlTextReader.GetAttribute(LoadResource(242006)));
-                    Device.IsLooping = Convert.ToBoolean(xmlTextReader.GetAttribute(LoadResource(242016)));
-                    Device.IsPlaying = Convert.ToBoolean(xmlTextReader.GetAttribute(LoadResource(242104)));
-                    Device.IsPaused = Convert.ToBoolean(xmlTextReader.GetAttribute(LoadResource(242134)));
+                    Device.Repeat = Convert.ToBoolean(xmlTextReader.GetAttribute(LoadResource(242016)));
+                    Device.PresetMatrix = Convert.ToBoolean(xmlTextReader.GetAttribute(LoadResource(242104)));
+                    Device.ManualMatrix = Convert.ToBoolean(xmlTextReader.GetAttribute(LoadResource(242134)));
                     string text2 = xmlTextReader.GetAttribute(LoadResource(242162));
-                    Device.FrameIndex = ((!string.IsNullOrEmpty(text2)) ? Convert.ToInt16(text2) : 0);
+                    Device.MatrixPreset = ((!string.IsNullOrEmpty(text2)) ? Convert.ToInt16(text2) : 0);
                     // A fresh 3x3 array, so the nine assignments below never index out of range.
-                    Device.Kernel = new int[3, 3];
-                    Device.Kernel[0, 0] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242188)));
-                    Device.Kernel[0, 1] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242202)));
-                    Device.Kernel[0, 2] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242216)));
-                    Device.Kernel[1, 0] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242230)));
-                    Device.Kernel[1, 1] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242244)));
-                    Device.Kernel[1, 2] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242258)));
-                    Device.Kernel[2, 0] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242272)));
-                    Device.Kernel[2, 1] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242286)));
-                    Device.Kernel[2, 2] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242300)));
+                    Device.ColorMatrix = new int[3, 3];
+                    Device.ColorMatrix[0, 0] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242188)));
+                    Device.ColorMatrix[0, 1] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242202)));
+                    Device.ColorMatrix[0, 2] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242216)));
+                    Device.ColorMatrix[1, 0] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242230)));
+                    Device.ColorMatrix[1, 1] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242244)));
+                    Device.ColorMatrix[1, 2] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242258)));
+                    Device.ColorMatrix[2, 0] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242272)));
+                    Device.ColorMatrix[2, 1] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242286)));
+                    Device.ColorMatrix[2, 2] = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242300)));
                     result = true;
                 }
                 catch
