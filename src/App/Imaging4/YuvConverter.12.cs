@@ -32,18 +32,6 @@ namespace App.Imaging4
 		private const int GreenFromU = 360857;
 		private const int BlueFromU = 1858077;
 
-		private static byte ToByte(int value)
-		{
-			if (value < 0)
-			{
-				return 0;
-			}
-			if (value > MaxValue)
-			{
-				value = MaxValue;
-			}
-			return (byte)(value >> 20);
-		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void DecodeFrameRows(IntPtr source, int width, int height, int stride, ref nint destination)

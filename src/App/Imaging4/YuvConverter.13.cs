@@ -11,11 +11,6 @@ namespace App.Imaging4
         /// </summary>
         private const int MaxFixed = 268435455;
         /// <summary>
-        /// This is 0.5 in 20-bit fixed point (1 &lt;&lt; 19). Adding it before the shift in ToByte
-        /// rounds to nearest instead of truncating.
-        /// </summary>
-        private const int Half = 524288;
-        /// <summary>
         /// This is 128 &lt;&lt; 20, neutral grey. It stands in for luma so that chroma-only views
         /// centre on grey.
         /// </summary>

@@ -5,31 +5,7 @@ namespace App.Imaging4
 {
 	internal partial class YuvConverter
 	{
-		/// <summary>
-		/// Values are fixed point scaled by 2^20, and this is 0.5 at that scale, so the final shift
-		/// rounds to nearest.
-		/// </summary>
-		private const int Half = 524288;
-		/// <summary>
-		/// This is 256 * 2^20 - 1, the largest value whose shift by 20 still fits in a byte (255).
-		/// </summary>
-		private const int MaxFixed = 268435455;
-		private const int NeutralLuma = 134217728;
 
-		private static byte ToByte(int value)
-		{
-			if (value < 0)
-			{
-				value = 0;
-			}
-			else if (value > MaxFixed)
-			{
-				value = MaxFixed;
-			}
-			// For example, a luma of 200 with zero chroma gives 200 << 20 plus Half, which shifts
-			// back to 200.
-			return (byte)(value >> 20);
-		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuv420ToRgbRowMajor(IntPtr source, int width, int height, int stride, ref nint output)

@@ -223,5 +223,61 @@ namespace App.Imaging4
                 }
             }
         }
+    
+
+        /// <summary>
+        /// Converts packed YUYV 4:2:2 data (Y0, U, Y1, V) to 24 bpp BGR.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static unsafe void ConvertMixedBufferToBgr(IntPtr e, object h, int i, int j, int o, ref nint x)
+        {
+            DecodePackedPairs(e, h, i, j, o, ref x, 0, 2, 1, 3);
+        }
+
+        /// <summary>
+        /// Converts packed UYVY 4:2:2 data (U, Y0, V, Y1) to 24 bpp BGR.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static unsafe void DecodeYuvBlock(IntPtr e, object h, int i, int j, int o, ref nint x)
+        {
+            DecodePackedPairs(e, h, i, j, o, ref x, 1, 3, 0, 2);
+        }
+
+        /// <summary>
+        /// Converts packed VYUY 4:2:2 data (V, Y0, U, Y1) to 24 bpp BGR.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static unsafe void DecodeYuvBlockReversed(IntPtr e, object h, int i, int j, int o, ref nint x)
+        {
+            DecodePackedPairs(e, h, i, j, o, ref x, 1, 3, 2, 0);
+        }
+
+        /// <summary>
+        /// Packed rows are i * 2 bytes, each pair of pixels in four bytes at the given positions of
+        /// the two lumas and the two chromas; both pixels of a pair share the chroma.
+        /// </summary>
+        private static unsafe void DecodePackedPairs(IntPtr e, object h, int i, int j, int o, ref nint x, int luma0, int luma1, int chromaU, int chromaV)
+        {
+            if (x == IntPtr.Zero)
+                x = AllocateBuffer(j * o);
+
+            byte* src = (byte*)e.ToPointer();
+            byte* dst = (byte*)x;
+            int[] matrix = ReadMatrix(h);
+            for (int row = j - 1; row >= 0; row--)
+            {
+                int srcIndex = row * i * 2;
+                int dstIndex = row * o;
+                for (int col = 0; col < i; col += 2, srcIndex += 4)
+                {
+                    int u = src[srcIndex + chromaU] - 128;
+                    int v = src[srcIndex + chromaV] - 128;
+                    WritePixel(dst, ref dstIndex, matrix, src[srcIndex + luma0], u, v);
+                    // The last pixel of a row with odd width has no partner.
+                    if (col + 1 < i)
+                        WritePixel(dst, ref dstIndex, matrix, src[srcIndex + luma1], u, v);
+                }
+            }
+        }
     }
 }

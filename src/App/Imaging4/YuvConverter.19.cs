@@ -157,12 +157,11 @@ namespace App.Imaging4
 		/// </summary>
 		private static unsafe void WritePixel(byte* dest, ref int index, int[] matrix, int luma, int u, int v)
 		{
-			// The products are scaled by 1024, and adding 512 (half of 1024) rounds to the nearest
-			// value instead of truncating. For example, a sum of 130000 plus 512 gives 130512, and
-			// 130512 >> 10 is 127.
-			int r = Clamp(matrix[0] * luma + matrix[1] * u + matrix[2] * v + 512);
-			int g = Clamp(matrix[3] * luma + matrix[4] * u + matrix[5] * v + 512);
-			int b = Clamp(matrix[6] * luma + matrix[7] * u + matrix[8] * v + 512);
+			// The products are scaled by 1024; Clamp adds 512 (half of 1024), so the shift rounds
+			// to the nearest value instead of truncating.
+			int r = Clamp(matrix[0] * luma + matrix[1] * u + matrix[2] * v);
+			int g = Clamp(matrix[3] * luma + matrix[4] * u + matrix[5] * v);
+			int b = Clamp(matrix[6] * luma + matrix[7] * u + matrix[8] * v);
 
 			// The shift undoes the 1024 scaling of the coefficients, and bytes go out as blue,
 			// green, red for 24-bit BGR.
@@ -171,15 +170,5 @@ namespace App.Imaging4
 			dest[index++] = (byte)(r >> 10);
 		}
 
-		private static int Clamp(int value)
-		{
-			if (value < 0)
-				return 0;
-			// 262143 is 256 * 1024 - 1, so after the shift by 10 every channel lands in 0..255 and
-			// the byte cast never wraps.
-			if (value > 262143)
-				return 262143;
-			return value;
-		}
 	}
 }

@@ -20,15 +20,15 @@ namespace App.Imaging4
             int v = 0;
             int u = 0;
 
-            int redY = abug(matrix, 0, 0);
-            int redV = abug(matrix, 0, 1);
-            int redU = abug(matrix, 0, 2);
-            int greenY = abug(matrix, 1, 0);
-            int greenV = abug(matrix, 1, 1);
-            int greenU = abug(matrix, 1, 2);
-            int blueY = abug(matrix, 2, 0);
-            int blueV = abug(matrix, 2, 1);
-            int blueU = abug(matrix, 2, 2);
+            int redY = GetCoefficient(matrix, 0, 0);
+            int redV = GetCoefficient(matrix, 0, 1);
+            int redU = GetCoefficient(matrix, 0, 2);
+            int greenY = GetCoefficient(matrix, 1, 0);
+            int greenV = GetCoefficient(matrix, 1, 1);
+            int greenU = GetCoefficient(matrix, 1, 2);
+            int blueY = GetCoefficient(matrix, 2, 0);
+            int blueV = GetCoefficient(matrix, 2, 1);
+            int blueU = GetCoefficient(matrix, 2, 2);
 
             for (int row = height - 1; row >= 0; row--)
             {
@@ -101,6 +101,21 @@ namespace App.Imaging4
         internal static void Initialize()
         {
             Diagnostics2.Bootstrapper.agzk();
+        }
+
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static void abui(object converter)
+        {
+        }
+
+        /// <summary>
+        /// One entry of the 3x3 colour matrix (rows R, G, B; columns Y, U, V), fixed point scaled by
+        /// 1024.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        internal static int GetCoefficient(object matrix, int row, int column)
+        {
+            return ((int[,])matrix)[row, column];
         }
     }
 }

@@ -12,11 +12,6 @@ namespace App.Imaging4
     {
         private const int ExtraBitsCount = 20;
         /// <summary>
-        /// 0xFFFFFFF is one below 256 &lt;&lt; 20, so a clamped value shifted right by
-        /// ExtraBitsCount never exceeds 255 and the byte cast cannot wrap.
-        /// </summary>
-        private const int MaxFixed = 0xFFFFFFF;
-        /// <summary>
         /// Half of one output step (1 &lt;&lt; 19). Adding it before the right shift turns
         /// truncation into rounding to the nearest byte.
         /// </summary>

@@ -7,16 +7,6 @@ namespace App.Imaging4
   internal partial class YuvConverter
   {
     /// <summary>
-    /// Values are fixed point with 20 fractional bits, so this is 0.5 and adding it makes the later
-    /// shift round to nearest.
-    /// </summary>
-    private const int Rounding = 524288;
-    /// <summary>
-    /// 2^28 - 1, the largest value whose shift by 20 still fits a byte (255), so anything brighter
-    /// clamps to 255 and anything negative to 0.
-    /// </summary>
-    private const int MaxFixed = 268435455;
-    /// <summary>
     /// 128 &lt;&lt; 20, mid-grey, used where the luma term is left out so only the chroma shift
     /// shows.
     /// </summary>
