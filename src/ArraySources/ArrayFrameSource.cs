@@ -44,7 +44,7 @@ namespace ArraySources
 		/// 每帧的块大小
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public int GetBlockSize()
+		public int GetBufferSize()
 		{
 			return this.blockSize;
 		}
@@ -62,7 +62,7 @@ namespace ArraySources
 		/// 第一帧对应的文件名
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public string GetFirstFrame()
+		public string GetPath()
 		{
 			// The list may be empty, giving an empty name instead of an index error.
 			if (this.FrameCount <= 0)
@@ -76,10 +76,10 @@ namespace ArraySources
 		/// 尝试获取指定索引处的帧数据。
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public bool ReadBlock(int e, byte[] h, out string i)
+		public bool TryRead(int e, byte[] h, out string i)
 		{
 			i = null;
-			if (h == null || h.Length < this.GetBlockSize())
+			if (h == null || h.Length < this.GetBufferSize())
 			{
 				i = (string)ArrayFrameSource.GetResourceString(261914);
 				return false;
@@ -102,12 +102,12 @@ namespace ArraySources
 			}
 			// A file shorter than one frame is refused; a longer one is allowed, and only its
 			// first frame-size bytes are copied.
-			if (src == null || src.Length < this.GetBlockSize())
+			if (src == null || src.Length < this.GetBufferSize())
 			{
 				i = (string)ArrayFrameSource.GetResourceString(266164);
 				return false;
 			}
-			ArrayFrameSource.CopyBytes(src, 0, h, 0, this.GetBlockSize());
+			ArrayFrameSource.CopyBytes(src, 0, h, 0, this.GetBufferSize());
 			return true;
 		}
 
@@ -126,6 +126,11 @@ namespace ArraySources
 		internal static void ResetLogState()
 		{
 			Diagnostics2.Bootstrapper.Reset();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void Register(object source)
+		{
 		}
 
 		/// <summary>

@@ -52,7 +52,7 @@ namespace FileSources
 		/// 每帧的块大小
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public int GetBlockSize()
+		public int GetBufferSize()
 		{
 			return this.blockSize;
 		}
@@ -79,12 +79,12 @@ namespace FileSources
 		/// 尝试获取指定帧的数据
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public bool ReadBlock(int e, byte[] h, out string i)
+		public bool TryRead(int e, byte[] h, out string i)
 		{
 			i = null;
 			// The caller's buffer must hold at least one full frame; extra length is allowed and
 			// left untouched.
-			if (h == null || h.Length < this.GetBlockSize())
+			if (h == null || h.Length < this.GetBufferSize())
 			{
 				i = (string)FileFrameSource.GetResourceString(261914);
 				return false;
@@ -94,7 +94,7 @@ namespace FileSources
 			int index = FileFrameSource.Maximum(0, FileFrameSource.Minimum(e, FileFrameSource.Maximum(0, this.FrameCount - 1)));
 			// The multiply is done in long so large indexes times the frame size do not wrap in
 			// int.
-			long offset = (long)index * (long)this.GetBlockSize();
+			long offset = (long)index * (long)this.GetBufferSize();
 			if (offset < 0L)
 			{
 				i = (string)FileFrameSource.GetResourceString(265926);
@@ -107,7 +107,7 @@ namespace FileSources
 				this.OpenStream();
 				// The length is checked on the live stream because the file may have shrunk since
 				// the frame count was taken.
-				if (this.stream == null || offset + this.GetBlockSize() > FileFrameSource.GetStreamLength(this.stream))
+				if (this.stream == null || offset + this.GetBufferSize() > FileFrameSource.GetStreamLength(this.stream))
 				{
 					i = (string)FileFrameSource.GetResourceString(266010);
 					return false;
@@ -116,9 +116,9 @@ namespace FileSources
 				int num2 = 0;
 				// Stream.Read may return fewer bytes than asked, so it is looped until the whole
 				// frame is filled.
-				while (num2 < this.GetBlockSize())
+				while (num2 < this.GetBufferSize())
 				{
-					int read = FileFrameSource.ReadStream(this.stream, h, num2, this.GetBlockSize() - num2);
+					int read = FileFrameSource.ReadStream(this.stream, h, num2, this.GetBufferSize() - num2);
 					// A zero return means end of stream before the frame was complete.
 					if (read <= 0)
 					{
@@ -199,6 +199,11 @@ namespace FileSources
 		internal static void ResetLogState()
 		{
 			Diagnostics2.Bootstrapper.Reset();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void Register(object source)
+		{
 		}
 
 		/// <summary>

@@ -204,6 +204,10 @@ namespace MatrixIO
         {
             Diagnostics2.Bootstrapper.agzk();
         }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void abdp(object file)
+        {
+        }
         #endregion
         [MethodImpl(MethodImplOptions.NoInlining)]
         public MatrixFile()

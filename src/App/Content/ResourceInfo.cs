@@ -30,5 +30,6 @@ namespace App.Content
         internal static bool AlwaysTrue() => true;
         internal static bool AlwaysFalse() => false;
         internal static void Initialize() { Diagnostics2.Bootstrapper.EnsureInitialized(); }
+        internal static void OnCreated(object info) { }
     }
 }

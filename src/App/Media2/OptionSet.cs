@@ -43,5 +43,6 @@ namespace App.Media2
         /// Called on every construction, so EnsureInitialized must be safe to call many times.
         /// </summary>
         internal static void Initialize() { Diagnostics2.Bootstrapper.EnsureInitialized(); }
+        internal static void OnCreated(object options) { }
     }
 }
