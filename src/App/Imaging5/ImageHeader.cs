@@ -160,5 +160,10 @@ namespace App.Imaging5
 		{
 			return (string)ResourceStrings.agwv(id);
 		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void agbf(object header)
+		{
+		}
 	}
 }
