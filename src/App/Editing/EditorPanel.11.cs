@@ -161,7 +161,7 @@ namespace App.Editing
             }
             else
             {
-                SetItemText(SelectedItem, text);
+                SetGridTitle(SelectedItem, text);
                 UpdateControls();
                 ResetScrollBar();
             }
@@ -253,7 +253,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    SetItemText(SelectedItem, text);
+                    SetGridTitle(SelectedItem, text);
                     // A preset takes priority over a range. When the adjustments carry neither,
                     // the item is reset.
                     if (adjustments != null && GetPreset(adjustments) != null)

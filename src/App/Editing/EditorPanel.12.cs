@@ -16,7 +16,7 @@ namespace App.Editing
             // the curve branch applies only to a document still waiting on its image.
             if (IsImageReady())
             {
-                request.Exposure = (float)hiq(hip(ItemH));
+                request.Exposure = (float)ToDoubleValue(hip(ItemH));
                 request.FlashMode = 0;
                 request.WhiteBalance = null;
                 request.Sharpness = 0;
@@ -39,7 +39,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    request.Exposure = (float)hiq(hip(ItemH));
+                    request.Exposure = (float)ToDoubleValue(hip(ItemH));
                     request.FlashMode = 1;
                     request.Sharpness = mask;
                     request.WhiteBalance = curve;
@@ -192,7 +192,7 @@ namespace App.Editing
                 return;
             }
 
-            ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)gyh(document);
+            ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
             hjm(adjustments, har(hcl(ItemG), 0, 4));
             // A curve is attached only when hjf is at least 2 and an item is selected; otherwise
@@ -200,7 +200,7 @@ namespace App.Editing
             hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
             hgz(adjustments, IsRefreshPending);
             // With no ItemH the exposure defaults to 1.
-            hhb(adjustments, (ItemH == null) ? 1f : (float)hiq(hip(ItemH)));
+            hhb(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(hip(ItemH)));
 
             // When hjf is zero, flash mode, curve and curve length are all reset and the method
             // stops before SelectedItem is consulted.
@@ -309,7 +309,7 @@ namespace App.Editing
         {
             // gyb and him are applied to 1, 16 and bits; the result is the value ApplyDocument
             // passes to hji and hjj.
-            return gyb(1, him(16, bits));
+            return MaxOf(1, him(16, bits));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -507,11 +507,11 @@ namespace App.Editing
                 return;
             }
 
-            ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)gyh(document);
+            ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
-            hgn(adjustments, collapsed);
-            hgq(adjustments, hgp((double)hed(left), 8));
-            hgs(adjustments, hgp((double)hed(top), 8));
+            SetLqlFlag(adjustments, collapsed);
+            SetLqnValue(adjustments, ScaleLxi((double)RoundAmount(left), 8));
+            hgs(adjustments, ScaleLxi((double)RoundAmount(top), 8));
 
             UpdateBinding(notify, true);
         }

@@ -20,7 +20,7 @@ namespace App.Editing
             }
 
             ImageAdjustments adjustments;
-            adjustments = (ImageAdjustments) gyh(currentItem);
+            adjustments = (ImageAdjustments) GetState(currentItem);
             // When support is not confirmed, the layout is marked invalid before that state is
             // copied into the adjustments on the next line.
             if (!CheckSupport())
@@ -28,89 +28,89 @@ namespace App.Editing
                 IsLayoutValid = false;
             }
 
-            gyl(adjustments, IsLayoutValid);
-            hks(adjustments, (float) hiq(hip(ItemI)));
-            hkt(adjustments, (float) hiq(hip(ItemJ)));
-            hku(adjustments, hdt(ItemK));
-            hkv(adjustments, (float) hiq(hip(ItemL)));
-            hkw(adjustments, hdt(ItemM));
-            hkx(adjustments, hdy(hip(ItemN)));
-            hky(adjustments, (float) hiq(hip(ItemO)));
-            hkz(adjustments, (float) hiq(hip(ItemP)));
-            hla(adjustments, (float) hiq(hip(ItemQ)));
+            SetSmoothing(adjustments, IsLayoutValid);
+            hks(adjustments, (float) ToDoubleValue(hip(ItemI)));
+            hkt(adjustments, (float) ToDoubleValue(hip(ItemJ)));
+            hku(adjustments, IsJfuSet(ItemK));
+            hkv(adjustments, (float) ToDoubleValue(hip(ItemL)));
+            hkw(adjustments, IsJfuSet(ItemM));
+            hkx(adjustments, ToInt32Value(hip(ItemN)));
+            hky(adjustments, (float) ToDoubleValue(hip(ItemO)));
+            hkz(adjustments, (float) ToDoubleValue(hip(ItemP)));
+            hla(adjustments, (float) ToDoubleValue(hip(ItemQ)));
             // Combo indexes 1 to 3 give Top, Right and Bottom. Any other index, including 0 or -1,
             // falls back to Left.
-            hlb(adjustments, hkr(ItemR) == 1 ? da.AnchorSide.Top
-                : hkr(ItemR) == 2 ? da.AnchorSide.Right
-                : hkr(ItemR) == 3 ? da.AnchorSide.Bottom
+            hlb(adjustments, GetItemIndex(ItemR) == 1 ? da.AnchorSide.Top
+                : GetItemIndex(ItemR) == 2 ? da.AnchorSide.Right
+                : GetItemIndex(ItemR) == 3 ? da.AnchorSide.Bottom
                 : da.AnchorSide.Left);
-            hlc(adjustments, (float) hiq(hip(ItemS)));
-            hld(adjustments, (float) hiq(hip(ItemT)));
-            hle(adjustments, (float) hiq(hfn(hip(ItemU), new decimal(1000))));
+            hlc(adjustments, (float) ToDoubleValue(hip(ItemS)));
+            hld(adjustments, (float) ToDoubleValue(hip(ItemT)));
+            hle(adjustments, (float) ToDoubleValue(DivideAmount(hip(ItemU), new decimal(1000))));
             // This value is kept at least 0.001 above the value set on the line before, read back
             // through gze, so the pair never becomes equal or reversed. The order of these two
             // lines matters. Both controls are shown in thousandths and divided by 1000 here.
-            hlg(adjustments, hlf(gze(adjustments) + 0.001f, (float) hiq(hfn(hip(ItemV), new decimal(1000)))));
+            hlg(adjustments, hlf(GetScaleY(adjustments) + 0.001f, (float) ToDoubleValue(DivideAmount(hip(ItemV), new decimal(1000)))));
             // Index 3 and any index outside 0 to 2 give Green.
-            hlh(adjustments, hkr(ItemW) == 0 ? db.ChannelMap.None
-                : hkr(ItemW) == 1 ? db.ChannelMap.Blue
-                : hkr(ItemW) == 2 ? db.ChannelMap.Red
+            hlh(adjustments, GetItemIndex(ItemW) == 0 ? db.ChannelMap.None
+                : GetItemIndex(ItemW) == 1 ? db.ChannelMap.Blue
+                : GetItemIndex(ItemW) == 2 ? db.ChannelMap.Red
                 : db.ChannelMap.Green);
             // This flag is read back from the channel map just stored on the line before, so it
             // has to stay after hlh.
-            hli(adjustments, gzh(adjustments) == db.ChannelMap.Red);
-            hlj(adjustments, hdt(ItemX));
-            hlk(adjustments, hdt(ItemY));
-            hll(adjustments, (float) hiq(hip(ItemZ)));
-            hlm(adjustments, hdt(ItemAa));
-            hln(adjustments, (float) hiq(hip(ItemAb)));
-            hlo(adjustments, hdy(hip(ItemAc)));
-            hlp(adjustments, hdy(hip(ItemAd)));
-            hlq(adjustments, hkr(ItemAe) == 1 ? de.BoundsBox.Inner
-                : hkr(ItemAe) == 2 ? de.BoundsBox.Outer
+            hli(adjustments, GetBlendMode(adjustments) == db.ChannelMap.Red);
+            hlj(adjustments, IsJfuSet(ItemX));
+            hlk(adjustments, IsJfuSet(ItemY));
+            hll(adjustments, (float) ToDoubleValue(hip(ItemZ)));
+            hlm(adjustments, IsJfuSet(ItemAa));
+            hln(adjustments, (float) ToDoubleValue(hip(ItemAb)));
+            hlo(adjustments, ToInt32Value(hip(ItemAc)));
+            hlp(adjustments, ToInt32Value(hip(ItemAd)));
+            hlq(adjustments, GetItemIndex(ItemAe) == 1 ? de.BoundsBox.Inner
+                : GetItemIndex(ItemAe) == 2 ? de.BoundsBox.Outer
                 : de.BoundsBox.None);
-            hlr(adjustments, hdy(hip(ItemAf)));
-            hls(adjustments, hdy(hip(ItemAg)));
-            hlt(adjustments, (float) hiq(hip(ItemAh)));
-            hlu(adjustments, hdy(hip(ItemAi)));
-            hlv(adjustments, hdy(hip(ItemAj)));
-            hlw(adjustments, hkr(ItemAk) == 1 ? dd.ColorSpace.Hsv
-                : hkr(ItemAk) == 2 ? dd.ColorSpace.Lab
+            hlr(adjustments, ToInt32Value(hip(ItemAf)));
+            hls(adjustments, ToInt32Value(hip(ItemAg)));
+            hlt(adjustments, (float) ToDoubleValue(hip(ItemAh)));
+            hlu(adjustments, ToInt32Value(hip(ItemAi)));
+            hlv(adjustments, ToInt32Value(hip(ItemAj)));
+            hlw(adjustments, GetItemIndex(ItemAk) == 1 ? dd.ColorSpace.Hsv
+                : GetItemIndex(ItemAk) == 2 ? dd.ColorSpace.Lab
                 : dd.ColorSpace.Rgb);
-            hlx(adjustments, hdy(hip(ItemAl)));
-            hly(adjustments, hdy(hip(ItemAm)));
-            hlz(adjustments, (float) hiq(hip(ItemAn)));
-            hma(adjustments, (float) hiq(hip(ItemAo)));
-            hmb(adjustments, hdy(hip(ItemAp)));
-            hmc(adjustments, hdy(hip(ItemAq)));
+            hlx(adjustments, ToInt32Value(hip(ItemAl)));
+            hly(adjustments, ToInt32Value(hip(ItemAm)));
+            hlz(adjustments, (float) ToDoubleValue(hip(ItemAn)));
+            hma(adjustments, (float) ToDoubleValue(hip(ItemAo)));
+            hmb(adjustments, ToInt32Value(hip(ItemAp)));
+            hmc(adjustments, ToInt32Value(hip(ItemAq)));
             // The lower limit is the value set on the line before plus one, so this setting always
             // stays strictly above it. The same pattern is used with hmf, PmIntSetterC,
             // PmIntSetterF and PmIntSetterK, so each of those setters has to keep running after
             // its partner.
-            hmd(adjustments, gyb(hab(adjustments) + 1, hdy(hip(ItemAr))));
-            hme(adjustments, hdy(hip(ItemAs)));
-            hmf(adjustments, gyb(had(adjustments) + 1, hdy(hip(ItemAt))));
-            PmIntSetterA(adjustments, hdy(hip(ItemAu)));
-            PmIntSetterB(adjustments, hdy(hip(ItemAv)));
-            PmIntSetterC(adjustments, gyb(hag(adjustments) + 1, hdy(hip(ItemAw))));
-            PmIntSetterD(adjustments, hdy(hip(ItemAx)));
-            PmIntSetterE(adjustments, hdy(hip(ItemAy)));
-            PmIntSetterF(adjustments, gyb(haj(adjustments) + 1, hdy(hip(ItemAz))));
-            PmIntSetterG(adjustments, hdy(hip(ItemBa)));
-            PmIntSetterH(adjustments, hdy(hip(ItemBb)));
-            PmIntSetterI(adjustments, hdy(hip(ItemBc)));
-            PmIntSetterJ(adjustments, hdy(hip(ItemBd)));
-            PmIntSetterK(adjustments, gyb(hao(adjustments) + 1, hdy(hip(ItemBe))));
-            ForwardPmChannelValue(adjustments, hkr(ItemBf) == 1 ? cz.ChannelValue.Logarithmic : cz.ChannelValue.Linear);
-            ForwardPmFlagA(adjustments, hdt(ItemBg));
-            ForwardPmBlendMode(adjustments, hkr(ItemBh) == 1 ? dc.BlendMode.Additive : dc.BlendMode.Normal);
-            ForwardPmFloatA(adjustments, (float) hiq(hip(ItemBi)));
-            ForwardPmFloatB(adjustments, (float) hiq(hip(ItemBj)));
-            ForwardPmFloatC(adjustments, (float) hiq(hip(ItemBk)));
-            ForwardPmFlagB(adjustments, hdt(ItemBl));
+            hmd(adjustments, MaxOf(GetEdgeHeight(adjustments) + 1, ToInt32Value(hip(ItemAr))));
+            hme(adjustments, ToInt32Value(hip(ItemAs)));
+            hmf(adjustments, MaxOf(GetOverlap(adjustments) + 1, ToInt32Value(hip(ItemAt))));
+            PmIntSetterA(adjustments, ToInt32Value(hip(ItemAu)));
+            PmIntSetterB(adjustments, ToInt32Value(hip(ItemAv)));
+            PmIntSetterC(adjustments, MaxOf(GetLaneCount(adjustments) + 1, ToInt32Value(hip(ItemAw))));
+            PmIntSetterD(adjustments, ToInt32Value(hip(ItemAx)));
+            PmIntSetterE(adjustments, ToInt32Value(hip(ItemAy)));
+            PmIntSetterF(adjustments, MaxOf(GetColumnCount(adjustments) + 1, ToInt32Value(hip(ItemAz))));
+            PmIntSetterG(adjustments, ToInt32Value(hip(ItemBa)));
+            PmIntSetterH(adjustments, ToInt32Value(hip(ItemBb)));
+            PmIntSetterI(adjustments, ToInt32Value(hip(ItemBc)));
+            PmIntSetterJ(adjustments, ToInt32Value(hip(ItemBd)));
+            PmIntSetterK(adjustments, MaxOf(GetRetryCount(adjustments) + 1, ToInt32Value(hip(ItemBe))));
+            ForwardPmChannelValue(adjustments, GetItemIndex(ItemBf) == 1 ? cz.ChannelValue.Logarithmic : cz.ChannelValue.Linear);
+            ForwardPmFlagA(adjustments, IsJfuSet(ItemBg));
+            ForwardPmBlendMode(adjustments, GetItemIndex(ItemBh) == 1 ? dc.BlendMode.Additive : dc.BlendMode.Normal);
+            ForwardPmFloatA(adjustments, (float) ToDoubleValue(hip(ItemBi)));
+            ForwardPmFloatB(adjustments, (float) ToDoubleValue(hip(ItemBj)));
+            ForwardPmFloatC(adjustments, (float) ToDoubleValue(hip(ItemBk)));
+            ForwardPmFlagB(adjustments, IsJfuSet(ItemBl));
             // This flag can be set only while the ItemBl flag is off, which makes the two options
             // mutually exclusive.
-            ForwardPmFlagC(adjustments, hdt(ItemBm) && !hdt(ItemBl));
+            ForwardPmFlagC(adjustments, IsJfuSet(ItemBm) && !IsJfuSet(ItemBl));
             // Each of the seven flags reads its own index, 0 through 6, in the ItemBn control.
             ForwardPmFlagD(adjustments, QueryPmEnabled(ItemBn, 0));
             ForwardPmFlagE(adjustments, QueryPmEnabled(ItemBn, 1));
@@ -119,11 +119,11 @@ namespace App.Editing
             ForwardPmFlagH(adjustments, QueryPmEnabled(ItemBn, 4));
             ForwardPmFlagI(adjustments, QueryPmEnabled(ItemBn, 5));
             ForwardPmFlagJ(adjustments, QueryPmEnabled(ItemBn, 6));
-            ForwardPmFloatD(adjustments, (float) hiq(hip(ItemBo)));
-            ForwardPmFlagK(adjustments, hdt(ItemBp));
-            ForwardPmFloatE(adjustments, (float) hiq(hip(ItemBq)));
-            ForwardPmFloatF(adjustments, (float) hiq(hip(ItemBr)));
-            ForwardPmFloatG(adjustments, (float) hiq(hip(ItemBs)));
+            ForwardPmFloatD(adjustments, (float) ToDoubleValue(hip(ItemBo)));
+            ForwardPmFlagK(adjustments, IsJfuSet(ItemBp));
+            ForwardPmFloatE(adjustments, (float) ToDoubleValue(hip(ItemBq)));
+            ForwardPmFloatF(adjustments, (float) ToDoubleValue(hip(ItemBr)));
+            ForwardPmFloatG(adjustments, (float) ToDoubleValue(hip(ItemBs)));
             // This runs only after every field has been written, so a binding refresh sees the
             // finished set of adjustments.
             UpdateBinding(notify, true);
@@ -303,7 +303,7 @@ namespace App.Editing
             int effectiveBits;
             // The bit count is clamped into 1..24 so the shift stays well inside a long. Example:
             // 12 bits gives 4095, and 30 bits is treated as 24 bits, giving 16777215.
-            effectiveBits = gyb(1, him(24, bits));
+            effectiveBits = MaxOf(1, him(24, bits));
             return ConvertLongToDecimal((1L << effectiveBits) - 1L);
         }
 
@@ -316,7 +316,7 @@ namespace App.Editing
                 return 14;
             }
 
-            return gyb(1, him(24, bits));
+            return MaxOf(1, him(24, bits));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
@@ -335,7 +335,7 @@ namespace App.Editing
                 // maxValue before the divide so it rounds to nearest. Example with 24 bits:
                 // 16777215 * 65535 + 8388607, divided by 16777215, gives 65535. The product fits
                 // in a long because the value is clamped to at most 2^24 - 1.
-                return (int) ((ConvertDecimalToLong(clamped) * 65535L + ConvertDecimalToLong(hfn(maxValue, new decimal(2))))
+                return (int) ((ConvertDecimalToLong(clamped) * 65535L + ConvertDecimalToLong(DivideAmount(maxValue, new decimal(2))))
                               / ConvertDecimalToLong(maxValue));
             }
 
@@ -367,7 +367,7 @@ namespace App.Editing
                 // (about half of 65535) before the divide so the result rounds to nearest. Example
                 // with 24 bits: 65535 * 16777215 + 32767, divided by 65535, gives 16777215. At 16
                 // bits or fewer the value passes through unchanged.
-                return hfn(ConvertLongToDecimal(value * ConvertDecimalToLong(maxValue) + 32767L), new decimal(65535));
+                return DivideAmount(ConvertLongToDecimal(value * ConvertDecimalToLong(maxValue) + 32767L), new decimal(65535));
             }
 
             return ConvertUshortToDecimal(value);
@@ -404,7 +404,7 @@ namespace App.Editing
             {
                 // The value is divided by 1024, so 1024 means a scale of 1. A null array, a
                 // negative index or an index out of range gives 1.
-                return hfn(ConvertUshortToDecimal(((char[]) values)[index]), new decimal(1024));
+                return DivideAmount(ConvertUshortToDecimal(((char[]) values)[index]), new decimal(1024));
             }
 
             return decimal.One;
@@ -421,7 +421,7 @@ namespace App.Editing
 
             // Uses elements 1 and 2. An array shorter than 3 gives the neutral scale 1. The sum is
             // divided by 2048, which is their average over 1024, so 1024 in both maps to 1.
-            return hfn(gyx(((char[]) values)[1] + ((char[]) values)[2]), new decimal(2048));
+            return DivideAmount(gyx(((char[]) values)[1] + ((char[]) values)[2]), new decimal(2048));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
@@ -490,7 +490,7 @@ namespace App.Editing
         {
             // The width is never allowed below 120 pixels, even when the host is narrow or
             // collapsed.
-            return gyb(120,
+            return MaxOf(120,
                 GetControlClientSize(scrollHost).Width - GetControlPadding(scrollHost).Horizontal);
         }
 
@@ -538,7 +538,7 @@ namespace App.Editing
             int scrollOffset;
             // The current scroll offset is captured as a non-negative value before layout changes,
             // so it can be restored afterwards.
-            scrollOffset = gyb(0, -gya(scrollHost).Y);
+            scrollOffset = MaxOf(0, -gya(scrollHost).Y);
             gvu(this);
             gvv(scrollHost);
             try
@@ -581,7 +581,7 @@ namespace App.Editing
             }
 
             int scrollOffset;
-            scrollOffset = gyb(0, -gya(scrollHost).Y);
+            scrollOffset = MaxOf(0, -gya(scrollHost).Y);
             ResizeChildren();
             RefreshLayoutHost(scrollHost);
             SetLayoutHostValue(scrollHost, scrollOffset);

@@ -39,7 +39,7 @@ namespace App.Editing
                 Point position = gya(scrollHost);
                 // Offset is the negated Y of the position read from scrollHost.
                 int offset = -position.Y;
-                int maxOffset = gyb(0, GetDisplayRectangle(scrollHost).Height - GetControlClientSize(scrollHost).Height);
+                int maxOffset = MaxOf(0, GetDisplayRectangle(scrollHost).Height - GetControlClientSize(scrollHost).Height);
                 bool ready = IsMxReady(FooterControl);
                 // Two pixels of slack count as being at the end. With maxOffset 500, an offset of
                 // 498 or more is still at the end, and 497 counts as scrolled away. When there is
@@ -340,7 +340,7 @@ namespace App.Editing
 
         internal static bool ReadReadyState(object helper)
         {
-            return ((ConversionHelper)helper).jvl();
+            return ((ConversionHelper)helper).HasSelection;
         }
 
         /// <summary>

@@ -329,13 +329,13 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void AttachGridChanged(object e, object h)
         {
-            ((ConversionHelper)e).AddValueChanged((EventHandler)h);
+            ((ConversionHelper)e).ValueChanged += (EventHandler)h;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void DetachGridChanged(object e, object h)
         {
-            ((ConversionHelper)e).AddEditFinished((EventHandler)h);
+            ((ConversionHelper)e).EditFinished += (EventHandler)h;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -522,8 +522,6 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static decimal ConvertSingleToDecimal(float e) => (decimal)e;
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static decimal ClampDecimal(decimal e, decimal h, decimal i) => Clamp(e, h, i);
 
         /// <summary>
         /// The value is stored as given. Nothing here bounds it, and ClampDecimal is the helper

@@ -44,7 +44,7 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetNameList(object target, object items) { ((Widgets2.ComboBoxPanel)target).SetItems((string[])items); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetNameCount(object target) { return ((Widgets2.ComboBoxPanel)target).GetItemCount(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static Decimal ToGrrAmount(int value) { return ToAmountValue(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetAmount(object target, Decimal value) { ((bs.PercentSpinner)target).SetStoredValue(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetAmount(object target, Decimal value) { ((CurveControls.ConversionHelper)target).SetGamma(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double GetLqmValue(object target) { return ((ImageProcessing.ImageAdjustments)target).GetLumaRed(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static Decimal ToGrvAmount(double value, int digits) { return ToScaledAmount(value, digits); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double GetLqoValue(object target) { return ((ImageProcessing.ImageAdjustments)target).GetLumaGreen(); }

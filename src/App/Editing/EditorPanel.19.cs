@@ -652,7 +652,7 @@ namespace App.Editing
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void SetRgbCurveName(object curve, object name)
             {
-                ((ConversionHelper)curve).SetCurveName((string)name);
+                ((ConversionHelper)curve).ParseCurve((string)name);
             }
         }
 

@@ -76,9 +76,9 @@ namespace App.Editing
                     BindPage(e, e.Options, bindPending, true);
                 }
 
-                IsCollapsed = adjustments != null && GetCollapsed(adjustments);
-                IsInitialized = adjustments != null && GetInitialized(adjustments);
-                IsRefreshPending = adjustments != null && GetRefreshPending(adjustments);
+                IsCollapsed = adjustments != null && IsSupportedFormat(adjustments);
+                IsInitialized = adjustments != null && IsSupportedVersion(adjustments);
+                IsRefreshPending = adjustments != null && IsSupportedMode(adjustments);
                 // currentItem has not been reassigned yet, so this matches isNewItem. The
                 // auto-refresh timer and ItemCb are reset only when the document changes.
                 if (currentItem != e)
@@ -112,98 +112,98 @@ namespace App.Editing
                 // hidden section.
                 if (!CheckSupport() && adjustments != null)
                 {
-                    ApplySupport(adjustments, false);
+                    SetSmoothing(adjustments, false);
                 }
                 // Layout validity needs support, adjustments and the stored flag all at once. If
                 // any one is missing, DefaultNode is hidden.
-                IsLayoutValid = supportOk && adjustments != null && GetLayoutValid(adjustments);
+                IsLayoutValid = supportOk && adjustments != null && IsSmoothing(adjustments);
                 SetVisible(DefaultNode, IsLayoutValid);
 
                 if (adjustments != null)
                 {
-                    SetValue(ItemI, Clamp(ToDecimal(GetItemI(adjustments)), 0m, 5000m));
-                    SetValue(ItemJ, Clamp(ToDecimal(GetItemJ(adjustments)), 0.25m, 5m));
-                    SetChecked(ItemK, GetItemK(adjustments));
-                    SetValue(ItemL, Clamp(ToDecimal(GetItemL(adjustments)), 0.25m, 5m));
-                    SetChecked(ItemM, GetItemM(adjustments));
-                    SetValue(ItemN, Clamp(IntToDecimal(GetItemN(adjustments)), 1m, 100m));
-                    SetValue(ItemO, Clamp(ToDecimal(GetItemO(adjustments)), 0m, 100m));
-                    SetValue(ItemP, Clamp(ToDecimal(GetItemP(adjustments)), 0m, 200m));
-                    SetValue(ItemQ, Clamp(ToDecimal(GetItemQ(adjustments)), 0m, 5m));
+                    SetDecimalValue(ItemI, Clamp(ToDecimal(GetSmoothingRadius(adjustments)), 0m, 5000m));
+                    SetDecimalValue(ItemJ, Clamp(ToDecimal(GetSharpenAmount(adjustments)), 0.25m, 5m));
+                    SetFieldEnabled(ItemK, HasRadiusLimit(adjustments));
+                    SetDecimalValue(ItemL, Clamp(ToDecimal(GetSharpenThreshold(adjustments)), 0.25m, 5m));
+                    SetFieldEnabled(ItemM, IsEdgeEnhanced(adjustments));
+                    SetDecimalValue(ItemN, Clamp(ConvertIntToDecimal(GetKernelSize(adjustments)), 1m, 100m));
+                    SetDecimalValue(ItemO, Clamp(ToDecimal(GetGainX(adjustments)), 0m, 100m));
+                    SetDecimalValue(ItemP, Clamp(ToDecimal(GetGainY(adjustments)), 0m, 200m));
+                    SetDecimalValue(ItemQ, Clamp(ToDecimal(GetOffsetX(adjustments)), 0m, 5m));
                     // Anchor sides map to option indexes Top=1, Right=2 and Bottom=3. Every other
                     // side, including the default, falls to 0.
-                    SetOptionIndex(ItemR, GetItemR(adjustments) == AnchorSide.Top ? 1
-                        : GetItemR(adjustments) == AnchorSide.Right ? 2
-                        : GetItemR(adjustments) == AnchorSide.Bottom ? 3 : 0);
-                    SetValue(ItemS, Clamp(ToDecimal(GetItemS(adjustments)), 0m, 1m));
-                    SetValue(ItemT, Clamp(ToDecimal(GetItemT(adjustments)), 3m, 7m));
+                    SetPageIndex(ItemR, GetOutputFormat(adjustments) == AnchorSide.Top ? 1
+                        : GetOutputFormat(adjustments) == AnchorSide.Right ? 2
+                        : GetOutputFormat(adjustments) == AnchorSide.Bottom ? 3 : 0);
+                    SetDecimalValue(ItemS, Clamp(ToDecimal(GetOffsetY(adjustments)), 0m, 1m));
+                    SetDecimalValue(ItemT, Clamp(ToDecimal(GetScaleX(adjustments)), 3m, 7m));
                     // The stored values are fractions while the controls hold thousandths. For
                     // example, 0.375 is shown as 375, and anything above 1.0 is capped at 1000.
-                    SetValue(ItemU, Clamp(Multiply(ToDecimal(GetItemU(adjustments)), 1000m), 0m, 1000m));
-                    SetValue(ItemV, Clamp(Multiply(ToDecimal(GetItemV(adjustments)), 1000m), 0m, 1000m));
+                    SetDecimalValue(ItemU, Clamp(MultiplyDecimal(ToDecimal(GetScaleY(adjustments)), 1000m), 0m, 1000m));
+                    SetDecimalValue(ItemV, Clamp(MultiplyDecimal(ToDecimal(GetAlphaLevel(adjustments)), 1000m), 0m, 1000m));
                     // The default ChannelMap maps to 0, Blue to 1 and Red to 2. Any other value
                     // falls to 3.
-                    SetOptionIndex(ItemW, GetItemW(adjustments) == default(ChannelMap) ? 0
-                        : GetItemW(adjustments) == ChannelMap.Blue ? 1
-                        : GetItemW(adjustments) == ChannelMap.Red ? 2 : 3);
-                    SetChecked(ItemX, GetItemX(adjustments));
-                    SetChecked(ItemY, GetItemY(adjustments));
-                    SetValue(ItemZ, Clamp(ToDecimal(GetItemZ(adjustments)), 0m, 100m));
-                    SetChecked(ItemAa, GetItemAa(adjustments));
-                    SetValue(ItemAb, Clamp(ToDecimal(GetItemAb(adjustments)), 0.1m, 4.0m));
-                    SetValue(ItemAc, Clamp(IntToDecimal(GetItemAc(adjustments)), 0m, 256m));
-                    SetValue(ItemAd, Clamp(IntToDecimal(GetItemAd(adjustments)), 0m, 256m));
-                    SetOptionIndex(ItemAe, GetItemAe(adjustments) == BoundsBox.Fit ? 1
-                        : GetItemAe(adjustments) == BoundsBox.Fill ? 2 : 0);
-                    SetValue(ItemAf, Clamp(IntToDecimal(GetItemAf(adjustments)), 0m, 100m));
-                    SetValue(ItemAg, Clamp(IntToDecimal(GetItemAg(adjustments)), 1m, 1024m));
-                    SetValue(ItemAh, Clamp(ToDecimal(GetItemAh(adjustments)), 0.1m, 4.0m));
-                    SetValue(ItemAi, Clamp(IntToDecimal(GetItemAi(adjustments)), 0m, 256m));
-                    SetValue(ItemAj, Clamp(IntToDecimal(GetItemAj(adjustments)), 0m, 256m));
-                    SetOptionIndex(ItemAk, GetItemAk(adjustments) == ColorSpace.AdobeRgb ? 1
-                        : GetItemAk(adjustments) == ColorSpace.ProPhoto ? 2 : 0);
-                    SetValue(ItemAl, Clamp(IntToDecimal(GetItemAl(adjustments)), 0m, 100m));
-                    SetValue(ItemAm, Clamp(IntToDecimal(GetItemAm(adjustments)), 1m, 1024m));
-                    SetValue(ItemAn, Clamp(ToDecimal(GetItemAn(adjustments)), 0.1m, 4.0m));
-                    SetValue(ItemAo, Clamp(ToDecimal(GetItemAo(adjustments)), 0.000m, 0.500m));
-                    SetValue(ItemAp, Clamp(IntToDecimal(GetItemAp(adjustments)), 0m, 100m));
-                    SetValue(ItemAq, Clamp(IntToDecimal(GetItemAq(adjustments)), 0m, 99m));
-                    SetValue(ItemAr, Clamp(IntToDecimal(GetItemAr(adjustments)), 1m, 100m));
-                    SetValue(ItemAs, Clamp(IntToDecimal(GetItemAs(adjustments)), 0m, 255m));
-                    SetValue(ItemAt, Clamp(IntToDecimal(GetItemAt(adjustments)), 1m, 255m));
-                    SetValue(ItemAu, Clamp(IntToDecimal(GetItemAu(adjustments)), 0m, 2047m));
-                    SetValue(ItemAv, Clamp(IntToDecimal(GetItemAv(adjustments)), 0m, 255m));
-                    SetValue(ItemAw, Clamp(IntToDecimal(GetItemAw(adjustments)), 1m, 255m));
-                    SetValue(ItemAx, Clamp(IntToDecimal(GetItemAx(adjustments)), 0m, 2047m));
-                    SetValue(ItemAy, Clamp(IntToDecimal(GetItemAy(adjustments)), 0m, 999m));
-                    SetValue(ItemAz, Clamp(IntToDecimal(GetItemAz(adjustments)), 1m, 1000m));
-                    SetValue(ItemBa, Clamp(IntToDecimal(GetItemBa(adjustments)), 0m, 100m));
-                    SetValue(ItemBb, Clamp(IntToDecimal(GetItemBb(adjustments)), 0m, 100m));
-                    SetValue(ItemBc, Clamp(IntToDecimal(GetItemBc(adjustments)), 0m, 8m));
-                    SetValue(ItemBd, Clamp(IntToDecimal(GetItemBd(adjustments)), 0m, 2047m));
-                    SetValue(ItemBe, Clamp(IntToDecimal(GetItemBe(adjustments)), 1m, 2047m));
-                    SetOptionIndex(ItemBf, ClampInt((int)GetItemBf(adjustments), 0, 1));
-                    SetChecked(ItemBg, GetItemBg(adjustments));
-                    SetOptionIndex(ItemBh, ClampInt((int)GetItemBh(adjustments), 0, 1));
-                    SetValue(ItemBi, Clamp(ToDecimal(GetItemBi(adjustments)), 1m, 100m));
-                    SetValue(ItemBj, Clamp(ToDecimal(GetItemBj(adjustments)), 1m, 100m));
-                    SetValue(ItemBk, Clamp(ToDecimal(GetItemBk(adjustments)), 0.8m, 4.0m));
-                    SetChecked(ItemBl, GetItemBl(adjustments));
+                    SetPageIndex(ItemW, GetBlendMode(adjustments) == default(ChannelMap) ? 0
+                        : GetBlendMode(adjustments) == ChannelMap.Blue ? 1
+                        : GetBlendMode(adjustments) == ChannelMap.Red ? 2 : 3);
+                    SetFieldEnabled(ItemX, IsInverted(adjustments));
+                    SetFieldEnabled(ItemY, IsMirrored(adjustments));
+                    SetDecimalValue(ItemZ, Clamp(ToDecimal(GetRotationAngle(adjustments)), 0m, 100m));
+                    SetFieldEnabled(ItemAa, IsClipped(adjustments));
+                    SetDecimalValue(ItemAb, Clamp(ToDecimal(GetBrightness(adjustments)), 0.1m, 4.0m));
+                    SetDecimalValue(ItemAc, Clamp(ConvertIntToDecimal(GetContrastLevel(adjustments)), 0m, 256m));
+                    SetDecimalValue(ItemAd, Clamp(ConvertIntToDecimal(GetHueShift(adjustments)), 0m, 256m));
+                    SetPageIndex(ItemAe, GetColorSpace(adjustments) == BoundsBox.Fit ? 1
+                        : GetColorSpace(adjustments) == BoundsBox.Fill ? 2 : 0);
+                    SetDecimalValue(ItemAf, Clamp(ConvertIntToDecimal(GetChannelCount(adjustments)), 0m, 100m));
+                    SetDecimalValue(ItemAg, Clamp(ConvertIntToDecimal(GetBitDepth(adjustments)), 1m, 1024m));
+                    SetDecimalValue(ItemAh, Clamp(ToDecimal(GetSaturation(adjustments)), 0.1m, 4.0m));
+                    SetDecimalValue(ItemAi, Clamp(ConvertIntToDecimal(GetTileSize(adjustments)), 0m, 256m));
+                    SetDecimalValue(ItemAj, Clamp(ConvertIntToDecimal(GetPadding(adjustments)), 0m, 256m));
+                    SetPageIndex(ItemAk, GetInterpolationMode(adjustments) == ColorSpace.AdobeRgb ? 1
+                        : GetInterpolationMode(adjustments) == ColorSpace.ProPhoto ? 2 : 0);
+                    SetDecimalValue(ItemAl, Clamp(ConvertIntToDecimal(GetIterations(adjustments)), 0m, 100m));
+                    SetDecimalValue(ItemAm, Clamp(ConvertIntToDecimal(GetSampleCount(adjustments)), 1m, 1024m));
+                    SetDecimalValue(ItemAn, Clamp(ToDecimal(GetThresholdLow(adjustments)), 0.1m, 4.0m));
+                    SetDecimalValue(ItemAo, Clamp(ToDecimal(GetThresholdHigh(adjustments)), 0.000m, 0.500m));
+                    SetDecimalValue(ItemAp, Clamp(ConvertIntToDecimal(GetEdgeWidth(adjustments)), 0m, 100m));
+                    SetDecimalValue(ItemAq, Clamp(ConvertIntToDecimal(GetEdgeHeight(adjustments)), 0m, 99m));
+                    SetDecimalValue(ItemAr, Clamp(ConvertIntToDecimal(GetKernelRadius(adjustments)), 1m, 100m));
+                    SetDecimalValue(ItemAs, Clamp(ConvertIntToDecimal(GetOverlap(adjustments)), 0m, 255m));
+                    SetDecimalValue(ItemAt, Clamp(ConvertIntToDecimal(GetIndexOffset(adjustments)), 1m, 255m));
+                    SetDecimalValue(ItemAu, Clamp(ConvertIntToDecimal(GetLevelCount(adjustments)), 0m, 2047m));
+                    SetDecimalValue(ItemAv, Clamp(ConvertIntToDecimal(GetLaneCount(adjustments)), 0m, 255m));
+                    SetDecimalValue(ItemAw, Clamp(ConvertIntToDecimal(GetStrideSize(adjustments)), 1m, 255m));
+                    SetDecimalValue(ItemAx, Clamp(ConvertIntToDecimal(GetRowCount(adjustments)), 0m, 2047m));
+                    SetDecimalValue(ItemAy, Clamp(ConvertIntToDecimal(GetColumnCount(adjustments)), 0m, 999m));
+                    SetDecimalValue(ItemAz, Clamp(ConvertIntToDecimal(GetMaxValue(adjustments)), 1m, 1000m));
+                    SetDecimalValue(ItemBa, Clamp(ConvertIntToDecimal(GetMinValue(adjustments)), 0m, 100m));
+                    SetDecimalValue(ItemBb, Clamp(ConvertIntToDecimal(GetMidpoint(adjustments)), 0m, 100m));
+                    SetDecimalValue(ItemBc, Clamp(ConvertIntToDecimal(GetWindowSize(adjustments)), 0m, 8m));
+                    SetDecimalValue(ItemBd, Clamp(ConvertIntToDecimal(GetRetryCount(adjustments)), 0m, 2047m));
+                    SetDecimalValue(ItemBe, Clamp(ConvertIntToDecimal(GetTimeoutSeconds(adjustments)), 1m, 2047m));
+                    SetPageIndex(ItemBf, ClampInt((int)GetRegionInfo(adjustments), 0, 1));
+                    SetFieldEnabled(ItemBg, IsAutoAdjust(adjustments));
+                    SetPageIndex(ItemBh, ClampInt((int)GetFilterKind(adjustments), 0, 1));
+                    SetDecimalValue(ItemBi, Clamp(ToDecimal(GetDecayRate(adjustments)), 1m, 100m));
+                    SetDecimalValue(ItemBj, Clamp(ToDecimal(GetGainFactor(adjustments)), 1m, 100m));
+                    SetDecimalValue(ItemBk, Clamp(ToDecimal(GetBiasValue(adjustments)), 0.8m, 4.0m));
+                    SetFieldEnabled(ItemBl, IsReversed(adjustments));
                     // ItemBm is only shown as checked when ItemBl is off, so the two never appear
                     // checked together.
-                    SetChecked(ItemBm, GetItemBm(adjustments) && !GetItemBl(adjustments));
-                    SetEntry(ItemBn, 0, GetEntry0(adjustments));
-                    SetEntry(ItemBn, 1, GetEntry1(adjustments));
-                    SetEntry(ItemBn, 2, GetEntry2(adjustments));
-                    SetEntry(ItemBn, 3, GetEntry3(adjustments));
-                    SetEntry(ItemBn, 4, GetEntry4(adjustments));
-                    SetEntry(ItemBn, 5, GetEntry5(adjustments));
-                    SetEntry(ItemBn, 6, GetEntry6(adjustments));
-                    SetValue(ItemBo, Clamp(ToDecimal(GetItemBo(adjustments)), 0m, 1.5m));
-                    SetChecked(ItemBp, GetItemBp(adjustments));
-                    SetValue(ItemBq, Clamp(ToDecimal(GetItemBq(adjustments)), 0.005m, 0.08m));
-                    SetValue(ItemBr, Clamp(ToDecimal(GetItemBr(adjustments)), 0.02m, 0.20m));
-                    SetValue(ItemBs, Clamp(ToDecimal(GetItemBs(adjustments)), 0m, 0.05m));
+                    SetFieldEnabled(ItemBm, IsStabilized(adjustments) && !IsReversed(adjustments));
+                    SetFlagAt(ItemBn, 0, ReadLwbFlag(adjustments));
+                    SetFlagAt(ItemBn, 1, ReadLwdFlag(adjustments));
+                    SetFlagAt(ItemBn, 2, ReadLwfFlag(adjustments));
+                    SetFlagAt(ItemBn, 3, ReadLwhFlag(adjustments));
+                    SetFlagAt(ItemBn, 4, ReadLwjFlag(adjustments));
+                    SetFlagAt(ItemBn, 5, ReadLwlFlag(adjustments));
+                    SetFlagAt(ItemBn, 6, ReadLwnFlag(adjustments));
+                    SetDecimalValue(ItemBo, Clamp(ToDecimal(ReadLwpValue(adjustments)), 0m, 1.5m));
+                    SetFieldEnabled(ItemBp, ReadLwrFlag(adjustments));
+                    SetDecimalValue(ItemBq, Clamp(ToDecimal(ReadLwtValue(adjustments)), 0.005m, 0.08m));
+                    SetDecimalValue(ItemBr, Clamp(ToDecimal(ReadLwvValue(adjustments)), 0.02m, 0.20m));
+                    SetDecimalValue(ItemBs, Clamp(ToDecimal(ReadLwxValue(adjustments)), 0m, 0.05m));
                     // This is called once after all the adjustment controls have been set, rather
                     // than after each one.
                     RefreshLayout();
@@ -214,8 +214,8 @@ namespace App.Editing
                 if (canEdit)
                 {
                     FilterPanel.DecodeRequest request = e.Options;
-                    SetWidthValue(StatusLabel, Clamp(IntToDecimal(request.RawHeight), 1m, 65536m));
-                    SetHeightValue(StatusLabel, Clamp(IntToDecimal(request.TopMargin), 1m, 65536m));
+                    SetWidthValue(StatusLabel, Clamp(ConvertIntToDecimal(request.RawHeight), 1m, 65536m));
+                    SetHeightValue(StatusLabel, Clamp(ConvertIntToDecimal(request.TopMargin), 1m, 65536m));
                     SetSelectedIndex(ValueText, ClampInt(request.ColorCount, 0, 4));
                     SetSelectedIndex(TooltipText, ClampInt(request.BlackLevel, 0, 1));
                     SetSelectedIndex(HintText, GetBitDepthIndex(request.RawWidth));
@@ -227,13 +227,13 @@ namespace App.Editing
                         : request.Pattern;
                     SetSelectedIndex(NoteText, GetPatternIndex(pattern));
                     ApplyPattern(pattern, request.RawWidth);
-                    SetNumber(SummaryText, Clamp(IntToDecimal(request.CropX), 0m, int.MaxValue));
+                    SetNumber(SummaryText, Clamp(ConvertIntToDecimal(request.CropX), 0m, int.MaxValue));
                     // IsLoaded is cleared and the SummaryText tag is dropped in all three
                     // branches. That way, state from the previous document is never carried over.
                     IsLoaded = false;
                     SetTag(SummaryText, null);
                     ApplyState(request);
-                    SetNumber(BufferC, Clamp(IntToDecimal(GetRate(request)), 1m, 300m));
+                    SetNumber(BufferC, Clamp(ConvertIntToDecimal(GetRate(request)), 1m, 300m));
                     // The rate control stays editable when the document says so or when Contrast
                     // is nonzero. Otherwise it shows the value but is disabled.
                     SetEnabled(BufferC, IsAlwaysEnabled(e) || request.Contrast != 0);
@@ -246,7 +246,7 @@ namespace App.Editing
                     int demosaicIndex = ClampInt((int)request.Exif, 0, GetItemCount(ExtraB) - 1);
                     SetSelectedIndex(ExtraA, profileIndex);
                     SetSelectedIndex(ExtraB, demosaicIndex);
-                    SetValue(ExtraC, Clamp(ToDecimal(request.Saturation), 0m, 100m));
+                    SetDecimalValue(ExtraC, Clamp(ToDecimal(request.Saturation), 0m, 100m));
                     UpdateDisplay(request.Profile, request.Exif);
                     int bitDepth = request.RawWidth;
                     // maxLevel depends on the request bit depth. Levels are scaled to that depth
@@ -272,8 +272,8 @@ namespace App.Editing
                         MarginLeft = 0m;
                         MarginTop = maxLevel;
                     }
-                    SetValue(ItemA, MarginLeft);
-                    SetValue(ItemB, MarginTop);
+                    SetDecimalValue(ItemA, MarginLeft);
+                    SetDecimalValue(ItemB, MarginTop);
 
                     if (levels != null)
                     {
@@ -287,9 +287,9 @@ namespace App.Editing
                         MarginBottom = 1m;
                         ThresholdValue = 1m;
                     }
-                    SetValue(ItemC, MarginRight);
-                    SetValue(ItemD, MarginBottom);
-                    SetValue(ItemE, ThresholdValue);
+                    SetDecimalValue(ItemC, MarginRight);
+                    SetDecimalValue(ItemD, MarginBottom);
+                    SetDecimalValue(ItemE, ThresholdValue);
 
                     // With no levels, the entry uses scale 1.0 and index 0, and the final flag
                     // marks it as a default.
@@ -308,8 +308,8 @@ namespace App.Editing
                 {
                     ImageAdjustments pageAdjustments = (ImageAdjustments)GetAdjustments(e);
                     // Without a source image, the size falls back to 1280x720.
-                    SetWidthValue(StatusLabel, IntToDecimal(GetSourceImage(e) == null ? 1280 : GetImageWidth(GetSourceImage(e))));
-                    SetHeightValue(StatusLabel, IntToDecimal(GetSourceImage(e) == null ? 720 : GetImageHeight(GetSourceImage(e))));
+                    SetWidthValue(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 1280 : GetImageWidth(GetSourceImage(e))));
+                    SetHeightValue(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 720 : GetImageHeight(GetSourceImage(e))));
                     SetSelectedIndex(ValueText, 0);
                     SetSelectedIndex(TooltipText, 0);
                     SetSelectedIndex(HintText, 0);
@@ -322,23 +322,23 @@ namespace App.Editing
                     SetEnabled(BufferC, false);
                     SetSelectedIndex(ExtraA, 0);
                     SetSelectedIndex(ExtraB, 0);
-                    SetValue(ExtraC, 100m);
+                    SetDecimalValue(ExtraC, 100m);
                     UpdateDisplay(default(RenderMode), default(DemosaicMode));
                     AdjustScale(255m);
                     // Here the stored levels are treated as fractions of an 8-bit range. For
                     // example, 0.5 becomes round(127.5), clamped to 0..255.
                     MarginLeft = Clamp(RoundToDecimal(ToDouble(GetMarginLeft(pageAdjustments)) * 255d), 0m, 255m);
                     MarginTop = Clamp(RoundToDecimal(ToDouble(GetMarginTop(pageAdjustments)) * 255d), 0m, 255m);
-                    SetValue(ItemA, MarginLeft);
+                    SetDecimalValue(ItemA, MarginLeft);
                     // The maximum is set before the value so that 255 is accepted.
                     SetMaximum(ItemB, 255m);
-                    SetValue(ItemB, MarginTop);
+                    SetDecimalValue(ItemB, MarginTop);
                     MarginRight = Clamp(RoundToDecimal(GetMarginRight(pageAdjustments)), 0m, 16m);
                     MarginBottom = Clamp(RoundToDecimal(GetMarginBottom(pageAdjustments)), 0m, 16m);
                     ThresholdValue = Clamp(RoundToDecimal(GetThreshold(pageAdjustments)), 0m, 16m);
-                    SetValue(ItemC, MarginRight);
-                    SetValue(ItemD, MarginBottom);
-                    SetValue(ItemE, ThresholdValue);
+                    SetDecimalValue(ItemC, MarginRight);
+                    SetDecimalValue(ItemD, MarginBottom);
+                    SetDecimalValue(ItemE, ThresholdValue);
                     ApplyEntry(Clamp(ToDecimal(GetEntryScale(pageAdjustments)), 0.1m, 10.0m), GetEntryIndex(pageAdjustments), pageAdjustments, false);
                     return;
                 }
@@ -360,20 +360,20 @@ namespace App.Editing
                 SetEnabled(BufferC, false);
                 SetSelectedIndex(ExtraA, 0);
                 SetSelectedIndex(ExtraB, 0);
-                SetValue(ExtraC, 100m);
+                SetDecimalValue(ExtraC, 100m);
                 UpdateDisplay(default(RenderMode), default(DemosaicMode));
                 // With nothing loaded, the level range defaults to a 14-bit depth. ItemB is then
                 // set to its own maximum, and MarginTop mirrors it.
                 decimal defaultMaxLevel = GetMaxLevel(14);
                 AdjustScale(defaultMaxLevel);
-                SetValue(ItemA, 0m);
+                SetDecimalValue(ItemA, 0m);
                 SetMaximum(ItemB, defaultMaxLevel);
-                SetValue(ItemB, GetMaximum(ItemB));
+                SetDecimalValue(ItemB, GetMaximum(ItemB));
                 MarginLeft = 0m;
                 MarginTop = GetMaximum(ItemB);
-                SetValue(ItemC, 1m);
-                SetValue(ItemD, 1m);
-                SetValue(ItemE, 1m);
+                SetDecimalValue(ItemC, 1m);
+                SetDecimalValue(ItemD, 1m);
+                SetDecimalValue(ItemE, 1m);
                 MarginRight = 1m;
                 MarginBottom = 1m;
                 ThresholdValue = 1m;

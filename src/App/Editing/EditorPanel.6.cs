@@ -53,7 +53,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Cells show the stored integers scaled down by 1024 and clamped to -8..8; e.g. 1582 is shown
    // as about 1.545.
-   decimal value=hfn(gyx(hfm(matrix,row,column)),new decimal(1024));
+   decimal value=DivideAmount(gyx(hfm(matrix,row,column)),new decimal(1024));
    hbr(((object[])CaptionText)[index],gyp(value,new decimal(-8),new decimal(8)));
   }
  }
@@ -65,7 +65,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Reading reverses the scale: the cell value is multiplied by 1024 and rounded half away from
    // zero, so 1.545 becomes 1582. Missing cells read as 0.
-   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:hdy(hfo(gzf(hec(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
+   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(hfo(gzf(hec(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
   }
   return matrix;
  }

@@ -25,7 +25,7 @@ namespace App.Editing
             // passes through unchanged.
             if ((inWideRange || inNarrowRange) && count % 2 != 0)
                 count--;
-            return gyb(1, count);
+            return MaxOf(1, count);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -76,27 +76,27 @@ namespace App.Editing
             if (page == null)
                 return;
 
-            var state = (ImageAdjustments) gyh(page);
+            var state = (ImageAdjustments) GetState(page);
 
-            var first = hgh(request);
-            var second = hgi(request) || request.IsLoaded;
-            var third = hgj(request);
+            var first = IsGmtSet(request);
+            var second = IsGmuSet(request) || request.IsLoaded;
+            var third = IsGmvSet(request);
 
             // Each flag is kept once set on the state. A decoded value can only turn a flag on
             // when merging, never clear one.
-            var firstFlag = hgk(state) || (merge && first);
-            var secondFlag = hgl(state) || (merge && second);
-            var thirdFlag = hgm(state) || (merge && third);
+            var firstFlag = IsLqkSet(state) || (merge && first);
+            var secondFlag = IsLqqSet(state) || (merge && second);
+            var thirdFlag = IsLqySet(state) || (merge && third);
 
-            hgn(state, firstFlag);
-            hgq(state, hgp(hgo(request), request.RawWidth));
-            hgs(state, hgp(hgr(request), request.RawWidth));
+            SetLqlFlag(state, firstFlag);
+            SetLqnValue(state, ScaleLxi(GetGmxValue(request), request.RawWidth));
+            hgs(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
             hgt(state, secondFlag);
-            hgv(state, (double) hed(hgu(request.ColorMatrix, 0)));
-            hgx(state, (double) hed(hgw(request.ColorMatrix)));
-            hgy(state, (double) hed(hgu(request.ColorMatrix, 3)));
+            hgv(state, (double) RoundAmount(hgu(request.ColorMatrix, 0)));
+            hgx(state, (double) RoundAmount(hgw(request.ColorMatrix)));
+            hgy(state, (double) RoundAmount(hgu(request.ColorMatrix, 3)));
             hgz(state, thirdFlag);
-            hhb(state, hha(request));
+            hhb(state, GetNormalizedScale(request));
             hhc(state, request.FlashMode);
             // When the balance array is null, or copyBalance is false, the request's own array
             // reference is stored as is. Only a non-null array with copyBalance set goes through
@@ -121,7 +121,7 @@ namespace App.Editing
             if (state == null)
                 return true;
 
-            if (hgk(state) || hgl(state) || hgm(state) || hhg(state) || hhh(state))
+            if (IsLqkSet(state) || IsLqqSet(state) || IsLqySet(state) || IsSmoothing(state) || hhh(state))
                 return false;
 
             return !hhi(state);
@@ -180,7 +180,7 @@ namespace App.Editing
 
             // The value from hha counts only when it differs from 1.0 by more than 1e-6, so float
             // rounding near 1.0 is ignored.
-            return hhk(hha(request) - 1.0f) > 0.000001f;
+            return AbsValue(GetNormalizedScale(request) - 1.0f) > 0.000001f;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

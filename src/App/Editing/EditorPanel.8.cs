@@ -193,7 +193,7 @@ namespace App.Editing
         {
             // A LeftMargin of zero or less means the value is derived. For example, -3 checks
             // BufferA and starts the value at 1; a built header then replaces it.
-            SetChecked(BufferA, request.LeftMargin <= 0);
+            SetFieldEnabled(BufferA, request.LeftMargin <= 0);
             int value = Math.Max(1, request.LeftMargin);
 
             ImageHeader header;
