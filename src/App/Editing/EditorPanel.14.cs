@@ -75,7 +75,7 @@ namespace App.Editing
 				return;
 			}
 			this.RaiseSelectionChanged(false);
-			this.StopTimer(this.ItemBy);
+			StopTimer(this.ItemBy);
 			this.SetTimerInterval(this.ItemBy, this.GetRowHeight());
 			this.StartTimer(this.ItemBy);
 		}
@@ -435,7 +435,7 @@ namespace App.Editing
 		private void OnRefreshRequested(object sender, EventArgs e)
 		{
 			// Stopping the timer first keeps a queued tick from running after this commit.
-			this.StopTimer(this.ItemBy);
+			StopTimer(this.ItemBy);
 			this.CommitLayout(this.IsLayoutValid);
 		}
 	}

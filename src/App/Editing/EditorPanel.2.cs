@@ -19,14 +19,14 @@ namespace App.Editing
 			{
 				if (IsImageDocument(e))
 				{
-					if (this.MatchesFilter(h, this.GetResource(128196)) && this.HasSavedSettings(e))
+					if (this.MatchesFilter(h, GetResource(128196)) && this.HasSavedSettings(e))
 					{
 						this.LoadSettings(e, e.Options);
 						return;
 					}
 					// Reached when saved settings are absent or the filter fails; with no ItemBz
 					// host the document is attached instead.
-					if (this.MatchesFilter(h, this.GetResource(128196)) && this.ItemBz != null)
+					if (this.MatchesFilter(h, GetResource(128196)) && this.ItemBz != null)
 					{
 						string text;
 						((App.Docking4.MainForm)this.ItemBz).TryOpenDocumentCore(e, e.Options, false, true, out text);
@@ -36,7 +36,7 @@ namespace App.Editing
 						AttachToHost(e, this.ItemBz, false);
 					}
 				}
-				else if (IsEditable(e) && this.MatchesFilter(h, this.GetResource(128234)))
+				else if (IsEditable(e) && this.MatchesFilter(h, GetResource(128234)))
 				{
 					this.CommitEntry(e, false);
 				}

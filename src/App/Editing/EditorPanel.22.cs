@@ -17,7 +17,7 @@ namespace App.Editing
         /// <summary>A document can carry adjustments once it has a raw source, a frame source or an image.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool HasAdjustments(object document) { return document != null && (((ImageDockContent)document).IsSelected() || ((ImageDockContent)document).IsEngaged() || ((ImageDockContent)document).Image != null); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal hip(object spinner) { return ((bs.PercentSpinner)spinner).Value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemIndex(object strip) { return ((Controls.OptionStrip)strip).GetSelectedIndex(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal int GetItemIndex(object strip) { return ((Controls.OptionStrip)strip).GetSelectedIndex(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int him(int first, int second) { return Math.Min(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static float hlf(float first, float second) { return Math.Max(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal Clamp(decimal value, decimal min, decimal max) { return ClampDecimal(value, min, max); }
