@@ -145,7 +145,7 @@ namespace AutoCompleteDialogs
         /// Leading and trailing spaces are removed, so the result can differ from what is shown in
         /// the box.
         /// </summary>
-        public string EnteredText => m_txt.Text.Trim();
+        public string EnteredText() => m_txt.Text.Trim();
 
         protected override void OnFormClosing(FormClosingEventArgs e)
         {

@@ -1138,6 +1138,11 @@ namespace Charting
 			Diagnostics2.Bootstrapper.agzk();
 		}
 
+		internal static void avx(object chart)
+		{
+			Diagnostics2.Bootstrapper.agzk();
+		}
+
 		internal static Color GetDefaultLineColor()
 		{
 			return Color.Black;

@@ -316,6 +316,11 @@ namespace ImageDialogs
             Bootstrapper.agzk();
         }
 
+        internal static void PrepareForm(object e)
+        {
+            Bootstrapper.agzk();
+        }
+
         internal static void SetControlStyle(object e, ControlStyles h, bool i)
         {
             ((ImageOptionsDialog)e).SetStyle(h, i);

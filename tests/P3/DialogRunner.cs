@@ -43,6 +43,49 @@ namespace Tests.P3
             }
         }
 
+        /// <summary>
+        /// Presses OK on a dialog shown modeless and asks it to close, as the modal loop would.
+        /// The refusal's message goes through MessageDialogs, whose button texts are hidden
+        /// strings here, so it throws instead of showing; the dialog must stay open either way
+        /// (a message that does show is closed).
+        /// </summary>
+        public static void PressOkAndClose(Form dialog)
+        {
+            DismissMessages(dialog);
+            dialog.AcceptButton.PerformClick();
+            if (dialog.DialogResult == DialogResult.OK)
+            {
+                Exception ignored = Record(() => dialog.Close());
+            }
+        }
+
+        private static Exception Record(Action action)
+        {
+            try
+            {
+                action();
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return ex;
+            }
+        }
+
+        private static void DismissMessages(Form dialog)
+        {
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f != dialog && f.Visible).ToArray())
+                {
+                    other.Close();
+                }
+            };
+            timer.Start();
+            dialog.Disposed += (s, e) => timer.Dispose();
+        }
+
         public static T Find<T>(Control parent) where T : Control
         {
             return All<T>(parent).First();
