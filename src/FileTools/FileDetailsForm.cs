@@ -6,7 +6,7 @@ using System.Windows.Forms;
 using App.Docking3;
 using ControlTheming;
 using Diagnostics2;
-using DockingHost;
+using App.Docking4;
 using Resources2;
 
 namespace FileTools
@@ -46,7 +46,17 @@ namespace FileTools
         {
             // Runs before every message is processed, so the scrollbars stay hidden even while
             // AutoScroll is on; 3 selects both bars and 0 hides them.
-            ShowScrollBar(this.Handle, 3, 0);
+            // user32 is missing under Mono, where the bars stay as AutoScroll leaves them.
+            try
+            {
+                ShowScrollBar(this.Handle, 3, 0);
+            }
+            catch (DllNotFoundException)
+            {
+            }
+            catch (EntryPointNotFoundException)
+            {
+            }
             base.WndProc(ref m);
         }
 
@@ -302,6 +312,11 @@ namespace FileTools
         }
 
         internal static void InitializeRuntime()
+        {
+            Bootstrapper.agzk();
+        }
+
+        internal static void PrepareForm(object form)
         {
             Bootstrapper.agzk();
         }

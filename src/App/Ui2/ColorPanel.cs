@@ -68,5 +68,9 @@ namespace App.Ui2 {
         internal static void Prepare() {
             Diagnostics2.Bootstrapper.agzk();
         }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static void agkz(object panel) {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }
