@@ -1,6 +1,11 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using cz;
+using da;
+using db;
+using dd;
+using de;
 using ImageProcessing;
 
 namespace ImageFilters
@@ -32,16 +37,16 @@ namespace ImageFilters
             switch (GetLsi(filter.state))
             {
                 case AnchorSide.Left:
-                    ApplyStageW(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state), GetLsm(filter.state), GetLso(filter.state), GetLsq(filter.state));
+                    PrepareEdgeContext(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state), GetLsm(filter.state), GetLso(filter.state), GetLsq(filter.state));
                     break;
                 case AnchorSide.Center:
-                    ApplyStageY(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state), GetLso(filter.state), GetLsq(filter.state));
+                    PrepareToneMapContext(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state), GetLso(filter.state), GetLsq(filter.state));
                     break;
                 case AnchorSide.Right:
-                    ApplyStageEa(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state), GetLsk(filter.state));
+                    PrepareBilateralContext(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state), GetLsk(filter.state));
                     break;
                 default:
-                    ApplyStageV(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state));
+                    PrepareFilterContext(filter.original, filter.blend, filter.width, filter.height, GetLsc(filter.state));
                     break;
             }
 
@@ -94,12 +99,12 @@ namespace ImageFilters
             bool boundsInner = filter.lnrSmooth && GetLtg(filter.state) == BoundsBox.Inner;
             bool boundsOuter = filter.lnrSmooth && GetLtg(filter.state) == BoundsBox.Outer;
             GuideBuffers estimateGuide = filter.lnrSmooth && !boundsInner
-                ? (GuideBuffers)BuildSurface(filter.original, filter.width, filter.height, filter.state, GetLuk(filter.state), GetLum(filter.state), GetLuo(filter.state), GetLvb(filter.state))
+                ? (GuideBuffers)BuildGuide(filter.original, filter.width, filter.height, filter.state, GetLuk(filter.state), GetLum(filter.state), GetLuo(filter.state), GetLvb(filter.state))
                 : null;
             bool colorLab = filter.lnrSmooth && GetLts(filter.state) == ColorSpace.Lab;
             bool colorRgb = filter.lnrSmooth && GetLts(filter.state) == ColorSpace.Rgb;
             double[] weights = boundsInner | boundsOuter | colorLab | colorRgb
-                ? (double[])MakeWeightedValue(filter.original, filter.width, filter.height, GetLui(filter.state))
+                ? (double[])BuildGuideKernel(filter.original, filter.width, filter.height, GetLui(filter.state))
                 : null;
 
             // Guides are never shared under boundsInner, because no estimate guide is built in
@@ -115,14 +120,14 @@ namespace ImageFilters
             {
                 correctionGuide = guidesShared
                     ? estimateGuide
-                    : (GuideBuffers)BuildSurface(filter.original, filter.width, filter.height, filter.state, GetLuq(filter.state), GetLus(filter.state), GetLuv(filter.state), GetLvd(filter.state));
+                    : (GuideBuffers)BuildGuide(filter.original, filter.width, filter.height, filter.state, GetLuq(filter.state), GetLus(filter.state), GetLuv(filter.state), GetLvd(filter.state));
             }
 
             double[][] estimateTable = filter.lnrSmooth && !boundsInner
-                ? (double[][])MakeIndexedValue(GetLtc(filter.state), GetLte(filter.state))
+                ? (double[][])CreateKernelBank(GetLtc(filter.state), GetLte(filter.state))
                 : null;
             double[][] correctionTable = filter.lnrSmooth && !colorLab
-                ? (double[][])MakeIndexedValue(GetLto(filter.state), GetLtq(filter.state))
+                ? (double[][])CreateKernelBank(GetLto(filter.state), GetLtq(filter.state))
                 : null;
 
             // The halo mask must be complete before ProjectDirections and the iterations read it.
@@ -163,15 +168,15 @@ namespace ImageFilters
                 }
                 else if (boundsInner)
                 {
-                    RunCompositeStage(filter.estimate, filter.temp, weights, filter.width, filter.height, GetLti(filter.state), GetLtk(filter.state), GetLtm(filter.state));
+                    ApplyRangeFilter(filter.estimate, filter.temp, weights, filter.width, filter.height, GetLti(filter.state), GetLtk(filter.state), GetLtm(filter.state));
                 }
                 else if (boundsOuter)
                 {
-                    RunFullStage(filter.estimate, filter.temp, weights, filter.width, filter.height, estimateGuide, estimateTable, GetLti(filter.state), GetLtk(filter.state), 0f, 100, 15, 45);
+                    ConfigureFilterState(filter.estimate, filter.temp, weights, filter.width, filter.height, estimateGuide, estimateTable, GetLti(filter.state), GetLtk(filter.state), 0f, 100, 15, 45);
                 }
                 else
                 {
-                    RunPairStage(filter.estimate, filter.temp, filter.width, filter.height, estimateGuide, estimateTable);
+                    ExecuteParallelFilter(filter.estimate, filter.temp, filter.width, filter.height, estimateGuide, estimateTable);
                 }
 
                 // The delegate is created once and reused on later iterations, instead of being
@@ -190,7 +195,7 @@ namespace ImageFilters
                 {
                     if (filter.directionalProjection)
                     {
-                        RunScaledStage(filter.correction, filter.temp, filter.width, filter.height, scaledKernels, filter.projectionEdgeMask, filter.projectionDirection, filter.projectionDirectionality, filter.projectionStrength);
+                        ConfigureEdgeJob(filter.correction, filter.temp, filter.width, filter.height, scaledKernels, filter.projectionEdgeMask, filter.projectionDirection, filter.projectionDirectionality, filter.projectionStrength);
                     }
                     else
                     {
@@ -200,15 +205,15 @@ namespace ImageFilters
                 }
                 else if (colorLab)
                 {
-                    RunCompositeStage(filter.correction, filter.temp, weights, filter.width, filter.height, GetLtu(filter.state), GetLtw(filter.state), GetLty(filter.state));
+                    ApplyRangeFilter(filter.correction, filter.temp, weights, filter.width, filter.height, GetLtu(filter.state), GetLtw(filter.state), GetLty(filter.state));
                 }
                 else if (colorRgb)
                 {
-                    RunFullStage(filter.correction, filter.temp, weights, filter.width, filter.height, correctionGuide, correctionTable, GetLtu(filter.state), GetLtw(filter.state), GetLua(filter.state), GetLuc(filter.state), GetLue(filter.state), GetLug(filter.state));
+                    ConfigureFilterState(filter.correction, filter.temp, weights, filter.width, filter.height, correctionGuide, correctionTable, GetLtu(filter.state), GetLtw(filter.state), GetLua(filter.state), GetLuc(filter.state), GetLue(filter.state), GetLug(filter.state));
                 }
                 else
                 {
-                    RunPairStage(filter.correction, filter.temp, filter.width, filter.height, correctionGuide, correctionTable);
+                    ExecuteParallelFilter(filter.correction, filter.temp, filter.width, filter.height, correctionGuide, correctionTable);
                 }
 
                 if (filter.StageCompleteCallback == null)

@@ -23,10 +23,10 @@ namespace ImageFilters
             int maxFourth = MaxInt(values[5], values[7]);
             int minFourth = MinInt(values[5], values[7]);
 
-            int firstScore = ComputeIndexTotal(maxFirst, minSecond, minThird, minFourth);
-            int secondScore = ComputeIndexTotal(maxSecond, minFirst, minThird, minFourth);
-            int thirdScore = ComputeIndexTotal(maxThird, minFirst, minSecond, minFourth);
-            int fourthScore = ComputeIndexTotal(maxFourth, minFirst, minSecond, minThird);
+            int firstScore = CombineFourValues(maxFirst, minSecond, minThird, minFourth);
+            int secondScore = CombineFourValues(maxSecond, minFirst, minThird, minFourth);
+            int thirdScore = CombineFourValues(maxThird, minFirst, minSecond, minFourth);
+            int fourthScore = CombineFourValues(maxFourth, minFirst, minSecond, minThird);
 
             // Ties fall through to later groups, so the last pair (5, 7) wins whenever no score is
             // strictly greatest. Within the chosen pair, the higher value's index is returned, and
@@ -45,7 +45,7 @@ namespace ImageFilters
 
         private static int CombineFourValues(int e, int h, int i, int j)
         {
-            return ComputeIndexValue(e) + ComputeIndexValue(h) + ComputeIndexValue(i) + ComputeIndexValue(j);
+            return PackBlockCode(e) + PackBlockCode(h) + PackBlockCode(i) + PackBlockCode(j);
         }
 
         private static int PackBlockCode(int e)
@@ -104,10 +104,10 @@ namespace ImageFilters
             // Slot 0 holds the kernel built with e; slots 1..8 hold the eight kernels built with
             // h.
             double[][] kernels = new double[9][];
-            kernels[0] = (double[])GetLayerItem(RuntimeUtilities.ReservedSlotOne, e);
+            kernels[0] = (double[])CalculateWeightMatrix(RuntimeUtilities.ReservedSlotOne, e);
 
             for (int index = 0; index < 8; index++)
-                kernels[index + 1] = (double[])GetLayerItem(((object[])RuntimeUtilities.ReservedSlotTwo)[index], h);
+                kernels[index + 1] = (double[])CalculateWeightMatrix(((object[])RuntimeUtilities.ReservedSlotTwo)[index], h);
 
             return kernels;
         }
@@ -223,9 +223,9 @@ namespace ImageFilters
 
         private static void SplitChannelWeights(double e, double h, double i, double j, out double o, out double x, out double y)
         {
-            double first = ComputeDampedValue(e);
-            double shared = ComputeDampedValue(h) * ComputeDampedValue(i);
-            double last = ComputeDampedValue(j);
+            double first = Saturate(e);
+            double shared = Saturate(h) * Saturate(i);
+            double last = Saturate(j);
 
             // The three outputs always sum to 1, so they can split a value among three channels.
             o = (1d - first) * (1d - shared);
@@ -306,7 +306,7 @@ namespace ImageFilters
             filter.rangeDenominator = 2d * rangeSigma * rangeSigma;
 
             double spatialSigma = MaxDouble(0.1, MinDouble(4d, @as));
-            filter.spatialWeights = (double[])BoxSample(spatialSigma);
+            filter.spatialWeights = (double[])BuildGaussianKernel(spatialSigma);
 
             Parallel.For(0, filter.height, new Action<int>(filter.ApplyRow));
         }

@@ -22,7 +22,7 @@ namespace ImageFilters
             {
                 for (int kernelX = -3; kernelX <= 3; kernelX++)
                 {
-                    result += SampleWindowTotal(pixels, width, height, x + kernelX, y + kernelY) * ((double[])kernel)[kernelIndex];
+                    result += SamplePixel(pixels, width, height, x + kernelX, y + kernelY) * ((double[])kernel)[kernelIndex];
                     kernelIndex++;
                 }
             }
@@ -107,12 +107,12 @@ namespace ImageFilters
             double neighborhoodMinimum = double.MaxValue;
             double neighborhoodMaximum = double.MinValue;
             // The neighbour range includes the centre sample itself, as far as
-            // ComputeWeightedProjection returns the same measure as baseValue.
+            // SumWeightedNeighborhood returns the same measure as baseValue.
             for (int offsetY = -1; offsetY <= 1; offsetY++)
             {
                 for (int offsetX = -1; offsetX <= 1; offsetX++)
                 {
-                    double localNeighbor = ComputeWeightedProjection(samples, width, height, x + offsetX, y + offsetY, mode);
+                    double localNeighbor = SumWeightedNeighborhood(samples, width, height, x + offsetX, y + offsetY, mode);
                     neighborhoodMinimum = MinDouble(neighborhoodMinimum, localNeighbor);
                     neighborhoodMaximum = MaxDouble(neighborhoodMaximum, localNeighbor);
                 }
@@ -151,14 +151,14 @@ namespace ImageFilters
         {
             // The three base bounds are always computed. The four wide bounds are computed only
             // when the centre is included and their own flag is set, and count as 0 otherwise.
-            GuidedFilter.BoundsResult primary = ResolveBounds(pixels, pixelsPerRow, channelCount, width, height);
-            GuidedFilter.BoundsResult alternate = ResolveBoundsAlt(pixels, pixelsPerRow, channelCount, width, height);
-            GuidedFilter.BoundsResult low = ResolveBoundsLow(pixels, pixelsPerRow, channelCount, width, height);
-            double scaledY = includeCenter && includeScaledY ? ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 4).Mean : 0d;
-            double laplacian = includeCenter && includeLaplacian ? ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 5).Mean : 0d;
-            double row = includeCenter && includeRow ? ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 6).Mean : 0d;
-            double column = includeCenter && includeColumn ? ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 7).Mean : 0d;
-            return ComputeBlendScore(primary.Mean, alternate.Mean, low.Mean, scaledY, laplacian, row, column, samplingRadius, includeCenter, includeRed, includeGreen, includeBlue, includeScaledX, includeScaledY, includeLaplacian, includeRow, includeColumn);
+            GuidedFilter.BoundsResult primary = SampleFirstChannel(pixels, pixelsPerRow, channelCount, width, height);
+            GuidedFilter.BoundsResult alternate = SampleSecondChannel(pixels, pixelsPerRow, channelCount, width, height);
+            GuidedFilter.BoundsResult low = SampleThirdChannel(pixels, pixelsPerRow, channelCount, width, height);
+            double scaledY = includeCenter && includeScaledY ? BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 4).Mean : 0d;
+            double laplacian = includeCenter && includeLaplacian ? BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 5).Mean : 0d;
+            double row = includeCenter && includeRow ? BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 6).Mean : 0d;
+            double column = includeCenter && includeColumn ? BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 7).Mean : 0d;
+            return ComputeBlendedValue(primary.Mean, alternate.Mean, low.Mean, scaledY, laplacian, row, column, samplingRadius, includeCenter, includeRed, includeGreen, includeBlue, includeScaledX, includeScaledY, includeLaplacian, includeRow, includeColumn);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -229,11 +229,11 @@ namespace ImageFilters
             if (clampedDistance <= 2d)
             {
                 double lowerFactor = (clampedDistance - 0.8) / 1.2;
-                return ComputeTriBlend(left, center, MaxDouble(0d, MinDouble(1d, lowerFactor)));
+                return Lerp(left, center, MaxDouble(0d, MinDouble(1d, lowerFactor)));
             }
 
             double upperFactor = (clampedDistance - 2d) / 2d;
-            return ComputeTriBlend(center, right, MaxDouble(0d, MinDouble(1d, upperFactor)));
+            return Lerp(center, right, MaxDouble(0d, MinDouble(1d, upperFactor)));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -249,7 +249,7 @@ namespace ImageFilters
                 effectiveHigh = effectiveLow + 1e-06;
             }
 
-            return ComputeScalarOffset((value - effectiveLow) / (effectiveHigh - effectiveLow));
+            return SmoothStep((value - effectiveLow) / (effectiveHigh - effectiveLow));
         }
 
         /// <summary>
@@ -261,14 +261,14 @@ namespace ImageFilters
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static GuidedFilter.DirectionResult BuildDirectionalResponse(object pixels, int pixelsPerRow, int channelCount, int width, int height, double lowThreshold, double highThreshold)
         {
-            double horizontal = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, 1d, 0d);
-            double vertical = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, 0d, 1d);
-            double shallowAscending = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, 0.9238795325, 0.3826834324);
-            double steepDescending = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, -0.3826834324, 0.9238795325);
-            double diagonalAscending = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, 0.7071067812, 0.7071067812);
-            double diagonalDescending = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, -0.7071067812, 0.7071067812);
-            double steepAscending = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, 0.3826834324, 0.9238795325);
-            double shallowDescending = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, 2, -0.9238795325, 0.3826834324);
+            double horizontal = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, 1d, 0d);
+            double vertical = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, 0d, 1d);
+            double shallowAscending = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, 0.9238795325, 0.3826834324);
+            double steepDescending = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, -0.3826834324, 0.9238795325);
+            double diagonalAscending = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, 0.7071067812, 0.7071067812);
+            double diagonalDescending = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, -0.7071067812, 0.7071067812);
+            double steepAscending = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, 0.3826834324, 0.9238795325);
+            double shallowDescending = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, 2, -0.9238795325, 0.3826834324);
             // On ties the earlier pair is kept, because SelectBestBin replaces the best only when
             // the ratio is strictly greater. Within a pair, an exact tie goes to the first
             // orientation.
@@ -290,8 +290,8 @@ namespace ImageFilters
             result.Index = bestIndex;
             // Strength is the difference between the winning pair's responses, mapped through the
             // clamped thresholds. Differences at or below the low threshold map near 0 and those
-            // at or above the high threshold map near 1, depending on ComputeScalarOffset.
-            result.Value = ComputeScalarOffset((bestMaximum - bestMinimum - effectiveLow) / (effectiveHigh - effectiveLow));
+            // at or above the high threshold map near 1, depending on SmoothStep.
+            result.Value = SmoothStep((bestMaximum - bestMinimum - effectiveLow) / (effectiveHigh - effectiveLow));
             return result;
         }
 
@@ -336,7 +336,7 @@ namespace ImageFilters
                         weight = xIndex == 0 && yIndex == 0 ? 8d : 1d;
                     }
 
-                    result += SampleWindowTotal(pixels, width, height, x + xIndex, y + yIndex) * weight;
+                    result += SamplePixel(pixels, width, height, x + xIndex, y + yIndex) * weight;
                 }
             }
 
@@ -361,19 +361,19 @@ namespace ImageFilters
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static GuidedFilter.BoundsResult SampleFirstChannel(object pixels, int pixelsPerRow, int channelCount, int width, int height)
         {
-            return ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 1);
+            return BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 1);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static GuidedFilter.BoundsResult SampleSecondChannel(object pixels, int pixelsPerRow, int channelCount, int width, int height)
         {
-            return ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 2);
+            return BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 2);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static GuidedFilter.BoundsResult SampleThirdChannel(object pixels, int pixelsPerRow, int channelCount, int width, int height)
         {
-            return ResolveBoundsWide(pixels, pixelsPerRow, channelCount, width, height, 3);
+            return BuildSampleSet(pixels, pixelsPerRow, channelCount, width, height, 3);
         }
 
         /// <summary>
@@ -384,14 +384,14 @@ namespace ImageFilters
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static GuidedFilter.BoundsResult BuildSampleSet(object pixels, int pixelsPerRow, int channelCount, int width, int height, int magnitude)
         {
-            double diffRight = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, 1d, 0d);
-            double diffUpperLeft = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0.9238795325, 0.3826834324);
-            double diffAbove = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0.7071067812, 0.7071067812);
-            double diffUpperRight = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0.3826834324, 0.9238795325);
-            double diffLeft = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0d, 1d);
-            double diffLowerLeft = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, -0.3826834324, 0.9238795325);
-            double diffBelow = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, -0.7071067812, 0.7071067812);
-            double diffLowerRight = ComputeGradientMix(pixels, pixelsPerRow, channelCount, width, height, magnitude, -0.9238795325, 0.3826834324);
+            double diffRight = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, 1d, 0d);
+            double diffUpperLeft = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0.9238795325, 0.3826834324);
+            double diffAbove = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0.7071067812, 0.7071067812);
+            double diffUpperRight = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0.3826834324, 0.9238795325);
+            double diffLeft = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, 0d, 1d);
+            double diffLowerLeft = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, -0.3826834324, 0.9238795325);
+            double diffBelow = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, -0.7071067812, 0.7071067812);
+            double diffLowerRight = ComputeBilateralPixel(pixels, pixelsPerRow, channelCount, width, height, magnitude, -0.9238795325, 0.3826834324);
             double rangeStart;
             double rangeEnd;
             FindRange(out rangeStart, out rangeEnd, diffRight, diffLeft, diffUpperLeft, diffLowerLeft, diffAbove, diffBelow, diffUpperRight, diffLowerRight);

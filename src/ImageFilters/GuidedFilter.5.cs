@@ -2,6 +2,12 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.CompilerServices;
+using cz;
+using da;
+using db;
+using dc;
+using dd;
+using de;
 using ImageProcessing;
 
 namespace ImageFilters
@@ -52,17 +58,17 @@ namespace ImageFilters
 			double normalY = directionX;
 			for (int across = -radius; across <= radius; across++)
 			{
-				int sampleX = centerX + GuidedFilter.ComputeRoundedIndex(normalX * across);
-				int sampleY = centerY + GuidedFilter.ComputeRoundedIndex(normalY * across);
+				int sampleX = centerX + GuidedFilter.RoundToInt(normalX * across);
+				int sampleY = centerY + GuidedFilter.RoundToInt(normalY * across);
 				for (int step = 1; step <= radius; step++)
 				{
-					double weight = GuidedFilter.ComputeIndexedMix(step, radius);
-					int offsetX = GuidedFilter.ComputeRoundedIndex(directionX * step);
-					int offsetY = GuidedFilter.ComputeRoundedIndex(directionY * step);
+					double weight = GuidedFilter.GetWeightFactor(step, radius);
+					int offsetX = GuidedFilter.RoundToInt(directionX * step);
+					int offsetY = GuidedFilter.RoundToInt(directionY * step);
 					// The centre sample does not depend on step, so it is the same value on every
 					// pass of this inner loop.
-					double center = GuidedFilter.SampleWindowTotal(data, width, height, sampleX, sampleY);
-					total += weight * (GuidedFilter.AbsDouble(center - GuidedFilter.SampleWindowTotal(data, width, height, sampleX - offsetX, sampleY - offsetY)) + GuidedFilter.AbsDouble(center - GuidedFilter.SampleWindowTotal(data, width, height, sampleX + offsetX, sampleY + offsetY)));
+					double center = GuidedFilter.SamplePixel(data, width, height, sampleX, sampleY);
+					total += weight * (GuidedFilter.AbsDouble(center - GuidedFilter.SamplePixel(data, width, height, sampleX - offsetX, sampleY - offsetY)) + GuidedFilter.AbsDouble(center - GuidedFilter.SamplePixel(data, width, height, sampleX + offsetX, sampleY + offsetY)));
 					weightSum += weight * 2.0;
 				}
 			}
@@ -164,7 +170,7 @@ namespace ImageFilters
 			// inputs map to the same output.
 			double quantized = GuidedFilter.FloorDouble(value * 1024.0 + 0.5) / 1024.0;
 			// The 1E-06 floor keeps the divisor positive if high does not exceed low.
-			return GuidedFilter.ComputeScalarOffset((quantized - low) / GuidedFilter.MaxDouble(high - low, 1E-06));
+			return GuidedFilter.SmoothStep((quantized - low) / GuidedFilter.MaxDouble(high - low, 1E-06));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -193,15 +199,15 @@ namespace ImageFilters
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static double ComputeEdgeWeight(object data, int width, int height, int x, int y)
 		{
-			double topLeft = GuidedFilter.SampleWindowTotal(data, width, height, x - 1, y - 1);
-			double top = GuidedFilter.SampleWindowTotal(data, width, height, x, y - 1);
-			double topRight = GuidedFilter.SampleWindowTotal(data, width, height, x + 1, y - 1);
-			double left = GuidedFilter.SampleWindowTotal(data, width, height, x - 1, y);
-			double center = GuidedFilter.SampleWindowTotal(data, width, height, x, y);
-			double right = GuidedFilter.SampleWindowTotal(data, width, height, x + 1, y);
-			double bottomLeft = GuidedFilter.SampleWindowTotal(data, width, height, x - 1, y + 1);
-			double bottom = GuidedFilter.SampleWindowTotal(data, width, height, x, y + 1);
-			double bottomRight = GuidedFilter.SampleWindowTotal(data, width, height, x + 1, y + 1);
+			double topLeft = GuidedFilter.SamplePixel(data, width, height, x - 1, y - 1);
+			double top = GuidedFilter.SamplePixel(data, width, height, x, y - 1);
+			double topRight = GuidedFilter.SamplePixel(data, width, height, x + 1, y - 1);
+			double left = GuidedFilter.SamplePixel(data, width, height, x - 1, y);
+			double center = GuidedFilter.SamplePixel(data, width, height, x, y);
+			double right = GuidedFilter.SamplePixel(data, width, height, x + 1, y);
+			double bottomLeft = GuidedFilter.SamplePixel(data, width, height, x - 1, y + 1);
+			double bottom = GuidedFilter.SamplePixel(data, width, height, x, y + 1);
+			double bottomRight = GuidedFilter.SamplePixel(data, width, height, x + 1, y + 1);
 			double horizontal = GuidedFilter.AbsDouble(top - topLeft) + GuidedFilter.AbsDouble(topRight - top) + GuidedFilter.AbsDouble(center - left) + GuidedFilter.AbsDouble(right - center) + GuidedFilter.AbsDouble(bottom - bottomLeft) + GuidedFilter.AbsDouble(bottomRight - bottom);
 			double vertical = GuidedFilter.AbsDouble(left - topLeft) + GuidedFilter.AbsDouble(bottomLeft - left) + GuidedFilter.AbsDouble(center - top) + GuidedFilter.AbsDouble(bottom - center) + GuidedFilter.AbsDouble(right - topRight) + GuidedFilter.AbsDouble(bottomRight - right);
 			double diagonal = GuidedFilter.AbsDouble(center - topLeft) + GuidedFilter.AbsDouble(bottomRight - center) + GuidedFilter.AbsDouble(right - top) + GuidedFilter.AbsDouble(bottom - left);
@@ -229,10 +235,10 @@ namespace ImageFilters
 			state.blend = (double[])blend;
 			state.centerAlpha = GuidedFilter.MaxDouble(0.0, GuidedFilter.MinDouble(1.0, alpha));
 			// A zero or negative alpha, after clamping to [0, 1], hands the whole job to
-			// ApplyStageV, which also receives strength as given.
+			// PrepareFilterContext, which also receives strength as given.
 			if (state.centerAlpha <= 0.0)
 			{
-				GuidedFilter.ApplyStageV(state.luminance, state.blend, state.width, state.height, strength);
+				GuidedFilter.PrepareFilterContext(state.luminance, state.blend, state.width, state.height, strength);
 				return;
 			}
 			if (strength <= 0.0)
@@ -398,6 +404,70 @@ namespace ImageFilters
 			return Math.Max(first, second);
 		}
 
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int MinInt(int first, int second) { return Math.Min(first, second); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double MaxDouble(double first, double second) { return Math.Max(first, second); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double MinDouble(double first, double second) { return Math.Min(first, second); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double AbsDouble(double value) { return Math.Abs(value); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double ExpDouble(double value) { return Math.Exp(value); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double PowDouble(double value, double exponent) { return Math.Pow(value, exponent); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double FloorDouble(double value) { return Math.Floor(value); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double CeilingDouble(double value) { return Math.Ceiling(value); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static double RoundDouble(double value) { return Math.Round(value); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static void CopyArray(object source, object destination, int length) { Array.Copy((Array)source, (Array)destination, length); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static void DrawBitmapUnscaled(object graphics, object image, int x, int y) { ((Graphics)graphics).DrawImageUnscaled((Image)image, x, y); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static object GetLookupObject(int id) { return ir.ResourceStrings.agwv(id); }
+
+		/// <summary>
+		/// The iterative sharpen needs no host beyond the start-up step every class runs first.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static bool IsHostReady()
+		{
+			Diagnostics2.Bootstrapper.agzk();
+			return true;
+		}
+
+		/// <summary>
+		/// One sample through the same levels, gain and tone mapping as the lookup tables, on the
+		/// 0..1 scale.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static double ComputeScaledSample(double value, object settings, ColorChannel channel)
+		{
+			return ComputeLutEntry(value, settings, channel) / 65535d;
+		}
+
+		/// <summary>
+		/// The edge features of ExtractEdgeFeatures taken at twice the distance, for the wide mix in
+		/// BuildGuideRow.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void mcj(Func<int, int, int> sample, object features)
+		{
+			ExtractEdgeFeatures((dx, dy) => sample(2 * dx, 2 * dy), features);
+		}
+
+		/// <summary>
+		/// Kernels of the directional projection (ConfigureEdgeJob): [0] the plain Gaussian of the
+		/// correction radius, [1] a narrower isotropic one, and [2 + d] one per direction index d of
+		/// BuildDirectionalResponse, stretched across the direction that varies most, that is
+		/// along the edge.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static object BoxDouble(double radius)
+		{
+			double[] gradientAngles = { 0d, 90d, 22.5d, 112.5d, 45d, 135d, 67.5d, 157.5d };
+			double[][] kernels = new double[gradientAngles.Length + 2][];
+			kernels[0] = BuildGaussianKernel(radius, radius, 1d, 0d);
+			kernels[1] = BuildGaussianKernel(radius * 0.5, radius * 0.5, 1d, 0d);
+			for (int d = 0; d < gradientAngles.Length; d++)
+			{
+				double along = (gradientAngles[d] + 90d) * Math.PI / 180d;
+				kernels[d + 2] = BuildGaussianKernel(radius, radius * 0.5, Math.Cos(along), Math.Sin(along));
+			}
+			return kernels;
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal static int GetImageWidth(object image)
 		{
@@ -481,5 +551,78 @@ namespace ImageFilters
 		{
 			return ((ImageAdjustments)adjustments).GetCurveSize();
 		}
+
+		// The sharpen settings, in the order DescribeSettings lists them.
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetSharpenRadiusLimit5x5(object adjustments) { return ((ImageAdjustments)adjustments).SharpenRadiusLimit5x5; }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLrm(object adjustments) { return ((ImageAdjustments)adjustments).GetSharpenEnabled(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLro(object adjustments) { return ((ImageAdjustments)adjustments).GetSharpenAmount(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLrq(object adjustments) { return ((ImageAdjustments)adjustments).GetSharpenThreshold(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLru(object adjustments) { return ((ImageAdjustments)adjustments).GetEdgeStrength(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLrw(object adjustments) { return ((ImageAdjustments)adjustments).GetEdgeEnabled(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLry(object adjustments) { return ((ImageAdjustments)adjustments).GetEdgeRadius(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLsa(object adjustments) { return ((ImageAdjustments)adjustments).GetSaturation(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLsc(object adjustments) { return ((ImageAdjustments)adjustments).GetHueShift(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLse(object adjustments) { return ((ImageAdjustments)adjustments).GetContrast(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLsg(object adjustments) { return ((ImageAdjustments)adjustments).GetVignetteEnabled(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static AnchorSide GetLsi(object adjustments) { return ((ImageAdjustments)adjustments).GetVignetteMask(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLsk(object adjustments) { return ((ImageAdjustments)adjustments).GetVignetteStrength(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLsm(object adjustments) { return ((ImageAdjustments)adjustments).GetVignetteRadius(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLso(object adjustments) { return ((ImageAdjustments)adjustments).GetBrightness(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLsq(object adjustments) { return ((ImageAdjustments)adjustments).GetExposure(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static ChannelMap GetLss(object adjustments) { return ((ImageAdjustments)adjustments).GetOutputFormat(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLsu(object adjustments) { return ((ImageAdjustments)adjustments).GetDither(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLsw(object adjustments) { return ((ImageAdjustments)adjustments).GetInvert(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLsy(object adjustments) { return ((ImageAdjustments)adjustments).GetTint(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLta(object adjustments) { return ((ImageAdjustments)adjustments).GetGrayscale(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLtc(object adjustments) { return ((ImageAdjustments)adjustments).GetBlurRadius(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLte(object adjustments) { return ((ImageAdjustments)adjustments).GetBlurPasses(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static BoundsBox GetLtg(object adjustments) { return ((ImageAdjustments)adjustments).GetLutPalette(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLti(object adjustments) { return ((ImageAdjustments)adjustments).GetLutSize(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLtk(object adjustments) { return ((ImageAdjustments)adjustments).GetLutOffset(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLtm(object adjustments) { return ((ImageAdjustments)adjustments).GetLutScale(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLto(object adjustments) { return ((ImageAdjustments)adjustments).GetBorderWidth(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLtq(object adjustments) { return ((ImageAdjustments)adjustments).GetBorderStyle(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static ColorSpace GetLts(object adjustments) { return ((ImageAdjustments)adjustments).GetMetadataBlock(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLtu(object adjustments) { return ((ImageAdjustments)adjustments).GetTileWidth(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLtw(object adjustments) { return ((ImageAdjustments)adjustments).GetTileHeight(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLty(object adjustments) { return ((ImageAdjustments)adjustments).GetScaleX(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLua(object adjustments) { return ((ImageAdjustments)adjustments).GetScaleY(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLuc(object adjustments) { return ((ImageAdjustments)adjustments).GetRotation(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLue(object adjustments) { return ((ImageAdjustments)adjustments).GetCropLeft(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLug(object adjustments) { return ((ImageAdjustments)adjustments).GetCropTop(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLui(object adjustments) { return ((ImageAdjustments)adjustments).GetJpegQuality(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLuk(object adjustments) { return ((ImageAdjustments)adjustments).GetPngLevel(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLum(object adjustments) { return ((ImageAdjustments)adjustments).GetThreadCount(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLuo(object adjustments) { return ((ImageAdjustments)adjustments).GetPassCount(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLuq(object adjustments) { return ((ImageAdjustments)adjustments).GetSeedValue(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLus(object adjustments) { return ((ImageAdjustments)adjustments).GetFrameIndex(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLuv(object adjustments) { return ((ImageAdjustments)adjustments).GetFrameCount(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLux(object adjustments) { return ((ImageAdjustments)adjustments).GetChannelOrder(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLuz(object adjustments) { return ((ImageAdjustments)adjustments).GetBitDepth(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLvb(object adjustments) { return ((ImageAdjustments)adjustments).GetMaxWidth(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLvd(object adjustments) { return ((ImageAdjustments)adjustments).GetMaxHeight(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLvf(object adjustments) { return ((ImageAdjustments)adjustments).GetMinWidth(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLvh(object adjustments) { return ((ImageAdjustments)adjustments).GetMinHeight(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static int GetLvj(object adjustments) { return ((ImageAdjustments)adjustments).GetPixelStride(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static ChannelValue GetLvl(object adjustments) { return ((ImageAdjustments)adjustments).GetProfileSource(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLvn(object adjustments) { return ((ImageAdjustments)adjustments).GetOutputEnabled(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static BlendMode GetLvp(object adjustments) { return ((ImageAdjustments)adjustments).GetProgressSink(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLvr(object adjustments) { return ((ImageAdjustments)adjustments).GetOffsetX(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLvt(object adjustments) { return ((ImageAdjustments)adjustments).GetOffsetY(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLvv(object adjustments) { return ((ImageAdjustments)adjustments).GetPadding(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLvx(object adjustments) { return ((ImageAdjustments)adjustments).GetFlipHorizontal(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLvz(object adjustments) { return ((ImageAdjustments)adjustments).GetFlipVertical(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwb(object adjustments) { return ((ImageAdjustments)adjustments).GetPreserveAlpha(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwd(object adjustments) { return ((ImageAdjustments)adjustments).GetPremultiply(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwf(object adjustments) { return ((ImageAdjustments)adjustments).GetClampRange(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwh(object adjustments) { return ((ImageAdjustments)adjustments).GetSmoothEdges(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwj(object adjustments) { return ((ImageAdjustments)adjustments).GetRoundCorners(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwl(object adjustments) { return ((ImageAdjustments)adjustments).GetUseCache(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwn(object adjustments) { return ((ImageAdjustments)adjustments).GetParallelExecution(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLwp(object adjustments) { return ((ImageAdjustments)adjustments).GetNoiseAmount(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static bool GetLwr(object adjustments) { return ((ImageAdjustments)adjustments).GetDebugOverlay(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLwt(object adjustments) { return ((ImageAdjustments)adjustments).GetBlendRatio(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLwv(object adjustments) { return ((ImageAdjustments)adjustments).GetGammaCurve(); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static float GetLwx(object adjustments) { return ((ImageAdjustments)adjustments).GetFalloff(); }
 	}
 }

@@ -4,6 +4,33 @@ namespace ImageFilters
     {
         private sealed partial class FilterState
         {
+            public int stride;
+            public byte[] pixels;
+            public int width;
+            public int height;
+            public ImageProcessing.ImageAdjustments state;
+            public bool useYuvY;
+            public double[] LabValues;
+            public double[] original;
+            public double[] estimate;
+            public double[] temp;
+            public double[] correction;
+            public double[] blend;
+            public double damping;
+            public bool lnrSmooth;
+            public bool edgeAwareProjection;
+            public bool directionalProjection;
+            public bool haloEnabled;
+            public double projectionStrength;
+            public double[] projectionRatio;
+            public double[] haloEdgeMask;
+            public double[] projectionEdgeMask;
+            public byte[] projectionDirection;
+            public double[] projectionDirectionality;
+            public double amount;
+            public System.Action<int> ProgressCallback;
+            public System.Action<int> StageCompleteCallback;
+
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal void ConvertToLab(int y)
             {
@@ -310,13 +337,12 @@ namespace ImageFilters
             public FilterState Workspace;
 
             /// <summary>
-            /// The object is filled by mmn; Workspace must be set before any per-row method runs.
+            /// Workspace must be set before any per-row method runs.
             /// </summary>
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public HaloContext()
             {
                 Warmup();
-                mmn(this);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -445,13 +471,12 @@ namespace ImageFilters
             public int alphaIsoMantissa;
 
             /// <summary>
-            /// The fields are filled by mng.
+            /// The fields are filled by BuildGuide.
             /// </summary>
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public EdgeGuideBuilder()
             {
-                InitEdgeGuide();
-                mng(this);
+                Diagnostics2.Bootstrapper.agzk();
             }
         }
     }

@@ -108,6 +108,22 @@ namespace ImageFilters
             }
         }
 
+        /// <summary>
+        /// Per-pixel guide planes built by BuildGuide: the two direction kernel indices (0 = no
+        /// edge), the blend between them, the direction weight, the edge flag, the edge blend and
+        /// the corner suppression.
+        /// </summary>
+        private sealed class GuideBuffers
+        {
+            public byte[] CapturedValue1;
+            public byte[] CapturedValue2;
+            public double[] CapturedValue3;
+            public double[] CapturedValue4;
+            public double[] CapturedValue5;
+            public double[] CapturedValue6;
+            public double[] CapturedValue7;
+        }
+
         private sealed class GuideSampler
         {
             public int guideX;

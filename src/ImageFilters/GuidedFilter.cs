@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 
 namespace ImageFilters {
     internal static partial class GuidedFilter {
-        private static readonly object firstSyncRoot;
+        // Maps the edge-orientation sector of ComputeOrientation (0..7, steps of 22.5 degrees) to
+        // the edge feature, and so the directional kernel, that runs along that orientation.
+        private static readonly object firstSyncRoot = new int[] { 0, 7, 3, 6, 1, 5, 2, 4 };
         private static readonly object secondSyncRoot;
 
         #region Checks
@@ -47,7 +49,7 @@ namespace ImageFilters {
 
             int hash = 0;
             // A null curve leaves the hash at 0, so "no curve" and an empty curve both print 0.
-            char[] curve = (char[])ReadSettingsObject(settings);
+            ushort[] curve = (ushort[])ReadSettingsObject(settings);
             if(curve != null) {
                 hash = curve.Length;
                 // Samples at most about 16 evenly spaced curve points, plus the length, so long
@@ -114,8 +116,8 @@ namespace ImageFilters {
             using(var g = Graphics.FromImage(output))
                 DrawBitmapUnscaled(g, source, 0, 0);
 
-            // When IsMbvSet is false, the result is an unmodified 32bpp ARGB copy of the source.
-            if(!IsMbvSet(settings)) return output;
+            // When IsSupportedValue is false, the result is an unmodified 32bpp ARGB copy of the source.
+            if(!IsSupportedValue(settings)) return output;
 
             BuildLookupTables(settings, out mapper.redLut, out mapper.greenLut, out mapper.blueLut);
 
@@ -140,7 +142,7 @@ namespace ImageFilters {
                 // This stage runs after the table mapping and before the copy back, so it sees
                 // pixels that have already been corrected.
                 if(IsUnknownFormat(settings)) {
-                    RunMceStage(mapper.pixels, mapper.stride, mapper.width, height, settings);
+                    RunFilterPasses(mapper.pixels, mapper.stride, mapper.width, height, settings);
                 }
 
                 // Writes the modified buffer back before UnlockBits in the finally block. If an
@@ -159,7 +161,7 @@ namespace ImageFilters {
 
         public static Color ApplyColorLut(Color c, object settings) {
             if(settings == null) return c;
-            if(!IsMbvSet(settings)) return c;
+            if(!IsSupportedValue(settings)) return c;
             // The unknown-format path is applied only to whole images in CreateLutBitmap, so
             // single colours are returned unchanged here.
             if(IsUnknownFormat(settings)) return c;
@@ -175,8 +177,8 @@ namespace ImageFilters {
             bool hasRange = IsSupportedFormatA(settings);
             bool hasGain = IsSupportedFormatC(settings);
 
-            double low = hasRange ? ScaleDoubleLxh(GetDoubleSettingA(settings)) : 0d;
-            double high = hasRange ? ScaleDoubleLxh(GetDoubleSettingB(settings)) : 1d;
+            double low = hasRange ? Saturate(GetDoubleSettingA(settings)) : 0d;
+            double high = hasRange ? Saturate(GetDoubleSettingB(settings)) : 1d;
             // Forces a minimum span of 1e-06 so the later division by (high - low) never divides
             // by zero or flips sign when the range endpoints meet or cross.
             if(high <= low + 1e-06) {
@@ -194,7 +196,7 @@ namespace ImageFilters {
                 }
             }
 
-            return MapRgbSample(value, low, high, gain, settings);
+            return InterpolateLutValue(value, low, high, gain, settings);
         }
 
         private static void BuildLookupTables(object settings, out ushort[] redLut, out ushort[] greenLut, out ushort[] blueLut) {
@@ -205,8 +207,8 @@ namespace ImageFilters {
             bool hasRange = IsSupportedFormatA(settings);
             bool hasGain = IsSupportedFormatC(settings);
 
-            double low = hasRange ? ScaleDoubleLxh(GetDoubleSettingA(settings)) : 0d;
-            double high = hasRange ? ScaleDoubleLxh(GetDoubleSettingB(settings)) : 1d;
+            double low = hasRange ? Saturate(GetDoubleSettingA(settings)) : 0d;
+            double high = hasRange ? Saturate(GetDoubleSettingB(settings)) : 1d;
             // Same minimum span as the single-colour path, so the tables match what
             // ComputeLutEntry would produce for the same settings.
             if(high <= low + 1e-06) {
@@ -221,29 +223,29 @@ namespace ImageFilters {
 
             for(int i = 0; i < 256; ++i) {
                 double value = i / 255d;
-                redLut[i] = MapRgbSample(value, low, high, redGain, settings);
-                greenLut[i] = MapRgbSample(value, low, high, greenGain, settings);
-                blueLut[i] = MapRgbSample(value, low, high, blueGain, settings);
+                redLut[i] = InterpolateLutValue(value, low, high, redGain, settings);
+                greenLut[i] = InterpolateLutValue(value, low, high, greenGain, settings);
+                blueLut[i] = InterpolateLutValue(value, low, high, blueGain, settings);
             }
         }
 
         private static ushort InterpolateLutValue(double value, double low, double high, double gain, object settings) {
             // Values below low give a negative result and values above high give more than 1. The
-            // ScaleDoubleLxh call then receives the gained value.
+            // Saturate call then receives the gained value.
             double normalized = (value - low) / (high - low);
-            normalized = ScaleDoubleLxh(normalized * gain);
+            normalized = Saturate(normalized * gain);
 
             if(IsSupportedFormatE(settings)) {
-                char[] curve = GetIntSettingA(settings) == 1 ? (char[])ReadSettingsObject(settings) : null;
+                ushort[] curve = GetIntSettingA(settings) == 1 ? (ushort[])ReadSettingsObject(settings) : null;
                 if(curve != null && curve.Length > 0) {
                     // Picks the nearest curve point for the normalised sample and clamps the index
                     // into the array. Example: a 1024-point curve with normalised 0.5 gives
                     // Round(511.5) = 512.
                     int index = (int)Math.Round(normalized * (curve.Length - 1));
                     index = Math.Max(0, Math.Min(curve.Length - 1, index));
-                    // Curve points are divided by GetIntSettingB, so a zero there yields infinity
-                    // or NaN before the final clamp.
-                    normalized = curve[index] / (double)GetIntSettingB(settings);
+                    // Curve points are divided by the largest value of the table's bit depth
+                    // (GetIntSettingB); a depth of 0 yields infinity or NaN before the final clamp.
+                    normalized = curve[index] / ImageProcessing.ImageAdjustments.MaxValueForBits(GetIntSettingB(settings));
                 } else if(Math.Abs(GetGamma(settings) - 1f) > 1e-06f && GetGamma(settings) > 1e-06f) {
                     normalized = Math.Pow(normalized, 1d / GetGamma(settings));
                 }

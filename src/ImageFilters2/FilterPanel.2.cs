@@ -225,7 +225,7 @@ namespace ImageFilters2
             modeCombo.Items.Clear();
             modeCombo.Items.AddRange(new object[] { Localize(""), Localize(""), Localize("") });
             modeCombo.EndUpdate();
-            // The item order must match ModeToIndex and IndexToMode: Rggb is 0, Grbg is 1, Bggr is
+            // The item order must match ModeToIndex and IndexToMode: Rggb is 0, Grbg is 1, Gbrg is
             // 2.
             modeCombo.SelectedIndex = ModeToIndex(mode);
         }
@@ -367,12 +367,12 @@ namespace ImageFilters2
 
         private static int ModeToIndex(BayerPattern mode)
         {
-            // Any pattern other than Rggb or Bggr, including Auto, shows as index 1 (Grbg).
+            // Any pattern other than Rggb or Gbrg, including Auto, shows as index 1 (Grbg).
             switch (mode)
             {
                 case BayerPattern.Rggb:
                     return 0;
-                case BayerPattern.Bggr:
+                case BayerPattern.Gbrg:
                     return 2;
                 case BayerPattern.Grbg:
                 default:
@@ -389,7 +389,7 @@ namespace ImageFilters2
                 case 0:
                     return BayerPattern.Rggb;
                 case 2:
-                    return BayerPattern.Bggr;
+                    return BayerPattern.Gbrg;
                 case 1:
                 default:
                     return BayerPattern.Grbg;

@@ -6,8 +6,6 @@ namespace ImageFilters2
 {
     public partial class FilterPanel: DockContent
     {
-        object bufferHandle;
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void FilterRows(object input, object output, int width, int height,
                                double scale)

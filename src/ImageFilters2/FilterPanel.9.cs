@@ -3,7 +3,7 @@ using WeifenLuo.WinFormsUI.Docking;
 
 namespace ImageFilters2
 {
-    public class FilterPanel : DockContent
+    public partial class FilterPanel : DockContent
     {
         [System.Runtime.CompilerServices.MethodImpl(
 System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
