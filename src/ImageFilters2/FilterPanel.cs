@@ -51,7 +51,7 @@ public partial class FilterPanel : DockContent
 
 	private Label secondaryLabel;
 
-	private Label countLabel;
+	private TextBox countLabel;
 
 	private GroupBox pathGroup;
 
@@ -65,7 +65,7 @@ public partial class FilterPanel : DockContent
 
 	private GroupBox thirdGroup;
 
-	private object heightTarget;
+	private TextBox heightTarget;
 
 	private CheckBox disableToggle;
 
@@ -85,7 +85,7 @@ public partial class FilterPanel : DockContent
 
 	private bool isLoaded;
 
-	private Label resultLabel;
+	private string[] resultLabel;
 
 	private static readonly Color ActiveCaptionColor;
 
@@ -137,7 +137,7 @@ public partial class FilterPanel : DockContent
 
 	private object bufferHandle;
 
-	private Control HelpControl;
+	private ToolTip HelpControl;
 
 	private Control optionControl1;
 
@@ -205,7 +205,7 @@ public partial class FilterPanel : DockContent
 
 	private Control WidthBox;
 
-	public Control PreviewControl;
+	public Button PreviewControl;
 
 	private Control optionControl6;
 
@@ -229,9 +229,9 @@ public partial class FilterPanel : DockContent
 
 	private ComboBox channelKey;
 
-	private Control AspectBox;
+	private ComboBox AspectBox;
 
-	private object extraIndex;
+	private ComboBox extraIndex;
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private static string ReadString(Exception e)
