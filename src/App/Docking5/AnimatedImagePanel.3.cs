@@ -99,7 +99,7 @@ namespace App.Docking5
 
         private void HandleSourceChanged(object sender, EventArgs e)
         {
-            ExecuteCommand(((MainForm)ownerState).CachedSlot42);
+            ClickToolStripItem(((MainForm)ownerState).CachedSlot42);
         }
 
         /// <summary>

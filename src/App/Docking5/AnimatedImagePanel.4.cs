@@ -354,6 +354,7 @@ namespace App.Docking5
                 if (int.TryParse(((Control)commandHost).Text, out value))
                 {
                     Device.Width = value;
+                    RecalculateHeight();
                     CommitInputs();
                     SyncSettings();
                 }

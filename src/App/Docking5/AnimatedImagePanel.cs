@@ -34,7 +34,7 @@ namespace App.Docking5
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool HasActiveOperations() { return Volatile.Read(ref activeOperations) > 0; }
 
-        private static readonly object cacheLock = new object();
+        private static readonly object cacheLock = new int[] { 1, 2, 4 };
         
         private bool isBusy;
         private object statusSource;
@@ -105,6 +105,137 @@ namespace App.Docking5
         private Label iconStrip;
         private CheckBox noticeBar;
         private ToolTip bindingSource;
+
+        /// <summary>
+        /// The multi-frame YUV setup of the main window; the standard sizes seed the size guesses.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public AnimatedImagePanel(object owner)
+        {
+            Diagnostics2.Bootstrapper.Initialize();
+            ownerState = owner;
+            Payload = new int[,] { { 640, 480 }, { 1280, 720 }, { 1920, 1080 }, { 2560, 1440 }, { 3840, 2160 }, { 4096, 3072 } };
+            Device.ColorMatrix = new int[3, 3];
+            Device.FrameRate = 30d;
+            InitializeControls2();
+            InitializeControls();
+        }
+
+        /// <summary>
+        /// Copies a setup into target; the file list and the matrix are cloned, so the two never
+        /// share an array.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void CopySettings(DeviceState source, ref DeviceState target)
+        {
+            target = source;
+            target.FileNames = source.FileNames == null ? null : (string[])source.FileNames.Clone();
+            target.ColorMatrix = source.ColorMatrix == null ? null : (int[,])source.ColorMatrix.Clone();
+        }
+
+        /// <summary>
+        /// The setup as the boxes show it now: typed width and height, the chosen layout and its
+        /// bytes per pixel, over the stored setup.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private DeviceState ReadState()
+        {
+            DeviceState state = Device;
+            state.Format = GetListSelectedIndex(aspectBox);
+            state.Scale = GetScaleFactor(state.Format);
+            int value;
+            if (int.TryParse((string)GetControlText(commandHost), out value)) state.Width = value;
+            if (int.TryParse((string)GetControlText(heightBox), out value)) state.Height = value;
+            return state;
+        }
+
+        /// <summary>
+        /// Stores the chosen layout and its bytes per pixel.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void CommitInputs()
+        {
+            Device.Format = GetListSelectedIndex(aspectBox);
+            Device.Scale = GetScaleFactor(Device.Format);
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void SyncSettings()
+        {
+            LayoutControls();
+        }
+
+        /// <summary>
+        /// Shows the frame mode the setup has and refreshes the frame count.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void LayoutControls()
+        {
+            if (overlayHandle != null)
+            {
+                overlayHandle.Checked = Device.Mode == 0;
+                dropTarget.Checked = Device.Mode == 1;
+                sourceBox.Checked = Device.Mode == 2;
+            }
+            UpdateQuotient();
+        }
+
+        /// <summary>
+        /// Puts the stored setup into the boxes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void LoadSelection()
+        {
+            if (Device.Format >= 0 && Device.Format < aspectBox.Items.Count)
+                SetListSelectedIndex(aspectBox, Device.Format);
+            if (Device.Width > 0)
+                SetControlText(commandHost, Device.Width.ToString());
+            if (Device.Height > 0)
+                SetControlText(heightBox, Device.Height.ToString());
+            if (Device.MatrixPreset >= 0 && Device.MatrixPreset < countSource.Items.Count)
+                SetListSelectedIndex(countSource, Device.MatrixPreset);
+            SetRadioChecked(captionLabel, Device.ManualMatrix);
+            SetRadioChecked(groupBox, !Device.ManualMatrix);
+            if (Device.ColorMatrix != null && !Device.ManualMatrix)
+                ApplyPattern(Device.MatrixPreset);
+            if (Device.ColorMatrix != null)
+                RefreshGridText();
+            LayoutControls();
+        }
+
+        /// <summary>
+        /// Checks the setup against its files before it is taken.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool TryReadSettings(ref DeviceState state, out string error)
+        {
+            return ValidateSpec(state, statusSource, state.Mode != 0, out error);
+        }
+
+        /// <summary>
+        /// In per-file mode every file is one frame, so only single-frame sizes are offered.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private bool IsDeviceReady()
+        {
+            return Device.Mode == 2;
+        }
+
+        /// <summary>
+        /// Size guess: offers the sizes that divide the file into whole frames.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private void NotifyHandleChanged()
+        {
+            long fileLength;
+            string error;
+            if (IsNullOrEmptyString(Device.FilePath) || !TryGetFileLength(Device.FilePath, Device.CacheKey, out fileLength, out error))
+                return;
+            int width, height;
+            int.TryParse((string)GetControlText(commandHost), out width);
+            int.TryParse((string)GetControlText(heightBox), out height);
+            ShowCustomResolutionDialog(fileLength, width, height, true);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeControls()
