@@ -259,7 +259,7 @@ namespace Playback
             {
                 // SeekFrame clamps the requested index and stores it, so a managed read also moves
                 // the current frame to the clamped position.
-                if (SeekFrame(index)) { return ((hu.FrameSource)frameSource).TryGetFrame(currentIndex, out frame, out error); }
+                if (SeekFrame(index)) { return ((hu.FrameSource)frameSource).TryReadFrame(currentIndex, out frame, out error); }
                 frame = null;
                 error = (string)LookupMessage(260842);
                 return false;
@@ -272,7 +272,7 @@ namespace Playback
                 return false;
             }
             // The resolved source is released even when TryGetFrame throws.
-            try { return resolved.TryGetFrame(index, out frame, out error); }
+            try { return resolved.TryReadFrame(index, out frame, out error); }
             finally { if (resolved != null) { ReleaseResource(resolved); } }
         }
 

@@ -82,7 +82,7 @@ namespace App.Packaging
         public int FrameCount { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return videoPlayer.FrameCount; } }
         public hp.ImageKind Kind { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return videoPlayer.Kind; } }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetSourceLabel() { return formatSpec == null ? source.GetDisplayName() : formatSpec.GetSuffix(); }
+        public string GetSourceLabel() { return formatSpec == null ? System.IO.Path.GetFileName(source.GetPath()) : formatSpec.GetSuffix(); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsSuspended() { return suspended; }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -377,7 +377,7 @@ namespace App.Packaging
                 }
                 lock (syncRoot)
                 {
-                    if (!source.ReadFrame(videoPlayer.CurrentFrame(), sourceBuffer, out image, out hostMessage)) return false;
+                    if (!source.TryReadFrame(videoPlayer.CurrentFrame(), sourceBuffer, out image, out hostMessage)) return false;
                 }
             }
 
