@@ -156,7 +156,7 @@ namespace ImageViewer3
 			private void OnAnimationTick(object sender, EventArgs e)
 			{
 				ResetOffsets();
-				if (!tcp)
+				if (!isDragging)
 				{
 					StopAnimation();
 				}

@@ -149,7 +149,7 @@ namespace ImageViewer3
             // The adjustments are cloned for the same reason, so this render keeps the settings it
             // started with.
             ImageAdjustments adjustments = pane.Source2 != null ? ((ImageAdjustments)pane.Source2).Clone2(true) : null;
-            RenderFrame(activeElement, pane, copy, frameIndex, pane.Metrics.Width, pane.Metrics.Height, pane.Metrics.Stride, ToPixelFormat(pane.Metrics.Format), adjustments);
+            RenderFrame(activeElement, pane, copy, frameIndex, pane.Metrics.Width, pane.Metrics.Height, pane.Metrics.YRowStride > 0 ? pane.Metrics.YRowStride : pane.Metrics.Width, pane.Metrics.ColorMatrix, adjustments);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

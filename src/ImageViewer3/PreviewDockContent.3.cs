@@ -51,9 +51,9 @@ namespace ImageViewer3
         }
 
         /// <summary>
-        /// Null or already-disposed resources are skipped. A resource is detached and disposed only
-        /// when it is both attached and owned, and detaching happens first so that nothing is left
-        /// holding a disposed object.
+        /// Null or disposed panels are skipped. A panel that has a window and is shown is
+        /// invalidated with its children and repainted at once, so new readouts show while the
+        /// pointer moves.
         /// </summary>
         private static void ReleaseResource(object resource) {
             if (resource == null || IsResourceDisposed(resource))
@@ -313,10 +313,6 @@ namespace ImageViewer3
             ((Control)control).Resize += (EventHandler)handler;
         }
 
-        internal static void DisposeForm(object form, bool disposing) {
-            ((Form)form).Dispose(disposing);
-        }
-
         internal static object GetControls(object control) {
             return ((Control)control).Controls;
         }
@@ -423,6 +419,226 @@ namespace ImageViewer3
 
         internal static void AddMouseEnterHandler(object control, object handler) {
             ((Control)control).MouseEnter += (EventHandler)handler;
+        }
+
+        internal static object GetActiveDocument(object host) {
+            return ((App.Docking4.MainForm)host).HostContent();
+        }
+
+        internal static bool IsHostClosing(object host) {
+            return ((App.Docking4.MainForm)host).IsActivating();
+        }
+
+        internal static bool IsHostBusy(object host) {
+            return ((App.Docking4.MainForm)host).HasHiddenExtent();
+        }
+
+        internal static int MaxOf(int first, int second) {
+            return Math.Max(first, second);
+        }
+
+        internal static int MinOf(int first, int second) {
+            return Math.Min(first, second);
+        }
+
+        internal static Size GetClientSize(object control) {
+            return ((Control)control).ClientSize;
+        }
+
+        internal static int GetBottom(object control) {
+            return ((Control)control).Bottom;
+        }
+
+        internal static void SetControlBounds(object control, int x, int y, int width, int height) {
+            ((Control)control).SetBounds(x, y, width, height);
+        }
+
+        internal static bool IsControlDisposed(object control) {
+            return ((Control)control).IsDisposed;
+        }
+
+        internal static bool IsControlHandleCreated(object control) {
+            return ((Control)control).IsHandleCreated;
+        }
+
+        internal static bool IsInvokeRequired(object control) {
+            return ((Control)control).InvokeRequired;
+        }
+
+        internal static void PostToUi(object control, object method) {
+            ((Control)control).BeginInvoke((Delegate)method);
+        }
+
+        internal static bool PointsEqual(Point first, Point second) {
+            return first == second;
+        }
+
+        internal static Point GetPosition(object args) {
+            return ((DockingEvents.PositionEventArgs)args).Location;
+        }
+
+        internal static long GetTimestamp() {
+            return System.Diagnostics.Stopwatch.GetTimestamp();
+        }
+
+        internal static void CopyBuffer(object source, int sourceIndex, object target, int targetIndex, int length) {
+            Array.Copy((Array)source, sourceIndex, (Array)target, targetIndex, length);
+        }
+
+        internal static int GetFrameIndex(object buffer) {
+            return ((App.Reporting2.ImageBuffer)buffer).GetFrameIndex();
+        }
+
+        internal static hp.ImageKind GetImageKind(object buffer) {
+            return ((App.Reporting2.ImageBuffer)buffer).Kind;
+        }
+
+        // The document: its refresh requests, its state and its image.
+
+        internal static void AddTickHandler(object pane, object handler) {
+            ((App.Docking3.ImageDockContent)pane).AddResized((EventHandler)handler);
+        }
+
+        internal static void RemoveTickHandler(object pane, object handler) {
+            ((App.Docking3.ImageDockContent)pane).RemoveResized((EventHandler)handler);
+        }
+
+        internal static bool IsPaneSuspended(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).IsUpdateSuspended();
+        }
+
+        internal static bool IsPaneLoaded(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).IsEngaged;
+        }
+
+        internal static bool IsPaneStreaming(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).IsRunning;
+        }
+
+        internal static object GetPaneSession(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).Source3;
+        }
+
+        internal static bool IsSessionActive(object session) {
+            return ((Rendering2.AnimationPlayer)session).IsRunning();
+        }
+
+        internal static object GetPaneImage(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).SourceImage;
+        }
+
+        internal static object GetPaneLayout(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).SourceImage;
+        }
+
+        internal static Size GetPaneSize(object pane) {
+            return ((Control)pane).ClientSize;
+        }
+
+        internal static Size GetImageSize(object pane) {
+            return ((App.Docking3.ImageDockContent)pane).PreferredSize();
+        }
+
+        // The thumbnail canvas.
+
+        internal static void AttachImage(object element, object pane) {
+            ((ImageCanvas)element).Document = (App.Docking3.ImageDockContent)pane;
+        }
+
+        internal static void ClearElement(object element) {
+            ((ImageCanvas)element).ResetView();
+        }
+
+        internal static void ResetElement(object element) {
+            ((ImageCanvas)element).ResetView();
+        }
+
+        internal static void ResetElementHover(object element) {
+            ((ImageCanvas)element).ResetView();
+        }
+
+        internal static void RenderElement(object element) {
+            ((ImageCanvas)element).InvalidateSelection();
+        }
+
+        internal static void SetElementDragBounds(object element, RectangleF bounds) {
+            ((ImageCanvas)element).SetPreviewBounds(bounds);
+        }
+
+        internal static void EndElementDrag(object element) {
+            ((ImageCanvas)element).ClearPreviewBounds();
+        }
+
+        internal static void ShowImage(object element, object pane, object buffer) {
+            ((ImageCanvas)element).Refresh((App.Docking3.ImageDockContent)pane, (App.Reporting2.ImageBuffer)buffer);
+        }
+
+        internal static bool TryShowCached(object element, object pane, bool cached) {
+            return ((ImageCanvas)element).TryEnqueueUnsized((App.Docking3.ImageDockContent)pane, cached);
+        }
+
+        internal static bool TryShowCachedFrame(object element, object pane, int frameIndex, bool cached) {
+            return ((ImageCanvas)element).TryEnqueueSized((App.Docking3.ImageDockContent)pane, frameIndex, cached);
+        }
+
+        internal static void RenderFrame(object element, object pane, object pixels, int frameIndex, int width, int height, int stride, object matrix, object adjustments) {
+            ((ImageCanvas)element).QueuePreview((App.Docking3.ImageDockContent)pane, (byte[])pixels, width, height, stride, frameIndex, (int[,])matrix, (ImageProcessing.ImageAdjustments)adjustments);
+        }
+
+        // Trace lines, written only while the log is on.
+
+        internal static bool IsTraceEnabled() {
+            return App.Diagnostics.LogWriter.GetIsEnabled();
+        }
+
+        internal static long GetTraceTimestamp() {
+            return App.Diagnostics.LogWriter.StartStopwatchTicks();
+        }
+
+        internal static double GetElapsedMilliseconds(long started) {
+            return App.Diagnostics.LogWriter.ElapsedMillisecondsSince(started);
+        }
+
+        internal static object BoxValue(double milliseconds) {
+            return App.Diagnostics.LogWriter.FormatMilliseconds(milliseconds);
+        }
+
+        internal static object ConcatText(object first, object second) {
+            return string.Concat(first, second);
+        }
+
+        internal static object FormatTrace(object format, object first, object second, object third) {
+            return string.Format((string)format, first, second, third);
+        }
+
+        internal static object FormatTraceArgs(object format, object args) {
+            return string.Format((string)format, (object[])args);
+        }
+
+        internal static void WriteTrace(object entry) {
+            App.Diagnostics.LogWriter.WriteLogEntry(entry);
+        }
+
+        // Readout panels: repainted at once after new values.
+
+        internal static bool IsResourceDisposed(object resource) {
+            return ((Control)resource).IsDisposed;
+        }
+
+        internal static bool IsResourceAttached(object resource) {
+            return ((Control)resource).IsHandleCreated;
+        }
+
+        internal static bool IsResourceOwned(object resource) {
+            return ((Control)resource).Visible;
+        }
+
+        internal static void DetachResource(object resource, bool children) {
+            ((Control)resource).Invalidate(children);
+        }
+
+        internal static void DisposeResource(object resource) {
+            ((Control)resource).Update();
         }
 
         #endregion

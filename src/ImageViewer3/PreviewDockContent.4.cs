@@ -45,6 +45,9 @@ namespace ImageViewer3
             private object moveCursor;
             private object selectCursor;
 
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void ConfigureControl(ImageCanvas instance);
+
             public ImageCanvas(MainForm host)
             {
                 InitializeResources();
@@ -76,7 +79,7 @@ namespace ImageViewer3
                     startOffsetY = 0f;
                     StopAnimation();
                     Capture = false;
-                    Cursor = GetArrowCursor();
+                    Cursor = (Cursor)GetArrowCursor();
                     Invalidate();
                 }
             }

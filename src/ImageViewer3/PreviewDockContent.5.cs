@@ -476,11 +476,11 @@ namespace ImageViewer3
                     string error;
                     bool opened;
                     // Only Encoded and Raw kinds can be opened; any other kind yields null.
-                    if (GetImageKind(request.Key) == hp.ImageKind.Encoded)
+                    if (GetImageKind(request.Key) == hp.ImageKind.Raw)
                     {
                         opened = BitmapCodec.TryOpenBitmap(request.Key, request.Cache, out source, out error);
                     }
-                    else if (GetImageKind(request.Key) == hp.ImageKind.Raw)
+                    else if (GetImageKind(request.Key) == hp.ImageKind.Encoded)
                     {
                         opened = RawImageImporter.TryReadBitmap(request.Key, out source, out error);
                     }

@@ -82,6 +82,42 @@ public partial class PreviewDockContent : WeifenLuo.WinFormsUI.Docking.DockConte
             cachedSize2 = new Size(width, height);
             InvalidateControl(this);
         }
+        /// <summary>
+        /// The fitted copy of the picture: the preview a worker made when it has this size, else a
+        /// copy scaled here and kept until the picture, the size or the document's key changes.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private Bitmap ResolveBitmap(Bitmap bitmap, Size size)
+        {
+            if (pendingImage != null && SizesEqual(cachedSize2, size))
+                return (Bitmap)pendingImage;
+            object key = GetName(activeContent);
+            if (cachedBitmap == null || lastInput != bitmap || !SizesEqual(cachedSize, size) || !StringsEqual(cachedKey, key))
+            {
+                ResetImage();
+                cachedBitmap = DrawScaledBitmap(bitmap, size);
+                lastInput = bitmap;
+                cachedSize = size;
+                cachedKey = key;
+            }
+            return (Bitmap)cachedBitmap;
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Bitmap DrawScaledBitmap(Bitmap source, Size size)
+        {
+            if (source == null || size.Width <= 0 || size.Height <= 0)
+                return null;
+            Bitmap result = new Bitmap(size.Width, size.Height);
+            using (Graphics graphics = Graphics.FromImage(result))
+            {
+                graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;
+                graphics.PixelOffsetMode = PixelOffsetMode.HighQuality;
+                graphics.DrawImage(source, new Rectangle(Point.Empty, size));
+            }
+            return result;
+        }
+
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPaint(PaintEventArgs e)
         {
@@ -219,7 +255,7 @@ public partial class PreviewDockContent : WeifenLuo.WinFormsUI.Docking.DockConte
             {
                 ((MainForm)dragContext).PreviewContent = activeContent;
             }
-            isPanning = true;
+            isDragging = true;
             // The current region is copied so the frame can move with the drag before anything is
             // committed.
             previewBounds = GetBounds(activeContent);
@@ -242,7 +278,7 @@ public partial class PreviewDockContent : WeifenLuo.WinFormsUI.Docking.DockConte
                 SetCursor(this, GetArrowCursor());
                 return;
             }
-            if (isPanning)
+            if (isDragging)
             {
                 float scale = GetFitScale((Bitmap)GetImage(activeContent));
                 if (scale > 0f) {
@@ -266,9 +302,9 @@ public partial class PreviewDockContent : WeifenLuo.WinFormsUI.Docking.DockConte
         protected override void OnMouseUp(MouseEventArgs e)
         {
             RaiseMouseUp(this, e);
-            if (isPanning)
+            if (isDragging)
             {
-                isPanning = false;
+                isDragging = false;
                 ResetOffsets();
                 // Clearing this makes later paints take the region from the content again.
                 hasPreviewBounds = false;
@@ -282,7 +318,7 @@ public partial class PreviewDockContent : WeifenLuo.WinFormsUI.Docking.DockConte
         {
             RaiseMouseLeave(this, e);
             // The drag cursor stays while panning, even when the pointer leaves the control.
-            if (!(isPanning))
+            if (!(isDragging))
             {
                 SetCursor(this, GetArrowCursor());
             }

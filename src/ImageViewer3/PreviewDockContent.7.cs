@@ -85,6 +85,11 @@ namespace ImageViewer3
             /// </summary>
             /// <param name="i">입력 수치</param>
             /// <returns>[0 ~ 255] 범위로 제한된 수치</returns>
+            private static int GetMatrixElement(object matrix, int row, int column)
+            {
+                return ((int[,])matrix)[row, column];
+            }
+
             private static int ClampByte(int i)
             {
                 // Example: -5 becomes 0, 300 becomes 255, and 128 is returned unchanged.

@@ -90,7 +90,7 @@ namespace ImageViewer3
 
             internal static object ReadSource(object e)
             {
-                return ((ImageDockContent)e).get_ImageSnapshot();
+                return ((ImageDockContent)e).ImageSnapshot;
             }
 
             internal static void RaisePaint(object e, object h)
@@ -115,17 +115,17 @@ namespace ImageViewer3
 
             internal static bool IsReady(object e)
             {
-                return ((ImageDockContent)e).HasMultipleLayers();
+                return ((ImageDockContent)e).HasMultipleLayers;
             }
 
             internal static bool IsActive(object e)
             {
-                return ((ImageDockContent)e).IsActive2();
+                return ((ImageDockContent)e).IsActive2;
             }
 
             internal static object GetSourceObject(object e)
             {
-                return ((ImageDockContent)e).Source3();
+                return ((ImageDockContent)e).Source3;
             }
 
             internal static bool IsLoaded(object e)
@@ -135,7 +135,7 @@ namespace ImageViewer3
 
             internal static bool HasImage(object e)
             {
-                return ((ImageDockContent)e).IsSelected();
+                return ((ImageDockContent)e).IsSelected;
             }
 
             internal static bool CanLoad(object e)
@@ -150,7 +150,7 @@ namespace ImageViewer3
 
             internal static bool CanRender(object e)
             {
-                return HasValidDimensions(e);
+                return e is Image image && image.Width > 0 && image.Height > 0;
             }
 
             internal static void DrawImageAt(object e, object h, Point i)
@@ -310,6 +310,45 @@ namespace ImageViewer3
             }
 
             /// <summary>
+            /// Draws a raw frame into a thumbnail of the request's size: each thumbnail pixel takes
+            /// the nearest sample of the first plane (rows Index bytes apart), turned into a colour
+            /// through the frame's matrix.
+            /// </summary>
+            internal static Bitmap RenderBitmap(object e)
+            {
+                PreviewRequest request = (PreviewRequest)e;
+                byte[] pixels = (byte[])request.Target;
+                int width = request.Size.Width;
+                int height = request.Size.Height;
+                if (pixels == null || width <= 0 || height <= 0 || request.Width <= 0 || request.Height <= 0)
+                    return null;
+                Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+                BitmapData data = (BitmapData)LockBitmap(bitmap, new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                try
+                {
+                    byte[] row = new byte[GetStride2(data)];
+                    for (int y = 0; y < height; y++)
+                    {
+                        int sourceRow = MinInt(request.Height - 1, y * request.Height / height) * request.Index;
+                        for (int x = 0; x < width; x++)
+                        {
+                            int offset = sourceRow + MinInt(request.Width - 1, x * request.Width / width);
+                            Color color = GetColorAt(request.Tag, offset < pixels.Length ? pixels[offset] : 0, 128, 128);
+                            row[x * 3] = color.B;
+                            row[x * 3 + 1] = color.G;
+                            row[x * 3 + 2] = color.R;
+                        }
+                        CopyBytesToBitmap(row, 0, GetScan0(data) + y * GetStride2(data), row.Length);
+                    }
+                }
+                finally
+                {
+                    UnlockBitmap(bitmap, data);
+                }
+                return bitmap;
+            }
+
+            /// <summary>
             /// The caller must pass the returned BitmapData to UnlockBitmap. The bitmap stays
             /// locked until then, even if the work in between throws.
             /// </summary>
@@ -334,7 +373,7 @@ namespace ImageViewer3
 
             internal static bool IsNonZero(uint e)
             {
-                return IsLowBitSet(e);
+                return (e & 1u) != 0u;
             }
 
             internal static Color GetColorAt(object e, int h, int i, int j)
@@ -369,7 +408,7 @@ namespace ImageViewer3
 
             internal static int ClampInt(int e, int h, int i)
             {
-                return Clamp(e, h, i);
+                return Math.Max(h, Math.Min(i, e));
             }
 
             internal static bool SizesEqual(Size e, Size h)
@@ -401,7 +440,7 @@ namespace ImageViewer3
 
             internal static Color MakeColor(object e, int h, int i, int j)
             {
-                return SampleColor(e, h, i, j);
+                return SampleColor2(e, h, i, j);
             }
 
             internal static int GetArrayLength(object e, int h)
@@ -426,7 +465,7 @@ namespace ImageViewer3
 
             internal static int GetCount(object e)
             {
-                return ((ImageDockContent)e).LastIndex();
+                return ((ImageDockContent)e).LastIndex;
             }
 
             internal static object GetName(object e)
@@ -436,7 +475,7 @@ namespace ImageViewer3
 
             internal static bool HasSelection(object e)
             {
-                return ((ImageDockContent)e).IsEngaged();
+                return ((ImageDockContent)e).IsEngaged;
             }
 
             internal static object CompareValues(object e, object h)
@@ -620,7 +659,7 @@ namespace ImageViewer3
 
                 internal static object GetSourceImage(object e)
                 {
-                    return ((ImageDockContent)e).Source3();
+                    return ((ImageDockContent)e).Source3;
                 }
 
                 internal static bool IsLoadComplete(object e)

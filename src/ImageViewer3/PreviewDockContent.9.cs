@@ -39,7 +39,7 @@ namespace ImageViewer3
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static object GetSourceValue(object e)
                 {
-                    return ((ImageDockContent)e).Source3();
+                    return ((ImageDockContent)e).Source3;
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool IsRenderableAvailable(object e)
@@ -51,12 +51,12 @@ namespace ImageViewer3
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool HasContent(object e)
                 {
-                    return ((ImageDockContent)e).HasMultipleLayers();
+                    return ((ImageDockContent)e).HasMultipleLayers;
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool IsPending(object e)
                 {
-                    return ((ImageDockContent)e).IsActive2();
+                    return ((ImageDockContent)e).IsActive2;
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static void InvalidateControl(object e)
@@ -73,6 +73,8 @@ namespace ImageViewer3
                 public ImageCanvas.PreviewRequest request;
                 public Bitmap preview;
                 public ImageCanvas Host;
+                /// <summary>Instance hook; nothing implements it.</summary>
+                static partial void tnn(PreviewState instance);
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 public PreviewState()
                 {
@@ -126,12 +128,12 @@ namespace ImageViewer3
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool HasPreviewContent(object e)
                 {
-                    return ((ImageDockContent)e).HasMultipleLayers();
+                    return ((ImageDockContent)e).HasMultipleLayers;
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool IsPendingUpdate(object e)
                 {
-                    return ((ImageDockContent)e).IsActive2();
+                    return ((ImageDockContent)e).IsActive2;
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static void DisposePreviewImage(object e)
@@ -152,6 +154,8 @@ namespace ImageViewer3
             /// </summary>
             public bool trace;
             public PreviewDockContent Owner;
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void tny(DeferredUpdate instance);
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public DeferredUpdate()
             {
@@ -204,7 +208,7 @@ namespace ImageViewer3
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void ClearPreview(object e)
             {
-                ((PreviewDockContent.ImageCanvas)e).tda();
+                ((PreviewDockContent.ImageCanvas)e).InvalidateSelection();
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static object GetResourceString(int e)
@@ -236,6 +240,8 @@ namespace ImageViewer3
         {
             public PreviewDockContent Owner;
             public bool trace;
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void ton(HoverState instance);
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public HoverState()
             {

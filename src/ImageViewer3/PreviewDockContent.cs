@@ -39,6 +39,9 @@ namespace ImageViewer3
 		private PanelSide previousDockAnchor;
 		private long lastTickStamp;
 
+		/// <summary>Instance hook; nothing implements it.</summary>
+		static partial void InitializeContent(PreviewDockContent instance);
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public PreviewDockContent(MainForm host)
 		{
@@ -79,7 +82,7 @@ namespace ImageViewer3
 			{
 				SetActivePane(null);
 			}
-			DisposeForm(this, disposing);
+			base.Dispose(disposing);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
