@@ -249,7 +249,7 @@ namespace Video.Pipeline
                 System.Threading.Monitor.Enter(lockObject, ref lockTaken);
                 // Only buffers at least as large as the source's byte size are pooled, because
                 // RentByteBuffer hands pooled buffers out without checking their size.
-                if (pixels != null && pixels.Length >= this.source.__n78d9f539e1720cc6669b3743())
+                if (pixels != null && pixels.Length >= this.source.GetBufferSize())
                 {
                     this.bytePool.Push(pixels);
                 }
@@ -452,7 +452,7 @@ namespace Video.Pipeline
             try
             {
                 System.Threading.Monitor.Enter(lockObject, ref lockTaken);
-                if (!this.source.__na9cdf8cc53aa3ffd1474964c(frameIndex, pixels, out frame, out message))
+                if (!this.source.TryReadFrame(frameIndex, pixels, out frame, out message))
                 {
                     // The raw buffer goes back on decode failure because the frame is not built.
                     this.ReturnByteBuffer(pixels);
@@ -507,7 +507,7 @@ namespace Video.Pipeline
                 }
             }
             // An empty pool allocates a new buffer of the source's byte size, outside the lock.
-            return new byte[this.source.__n78d9f539e1720cc6669b3743()];
+            return new byte[this.source.GetBufferSize()];
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private ushort[] RentUshortBuffer(
@@ -826,7 +826,7 @@ namespace Video.Pipeline
         internal static int GetByteSize(
             object source)
         {
-            return ((FrameSource)source).__n78d9f539e1720cc6669b3743();
+            return ((FrameSource)source).GetBufferSize();
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int GetWidth(
