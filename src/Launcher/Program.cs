@@ -1796,17 +1796,30 @@ namespace Launcher
                  */
                 internal void Stop()
                 {
+                    NamedPipeServerStream server;
                     lock (syncRoot)
                     {
                         if (stopRequest != null)
                             return;
                         stopRequest = new object();
+                        server = currentServer;
                     }
 
                     // The retry wait ends on the stop event; a listener blocked in
-                    // WaitForConnection returns once the wake-up client connects.
+                    // WaitForConnection returns once the wake-up client connects, or once its
+                    // stream is closed where no client can connect.
                     stopEvent.Set();
                     WakeListener();
+                    if (server != null)
+                    {
+                        try
+                        {
+                            server.Dispose();
+                        }
+                        catch
+                        {
+                        }
+                    }
                     if (listenerThread != null && listenerThread != Thread.CurrentThread)
                         listenerThread.Join(1000);
                 }
