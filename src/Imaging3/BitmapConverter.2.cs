@@ -28,7 +28,8 @@ namespace Imaging3
             {
                 return result;
             }
-            if (!IsSharpenFlagEnabled(options) && !forcedByEnvironment)
+            ImageProcessing.ImageAdjustments source = (ImageProcessing.ImageAdjustments)options;
+            if (!source.GetSharpenEnabled() && !forcedByEnvironment)
             {
                 return result;
             }
@@ -36,97 +37,97 @@ namespace Imaging3
             // Both are set to 1 only on the enabled path. A default result leaves them 0.
             result.Value01 = 1u;
             result.Value14 = 1u;
-            result.Value15 = MaxSingle(0f, MinSingle(5000f, GetSharpenValueOne(options)));
-            result.Value16 = MaxSingle(0.25f, MinSingle(5f, GetSharpenValueTwo(options)));
-            result.Value17 = MaxSingle(0.25f, MinSingle(5f, GetSharpenValueThree(options)));
+            result.Value15 = MaxSingle(0f, MinSingle(5000f, source.GetSharpenAmount()));
+            result.Value16 = MaxSingle(0.25f, MinSingle(5f, source.GetSharpenThreshold()));
+            result.Value17 = MaxSingle(0.25f, MinSingle(5f, source.GetEdgeStrength()));
             // The minimum is 1 because zero is not allowed for this count.
-            result.Value18 = (uint)MaxInt(1, MinInt(100, GetSharpenCountOne(options)));
-            result.Value19 = MaxSingle(0f, MinSingle(100f, GetSharpenValueFour(options)));
-            result.Value20 = MaxSingle(0f, MinSingle(200f, GetSharpenValueFive(options)));
-            result.Value30 = MaxSingle(0f, MinSingle(5f, GetSharpenValueSix(options)));
-            float threshold = MaxSingle(0f, MinSingle(0.999f, GetSharpenValueSeven(options)));
+            result.Value18 = (uint)MaxInt(1, MinInt(100, source.GetEdgeRadius()));
+            result.Value19 = MaxSingle(0f, MinSingle(100f, source.GetSaturation()));
+            result.Value20 = MaxSingle(0f, MinSingle(200f, source.GetHueShift()));
+            result.Value30 = MaxSingle(0f, MinSingle(5f, source.GetContrast()));
+            float threshold = MaxSingle(0f, MinSingle(0.999f, source.GetBrightness()));
             // With an End anchored kernel, Value31 comes from its own 0-1 setting and ignores the
             // threshold. Otherwise it reuses the threshold that Value32 is ordered against.
-            result.Value31 = GetFilterKernel(options) == da.AnchorSide.End ? MaxSingle(0f, MinSingle(1f, GetSharpenValueEight(options))) : threshold;
+            result.Value31 = source.GetVignetteMask() == da.AnchorSide.End ? MaxSingle(0f, MinSingle(1f, source.GetVignetteStrength())) : threshold;
             // The upper value is kept at least 0.001 above the threshold. Since the threshold is
             // capped at 0.999, the result is always within 0.001-1. When the kernel is not End
             // anchored, Value31 equals the threshold, so Value32 stays strictly above Value31.
-            result.Value32 = MaxSingle(threshold + 0.001f, MinSingle(1f, GetSharpenValueNine(options)));
-            result.Value33 = (uint)(IsSharpenModeActive(options) ? 1 : 0);
-            result.Value34 = (uint)MaxInt(0, MinInt(256, GetSharpenCountTwo(options)));
-            result.Value35 = (uint)MaxInt(0, MinInt(256, GetSharpenCountThree(options)));
-            result.Value36 = (uint)MaxInt(0, MinInt(2, (int)GetColorMap(options)));
-            result.Value37 = (uint)MaxInt(0, MinInt(100, GetSharpenCountFour(options)));
-            result.Value38 = (uint)MaxInt(1, MinInt(1024, GetSharpenCountFive(options)));
-            result.Value39 = MaxSingle(0.1f, MinSingle(4f, GetSharpenValueTen(options)));
-            result.Value40 = (uint)MaxInt(0, MinInt(256, GetSharpenCountSix(options)));
-            result.Value41 = (uint)MaxInt(0, MinInt(256, GetSharpenCountSeven(options)));
-            result.Value42 = (uint)MaxInt(0, MinInt(2, (int)GetDitherMode(options)));
-            result.Value43 = (uint)MaxInt(0, MinInt(100, GetSharpenCountEight(options)));
-            result.Value44 = (uint)MaxInt(1, MinInt(1024, GetSharpenCountNine(options)));
-            result.Value45 = MaxSingle(0.1f, MinSingle(4f, GetSharpenValueEleven(options)));
-            result.Value46 = MaxSingle(0.1f, MinSingle(4f, GetSharpenValueTwelve(options)));
-            result.Value47 = (uint)MaxInt(0, MinInt(255, GetSharpenCountTen(options)));
-            result.Value48 = (uint)MaxInt(1, MinInt(255, GetSharpenCountEleven(options)));
-            result.Value49 = (uint)MaxInt(0, MinInt(2047, GetSharpenCountTwelve(options)));
-            result.Value50 = (uint)MaxInt(0, MinInt(255, GetSharpenCountThirteen(options)));
-            result.Value51 = (uint)MaxInt(1, MinInt(255, GetSharpenCountFourteen(options)));
-            result.Value52 = (uint)MaxInt(0, MinInt(2047, GetSharpenCountFifteen(options)));
-            result.Value53 = (uint)MaxInt(0, MinInt(999, GetSharpenCountSixteen(options)));
-            result.Value54 = (uint)MaxInt(1, MinInt(1000, GetSharpenCountSeventeen(options)));
-            result.Value55 = (uint)MaxInt(0, MinInt(100, GetSharpenCountEighteen(options)));
-            result.Value56 = (uint)MaxInt(0, MinInt(100, GetSharpenCountNineteen(options)));
-            result.Value57 = (uint)MaxInt(0, MinInt(8, GetSharpenCountTwenty(options)));
-            result.Value58 = (uint)MaxInt(0, MinInt(2047, GetSharpenCountTwentyOne(options)));
-            result.Value59 = (uint)MaxInt(1, MinInt(2047, GetSharpenCountTwentyTwo(options)));
-            result.Value60 = MaxSingle(0f, MinSingle(0.5f, GetSharpenValueThirteen(options)));
-            result.Value61 = (uint)MaxInt(0, MinInt(100, GetSharpenCountTwentyThree(options)));
-            result.Value62 = (uint)MaxInt(0, MinInt(99, GetSharpenCountTwentyFour(options)));
+            result.Value32 = MaxSingle(threshold + 0.001f, MinSingle(1f, source.GetExposure()));
+            result.Value33 = (uint)(source.GetGrayscale() ? 1 : 0);
+            result.Value34 = (uint)MaxInt(0, MinInt(256, source.GetBlurRadius()));
+            result.Value35 = (uint)MaxInt(0, MinInt(256, source.GetBlurPasses()));
+            result.Value36 = (uint)MaxInt(0, MinInt(2, (int)source.GetLutPalette()));
+            result.Value37 = (uint)MaxInt(0, MinInt(100, source.GetLutSize()));
+            result.Value38 = (uint)MaxInt(1, MinInt(1024, source.GetLutOffset()));
+            result.Value39 = MaxSingle(0.1f, MinSingle(4f, source.GetLutScale()));
+            result.Value40 = (uint)MaxInt(0, MinInt(256, source.GetBorderWidth()));
+            result.Value41 = (uint)MaxInt(0, MinInt(256, source.GetBorderStyle()));
+            result.Value42 = (uint)MaxInt(0, MinInt(2, (int)source.GetMetadataBlock()));
+            result.Value43 = (uint)MaxInt(0, MinInt(100, source.GetTileWidth()));
+            result.Value44 = (uint)MaxInt(1, MinInt(1024, source.GetTileHeight()));
+            result.Value45 = MaxSingle(0.1f, MinSingle(4f, source.GetScaleX()));
+            result.Value46 = MaxSingle(0.1f, MinSingle(4f, source.GetJpegQuality()));
+            result.Value47 = (uint)MaxInt(0, MinInt(255, source.GetPngLevel()));
+            result.Value48 = (uint)MaxInt(1, MinInt(255, source.GetThreadCount()));
+            result.Value49 = (uint)MaxInt(0, MinInt(2047, source.GetPassCount()));
+            result.Value50 = (uint)MaxInt(0, MinInt(255, source.GetSeedValue()));
+            result.Value51 = (uint)MaxInt(1, MinInt(255, source.GetFrameIndex()));
+            result.Value52 = (uint)MaxInt(0, MinInt(2047, source.GetFrameCount()));
+            result.Value53 = (uint)MaxInt(0, MinInt(999, source.GetChannelOrder()));
+            result.Value54 = (uint)MaxInt(1, MinInt(1000, source.GetBitDepth()));
+            result.Value55 = (uint)MaxInt(0, MinInt(100, source.GetMaxWidth()));
+            result.Value56 = (uint)MaxInt(0, MinInt(100, source.GetMaxHeight()));
+            result.Value57 = (uint)MaxInt(0, MinInt(8, source.GetMinWidth()));
+            result.Value58 = (uint)MaxInt(0, MinInt(2047, source.GetMinHeight()));
+            result.Value59 = (uint)MaxInt(1, MinInt(2047, source.GetPixelStride()));
+            result.Value60 = MaxSingle(0f, MinSingle(0.5f, source.GetScaleY()));
+            result.Value61 = (uint)MaxInt(0, MinInt(100, source.GetRotation()));
+            result.Value62 = (uint)MaxInt(0, MinInt(99, source.GetCropLeft()));
             // Value63 is forced above Value62. For example, 50 and 30 give 51. Value62 is capped
             // at 99, so Value63 never exceeds 100.
-            result.Value63 = MaxUnsigned(result.Value62 + 1u, (uint)MaxInt(1, MinInt(100, GetSharpenCountTwentyFive(options))));
-            result.Value21 = (uint)(IsSharpenFlagTwo(options) ? 1 : 0);
-            result.Value22 = MaxSingle(0f, MinSingle(100f, GetSharpenValueFourteen(options)));
-            result.Value23 = MaxSingle(0f, MinSingle(100f, GetSharpenValueFifteen(options)));
-            result.Value24 = MaxSingle(0.8f, MinSingle(4f, GetSharpenValueSixteen(options)));
-            result.Value25 = MaxSingle(0.005f, MinSingle(0.08f, GetSharpenValueSeventeen(options)));
-            result.Value26 = MaxSingle(0.02f, MinSingle(0.2f, GetSharpenValueEighteen(options)));
-            result.Value27 = MaxSingle(0f, MinSingle(0.05f, GetSharpenValueNineteen(options)));
+            result.Value63 = MaxUnsigned(result.Value62 + 1u, (uint)MaxInt(1, MinInt(100, source.GetCropTop())));
+            result.Value21 = (uint)(source.GetOutputEnabled() ? 1 : 0);
+            result.Value22 = MaxSingle(0f, MinSingle(100f, source.GetOffsetX()));
+            result.Value23 = MaxSingle(0f, MinSingle(100f, source.GetOffsetY()));
+            result.Value24 = MaxSingle(0.8f, MinSingle(4f, source.GetPadding()));
+            result.Value25 = MaxSingle(0.005f, MinSingle(0.08f, source.GetBlendRatio()));
+            result.Value26 = MaxSingle(0.02f, MinSingle(0.2f, source.GetGammaCurve()));
+            result.Value27 = MaxSingle(0f, MinSingle(0.05f, source.GetFalloff()));
             // Bit 32 is always set, and bit 1024 comes from the palette being Multiply.
-            result.Value28 = (uint)((IsSharpenFlagThree(options) ? 1 : 0)
-                | (IsSharpenFlagFour(options) ? 2 : 0)
-                | (IsSharpenFlagFive(options) ? 4 : 0)
-                | (IsSharpenFlagSix(options) ? 8 : 0)
-                | (IsSharpenFlagSeven(options) ? 16 : 0)
-                | (IsSharpenFlagEight(options) ? 64 : 0)
-                | (IsSharpenFlagNine(options) ? 128 : 0)
-                | (IsSharpenFlagTen(options) ? 256 : 0)
-                | (IsSharpenFlagEleven(options) ? 512 : 0)
-                | (GetSharpenPalette(options) == dc.BlendMode.Multiply ? 1024 : 0)
+            result.Value28 = (uint)((source.GetFlipHorizontal() ? 1 : 0)
+                | (source.GetFlipVertical() ? 2 : 0)
+                | (source.GetPreserveAlpha() ? 4 : 0)
+                | (source.GetPremultiply() ? 8 : 0)
+                | (source.GetClampRange() ? 16 : 0)
+                | (source.GetSmoothEdges() ? 64 : 0)
+                | (source.GetRoundCorners() ? 128 : 0)
+                | (source.GetUseCache() ? 256 : 0)
+                | (source.GetParallelExecution() ? 512 : 0)
+                | (source.GetProgressSink() == dc.BlendMode.Multiply ? 1024 : 0)
                 | 32);
 
-            int flags = (GetSharpenMatrix(options) == cz.ChannelValue.Luminance ? 1 : 0)
-                | (IsSharpenFlagTwelve(options) ? 4 : 0)
-                | (IsSharpenFlagThirteen(options) ? 8 : 0)
-                | (IsSharpenFlagFourteen(options) ? 16 : 0)
-                | (GetSharpenRadiusLimit5x5(options) ? 32 : 0)
-                | (IsSharpenFlagFifteen(options) ? 64 : 0);
+            int flags = (source.GetProfileSource() == cz.ChannelValue.Luminance ? 1 : 0)
+                | (source.GetVignetteEnabled() ? 4 : 0)
+                | (source.GetDither() ? 8 : 0)
+                | (source.GetInvert() ? 16 : 0)
+                | (source.SharpenRadiusLimit5x5 ? 32 : 0)
+                | (source.GetEdgeEnabled() ? 64 : 0);
             // Both counts as End here and as Start at bit 24, so Both sets both anchor bits.
-            int endAnchored = (GetFilterKernel(options) == da.AnchorSide.End || GetFilterKernel(options) == da.AnchorSide.Both) ? 1 : 0;
+            int endAnchored = (source.GetVignetteMask() == da.AnchorSide.End || source.GetVignetteMask() == da.AnchorSide.Both) ? 1 : 0;
             int packed = flags
                 | endAnchored << 7
-                | MaxInt(0, MinInt(100, (int)RoundDouble(GetSharpenValueTwenty(options)))) << 8
-                | (IsSharpenFlagSixteen(options) ? 1 : 0) << 15
-                | MaxInt(0, MinInt(150, (int)RoundDouble(GetSharpenValueTwentyOne(options) * 100f))) << 16;
-            int startAnchored = (GetFilterKernel(options) == da.AnchorSide.Start || GetFilterKernel(options) == da.AnchorSide.Both) ? 1 : 0;
+                | MaxInt(0, MinInt(100, (int)RoundDouble(source.GetTint()))) << 8
+                | (source.GetDebugOverlay() ? 1 : 0) << 15
+                | MaxInt(0, MinInt(150, (int)RoundDouble(source.GetNoiseAmount() * 100f))) << 16;
+            int startAnchored = (source.GetVignetteMask() == da.AnchorSide.Start || source.GetVignetteMask() == da.AnchorSide.Both) ? 1 : 0;
             // Value29 packs one word. Bits 0-6 hold the flag set above (bit 1 is never set here),
             // bit 7 the end anchor, bits 8-14 a 0-100 amount, bit 15 a flag, bits 16-23 a 0-150
             // scaled amount, bit 24 the start anchor, bits from 25 the histogram bins, and bits
             // 27-31 a 0-20 step index. Keep every clamp no wider than its bit field, or it will
             // spill into the next field.
             result.Value29 = (uint)(packed | startAnchored << 24)
-                | (uint)(int)GetHistogramBins(options) << 25
-                | (uint)(MaxInt(0, MinInt(20, (int)RoundDouble((GetSharpenValueTwentyTwo(options) - 3f) / 0.2f))) << 27);
+                | (uint)(int)source.GetOutputFormat() << 25
+                | (uint)(MaxInt(0, MinInt(20, (int)RoundDouble((source.GetVignetteRadius() - 3f) / 0.2f))) << 27);
             return result;
         }
 
@@ -174,7 +175,7 @@ namespace Imaging3
             bool needsLookup = request.FlashMode == 1 || AbsoluteSingle(request.Exposure - 1f) >= 0.001f;
             if (needsLookup)
             {
-                lookup = (ushort[])GetBufferObject(request, 16);
+                lookup = (ushort[])BuildLookupTable(request, 16);
             }
             OcrHandle handle = CreateProcessingState(request);
             OcrBuffer buffer = CreateSourceInfo(request, 14);
@@ -197,7 +198,7 @@ namespace Imaging3
             parameters.Setting14 = setting14;
             parameters.Setting18 = setting18;
             FillCurveData(ref parameters, curveSource);
-            AdjustmentParams adjustments = AsRegion(adjustmentSource);
+            AdjustmentParams adjustments = ReadOptions(adjustmentSource);
 
             try
             {

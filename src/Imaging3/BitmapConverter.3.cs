@@ -202,9 +202,9 @@ namespace Imaging3
         {
             // Defaults used when there is no colour map, and also the base that the colour-map
             // values overwrite below.
-            parameters.Table01 = (float[])BoxColor(MakeArgbColor(0, 0, 0, 0));
-            parameters.Table02 = (float[])BoxColor(MakeArgbColor(255, 0, 229, 255));
-            parameters.Table03 = (float[])BoxColor(MakeArgbColor(36, 0, 229, 255));
+            parameters.Table01 = (float[])ColorToFloats(MakeArgbColor(0, 0, 0, 0));
+            parameters.Table02 = (float[])ColorToFloats(MakeArgbColor(255, 0, 229, 255));
+            parameters.Table03 = (float[])ColorToFloats(MakeArgbColor(36, 0, 229, 255));
             // 128 floats hold up to 32 regions of four values each (X, Y, Width, Height); region 3
             // takes indices 12 to 15.
             parameters.Table04 = new float[128];
@@ -230,9 +230,9 @@ namespace Imaging3
             // to 1.
             parameters.Setting16 = MaxSingle(1f, settings.ScaleFactor);
             parameters.Setting17 = MaxSingle(0f, MinSingle(1f, settings.Threshold));
-            parameters.Table01 = (float[])BoxColor(settings.ClearColor);
-            parameters.Table02 = (float[])BoxColor(settings.HighlightColor);
-            parameters.Table03 = (float[])BoxColor(settings.MidColor);
+            parameters.Table01 = (float[])ColorToFloats(settings.ClearColor);
+            parameters.Table02 = (float[])ColorToFloats(settings.HighlightColor);
+            parameters.Table03 = (float[])ColorToFloats(settings.MidColor);
 
             for (int index = 0; index < count; index++)
             {
@@ -279,13 +279,13 @@ namespace Imaging3
                     return request.WhiteBalance;
                 if (request.Sharpness <= 0)
                     return null;
-                return (ushort[])ObjectOperationThree(request.WhiteBalance, request.Sharpness, bits);
+                return (ushort[])GetCachedBuffer(request.WhiteBalance, request.Sharpness, bits);
             }
             // An exposure within 0.001 of 1 needs no table, so null tells the caller to skip the
             // lookup.
             if (AbsoluteSingle(request.Exposure - 1f) < 0.001f)
                 return null;
-            return (ushort[])BoxIntSingle(bits, request.Exposure);
+            return (ushort[])GetCachedCurveTable(bits, request.Exposure);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -293,7 +293,7 @@ namespace Imaging3
         {
             if (cachedRampTable == null || cachedRampSize != bits)
             {
-                cachedRampTable = (ushort[])BoxInt(bits);
+                cachedRampTable = (ushort[])CreateIdentityTable(bits);
                 cachedRampSize = bits;
             }
             return cachedRampTable;
@@ -306,7 +306,7 @@ namespace Imaging3
             // tiny float noise does not force a rebuild.
             if (cachedCurveTable == null || cachedCurveSize != bits || AbsoluteSingle(cachedCurveParam - gamma) > 1e-06f)
             {
-                cachedCurveTable = (ushort[])BoxIntSingleAlt(bits, gamma);
+                cachedCurveTable = (ushort[])CreateGammaTable(bits, gamma);
                 cachedCurveSize = bits;
                 cachedCurveParam = gamma;
             }
@@ -320,7 +320,7 @@ namespace Imaging3
             // instance still rebuilds the buffer.
             if (cachedBuffer == null || cachedBufferSource != source || cachedBufferParamA != paramA || cachedBufferParamB != paramB)
             {
-                cachedBuffer = (ushort[])ObjectOperationFour(source, paramA, paramB);
+                cachedBuffer = QuantizeChannel((ushort[])source, paramA, paramB);
                 cachedBufferSource = (ushort[])source;
                 cachedBufferParamA = paramA;
                 cachedBufferParamB = paramB;

@@ -28,7 +28,7 @@ namespace Imaging3
             // An empty or null curve skips interpolation entirely; the allocated result table is
             // not returned in that case.
             if (curve == null || curve.Length == 0)
-                return (ushort[])BoxInt(outBits);
+                return (ushort[])CreateIdentityTable(outBits);
 
             for (int index = 0; index < outputLevels; index++)
             {
@@ -187,8 +187,8 @@ namespace Imaging3
         internal static bool TryReadUshortArray(FilterPanel.DecodeRequest request, object source, int bitDepth, out ushort[] samples, out BitmapResult result, out string error)
         {
             samples = null;
-            ushort[] converted = (ushort[])ObjectIntOperation(source, bitDepth);
-            ushort[] prepared = (ushort[])ObjectUnaryOperation(converted);
+            ushort[] converted = ScaleToUshort((ushort[])source, bitDepth);
+            ushort[] prepared = ScaleCharsToUshort(converted);
             ushort[] processed;
             if (!TryProcess(request, prepared, 14, out processed, out result, out error))
                 return false;
@@ -201,7 +201,7 @@ namespace Imaging3
         {
             bitmap = null;
             // The header text depends on whether a tone curve was supplied.
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, curve == null ? GetResourceString(174558) : GetResourceString(174504));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, curve == null ? GetResourceString(174558) : GetResourceString(174504));
             error = null;
             try
             {
@@ -247,7 +247,7 @@ namespace Imaging3
                 // Bitmap construction is timed separately into result.Maximum, while the native
                 // processing time goes into result.Minimum.
                 Stopwatch buildWatch = (Stopwatch)StartStopwatch();
-                bitmap = (Bitmap)ObjectOperationOne(rgb, width, height);
+                bitmap = (Bitmap)CreateBitmapFromRgb888(rgb, width, height);
                 StopStopwatch(buildWatch);
                 result.Maximum = GetElapsedTime(buildWatch).TotalMilliseconds;
                 return true;
@@ -472,10 +472,10 @@ namespace Imaging3
         {
             int limit = MaxInt(1, maxValue);
             int clamped = value > limit ? limit : value;
-            int black = GetIntOperationOne(blackLevels, channel, 0);
+            int black = ReadClampedChar((ushort[])blackLevels, channel, 0);
             // A missing gain, or a channel outside the gains array, falls back to unity gain.
             uint gain = gains != null && channel >= 0 && channel < gains.Length ? gains[channel] : 1024u;
-            int scale = GetIntOperationOne(scales, channel, 1024);
+            int scale = ReadClampedChar((ushort[])scales, channel, 1024);
             long level = clamped > black ? MinInt(clamped - black, limit) : 0;
             long weighted = level * gain + 512L >> 10;
             weighted = weighted * scale + 512L >> 10;
@@ -499,7 +499,7 @@ namespace Imaging3
 
         private static int ReadOrDefault(object values, int index, int fallback)
         {
-            int value = GetIntOperationOne(values, index, fallback);
+            int value = ReadClampedChar((ushort[])values, index, fallback);
             // Zero or negative stored values are treated as absent.
             if (value > 0)
                 return value;
@@ -550,7 +550,7 @@ namespace Imaging3
 
         internal static ushort[] ConvertToUshortArray(object source, int bitDepth)
         {
-            return (ushort[])ObjectUnaryOperation(ObjectIntOperation(source, bitDepth));
+            return ScaleCharsToUshort(ScaleToUshort((ushort[])source, bitDepth));
         }
     }
 }

@@ -10,6 +10,7 @@ using App.Logging;
 using App.Rendering;
 using ImageFilters2;
 using Metrics;
+using PixelScope2;
 using Resources2;
 
 namespace Imaging3
@@ -89,21 +90,21 @@ namespace Imaging3
         private static ImageDescriptor BuildImageDescriptor(object histogram, int width, int height)
         {
             ImageDescriptor descriptor = new ImageDescriptor();
-            SetImageSource(descriptor, gf.SourceKind.RawRgb);
-            SetEncodedPalette(descriptor, gg.ImageOptions.None);
-            SetEncodedRegion(descriptor, new Rectangle(0, 0, width, height));
-            SetStage(descriptor, gh.ProcessingStage.Converted);
-            SetEncodedTransform(descriptor, gi.ChannelMode.Rgb);
-            SetWidth(descriptor, width);
-            SetHeight(descriptor, height);
-            SetBitDepth(descriptor, 8);
+            descriptor.Source = gf.SourceKind.RawRgb;
+            descriptor.SetSourceInfo(gg.ImageOptions.None);
+            descriptor.SetBounds(new Rectangle(0, 0, width, height));
+            descriptor.Stage = gh.ProcessingStage.Converted;
+            descriptor.SetOriginInfo(gi.ChannelMode.Rgb);
+            descriptor.Width = width;
+            descriptor.Height = height;
+            descriptor.BitDepth = 8;
             // The pixel count is widened to long before multiplying so that large images cannot
             // overflow int.
-            SetEncodedLong(descriptor, (long)width * (long)height);
-            descriptor.Channels.Add((LatencyStats)ApplyColorOperation(GetResourceString(149912), ArgbColorRgb(192, 0, 0), histogram, 0));
-            descriptor.Channels.Add((LatencyStats)ApplyColorOperation(GetResourceString(174948), ArgbColorRgb(0, 160, 0), histogram, 256));
-            descriptor.Channels.Add((LatencyStats)ApplyColorOperation(GetResourceString(174954), ArgbColorRgb(0, 0, 192), histogram, 512));
-            descriptor.Channels.Add((LatencyStats)ApplyColorOperation(GetResourceString(174960), GrayColor(), histogram, 768));
+            descriptor.SetLength((long)width * (long)height);
+            descriptor.Channels.Add((LatencyStats)BuildChannelStatistics(GetResourceString(149912), ArgbColorRgb(192, 0, 0), histogram, 0));
+            descriptor.Channels.Add((LatencyStats)BuildChannelStatistics(GetResourceString(174948), ArgbColorRgb(0, 160, 0), histogram, 256));
+            descriptor.Channels.Add((LatencyStats)BuildChannelStatistics(GetResourceString(174954), ArgbColorRgb(0, 0, 192), histogram, 512));
+            descriptor.Channels.Add((LatencyStats)BuildChannelStatistics(GetResourceString(174960), GrayColor(), histogram, 768));
             return descriptor;
         }
 
@@ -114,13 +115,13 @@ namespace Imaging3
         private static LatencyStats BuildChannelStatistics(object name, Color color, object histogram, int offset)
         {
             LatencyStats stats = new LatencyStats();
-            SetStatsName(stats, name);
-            SetStatsColor(stats, color);
-            SetStatsLongArray(stats, new long[256]);
-            SetStatsArrayTwo(stats, GetStatsBytes(stats));
-            SetStatsArrayThree(stats, new long[256]);
-            SetStatsIntOne(stats, 0);
-            SetStatsIntTwo(stats, 255);
+            stats.Name = (string)name;
+            stats.SetTint(color);
+            stats.SetSamples(new long[256]);
+            stats.SetBuffer(stats.GetSamples());
+            stats.SetHistory(new long[256]);
+            stats.SetLowCount(0);
+            stats.SetHighCount(255);
             double weightedSum = 0d;
             double weightedSquares = 0d;
             long cumulative = 0L;
@@ -130,10 +131,10 @@ namespace Imaging3
             for (int level = 0; level < 256; level++)
             {
                 long count = counts[offset + level];
-                ((long[])GetStatsBytes(stats))[level] = count;
-                SetStatsLongOne(stats, GetStatsLongOne(stats) + count);
+                stats.GetSamples()[level] = count;
+                stats.SetTotal(stats.GetTotal() + count);
                 cumulative += count;
-                ((long[])GetStatsObject(stats))[level] = cumulative;
+                stats.GetHistory()[level] = cumulative;
                 if (count > 0L)
                 {
                     if (level < min)
@@ -151,33 +152,33 @@ namespace Imaging3
                 weightedSquares += count * level * level;
                 // A strict greater-than keeps the lowest level when several levels share the peak
                 // count, so the reported mode is the first maximum.
-                if (count > GetStatsLongTwo(stats))
+                if (count > stats.GetSum())
                 {
-                    SetStatsLongTwo(stats, count);
-                    SetStatsIntThree(stats, level);
+                    stats.SetSum(count);
+                    stats.SetTailCount(level);
                 }
             }
             // When the channel is empty, it returns with min/max left at their initial values and
             // no mean or percentiles. The defaults set above stand as they are.
-            if (GetStatsLongOne(stats) <= 0L)
+            if (stats.GetTotal() <= 0L)
             {
                 return stats;
             }
-            SetStatsMin(stats, min);
-            SetStatsMax(stats, max);
-            SetStatsMean(stats, weightedSum / GetStatsLongOne(stats));
+            stats.Min = min;
+            stats.Max = max;
+            stats.Mean = weightedSum / stats.GetTotal();
             // Computes the variance as E[x²] − mean². Rounding can push this slightly below zero,
             // so it is clamped at 0 before the square root.
-            double variance = weightedSquares / GetStatsLongOne(stats) - GetStatsMean(stats) * GetStatsMean(stats);
-            SetStatsStdDev(stats, SquareRoot(MaxDouble(0d, variance)));
-            SetStatsMedian(stats, ComputeIntFromLong(GetStatsBytes(stats), GetStatsLongOne(stats), 50));
-            SetFirstValue(stats, ComputeIntFromLong(GetStatsBytes(stats), GetStatsLongOne(stats), 1));
-            ApplyFirstLimit(stats, ComputeIntFromLong(GetStatsBytes(stats), GetStatsLongOne(stats), 5));
-            ApplySecondLimit(stats, ComputeIntFromLong(GetStatsBytes(stats), GetStatsLongOne(stats), 95));
-            SetSecondValue(stats, ComputeIntFromLong(GetStatsBytes(stats), GetStatsLongOne(stats), 99));
+            double variance = weightedSquares / stats.GetTotal() - stats.Mean * stats.Mean;
+            stats.StdDev = Math.Sqrt(Math.Max(0d, variance));
+            stats.Median = FindPercentileIndex(stats.GetSamples(), stats.GetTotal(), 50);
+            SetFirstValue(stats, FindPercentileIndex(stats.GetSamples(), stats.GetTotal(), 1));
+            ApplyFirstLimit(stats, FindPercentileIndex(stats.GetSamples(), stats.GetTotal(), 5));
+            ApplySecondLimit(stats, FindPercentileIndex(stats.GetSamples(), stats.GetTotal(), 95));
+            SetSecondValue(stats, FindPercentileIndex(stats.GetSamples(), stats.GetTotal(), 99));
             // Counts at levels 0 and 255 show how many samples sit at the clipping limits.
-            ApplyWideFirst(stats, ((long[])GetStatsBytes(stats))[0]);
-            ApplyWideSecond(stats, ((long[])GetStatsBytes(stats))[255]);
+            ApplyWideFirst(stats, stats.GetSamples()[0]);
+            ApplyWideSecond(stats, stats.GetSamples()[255]);
             return stats;
         }
 
@@ -307,7 +308,7 @@ namespace Imaging3
         {
             ResetAppState();
             lockObject = new object();
-            stateLock = new object();
+            stateLock = PixelScopeInterop.GetCallLock();
             nativeHandle = IntPtr.Zero;
         }
 

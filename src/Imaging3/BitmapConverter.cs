@@ -17,7 +17,7 @@ namespace Imaging3
         internal static bool RunRawPreprocess(ImageFilters2.FilterPanel.DecodeRequest request, object rawData, out ushort[] output, out BitmapResult result, out string error)
         {
             output = null;
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, GetResourceString(172300));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, GetResourceString(172300));
             error = null;
             try
             {
@@ -63,7 +63,7 @@ namespace Imaging3
         internal static bool RunRawPreprocessWithStats(ImageFilters2.FilterPanel.DecodeRequest request, object rawData, out ushort[] output, out BitmapResult result, out string error)
         {
             output = null;
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, GetResourceString(172402));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, GetResourceString(172402));
             error = null;
             try
             {
@@ -102,7 +102,7 @@ namespace Imaging3
         internal static bool RunToneCurveProcess(ImageFilters2.FilterPanel.DecodeRequest request, object rawData, object toneCurve, out ushort[] output, out BitmapResult result, out string error)
         {
             output = null;
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, GetResourceString(172518));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, GetResourceString(172518));
             error = null;
             try
             {
@@ -144,7 +144,7 @@ namespace Imaging3
             descriptor = null;
             // The result label depends on whether a tone curve was supplied. It is created before
             // validation, so even a failed call returns a labelled result.
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, toneCurve == null ? GetResourceString(172724) : GetResourceString(172666));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, toneCurve == null ? GetResourceString(172724) : GetResourceString(172666));
             error = null;
 
             try
@@ -187,11 +187,11 @@ namespace Imaging3
                 result.Average = stats.Minimum; result.Spread = stats.Maximum; result.Total = stats.Mean;
                 result.IsComplete = stats.SampleCount != 0; result.Ratio = stats.Deviation; result.ItemLimit = stats.EntryCount; result.Items = stats.Entries;
                 var bitmapWatch = (Stopwatch)StartStopwatch();
-                bitmap = (Bitmap)ObjectOperationOne(rgb, request.RawHeight, request.TopMargin);
+                bitmap = (Bitmap)CreateBitmapFromRgb888(rgb, request.RawHeight, request.TopMargin);
                 // Result.Maximum holds the time spent building the bitmap, kept separate from the
                 // native processing time in Minimum.
                 StopStopwatch(bitmapWatch); result.Maximum = GetElapsedTime(bitmapWatch).TotalMilliseconds;
-                descriptor = (App.Rendering.ImageDescriptor)ObjectOperationTwo(histogram, request.RawHeight, request.TopMargin);
+                descriptor = (App.Rendering.ImageDescriptor)BuildImageDescriptor(histogram, request.RawHeight, request.TopMargin);
                 return true;
             }
             catch (DllNotFoundException ex) { error = (string)GetExceptionMessage(ex); return false; }
@@ -205,7 +205,7 @@ namespace Imaging3
         {
             bitmap = null;
             descriptor = null;
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, toneCurve == null ? GetResourceString(172922) : GetResourceString(172850));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, toneCurve == null ? GetResourceString(172922) : GetResourceString(172850));
             error = null;
 
             try
@@ -242,9 +242,9 @@ namespace Imaging3
                 result.Average = stats.Minimum; result.Spread = stats.Maximum; result.Total = stats.Mean;
                 result.IsComplete = stats.SampleCount != 0; result.Ratio = stats.Deviation; result.ItemLimit = stats.EntryCount; result.Items = stats.Entries;
                 var bitmapWatch = (Stopwatch)StartStopwatch();
-                bitmap = (Bitmap)ObjectOperationOne(rgb, request.RawHeight, request.TopMargin);
+                bitmap = (Bitmap)CreateBitmapFromRgb888(rgb, request.RawHeight, request.TopMargin);
                 StopStopwatch(bitmapWatch); result.Maximum = GetElapsedTime(bitmapWatch).TotalMilliseconds;
-                descriptor = (App.Rendering.ImageDescriptor)ObjectOperationTwo(histogram, request.RawHeight, request.TopMargin);
+                descriptor = (App.Rendering.ImageDescriptor)BuildImageDescriptor(histogram, request.RawHeight, request.TopMargin);
                 return true;
             }
             catch (DllNotFoundException ex) { error = (string)GetExceptionMessage(ex); return false; }
@@ -260,7 +260,7 @@ namespace Imaging3
             // processing methods then send length 0 to the native side.
             bool needsToneCurve = request.FlashMode == 1 || AbsoluteSingle(request.Exposure - 1f) >= 0.001f;
             if (needsToneCurve)
-                toneCurve = (ushort[])GetBufferObject(request, 16);
+                toneCurve = (ushort[])BuildLookupTable(request, 16);
             // Simple demosaic mode goes to the simple native routine, which takes no source-info
             // buffer. Every other mode uses the full routine.
             if (request.Exif == ei.DemosaicMode.Simple)
@@ -273,7 +273,7 @@ namespace Imaging3
             out Bitmap bitmap, out BitmapResult result, out string error)
         {
             bitmap = null;
-            result = (BitmapResult)CreateFromSource(request, request.RawWidth, GetResourceString(173076));
+            result = (BitmapResult)CreateResult(request, request.RawWidth, GetResourceString(173076));
             error = null;
 
             try
@@ -291,10 +291,10 @@ namespace Imaging3
                 // least 0.001. Otherwise null and length 0 are passed to the native call. Example:
                 // exposure 1.0004 gets no curve, while 1.002 gets one.
                 bool needsToneCurve = request.FlashMode == 1 || AbsoluteSingle(request.Exposure - 1f) >= 0.001f;
-                if (needsToneCurve) toneCurve = (ushort[])GetBufferObject(request, 16);
+                if (needsToneCurve) toneCurve = (ushort[])BuildLookupTable(request, 16);
                 var rgb = new byte[pixelCount * 3];
                 OcrHandle handle = CreateProcessingState(request);
-                AdjustmentParams adjustment = AsRegion(adjustments);
+                AdjustmentParams adjustment = ReadOptions(adjustments);
                 var stats = new ProcessStats { Entries = new HistogramBin[32] };
                 var message = (StringBuilder)CreateDefaultState();
                 var watch = (Stopwatch)StartStopwatch();
@@ -348,7 +348,7 @@ namespace Imaging3
                     return true;
 
                 var bitmapWatch = (Stopwatch)StartStopwatch();
-                bitmap = (Bitmap)ObjectOperationOne(rgb, request.RawHeight, request.TopMargin);
+                bitmap = (Bitmap)CreateBitmapFromRgb888(rgb, request.RawHeight, request.TopMargin);
                 StopStopwatch(bitmapWatch);
                 result.Maximum = GetElapsedTime(bitmapWatch).TotalMilliseconds;
                 return true;
@@ -378,7 +378,7 @@ namespace Imaging3
             float[] planes = (float[])ApplyBufferOperation(request, rawData, pixelCount);
             ushort[] toneCurve = null;
             bool needsToneCurve = request.FlashMode == 1 || AbsoluteSingle(request.Exposure - 1f) >= 0.001f;
-            if (needsToneCurve) toneCurve = (ushort[])GetBufferObject(request, 16);
+            if (needsToneCurve) toneCurve = (ushort[])BuildLookupTable(request, 16);
             float saturation = MaxSingle(0f, MinSingle(1f, request.Saturation / 100f));
             return TryRenderBitmapLocked(planes, request.RawHeight, request.TopMargin, request.ColorCount, saturation, toneCurve, out bitmap, out result, out error);
         }

@@ -312,7 +312,7 @@ namespace Imaging3
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static float ApplyCorrection(ushort e, int h, int i, object j, object o, object x)
             {
-                return BitmapConverter.ComputeWeightedValue(e, h, i, j, o, x);
+                return BitmapConverter.ComputeWeightedValue(e, h, i, j, (uint[])o, x);
             }
         }
 

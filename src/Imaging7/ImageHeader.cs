@@ -213,5 +213,9 @@ namespace Imaging7
         {
             return (string)ResourceStrings.GetString(id);
         }
+
+        private static void OnCreated(object header)
+        {
+        }
     }
 }

@@ -3,14 +3,14 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using App.Reporting2;
+using Diagnostics2;
 using hp;
-using hq;
 using hu;
 using ImageFilters2;
 using Imaging6;
 using Imaging7;
+using Rendering5;
 using ir;
-using it;
 
 namespace Imaging8
 {
@@ -90,13 +90,13 @@ namespace Imaging8
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public int FrameSize()
+		public int GetBufferSize()
 		{
 			return GetSourceFrameSize(header);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public string FileName()
+		public string GetPath()
 		{
 			return fileName;
 		}
@@ -339,6 +339,11 @@ namespace Imaging8
 		internal static void EnsureRuntime()
 		{
 			Bootstrapper.Initialize();
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		internal static void RegisterInstance(object reader)
+		{
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

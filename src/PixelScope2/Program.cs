@@ -419,6 +419,16 @@ namespace PixelScope2
             return IsAvailable(out message);
         }
 
+        internal static IntPtr GetProcessor()
+        {
+            return s_processor;
+        }
+
+        internal static object GetCallLock()
+        {
+            return s_callLock;
+        }
+
         /// <summary>
         /// Converts an NV12 buffer straight into a bitmap with no adjustments. The bitmap must be
         /// 24 or 32 bpp RGB and exactly the size of the frame. Capture time covers the whole call,
@@ -1630,7 +1640,7 @@ namespace PixelScope2
             {
                 for (int column = 0; column < 3; column++)
                 {
-                    matrix[row * 3 + column] = GetMatrixCoefficient(frame.Matrix, row, column);
+                    matrix[row * 3 + column] = App.Imaging4.YuvConverter.GetCoefficient(frame.ColorMatrix, row, column);
                 }
             }
 
@@ -1835,6 +1845,10 @@ namespace PixelScope2
                 ScaleFactor = 1f;
                 Threshold = 0.14117648f;
                 ApplyDefaults(this);
+            }
+
+            private static void ApplyDefaults(object settings)
+            {
             }
         }
 

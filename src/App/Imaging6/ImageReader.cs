@@ -30,7 +30,7 @@ namespace App.Imaging6
             reader = new ImageFileReader(fileNames, decodeHeader);
 
             ImageDescriptor x = new ImageDescriptor();
-            x.Kind = ImageKind.Raw;
+            x.Kind = ImageKind.Encoded;
             x.SetMode(header.GetPalette());
             x.Width = header.Width;
             x.Height = header.Height;
@@ -48,7 +48,7 @@ namespace App.Imaging6
         {
             get
             {
-                return ImageKind.Raw;
+                return ImageKind.Encoded;
             }
         }
 
@@ -57,14 +57,14 @@ namespace App.Imaging6
             get { return reader.FrameCount; }
         }
 
-        public int GetDataLength()
+        public int GetBufferSize()
         {
             return header.GetDataSize();
         }
 
-        public string GetFormatName()
+        public string GetPath()
         {
-            return reader.FileName();
+            return reader.GetPath();
         }
 
         public ImageDescriptor Profile
@@ -78,16 +78,16 @@ namespace App.Imaging6
         public bool TryReadFrame(int index, out ImageBuffer frame, out string error)
         {
             // A fresh buffer of one frame's data size is allocated on every call; callers reading
-            // many frames can reuse one through TryReadFrameInto instead.
+            // many frames can reuse one through the overload taking a buffer instead.
             byte[] data = new byte[header.GetDataSize()];
-            return TryReadFrameInto(index, data, out frame, out error);
+            return TryReadFrame(index, data, out frame, out error);
         }
 
         /// <summary>
         /// The caller's array becomes the frame's pixel data itself, so it must not be reused while
         /// the returned frame is still in use. It should hold at least header.GetDataSize() bytes.
         /// </summary>
-        public bool TryReadFrameInto(int index, byte[] data, out ImageBuffer frame, out string error)
+        public bool TryReadFrame(int index, byte[] data, out ImageBuffer frame, out string error)
         {
             ImageBuffer source;
             // On failure frame is null and error comes from the file reader; nothing is thrown.
@@ -100,7 +100,7 @@ namespace App.Imaging6
             // Size, depth, stride and layout come from the supplied header, not from the file, so
             // every frame matches the descriptor built in the constructor.
             ImageBuffer by = new ImageBuffer();
-            by.Kind = ImageKind.Raw;
+            by.Kind = ImageKind.Encoded;
             by.SetFrameIndex(index);
             by.Width = header.Width;
             by.Height = header.Height;
@@ -123,13 +123,17 @@ namespace App.Imaging6
             reader.Dispose();
         }
 
+        private static void ageh(object reader)
+        {
+        }
+
         private static global::Imaging7.ImageHeader CreateDecodeHeader(App.Imaging5.ImageHeader header)
         {
             FilterPanel.DecodeRequest request = default(FilterPanel.DecodeRequest);
             request.RawHeight = header.GetDataSize();
             request.TopMargin = 1;
             request.RawWidth = 8;
-            request.Pattern = FilterPanel.BayerPattern.Grbg;
+            request.Pattern = FilterPanel.BayerPattern.Mono8;
             request.CropX = 0;
             request.ColorCount = 0;
             request.BlackLevel = 0;
