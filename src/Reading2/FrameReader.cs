@@ -24,14 +24,14 @@ namespace Reading2
             source = (decoder != null ? decoder : throw new System.ArgumentNullException((string)LoadString(261888)));
             Imaging6.ImageDescriptor descriptor = new Imaging6.ImageDescriptor();
             SetKind(descriptor, hp.ImageKind.Frame);
-            // state.acjp == 2 selects Animated regardless of frame count; otherwise more than one
+            // state.Mode == 2 selects Animated regardless of frame count; otherwise more than one
             // decoder frame gives Sequence and one or zero gives Single.
-            SetChannelMode(descriptor, state.acjp == 2 ? Rendering5.MatchMode.Animated : GetFrameCount(decoder) > 1 ? Rendering5.MatchMode.Sequence : Rendering5.MatchMode.Single);
-            SetWidth(descriptor, state.acjs);
-            SetHeight(descriptor, state.acjt);
+            SetChannelMode(descriptor, state.Mode == 2 ? Rendering5.MatchMode.Animated : GetFrameCount(decoder) > 1 ? Rendering5.MatchMode.Sequence : Rendering5.MatchMode.Single);
+            SetWidth(descriptor, state.Width);
+            SetHeight(descriptor, state.Height);
             // Depth is fixed at 8 bits whatever the decoder reports.
             SetBitDepth(descriptor, 8);
-            SetDescription(descriptor, ConcatStrings(LoadString(261902), state.acjr.ToString()));
+            SetDescription(descriptor, ConcatStrings(LoadString(261902), state.Format.ToString()));
             // The descriptor's channels field receives the decoder's buffer size, not a channel
             // count.
             SetPlaneCount(descriptor, QueryBufferSize(decoder));
@@ -57,7 +57,7 @@ namespace Reading2
         public int GetBufferSize()
             => QueryBufferSize(source);
 
-        public string GetStorageFormat()
+        public string GetPath()
             => (string)QueryStorageFormat(source);
 
         public Imaging6.ImageDescriptor Profile
@@ -93,7 +93,7 @@ namespace Reading2
             }
 
             // On decoder failure, error comes from the decoder and frame stays null.
-            if ( !((Decoding2.ImageDecoder)source).__na9cdf8cc53aa3ffd1474964c(index, buffer, out error) )
+            if ( !((Decoding2.ImageDecoder)source).TryRead(index, buffer, out error) )
             {
                 return false;
             }
@@ -125,6 +125,9 @@ namespace Reading2
         internal static void FlushTracing()
         {
             Diagnostics2.Bootstrapper.agzk();
+        }
+        internal static void afpk(object reader)
+        {
         }
         internal static object LoadString(int id)
         {
@@ -168,7 +171,7 @@ namespace Reading2
         /// </summary>
         internal static int QueryBufferSize(object decoder)
         {
-            return ((Decoding2.ImageDecoder)decoder).__n78d9f539e1720cc6669b3743();
+            return ((Decoding2.ImageDecoder)decoder).GetBufferSize();
         }
         internal static void SetPlaneCount(object descriptor, int value)
         {
@@ -176,7 +179,7 @@ namespace Reading2
         }
         internal static object QueryStorageFormat(object decoder)
         {
-            return ((Decoding2.ImageDecoder)decoder).__n664b02768bc22ae6c8d419cd();
+            return ((Decoding2.ImageDecoder)decoder).GetPath();
         }
         internal static void SetStorageFormat(object descriptor, object value)
         {

@@ -45,15 +45,15 @@ namespace Resolution
 			// The header value from GetEntryCount is used as the byte size of one frame, not as a
 			// frame count.
 			int num = SourceResolver.GetEntryCount(info);
-			// A file list wins over a single path only when SourceKind is 2 and the list is
+			// A file list wins over a single path only when Mode is 2 and the list is
 			// non-empty; an empty list falls through to the single-file path.
-			if (e.SourceKind == 2 && e.FilePaths != null && e.FilePaths.Length != 0)
+			if (e.Mode == 2 && e.FileNames != null && e.FileNames.Length != 0)
 			{
-				if (!SourceResolver.ValidateFrameFiles(e.FilePaths, e.BasePath, num, out i))
+				if (!SourceResolver.ValidateFrameFiles(e.FileNames, e.CacheKey, num, out i))
 				{
 					return false;
 				}
-				h = new ArraySources.ArrayFrameSource(e.FilePaths, e.BasePath, num);
+				h = new ArraySources.ArrayFrameSource(e.FileNames, e.CacheKey, num);
 				return true;
 			}
 			if (SourceResolver.IsEmptyString(e.FilePath))
@@ -61,13 +61,13 @@ namespace Resolution
 				i = (string)SourceResolver.GetResourceString(265224);
 				return false;
 			}
-			// Only SourceKind 1 has its length checked here; any other kind reaches
+			// Only Mode 1 has its length checked here; any other mode reaches
 			// FileFrameSource unchecked and gets its frame count from the file length alone.
-			if (e.SourceKind == 1 && !SourceResolver.ValidateFrameFile(e.FilePath, e.BasePath, num, out i))
+			if (e.Mode == 1 && !SourceResolver.ValidateFrameFile(e.FilePath, e.CacheKey, num, out i))
 			{
 				return false;
 			}
-			h = new FileSources.FileFrameSource(e.FilePath, e.BasePath, num);
+			h = new FileSources.FileFrameSource(e.FilePath, e.CacheKey, num);
 			return true;
 		}
 
