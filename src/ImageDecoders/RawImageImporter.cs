@@ -3,7 +3,7 @@ using App.Reporting2;
 using App.Docking3;
 using Validation;
 using ir;
-using it;
+using Diagnostics2;
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -66,9 +66,9 @@ namespace Imaging2
             this.dockContent = dockContent;
         }
 
-        public string DescribeImage()
+        public string GetName()
         {
-            return (string)(source.__n664b02768bc22ae6c8d419cd() ?? string.Empty);
+            return (string)(source.GetPath() ?? string.Empty);
         }
 
         public int Width
@@ -112,7 +112,7 @@ namespace Imaging2
             return FrameCount > 1;
         }
 
-        public bool IsSpecialKind()
+        public override bool IsSpecialKind()
         {
             return source.Kind == ImageKind.Raw;
         }
@@ -120,7 +120,7 @@ namespace Imaging2
         public bool TryGetFrame(int frameIndex, out Bitmap bitmap, out string error)
         {
             bitmap = null;
-            int size = source.__n78d9f539e1720cc6669b3743();
+            int size = source.GetBufferSize();
             if (size <= 0)
             {
                 error = GetResourceText(122018);
@@ -134,7 +134,7 @@ namespace Imaging2
             }
             int frame = WrapFrame(frameIndex, FrameCount);
             ImageBuffer image;
-            if (!source.__na9cdf8cc53aa3ffd1474964c(frame, frameBuffer, out image, out error))
+            if (!source.TryReadFrame(frame, frameBuffer, out image, out error))
             {
                 return false;
             }
@@ -153,7 +153,7 @@ namespace Imaging2
             return false;
         }
 
-        public bool TryDecodeRegion(int frameIndex, nint target, int width, int height, RectangleF region, bool smooth, uint background, uint foreground, ImageAdjustments adjustments, FrameLayout layout, out string error)
+        public override bool TryDrawFrame(int frameIndex, nint target, int width, int height, RectangleF region, bool smooth, uint background, uint foreground, ImageAdjustments adjustments, FrameLayout layout, out string error)
         {
             if (layout == null)
             {
@@ -164,7 +164,7 @@ namespace Imaging2
                 error = GetResourceText(122150);
                 return false;
             }
-            int size = source.__n78d9f539e1720cc6669b3743();
+            int size = source.GetBufferSize();
             if (size <= 0)
             {
                 error = GetResourceText(122018);
@@ -196,7 +196,7 @@ namespace Imaging2
             }
 
             ImageBuffer image;
-            if (!source.__na9cdf8cc53aa3ffd1474964c(frame, frameBuffer, out image, out error))
+            if (!source.TryReadFrame(frame, frameBuffer, out image, out error))
             {
                 return false;
             }
@@ -267,6 +267,10 @@ namespace Imaging2
         private static string GetResourceText(int id)
         {
             return (string)ResourceStrings.agwv(id);
+        }
+
+        private static void RegisterInstance(object decoder)
+        {
         }
 
         /// <summary>

@@ -34,14 +34,14 @@ namespace App.Imaging2
         public int Height { get { return ((Image)image).Height; } }
         public int FrameCount { get { return 1; } }
         public bool IsAnimated() { return false; }
-        public bool IsStatic() { return true; }
+        public override bool IsSpecialKind() { return true; }
         public bool TryGetFrame(int frameIndex, out Bitmap frame, out string error)
         {
             // Every index returns a fresh copy of the one still image; the caller owns it and must
             // dispose it.
             error = null; frame = new Bitmap((Image)image); return true;
         }
-        public bool TryRenderFrame(int frameIndex, nint surface, int width, int height, RectangleF region, bool smooth, uint background, uint flags, ImageAdjustments adjustments, FrameLayout layout, out string error)
+        public override bool TryDrawFrame(int frameIndex, nint surface, int width, int height, RectangleF region, bool smooth, uint background, uint flags, ImageAdjustments adjustments, FrameLayout layout, out string error)
         {
             if (layout == null) { layout = FrameLayout.Empty; }
             int hash = FingerprintHasher.ComputeHash(adjustments);
@@ -65,5 +65,6 @@ namespace App.Imaging2
         /// The native texture is released before the bitmap copy that fed it.
         /// </summary>
         public void Dispose() { PixelScopeInterop.ReleaseCachedTexture(textureId); ((Image)image).Dispose(); }
+        internal static void erm(object source) { }
     }
 }

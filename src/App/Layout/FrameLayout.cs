@@ -66,6 +66,7 @@ namespace App.Layout
         /// </summary>
         static FrameLayout() { EnsureInitialized(); Empty = new FrameLayout(0u, 0u, 0u, false, false); }
         internal static void EnsureInitialized() { Diagnostics2.Bootstrapper.agzk(); }
+        internal static void equ(object layout) { }
         internal static bool IsHandleValid(object source) { return ((ImageDockContent)source).IsSelected(); }
         internal static ImageDockContent.DockPanel2 GetFrameInfo(object source) { return ((ImageDockContent)source).get_Panel(); }
         internal static uint GetSourceWidth(object source) { return ((ImageDockContent)source).RenderWeight(); }
