@@ -35,6 +35,11 @@ namespace PropertyGridDocking
             InitStatisticsView();
         }
 
+        private static void PrepareWindow(object form)
+        {
+            Diagnostics2.Bootstrapper.EnsureInitialized();
+        }
+
         private static string Localize(object key)
         {
             return (string)CultureSettings.ResolveCultureName(key);

@@ -46,6 +46,11 @@ namespace App.Docking
             base.Dispose(disposing);
         }
 
+        internal static void cxm(object form)
+        {
+            Bootstrapper.EnsureInitialized();
+        }
+
         internal static object GetResourceString(int id)
         {
             return ResourceStrings.agwv(id);

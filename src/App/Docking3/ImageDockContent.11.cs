@@ -114,7 +114,7 @@ namespace App.Docking3
             {
                 IsAutoHideActive = false;
                 IsLocked2 = false;
-                ttl = false;
+                isLayoutPending = false;
                 return;
             }
 
@@ -124,7 +124,7 @@ namespace App.Docking3
             {
                 IsAutoHideActive = true;
                 IsLocked2 |= applyScale;
-                ttl |= applyPosition;
+                isLayoutPending |= applyPosition;
                 return;
             }
 
@@ -167,7 +167,7 @@ namespace App.Docking3
         {
             IsAutoHideActive = true;
             IsLocked2 |= applyScale;
-            ttl |= applyPosition;
+            isLayoutPending |= applyPosition;
             if (isInitialized)
                 return;
 
@@ -179,7 +179,7 @@ namespace App.Docking3
         {
             IsAutoHideActive = false;
             IsLocked2 = false;
-            ttl = false;
+            isLayoutPending = false;
         }
 
         public void SyncFloatLocation()
@@ -348,13 +348,13 @@ namespace App.Docking3
                 int top = (int)(relativeY * Scale + 0.5f);
                 left = Math.Min(Math.Max(0, left), maxLeft);
                 top = Math.Min(Math.Max(0, top), maxTop);
-                ApplySizeAndLocation(ScaleSize(Scale), new Point(left, top));
+                ApplyScrollState(ScaleSize(Scale), new Point(left, top));
             }
             else if (scaleChanged)
             {
                 // When only the scale changed, the current origin is kept rather than recomputed
                 // from relative coordinates.
-                ApplySizeAndLocation(ScaleSize(Scale), ComputeOrigin());
+                ApplyScrollState(ScaleSize(Scale), ComputeOrigin());
             }
 
             if (!notify)

@@ -71,7 +71,7 @@ namespace App.Docking3
             {
                 UpdateZoomIndex();
             }
-            ApplyScaledLayout(scaledSize, new Point(scrollX, scrollY));
+            ApplyScrollState(scaledSize, new Point(scrollX, scrollY));
             if (!notify)
             {
                 return;

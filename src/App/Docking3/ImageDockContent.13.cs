@@ -310,10 +310,10 @@ namespace App.Docking3
             // The auto-hide flags are read before being reset, because ArrangeDocuments needs
             // their earlier values.
             bool locked = IsLocked2;
-            bool editing = ttl;
+            bool editing = isLayoutPending;
             IsAutoHideActive = false;
             IsLocked2 = false;
-            ttl = false;
+            isLayoutPending = false;
             ArrangeDocuments(locked, editing);
         }
     }

@@ -25,14 +25,11 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     /// objects that compare equal can still get different values here.
     /// </summary>
     internal static int IdentityHash(object o) => RuntimeHelpers.GetHashCode(o);
-    internal static object ResolveObject(object o) => DescribeObject(o);
-    internal static object ToObject(long v) => FormatMegabytes(v);
     /// <summary>
     /// Throws InvalidCastException unless the argument is a HashSet of Bitmap; the count holds
     /// distinct bitmap references, so a bitmap added twice counts once.
     /// </summary>
     internal static int BitmapSetCount(object o) => ((HashSet<Bitmap>)o).Count;
-    internal static long ReadLong(object d) => ComputeImageBytes(d);
     /// <summary>
     /// A new Process object comes back on every call; the caller owns it and is responsible for
     /// disposing it.
@@ -53,8 +50,6 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     /// </summary>
     internal static long PrivateMemoryOf(object s) => ((Process)s).PrivateMemorySize64;
     internal static long WorkingSetOf(object s) => ((Process)s).WorkingSet64;
-    internal static void DispatchWith(object s, object pm, object pl, long now) => AppendField(s, pm, pl, now);
-    internal static object FetchState() => GetHostLabel();
     /// <summary>
     /// Maps client coordinates to screen coordinates; the control needs a window handle for the
     /// result to match the screen.
@@ -62,7 +57,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static Point ControlPointToScreen(object s, Point p) => ((Control)s).PointToScreen(p);
     internal static bool CheckBoolFlags(bool prev, bool cur, int interval, int tickCount) => FramePlayer.IsAtLastFrame(prev, cur, interval, tickCount);
     internal static void AttachDocument2(object form, object content) => ((MainForm)form).TraverseAndActivate((ImageDockContent)content);
-    internal static object GetImageResource() => PixelScope.Properties.Resources.adrr();
+    internal static object GetImageResource() => MainForm.LoadDefaultIcon();
     internal static void InvalidateRegion(object o, Rectangle r) => ((Control)o).Invalidate(r);
     internal static bool IsEnabledState() => LogWriter.GetIsEnabled();
     internal static int GetIntSetting() => LogWriter.NextSequence();
@@ -94,7 +89,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static object GetSecondaryTarget(object form) => ((MainForm)form).GetDefaultTitle();
     internal static object CreateManager() => MainForm.LoadDefaultIcon();
     internal static Color TransparentColor() => Color.Transparent;
-    internal static object GetSecondaryImage() => PixelScope.Properties.Resources.adri();
+    internal static object GetSecondaryImage() => MainForm.LoadDefaultIcon();
     /// <summary>
     /// Cap and join setters change the pen in place, so a shared pen keeps these settings for every
     /// later draw call that uses it.
@@ -119,7 +114,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static MouseButtons GetMouseButton(object s) => ((MouseEventArgs)s).Button;
     internal static void DetachContent(object form, object content) => ((MainForm)form).ActivatePane((ImageDockContent)content);
     internal static void ProcessMouseEvent(object c, object sender, object e) => ((ImageDockContent)c).ProcessMouseMove(sender, (MouseEventArgs)e);
-    internal static object GetRenderedItem(object s, int x, int y) => ff.SpatialNode.FindNodeAt(s, x, y);
+    internal static object GetRenderedItem(object s, int x, int y) => Layout2.SpatialNode.FindNodeAt(s, x, y);
     /// <summary>
     /// Setting Capture to true sends mouse messages to this control even after the pointer leaves
     /// it, until capture is set back to false or the button is released.
@@ -128,7 +123,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static void RaiseEvent(object s, object sender, object args) => ((ChangeHandler)s).Invoke(sender, (PositionEventArgs)args);
     internal static object GetSizeAllCursor() => Cursors.SizeAll;
     internal static void ProcessMouseUp(object c, object sender, object e) => ((ImageDockContent)c).ProcessMouseRelease(sender, (MouseEventArgs)e);
-    internal static void SetVisibleState(object s, bool value) => ((ff.SpatialNode)s).SetIsDirty(value);
+    internal static void SetVisibleState(object s, bool value) => ((Layout2.SpatialNode)s).SetIsDirty(value);
     internal static void RegisterContent(object form, object content) => ((MainForm)form).RenderElement((ImageDockContent)content);
     internal static void UnregisterContent(object form, object content) => ((MainForm)form).UpdateLayout((ImageDockContent)content);
     internal static void NotifyContentAdded(object o, object content) => ((PreviewDockContent)o).ResetHover((ImageDockContent)content);
@@ -136,7 +131,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static void ProcessMouseMove(object c, object sender, object e) => ((ImageDockContent)c).ProcessMouseEvent(sender, (MouseEventArgs)e);
     internal static void NotifyRegionChanged(object o, object s, RectangleF r) => ((PreviewDockContent)o).UpdateDragRectangle((ImageDockContent)s, r);
     internal static Rectangle UnionRect(Rectangle a, Rectangle b) => Rectangle.Union(a, b);
-    internal static void ApplyBounds(object s, Rectangle r) => ((ff.SpatialNode)s).SetBounds(r);
+    internal static void ApplyBounds(object s, Rectangle r) => ((Layout2.SpatialNode)s).SetBounds(r);
     internal static void ProcessGenericEvent(object o, object s, object e) => ((ImageDockContent)o).RefreshDocumentStates(s, (EventArgs)e);
     internal static bool IsControlPressed(object e) => ((KeyEventArgs)e).Control;
     internal static bool IsShiftPressed(object e) => ((KeyEventArgs)e).Shift;
@@ -180,7 +175,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     /// returned.
     /// </summary>
     internal static object GetControlScreen(object s) => Screen.FromControl((Control)s);
-    internal static void MoveToScreen(object a, object placementScreen) => ((an.ImageViewerForm)a).ShowOnScreen((Screen)placementScreen);
+    internal static void MoveToScreen(object a, object placementScreen) => ((ImageViewer4.ImageViewerForm)a).ShowOnScreen((Screen)placementScreen);
     internal static void ShowControl(object c) => ((Control)c).Show();
     internal static bool FocusControl2(object c) => ((Control)c).Focus();
     internal static object GetPanelContents(object d) => ((DockPanel)d).Contents;

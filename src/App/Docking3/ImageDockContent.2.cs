@@ -43,7 +43,7 @@ namespace App.Docking3
             // can reflect the latest device frame.
             if (IsEngaged())
             {
-                GetThumbnail();
+                RefreshThumbnail();
             }
 
             if (SourceImage == null)
@@ -170,25 +170,25 @@ namespace App.Docking3
 
             if (IsEngaged())
             {
-                // Device geometry, region, orientation and the last frame index go into the key,
-                // so any new frame or region change produces a new key.
+                // Device geometry, row strides, frame layout and the last frame index go into the
+                // key, so any new frame or layout change produces a new key.
                 string deviceKey = (string)ConcatAll(new string[]
                 {
                     Metrics.Width.ToString(),
                     (string)GetString(115682),
                     Metrics.Height.ToString(),
                     (string)GetString(149886),
-                    Metrics.PixelMode.ToString(),
+                    Metrics.Format.ToString(),
                     (string)GetString(149886),
-                    Metrics.RegionLeft.ToString(),
+                    Metrics.YRowStride.ToString(),
                     (string)GetString(124080),
-                    Metrics.RegionTop.ToString(),
+                    Metrics.UvRowStride.ToString(),
                     (string)GetString(124080),
-                    Metrics.RegionRight.ToString(),
+                    Metrics.ChromaRowStride.ToString(),
                     (string)GetString(124080),
-                    Metrics.RegionBottom.ToString(),
+                    Metrics.VRowStride.ToString(),
                     (string)GetString(149886),
-                    Metrics.Orientation.ToString(),
+                    Metrics.FrameLayout.ToString(),
                     (string)GetString(149886),
                     LastIndex().ToString()
                 });

@@ -118,7 +118,7 @@ namespace App.Docking3
             if (result == null)
             {
                 if (IsEngaged())
-                    GetThumbnail();
+                    RefreshThumbnail();
 
                 Bitmap source = (Bitmap)SourceImage;
                 if (source == null)
@@ -300,7 +300,7 @@ namespace App.Docking3
             // The version is bumped before state is released so work keyed to the old version can
             // tell it is out of date.
             IncrementVersion();
-            UnregisterStamp(cacheStamp);
+            ReleaseStamp(cacheStamp);
             ReleaseStamp(cacheStamp);
             isDirty = false;
             ReleaseSource();

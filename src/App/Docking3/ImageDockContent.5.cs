@@ -23,7 +23,7 @@ namespace App.Docking3
             SuspendUpdates();
             try
             {
-                ApplyLayout(ScaleSize(Scale), ComputeOrigin());
+                ApplyScrollState(ScaleSize(Scale), ComputeOrigin());
             }
             finally
             {
@@ -83,7 +83,7 @@ namespace App.Docking3
             SuspendUpdates();
             try
             {
-                ApplyLayout(ScaleSize(Scale), ComputeOrigin());
+                ApplyScrollState(ScaleSize(Scale), ComputeOrigin());
             }
             finally
             {

@@ -136,11 +136,11 @@ namespace App.Docking3
             {
                 return false;
             }
-            if (Metrics.acjs <= 0 || Metrics.acjt <= 0 || Metrics.ackd <= 0d)
+            if (Metrics.Width <= 0 || Metrics.Height <= 0 || Metrics.Scale <= 0d)
             {
                 return false;
             }
-            int size = uvd(Metrics);
+            int size = ComputeBufferSize(Metrics);
             if (size <= 0)
             {
                 return false;
@@ -164,11 +164,11 @@ namespace App.Docking3
             // CurrentIndex is written back clamped, but only after the buffer has been read
             // successfully.
             CurrentIndex = index;
-            if (unb(buffer, index))
+            if (TryApplyPixels(buffer, index))
             {
                 return true;
             }
-            // The decode step is reached only when unb reports false for this buffer.
+            // The decode step is reached only when TryApplyPixels reports false for this buffer.
             return TryDecodeImage(buffer, index, true);
         }
 
@@ -180,11 +180,11 @@ namespace App.Docking3
             {
                 return false;
             }
-            if (Metrics.acjs <= 0 || Metrics.acjt <= 0 || Metrics.ackd <= 0d)
+            if (Metrics.Width <= 0 || Metrics.Height <= 0 || Metrics.Scale <= 0d)
             {
                 return false;
             }
-            int size = uvd(Metrics);
+            int size = ComputeBufferSize(Metrics);
             if (size <= 0)
             {
                 return false;

@@ -181,7 +181,7 @@ namespace App.Docking3
             }
             contentWidth = imageSize.Width;
             contentHeight = imageSize.Height;
-            UpdateScrollArea(ScaleSize(Scale), ComputeOrigin());
+            ApplyScrollState(ScaleSize(Scale), ComputeOrigin());
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace App.Docking3
             }
             if (SourceImage != null)
             {
-                return new Size(SourceImage.Width, SourceImage.Height);
+                return new Size(GetImageWidth(SourceImage), GetImageHeight(SourceImage));
             }
             if (IsEngaged() && Metrics.Width > 0 && Metrics.Height > 0)
             {

@@ -74,7 +74,7 @@ namespace App.Docking3
                 Invalidate ();
             }
             ResumeLayout ();
-            ApplyBounds (size, new Point (x, y));
+            ApplyScrollState (size, new Point (x, y));
             FlushPendingLayout ();
             LogState ((string)GetString (184834), false);
             if (ImageChanged != null) {
@@ -212,7 +212,7 @@ namespace App.Docking3
             Scale = Math.Max (((float[])ZoomLevels) [0], Scale > 1f ? 1f : Scale);
             UpdateZoomIndex ();
             ResumeLayout ();
-            ApplyBounds (ScaleSize (Scale), new Point (0, 0));
+            ApplyScrollState (ScaleSize (Scale), new Point (0, 0));
             UpdateScrollBars ();
             if (ImageChanged != null) {
                 ImageChanged (this, null);
@@ -229,7 +229,7 @@ namespace App.Docking3
             if (Scale <= 0f) {
                 return;
             }
-            ApplyBounds (ScaleSize (Scale), ComputeOrigin ());
+            ApplyScrollState (ScaleSize (Scale), ComputeOrigin ());
             if (Buffer != null) {
                 UpdateClientBounds ();
                 IsReady2 ();
@@ -290,7 +290,7 @@ namespace App.Docking3
             // The cached image no longer matches the new rotation or flip, so it is dropped before
             // the layout is recomputed.
             ClearCachedImageLocked ();
-            ApplyBounds (ScaleSize (Scale), ComputeOrigin ());
+            ApplyScrollState (ScaleSize (Scale), ComputeOrigin ());
             if (Buffer != null) {
                 UpdateClientBounds ();
                 IsReady2 ();

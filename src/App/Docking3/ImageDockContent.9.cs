@@ -284,7 +284,7 @@ namespace App.Docking3
 			if (HasMultipleLayers())
 			{
 				// Position 0 makes the forward step land on page 1.
-				ItemCount(0);
+				ItemCount = 0;
 				RefreshContent(1);
 			}
 		}
@@ -295,7 +295,7 @@ namespace App.Docking3
 			{
 				// Setting the position past FrameLimit lets the backward step wrap onto the last
 				// page.
-				ItemCount(FrameLimit + 1);
+				ItemCount = FrameLimit + 1;
 				RefreshContent(-1);
 			}
 		}
@@ -330,40 +330,40 @@ namespace App.Docking3
 
 				if (forward)
 				{
-					int index = ItemCount();
-					ItemCount(index + 1);
+					int index = ItemCount;
+					ItemCount = index + 1;
 				}
 				else
 				{
-					int index = ItemCount();
-					ItemCount(index - 1);
+					int index = ItemCount;
+					ItemCount = index - 1;
 				}
 
 				// Positions wrap within 1..FrameLimit. With FrameLimit=5, moving forward from 5
 				// goes to 1 and moving back from 1 goes to 5.
-				if (ItemCount() > FrameLimit)
-					ItemCount(1);
-				else if (ItemCount() < 1)
-					ItemCount(FrameLimit);
+				if (ItemCount > FrameLimit)
+					ItemCount = 1;
+				else if (ItemCount < 1)
+					ItemCount = FrameLimit;
 
-				int bufferSize = GetBufferSize(Metrics);
+				int bufferSize = ComputeBufferSize(Metrics);
 				if (bufferSize <= 0)
 					return;
 
 				byte[] buffer = EnsureBuffer(bufferSize);
 				Initialize();
-				if (!ProcessFrom(ItemCount(), buffer))
+				if (!ProcessFrom(ItemCount, buffer))
 					return;
 
-				CurrentIndex = ItemCount();
-				if (IsCachedFrame(buffer, ItemCount()) || TryDecodeImage(buffer, ItemCount(), true))
+				CurrentIndex = ItemCount;
+				if (TryApplyPixels(buffer, ItemCount) || TryDecodeImage(buffer, ItemCount, true))
 				{
 					AttachDocument();
 					DetachFromPanel();
 					return;
 				}
 
-				ResetFrame(false);
+				ResetView(false);
 				Bitmap bitmap = GetBitmap2();
 				if (dockHost2 == null
 					|| GetStateSnapshot(dockHost2) == null

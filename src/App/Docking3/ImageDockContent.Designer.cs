@@ -53,14 +53,14 @@ namespace App.Docking3
 		{
 			IncrementVersion();
 			ApplyPendingImage(false);
-			AcquireStamp(cacheStamp);
+			ReleaseStamp(cacheStamp);
 			ReleaseStamp(cacheStamp);
 			isDirty = false;
-			if (fixedSize && PreviewBrush != null && IsRunning(PreviewBrush))
+			if (fixedSize && PreviewBrush != null && IsAlive(PreviewBrush))
 			{
-				if (Metrics.State == 1)
+				if (Metrics.Mode == 1)
 				{
-					CancelWork();
+					Shutdown();
 				}
 				Pause(60);
 			}
@@ -132,7 +132,7 @@ namespace App.Docking3
 					timer.Tick -= new EventHandler(OnTimerTick);
 					timer.Dispose();
 				}
-				CancelWork();
+				Shutdown();
 				cachedBrush = null;
 				RecycleFrames();
 				ClearBitmaps();
@@ -267,11 +267,12 @@ namespace App.Docking3
 			DragDrop += new DragEventHandler(HandleDragDrop);
 			DragEnter += new DragEventHandler(HandleDragEnter);
 			KeyDown += new KeyEventHandler(HandleKeyDown);
-			MouseDown += new MouseEventHandler(HandleMouseDown);
-			MouseMove += new MouseEventHandler(ProcessMouseMove);
+			MouseDown += new MouseEventHandler(ProcessMouseMove);
+			MouseDoubleClick += new MouseEventHandler(HandleMouseDown);
+			MouseMove += new MouseEventHandler(ProcessMouseEvent);
 			Activated += new EventHandler(HandleActivated);
 			DockStateChanged += new EventHandler(RefreshDocumentStates);
-			MouseWheel += new MouseEventHandler(ProcessMouseEvent);
+			MouseWheel += new MouseEventHandler(HandleMouseWheel);
 			MouseUp += new MouseEventHandler(ProcessMouseRelease);
 			ParentChanged += new EventHandler(OnOwnerChanged);
 			menu.ResumeLayout(false);

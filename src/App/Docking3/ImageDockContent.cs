@@ -49,7 +49,7 @@ namespace App.Docking3
 
 		private object cachedBitmap;
 
-		private object cachedKey;
+		private string cachedKey;
 
 		private readonly object BitmapLock;
 
@@ -99,7 +99,7 @@ namespace App.Docking3
 
 		private readonly object bitmapLock;
 
-		private object Source;
+		private Control Source;
 
 		private readonly object cacheLock;
 
@@ -489,23 +489,23 @@ namespace App.Docking3
 
 		private object contextMenu;
 
-		private object copyItem;
+		private ToolStripMenuItem copyItem;
 
-		private object curveBinding;
+		private ToolStripMenuItem curveBinding;
 
-		private object curveListener;
+		private ToolStripMenuItem curveListener;
 
-		private object curveSubscriber;
+		private ToolStripMenuItem curveSubscriber;
 
-		private object curveObserver;
+		private ToolStripMenuItem curveObserver;
 
 		private object curveHelper;
 
-		private object curveFilter;
+		private ToolStripMenuItem curveFilter;
 
-		private object closeItem;
+		private ToolStripMenuItem closeItem;
 
-		private object curveMarker;
+		private ToolStripMenuItem curveMarker;
 
 		private object curveLabel;
 
@@ -534,7 +534,7 @@ namespace App.Docking3
 		private Rectangle dirtyRect;
 
 		[DllImport("USER32.DLL", EntryPoint = "SendMessage")]
-		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+		private static extern IntPtr SendWindowMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
 		[DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
 		private static extern int SetWindowTheme(IntPtr hWnd, string subAppName, string subIdList);
@@ -729,18 +729,10 @@ namespace App.Docking3
 			}
 		}
 
-		public bool IsSelected
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsSelected()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return applyOnResize;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				applyOnResize = value;
-			}
+			return applyOnResize;
 		}
 
 		public int ItemCount
@@ -785,23 +777,20 @@ namespace App.Docking3
 			}
 		}
 
-		public bool IsEngaged
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsEngaged()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			// Engaged when either backing flag is set. IsPinned and IsActive are the setters
+			// for these flags.
+			if (isLoaded)
 			{
-				// Engaged when either backing flag is set. IsPinned and IsActive are the setters
-				// for these flags.
-				if (isLoaded)
-				{
-					return true;
-				}
-				if (fixedSize)
-				{
-					return true;
-				}
-				return false;
+				return true;
 			}
+			if (fixedSize)
+			{
+				return true;
+			}
+			return false;
 		}
 
 		public int ComputeLayer
@@ -812,7 +801,7 @@ namespace App.Docking3
 				// 0 when not engaged. A fixed-size window uses FrameLimit but never less than 1,
 				// so a FrameLimit of 0 or a negative value gives 1. Any other engaged window gives
 				// 1.
-				if (!IsEngaged)
+				if (!IsEngaged())
 				{
 					return 0;
 				}
@@ -824,18 +813,15 @@ namespace App.Docking3
 			}
 		}
 
-		public bool HasMultipleLayers
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool HasMultipleLayers()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			if (IsEngaged())
 			{
-				if (IsEngaged)
-				{
-					// True only when fixed size and FrameLimit is above 1.
-					return ComputeLayer > 1;
-				}
-				return false;
+				// True only when fixed size and FrameLimit is above 1.
+				return ComputeLayer > 1;
 			}
+			return false;
 		}
 
 		public bool HasFrame
@@ -843,7 +829,7 @@ namespace App.Docking3
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				AnimationClip clip = Frame;
+				AnimationClip clip = Frame();
 				if (clip != null)
 				{
 					// False when no player is attached, because Frame is then null.
@@ -862,19 +848,16 @@ namespace App.Docking3
 			}
 		}
 
-		public AnimationClip Frame
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public AnimationClip Frame()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			// Frame, Strip and Queue all return null rather than throwing when no player is
+			// attached.
+			if (Label2 == null)
 			{
-				// Frame, Strip and Queue all return null rather than throwing when no player is
-				// attached.
-				if (Label2 == null)
-				{
-					return null;
-				}
-				return (AnimationClip)GetFrame(Label2);
+				return null;
 			}
+			return (AnimationClip)GetFrame(Label2);
 		}
 
 		public ResourceInfo Strip
@@ -903,19 +886,16 @@ namespace App.Docking3
 			}
 		}
 
-		public int LastIndex
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int LastIndex()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			if (IsEngaged())
 			{
-				if (IsEngaged)
-				{
-					// One below CurrentIndex, clamped at 0. For example, 5 gives 4, and 0 gives 0.
-					// It is 0 whenever the window is not engaged.
-					return Math.Max(0, CurrentIndex - 1);
-				}
-				return 0;
+				// One below CurrentIndex, clamped at 0. For example, 5 gives 4, and 0 gives 0.
+				// It is 0 whenever the window is not engaged.
+				return Math.Max(0, CurrentIndex - 1);
 			}
+			return 0;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -937,7 +917,7 @@ namespace App.Docking3
 			if (Label2 != null)
 			{
 				((AnimationPlayer)Label2).AddFrameChangedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
-				((AnimationPlayer)Label2).AddFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(HandleStateChange));
+				((AnimationPlayer)Label2).AddFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
 				((AnimationPlayer)Label2).AddErrorRaisedHandler(new EventHandler<ErrorEventArgs>(ResetAndRefresh));
 			}
 			// Called even when source is null, so the state reflects the detached case.
@@ -952,7 +932,7 @@ namespace App.Docking3
 				return;
 			}
 			((AnimationPlayer)Label2).RemoveFrameChangedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
-			((AnimationPlayer)Label2).RemoveFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(HandleStateChange));
+			((AnimationPlayer)Label2).RemoveFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
 			((AnimationPlayer)Label2).RemoveErrorRaisedHandler(new EventHandler<ErrorEventArgs>(ResetAndRefresh));
 			// Handlers are removed before the player is released, so no frame event arrives for a
 			// released player.
@@ -1016,7 +996,7 @@ namespace App.Docking3
 				// A selected window reloads its bitmap before showing it. An engaged or
 				// multi-layer window shows the frame without reloading. Any other window clears
 				// the target.
-				if (IsSelected)
+				if (IsSelected())
 				{
 					LoadBitmap2();
 					// When the frame cannot be shown, the target is cleared so it does not keep
@@ -1026,7 +1006,7 @@ namespace App.Docking3
 						ClearTarget(GetTarget(dockHost2));
 					}
 				}
-				else if (IsEngaged || HasMultipleLayers)
+				else if (IsEngaged() || HasMultipleLayers())
 				{
 					if (!TryShowFrame(GetTarget(dockHost2), this, false))
 					{

@@ -46,7 +46,7 @@ namespace App.Docking3
 		internal bool TryLoadImage(ImageBuffer e, out string h)
 		{
 			h = null;
-			if (e == null || this.GetImageKind(e) != hp.ImageKind.Raw || this.GetImageData(e) == null)
+			if (e == null || this.GetImageKind(e) != hp.ImageKind.Raw || GetImageData(e) == null)
 			{
 				h = (string)this.GetText(185252);
 				return false;
@@ -59,7 +59,7 @@ namespace App.Docking3
 			this.ReleaseResources();
 			// The raw bytes are applied directly first. A full decode runs only when the direct
 			// apply fails.
-			if (!this.TryApplyPixels((byte[])this.GetImageData(e), num) && !this.TryDecodeImage((byte[])this.GetImageData(e), num, true))
+			if (!this.TryApplyPixels((byte[])GetImageData(e), num) && !this.TryDecodeImage((byte[])GetImageData(e), num, true))
 			{
 				h = (string)this.GetText(185310);
 				return false;
@@ -72,13 +72,13 @@ namespace App.Docking3
 		{
 			// The txt flag keeps frames from being recycled and drained twice. Stop clears it and
 			// every teardown path sets it again.
-			if (this.txt)
+			if (this.isBufferDirty)
 			{
 				return;
 			}
 			this.RecycleFrames();
 			this.DrainBuffers();
-			this.txt = true;
+			this.isBufferDirty = true;
 		}
 
 		private bool TryDecodeImage(byte[] e, int h, bool i)
@@ -167,7 +167,7 @@ namespace App.Docking3
 			}
 			this.RecycleFrames();
 			this.DrainBuffers();
-			this.txt = true;
+			this.isBufferDirty = true;
 		}
 
 		private bool ShowPage(int e)
@@ -298,7 +298,7 @@ namespace App.Docking3
 			this.ResetView(true);
 			this.RecycleFrames();
 			this.DrainBuffers();
-			this.txt = true;
+			this.isBufferDirty = true;
 			if (!flag && this.dockHost2 != null && this.GetPane(this.dockHost2) != null && !this.IsPaneLocked(this.GetPane(this.dockHost2)))
 			{
 				this.RefreshPane(this.GetPane(this.dockHost2));
@@ -310,12 +310,9 @@ namespace App.Docking3
 			}
 		}
 
-		public bool IsActive2
+		public bool IsActive2()
 		{
-			get
-			{
-				return this.FrameTimer != null && !this.IsInteractive;
-			}
+			return this.FrameTimer != null && !this.IsInteractive;
 		}
 
 		public bool IsRunning
@@ -383,7 +380,7 @@ namespace App.Docking3
 			{
 				this.RemoveDocument(this.dockHost2, this);
 			}
-			this.txt = false;
+			this.isBufferDirty = false;
 			this.RecycleFrames();
 			this.DrainBuffers();
 			this.SelectFrame(this.CurrentIndex);

@@ -168,6 +168,9 @@ namespace Docking.Views {
         internal static void Initialize() {
             Diagnostics2.Bootstrapper.agzk();
         }
+        internal static void PrepareForm(object form) {
+            Diagnostics2.Bootstrapper.EnsureInitialized();
+        }
         internal static object GetResource(int id) {
             return (object)Resources2.ResourceStrings.agwv(id);
         }
@@ -205,7 +208,7 @@ namespace Docking.Views {
             ((Form)target).ClientSize = value;
         }
         internal static void ReportError(object message) {
-            Launcher.Program.WriteLogEntry(message);
+            Launcher.Program.WriteLogEntry((string)message);
         }
         internal static void SetDock(object target, DockStyle value) {
             ((Control)target).Dock = value;
