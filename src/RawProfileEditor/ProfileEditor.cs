@@ -14,6 +14,8 @@ using ButtonControls;
 using CheckListDialogs;
 using ClipboardProfiles;
 using ComboBoxRendering;
+using dk;
+using dn;
 using Common;
 using Diagnostics2;
 using Globalization2;
@@ -452,7 +454,7 @@ namespace RawProfileEditor
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.ShowImageMargin = false;
             ContextBinding renderer = new ContextBinding(new ProviderWrapper(PanelHost.GetScheme(null)), true);
-            renderer.ApplyScheme(PanelHost.GetScheme(null));
+            renderer.SetColors(PanelHost.GetScheme(null));
             menu.Renderer = renderer;
             ToolStripMenuItem saveNamedItem = new ToolStripMenuItem(JoinText(LookupString(140798), LookupString(140848)));
             ToolStripMenuItem saveDefaultItem = new ToolStripMenuItem(JoinText(LookupString(140864), LookupString(140914)));
@@ -479,7 +481,7 @@ namespace RawProfileEditor
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.ShowImageMargin = false;
             ContextBinding renderer = new ContextBinding(new ProviderWrapper(PanelHost.GetScheme(null)), true);
-            renderer.ApplyScheme(PanelHost.GetScheme(null));
+            renderer.SetColors(PanelHost.GetScheme(null));
             menu.Renderer = renderer;
             deleteMenuItem = new ToolStripMenuItem(JoinText(LookupString(141138), LookupString(141186)));
             applyWithDecodeMenuItem = new ToolStripMenuItem(JoinText(LookupString(141202), LookupString(141300)));
@@ -1475,7 +1477,7 @@ namespace RawProfileEditor
         {
             using (TextEntryDialog dialog = new TextEntryDialog(suggested, names))
             {
-                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText() : null;
+                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText : null;
             }
         }
 
@@ -1530,6 +1532,9 @@ namespace RawProfileEditor
             applyWithDecodeMenuItem.Enabled = CanApplyDecodeSettings(entry);
             deleteMenuItem.Enabled = entry != null && profiles.IsCurrentProfile(entry.Label);
         }
+
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void RegisterInstance(object instance);
 
         internal static void InitializeLibrary()
         {

@@ -4,7 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using App.Theming;
 
-namespace ToolStripStyling
+namespace Items
 {
 	public partial class ContextBinding : ToolStripProfessionalRenderer
 	{
@@ -36,13 +36,11 @@ namespace ToolStripStyling
 			this.colors = value;
 		}
 
-		public ContextBinding(ProfessionalColorTable colorTable, bool useCustomColors = true)
+		public ContextBinding(ProfessionalColorTable colorTable, bool useCustomColors = true) : base(colorTable)
 		{
 			InitializeRenderer();
-			// Forced on while bmg runs; the caller's choice is applied only afterwards, on the
-			// next line.
+			// On by default; the caller's choice is applied on the next line.
 			this.useCustomColors = true;
-			bmg(this, colorTable);
 			this.SetUseCustomColors(useCustomColors);
 		}
 

@@ -34,6 +34,9 @@ namespace App.Packaging
         private bool rateStarted;
         private bool suspended;
 
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void SetupFilters(StackSampler instance);
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public StackSampler(hu.FrameSource source)
             : this(source, null, null, null) { }
@@ -79,7 +82,7 @@ namespace App.Packaging
         public int FrameCount { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return videoPlayer.FrameCount; } }
         public hp.ImageKind Kind { [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] get { return videoPlayer.Kind; } }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public string GetSourceLabel() { return formatSpec == null ? source.GetDisplayName() : formatSpec.GetSuffix(); }
+        public string GetSourceLabel() { return formatSpec == null ? System.IO.Path.GetFileName(source.GetPath()) : formatSpec.GetSuffix(); }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public bool IsSuspended() { return suspended; }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -179,7 +182,7 @@ namespace App.Packaging
         {
             ThrowIfDisposed();
             StopPrefetch();
-            videoPlayer.Rewind();
+            videoPlayer.Stop();
             return GetElapsedFrame(out image, out hostMessage);
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -189,7 +192,7 @@ namespace App.Packaging
         {
             ThrowIfDisposed();
             StopPrefetch();
-            videoPlayer.Stop();
+            videoPlayer.Rewind();
             return GetElapsedFrame(out image, out hostMessage);
         }
 
@@ -374,7 +377,7 @@ namespace App.Packaging
                 }
                 lock (syncRoot)
                 {
-                    if (!source.ReadFrame(videoPlayer.CurrentFrame(), sourceBuffer, out image, out hostMessage)) return false;
+                    if (!source.TryReadFrame(videoPlayer.CurrentFrame(), sourceBuffer, out image, out hostMessage)) return false;
                 }
             }
 

@@ -6,7 +6,7 @@ using hp;
 using hu;
 using hx;
 using ir;
-using it;
+using Diagnostics2;
 
 namespace Video.Pipeline
 {
@@ -48,6 +48,8 @@ namespace Video.Pipeline
         int frameCount;
         int nextFrame;
         string lastError;
+        /// <summary>Instance hook; nothing implements it.</summary>
+        static partial void afwk(FramePipeline instance);
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public FramePipeline(
             FrameSource source,
@@ -247,7 +249,7 @@ namespace Video.Pipeline
                 System.Threading.Monitor.Enter(lockObject, ref lockTaken);
                 // Only buffers at least as large as the source's byte size are pooled, because
                 // RentByteBuffer hands pooled buffers out without checking their size.
-                if (pixels != null && pixels.Length >= this.source.__n78d9f539e1720cc6669b3743())
+                if (pixels != null && pixels.Length >= this.source.GetBufferSize())
                 {
                     this.bytePool.Push(pixels);
                 }
@@ -450,7 +452,7 @@ namespace Video.Pipeline
             try
             {
                 System.Threading.Monitor.Enter(lockObject, ref lockTaken);
-                if (!this.source.__na9cdf8cc53aa3ffd1474964c(frameIndex, pixels, out frame, out message))
+                if (!this.source.TryReadFrame(frameIndex, pixels, out frame, out message))
                 {
                     // The raw buffer goes back on decode failure because the frame is not built.
                     this.ReturnByteBuffer(pixels);
@@ -505,7 +507,7 @@ namespace Video.Pipeline
                 }
             }
             // An empty pool allocates a new buffer of the source's byte size, outside the lock.
-            return new byte[this.source.__n78d9f539e1720cc6669b3743()];
+            return new byte[this.source.GetBufferSize()];
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private ushort[] RentUshortBuffer(
@@ -824,7 +826,7 @@ namespace Video.Pipeline
         internal static int GetByteSize(
             object source)
         {
-            return ((FrameSource)source).__n78d9f539e1720cc6669b3743();
+            return ((FrameSource)source).GetBufferSize();
         }
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int GetWidth(
@@ -896,6 +898,8 @@ namespace Video.Pipeline
         private sealed partial class QueuedFrame
         {
             ImageBuffer frame;
+            /// <summary>Instance hook; nothing implements it.</summary>
+            static partial void afxv(QueuedFrame instance);
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public QueuedFrame(
                 ImageBuffer frame)
