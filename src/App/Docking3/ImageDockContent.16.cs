@@ -255,7 +255,9 @@ namespace App.Docking3
         internal static object AttachItemImage() => CreateScaledIcon();
         internal object GetDefaultResource() => DefaultResource;
 
-        // Cursors.
+        // Cursors. The hand and grab cursor files are not among these sources, so a missing one
+        // is the system hand.
+        internal static Cursor LoadCursor(Stream stream) => stream == null ? Cursors.Hand : new Cursor(stream);
         internal static Cursor GetDefaultCursor() => Cursors.Default;
         internal static Cursor GetCrossCursor() => Cursors.Cross;
         internal static Cursor GetWaitCursor() => Cursors.WaitCursor;

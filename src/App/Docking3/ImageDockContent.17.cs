@@ -235,32 +235,21 @@ namespace App.Docking3
         }
 
         /// <summary>
-        /// Ctrl with the wheel zooms one level about the mouse point, mirrored to the other
-        /// documents while the preview is locked; Shift scrolls sideways, and the wheel alone
-        /// scrolls up and down by a tenth of the view per notch.
+        /// The wheel zooms one level in or out about the mouse point, mirrored to the other
+        /// documents while the preview is locked on this one.
         /// </summary>
         private void HandleMouseWheel(object sender, MouseEventArgs e)
         {
-            int notches = WheelDelta(e) / 120;
-            if (notches == 0 || SourceImage == null)
+            if (WheelDelta(e) == 0 || SourceImage == null)
                 return;
-            if ((GetCurrentModifiers() & Keys.Control) == Keys.Control)
-            {
-                float[] levels = (float[])ZoomLevels;
-                int index = ZoomIndex;
-                if (notches > 0)
-                    index = Math.Min(levels.Length - 1, index + 1);
-                else if (Scale <= levels[index])
-                    index = Math.Max(0, index - 1);
-                LayoutTabStrip(levels[index], MouseX(e), MouseY(e), true);
-                RefreshDocking(true, true, MouseX(e), MouseY(e), true);
-                return;
-            }
-            Rectangle view = GetScaledBounds();
-            if ((GetCurrentModifiers() & Keys.Shift) == Keys.Shift)
-                ScrollBy(-notches * view.Width / 10f / Scale, 0f);
-            else
-                ScrollBy(0f, -notches * view.Height / 10f / Scale);
+            float[] levels = (float[])ZoomLevels;
+            int index = ZoomIndex;
+            if (WheelDelta(e) > 0)
+                index = Math.Min(levels.Length - 1, index + 1);
+            else if (Scale <= levels[index])
+                index = Math.Max(0, index - 1);
+            LayoutTabStrip(levels[index], MouseX(e), MouseY(e), true);
+            RefreshDocking(true, true, MouseX(e), MouseY(e), true);
         }
 
         /// <summary>

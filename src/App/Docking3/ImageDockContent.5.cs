@@ -419,9 +419,9 @@ namespace App.Docking3
 
             if (mode == Rendering4.RenderMode.Auto || mode == Rendering4.RenderMode.Tiled || mode == Rendering4.RenderMode.Scaled)
             {
-                return Options.Exif == Demosaicing.DemosaicMode.Adaptive
-                    || Options.Exif == Demosaicing.DemosaicMode.None
-                    || Options.Exif == Demosaicing.DemosaicMode.Bilinear;
+                return Options.Exif == ei.DemosaicMode.Adaptive
+                    || Options.Exif == ei.DemosaicMode.None
+                    || Options.Exif == ei.DemosaicMode.Bilinear;
             }
 
             return false;

@@ -36,8 +36,8 @@ namespace App.Docking3
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 
             Assembly assembly = GetType().Assembly;
-            PendingContent = new Cursor(assembly.GetManifestResourceStream(ReadString(8098)));
-            PendingDockState = new Cursor(assembly.GetManifestResourceStream(ReadString(8170)));
+            PendingContent = LoadCursor(assembly.GetManifestResourceStream(ReadString(8098)));
+            PendingDockState = LoadCursor(assembly.GetManifestResourceStream(ReadString(8170)));
             DoubleBuffered = true;
 
             AutoScroll = false;

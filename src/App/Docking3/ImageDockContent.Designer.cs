@@ -290,7 +290,16 @@ namespace App.Docking3
 		{
 			if (!IsDisposed && IsHandleCreated)
 			{
-				ShowScrollBar(Handle, 3, 0);
+				try
+				{
+					ShowScrollBar(Handle, 3, 0);
+				}
+				catch (DllNotFoundException)
+				{
+				}
+				catch (EntryPointNotFoundException)
+				{
+				}
 			}
 		}
 
