@@ -261,14 +261,11 @@ namespace App.Docking3
         /// <value>
         /// The frames in pool.
         /// </value>
-        public int AvailableCount
+        public int AvailableCount()
         {
-            get
+            lock (bitmapLock)
             {
-                lock (bitmapLock)
-                {
-                    return GetBitmapQueueCount(bitmapPool);
-                }
+                return GetBitmapQueueCount(bitmapPool);
             }
         }
 
@@ -278,25 +275,22 @@ namespace App.Docking3
         /// <value>
         /// The memory used by pooled buffers.
         /// </value>
-        public long PooledByteCount
+        public long PooledByteCount()
         {
-            get
+            long r = 0;
+            lock (gridSync)
             {
-                long r = 0;
-                lock (gridSync)
+                foreach (byte[] i in bufferPool)
                 {
-                    foreach (byte[] i in bufferPool)
+                    if (i == null)
                     {
-                        if (i == null)
-                        {
-                            continue;
-                        }
-                        r += i.Length;
+                        continue;
                     }
+                    r += i.Length;
                 }
-
-                return r;
             }
+
+            return r;
         }
 
         /// <summary>
@@ -305,27 +299,24 @@ namespace App.Docking3
         /// <value>
         /// The memory used by one frame.
         /// </value>
-        public long FrameSizeInBytes
+        public long FrameSizeInBytes()
         {
-            get
+            Bitmap bitmap = SourceImage as Bitmap;
+            if (bitmap == null)
             {
-                Bitmap bitmap = SourceImage as Bitmap;
-                if (bitmap == null)
-                {
-                    return 0;
-                }
-                PixelFormat pixelFormat;
-                if (!TryGetBitmapInfo(bitmap, out int width, out int height, out pixelFormat))
-                {
-                    return 0;
-                }
-
-                long bpp = GetBitDepth(pixelFormat);
-                // The long arithmetic avoids int overflow on large images. Adding 7 rounds partial
-                // bytes up, so 3 pixels at 1 bpp give (3 + 7) / 8 = 1 byte.
-                long bufferLength = ((long)width * (long)height * bpp + 7) / 8;
-                return bufferLength;
+                return 0;
             }
+            PixelFormat pixelFormat;
+            if (!TryGetBitmapInfo(bitmap, out int width, out int height, out pixelFormat))
+            {
+                return 0;
+            }
+
+            long bpp = GetBitDepth(pixelFormat);
+            // The long arithmetic avoids int overflow on large images. Adding 7 rounds partial
+            // bytes up, so 3 pixels at 1 bpp give (3 + 7) / 8 = 1 byte.
+            long bufferLength = ((long)width * (long)height * bpp + 7) / 8;
+            return bufferLength;
         }
         #endregion
 

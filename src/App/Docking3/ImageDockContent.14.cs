@@ -328,7 +328,7 @@ namespace App.Docking3
          {
             // A failed clone is ignored and the viewer falls back to SourceImage. The last
             // argument tells it whether it got the processed copy.
-            processed = CloneImage(true);
+            processed = CloneImageProcessed(true);
          }
          catch (ArgumentException)
          {

@@ -321,7 +321,7 @@ namespace App.Docking3
         /// <summary>
         /// True when the view is rotated or flipped.
         /// </summary>
-        private bool HasActiveState() => Rotation != DockAlignment.None || FlipHorizontal || FlipVertical;
+        internal bool HasActiveState() => Rotation != DockAlignment.None || FlipHorizontal || FlipVertical;
 
         private void ClearCachedImageLocked()
         {
@@ -333,7 +333,7 @@ namespace App.Docking3
         /// A copy of the image as it is shown, with rotation, flips and channel view applied, or
         /// null when processed is set and the shown image is the unchanged source.
         /// </summary>
-        private Bitmap CloneImage(bool processed)
+        public Bitmap CloneImageProcessed(bool processed)
         {
             Bitmap shown = LoadBitmap();
             if (!IsRenderable(shown))
@@ -344,6 +344,42 @@ namespace App.Docking3
         }
 
         private static object CloneImage(object image) => new Bitmap((Image)image);
+
+        /// <summary>
+        /// Takes the newest frame the player queued and returns the image then shown.
+        /// </summary>
+        public Image GetThumbnail()
+        {
+            RefreshThumbnail();
+            return Image;
+        }
+
+        /// <summary>
+        /// Shows a decoded bitmap together with its pixels (one 0x00RRGGBB value a pixel), which
+        /// are kept for the adjusted rendering.
+        /// </summary>
+        public void SetImageWithPixelData(Bitmap bitmap, uint[] pixels, bool notify)
+        {
+            Image = bitmap;
+            Pixels = pixels;
+            LastBitmap = bitmap;
+            if (notify)
+                RaiseImageChanged();
+        }
+
+        /// <summary>
+        /// Hands raw samples straight to the native renderer's surface; without one the caller
+        /// renders a bitmap instead.
+        /// </summary>
+        public bool TryRenderDirect(ushort[] samples, out string error)
+        {
+            error = null;
+            if (Buffer == null)
+                return false;
+            SetSourceData(samples);
+            RequestRepaint(this);
+            return true;
+        }
 
         private void ApplyPendingImage(bool refresh)
         {

@@ -43,7 +43,7 @@ namespace App.Docking3
             // can reflect the latest device frame.
             if (IsEngaged())
             {
-                RefreshThumbnail();
+                GetThumbnail();
             }
 
             if (SourceImage == null)

@@ -118,7 +118,7 @@ namespace App.Docking3
             if (result == null)
             {
                 if (IsEngaged())
-                    RefreshThumbnail();
+                    GetThumbnail();
 
                 Bitmap source = (Bitmap)SourceImage;
                 if (source == null)

@@ -186,8 +186,8 @@ namespace App.Docking3
             // The previous image is disposed only after the new one is installed, and never when
             // it is the same object.
             Bitmap previous = (Bitmap)SourceImage;
-            ActiveImage = bitmap;
-            DisabledImage = bitmap;
+            ActiveImage(bitmap);
+            DisabledImage(bitmap);
             Image = bitmap;
             CurrentMetadata = descriptor;
             // Recorded after a successful decode so the skip check above matches on the next call.

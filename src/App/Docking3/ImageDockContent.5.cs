@@ -343,7 +343,7 @@ namespace App.Docking3
             return CanRenderSource() || HasImage() || HasMultipleLayers() || CanRenderImage();
         }
 
-        private bool HasImage()
+        internal bool HasImage()
         {
             return SourceImage != null && !IsEngaged();
         }

@@ -631,102 +631,88 @@ namespace App.Docking3
 			}
 		}
 
-		public int Rows
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int Rows()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return layerIndex;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				layerIndex = value;
-			}
+			return layerIndex;
 		}
 
-		public int Index
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Rows(int value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return currentIndex;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				currentIndex = value;
-			}
+			layerIndex = value;
 		}
 
-		public Bitmap HoverImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int Index()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)hoverImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				hoverImage = value;
-			}
+			return currentIndex;
 		}
 
-		public Bitmap NormalImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Index(int value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)normalImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				normalImage = value;
-			}
+			currentIndex = value;
 		}
 
-		public Bitmap PressedImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap HoverImage()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)cachedBitmap2;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				cachedBitmap2 = value;
-			}
+			return (Bitmap)hoverImage;
 		}
 
-		public Bitmap DisabledImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void HoverImage(Bitmap value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)disabledImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				disabledImage = value;
-			}
+			hoverImage = value;
 		}
 
-		public Bitmap ActiveImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap NormalImage()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)activeImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				activeImage = value;
-			}
+			return (Bitmap)normalImage;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void NormalImage(Bitmap value)
+		{
+			normalImage = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap PressedImage()
+		{
+			return (Bitmap)cachedBitmap2;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void PressedImage(Bitmap value)
+		{
+			cachedBitmap2 = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap DisabledImage()
+		{
+			return (Bitmap)disabledImage;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void DisabledImage(Bitmap value)
+		{
+			disabledImage = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap ActiveImage()
+		{
+			return (Bitmap)activeImage;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void ActiveImage(Bitmap value)
+		{
+			activeImage = value;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -749,32 +735,28 @@ namespace App.Docking3
 			}
 		}
 
-		public bool IsPinned
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsPinned()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return isLoaded;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				isLoaded = value;
-			}
+			return isLoaded;
 		}
 
-		public bool IsActive
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void IsPinned(bool value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return fixedSize;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				fixedSize = value;
-			}
+			isLoaded = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsActive()
+		{
+			return fixedSize;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void IsActive(bool value)
+		{
+			fixedSize = value;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -793,24 +775,21 @@ namespace App.Docking3
 			return false;
 		}
 
-		public int ComputeLayer
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int ComputeLayer()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			// 0 when not engaged. A fixed-size window uses FrameLimit but never less than 1,
+			// so a FrameLimit of 0 or a negative value gives 1. Any other engaged window gives
+			// 1.
+			if (!IsEngaged())
 			{
-				// 0 when not engaged. A fixed-size window uses FrameLimit but never less than 1,
-				// so a FrameLimit of 0 or a negative value gives 1. Any other engaged window gives
-				// 1.
-				if (!IsEngaged())
-				{
-					return 0;
-				}
-				if (fixedSize)
-				{
-					return Math.Max(1, FrameLimit);
-				}
-				return 1;
+				return 0;
 			}
+			if (fixedSize)
+			{
+				return Math.Max(1, FrameLimit);
+			}
+			return 1;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -819,24 +798,21 @@ namespace App.Docking3
 			if (IsEngaged())
 			{
 				// True only when fixed size and FrameLimit is above 1.
-				return ComputeLayer > 1;
+				return ComputeLayer() > 1;
 			}
 			return false;
 		}
 
-		public bool HasFrame
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool HasFrame()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			AnimationClip clip = Frame();
+			if (clip != null)
 			{
-				AnimationClip clip = Frame();
-				if (clip != null)
-				{
-					// False when no player is attached, because Frame is then null.
-					return ContainsFrame(clip);
-				}
-				return false;
+				// False when no player is attached, because Frame is then null.
+				return ContainsFrame(clip);
 			}
+			return false;
 		}
 
 		public AnimationPlayer Source3

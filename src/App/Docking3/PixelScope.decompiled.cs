@@ -315,12 +315,9 @@ namespace App.Docking3
 			return this.FrameTimer != null && !this.IsInteractive;
 		}
 
-		public bool IsRunning
+		public bool IsRunning()
 		{
-			get
-			{
-				return this.backBuffer != null && this.IsAlive(this.backBuffer);
-			}
+			return this.backBuffer != null && this.IsAlive(this.backBuffer);
 		}
 
 		private void StartWorker(Thread e, int h)

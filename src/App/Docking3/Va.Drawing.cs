@@ -107,7 +107,7 @@ namespace App.Docking3 {
             // The sources are tried in order: the cloned image, then the loaded bitmap when
             // selected, then the Tag source when engaged, then SourceImage. The first one with a
             // positive size is used.
-            Bitmap clone = CloneImage(true);
+            Bitmap clone = CloneImageProcessed(true);
             if (IsRenderable(clone))
                 return clone;
 
@@ -142,7 +142,7 @@ namespace App.Docking3 {
 
             if (IsSelected()) {
 
-                Bitmap clone = CloneImage(true);
+                Bitmap clone = CloneImageProcessed(true);
                 if (IsRenderable(clone))
                     return clone;
 
