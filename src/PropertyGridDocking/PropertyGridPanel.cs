@@ -7,7 +7,6 @@ using System.ComponentModel;
 using App.Rendering;
 using App.Ui2;
 using ControlTheming;
-using fc;
 using Localization;
 using Reporting;
 using Ui.Fonts;
