@@ -23,7 +23,7 @@ namespace App.Docking3
             SuspendUpdates();
             try
             {
-                ApplyLayout(ScaleSize(Scale), ComputeOrigin());
+                ApplyScrollState(ScaleSize(Scale), ComputeOrigin());
             }
             finally
             {
@@ -83,7 +83,7 @@ namespace App.Docking3
             SuspendUpdates();
             try
             {
-                ApplyLayout(ScaleSize(Scale), ComputeOrigin());
+                ApplyScrollState(ScaleSize(Scale), ComputeOrigin());
             }
             finally
             {
@@ -343,7 +343,7 @@ namespace App.Docking3
             return CanRenderSource() || HasImage() || HasMultipleLayers() || CanRenderImage();
         }
 
-        private bool HasImage()
+        internal bool HasImage()
         {
             return SourceImage != null && !IsEngaged();
         }
@@ -419,9 +419,9 @@ namespace App.Docking3
 
             if (mode == Rendering4.RenderMode.Auto || mode == Rendering4.RenderMode.Tiled || mode == Rendering4.RenderMode.Scaled)
             {
-                return Options.Exif == Demosaicing.DemosaicMode.Adaptive
-                    || Options.Exif == Demosaicing.DemosaicMode.None
-                    || Options.Exif == Demosaicing.DemosaicMode.Bilinear;
+                return Options.Exif == ei.DemosaicMode.Adaptive
+                    || Options.Exif == ei.DemosaicMode.None
+                    || Options.Exif == ei.DemosaicMode.Bilinear;
             }
 
             return false;
