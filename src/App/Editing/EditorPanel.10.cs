@@ -71,20 +71,20 @@ namespace App.Editing
             {
                 FrameInfo best = PickBestFrame(candidates);
                 if (best != null)
-                    SetSize(GetFrameWidth(best), GetFrameHeight(best));
+                    SetSize(GetFrameWidth(best), GetItemHeight(best));
                 return true;
             }
 
             ResolutionDialog dialog = new ResolutionDialog((string)CastValue(GetResource(137622)), candidates, width, height);
             try
             {
-                Form parentForm = (Form)GetParentForm(this);
+                Form parentForm = (Form)FindParentForm(this);
                 SetDialogTopMost(dialog, parentForm != null && IsFormTopMost(parentForm));
                 // Cancelling or confirming with nothing selected leaves the fields unchanged and
                 // returns false.
-                if (ShowDialogWithOwner(dialog, GetDialogOwner()) != DialogResult.OK || GetSelectedFrame(dialog) == null)
+                if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)
                     return false;
-                SetSize(GetFrameWidth(GetSelectedFrame(dialog)), GetFrameHeight(GetSelectedFrame(dialog)));
+                SetSize(GetFrameWidth(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
                 return true;
             }
             finally
@@ -222,7 +222,7 @@ namespace App.Editing
                 return false;
 
             AnimationClip clip = (AnimationClip)GetAnimationClip(content);
-            if (clip == null || GetClipFrames(clip) == null || ((Array)GetClipFrames(clip)).Length == 0)
+            if (clip == null || GetContext(clip) == null || ((Array)GetContext(clip)).Length == 0)
                 return false;
 
             // Looping is read before the new player replaces the clip state, then restored after
@@ -236,7 +236,7 @@ namespace App.Editing
 
             StackSampler sampler;
             string message;
-            if (!ResultResolver.TryDispatchResult(request, GetClipFormat(clip), GetClipFrames(clip), GetQualityLevel(request), UsesCompression(request), content, out sampler, out message))
+            if (!ResultResolver.TryDispatchResult(request, GetClipFormat(clip), GetContext(clip), GetQualityLevel(request), UsesCompression(request), content, out sampler, out message))
             {
                 MessageDialogs.ShowMessage(message, CastValue(GetResource(137892)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
@@ -266,7 +266,7 @@ namespace App.Editing
             RaiseSelectionChanged(false);
             // The selected index is clamped to the three render modes, so an empty selection (-1)
             // maps to the first one.
-            RenderMode mode = (RenderMode)Clamp(GetSelectedIndex(ExtraA), 0, 2);
+            RenderMode mode = (RenderMode)Clamp(GetJcxCount(ExtraA), 0, 2);
             ApplyPreset(new RenderMode?(mode), null, null, true);
         }
 
@@ -279,7 +279,7 @@ namespace App.Editing
                 return;
             }
             RaiseSelectionChanged(false);
-            DemosaicMode mode = ValidateDemosaic((DemosaicMode)Clamp(GetSelectedIndex(ExtraB), 0, GetItemCount(ExtraB) - 1));
+            DemosaicMode mode = ConvertRecord((DemosaicMode)Clamp(GetJcxCount(ExtraB), 0, GetNameCount(ExtraB) - 1));
             ApplyPreset(null, new DemosaicMode?(mode), null, true);
         }
 
@@ -304,7 +304,7 @@ namespace App.Editing
             StopTimer(ItemBu);
             if (isUpdating || !isReadOnly)
                 return;
-            float value = (float)ToDouble(GetControlValue(ExtraC));
+            float value = (float)ToDoubleValue(GetControlValue(ExtraC));
             ApplyPreset(null, null, new float?(value), true);
         }
 
@@ -355,10 +355,10 @@ namespace App.Editing
             // The demosaic choice is shown only in the default render mode. The saturation control
             // is enabled only for manual demosaic and is reset to 0 there, or 100 otherwise.
             bool isDefault = renderMode == RenderMode.Default;
-            SetEnabled(ExtraB, isDefault);
-            SetVisible(ExtraB, isDefault);
+            SetActivated(ExtraB, isDefault);
+            SetShown(ExtraB, isDefault);
             SetNumericValue(ExtraC, ToDecimal(demosaicMode == DemosaicMode.Manual ? 0 : 100));
-            SetEnabled(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
+            SetActivated(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
             if (FileNode != null)
                 InvalidateNode(FileNode);
             UpdateControlStates();
@@ -367,12 +367,12 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RefreshItems()
         {
-            int renderIndex = ExtraA != null ? GetSelectedIndex(ExtraA) : 0;
+            int renderIndex = ExtraA != null ? GetJcxCount(ExtraA) : 0;
             RenderMode renderMode = (RenderMode)Clamp(renderIndex, 0, 2);
             // With no demosaic list, the index range falls back to 0.
-            int maxIndex = ExtraB != null ? GetItemCount(ExtraB) - 1 : 0;
-            int demosaicIndex = ExtraB != null ? GetSelectedIndex(ExtraB) : 0;
-            DemosaicMode demosaicMode = ValidateDemosaic((DemosaicMode)Clamp(demosaicIndex, 0, maxIndex));
+            int maxIndex = ExtraB != null ? GetNameCount(ExtraB) - 1 : 0;
+            int demosaicIndex = ExtraB != null ? GetJcxCount(ExtraB) : 0;
+            DemosaicMode demosaicMode = ConvertRecord((DemosaicMode)Clamp(demosaicIndex, 0, maxIndex));
             UpdateDisplay(renderMode, demosaicMode);
         }
 

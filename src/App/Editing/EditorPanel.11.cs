@@ -111,7 +111,7 @@ namespace App.Editing
             if (!isUpdating && !IsExpanded)
                 RaiseSelectionChanged(false);
 
-            string text = (string)GetItemText(ItemG);
+            string text = (string)GetItemValue(ItemG);
             if (IsEmptyText(text))
             {
                 decimal amount;
@@ -203,7 +203,7 @@ namespace App.Editing
             try
             {
                 if (ItemG != null)
-                    SetSelectedIndex(ItemG, 0);
+                    SetItemIndex(ItemG, 0);
 
                 if (ItemH != null)
                     SetNumericValue(ItemH, amount);
@@ -229,7 +229,7 @@ namespace App.Editing
             try
             {
                 if (ItemG != null)
-                    SetSelectedIndex(ItemG, selectedIndex);
+                    SetItemIndex(ItemG, selectedIndex);
 
                 if (ItemH != null)
                     SetNumericValue(ItemH, amount);
@@ -238,7 +238,7 @@ namespace App.Editing
                 // chooses the branch below.
                 object source;
                 if (ItemG != null)
-                    source = GetItemText(ItemG);
+                    source = GetItemValue(ItemG);
                 else
                     source = GetResource(131250);
 

@@ -102,7 +102,7 @@ namespace App.Editing
 
             // Documents for which gvo holds are neither rendered nor queued; false lets
             // ApplyDocument fall back to a direct render.
-            if (gvo(refresh.imageDoc))
+            if (HasBeenDisposed(refresh.imageDoc))
             {
                 return false;
             }
@@ -125,7 +125,7 @@ namespace App.Editing
                 return;
             }
 
-            if (gvo(document))
+            if (HasBeenDisposed(document))
             {
                 return;
             }
@@ -334,7 +334,7 @@ namespace App.Editing
 
             if (section == TextNode)
             {
-                IsInitialized = hgg(section);
+                IsInitialized = GetAhazFlag(section);
 
                 if (isBusy)
                 {
@@ -349,7 +349,7 @@ namespace App.Editing
             }
             else if (section == ImageNode)
             {
-                IsCollapsed = hgg(section);
+                IsCollapsed = GetAhazFlag(section);
 
                 if (isBusy)
                 {
@@ -365,7 +365,7 @@ namespace App.Editing
             }
             else if (section == NumberNode)
             {
-                IsRefreshPending = hgg(section);
+                IsRefreshPending = GetAhazFlag(section);
 
                 if (isBusy)
                 {
@@ -380,7 +380,7 @@ namespace App.Editing
             }
             else if (section == DefaultNode)
             {
-                IsLayoutValid = hgg(section);
+                IsLayoutValid = GetAhazFlag(section);
 
                 // If not busy or not supported, the section is forced back to invalid and
                 // collapsed, but grj still runs in both cases.
@@ -416,8 +416,8 @@ namespace App.Editing
 
             // Margins are clamped to [0, GetScaleLimit()]; with the panel not read-only that limit
             // is 255.
-            MarginLeft = gyp(hip(ItemA), decimal.Zero, limit);
-            MarginTop = gyp(hip(ItemB), decimal.Zero, limit);
+            MarginLeft = ClampDecimal(hip(ItemA), decimal.Zero, limit);
+            MarginTop = ClampDecimal(hip(ItemB), decimal.Zero, limit);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -473,11 +473,11 @@ namespace App.Editing
 
             // A positive bitDepth sets the upper clamp from that depth; zero or negative falls
             // back to 65535, the full ushort range, so the casts below cannot overflow.
-            decimal limit = (bitDepth > 0) ? hhv(bitDepth) : new decimal(65535);
+            decimal limit = (bitDepth > 0) ? GetMaxValueForBits(bitDepth) : new decimal(65535);
             // Both offsets are clamped to [0, limit] before conversion, so a negative margin
             // becomes 0 rather than wrapping when cast to ushort.
-            ushort leftValue = (ushort)hij(gyp(left, decimal.Zero, limit), bitDepth);
-            ushort topValue = (ushort)hij(gyp(top, decimal.Zero, limit), bitDepth);
+            ushort leftValue = (ushort)ScaleToUshort(ClampDecimal(left, decimal.Zero, limit), bitDepth);
+            ushort topValue = (ushort)ScaleToUshort(ClampDecimal(top, decimal.Zero, limit), bitDepth);
 
             if ((object)document == null)
             {
@@ -524,17 +524,17 @@ namespace App.Editing
                 return;
             }
 
-            // The limit is kept within [1, hhv(24)], so a zero or negative request still leaves a
+            // The limit is kept within [1, GetMaxValueForBits(24)], so a zero or negative request still leaves a
             // non-empty range.
-            limit = gyp(limit, decimal.One, hhv(24));
+            limit = ClampDecimal(limit, decimal.One, GetMaxValueForBits(24));
 
             hjt(ItemA, decimal.Zero, limit);
             hjt(ItemB, decimal.Zero, limit);
             hbx(ItemB, limit);
 
             // Existing margins are re-clamped so they never exceed the new range of the controls.
-            MarginLeft = gyp(MarginLeft, decimal.Zero, limit);
-            MarginTop = gyp(MarginTop, decimal.Zero, limit);
+            MarginLeft = ClampDecimal(MarginLeft, decimal.Zero, limit);
+            MarginTop = ClampDecimal(MarginTop, decimal.Zero, limit);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -543,7 +543,7 @@ namespace App.Editing
             // Read-only panels scale by the current document's width; others use the fixed 255.
             if (isReadOnly)
             {
-                return hhv(GetCurrentPageIndex());
+                return GetMaxValueForBits(GetCurrentPageIndex());
             }
 
             return new decimal(255);

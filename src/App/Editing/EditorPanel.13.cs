@@ -67,13 +67,13 @@ namespace App.Editing
                 return;
             // Skips the write when the toggle already matches, so no change event fires
             // needlessly.
-            if (GetToggleState(TextNode) == active)
+            if (GetAhazFlag(TextNode) == active)
                 return;
             bool buckup = isUpdating;
             isUpdating = true;
             try
             {
-                SetToggleState(TextNode, active);
+                SetNodeFlag(TextNode, active);
             }
             finally
             {

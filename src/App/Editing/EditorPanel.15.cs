@@ -286,7 +286,7 @@ namespace App.Editing
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static decimal GetMaxValue(int bits)
         {
-            return hhv(bits);
+            return GetMaxValueForBits(bits);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
@@ -326,9 +326,9 @@ namespace App.Editing
             int normalizedBits;
             normalizedBits = NormalizeInt(bits);
             decimal maxValue;
-            maxValue = hhv(bits);
+            maxValue = GetMaxValueForBits(bits);
             decimal clamped;
-            clamped = gyp(value, decimal.Zero, maxValue);
+            clamped = ClampDecimal(value, decimal.Zero, maxValue);
             if (normalizedBits > 16)
             {
                 // Above 16 bits the clamped value is scaled down into 0..65535, adding half of
@@ -350,7 +350,7 @@ namespace App.Editing
         {
             ushort scaled;
             scaled = ComputePmUshort(value, bits);
-            return hil(scaled, bits);
+            return ScaleFromUshort(scaled, bits);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
@@ -360,7 +360,7 @@ namespace App.Editing
             int normalizedBits;
             normalizedBits = NormalizeInt(bits);
             decimal maxValue;
-            maxValue = hhv(bits);
+            maxValue = GetMaxValueForBits(bits);
             if (normalizedBits > 16)
             {
                 // Above 16 bits the 0..65535 value is scaled up to 0..maxValue, adding 32767
@@ -429,7 +429,7 @@ namespace App.Editing
         private static ushort ToUshort(decimal value)
         {
             decimal clamped;
-            clamped = gyp(value, decimal.Zero, new decimal(65535));
+            clamped = ClampDecimal(value, decimal.Zero, new decimal(65535));
             return ConvertDecimalToUshort(clamped);
         }
 
@@ -467,16 +467,16 @@ namespace App.Editing
             gvz(HeaderControl, GetItemWidth());
             // The header must stay the last arranged child. It is moved only when it is out of
             // place, and added when it is missing.
-            if (hcw(GetChildControls(scrollHost), HeaderControl))
+            if (ControlsContain(GetChildControls(scrollHost), HeaderControl))
             {
                 int lastIndex;
                 lastIndex = GetArrangedCount(GetChildControls(scrollHost)) - 1;
-                if (hcx(GetChildControls(scrollHost), HeaderControl) == lastIndex)
+                if (GetChildIndex2(GetChildControls(scrollHost), HeaderControl) == lastIndex)
                 {
                     return;
                 }
 
-                hcy(GetChildControls(scrollHost), HeaderControl, lastIndex);
+                SetChildIndex2(GetChildControls(scrollHost), HeaderControl, lastIndex);
             }
             else
             {
@@ -575,7 +575,7 @@ namespace App.Editing
                 return;
             }
 
-            if (scrollHost == null || gvo(scrollHost))
+            if (scrollHost == null || HasBeenDisposed(scrollHost))
             {
                 return;
             }

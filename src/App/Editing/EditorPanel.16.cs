@@ -128,12 +128,12 @@ namespace App.Editing
         /// </summary>
         private void SyncScrollBars()
         {
-            if (gvm(this) || scrollHost == null || gvo(scrollHost))
+            if (gvm(this) || scrollHost == null || HasBeenDisposed(scrollHost))
             {
                 return;
             }
 
-            if (FooterControl != null && !gvo(FooterControl))
+            if (FooterControl != null && !HasBeenDisposed(FooterControl))
             {
                 gvn(this, true);
                 gxz(FooterControl);
@@ -258,7 +258,7 @@ namespace App.Editing
 
         private void ProcessPendingScroll()
         {
-            if (isSuspended || gvm(this) || gvo(scrollHost) || !IsVisible(this))
+            if (isSuspended || gvm(this) || HasBeenDisposed(scrollHost) || !IsVisible(this))
             {
                 return;
             }

@@ -33,7 +33,7 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetLevelS(object target, Decimal value) { ((App.Controls2.LabeledNumericField)target).SetSecondValue(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetGrlValue(int value) { return MapLevelIndex(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static ImageFilters2.FilterPanel.BayerPattern ToSlotCode(int value) { return ImageFilters2.FilterPanel.ToDepthClass(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetGrnCode(ImageFilters2.FilterPanel.BayerPattern pattern) { return GetPatternIndex(pattern); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetGrnCode(ImageFilters2.FilterPanel.BayerPattern pattern) { return PatternToIndex(pattern); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetNlValue(object target, Decimal value) { ((App.Controls5.LabeledNumericInput)target).Value = value; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetPfpCode(ImageFilters2.FilterPanel.DecodeRequest request) { return ImageFilters2.FilterPanel.GetClampedDuration(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static ei.DemosaicMode ConvertRecord(ei.DemosaicMode mode) { return App.Licensing.LicenseChecks.NormalizeState(mode); }
@@ -155,7 +155,7 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object FormatText(object format, object args) { return string.Format((string)format, (object[])args); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double ToAbxiValue(int value) { return App.Docking5.AnimatedImagePanel.GetScaleFactor(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object ConvertObject(object value) { return App.Reporting.ReportBuilder.FindActiveDocument(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static ImageFilters2.FilterPanel.BayerPattern ToGroSlotCode(int value) { return ToBayerPattern(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static ImageFilters2.FilterPanel.BayerPattern ToGroSlotCode(int value) { return IndexToPattern(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetPdmCode(ImageFilters2.FilterPanel.DecodeRequest request) { return ImageFilters2.FilterPanel.GetBitCount(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetAfyoIndex(object target) { return ((Imaging7.ImageHeader)target).GetByteCount(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsGlfValid(object value) { return IsValidHandle(value); }
@@ -209,7 +209,7 @@ namespace App.Editing
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double RoundValue(double value) { return Math.Round(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsGkwValid(object value) { return IsReadOnlyItem(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemCount(object target) { return ((List<Rendering.FrameInfo>)target).Count; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetNameCount(object target) { return ((List<Rendering.FrameInfo>)target).Count; }
         /// <summary>
         /// Returns null when the control is not yet placed on a form. Check the result before
         /// passing it to GetTopMost or SetTopMost, which need a non-null Form.

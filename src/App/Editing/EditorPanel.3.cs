@@ -99,12 +99,12 @@ namespace App.Editing
                 isUpdating = true;
                 UpdateSectionStates(canEdit, hasImage, hasAdjustments);
                 CommitFlags(e);
-                SetVisible(RootNode, canEdit);
-                SetVisible(FolderNode, hasImage);
-                SetVisible(FileNode, canEdit);
-                SetVisible(ImageNode, hasAdjustments && IsCollapsed);
-                SetVisible(TextNode, hasAdjustments && IsInitialized);
-                SetVisible(NumberNode, hasAdjustments && IsRefreshPending);
+                SetShown(RootNode, canEdit);
+                SetShown(FolderNode, hasImage);
+                SetShown(FileNode, canEdit);
+                SetShown(ImageNode, hasAdjustments && IsCollapsed);
+                SetShown(TextNode, hasAdjustments && IsInitialized);
+                SetShown(NumberNode, hasAdjustments && IsRefreshPending);
 
                 bool supportOk = hasAdjustments && CheckSupport();
                 // CheckSupport is called twice, once at 96 and again here. When support is
@@ -117,7 +117,7 @@ namespace App.Editing
                 // Layout validity needs support, adjustments and the stored flag all at once. If
                 // any one is missing, DefaultNode is hidden.
                 IsLayoutValid = supportOk && adjustments != null && IsSmoothing(adjustments);
-                SetVisible(DefaultNode, IsLayoutValid);
+                SetShown(DefaultNode, IsLayoutValid);
 
                 if (adjustments != null)
                 {
@@ -216,16 +216,16 @@ namespace App.Editing
                     FilterPanel.DecodeRequest request = e.Options;
                     SetWidthValue(StatusLabel, Clamp(ConvertIntToDecimal(request.RawHeight), 1m, 65536m));
                     SetHeightValue(StatusLabel, Clamp(ConvertIntToDecimal(request.TopMargin), 1m, 65536m));
-                    SetSelectedIndex(ValueText, ClampInt(request.ColorCount, 0, 4));
-                    SetSelectedIndex(TooltipText, ClampInt(request.BlackLevel, 0, 1));
-                    SetSelectedIndex(HintText, GetBitDepthIndex(request.RawWidth));
+                    SetItemIndex(ValueText, ClampInt(request.ColorCount, 0, 4));
+                    SetItemIndex(TooltipText, ClampInt(request.BlackLevel, 0, 1));
+                    SetItemIndex(HintText, BitDepthToIndex(request.RawWidth));
                     // When no pattern is stored, a pattern is derived from RawWidth, which is also
                     // passed to GetBitDepthIndex and GetMaxLevel here. The derived pattern is used
                     // for both the selection and ApplyPattern, so the two always agree.
                     FilterPanel.BayerPattern pattern = request.Pattern == default(FilterPanel.BayerPattern)
                         ? GetDefaultPattern(request.RawWidth)
                         : request.Pattern;
-                    SetSelectedIndex(NoteText, GetPatternIndex(pattern));
+                    SetItemIndex(NoteText, PatternToIndex(pattern));
                     ApplyPattern(pattern, request.RawWidth);
                     SetNumber(SummaryText, Clamp(ConvertIntToDecimal(request.CropX), 0m, int.MaxValue));
                     // IsLoaded is cleared and the SummaryText tag is dropped in all three
@@ -236,23 +236,23 @@ namespace App.Editing
                     SetNumber(BufferC, Clamp(ConvertIntToDecimal(GetRate(request)), 1m, 300m));
                     // The rate control stays editable when the document says so or when Contrast
                     // is nonzero. Otherwise it shows the value but is disabled.
-                    SetEnabled(BufferC, IsAlwaysEnabled(e) || request.Contrast != 0);
+                    SetActivated(BufferC, IsAlwaysEnabled(e) || request.Contrast != 0);
                     int profileIndex = ClampInt((int)request.Profile, 0, 2);
                     // The demosaic mode is normalized and written back into the request before the
                     // list is filled. The clamp at 208 then uses the current item count, so an
                     // empty list gives an upper bound of -1.
-                    request.Exif = NormalizeDemosaicMode(request.Exif);
-                    SetItems(ExtraB, GetDemosaicModes());
-                    int demosaicIndex = ClampInt((int)request.Exif, 0, GetItemCount(ExtraB) - 1);
-                    SetSelectedIndex(ExtraA, profileIndex);
-                    SetSelectedIndex(ExtraB, demosaicIndex);
+                    request.Exif = ConvertRecord(request.Exif);
+                    SetNameList(ExtraB, GetDemosaicModes());
+                    int demosaicIndex = ClampInt((int)request.Exif, 0, GetNameCount(ExtraB) - 1);
+                    SetItemIndex(ExtraA, profileIndex);
+                    SetItemIndex(ExtraB, demosaicIndex);
                     SetDecimalValue(ExtraC, Clamp(ToDecimal(request.Saturation), 0m, 100m));
                     UpdateDisplay(request.Profile, request.Exif);
                     int bitDepth = request.RawWidth;
                     // maxLevel depends on the request bit depth. Levels are scaled to that depth
                     // and clamped to it, and ItemB's maximum must be set before its value at 232
                     // so the value is not rejected.
-                    decimal maxLevel = GetMaxLevel(bitDepth);
+                    decimal maxLevel = GetMaxValueForBits(bitDepth);
                     AdjustScale(maxLevel);
                     SetMaximum(ItemB, maxLevel);
 
@@ -310,25 +310,25 @@ namespace App.Editing
                     // Without a source image, the size falls back to 1280x720.
                     SetWidthValue(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 1280 : GetImageWidth(GetSourceImage(e))));
                     SetHeightValue(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 720 : GetImageHeight(GetSourceImage(e))));
-                    SetSelectedIndex(ValueText, 0);
-                    SetSelectedIndex(TooltipText, 0);
-                    SetSelectedIndex(HintText, 0);
-                    SetSelectedIndex(NoteText, GetPatternIndex(FilterPanel.BayerPattern.Rggb));
+                    SetItemIndex(ValueText, 0);
+                    SetItemIndex(TooltipText, 0);
+                    SetItemIndex(HintText, 0);
+                    SetItemIndex(NoteText, PatternToIndex(FilterPanel.BayerPattern.Rggb));
                     ApplyPattern(FilterPanel.BayerPattern.Rggb, 8);
                     SetNumber(SummaryText, 0m);
                     IsLoaded = false;
                     SetTag(SummaryText, null);
                     SetNumber(BufferC, 30m);
-                    SetEnabled(BufferC, false);
-                    SetSelectedIndex(ExtraA, 0);
-                    SetSelectedIndex(ExtraB, 0);
+                    SetActivated(BufferC, false);
+                    SetItemIndex(ExtraA, 0);
+                    SetItemIndex(ExtraB, 0);
                     SetDecimalValue(ExtraC, 100m);
                     UpdateDisplay(default(RenderMode), default(DemosaicMode));
                     AdjustScale(255m);
                     // Here the stored levels are treated as fractions of an 8-bit range. For
                     // example, 0.5 becomes round(127.5), clamped to 0..255.
-                    MarginLeft = Clamp(RoundToDecimal(ToDouble(GetMarginLeft(pageAdjustments)) * 255d), 0m, 255m);
-                    MarginTop = Clamp(RoundToDecimal(ToDouble(GetMarginTop(pageAdjustments)) * 255d), 0m, 255m);
+                    MarginLeft = Clamp(RoundToDecimal(ToDoubleValue(GetMarginLeft(pageAdjustments)) * 255d), 0m, 255m);
+                    MarginTop = Clamp(RoundToDecimal(ToDoubleValue(GetMarginTop(pageAdjustments)) * 255d), 0m, 255m);
                     SetDecimalValue(ItemA, MarginLeft);
                     // The maximum is set before the value so that 255 is accepted.
                     SetMaximum(ItemB, 255m);
@@ -345,26 +345,26 @@ namespace App.Editing
 
                 SetWidthValue(StatusLabel, 1280m);
                 SetHeightValue(StatusLabel, 720m);
-                SetSelectedIndex(ValueText, 0);
-                SetSelectedIndex(TooltipText, 0);
-                SetSelectedIndex(HintText, 3);
+                SetItemIndex(ValueText, 0);
+                SetItemIndex(TooltipText, 0);
+                SetItemIndex(HintText, 3);
                 // The pattern follows the bit depth now selected at index 3 of HintText. It is
                 // read back from the list instead of being hard-coded.
-                FilterPanel.BayerPattern selectedPattern = GetDefaultPattern(ToInt32(GetSelectedItem(HintText)));
-                SetSelectedIndex(NoteText, GetPatternIndex(selectedPattern));
-                ApplyPattern(selectedPattern, ToInt32(GetSelectedItem(HintText)));
+                FilterPanel.BayerPattern selectedPattern = GetDefaultPattern(ToInt32(GetItemValue(HintText)));
+                SetItemIndex(NoteText, PatternToIndex(selectedPattern));
+                ApplyPattern(selectedPattern, ToInt32(GetItemValue(HintText)));
                 SetNumber(SummaryText, 0m);
                 IsLoaded = false;
                 SetTag(SummaryText, null);
                 SetNumber(BufferC, 30m);
-                SetEnabled(BufferC, false);
-                SetSelectedIndex(ExtraA, 0);
-                SetSelectedIndex(ExtraB, 0);
+                SetActivated(BufferC, false);
+                SetItemIndex(ExtraA, 0);
+                SetItemIndex(ExtraB, 0);
                 SetDecimalValue(ExtraC, 100m);
                 UpdateDisplay(default(RenderMode), default(DemosaicMode));
                 // With nothing loaded, the level range defaults to a 14-bit depth. ItemB is then
                 // set to its own maximum, and MarginTop mirrors it.
-                decimal defaultMaxLevel = GetMaxLevel(14);
+                decimal defaultMaxLevel = GetMaxValueForBits(14);
                 AdjustScale(defaultMaxLevel);
                 SetDecimalValue(ItemA, 0m);
                 SetMaximum(ItemB, defaultMaxLevel);

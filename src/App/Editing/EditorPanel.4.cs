@@ -112,7 +112,7 @@ namespace App.Editing
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void RefreshLayout(ImageDockContent document)
 		{
-			if (document == null || IsDisposedItem(document))
+			if (document == null || IsControlDisposed(document))
 			{
 				return;
 			}
@@ -154,17 +154,17 @@ namespace App.Editing
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void UpdateBounds(ImageDockContent document)
 		{
-			if (document == null || IsDisposedItem(document))
+			if (document == null || IsControlDisposed(document))
 			{
 				return;
 			}
-			if (scrollHost == null || IsDisposedItem(scrollHost))
+			if (scrollHost == null || IsControlDisposed(scrollHost))
 			{
 				return;
 			}
 			// The scroll position's Y is negated and floored at 0, so a position of (0, -240)
 			// stores 240.
-			SaveScrollOffset(document, MaxInt(0, -GetScrollPosition(scrollHost).Y));
+			SaveScrollOffset(document, MaxOf(0, -GetScrollPosition(scrollHost).Y));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -172,19 +172,19 @@ namespace App.Editing
 		{
 			// Absent or disposed documents read as 0, so every section collapses rather than
 			// keeping the previous document's state.
-			var flags = document != null && !IsDisposedItem(document) ? LoadSectionFlags(document) : 0;
+			var flags = document != null && !IsControlDisposed(document) ? LoadSectionFlags(document) : 0;
 			// IsMenuOpen stays set while expansion is restored, so resize handling skips
 			// RefreshLayout and the flags being loaded are not saved back half-applied.
 			IsMenuOpen = true;
 			try
 			{
-				ApplyExpanded(RootNode, (flags & 1) != 0);
-				ApplyExpanded(FolderNode, (flags & 2) != 0);
-				ApplyExpanded(FileNode, (flags & 4) != 0);
-				ApplyExpanded(ImageNode, (flags & 8) != 0);
-				ApplyExpanded(TextNode, (flags & 16) != 0);
-				ApplyExpanded(NumberNode, (flags & 32) != 0);
-				ApplyExpanded(DefaultNode, (flags & 64) != 0);
+				SetGkaFlag(RootNode, (flags & 1) != 0);
+				SetGkaFlag(FolderNode, (flags & 2) != 0);
+				SetGkaFlag(FileNode, (flags & 4) != 0);
+				SetGkaFlag(ImageNode, (flags & 8) != 0);
+				SetGkaFlag(TextNode, (flags & 16) != 0);
+				SetGkaFlag(NumberNode, (flags & 32) != 0);
+				SetGkaFlag(DefaultNode, (flags & 64) != 0);
 			}
 			finally
 			{
@@ -201,7 +201,7 @@ namespace App.Editing
 			}
 			if (GetExpanded(section) != value)
 			{
-				SetExpandedState(section, value);
+				SetNodeExpanded(section, value);
 			}
 		}
 
@@ -214,13 +214,13 @@ namespace App.Editing
 			// Non-short-circuit | so every section is compared before any SetVisibleState call
 			// changes what VisibilityDiffers would see.
 			var changed = VisibilityDiffers(RootNode, showGeneral) | VisibilityDiffers(FolderNode, showFolder) | VisibilityDiffers(FileNode, showGeneral) | VisibilityDiffers(ImageNode, showMedia) | VisibilityDiffers(TextNode, showMedia) | VisibilityDiffers(NumberNode, showMedia) | VisibilityDiffers(DefaultNode, showDefault);
-			SetVisibleState(RootNode, showGeneral);
-			SetVisibleState(FolderNode, showFolder);
-			SetVisibleState(FileNode, showGeneral);
-			SetVisibleState(ImageNode, showMedia);
-			SetVisibleState(TextNode, showMedia);
-			SetVisibleState(NumberNode, showMedia);
-			SetVisibleState(DefaultNode, showDefault);
+			SetShown(RootNode, showGeneral);
+			SetShown(FolderNode, showFolder);
+			SetShown(FileNode, showGeneral);
+			SetShown(ImageNode, showMedia);
+			SetShown(TextNode, showMedia);
+			SetShown(NumberNode, showMedia);
+			SetShown(DefaultNode, showDefault);
 			ApplyDockOrder(showGeneral, showFolder);
 			// Sections are laid out again only when a visibility actually changed; reordering
 			// alone relies on ResumeHostLayout.
@@ -292,22 +292,22 @@ namespace App.Editing
 					}
 					// Sections not hosted in scrollHost are skipped, yet they keep their slot in
 					// the index, so later sections may land one place off the array position.
-					if (!ContainsChild(GetChildControls(scrollHost), section))
+					if (!ControlsContain(GetChildControls(scrollHost), section))
 					{
 						continue;
 					}
 					// Only sections out of place are moved, to avoid needless child reordering.
-					if (IndexOfChild(GetChildControls(scrollHost), section) == index)
+					if (GetChildIndex2(GetChildControls(scrollHost), section) == index)
 					{
 						continue;
 					}
-					MoveChild(GetChildControls(scrollHost), section, index);
+					SetChildIndex2(GetChildControls(scrollHost), section, index);
 				}
 				UpdateScrollRange();
 			}
 			finally
 			{
-				ResumeHostLayout(scrollHost, false);
+				ResumeLayout2(scrollHost, false);
 			}
 		}
 
@@ -320,7 +320,7 @@ namespace App.Editing
 			}
 			if (GetEnabledState(target) != value)
 			{
-				SetEnabledState(target, value);
+				SetActivated(target, value);
 				return true;
 			}
 			return false;
@@ -330,7 +330,7 @@ namespace App.Editing
 		private static void SetFlagIfPresent(object target, bool value)
 		{
 			if (target != null)
-				SetCheckedState(target, value);
+				SetNodeFlag(target, value);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -353,38 +353,38 @@ namespace App.Editing
 				SetWidthValue(TitleLabel, ClampDecimal(ToDecimal(state.Width <= 0 ? (GetImage(document) == null ? 1280 : GetImageWidth(GetImage(document))) : state.Width), decimal.One, new decimal(65536)));
 				SetHeightValue(TitleLabel, ClampDecimal(ToDecimal(state.Height <= 0 ? (GetImage(document) == null ? 720 : GetImageHeight(GetImage(document))) : state.Height), decimal.One, new decimal(65536)));
 				// The mode index is clamped to the range of SelectionKey entries.
-				SetSelectedIndex(SubtitleLabel, ClampInt(state.ModeIndex, 0, ((Array)SelectionKey).Length - 1));
+				SetItemIndex(SubtitleLabel, ClampInt(state.ModeIndex, 0, ((Array)SelectionKey).Length - 1));
 				ApplySettings(state);
-				SetSelectedIndex(ToolbarItem, ClampInt(state.GridIndex, 0, 2));
+				SetItemIndex(ToolbarItem, ClampInt(state.GridIndex, 0, 2));
 				var cells = state.Cells;
 				if (cells == null)
 				{
 					// Missing cells are rebuilt from the stored grid index, not from the clamped
 					// value passed to ToolbarItem.
-					cells = (int[,])CreateDefaultCells(state.GridIndex);
+					cells = (int[,])ToGlsObject(state.GridIndex);
 				}
 				SetToolbarChecked(ToolbarHost, state.CellsEnabled);
 				FillCells(cells);
 				SetCellsEnabled(state.CellsEnabled);
 				// A frame rate of 0 or less defaults to 30, and the result is clamped to 1..300.
-				SetRateValue(LabelText, ClampDecimal(NormalizeRate(state.FrameRate <= 0d ? new decimal(30) : DoubleToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
-				SetEnabledState(LabelText, IsRateLocked(document) || state.Flags != 0);
+				SetRateValue(LabelText, ClampDecimal(NormalizeRate(state.FrameRate <= 0d ? new decimal(30) : ToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
+				SetActivated(LabelText, IsRateLocked(document) || state.Flags != 0);
 			}
 			else
 			{
 				SetWidthValue(TitleLabel, new decimal(1280));
 				SetHeightValue(TitleLabel, new decimal(720));
-				SetSelectedIndex(SubtitleLabel, 1);
+				SetItemIndex(SubtitleLabel, 1);
 				SetLockedState(BufferD, true);
 				SetMaximumValue(BufferD, new decimal(1280));
 				SetNumericValue(BufferD, new decimal(640));
 				RefreshDisplay(1);
-				SetSelectedIndex(ToolbarItem, 0);
+				SetItemIndex(ToolbarItem, 0);
 				SetToolbarChecked(ToolbarHost, false);
-				FillCells((int[,])CreateDefaultCells(0));
+				FillCells((int[,])ToGlsObject(0));
 				SetCellsEnabled(false);
 				SetRateValue(LabelText, new decimal(30));
-				SetEnabledState(LabelText, false);
+				SetActivated(LabelText, false);
 			}
 			RefreshControl(FolderNode);
 		}
@@ -418,22 +418,22 @@ namespace App.Editing
 			// The buffer field is locked only when there is no buffer count and no positive count
 			// for the current mode.
 			SetLockedState(BufferD, state.BufferCount <= 0 && (!hasMode || !(count > 0)));
-			var maximum = MaxInt(1, state.BufferCount);
-			var value = MaxInt(1, count);
+			var maximum = MaxOf(1, state.BufferCount);
+			var value = MaxOf(1, count);
 			ImageInfo info;
 			string error;
 			// A parsed header overrides the stored counts. Values are floored at 1 both before and
 			// after parsing.
 			if (ImageInfo.TryParseHeader(state, out info, out error))
 			{
-				maximum = MaxInt(1, GetBufferLimit(info));
+				maximum = MaxOf(1, GetBufferLimit(info));
 				if (primary)
 				{
-					value = MaxInt(1, GetPrimaryLimit(info));
+					value = MaxOf(1, GetPrimaryLimit(info));
 				}
 				else if (secondary)
 				{
-					value = MaxInt(1, GetSecondaryLimit(info));
+					value = MaxOf(1, GetSecondaryLimit(info));
 				}
 			}
 			SetMaximumValue(BufferD, ClampDecimal(ToDecimal(maximum), decimal.One, new decimal(int.MaxValue)));

@@ -42,7 +42,7 @@ namespace App.Editing
 			{
 				// SelectionKey's length bounds the preset index, so a selection of -1 or past the
 				// end still maps to a valid preset.
-				record.PresetIndex = Clamp(GetSelectedIndex(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
+				record.PresetIndex = Clamp(GetJcxCount(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
 			}
 			// When auto is checked every margin read from BufferD becomes zero, so the spin values
 			// are ignored entirely.
@@ -93,7 +93,7 @@ namespace App.Editing
 			ImageDockContent content = GetActiveContent(ItemBz);
 			if (content == null)
 				return true;
-			if (IsNullOrEmptyText(GetSourcePath(content)))
+			if (IsNullOrEmptyText(GetCurrentValue(content)))
 				return true;
 
 			FilterPanel.DecodeRequest request = content.Options;
@@ -109,8 +109,8 @@ namespace App.Editing
 			int top = ToInt32Value(GetHeightValue(StatusLabel));
 			request.RawHeight = height;
 			request.TopMargin = top;
-			request.RawWidth = ToRawWidth(GetSelectedIndex(HintText));
-			request.Pattern = ToPattern(GetSelectedIndex(NoteText));
+			request.RawWidth = ToRawWidth(GetJcxCount(HintText));
+			request.Pattern = IndexToPattern(GetJcxCount(NoteText));
 			request.WhiteLevel = ComputeWhiteLevel(request);
 			request.LeftMargin = IsChecked(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
 			// Incomplete dimensions or level are treated as "not yet entered" and report no error,
@@ -157,7 +157,7 @@ namespace App.Editing
 			AnimationClip clip = GetClip(e);
 			if (clip == null)
 				return false;
-			return GetMatchMode(clip) == MatchMode.Exact;
+			return GetPayload(clip) == MatchMode.Exact;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -166,10 +166,10 @@ namespace App.Editing
 			error = null;
 			if (e == null)
 				return 0L;
-			if (IsNullOrEmptyText(GetSourcePath(e)))
+			if (IsNullOrEmptyText(GetCurrentValue(e)))
 				return 0L;
 			int length;
-			if (!FilterPanel.TryComputeLength(GetSourcePath(e), request.CropX, request.Model, out length, out error))
+			if (!FilterPanel.TryComputeLength(GetCurrentValue(e), request.CropX, request.Model, out length, out error))
 				return 0L;
 			// Subtracting CropX can go negative when the offset passes the end of the data; MaxOf
 			// keeps it at zero so callers see it as a failure.
@@ -336,7 +336,7 @@ namespace App.Editing
 			string error;
 			if (!AnimatedImagePanel.TryReadCached(fileName, metrics.CacheKey, out data, out error))
 			{
-				ShowError(error);
+				ShowDialogResult(error);
 				return false;
 			}
 			if (LoadFrames(GetAnimatedPanel(ItemBz), data, metrics) < 0)

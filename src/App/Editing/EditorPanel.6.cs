@@ -43,9 +43,9 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private void FillCells(int[,] matrix) {
   if(CaptionText==null) { return; }
-  // A null or non-3x3 matrix is replaced by the default from hdg(0) before filling.
-  if(matrix==null||hfl(matrix,0)!=3||hfl(matrix,1)!=3) {
-   matrix=(int[,])hdg(0);
+  // A null or non-3x3 matrix is replaced by the default from ToGlsObject(0) before filling.
+  if(matrix==null||GetArrayLength(matrix,0)!=3||GetArrayLength(matrix,1)!=3) {
+   matrix=(int[,])ToGlsObject(0);
   }
   for(int index=0; index<((System.Array)CaptionText).Length; index++) {
    if(((object[])CaptionText)[index]==null) { continue; }
@@ -53,8 +53,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Cells show the stored integers scaled down by 1024 and clamped to -8..8; e.g. 1582 is shown
    // as about 1.545.
-   decimal value=DivideAmount(gyx(hfm(matrix,row,column)),new decimal(1024));
-   hbr(((object[])CaptionText)[index],gyp(value,new decimal(-8),new decimal(8)));
+   decimal value=DivideAmount(gyx(GetArrayItem(matrix,row,column)),new decimal(1024));
+   hbr(((object[])CaptionText)[index],ClampDecimal(value,new decimal(-8),new decimal(8)));
   }
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -86,10 +86,10 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(first==null) { return second==null; }
   if(second==null) { return false; }
   // Grids that are not both 3x3 never compare equal, even when their contents are identical.
-  if(hfl(first,0)!=3||hfl(first,1)!=3||hfl(second,0)!=3||hfl(second,1)!=3) { return false; }
+  if(GetArrayLength(first,0)!=3||GetArrayLength(first,1)!=3||GetArrayLength(second,0)!=3||GetArrayLength(second,1)!=3) { return false; }
   for(int row=0; row<3; row++) {
    for(int column=0; column<3; column++) {
-    if(hfm(first,row,column)!=hfm(second,row,column)) { return false; }
+    if(GetArrayItem(first,row,column)!=GetArrayItem(second,row,column)) { return false; }
    }
   }
   return true;
@@ -116,7 +116,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private bool TryBrowseAndApply(App.Docking3.ImageDockContent content,int format,bool showDialog) {
   if(content==null) { return false; }
-  long fileSize=hfp(content);
+  long fileSize=ToGmkLong(content);
   double factor=hdz(format);
   if(fileSize<=0L) { return false; }
   if(factor<=0.0) { return false; }
@@ -132,9 +132,9 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   // The image's current size is tried first, so it gets the first label if another source produces
   // the same size.
   AddOrUpdateEntry(candidates,width,height,pixelCount,format,CastValue(GetResource(135908)),singleFrame);
-  int presetCount=hfl(ClickEventKey,0);
+  int presetCount=GetArrayLength(ClickEventKey,0);
   for(int index=0; index<presetCount; index++) {
-   AddScaledEntries(candidates,hfm(ClickEventKey,index,0),hfm(ClickEventKey,index,1),pixelCount,format,singleFrame);
+   AddScaledEntries(candidates,GetArrayItem(ClickEventKey,index,0),GetArrayItem(ClickEventKey,index,1),pixelCount,format,singleFrame);
   }
   AddStandardRatios(candidates,pixelCount,format,singleFrame);
   // With no exact fit from any source there is nothing to apply or offer.
@@ -142,16 +142,16 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(!showDialog) {
    Rendering.FrameInfo best=PickBestFrame(candidates);
    if(best==null) { return false; }
-   return ApplyDimensions(hfy(best),hfz(best));
+   return ApplyDimensions(hfy(best),GetItemHeight(best));
   }
   ResolutionPicker.ResolutionDialog dialog=new ResolutionPicker.ResolutionDialog((string)CastValue(GetResource(135978)),candidates,width,height);
   try {
-   System.Windows.Forms.Form ownerForm=(System.Windows.Forms.Form)hft(this);
+   System.Windows.Forms.Form ownerForm=(System.Windows.Forms.Form)FindParentForm(this);
    // The dialog follows the top-level form's setting, and gets false when there is no form.
    hfv(dialog,((ownerForm!=null)&&hfu(ownerForm)));
-   if(hfw(dialog,GetDialogOwner())!=System.Windows.Forms.DialogResult.OK) { return false; }
-   if(hfx(dialog)==null) { return false; }
-   return ApplyDimensions(hfy(hfx(dialog)),hfz(hfx(dialog)));
+   if(ShowFormDialog(dialog,GetDialogOwner())!=System.Windows.Forms.DialogResult.OK) { return false; }
+   if(GetOsbValue(dialog)==null) { return false; }
+   return ApplyDimensions(hfy(GetOsbValue(dialog)),GetItemHeight(GetOsbValue(dialog)));
   } finally {
    // The dialog is disposed on every path, including cancel and exceptions.
    if(dialog!=null) { gxx(dialog); }
@@ -164,7 +164,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(ItemBz!=null&&gvs(ItemBz)) {
    return (System.Windows.Forms.IWin32Window)ItemBz;
   }
-  System.Windows.Forms.Form form=((System.Windows.Forms.Form)hft(this));
+  System.Windows.Forms.Form form=((System.Windows.Forms.Form)FindParentForm(this));
   if(form!=null&&gvs(form)) {
    return form;
   }
@@ -193,8 +193,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private static double ComputeFrameScore(object frame) {
-  if(frame==null||hfy(frame)<=0||hfz(frame)<=0) { return double.MaxValue; }
-  return hga(hfy(frame),hfz(frame))+hgb(hfy(frame),hfz(frame));
+  if(frame==null||hfy(frame)<=0||GetItemHeight(frame)<=0) { return double.MaxValue; }
+  return ComputeGmc(hfy(frame),GetItemHeight(frame))+ComputeGme(hfy(frame),GetItemHeight(frame));
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private static double FindClosestRatio(int width,int height) {
@@ -210,7 +210,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private static void UpdateClosest(ref double closest,double ratio,int numerator,int denominator) {
   double target=((double)numerator)/((double)denominator);
-  double distance=hgd(hgc(ratio/target));
+  double distance=AbsValue(LogValue(ratio/target));
   if(distance<closest) {
    closest=distance;
   }
@@ -316,8 +316,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   App.Docking5.AnimatedImagePanel.DeviceState metrics=((App.Docking3.ImageDockContent)content).Metrics;
   // Length comes from the primary path if it exists, otherwise from the first entry of the path
   // list. It is 0 when neither exists, and the caller then gives up.
-  if(!IsNullOrEmptyText(metrics.acjm)&&hge(metrics.acjm)) { return hgf(new System.IO.FileInfo(metrics.acjm)); }
-  if(metrics.acjo!=null&&metrics.acjo.Length>0&&!IsNullOrEmptyText(metrics.acjo[0])&&hge(metrics.acjo[0])) { return hgf(new System.IO.FileInfo(metrics.acjo[0])); }
+  if(!IsNullOrEmptyText(metrics.acjm)&&System.IO.File.Exists(metrics.acjm)) { return GetFileLength2(new System.IO.FileInfo(metrics.acjm)); }
+  if(metrics.acjo!=null&&metrics.acjo.Length>0&&!IsNullOrEmptyText(metrics.acjo[0])&&System.IO.File.Exists(metrics.acjo[0])) { return GetFileLength2(new System.IO.FileInfo(metrics.acjo[0])); }
   return 0L;
  }
 }

@@ -68,7 +68,7 @@ namespace App.Editing
             BindPage(page, request, false, copyBalance);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool IsReady() => ImageNode == null ? IsCollapsed : hgg(ImageNode);
+        bool IsReady() => ImageNode == null ? IsCollapsed : GetAhazFlag(ImageNode);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void BindPage(ImageDockContent page, DecodeRequest request, bool merge, bool copyBalance = true)
@@ -264,7 +264,7 @@ namespace App.Editing
             if (currentItem != null && hho(currentItem))
                 return;
 
-            if (ItemBz == null || hfh(ItemBz) == null || gvo(hfh(ItemBz)))
+            if (ItemBz == null || hfh(ItemBz) == null || HasBeenDisposed(hfh(ItemBz)))
                 return;
 
             var handled = refreshed && hhp(hfh(ItemBz), currentItem, gxl(currentItem));
@@ -275,7 +275,7 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         void SetCurrentNode(ImageDockContent node)
         {
-            if (AutoRefreshTimer == null || node == null || gvo(node))
+            if (AutoRefreshTimer == null || node == null || HasBeenDisposed(node))
                 return;
 
             // If ItemBz already accepts the node, the deferred refresh is dropped and no timer is
@@ -304,7 +304,7 @@ namespace App.Editing
             var node = (ImageDockContent) ItemCb;
             ItemCb = null;
 
-            if (ItemBz == null || node == null || gvo(node))
+            if (ItemBz == null || node == null || HasBeenDisposed(node))
                 return;
 
             // The refresh is applied only if the node is still the current item when the timer

@@ -24,45 +24,45 @@ namespace App.Editing
             var binder = new CurveModeBinder();
 
             CollapsibleSectionView toneSection = AddItem((string)GetResource(136256), false, true, true);
-            AddToSection(toneSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136276), (string)GetResource(136288), (string)GetResource(115410) }));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136256), -5m, 5m, 0m, 0.1m, 1));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136306), -100m, 100m, 0m, 1m, 0));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136320), -100m, 100m, 0m, 1m, 0));
-            AddToSection(toneSection, new ch.ColorSetting((string)GetResource(136342), 0, 255, 0, 255));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(131542), -100m, 100m, 0m, 1m, 0));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136368), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136276), (string)GetResource(136288), (string)GetResource(115410) }));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136256), -5m, 5m, 0m, 0.1m, 1));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136306), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136320), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new ch.ColorSetting((string)GetResource(136342), 0, 255, 0, 255));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(131542), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136368), -100m, 100m, 0m, 1m, 0));
 
             CollapsibleSectionView colorSection = AddItem((string)GetResource(136392), false, true, true);
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136406), -100m, 100m, 0m, 1m, 0));
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136430), -100m, 100m, 0m, 1m, 0));
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136450), 2000m, 12000m, 6500m, 100m, 0));
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136476), -100m, 100m, 0m, 1m, 0));
-            AddToSection(colorSection, new ComboBoxPanel((string)GetResource(136488), new string[] { (string)GetResource(136506), (string)GetResource(131264), (string)GetResource(136524), (string)GetResource(136540) }));
-            AddToSection(colorSection, new ColorStrip((string)GetResource(136556), new Color[] { Color.FromArgb(220, 220, 220), Color.FromArgb(255, 220, 180), Color.FromArgb(180, 220, 255), Color.FromArgb(180, 255, 200) }));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136406), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136430), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136450), 2000m, 12000m, 6500m, 100m, 0));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136476), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(colorSection, new ComboBoxPanel((string)GetResource(136488), new string[] { (string)GetResource(136506), (string)GetResource(131264), (string)GetResource(136524), (string)GetResource(136540) }));
+            AddNodeControl(colorSection, new ColorStrip((string)GetResource(136556), new Color[] { Color.FromArgb(220, 220, 220), Color.FromArgb(255, 220, 180), Color.FromArgb(180, 220, 255), Color.FromArgb(180, 255, 200) }));
 
             CollapsibleSectionView curveSection = AddItem((string)GetResource(136572), false, true, true);
             binder.rgbCurve = new ConversionHelper((string)GetResource(136596));
             binder.curveMode = new ComboBoxPanel((string)GetResource(115452), new string[] { (string)GetResource(130564), (string)GetResource(131276), (string)GetResource(131292) });
             // The default index is set before the handler is attached, so the initial selection
             // does not raise OnCurveModeChanged.
-            SetSelectedIndex(binder.curveMode, 2);
-            AttachChangeHandler(binder.curveMode, new EventHandler(binder.OnCurveModeChanged));
-            AddToSection(curveSection, binder.curveMode);
-            AddToSection(curveSection, binder.rgbCurve);
-            AddToSection(curveSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136618), (string)GetResource(136624), (string)GetResource(115410) }));
+            SetItemIndex(binder.curveMode, 2);
+            AttachItemChanged(binder.curveMode, new EventHandler(binder.OnCurveModeChanged));
+            AddNodeControl(curveSection, binder.curveMode);
+            AddNodeControl(curveSection, binder.rgbCurve);
+            AddNodeControl(curveSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136618), (string)GetResource(136624), (string)GetResource(115410) }));
 
             CollapsibleSectionView outputSection = AddItem((string)GetResource(136636), false, true, true);
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(136652), 0m, 100m, 0m, 1m, 0));
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(131350), 0.1m, 5m, 1m, 0.1m, 1));
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(136674), 0m, 255m, 0m, 1m, 0));
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(136696), 0m, 100m, 0m, 1m, 0));
-            AddToSection(outputSection, new bw.BoolSetting((string)GetResource(136714), true));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(136652), 0m, 100m, 0m, 1m, 0));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(131350), 0.1m, 5m, 1m, 0.1m, 1));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(136674), 0m, 255m, 0m, 1m, 0));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(136696), 0m, 100m, 0m, 1m, 0));
+            AddNodeControl(outputSection, new bw.BoolSetting((string)GetResource(136714), true));
 
             CollapsibleSectionView optionsSection = AddItem((string)GetResource(136760), false, true, true);
-            AddToSection(optionsSection, new ComboBoxPanel((string)GetResource(136782), new string[] { (string)GetResource(136802), (string)GetResource(136816), (string)GetResource(136832), (string)GetResource(136850) }));
-            AddToSection(optionsSection, new bw.BoolSetting((string)GetResource(136868), false));
-            AddToSection(optionsSection, new bw.BoolSetting((string)GetResource(136902), false));
-            AddToSection(optionsSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136932), (string)GetResource(136942), (string)GetResource(136952) }));
+            AddNodeControl(optionsSection, new ComboBoxPanel((string)GetResource(136782), new string[] { (string)GetResource(136802), (string)GetResource(136816), (string)GetResource(136832), (string)GetResource(136850) }));
+            AddNodeControl(optionsSection, new bw.BoolSetting((string)GetResource(136868), false));
+            AddNodeControl(optionsSection, new bw.BoolSetting((string)GetResource(136902), false));
+            AddNodeControl(optionsSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136932), (string)GetResource(136942), (string)GetResource(136952) }));
 
             // Runs after every section has been added, so the layout covers all controls.
             FinishSettingsLayout();
@@ -89,7 +89,7 @@ namespace App.Editing
             // count from the latest edit, so a run of quick edits fires only once.
             StopTimer(ItemBt);
             SetTimerInterval(ItemBt, 16);
-            UpdatePreviewGeometry(ToPattern(GetNumericValue(NoteText)), ToInt32(GetNumericValue(HintText)));
+            UpdatePreviewGeometry(IndexToPattern(GetNumericValue(NoteText)), ToInt32(GetNumericValue(HintText)));
             CaptureState();
 
             // The same HintText value drives both the preview width and the scale, so the two stay
@@ -153,7 +153,7 @@ namespace App.Editing
             request.RawHeight = ToInteger(GetFirstValue(StatusLabel));
             request.TopMargin = ToInteger(GetSecondValue(StatusLabel));
             request.RawWidth = ToInt32(GetNumericValue(HintText));
-            request.Pattern = ToPattern(GetNumericValue(NoteText));
+            request.Pattern = IndexToPattern(GetNumericValue(NoteText));
             request.WhiteLevel = ComputeWhiteLevel(request);
             // LeftMargin is forced to 0 before the header is built, so the header derives that
             // value instead of using the old one.
@@ -210,7 +210,7 @@ namespace App.Editing
             if (BufferB != null && BufferA != null)
             {
                 // BufferB is editable only when BufferA is unchecked and isReadOnly is true.
-                SetEnabled(BufferB, isReadOnly && !IsChecked(BufferA));
+                SetActivated(BufferB, isReadOnly && !IsChecked(BufferA));
             }
         }
 

@@ -104,19 +104,19 @@ namespace App.Editing
             {
                 return false;
             }
-            if (IsNullOrEmptyText(GetFilePath(content)))
+            if (IsNullOrEmptyText(GetCurrentValue(content)))
             {
                 return false;
             }
 
             request.Contrast = 1;
-            request.Make = (string)GetFilePath(content);
+            request.Make = (string)GetCurrentValue(content);
 
             StackSampler sampler;
             string error;
             if (!ResultResolver.TryDispatchResult(request, MatchMode.Relaxed, new string[]
             {
-                    (string)GetFilePath(content)
+                    (string)GetCurrentValue(content)
             }, ResolveNoiseLevel(request), IsSingleFrame(request), content, out sampler, out error))
             {
                 MessageDialogs.ShowMessage(error, CastValue(GetResource(137054)), MessageBoxButtons.OK,
@@ -125,7 +125,7 @@ namespace App.Editing
             }
 
             content.Options = ImageCodec.CopyState(request, true);
-            SetTitle(content, ConcatText(GetBaseName(GetFilePath(content)), GetResource(137094), index.ToString(),
+            SetTitle(content, ConcatText(GetBaseName(GetCurrentValue(content)), GetResource(137094), index.ToString(),
                 GetResource(124074)));
             SetModified(content, true);
             SetAnimation(content, new AnimationPlayer(sampler, 5));
@@ -199,7 +199,7 @@ namespace App.Editing
                 return false;
             }
 
-            frameCount = MaxInt(1, (int)frames);
+            frameCount = MaxOf(1, (int)frames);
             return true;
         }
 
@@ -216,15 +216,15 @@ namespace App.Editing
 
             request.RawHeight = ToInt(GetPrimaryValue(StatusLabel));
             request.TopMargin = ToInt(GetSecondaryValue(StatusLabel));
-            request.ColorCount = ClampInt(GetSelectedItem(ValueText), 0, 4);
-            request.BlackLevel = ClampInt(GetSelectedItem(TooltipText), 0, 1);
-            request.RawWidth = ToWidth(GetSelectedItem(HintText));
-            request.Pattern = ToPattern(GetSelectedItem(NoteText));
+            request.ColorCount = ClampInt(GetItemValue(ValueText), 0, 4);
+            request.BlackLevel = ClampInt(GetItemValue(TooltipText), 0, 1);
+            request.RawWidth = ToWidth(GetItemValue(HintText));
+            request.Pattern = IndexToPattern(GetItemValue(NoteText));
             request.WhiteLevel = ComputeWhiteLevel(request);
             request.CropX = ToInt(GetNumericValue(SummaryText));
             request.LeftMargin = IsChecked(BufferA) ? 0 : ToInt(GetNumericValue(BufferB));
             request.NoiseLevel = BufferC == null ? ResolveNoiseLevel(request) : ToInt(GetNumericValue(BufferC));
-            request.Make = (string)GetFilePath(content);
+            request.Make = (string)GetCurrentValue(content);
 
             // Levels only need rescaling when the selected depth differs from the one the options
             // were saved with. The stored limits are moved only when advanced mode is off.
@@ -269,8 +269,8 @@ namespace App.Editing
         {
             ushort oldMax = LevelMax(oldBits);
             ushort newMax = LevelMax(newBits);
-            ushort lower = (ushort)ToLevel(MarginLeft, oldBits);
-            ushort upper = (ushort)ToLevel(MarginTop, oldBits);
+            ushort lower = (ushort)ScaleToUshort(MarginLeft, oldBits);
+            ushort upper = (ushort)ScaleToUshort(MarginTop, oldBits);
             ushort scaledLower = ScaleLevel(lower, oldBits, newBits, oldMax, newMax);
             ushort scaledUpper = ScaleLevel(upper, oldBits, newBits, oldMax, newMax);
 
@@ -286,8 +286,8 @@ namespace App.Editing
                 }
             }
 
-            MarginLeft = FromLevel(scaledLower, newBits);
-            MarginTop = FromLevel(scaledUpper, newBits);
+            MarginLeft = ScaleFromUshort(scaledLower, newBits);
+            MarginTop = ScaleFromUshort(scaledUpper, newBits);
 
             if (content == null)
             {
@@ -365,9 +365,9 @@ namespace App.Editing
 
             // A bit depth of zero or less is taken as 14, and every depth is clamped to 1..16 so
             // the shift stays within a ushort range.
-            int sourceBits = MaxInt(1, MinInt(16, fromBits <=
+            int sourceBits = MaxOf(1, him(16, fromBits <=
                 0 ? 14 : fromBits));
-            int targetBits = MaxInt(1, MinInt(16, toBits <= 0
+            int targetBits = MaxOf(1, him(16, toBits <= 0
                 ? sourceBits
                 : toBits));
             int shift = targetBits - sourceBits;

@@ -436,7 +436,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             return true;
         }
 
-        if (IsDocumentOpen(document))
+        if (IsLoaded2(document))
         {
             if (filter.ContainsName(ResourceStrings.GetString(128234)))
             {
@@ -458,10 +458,10 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
 
             // The fallback order is preview, then thumbnail. If neither refreshes, the document is
             // closed. This still counts as success.
-            bool refreshed = TryRefreshPreview(document);
+            bool refreshed = IsValid(document);
             if (!refreshed)
             {
-                refreshed = TryRefreshThumbnail(document);
+                refreshed = IsConnected(document);
             }
 
             if (!refreshed)
@@ -477,7 +477,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             return true;
         }
 
-        if (!TryRefreshPreview(document))
+        if (!IsValid(document))
         {
             document.RequestClose(true);
         }
@@ -501,7 +501,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         // The frame source is built only to prove the request can be resolved. It is released at
         // once, whether or not the build succeeded.
         FilterPanel.DecodeRequest request = ImageCodec.CopyState(((ProfileSnapshot)filter.Label).Session, true);
-        request.Make = GetDocumentSource(document);
+        request.Make = GetCurrentValue(document);
         if (string.IsNullOrEmpty(request.Model))
         {
             request.Model = (string)document.ThumbnailSource;
@@ -509,10 +509,10 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
 
         MatchMode matchMode = MatchMode.Auto;
         AnimationClip clip = GetAnimationClip(document);
-        bool isAnimated = clip != null && GetClipKind(clip) == ImageKind.Animated;
+        bool isAnimated = clip != null && GetKind(clip) == ImageKind.Animated;
         if (isAnimated)
         {
-            matchMode = GetClipMatchMode(clip);
+            matchMode = GetPayload(clip);
         }
         else if (request.Contrast >= 0 && request.Contrast <= 2)
         {
@@ -522,7 +522,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         FrameSource frames;
         string detail;
         bool built;
-        Array clipFrames = isAnimated ? GetClipFrames(clip) : null;
+        Array clipFrames = isAnimated ? GetContext(clip) : null;
         if (clipFrames != null && clipFrames.Length > 0)
         {
             built = ResultFactory.TryBuildArray(clipFrames, request, matchMode, out frames, out detail);
