@@ -46,8 +46,8 @@ namespace App.Editing
             if (frameBytes <= 0L)
                 return false;
 
-            int width = ToInt(GetWidthValue(StatusLabel));
-            int height = ToInt(GetHeightValue(StatusLabel));
+            int width = ToInt32Value(GetIhpAmount(StatusLabel));
+            int height = ToInt32Value(GetIhrAmount(StatusLabel));
             bool requireExactFrameSize = RequiresExactSize(content);
 
             List<FrameInfo> candidates = new List<FrameInfo>();
@@ -71,7 +71,7 @@ namespace App.Editing
             {
                 FrameInfo best = PickBestFrame(candidates);
                 if (best != null)
-                    SetSize(GetFrameWidth(best), GetItemHeight(best));
+                    SetSize(hfy(best), GetItemHeight(best));
                 return true;
             }
 
@@ -84,7 +84,7 @@ namespace App.Editing
                 // returns false.
                 if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)
                     return false;
-                SetSize(GetFrameWidth(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
+                SetSize(hfy(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
                 return true;
             }
             finally
@@ -104,8 +104,8 @@ namespace App.Editing
             isUpdating = true;
             try
             {
-                SetWidthValue(StatusLabel, ToDecimal(width));
-                SetHeightValue(StatusLabel, ToDecimal(height));
+                SetLevelQ(StatusLabel, ToDecimal(width));
+                SetLevelS(StatusLabel, ToDecimal(height));
             }
             finally
             {
@@ -231,7 +231,7 @@ namespace App.Editing
             // The request is changed on a copy; content.Options is replaced only after dispatch
             // succeeds, so a failure leaves the document as it was.
             request = ImageCodec.CopyState(request, true);
-            request.WhiteLevel = GetWhiteLevel(request);
+            request.WhiteLevel = GetPdmCode(request);
             request.Contrast = (int)GetClipFormat(clip);
 
             StackSampler sampler;
@@ -360,7 +360,7 @@ namespace App.Editing
             SetNumericValue(ExtraC, ToDecimal(demosaicMode == DemosaicMode.Manual ? 0 : 100));
             SetActivated(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
             if (FileNode != null)
-                InvalidateNode(FileNode);
+                InvokeIbp(FileNode);
             UpdateControlStates();
         }
 

@@ -337,12 +337,12 @@ namespace App.Editing
             ImageDockContent content = (ImageDockContent)currentItem;
             // Skips a missing or closed document, or one already held, so the highlight is not
             // toggled again.
-            if ((object)content == null || IsClosed(content) || ItemCc == (object)content)
+            if ((object)content == null || IsControlDisposed(content) || ItemCc == (object)content)
                 return;
 
             ReleaseSelection();
             ItemCc = content;
-            SetHighlighted(content, true);
+            SetTztFlag(content, true);
         }
 
         private void ReleaseSelection()
@@ -352,7 +352,7 @@ namespace App.Editing
             ImageDockContent content = (ImageDockContent)ItemCc;
             ItemCc = null;
             if ((object)content != null)
-                SetHighlighted(content, false);
+                SetTztFlag(content, false);
         }
 
         /// <summary>

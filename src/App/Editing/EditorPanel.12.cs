@@ -50,15 +50,15 @@ namespace App.Editing
             // so the page state sees the edited exposure and curve.
             document.Options = request;
             ApplyPageState(document, document.Options, !rawMode);
-            hhn(document);
+            InvokeUdo(document);
 
             if (rawMode)
             {
-                hjk(document);
+                InvokeUmi(document);
             }
             else
             {
-                hfg(document);
+                InvokeUmr(document);
             }
 
             // Raw mode first tries the queued load path; only when that declines does it fall
@@ -75,7 +75,7 @@ namespace App.Editing
 
             if (apply)
             {
-                gxn(document, ItemBz, refreshAnalysis);
+                ForwardToService(document, ItemBz, refreshAnalysis);
             }
 
             if (notify && (object)document == currentItem)
@@ -146,13 +146,13 @@ namespace App.Editing
                     SetCurrentNode(document);
                 }
 
-                ApplyChanges(select & apply && gxm(document));
+                ApplyChanges(select & apply && IsRunning(document));
                 return;
             }
 
             if (apply)
             {
-                gxn(document, ItemBz, select);
+                ForwardToService(document, ItemBz, select);
                 return;
             }
 
@@ -165,7 +165,7 @@ namespace App.Editing
                 return;
             }
 
-            RefreshPending(hjl(document));
+            RefreshPending(IsValid(document));
 
             if (select)
             {
@@ -194,7 +194,7 @@ namespace App.Editing
 
             ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
-            hjm(adjustments, har(hcl(ItemG), 0, 4));
+            hjm(adjustments, har(GetJcxCount(ItemG), 0, 4));
             // A curve is attached only when hjf is at least 2 and an item is selected; otherwise
             // null is passed.
             hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
@@ -264,13 +264,13 @@ namespace App.Editing
             {
                 bool ready = IsImageReady();
 
-                gvw(ItemH, ready);
-                gxf(ItemH, ready);
+                SetActivated(ItemH, ready);
+                SetShown(ItemH, ready);
             }
 
             if (NumberNode != null)
             {
-                hco(NumberNode);
+                InvokeIbp(NumberNode);
             }
         }
 
@@ -300,7 +300,7 @@ namespace App.Editing
             if (!hjq(ItemBx))
             {
                 SetTimerInterval(ItemBx, 16);
-                hhr(ItemBx);
+                StartTimer(ItemBx);
             }
         }
 
@@ -344,7 +344,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                 }
             }
             else if (section == ImageNode)
@@ -360,7 +360,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                 }
             }
             else if (section == NumberNode)
@@ -375,7 +375,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                 }
             }
             else if (section == DefaultNode)
@@ -394,13 +394,13 @@ namespace App.Editing
                     // Cleared explicitly so the stored flag does not keep the value hgg read from
                     // a section that could not be applied.
                     IsLayoutValid = false;
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                     grj(true);
                 }
             }
             else if (!isReadOnly)
             {
-                gvx(section, false);
+                SetNodeFlag(section, false);
             }
         }
 
@@ -451,7 +451,7 @@ namespace App.Editing
                 return;
             }
 
-            if (gxl(document))
+            if (IsReady(document))
             {
                 hjr(ItemBz, document);
             }
@@ -487,7 +487,7 @@ namespace App.Editing
             // Documents for which gxl holds take the packed ushort values and return early; the
             // adjustments path below is reached only for the others and uses the raw decimal
             // margins instead.
-            if (gxl(document))
+            if (IsReady(document))
             {
                 hjs(document, leftValue, topValue, collapsed);
 
@@ -497,7 +497,7 @@ namespace App.Editing
                     return;
                 }
 
-                gxn(document, ItemBz, render);
+                ForwardToService(document, ItemBz, render);
 
                 if (activate && (object)document == currentItem)
                 {
@@ -556,7 +556,7 @@ namespace App.Editing
 
             // Documents for which gxl holds report their RawWidth; otherwise the hint control
             // decides, and 14 is used when there is none.
-            if ((object)document != null && gxl(document))
+            if ((object)document != null && IsReady(document))
             {
                 return document.Options.RawWidth;
             }
@@ -566,7 +566,7 @@ namespace App.Editing
                 return 14;
             }
 
-            return hcm(hcl(HintText));
+            return hcm(GetJcxCount(HintText));
         }
     }
 }

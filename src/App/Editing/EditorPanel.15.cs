@@ -421,7 +421,7 @@ namespace App.Editing
 
             // Uses elements 1 and 2. An array shorter than 3 gives the neutral scale 1. The sum is
             // divided by 2048, which is their average over 1024, so 1024 in both maps to 1.
-            return DivideAmount(gyx(((char[]) values)[1] + ((char[]) values)[2]), new decimal(2048));
+            return DivideAmount(ConvertIntToDecimal(((char[]) values)[1] + ((char[]) values)[2]), new decimal(2048));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
@@ -464,7 +464,7 @@ namespace App.Editing
                 return;
             }
 
-            gvz(HeaderControl, GetItemWidth());
+            SetWidth2(HeaderControl, GetItemWidth());
             // The header must stay the last arranged child. It is moved only when it is out of
             // place, and added when it is missing.
             if (ControlsContain(GetChildControls(scrollHost), HeaderControl))
@@ -508,7 +508,7 @@ namespace App.Editing
                 {
                     Control control;
                     control = (Control) GetEnumeratorCurrent(enumerator);
-                    gvz(control, width);
+                    SetWidth2(control, width);
                 }
             }
             finally
@@ -530,7 +530,7 @@ namespace App.Editing
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RebuildLayout()
         {
-            if (isSuspended || gvm(this) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this))
             {
                 return;
             }
@@ -538,7 +538,7 @@ namespace App.Editing
             int scrollOffset;
             // The current scroll offset is captured as a non-negative value before layout changes,
             // so it can be restored afterwards.
-            scrollOffset = MaxOf(0, -gya(scrollHost).Y);
+            scrollOffset = MaxOf(0, -GetScrollOffset(scrollHost).Y);
             gvu(this);
             gvv(scrollHost);
             try
@@ -570,7 +570,7 @@ namespace App.Editing
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void UpdateLayoutPreservingScroll()
         {
-            if (isSuspended || gvm(this) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this))
             {
                 return;
             }
@@ -581,7 +581,7 @@ namespace App.Editing
             }
 
             int scrollOffset;
-            scrollOffset = MaxOf(0, -gya(scrollHost).Y);
+            scrollOffset = MaxOf(0, -GetScrollOffset(scrollHost).Y);
             ResizeChildren();
             RefreshLayoutHost(scrollHost);
             SetLayoutHostValue(scrollHost, scrollOffset);
@@ -591,14 +591,14 @@ namespace App.Editing
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ScheduleLayout()
         {
-            if (isSuspended || gvm(this) || scrollHost == null || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || scrollHost == null || !IsVisible(this))
             {
                 return;
             }
 
             // Before the control's handle exists, layout is done at once instead of through the
             // timer.
-            if (!gvq(this))
+            if (!HandleExists(this))
             {
                 UpdateLayoutPreservingScroll();
                 return;
@@ -607,14 +607,14 @@ namespace App.Editing
             // Stopping the timer before starting it again restarts the delay, so bursts of
             // requests collapse into one rebuild.
             StopTimer(RefreshTimer);
-            hhr(RefreshTimer);
+            StartTimer(RefreshTimer);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(
             System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void RequestScroll()
         {
-            if (isSuspended || !gvq(this) || gvm(this) || !IsVisible(this))
+            if (isSuspended || !HandleExists(this) || IsControlDisposed(this) || !IsVisible(this))
             {
                 return;
             }

@@ -26,7 +26,7 @@ namespace App.Editing
         /// </summary>
         private void RefreshScroll()
         {
-            if (isSuspended || gvm(this) || !IsVisible(this) || FooterControl == null || scrollHost == null || IsDragging)
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this) || FooterControl == null || scrollHost == null || IsDragging)
             {
                 return;
             }
@@ -36,7 +36,7 @@ namespace App.Editing
             try
             {
                 IsDragging = true;
-                Point position = gya(scrollHost);
+                Point position = GetScrollOffset(scrollHost);
                 // Offset is the negated Y of the position read from scrollHost.
                 int offset = -position.Y;
                 int maxOffset = MaxOf(0, GetDisplayRectangle(scrollHost).Height - GetControlClientSize(scrollHost).Height);
@@ -89,7 +89,7 @@ namespace App.Editing
             request.LayoutOwner = this;
             request.requestedScrollY = targetY;
 
-            if (isSuspended || gvm(this) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this))
             {
                 return;
             }
@@ -97,7 +97,7 @@ namespace App.Editing
             PerformControlLayout(this);
             PerformControlLayoutAgain(scrollHost);
             SetLayoutHostValue(scrollHost, request.requestedScrollY);
-            if (gvq(this))
+            if (HandleExists(this))
             {
                 BeginInvokeDelegate(this, new MethodInvoker(request.ApplyScrollRequest));
             }
@@ -128,29 +128,29 @@ namespace App.Editing
         /// </summary>
         private void SyncScrollBars()
         {
-            if (gvm(this) || scrollHost == null || HasBeenDisposed(scrollHost))
+            if (IsControlDisposed(this) || scrollHost == null || HasBeenDisposed(scrollHost))
             {
                 return;
             }
 
             if (FooterControl != null && !HasBeenDisposed(FooterControl))
             {
-                gvn(this, true);
-                gxz(FooterControl);
+                InvalidateControl(this, true);
+                RepaintAll(FooterControl);
             }
 
-            gvp(scrollHost, true);
+            RepaintControl(scrollHost, true);
             if (GetParentControl(this) != null)
             {
                 InvalidateRegion(GetParentControl(this), GetControlBounds(this), true);
             }
 
-            if (gvq(this))
+            if (HandleExists(this))
             {
                 UpdateControl(this);
             }
 
-            if (gvs(scrollHost))
+            if (IsHandleAllocated(scrollHost))
             {
                 UpdateControlAgain(scrollHost);
             }
@@ -171,10 +171,10 @@ namespace App.Editing
             // until StopSmoothing clears it.
             IsHighlighted = true;
             AnimationSpeed = hjw(10d, AnimationSpeed);
-            hhr(SplitterControl);
+            StartTimer(SplitterControl);
             // One step is applied at once, so the first movement does not wait for the first timer
             // tick.
-            SetLayoutHostInt(scrollHost, RowCount * (int)hfq(AnimationSpeed));
+            SetLayoutHostInt(scrollHost, RowCount * (int)RoundValue(AnimationSpeed));
             RefreshScroll();
         }
 
@@ -194,7 +194,7 @@ namespace App.Editing
         {
             // The timer is stopped while the panel is suspended or hidden, so no movement builds
             // up off screen.
-            if (isSuspended || gvm(this) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this))
             {
                 AnimationSpeed = 0d;
                 StopTimer(SplitterControl);
@@ -216,7 +216,7 @@ namespace App.Editing
 
             if (AnimationSpeed >= 0.8 && HasScrollRoom())
             {
-                SetLayoutHostInt(scrollHost, RowCount * (int)hfq(AnimationSpeed));
+                SetLayoutHostInt(scrollHost, RowCount * (int)RoundValue(AnimationSpeed));
                 RefreshScroll();
                 return;
             }
@@ -258,7 +258,7 @@ namespace App.Editing
 
         private void ProcessPendingScroll()
         {
-            if (isSuspended || gvm(this) || HasBeenDisposed(scrollHost) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || HasBeenDisposed(scrollHost) || !IsVisible(this))
             {
                 return;
             }

@@ -45,7 +45,7 @@ namespace App.Editing
             // The scroll position is kept only when the same document is shown again. The Y value
             // is negated and floored at 0, so a raw Y of -120 restores to 120, and a positive Y
             // restores to 0.
-            int? scrollOffset = isNewItem ? (int?)null : MaxOf(0, -GetScrollPosition(scrollHost).Y);
+            int? scrollOffset = isNewItem ? (int?)null : MaxOf(0, -GetScrollOffset(scrollHost).Y);
             // The result is handed to EndUpdate in the finally block, so the begin/end pairing
             // holds on every return path and on exceptions.
             bool updateStarted = TryEndUpdate();
@@ -214,8 +214,8 @@ namespace App.Editing
                 if (canEdit)
                 {
                     FilterPanel.DecodeRequest request = e.Options;
-                    SetWidthValue(StatusLabel, Clamp(ConvertIntToDecimal(request.RawHeight), 1m, 65536m));
-                    SetHeightValue(StatusLabel, Clamp(ConvertIntToDecimal(request.TopMargin), 1m, 65536m));
+                    SetLevelQ(StatusLabel, Clamp(ConvertIntToDecimal(request.RawHeight), 1m, 65536m));
+                    SetLevelS(StatusLabel, Clamp(ConvertIntToDecimal(request.TopMargin), 1m, 65536m));
                     SetItemIndex(ValueText, ClampInt(request.ColorCount, 0, 4));
                     SetItemIndex(TooltipText, ClampInt(request.BlackLevel, 0, 1));
                     SetItemIndex(HintText, BitDepthToIndex(request.RawWidth));
@@ -226,14 +226,14 @@ namespace App.Editing
                         ? GetDefaultPattern(request.RawWidth)
                         : request.Pattern;
                     SetItemIndex(NoteText, PatternToIndex(pattern));
-                    ApplyPattern(pattern, request.RawWidth);
-                    SetNumber(SummaryText, Clamp(ConvertIntToDecimal(request.CropX), 0m, int.MaxValue));
+                    UpdatePatternNote(pattern, request.RawWidth);
+                    SetNlValue(SummaryText, Clamp(ConvertIntToDecimal(request.CropX), 0m, int.MaxValue));
                     // IsLoaded is cleared and the SummaryText tag is dropped in all three
                     // branches. That way, state from the previous document is never carried over.
                     IsLoaded = false;
-                    SetTag(SummaryText, null);
+                    SetTagValue(SummaryText, null);
                     ApplyState(request);
-                    SetNumber(BufferC, Clamp(ConvertIntToDecimal(GetRate(request)), 1m, 300m));
+                    SetNlValue(BufferC, Clamp(ConvertIntToDecimal(GetPfpCode(request)), 1m, 300m));
                     // The rate control stays editable when the document says so or when Contrast
                     // is nonzero. Otherwise it shows the value but is disabled.
                     SetActivated(BufferC, IsAlwaysEnabled(e) || request.Contrast != 0);
@@ -308,17 +308,17 @@ namespace App.Editing
                 {
                     ImageAdjustments pageAdjustments = (ImageAdjustments)GetAdjustments(e);
                     // Without a source image, the size falls back to 1280x720.
-                    SetWidthValue(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 1280 : GetImageWidth(GetSourceImage(e))));
-                    SetHeightValue(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 720 : GetImageHeight(GetSourceImage(e))));
+                    SetLevelQ(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 1280 : GetImageWidth(GetSourceImage(e))));
+                    SetLevelS(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 720 : GetImageHeight(GetSourceImage(e))));
                     SetItemIndex(ValueText, 0);
                     SetItemIndex(TooltipText, 0);
                     SetItemIndex(HintText, 0);
                     SetItemIndex(NoteText, PatternToIndex(FilterPanel.BayerPattern.Rggb));
-                    ApplyPattern(FilterPanel.BayerPattern.Rggb, 8);
-                    SetNumber(SummaryText, 0m);
+                    UpdatePatternNote(FilterPanel.BayerPattern.Rggb, 8);
+                    SetNlValue(SummaryText, 0m);
                     IsLoaded = false;
-                    SetTag(SummaryText, null);
-                    SetNumber(BufferC, 30m);
+                    SetTagValue(SummaryText, null);
+                    SetNlValue(BufferC, 30m);
                     SetActivated(BufferC, false);
                     SetItemIndex(ExtraA, 0);
                     SetItemIndex(ExtraB, 0);
@@ -343,8 +343,8 @@ namespace App.Editing
                     return;
                 }
 
-                SetWidthValue(StatusLabel, 1280m);
-                SetHeightValue(StatusLabel, 720m);
+                SetLevelQ(StatusLabel, 1280m);
+                SetLevelS(StatusLabel, 720m);
                 SetItemIndex(ValueText, 0);
                 SetItemIndex(TooltipText, 0);
                 SetItemIndex(HintText, 3);
@@ -352,11 +352,11 @@ namespace App.Editing
                 // read back from the list instead of being hard-coded.
                 FilterPanel.BayerPattern selectedPattern = GetDefaultPattern(ToInt32(GetItemValue(HintText)));
                 SetItemIndex(NoteText, PatternToIndex(selectedPattern));
-                ApplyPattern(selectedPattern, ToInt32(GetItemValue(HintText)));
-                SetNumber(SummaryText, 0m);
+                UpdatePatternNote(selectedPattern, ToInt32(GetItemValue(HintText)));
+                SetNlValue(SummaryText, 0m);
                 IsLoaded = false;
-                SetTag(SummaryText, null);
-                SetNumber(BufferC, 30m);
+                SetTagValue(SummaryText, null);
+                SetNlValue(BufferC, 30m);
                 SetActivated(BufferC, false);
                 SetItemIndex(ExtraA, 0);
                 SetItemIndex(ExtraB, 0);

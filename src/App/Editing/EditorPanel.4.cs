@@ -164,7 +164,7 @@ namespace App.Editing
 			}
 			// The scroll position's Y is negated and floored at 0, so a position of (0, -240)
 			// stores 240.
-			SaveScrollOffset(document, MaxOf(0, -GetScrollPosition(scrollHost).Y));
+			SaveScrollOffset(document, MaxOf(0, -GetScrollOffset(scrollHost).Y));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -280,7 +280,7 @@ namespace App.Editing
 					(CollapsibleSectionView)FileNode
 				};
 			}
-			SuspendHostLayout(scrollHost);
+			FreezeLayout(scrollHost);
 			try
 			{
 				for (var index = 0; index < order.Length; index++)
@@ -350,8 +350,8 @@ namespace App.Editing
 				// A zero or negative stored width falls back to the image width, or to 1280 with
 				// no image, and the result is clamped to 1..65536. Height does the same with a
 				// default of 720.
-				SetWidthValue(TitleLabel, ClampDecimal(ToDecimal(state.Width <= 0 ? (GetImage(document) == null ? 1280 : GetImageWidth(GetImage(document))) : state.Width), decimal.One, new decimal(65536)));
-				SetHeightValue(TitleLabel, ClampDecimal(ToDecimal(state.Height <= 0 ? (GetImage(document) == null ? 720 : GetImageHeight(GetImage(document))) : state.Height), decimal.One, new decimal(65536)));
+				SetLevelQ(TitleLabel, ClampDecimal(ToDecimal(state.Width <= 0 ? (GetImage(document) == null ? 1280 : GetImageWidth(GetImage(document))) : state.Width), decimal.One, new decimal(65536)));
+				SetLevelS(TitleLabel, ClampDecimal(ToDecimal(state.Height <= 0 ? (GetImage(document) == null ? 720 : GetImageHeight(GetImage(document))) : state.Height), decimal.One, new decimal(65536)));
 				// The mode index is clamped to the range of SelectionKey entries.
 				SetItemIndex(SubtitleLabel, ClampInt(state.ModeIndex, 0, ((Array)SelectionKey).Length - 1));
 				ApplySettings(state);
@@ -363,30 +363,30 @@ namespace App.Editing
 					// value passed to ToolbarItem.
 					cells = (int[,])ToGlsObject(state.GridIndex);
 				}
-				SetToolbarChecked(ToolbarHost, state.CellsEnabled);
+				SetToolbarState(ToolbarHost, state.CellsEnabled);
 				FillCells(cells);
 				SetCellsEnabled(state.CellsEnabled);
 				// A frame rate of 0 or less defaults to 30, and the result is clamped to 1..300.
-				SetRateValue(LabelText, ClampDecimal(NormalizeRate(state.FrameRate <= 0d ? new decimal(30) : ToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
+				SetNlValue(LabelText, ClampDecimal(NormalizeRate(state.FrameRate <= 0d ? new decimal(30) : ToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
 				SetActivated(LabelText, IsRateLocked(document) || state.Flags != 0);
 			}
 			else
 			{
-				SetWidthValue(TitleLabel, new decimal(1280));
-				SetHeightValue(TitleLabel, new decimal(720));
+				SetLevelQ(TitleLabel, new decimal(1280));
+				SetLevelS(TitleLabel, new decimal(720));
 				SetItemIndex(SubtitleLabel, 1);
-				SetLockedState(BufferD, true);
-				SetMaximumValue(BufferD, new decimal(1280));
+				SetIkzFlag(BufferD, true);
+				SetIlbAmount(BufferD, new decimal(1280));
 				SetNumericValue(BufferD, new decimal(640));
 				RefreshDisplay(1);
 				SetItemIndex(ToolbarItem, 0);
-				SetToolbarChecked(ToolbarHost, false);
+				SetToolbarState(ToolbarHost, false);
 				FillCells((int[,])ToGlsObject(0));
 				SetCellsEnabled(false);
-				SetRateValue(LabelText, new decimal(30));
+				SetNlValue(LabelText, new decimal(30));
 				SetActivated(LabelText, false);
 			}
-			RefreshControl(FolderNode);
+			InvokeIbp(FolderNode);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -417,7 +417,7 @@ namespace App.Editing
 			var hasMode = primary | secondary;
 			// The buffer field is locked only when there is no buffer count and no positive count
 			// for the current mode.
-			SetLockedState(BufferD, state.BufferCount <= 0 && (!hasMode || !(count > 0)));
+			SetIkzFlag(BufferD, state.BufferCount <= 0 && (!hasMode || !(count > 0)));
 			var maximum = MaxOf(1, state.BufferCount);
 			var value = MaxOf(1, count);
 			ImageInfo info;
@@ -436,7 +436,7 @@ namespace App.Editing
 					value = MaxOf(1, GetSecondaryLimit(info));
 				}
 			}
-			SetMaximumValue(BufferD, ClampDecimal(ToDecimal(maximum), decimal.One, new decimal(int.MaxValue)));
+			SetIlbAmount(BufferD, ClampDecimal(ToDecimal(maximum), decimal.One, new decimal(int.MaxValue)));
 			SetNumericValue(BufferD, ClampDecimal(ToDecimal(value), decimal.One, new decimal(int.MaxValue)));
 			RefreshDisplay(mode);
 		}

@@ -23,10 +23,10 @@ namespace App.Editing
 			string e;
 			if (!TryGetError(out e))
 			{
-				SetErrorText(TitleLabel, e);
+				SetIhvText(TitleLabel, e);
 				return;
 			}
-			SetErrorText(TitleLabel, null);
+			SetIhvText(TitleLabel, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -35,8 +35,8 @@ namespace App.Editing
 			AnimatedImagePanel.DeviceState record = e.Metrics;
 			if (TitleLabel != null)
 			{
-				record.Width = ToInt32Value(GetWidthValue(TitleLabel));
-				record.Height = ToInt32Value(GetHeightValue(TitleLabel));
+				record.Width = ToInt32Value(GetIhpAmount(TitleLabel));
+				record.Height = ToInt32Value(GetIhrAmount(TitleLabel));
 			}
 			if (SubtitleLabel != null)
 			{
@@ -46,10 +46,10 @@ namespace App.Editing
 			}
 			// When auto is checked every margin read from BufferD becomes zero, so the spin values
 			// are ignored entirely.
-			bool auto = BufferD != null ? IsAutoChecked(BufferD) : false;
+			bool auto = BufferD != null ? GetIkyFlag(BufferD) : false;
 			if (BufferD != null)
 			{
-				record.MarginLeft = auto ? 0 : ToInt32Value(GetLowerBound(BufferD));
+				record.MarginLeft = auto ? 0 : ToInt32Value(GetIlaAmount(BufferD));
 			}
 			// The three remaining margins are reset first so that only the side the preset uses
 			// keeps a value; a preset using neither leaves them all at zero.
@@ -58,13 +58,13 @@ namespace App.Editing
 			record.MarginBottom = 0;
 			if (UsesVerticalMargins(record.PresetIndex) && BufferD != null)
 			{
-				record.MarginTop = auto ? 0 : ToInt32Value(GetUpperBound(BufferD));
+				record.MarginTop = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
 			else if (UsesHorizontalMargins(record.PresetIndex) && BufferD != null)
 			{
 				// Horizontal presets share one upper-bound value between the right and bottom
 				// margins.
-				record.MarginRight = record.MarginBottom = auto ? 0 : ToInt32Value(GetUpperBound(BufferD));
+				record.MarginRight = record.MarginBottom = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
 			record.Scale = GetPresetScale(record.PresetIndex);
 			return record;
@@ -80,10 +80,10 @@ namespace App.Editing
 			string e;
 			if (!TryResolveTarget(out e))
 			{
-				SetErrorText(StatusLabel, e);
+				SetIhvText(StatusLabel, e);
 				return;
 			}
-			SetErrorText(StatusLabel, null);
+			SetIhvText(StatusLabel, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -105,14 +105,14 @@ namespace App.Editing
 			if (length <= 0L)
 				return false;
 
-			int height = ToInt32Value(GetWidthValue(StatusLabel));
-			int top = ToInt32Value(GetHeightValue(StatusLabel));
+			int height = ToInt32Value(GetIhpAmount(StatusLabel));
+			int top = ToInt32Value(GetIhrAmount(StatusLabel));
 			request.RawHeight = height;
 			request.TopMargin = top;
 			request.RawWidth = ToRawWidth(GetJcxCount(HintText));
 			request.Pattern = IndexToPattern(GetJcxCount(NoteText));
-			request.WhiteLevel = ComputeWhiteLevel(request);
-			request.LeftMargin = IsChecked(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
+			request.WhiteLevel = GetPdmCode(request);
+			request.LeftMargin = IsJfuSet(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
 			// Incomplete dimensions or level are treated as "not yet entered" and report no error,
 			// so the header is only built once all three are positive.
 			if (height <= 0)
@@ -127,7 +127,7 @@ namespace App.Editing
 				return false;
 			// Frame size comes from the header built out of the request, so a zero or negative
 			// size falls through to the generic error below rather than dividing by zero.
-			long frameSize = GetFrameByteCount(header);
+			long frameSize = GetAfyoIndex(header);
 			if (frameSize > 0L)
 			{
 				// Some content must match one frame exactly; otherwise the data must hold a whole
@@ -237,7 +237,7 @@ namespace App.Editing
 			bool result = false;
 			// BeginUpdate and EndUpdate bracket every change so the content leaves update mode
 			// even when loading throws.
-			BeginUpdate(e);
+			InvokeUex(e);
 			try
 			{
 				if (NeedsReset(e))
@@ -271,7 +271,7 @@ namespace App.Editing
 			}
 			// This runs after EndUpdate so that closing happens outside the update bracket, and
 			// only when loading succeeded and the item is still open.
-			if (result && item != null && !IsClosed(item))
+			if (result && item != null && !IsControlDisposed(item))
 				SetEntryActive(item);
 			return result;
 		}
@@ -281,11 +281,11 @@ namespace App.Editing
 		{
 			if (e == null)
 				return;
-			if (IsClosed(e))
+			if (IsControlDisposed(e))
 				return;
 			RefreshView(e);
 			if (show)
-				ShowView(e);
+				InvokeXkp(ItemBz, e);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -293,12 +293,12 @@ namespace App.Editing
 		{
 			if (e == null)
 				return;
-			if (IsClosed(e))
+			if (IsControlDisposed(e))
 				return;
 			// The close is requested on the content before the host removes it.
 			e.RequestClose(true);
 			if (ItemBz != null)
-				CloseContent(ItemBz, e);
+				CloseDocument(ItemBz, e);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -307,7 +307,7 @@ namespace App.Editing
 			if (e == null)
 				return false;
 			bool result = false;
-			BeginUpdate(e);
+			InvokeUex(e);
 			try
 			{
 				result = ApplyEntry(e, true);
@@ -345,7 +345,7 @@ namespace App.Editing
 			ActivateContent(e);
 			RefreshView(e);
 			if (show)
-				ShowView(e);
+				InvokeXkp(ItemBz, e);
 			return true;
 		}
 
@@ -354,7 +354,7 @@ namespace App.Editing
 		{
 			if (e == null)
 				return;
-			if (IsClosed(e))
+			if (IsControlDisposed(e))
 				return;
 			SaveState(e);
 			// State is saved first and always cleared on every path; the preview is redrawn only
@@ -372,10 +372,10 @@ namespace App.Editing
 			ClearState(e);
 			if (ItemBz == null)
 				return;
-			var preview = GetPreview(ItemBz);
+			var preview = GetWntValue(ItemBz);
 			if (preview == null)
 				return;
-			InvalidatePreview(preview);
+			InvokeSwb(preview);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

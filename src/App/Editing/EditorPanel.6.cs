@@ -53,7 +53,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Cells show the stored integers scaled down by 1024 and clamped to -8..8; e.g. 1582 is shown
    // as about 1.545.
-   decimal value=DivideAmount(gyx(GetArrayItem(matrix,row,column)),new decimal(1024));
+   decimal value=DivideAmount(ConvertIntToDecimal(GetArrayItem(matrix,row,column)),new decimal(1024));
    hbr(((object[])CaptionText)[index],ClampDecimal(value,new decimal(-8),new decimal(8)));
   }
  }
@@ -74,11 +74,11 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(CaptionText==null) { return; }
   for(int index=0; index<((System.Array)CaptionText).Length; index++) {
    if(((object[])CaptionText)[index]==null) { continue; }
-   gvw(((object[])CaptionText)[index],enabled);
+   SetActivated(((object[])CaptionText)[index],enabled);
   }
   if(ToolbarItem!=null) {
    // The toolbar item is set to the opposite of the cells' enabled state.
-   gxf(ToolbarItem,(!enabled));
+   SetShown(ToolbarItem,(!enabled));
   }
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -122,7 +122,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(factor<=0.0) { return false; }
   // Pixel count is file size divided by the per-format factor; e.g. 3,000,000 bytes at factor 1.5
   // gives 2,000,000 pixels.
-  long pixelCount=((long)hfq(fileSize/factor));
+  long pixelCount=((long)RoundValue(fileSize/factor));
   if(pixelCount<=0L) { return false; }
   App.Docking5.AnimatedImagePanel.DeviceState metrics=content.Metrics;
   int width=metrics.acjs;
@@ -161,11 +161,11 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  private System.Windows.Forms.IWin32Window GetDialogOwner() {
   // Dialog owner preference: ItemBz if it passes gvs, then the containing form, then this control
   // itself.
-  if(ItemBz!=null&&gvs(ItemBz)) {
+  if(ItemBz!=null&&IsHandleAllocated(ItemBz)) {
    return (System.Windows.Forms.IWin32Window)ItemBz;
   }
   System.Windows.Forms.Form form=((System.Windows.Forms.Form)FindParentForm(this));
-  if(form!=null&&gvs(form)) {
+  if(form!=null&&IsHandleAllocated(form)) {
    return form;
   }
   return this;
@@ -230,8 +230,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   bool wasUpdating=isUpdating;
   isUpdating=true;
   try {
-   hbm(TitleLabel,gyx(width));
-   hbn(TitleLabel,gyx(height));
+   SetLevelQ(TitleLabel,ConvertIntToDecimal(width));
+   SetLevelS(TitleLabel,ConvertIntToDecimal(height));
   } finally {
    isUpdating=wasUpdating;
   }

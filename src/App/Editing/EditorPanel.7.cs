@@ -48,7 +48,7 @@ namespace App.Editing
         {
             if (target == null)
                 return false;
-            if (gxl(target) || gyd(target) || gye(target))
+            if (IsReady(target) || gyd(target) || gye(target))
                 return true;
             return hch(target) != null;
         }
@@ -113,7 +113,7 @@ namespace App.Editing
             if (target == null)
                 return false;
 
-            if (!gxl(target))
+            if (!IsReady(target))
                 return false;
 
             var state = (ImageAdjustments) ((ImageDockContent) target).Source2;
@@ -132,7 +132,7 @@ namespace App.Editing
         {
             // The expected value is derived from the raw bit width. A non-positive result means
             // there is nothing to compare against, so the check fails.
-            var limit = (int) hfq(hhj(request.RawWidth));
+            var limit = (int) RoundValue(hhj(request.RawWidth));
             if (limit <= 0)
                 return false;
 
@@ -227,21 +227,21 @@ namespace App.Editing
             if (!enabled || currentItem == null)
                 return;
 
-            var attached = rebind && gxl(currentItem);
+            var attached = rebind && IsReady(currentItem);
             // pending is read before hhn runs, so it reflects the state as it was before the
             // rebind.
-            var pending = attached && gxm(currentItem);
+            var pending = attached && IsRunning(currentItem);
 
             if (attached)
-                hhn(currentItem);
+                InvokeUdo(currentItem);
 
-            var refreshed = gxq(currentItem);
+            var refreshed = IsValid(currentItem);
             if (!refreshed)
-                refreshed = gxr(currentItem);
+                refreshed = IsConnected(currentItem);
 
             // gxz runs only when both refresh attempts report failure.
             if (!refreshed)
-                gxz(currentItem);
+                RepaintAll(currentItem);
 
             RefreshPending(refreshed);
 
@@ -267,7 +267,7 @@ namespace App.Editing
             if (ItemBz == null || hfh(ItemBz) == null || HasBeenDisposed(hfh(ItemBz)))
                 return;
 
-            var handled = refreshed && hhp(hfh(ItemBz), currentItem, gxl(currentItem));
+            var handled = refreshed && hhp(hfh(ItemBz), currentItem, IsReady(currentItem));
             if (!handled)
                 hfi(hfh(ItemBz));
         }
@@ -292,7 +292,7 @@ namespace App.Editing
             // and only the last node is refreshed.
             StopTimer(AutoRefreshTimer);
             SetTimerInterval(AutoRefreshTimer, 200);
-            hhr(AutoRefreshTimer);
+            StartTimer(AutoRefreshTimer);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -80,7 +80,7 @@ namespace App.Editing
             {
                 StopTimer(ItemBt);
                 IsEnabledFlag = true;
-                SetText(StatusLabel, GetResource(135538));
+                SetIhvText(StatusLabel, GetResource(135538));
                 CaptureState();
                 return;
             }
@@ -113,7 +113,7 @@ namespace App.Editing
             if (isUpdating || ItemBz == null || !isReadOnly) return;
             StopTimer(ItemBt);
             IsLoaded = true;
-            SetSummary(SummaryText, CastValue(GetResource(136964)));
+            SetLabelText(SummaryText, CastValue(GetResource(136964)));
         }
 
         private void OnValidating(object sender, EventArgs e)
@@ -127,7 +127,7 @@ namespace App.Editing
             if (!IsDirty && StatusLabel != null && HasFocus(StatusLabel))
             {
                 IsEnabledFlag = true;
-                SetText(StatusLabel, GetResource(135538));
+                SetIhvText(StatusLabel, GetResource(135538));
                 return;
             }
 
@@ -137,7 +137,7 @@ namespace App.Editing
             IsLoaded = false;
             IsEnabledFlag = false;
             if (!Validate()) return;
-            SetSummary(SummaryText, null);
+            SetLabelText(SummaryText, null);
             DrainPrimaryBuffer();
         }
 
@@ -147,14 +147,14 @@ namespace App.Editing
         private void CaptureState()
         {
             if (currentItem == null || BufferA == null || BufferB == null) return;
-            if (!IsChecked(BufferA)) return;
+            if (!IsJfuSet(BufferA)) return;
 
             FilterPanel.DecodeRequest request = ImageCodec.CopyState(((ImageDockContent)currentItem).Options, true);
-            request.RawHeight = ToInteger(GetFirstValue(StatusLabel));
-            request.TopMargin = ToInteger(GetSecondValue(StatusLabel));
+            request.RawHeight = ToInt32Value(GetIhpAmount(StatusLabel));
+            request.TopMargin = ToInt32Value(GetIhrAmount(StatusLabel));
             request.RawWidth = ToInt32(GetNumericValue(HintText));
             request.Pattern = IndexToPattern(GetNumericValue(NoteText));
-            request.WhiteLevel = ComputeWhiteLevel(request);
+            request.WhiteLevel = GetPdmCode(request);
             // LeftMargin is forced to 0 before the header is built, so the header derives that
             // value instead of using the old one.
             request.LeftMargin = 0;
@@ -210,7 +210,7 @@ namespace App.Editing
             if (BufferB != null && BufferA != null)
             {
                 // BufferB is editable only when BufferA is unchecked and isReadOnly is true.
-                SetActivated(BufferB, isReadOnly && !IsChecked(BufferA));
+                SetActivated(BufferB, isReadOnly && !IsJfuSet(BufferA));
             }
         }
 
@@ -223,7 +223,7 @@ namespace App.Editing
             if (SummaryText != null && HasFocus(SummaryText))
             {
                 IsLoaded = true;
-                SetSummary(SummaryText, CastValue(GetResource(136964)));
+                SetLabelText(SummaryText, CastValue(GetResource(136964)));
                 return;
             }
 
@@ -265,7 +265,7 @@ namespace App.Editing
                 if (LoadSettings(document, request))
                 {
                     HandleEvent(document);
-                    RefreshDocument(ItemBz, document, true, false);
+                    InvokeWyg(ItemBz, document, true, false);
                     return true;
                 }
                 ApplyValues(document);
@@ -291,7 +291,7 @@ namespace App.Editing
                     ApplyValues(document);
                     return false;
                 }
-                RefreshDocument(ItemBz, document, true, false);
+                InvokeWyg(ItemBz, document, true, false);
                 return true;
             }
 
@@ -306,7 +306,7 @@ namespace App.Editing
             if (((MainForm)ItemBz).TryOpenDocumentCore(document, request, false, changed, out openError))
             {
                 HandleEvent(document);
-                RefreshDocument(ItemBz, document, true, false);
+                InvokeWyg(ItemBz, document, true, false);
                 return true;
             }
 

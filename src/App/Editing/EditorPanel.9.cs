@@ -37,25 +37,25 @@ namespace App.Editing
                 FilterPanel.DecodeRequest options = content.Options;
                 // Non-positive sizes are shown as 1 so the value stays inside the control range of
                 // 1..65536.
-                SetPrimaryValue(StatusLabel, Clamp(ToDecimal(options.RawHeight <= 0
+                SetLevelQ(StatusLabel, Clamp(ToDecimal(options.RawHeight <= 0
                     ? 1
                     : options.RawHeight), decimal.One, new decimal(65536)));
-                SetSecondaryValue(StatusLabel, Clamp(ToDecimal(options.TopMargin <= 0
+                SetLevelS(StatusLabel, Clamp(ToDecimal(options.TopMargin <= 0
                     ? 1
                     : options.TopMargin), decimal.One, new decimal(65536)));
                 NotifyChanged(StatusLabel, null);
 
                 if (ValueText != null)
                 {
-                    SetSelectedItem(ValueText, ClampInt(options.ColorCount, 0, 4));
+                    SetItemIndex(ValueText, ClampInt(options.ColorCount, 0, 4));
                 }
                 if (TooltipText != null)
                 {
-                    SetSelectedItem(TooltipText, ClampInt(options.BlackLevel, 0, 1));
+                    SetItemIndex(TooltipText, ClampInt(options.BlackLevel, 0, 1));
                 }
                 if (HintText != null)
                 {
-                    SetSelectedItem(HintText, GetWidthItem(options.RawWidth));
+                    SetItemIndex(HintText, GetWidthItem(options.RawWidth));
                 }
 
                 // A None pattern is replaced by the default for the current depth, and the same
@@ -65,13 +65,13 @@ namespace App.Editing
                     : options.Pattern;
                 if (NoteText != null)
                 {
-                    SetSelectedItem(NoteText, GetPatternItem(pattern));
+                    SetItemIndex(NoteText, GetPatternItem(pattern));
                 }
                 if (SummaryText != null)
                 {
                     SetNumericValue(SummaryText, Clamp(ToDecimal(options.CropX), decimal.Zero,
                         new decimal(int.MaxValue)));
-                    NotifyUpdated(SummaryText, null);
+                    SetLabelText(SummaryText, null);
                 }
 
                 IsLoaded = false;
@@ -81,10 +81,10 @@ namespace App.Editing
                 }
                 if (BufferC != null)
                 {
-                    SetNumericValue(BufferC, Clamp(ToDecimal(ResolveNoiseLevel(options)), decimal.One, new decimal(300)));
+                    SetNumericValue(BufferC, Clamp(ToDecimal(GetPfpCode(options)), decimal.One, new decimal(300)));
                 }
 
-                ApplyPattern(pattern, options.RawWidth);
+                UpdatePatternNote(pattern, options.RawWidth);
                 AdjustScale(GetScaleForWidth(options.RawWidth));
             }
             finally
@@ -117,7 +117,7 @@ namespace App.Editing
             if (!ResultResolver.TryDispatchResult(request, MatchMode.Relaxed, new string[]
             {
                     (string)GetCurrentValue(content)
-            }, ResolveNoiseLevel(request), IsSingleFrame(request), content, out sampler, out error))
+            }, GetPfpCode(request), IsSingleFrame(request), content, out sampler, out error))
             {
                 MessageDialogs.ShowMessage(error, CastValue(GetResource(137054)), MessageBoxButtons.OK,
                     MessageBoxIcon.Hand, true);
@@ -174,24 +174,24 @@ namespace App.Editing
             {
                 return false;
             }
-            if (GetFrameSize(header) <= 0)
+            if (GetAfyoIndex(header) <= 0)
             {
                 error = (string)GetResource(137112);
                 return false;
             }
             // The data must hold at least one whole frame and divide into frames exactly. Any
             // remainder is reported along with the layout values that produced it.
-            if (dataSize < GetFrameSize(header) || dataSize % GetFrameSize(header) != 0L)
+            if (dataSize < GetAfyoIndex(header) || dataSize % GetAfyoIndex(header) != 0L)
             {
                 error = (string)FormatText(GetResource(137162), new object[]
                 {
                         request.RawHeight, request.TopMargin, request.RawWidth, request.Pattern,
-                        GetFrameSize(header), dataSize
+                        GetAfyoIndex(header), dataSize
                 });
                 return false;
             }
 
-            long frames = dataSize / GetFrameSize(header);
+            long frames = dataSize / GetAfyoIndex(header);
             // The frame count must fit in an int before the cast below.
             if (frames > int.MaxValue)
             {
@@ -214,16 +214,16 @@ namespace App.Editing
             int previousWidth = request.RawWidth;
             bool ready = IsReady();
 
-            request.RawHeight = ToInt(GetPrimaryValue(StatusLabel));
-            request.TopMargin = ToInt(GetSecondaryValue(StatusLabel));
+            request.RawHeight = ToInt32Value(GetIhpAmount(StatusLabel));
+            request.TopMargin = ToInt32Value(GetIhrAmount(StatusLabel));
             request.ColorCount = ClampInt(GetItemValue(ValueText), 0, 4);
             request.BlackLevel = ClampInt(GetItemValue(TooltipText), 0, 1);
             request.RawWidth = ToWidth(GetItemValue(HintText));
             request.Pattern = IndexToPattern(GetItemValue(NoteText));
-            request.WhiteLevel = ComputeWhiteLevel(request);
-            request.CropX = ToInt(GetNumericValue(SummaryText));
-            request.LeftMargin = IsChecked(BufferA) ? 0 : ToInt(GetNumericValue(BufferB));
-            request.NoiseLevel = BufferC == null ? ResolveNoiseLevel(request) : ToInt(GetNumericValue(BufferC));
+            request.WhiteLevel = GetPdmCode(request);
+            request.CropX = ToInt32Value(GetNumericValue(SummaryText));
+            request.LeftMargin = IsJfuSet(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
+            request.NoiseLevel = BufferC == null ? GetPfpCode(request) : ToInt32Value(GetNumericValue(BufferC));
             request.Make = (string)GetCurrentValue(content);
 
             // Levels only need rescaling when the selected depth differs from the one the options
@@ -253,8 +253,8 @@ namespace App.Editing
             SetAdvancedMode(adjustments, enabled);
             if (enabled)
             {
-                SetLowerBound(adjustments, NormalizeLevel(GetLowerLevel(request), request.RawWidth));
-                SetUpperBound(adjustments, NormalizeLevel(GetUpperLevel(request), request.RawWidth));
+                SetLowerBound(adjustments, ScaleLxi(GetLowerLevel(request), request.RawWidth));
+                SetUpperBound(adjustments, ScaleLxi(GetUpperLevel(request), request.RawWidth));
             }
 
             IsCollapsed = enabled;
@@ -267,8 +267,8 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateLimits(ImageDockContent content, int oldBits, int newBits)
         {
-            ushort oldMax = LevelMax(oldBits);
-            ushort newMax = LevelMax(newBits);
+            ushort oldMax = MaxForBits(oldBits);
+            ushort newMax = MaxForBits(newBits);
             ushort lower = (ushort)ScaleToUshort(MarginLeft, oldBits);
             ushort upper = (ushort)ScaleToUshort(MarginTop, oldBits);
             ushort scaledLower = ScaleLevel(lower, oldBits, newBits, oldMax, newMax);
@@ -295,8 +295,8 @@ namespace App.Editing
             }
 
             ImageAdjustments adjustments = (ImageAdjustments)GetAdjustments(content);
-            SetLowerBound(adjustments, NormalizeLevel(scaledLower, newBits));
-            SetUpperBound(adjustments, NormalizeLevel(scaledUpper, newBits));
+            SetLowerBound(adjustments, ScaleLxi(scaledLower, newBits));
+            SetUpperBound(adjustments, ScaleLxi(scaledUpper, newBits));
         }
 
         /// <summary>
@@ -307,8 +307,8 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void FillArrays(ref FilterPanel.DecodeRequest request, int oldBits, bool enabled)
         {
-            ushort newMax = LevelMax(request.RawWidth);
-            ushort oldMax = LevelMax(oldBits);
+            ushort newMax = MaxForBits(request.RawWidth);
+            ushort oldMax = MaxForBits(oldBits);
 
             if (request.RawImage == null || request.RawImage.Length < 4)
             {
@@ -461,10 +461,10 @@ namespace App.Editing
             }
 
             StopTimer(ItemBt);
-            decimal first = GetPrimaryValue(StatusLabel);
-            decimal second = GetSecondaryValue(StatusLabel);
-            SetPrimaryValue(StatusLabel, second);
-            SetSecondaryValue(StatusLabel, first);
+            decimal first = GetIhpAmount(StatusLabel);
+            decimal second = GetIhrAmount(StatusLabel);
+            SetLevelQ(StatusLabel, second);
+            SetLevelS(StatusLabel, first);
             Validate();
             IsEnabledFlag = false;
             DrainPrimaryBuffer();

@@ -105,7 +105,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         // The summary content is only cleared when the summary control exists.
         if (SummaryText != null)
         {
-            SetSummaryContent(SummaryText, null);
+            SetLabelText(SummaryText, null);
         }
 
         IsVisibleFlag = false;
