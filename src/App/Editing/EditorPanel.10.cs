@@ -218,10 +218,10 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool LoadSettings(ImageDockContent content, FilterPanel.DecodeRequest request)
         {
-            if ((object)content == null || !HasContent(content) || !HasAnimation(content))
+            if ((object)content == null || !HasContent(content) || !IsActive(content))
                 return false;
 
-            AnimationClip clip = (AnimationClip)GetAnimationClip(content);
+            AnimationClip clip = (AnimationClip)GetDefaultValue(content);
             if (clip == null || GetContext(clip) == null || ((Array)GetContext(clip)).Length == 0)
                 return false;
 
@@ -232,11 +232,11 @@ namespace App.Editing
             // succeeds, so a failure leaves the document as it was.
             request = ImageCodec.CopyState(request, true);
             request.WhiteLevel = GetPdmCode(request);
-            request.Contrast = (int)GetClipFormat(clip);
+            request.Contrast = (int)GetPayload(clip);
 
             StackSampler sampler;
             string message;
-            if (!ResultResolver.TryDispatchResult(request, GetClipFormat(clip), GetContext(clip), GetQualityLevel(request), UsesCompression(request), content, out sampler, out message))
+            if (!ResultResolver.TryDispatchResult(request, GetPayload(clip), GetContext(clip), GetPfpCode(request), UsesCompression(request), content, out sampler, out message))
             {
                 MessageDialogs.ShowMessage(message, CastValue(GetResource(137892)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
@@ -246,7 +246,7 @@ namespace App.Editing
             SetAnimationPlayer(content, new AnimationPlayer(sampler, 5));
             StartAnimation(content);
             content.RequestClose(true);
-            RefreshContent(content);
+            InvokeUim(content);
             if (looping)
                 EnableLooping(content);
             UpdateBinding(true, true);
@@ -304,7 +304,7 @@ namespace App.Editing
             StopTimer(ItemBu);
             if (isUpdating || !isReadOnly)
                 return;
-            float value = (float)ToDoubleValue(GetControlValue(ExtraC));
+            float value = (float)ToDoubleValue(hip(ExtraC));
             ApplyPreset(null, null, new float?(value), true);
         }
 

@@ -368,7 +368,7 @@ namespace App.Editing
             // A document counts as locked only when the panel is read-only and the current item
             // has a layout. A locked document gets its layout applied with false; otherwise with
             // true.
-            bool locked = isReadOnly && currentItem != null && HasLayout(currentItem);
+            bool locked = isReadOnly && currentItem != null && IsFinished(currentItem);
             ApplyDocumentLayout((ImageDockContent)currentItem, !locked);
             if (locked)
             {

@@ -25,7 +25,7 @@ namespace App.Editing
             {
                 // The mask is derived from the document's RawWidth, so documents with different
                 // bit widths get different curve lengths.
-                int mask = hjh(request.RawWidth);
+                int mask = ComputeMask(request.RawWidth);
                 ushort[] curve = (ushort[])hji(SelectedItem, mask);
 
                 // When hjj accepts the curve, the neutral settings are used (exposure 1, no flash,
@@ -194,7 +194,7 @@ namespace App.Editing
 
             ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
-            hjm(adjustments, har(GetJcxCount(ItemG), 0, 4));
+            hjm(adjustments, ClampInt(GetJcxCount(ItemG), 0, 4));
             // A curve is attached only when hjf is at least 2 and an item is selected; otherwise
             // null is passed.
             hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
@@ -530,7 +530,7 @@ namespace App.Editing
 
             hjt(ItemA, decimal.Zero, limit);
             hjt(ItemB, decimal.Zero, limit);
-            hbx(ItemB, limit);
+            SetMaximum(ItemB, limit);
 
             // Existing margins are re-clamped so they never exceed the new range of the controls.
             MarginLeft = ClampDecimal(MarginLeft, decimal.Zero, limit);
@@ -566,7 +566,7 @@ namespace App.Editing
                 return 14;
             }
 
-            return hcm(GetJcxCount(HintText));
+            return IndexToBitDepth(GetJcxCount(HintText));
         }
     }
 }

@@ -93,7 +93,7 @@ namespace App.Editing
             blue = decimal.One;
             if (image == null)
                 return false;
-            if (!HasImage(image))
+            if (!HasImageSet(image))
                 return false;
             // Raw sample data is tried first; the decoder path runs only when that fails. Outputs
             // stay at 1 whenever false is returned.
@@ -129,7 +129,7 @@ namespace App.Editing
             blue = decimal.One;
             if (image == null)
                 return false;
-            if (GetBitmap(image) == null)
+            if (GetImage(image) == null)
                 return false;
             double r;
             double g;
@@ -140,7 +140,7 @@ namespace App.Editing
             if (IsRawImage(image) && HasRawPixels(image))
                 found = TryGetAverageColor(image, out r, out g, out b);
             else
-                found = TryGetAverageRgb(GetBitmap(image), out r, out g, out b);
+                found = TryGetAverageRgb(GetImage(image), out r, out g, out b);
             if (!found)
                 return false;
             double average = (r + g + b) / 3d;

@@ -60,7 +60,7 @@ namespace App.Editing
 			this.SetHigh(adjustments, highValue);
 			// The setters run before RefreshContent and UpdateBinding, so the refresh and the
 			// binding update see all four new values together.
-			this.RefreshContent(content);
+			this.InvokeUim(content);
 			this.UpdateBinding(commit, true);
 		}
 

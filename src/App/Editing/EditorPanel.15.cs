@@ -517,7 +517,7 @@ namespace App.Editing
                 disposable = enumerator as IDisposable;
                 if (disposable != null)
                 {
-                    gxx(disposable);
+                    ReleaseResource(disposable);
                 }
             }
 

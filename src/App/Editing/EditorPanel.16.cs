@@ -170,7 +170,7 @@ namespace App.Editing
             // IsHighlighted marks the input as still held, so OnScrollTick keeps accelerating
             // until StopSmoothing clears it.
             IsHighlighted = true;
-            AnimationSpeed = hjw(10d, AnimationSpeed);
+            AnimationSpeed = MinDouble(10d, AnimationSpeed);
             StartTimer(SplitterControl);
             // One step is applied at once, so the first movement does not wait for the first timer
             // tick.

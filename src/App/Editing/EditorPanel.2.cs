@@ -17,7 +17,7 @@ namespace App.Editing
 		{
 			try
 			{
-				if (IsImageDocument(e))
+				if (IsReady(e))
 				{
 					if (this.MatchesFilter(h, GetResource(128196)) && this.HasSavedSettings(e))
 					{
@@ -36,7 +36,7 @@ namespace App.Editing
 						AttachToHost(e, this.ItemBz, false);
 					}
 				}
-				else if (IsEditable(e) && this.MatchesFilter(h, GetResource(128234)))
+				else if (IsLoaded2(e) && this.MatchesFilter(h, GetResource(128234)))
 				{
 					this.CommitEntry(e, false);
 				}

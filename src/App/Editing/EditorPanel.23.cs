@@ -86,7 +86,7 @@ namespace App.Editing
 
             FileNode = AddSection(128272);
             ExtraA = AddChoice(FileNode, string.Empty, Enum.GetNames(typeof(Rendering4.RenderMode)), OnFormatChanged);
-            ExtraB = AddChoice(FileNode, string.Empty, GetDemosaicModes(), OnSizeChanged2);
+            ExtraB = AddChoice(FileNode, string.Empty, GetModeNames(), OnSizeChanged2);
             ExtraC = AddSpinner(FileNode, 0m, 100m, 100m, 1m, 0, OnQualityChanged);
 
             NumberNode = AddSection(128386);

@@ -49,7 +49,7 @@ namespace App.Editing
             // The result is handed to EndUpdate in the finally block, so the begin/end pairing
             // holds on every return path and on exceptions.
             bool updateStarted = TryEndUpdate();
-            bool canEdit = e != null && CanEdit(e);
+            bool canEdit = e != null && IsReady(e);
 
             try
             {
@@ -64,12 +64,12 @@ namespace App.Editing
                     UpdateBounds((ImageDockContent)currentItem);
                     // For a new document the offset is taken from the document itself, or reset to
                     // 0 when there is none or it is floating. This replaces the null set at 47.
-                    scrollOffset = e == null || IsFloating(e) ? 0 : GetScrollOffset(e);
+                    scrollOffset = e == null || IsFloating(e) ? 0 : GetUawIndex(e);
                 }
 
-                bool hasImage = e != null && (HasImage(e) || HasRawData(e));
+                bool hasImage = e != null && (HasImageSet(e) || HasRawData(e));
                 bool hasAdjustments = HasAdjustments(e);
-                bool bindPending = canEdit && HasPendingPage(e);
+                bool bindPending = canEdit && IsMarked(e);
                 ImageAdjustments adjustments = hasAdjustments ? (ImageAdjustments)GetAdjustments(e) : null;
                 if (canEdit && adjustments != null)
                 {
@@ -223,7 +223,7 @@ namespace App.Editing
                     // passed to GetBitDepthIndex and GetMaxLevel here. The derived pattern is used
                     // for both the selection and ApplyPattern, so the two always agree.
                     FilterPanel.BayerPattern pattern = request.Pattern == default(FilterPanel.BayerPattern)
-                        ? GetDefaultPattern(request.RawWidth)
+                        ? ToSlotCode(request.RawWidth)
                         : request.Pattern;
                     SetItemIndex(NoteText, PatternToIndex(pattern));
                     UpdatePatternNote(pattern, request.RawWidth);
@@ -236,13 +236,13 @@ namespace App.Editing
                     SetNlValue(BufferC, Clamp(ConvertIntToDecimal(GetPfpCode(request)), 1m, 300m));
                     // The rate control stays editable when the document says so or when Contrast
                     // is nonzero. Otherwise it shows the value but is disabled.
-                    SetActivated(BufferC, IsAlwaysEnabled(e) || request.Contrast != 0);
+                    SetActivated(BufferC, IsActive(e) || request.Contrast != 0);
                     int profileIndex = ClampInt((int)request.Profile, 0, 2);
                     // The demosaic mode is normalized and written back into the request before the
                     // list is filled. The clamp at 208 then uses the current item count, so an
                     // empty list gives an upper bound of -1.
                     request.Exif = ConvertRecord(request.Exif);
-                    SetNameList(ExtraB, GetDemosaicModes());
+                    SetNameList(ExtraB, GetModeNames());
                     int demosaicIndex = ClampInt((int)request.Exif, 0, GetNameCount(ExtraB) - 1);
                     SetItemIndex(ExtraA, profileIndex);
                     SetItemIndex(ExtraB, demosaicIndex);
@@ -308,8 +308,8 @@ namespace App.Editing
                 {
                     ImageAdjustments pageAdjustments = (ImageAdjustments)GetAdjustments(e);
                     // Without a source image, the size falls back to 1280x720.
-                    SetLevelQ(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 1280 : GetImageWidth(GetSourceImage(e))));
-                    SetLevelS(StatusLabel, ConvertIntToDecimal(GetSourceImage(e) == null ? 720 : GetImageHeight(GetSourceImage(e))));
+                    SetLevelQ(StatusLabel, ConvertIntToDecimal(GetImage(e) == null ? 1280 : GetImageWidth(GetImage(e))));
+                    SetLevelS(StatusLabel, ConvertIntToDecimal(GetImage(e) == null ? 720 : GetImageHeight(GetImage(e))));
                     SetItemIndex(ValueText, 0);
                     SetItemIndex(TooltipText, 0);
                     SetItemIndex(HintText, 0);
@@ -350,7 +350,7 @@ namespace App.Editing
                 SetItemIndex(HintText, 3);
                 // The pattern follows the bit depth now selected at index 3 of HintText. It is
                 // read back from the list instead of being hard-coded.
-                FilterPanel.BayerPattern selectedPattern = GetDefaultPattern(ToInt32(GetItemValue(HintText)));
+                FilterPanel.BayerPattern selectedPattern = ToSlotCode(ToInt32(GetItemValue(HintText)));
                 SetItemIndex(NoteText, PatternToIndex(selectedPattern));
                 UpdatePatternNote(selectedPattern, ToInt32(GetItemValue(HintText)));
                 SetNlValue(SummaryText, 0m);

@@ -148,7 +148,7 @@ namespace App.Editing
 			{
 				flags |= 64;
 			}
-			SaveSectionFlags(document, flags);
+			SetUazIndex(document, flags);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -164,7 +164,7 @@ namespace App.Editing
 			}
 			// The scroll position's Y is negated and floored at 0, so a position of (0, -240)
 			// stores 240.
-			SaveScrollOffset(document, MaxOf(0, -GetScrollOffset(scrollHost).Y));
+			SetUaxIndex(document, MaxOf(0, -GetScrollOffset(scrollHost).Y));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -172,7 +172,7 @@ namespace App.Editing
 		{
 			// Absent or disposed documents read as 0, so every section collapses rather than
 			// keeping the previous document's state.
-			var flags = document != null && !IsControlDisposed(document) ? LoadSectionFlags(document) : 0;
+			var flags = document != null && !IsControlDisposed(document) ? GetCount(document) : 0;
 			// IsMenuOpen stays set while expansion is restored, so resize handling skips
 			// RefreshLayout and the flags being loaded are not saved back half-applied.
 			IsMenuOpen = true;
@@ -353,22 +353,22 @@ namespace App.Editing
 				SetLevelQ(TitleLabel, ClampDecimal(ToDecimal(state.Width <= 0 ? (GetImage(document) == null ? 1280 : GetImageWidth(GetImage(document))) : state.Width), decimal.One, new decimal(65536)));
 				SetLevelS(TitleLabel, ClampDecimal(ToDecimal(state.Height <= 0 ? (GetImage(document) == null ? 720 : GetImageHeight(GetImage(document))) : state.Height), decimal.One, new decimal(65536)));
 				// The mode index is clamped to the range of SelectionKey entries.
-				SetItemIndex(SubtitleLabel, ClampInt(state.ModeIndex, 0, ((Array)SelectionKey).Length - 1));
+				SetItemIndex(SubtitleLabel, ClampInt(state.Format, 0, ((Array)SelectionKey).Length - 1));
 				ApplySettings(state);
-				SetItemIndex(ToolbarItem, ClampInt(state.GridIndex, 0, 2));
-				var cells = state.Cells;
+				SetItemIndex(ToolbarItem, ClampInt(state.MatrixPreset, 0, 2));
+				var cells = state.ColorMatrix;
 				if (cells == null)
 				{
 					// Missing cells are rebuilt from the stored grid index, not from the clamped
 					// value passed to ToolbarItem.
-					cells = (int[,])ToGlsObject(state.GridIndex);
+					cells = (int[,])ToGlsObject(state.MatrixPreset);
 				}
-				SetToolbarState(ToolbarHost, state.CellsEnabled);
+				SetToolbarState(ToolbarHost, state.ManualMatrix);
 				FillCells(cells);
-				SetCellsEnabled(state.CellsEnabled);
+				SetCellsEnabled(state.ManualMatrix);
 				// A frame rate of 0 or less defaults to 30, and the result is clamped to 1..300.
 				SetNlValue(LabelText, ClampDecimal(NormalizeRate(state.FrameRate <= 0d ? new decimal(30) : ToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
-				SetActivated(LabelText, IsRateLocked(document) || state.Flags != 0);
+				SetActivated(LabelText, IsActive(document) || state.Mode != 0);
 			}
 			else
 			{
@@ -404,21 +404,21 @@ namespace App.Editing
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static bool IsAnyMode(int mode)
 		{
-			return IsPrimaryMode(mode) || IsSecondaryMode(mode);
+			return IsGkgFlag(mode) || IsGkhFlag(mode);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ApplySettings(AnimatedImagePanel.DeviceState state)
 		{
-			var mode = ClampInt(state.ModeIndex, 0, ((Array)SelectionKey).Length - 1);
-			var primary = IsPrimaryMode(mode);
-			var secondary = IsSecondaryMode(mode);
-			var count = primary ? state.PrimaryCount : (secondary ? state.SecondaryCount : 0);
+			var mode = ClampInt(state.Format, 0, ((Array)SelectionKey).Length - 1);
+			var primary = IsGkgFlag(mode);
+			var secondary = IsGkhFlag(mode);
+			var count = primary ? state.UvRowStride : (secondary ? state.ChromaRowStride : 0);
 			var hasMode = primary | secondary;
 			// The buffer field is locked only when there is no buffer count and no positive count
 			// for the current mode.
-			SetIkzFlag(BufferD, state.BufferCount <= 0 && (!hasMode || !(count > 0)));
-			var maximum = MaxOf(1, state.BufferCount);
+			SetIkzFlag(BufferD, state.YRowStride <= 0 && (!hasMode || !(count > 0)));
+			var maximum = MaxOf(1, state.YRowStride);
 			var value = MaxOf(1, count);
 			ImageInfo info;
 			string error;
@@ -426,14 +426,14 @@ namespace App.Editing
 			// after parsing.
 			if (ImageInfo.TryParseHeader(state, out info, out error))
 			{
-				maximum = MaxOf(1, GetBufferLimit(info));
+				maximum = MaxOf(1, GetAgrgCount(info));
 				if (primary)
 				{
-					value = MaxOf(1, GetPrimaryLimit(info));
+					value = MaxOf(1, GetAgriCount(info));
 				}
 				else if (secondary)
 				{
-					value = MaxOf(1, GetSecondaryLimit(info));
+					value = MaxOf(1, GetAgrkCount(info));
 				}
 			}
 			SetIlbAmount(BufferD, ClampDecimal(ToDecimal(maximum), decimal.One, new decimal(int.MaxValue)));

@@ -42,31 +42,31 @@ namespace App.Editing
 			{
 				// SelectionKey's length bounds the preset index, so a selection of -1 or past the
 				// end still maps to a valid preset.
-				record.PresetIndex = Clamp(GetJcxCount(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
+				record.Format = Clamp(GetJcxCount(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
 			}
 			// When auto is checked every margin read from BufferD becomes zero, so the spin values
 			// are ignored entirely.
 			bool auto = BufferD != null ? GetIkyFlag(BufferD) : false;
 			if (BufferD != null)
 			{
-				record.MarginLeft = auto ? 0 : ToInt32Value(GetIlaAmount(BufferD));
+				record.YRowStride = auto ? 0 : ToInt32Value(GetIlaAmount(BufferD));
 			}
 			// The three remaining margins are reset first so that only the side the preset uses
 			// keeps a value; a preset using neither leaves them all at zero.
-			record.MarginTop = 0;
-			record.MarginRight = 0;
-			record.MarginBottom = 0;
-			if (UsesVerticalMargins(record.PresetIndex) && BufferD != null)
+			record.UvRowStride = 0;
+			record.ChromaRowStride = 0;
+			record.VRowStride = 0;
+			if (IsGkgFlag(record.Format) && BufferD != null)
 			{
-				record.MarginTop = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
+				record.UvRowStride = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
-			else if (UsesHorizontalMargins(record.PresetIndex) && BufferD != null)
+			else if (IsGkhFlag(record.Format) && BufferD != null)
 			{
 				// Horizontal presets share one upper-bound value between the right and bottom
 				// margins.
-				record.MarginRight = record.MarginBottom = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
+				record.ChromaRowStride = record.VRowStride = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
-			record.Scale = GetPresetScale(record.PresetIndex);
+			record.Scale = ToAbxiValue(record.Format);
 			return record;
 		}
 
@@ -90,7 +90,7 @@ namespace App.Editing
 		private bool TryResolveTarget(out string e)
 		{
 			e = null;
-			ImageDockContent content = GetActiveContent(ItemBz);
+			ImageDockContent content = ActiveDocument(ItemBz);
 			if (content == null)
 				return true;
 			if (IsNullOrEmptyText(GetCurrentValue(content)))
@@ -154,7 +154,7 @@ namespace App.Editing
 				return false;
 			if (!IsLoaded(e) || !HasClip(e))
 				return false;
-			AnimationClip clip = GetClip(e);
+			AnimationClip clip = GetDefaultValue(e);
 			if (clip == null)
 				return false;
 			return GetPayload(clip) == MatchMode.Exact;
@@ -196,7 +196,7 @@ namespace App.Editing
 		{
 			// Mode 2 is left untouched here, and the same mode makes CommitEntry load the cached
 			// data directly instead of going through ProcessImage.
-			if (e.PlaybackMode == 2)
+			if (e.Mode == 2)
 				return;
 			if (IsNullOrEmptyText(e.FilePath))
 				return;
@@ -222,8 +222,8 @@ namespace App.Editing
 			// For example, 4,096 bytes with a 1,024-byte frame gives 4 frames, which turns on both
 			// playback and looping; a single frame turns both off.
 			long frames = fileLength / frameLength;
-			e.PlaybackMode = frames > 1L ? 1 : 0;
-			e.LoopMode = frames > 1L ? 1 : 0;
+			e.Mode = frames > 1L ? 1 : 0;
+			e.FrameLayout = frames > 1L ? 1 : 0;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -242,12 +242,12 @@ namespace App.Editing
 			{
 				if (NeedsReset(e))
 				{
-					ResetOptions(e);
-					ResetMetrics(e);
-					ResetView(e);
+					InvokeUmr(e);
+					InvokeUmi(e);
+					InvokeUmd(e);
 				}
 				AnimatedImagePanel.DeviceState metrics = e.Metrics;
-				if (metrics.PlaybackMode == 2)
+				if (metrics.Mode == 2)
 				{
 					result = ApplyEntry(e, true);
 					item = e;
@@ -342,7 +342,7 @@ namespace App.Editing
 			if (LoadFrames(GetAnimatedPanel(ItemBz), data, metrics) < 0)
 				return false;
 			SetFrameCount(e, GetFrameCount(GetAnimatedPanel(ItemBz)));
-			ActivateContent(e);
+			InvokeUhe(e);
 			RefreshView(e);
 			if (show)
 				InvokeXkp(ItemBz, e);
@@ -383,24 +383,24 @@ namespace App.Editing
 		{
 			return a.Width != b.Width
 				|| a.Height != b.Height
-				|| a.PresetIndex != b.PresetIndex
-				|| a.MarginLeft != b.MarginLeft
-				|| a.MarginTop != b.MarginTop
-				|| a.MarginRight != b.MarginRight
-				|| a.MarginBottom != b.MarginBottom
+				|| a.Format != b.Format
+				|| a.YRowStride != b.YRowStride
+				|| a.UvRowStride != b.UvRowStride
+				|| a.ChromaRowStride != b.ChromaRowStride
+				|| a.VRowStride != b.VRowStride
 				|| !(a.Scale == b.Scale);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static bool HandlesDiffer(AnimatedImagePanel.DeviceState a, AnimatedImagePanel.DeviceState b)
 		{
-			return a.OwnerId != b.OwnerId || a.HandleId != b.HandleId || !MatricesEqual(a.Matrix, b.Matrix);
+			return a.FilePath != b.FilePath || a.CacheKey != b.CacheKey || !IsGlwEqual(a.ColorMatrix, b.ColorMatrix);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void SetRecordMatrix(ref AnimatedImagePanel.DeviceState e, int size)
 		{
-			e.Matrix = CreateMatrix(size);
+			e.ColorMatrix = ToGlsObject(size);
 		}
 	}
 }

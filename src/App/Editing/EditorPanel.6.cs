@@ -54,7 +54,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    // Cells show the stored integers scaled down by 1024 and clamped to -8..8; e.g. 1582 is shown
    // as about 1.545.
    decimal value=DivideAmount(ConvertIntToDecimal(GetArrayItem(matrix,row,column)),new decimal(1024));
-   hbr(((object[])CaptionText)[index],ClampDecimal(value,new decimal(-8),new decimal(8)));
+   SetDecimalValue(((object[])CaptionText)[index],ClampDecimal(value,new decimal(-8),new decimal(8)));
   }
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -65,7 +65,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Reading reverses the scale: the cell value is multiplied by 1024 and rounded half away from
    // zero, so 1.545 becomes 1582. Missing cells read as 0.
-   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(hfo(gzf(hec(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
+   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(RoundAmountMode(DivideAmount(hip(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
   }
   return matrix;
  }
@@ -117,7 +117,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  private bool TryBrowseAndApply(App.Docking3.ImageDockContent content,int format,bool showDialog) {
   if(content==null) { return false; }
   long fileSize=ToGmkLong(content);
-  double factor=hdz(format);
+  double factor=ToGlxValue(format);
   if(fileSize<=0L) { return false; }
   if(factor<=0.0) { return false; }
   // Pixel count is file size divided by the per-format factor; e.g. 3,000,000 bytes at factor 1.5
@@ -125,9 +125,9 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   long pixelCount=((long)RoundValue(fileSize/factor));
   if(pixelCount<=0L) { return false; }
   App.Docking5.AnimatedImagePanel.DeviceState metrics=content.Metrics;
-  int width=metrics.acjs;
-  int height=metrics.acjt;
-  bool singleFrame=hfr(content);
+  int width=metrics.Width;
+  int height=metrics.Height;
+  bool singleFrame=IsActive(content);
   System.Collections.Generic.List<Rendering.FrameInfo> candidates=new System.Collections.Generic.List<Rendering.FrameInfo>();
   // The image's current size is tried first, so it gets the first label if another source produces
   // the same size.
@@ -138,7 +138,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   }
   AddStandardRatios(candidates,pixelCount,format,singleFrame);
   // With no exact fit from any source there is nothing to apply or offer.
-  if(hfs(candidates)==0) { return false; }
+  if(GetCount(candidates)==0) { return false; }
   if(!showDialog) {
    Rendering.FrameInfo best=PickBestFrame(candidates);
    if(best==null) { return false; }
@@ -154,7 +154,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    return ApplyDimensions(hfy(GetOsbValue(dialog)),GetItemHeight(GetOsbValue(dialog)));
   } finally {
    // The dialog is disposed on every path, including cancel and exceptions.
-   if(dialog!=null) { gxx(dialog); }
+   if(dialog!=null) { ReleaseResource(dialog); }
   }
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -316,8 +316,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   App.Docking5.AnimatedImagePanel.DeviceState metrics=((App.Docking3.ImageDockContent)content).Metrics;
   // Length comes from the primary path if it exists, otherwise from the first entry of the path
   // list. It is 0 when neither exists, and the caller then gives up.
-  if(!IsNullOrEmptyText(metrics.acjm)&&System.IO.File.Exists(metrics.acjm)) { return GetFileLength2(new System.IO.FileInfo(metrics.acjm)); }
-  if(metrics.acjo!=null&&metrics.acjo.Length>0&&!IsNullOrEmptyText(metrics.acjo[0])&&System.IO.File.Exists(metrics.acjo[0])) { return GetFileLength2(new System.IO.FileInfo(metrics.acjo[0])); }
+  if(!IsNullOrEmptyText(metrics.FilePath)&&System.IO.File.Exists(metrics.FilePath)) { return GetFileLength2(new System.IO.FileInfo(metrics.FilePath)); }
+  if(metrics.FileNames!=null&&metrics.FileNames.Length>0&&!IsNullOrEmptyText(metrics.FileNames[0])&&System.IO.File.Exists(metrics.FileNames[0])) { return GetFileLength2(new System.IO.FileInfo(metrics.FileNames[0])); }
   return 0L;
  }
 }

@@ -132,7 +132,7 @@ namespace App.Editing
         {
             // The expected value is derived from the raw bit width. A non-positive result means
             // there is nothing to compare against, so the check fails.
-            var limit = (int) RoundValue(hhj(request.RawWidth));
+            var limit = (int) RoundValue(GetMaxValueForBits(request.RawWidth));
             if (limit <= 0)
                 return false;
 
@@ -264,12 +264,12 @@ namespace App.Editing
             if (currentItem != null && hho(currentItem))
                 return;
 
-            if (ItemBz == null || hfh(ItemBz) == null || HasBeenDisposed(hfh(ItemBz)))
+            if (ItemBz == null || GetWntValue(ItemBz) == null || HasBeenDisposed(GetWntValue(ItemBz)))
                 return;
 
-            var handled = refreshed && hhp(hfh(ItemBz), currentItem, IsReady(currentItem));
+            var handled = refreshed && hhp(GetWntValue(ItemBz), currentItem, IsReady(currentItem));
             if (!handled)
-                hfi(hfh(ItemBz));
+                InvokeSwb(GetWntValue(ItemBz));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -102,8 +102,8 @@ namespace App.Editing
             {
                 MarginLeft = 0m;
                 MarginTop = scale;
-                SetItemValue(ItemA, MarginLeft);
-                SetItemValue(ItemB, MarginTop);
+                SetDecimalValue(ItemA, MarginLeft);
+                SetDecimalValue(ItemB, MarginTop);
             }
             StartTimer(ItemBt);
         }
@@ -172,7 +172,7 @@ namespace App.Editing
             try
             {
                 // The result is kept at 1 or more.
-                SetNumericValue(BufferB, Clamp(GetHeaderValue(header), 1m, int.MaxValue));
+                SetNumericValue(BufferB, Clamp(GetAfyoIndex(header), 1m, int.MaxValue));
             }
             finally
             {
@@ -199,7 +199,7 @@ namespace App.Editing
             ImageHeader header;
             string error;
             if (ImageHeader.TryCreate(request, default(MatchMode), out header, out error))
-                value = Math.Max(1, GetHeaderValue(header));
+                value = Math.Max(1, GetAfyoIndex(header));
 
             SetNumericValue(BufferB, Clamp(value, 1m, int.MaxValue));
             UpdateEnabledState();
@@ -296,7 +296,7 @@ namespace App.Editing
             }
 
             if (IsDecodePending(document))
-                ResetDecode(document);
+                InvokeUdo(document);
 
             // Contrast is zeroed just before the open, after the range check has already used the
             // request.

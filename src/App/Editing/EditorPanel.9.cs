@@ -61,7 +61,7 @@ namespace App.Editing
                 // A None pattern is replaced by the default for the current depth, and the same
                 // pattern is applied below.
                 FilterPanel.BayerPattern pattern = options.Pattern == FilterPanel.BayerPattern.None
-                    ? DefaultPattern(options.RawWidth)
+                    ? ToSlotCode(options.RawWidth)
                     : options.Pattern;
                 if (NoteText != null)
                 {
@@ -129,9 +129,9 @@ namespace App.Editing
                 GetResource(124074)));
             SetModified(content, true);
             SetAnimation(content, new AnimationPlayer(sampler, 5));
-            RefreshContent(content);
+            InvokeUim(content);
             content.RequestClose(true);
-            ShowContent(content);
+            InvokeUko(content);
 
             if (ItemBz != null)
             {

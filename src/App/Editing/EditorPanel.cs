@@ -508,7 +508,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         }
 
         MatchMode matchMode = MatchMode.Auto;
-        AnimationClip clip = GetAnimationClip(document);
+        AnimationClip clip = GetDefaultValue(document);
         bool isAnimated = clip != null && GetKind(clip) == ImageKind.Animated;
         if (isAnimated)
         {
