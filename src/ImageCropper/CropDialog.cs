@@ -92,6 +92,12 @@ namespace ImageCropper
             btnReset.Click += OnResetClick;
         }
 
+        // The instance hook run before the window is styled: the start-up step must have run.
+        private static void PrepareForm(Form form)
+        {
+            Bootstrapper.EnsureInitialized();
+        }
+
         #endregion
 
         #region Overrides

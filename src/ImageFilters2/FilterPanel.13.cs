@@ -30,101 +30,17 @@ namespace ImageFilters2
         {
             // This is a sequential version of the same interpolation. It writes every pixel of all
             // three planes, so no plane has to be cleared beforehand.
+            var demosaicer = new BayerDemosaicer();
+            demosaicer.width = width;
+            demosaicer.width_minus_1 = lastColumn;
+            demosaicer.height_minus_1 = lastRow;
+            demosaicer.blue_p = blue;
+            demosaicer.raw_p = raw;
+            demosaicer.green_p = green;
+            demosaicer.red_p = red;
             for (int row = 0; row < height; row++)
             {
-                int rowOffset = row * width;
-                bool evenRow = (row & 1) == 0;
-                for (int col = 0; col < width; col++)
-                {
-                    int index = rowOffset + col;
-                    bool evenCol = (col & 1) == 0;
-                    // Each neighbour index falls back to the pixel itself when it would cross a
-                    // frame edge, so no read ever goes outside the raw buffer. For example, at row
-                    // 0 "up" resolves to the same index.
-                    int upLeft = row > 0 && col > 0 ? index - width - 1 : index;
-                    int up = row > 0 ? index - width : index;
-                    int upRight = row > 0 && col < lastColumn ? index - width + 1 : index;
-                    int left = col > 0 ? index - 1 : index;
-                    int right = col < lastColumn ? index + 1 : index;
-                    int downLeft = row < lastRow && col > 0 ? index + width - 1 : index;
-                    int down = row < lastRow ? index + width : index;
-                    int downRight = row < lastRow && col < lastColumn ? index + width + 1 : index;
-
-                    // Even-row, even-column pixels keep their own sample as red. Odd/odd pixels
-                    // keep it as blue, and the two mixed parities keep it as green, so the planes
-                    // follow a fixed 2x2 mosaic that starts with red at the origin.
-                    if (evenRow && evenCol)
-                    {
-                        // On the first row or first column the four-way averages would use clamped
-                        // self-indices and mix the pixel's own red sample into blue and green. The
-                        // single down-right and right samples are copied instead.
-                        if (row == 0 || col == 0)
-                        {
-                            blue[index] = raw[downRight];
-                            green[index] = raw[right];
-                        }
-                        else
-                        {
-                            // The sum of four bytes is at most 1020, which fits in an int before
-                            // the shift by 2 divides by four. For example, 10+20+30+40 = 100 gives
-                            // 25, and the cast back to byte cannot truncate.
-                            blue[index] = (byte)((raw[upLeft] + raw[upRight] + raw[downLeft] + raw[downRight]) >> 2);
-                            green[index] = (byte)((raw[up] + raw[down] + raw[left] + raw[right]) >> 2);
-                        }
-                        red[index] = raw[index];
-                    }
-                    else if (evenRow)
-                    {
-                        if (row == 0 || col == lastColumn)
-                        {
-                            red[index] = raw[left];
-                            green[index] = raw[index];
-                            blue[index] = raw[down];
-                        }
-                        else
-                        {
-                            // The average of two bytes is at most 510 >> 1 = 255, so the cast to
-                            // byte keeps the full value.
-                            red[index] = (byte)((raw[left] + raw[right]) >> 1);
-                            green[index] = raw[index];
-                            blue[index] = (byte)((raw[up] + raw[down]) >> 1);
-                        }
-                    }
-                    else if (evenCol)
-                    {
-                        if (row == lastRow || col == 0)
-                        {
-                            red[index] = raw[up];
-                            green[index] = raw[index];
-                            blue[index] = raw[right];
-                        }
-                        else
-                        {
-                            red[index] = (byte)((raw[up] + raw[down]) >> 1);
-                            green[index] = raw[index];
-                            blue[index] = (byte)((raw[left] + raw[right]) >> 1);
-                        }
-                    }
-                    else
-                    {
-                        // Odd-row, odd-column pixels keep their own sample as blue and take red
-                        // and green from the up-left and left neighbours. On the last row or last
-                        // column the diagonal and cross averages would reach past the frame, so
-                        // single neighbours are copied instead.
-                        if (row == lastRow || col == lastColumn)
-                        {
-                            red[index] = raw[upLeft];
-                            green[index] = raw[left];
-                            blue[index] = raw[index];
-                        }
-                        else
-                        {
-                            red[index] = (byte)((raw[upLeft] + raw[upRight] + raw[downLeft] + raw[downRight]) >> 2);
-                            green[index] = (byte)((raw[up] + raw[down] + raw[left] + raw[right]) >> 2);
-                            blue[index] = raw[index];
-                        }
-                    }
-                }
+                demosaicer.Demosaic(row);
             }
         }
 
@@ -306,6 +222,117 @@ namespace ImageFilters2
             // The trim option is re-enabled before pva acts on it.
             ppu(trimCheck, true);
             pva(trimCheck);
+        }
+            /// <summary>
+        /// Bilinear RGGB interpolation of one row of 8-bit mosaic into the three planes; edge
+        /// pixels copy their nearest neighbours.
+        /// </summary>
+        private sealed class BayerDemosaicer
+        {
+            public int width;
+            public int width_minus_1;
+            public int height_minus_1;
+            public unsafe byte* red_p;
+            public unsafe byte* raw_p;
+            public unsafe byte* green_p;
+            public unsafe byte* blue_p;
+
+            internal unsafe void Demosaic(int row)
+            {
+            int rowOffset = row * width;
+            bool evenRow = (row & 1) == 0;
+            for (int col = 0; col < width; col++)
+            {
+                int index = rowOffset + col;
+                bool evenCol = (col & 1) == 0;
+                // Each neighbour index falls back to the pixel itself when it would cross a
+                // frame edge, so no read ever goes outside the raw buffer. For example, at row
+                // 0 "up" resolves to the same index.
+                int upLeft = row > 0 && col > 0 ? index - width - 1 : index;
+                int up = row > 0 ? index - width : index;
+                int upRight = row > 0 && col < width_minus_1 ? index - width + 1 : index;
+                int left = col > 0 ? index - 1 : index;
+                int right = col < width_minus_1 ? index + 1 : index;
+                int downLeft = row < height_minus_1 && col > 0 ? index + width - 1 : index;
+                int down = row < height_minus_1 ? index + width : index;
+                int downRight = row < height_minus_1 && col < width_minus_1 ? index + width + 1 : index;
+
+                // Even-row, even-column pixels keep their own sample as red. Odd/odd pixels
+                // keep it as blue, and the two mixed parities keep it as green, so the planes
+                // follow a fixed 2x2 mosaic that starts with red at the origin.
+                if (evenRow && evenCol)
+                {
+                    // On the first row or first column the four-way averages would use clamped
+                    // self-indices and mix the pixel's own red sample into blue and green. The
+                    // single down-right and right samples are copied instead.
+                    if (row == 0 || col == 0)
+                    {
+                        blue_p[index] = raw_p[downRight];
+                        green_p[index] = raw_p[right];
+                    }
+                    else
+                    {
+                        // The sum of four bytes is at most 1020, which fits in an int before
+                        // the shift by 2 divides by four. For example, 10+20+30+40 = 100 gives
+                        // 25, and the cast back to byte cannot truncate.
+                        blue_p[index] = (byte)((raw_p[upLeft] + raw_p[upRight] + raw_p[downLeft] + raw_p[downRight]) >> 2);
+                        green_p[index] = (byte)((raw_p[up] + raw_p[down] + raw_p[left] + raw_p[right]) >> 2);
+                    }
+                    red_p[index] = raw_p[index];
+                }
+                else if (evenRow)
+                {
+                    if (row == 0 || col == width_minus_1)
+                    {
+                        red_p[index] = raw_p[left];
+                        green_p[index] = raw_p[index];
+                        blue_p[index] = raw_p[down];
+                    }
+                    else
+                    {
+                        // The average of two bytes is at most 510 >> 1 = 255, so the cast to
+                        // byte keeps the full value.
+                        red_p[index] = (byte)((raw_p[left] + raw_p[right]) >> 1);
+                        green_p[index] = raw_p[index];
+                        blue_p[index] = (byte)((raw_p[up] + raw_p[down]) >> 1);
+                    }
+                }
+                else if (evenCol)
+                {
+                    if (row == height_minus_1 || col == 0)
+                    {
+                        red_p[index] = raw_p[up];
+                        green_p[index] = raw_p[index];
+                        blue_p[index] = raw_p[right];
+                    }
+                    else
+                    {
+                        red_p[index] = (byte)((raw_p[up] + raw_p[down]) >> 1);
+                        green_p[index] = raw_p[index];
+                        blue_p[index] = (byte)((raw_p[left] + raw_p[right]) >> 1);
+                    }
+                }
+                else
+                {
+                    // Odd-row, odd-column pixels keep their own sample as blue and take red
+                    // and green from the up-left and left neighbours. On the last row or last
+                    // column the diagonal and cross averages would reach past the frame, so
+                    // single neighbours are copied instead.
+                    if (row == height_minus_1 || col == width_minus_1)
+                    {
+                        red_p[index] = raw_p[upLeft];
+                        green_p[index] = raw_p[left];
+                        blue_p[index] = raw_p[index];
+                    }
+                    else
+                    {
+                        red_p[index] = (byte)((raw_p[upLeft] + raw_p[upRight] + raw_p[downLeft] + raw_p[downRight]) >> 2);
+                        green_p[index] = (byte)((raw_p[up] + raw_p[down] + raw_p[left] + raw_p[right]) >> 2);
+                        blue_p[index] = raw_p[index];
+                    }
+                }
+            }
+            }
         }
     }
 }

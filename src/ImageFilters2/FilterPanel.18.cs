@@ -38,20 +38,20 @@ namespace ImageFilters2
                 pxs(tile, width, height, pattern, left, top);
                 pxs(tile, width, height, pattern, left, top);
                 pxt(tile, temp, width, height, pattern, left, top);
-                pxu(tile, temp, width, height, pattern, left, top);
+                SmoothLumaPass(tile, temp, width, height, pattern, left, top);
             }
 
             pxv(tile, width, height, pattern, left, top);
-            pxw(tile, width, height, pattern, left, top);
+            BlendEdgeChannels(tile, width, height, pattern, left, top);
             pxt(tile, temp, width, height, pattern, left, top);
-            pxx(tile, temp, width, height, pattern, left, top);
+            FilterLumaNeighbours(tile, temp, width, height, pattern, left, top);
             pxt(tile, temp, width, height, pattern, left, top);
-            pxu(tile, temp, width, height, pattern, left, top);
+            SmoothLumaPass(tile, temp, width, height, pattern, left, top);
             pxv(tile, width, height, pattern, left, top);
             pxt(tile, temp, width, height, pattern, left, top);
-            pxu(tile, temp, width, height, pattern, left, top);
+            SmoothLumaPass(tile, temp, width, height, pattern, left, top);
             pxt(tile, temp, width, height, pattern, left, top);
-            pxu(tile, temp, width, height, pattern, left, top);
+            SmoothLumaPass(tile, temp, width, height, pattern, left, top);
             pxt(tile, temp, width, height, pattern, left, top);
             pxy(tile, work);
 
@@ -60,7 +60,7 @@ namespace ImageFilters2
             if (extraPass)
             {
                 pxj(extra, 0, ((Array)extra).Length);
-                pxz(tile, temp, width, height, pattern, left, top);
+                ReweightDirectionalEdges(tile, temp, width, height, pattern, left, top);
                 pya(tile, width, height, pattern, left, top, extra);
             }
             else

@@ -343,8 +343,10 @@ namespace ImageFilters2
             // path.
             if (disposing && bufferHandle != null)
                 ptz(bufferHandle);
+            if (disposing)
+                UnregisterInstance();
             // The base dispose runs whether or not a buffer was held.
-            DisposeForm(this, disposing);
+            base.Dispose(disposing);
         }
     }
 }

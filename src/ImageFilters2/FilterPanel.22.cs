@@ -25,14 +25,6 @@ namespace ImageFilters2
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static void ApplyChannelGain(object source, object target, int width, int height, double amount, object channels)
-        {
-            // Per-channel gain pass: it reads source and writes target over width by height, using
-            // amount and the given channels.
-            FilterChannels(source, target, width, height, amount, channels);
-        }
-
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void ApplyOffset(object source, object target, int width, int height, double amount)
         {
             FilterRows(source, target, width, height, amount);
@@ -48,14 +40,6 @@ namespace ImageFilters2
         internal static void DisposeForm(object form, bool disposing)
         {
             ((FilterPanel)form).Dispose(disposing);
-        }
-
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static RuntimeTypeHandle ResolveTypeHandle(int token)
-        {
-            // Turns a metadata token into a runtime type handle through the resolver, and
-            // ResolveType then turns that handle into a Type.
-            return iu.TypeResolver.GetTypeHandle(token);
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -267,13 +251,13 @@ namespace ImageFilters2
 
         private sealed partial class ChunkState
         {
-            public readonly object ChannelBins = default;
+            public readonly int[] ChannelBins = default;
 
-            public readonly object LevelBins = default;
+            public readonly int[] LevelBins = default;
 
-            public readonly object WideBins = default;
+            public readonly int[] WideBins = default;
 
-            public readonly object RowBuffers = default;
+            public readonly int[][] RowBuffers = default;
 
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public ChunkState()

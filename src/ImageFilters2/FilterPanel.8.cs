@@ -71,7 +71,7 @@ namespace ImageFilters2
                 // was actually acquired.
                 Monitor.Enter(sync, ref lockTaken);
                 string key = (string)ptw(name, variant);
-                pay.Remove(key);
+                cacheEntries.Remove(key);
             }
             finally
             {
@@ -118,7 +118,7 @@ namespace ImageFilters2
             try
             {
                 Monitor.Enter(sync, ref lockTaken);
-                if (!pay.TryGetValue(key, out CacheEntry entry))
+                if (!cacheEntries.TryGetValue(key, out CacheEntry entry))
                 {
                     return false;
                 }

@@ -21,7 +21,7 @@ public partial class FilterPanel : DockContent
 
 	private object colorTable;
 
-	private Bitmap overlayBitmap;
+	private object overlayBitmap;
 
 	private object bitmapCache;
 
@@ -109,7 +109,7 @@ public partial class FilterPanel : DockContent
 
 	public object SheetSize;
 
-	private static readonly object Divisors;
+	private static readonly int[] Divisors;
 
 	private object DecodedBuffer;
 

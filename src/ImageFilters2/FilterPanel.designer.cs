@@ -205,7 +205,7 @@ namespace ImageFilters2
             }
 
             AForge.Imaging.UnmanagedImage image = new AForge.Imaging.UnmanagedImage(outputBuffer, width, height, width * 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            oyx = puk(image);
+            currentBitmap = puk(image);
             poy(outputBuffer);
             poy(greenBuffer);
             poy(redBuffer);
