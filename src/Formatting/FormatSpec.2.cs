@@ -8,7 +8,10 @@ using Rendering5;
 
 namespace Formatting
 {
-    // The sampling side of FormatSpec: the files and the kind of frame a sequence gives.
+    /// <summary>
+    /// The sampler side of a spec: the files (parts), the kind of frame they give, the frame rate
+    /// and looping. Built before the source, so a bad request fails without one.
+    /// </summary>
     public sealed partial class FormatSpec
     {
         private string[] parts;
