@@ -931,7 +931,9 @@ namespace am
                 try
                 {
                     Bitmap result = new Bitmap(width, height, PixelFormat.Format32bppArgb);
-                    result.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+                    // Mono reports 0 dpi for bitmaps made in memory, which SetResolution refuses.
+                    if (image.HorizontalResolution > 0f && image.VerticalResolution > 0f)
+                        result.SetResolution(image.HorizontalResolution, image.VerticalResolution);
                     Rectangle sourceRect = new Rectangle(0, 0, source.Width, source.Height);
                     Rectangle resultRect = new Rectangle(0, 0, width, height);
                     BitmapData sourceData = source.LockBits(sourceRect, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
@@ -1193,7 +1195,8 @@ namespace am
                     return (Bitmap)image.Clone();
 
                 Bitmap converted = new Bitmap(image.Width, image.Height, PixelFormat.Format32bppArgb);
-                converted.SetResolution(image.HorizontalResolution, image.VerticalResolution);
+                if (image.HorizontalResolution > 0f && image.VerticalResolution > 0f)
+                    converted.SetResolution(image.HorizontalResolution, image.VerticalResolution);
                 using (Graphics g = Graphics.FromImage(converted))
                 {
                     g.DrawImage(image, 0, 0, image.Width, image.Height);
