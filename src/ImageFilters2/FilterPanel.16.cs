@@ -216,9 +216,9 @@ namespace ImageFilters2
                         // Pixel n occupies entries 3n, 3n + 1 and 3n + 2, so pixel 5 uses entries
                         // 15 to 17.
                         int offset = index * 3;
-                        ((char[])packedBuffer)[offset] = (char)pxh(buffers.red[index]);
-                        ((char[])packedBuffer)[offset + 1] = (char)pxh(buffers.green[index]);
-                        ((char[])packedBuffer)[offset + 2] = (char)pxh(buffers.blue[index]);
+                        ((ushort[])packedBuffer)[offset] = pxh(buffers.red[index]);
+                        ((ushort[])packedBuffer)[offset + 1] = pxh(buffers.green[index]);
+                        ((ushort[])packedBuffer)[offset + 2] = pxh(buffers.blue[index]);
                     }
                 }
 

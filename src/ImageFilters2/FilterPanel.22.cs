@@ -732,7 +732,7 @@ namespace ImageFilters2
                     // The scaled value replaces the input in place, so calling this twice on the
                     // same row scales it twice.
                     this.result[index] = (short)value;
-                    ((char[])this.Owner.Output)[index] = (char)value;
+                    ((ushort[])this.Owner.Output)[index] = value;
                     // The 8-bit preview is optional. With a null bmpBuffer, only result and
                     // Owner.Output are written.
                     if (this.bmpBuffer != null)

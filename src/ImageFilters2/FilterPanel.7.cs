@@ -169,9 +169,9 @@ namespace ImageFilters2
         private static void ReadShortsInto(object ls, object lb1, bool pyv)
         {           // input list, output array, byte order
             int i;
-            for (i = 0; i < ((char[])lb1).Length; i++)
+            for (i = 0; i < ((short[])lb1).Length; i++)
             {
-                ((char[])lb1)[i] = (char)(ReadUInt16Value(ls, i * 2, pyv));
+                ((short[])lb1)[i] = (short)(ReadUInt16Value(ls, i * 2, pyv));
             }
         }
 
@@ -181,10 +181,10 @@ namespace ImageFilters2
         {                               //input list, output array, byte order, shift
             int i;
             uint bit32;
-            for (i = 0; i < ((char[])lut).Length; i++)
+            for (i = 0; i < ((short[])lut).Length; i++)
             {
                 bit32 = ReadUInt32Value(ls, i * 4, pyv);
-                ((char[])lut)[i] = red <= 0 ? (char)(bit32) : (char)(bit32 >> red);
+                ((short[])lut)[i] = red <= 0 ? (short)(bit32) : (short)(bit32 >> red);
             }
         }
 
