@@ -6,6 +6,9 @@ namespace LoadEvents
 
 		private string detail;
 
+		/// <summary>Instance hook; nothing implements it.</summary>
+		static partial void RegisterInstance(LoadEventArgs instance);
+
 		/// <summary>
 		/// Runs the bootstrapper and registers the instance before the fields are set.
 		/// </summary>

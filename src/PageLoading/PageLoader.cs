@@ -10,6 +10,9 @@ namespace PageLoading
 		private PixelScope.PixelScopeParameterProfile profile;
 		private string url;
 
+		/// <summary>Instance hook; nothing implements it.</summary>
+		static partial void RegisterInstance(PageLoader instance);
+
 		public bool GetIsBusy()
 			=> isBusy;
 
