@@ -56,7 +56,7 @@ namespace App.Docking5
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetEntryColor(object e, Color h)
         {
-            ((Palette2.ChoiceBox)e).EntryColor = h;
+            ((z.ChoiceBox)e).ButtonColor = h;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
