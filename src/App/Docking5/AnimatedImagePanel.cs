@@ -268,7 +268,7 @@ namespace App.Docking5
             [MethodImpl(MethodImplOptions.NoInlining)]
             get
             {
-                CreateParams createParams = (CreateParams)GetFormCreateParams(this);
+                CreateParams createParams = base.CreateParams;
                 // The flag is OR'd in, so style bits already set by the base class are kept.
                 SetExStyle(createParams, GetExStyle(createParams) | 0x02000000);
                 return createParams;

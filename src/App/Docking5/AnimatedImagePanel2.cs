@@ -94,15 +94,6 @@ public partial class AnimatedImagePanel : DockContent
 		((ToolTip)toolTip).SetToolTip((Control)control, (string)text);
 	}
 
-	/// <summary>
-	/// Control.CreateParams builds a new instance on every get. Edits to the returned object reach
-	/// the window only when that object is what a CreateParams override returns.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object GetFormCreateParams(object form)
-	{
-		return ((AnimatedImagePanel)form).CreateParams;
-	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static int GetExStyle(object createParams)
