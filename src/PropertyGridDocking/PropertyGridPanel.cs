@@ -7,7 +7,6 @@ using System.ComponentModel;
 using App.Rendering;
 using App.Ui2;
 using ControlTheming;
-using fc;
 using Localization;
 using Reporting;
 using Ui.Fonts;
@@ -33,6 +32,11 @@ namespace PropertyGridDocking
             this.Font = AppFonts.CreateRegularFont();
             this.PropertyInspector.Font = AppFonts.CreateRegularFont();
             InitStatisticsView();
+        }
+
+        private static void PrepareWindow(object form)
+        {
+            Diagnostics2.Bootstrapper.EnsureInitialized();
         }
 
         private static string Localize(object key)
