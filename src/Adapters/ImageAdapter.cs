@@ -61,7 +61,7 @@ namespace Adapters
 
         /// <summary>
         /// With this adapter, the five Try methods below always return false with default outputs,
-        /// and GetRegionMask and GetRegion always return null.
+        /// and CreateFrameView and CropFallback always return null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool TryGetEntry(int x, int y, out TaggedEntry item)
@@ -71,21 +71,21 @@ namespace Adapters
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool TryGetHandle(out RasterBuffer buffer)
+        public bool TryGetRaster(out RasterBuffer buffer)
         {
             buffer = null;
             return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool TryGetStream(out RasterBuffer buffer)
+        public bool TryGetBuffer(out RasterBuffer buffer)
         {
             buffer = null;
             return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool TryGetScan(int x, int y, out ElementBounds bounds)
+        public bool TryGetBounds(int x, int y, out ElementBounds bounds)
         {
             bounds = default(ElementBounds);
             return false;
@@ -99,7 +99,7 @@ namespace Adapters
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ColorPanel GetRegionMask(Rectangle region)
+        public ColorPanel CreateFrameView(Rectangle region)
         {
             return null;
         }
@@ -109,7 +109,7 @@ namespace Adapters
         /// passed as a region, without clipping here. Returns null when no bitmap is available.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ImageDescriptor GetCrop(Rectangle histRect)
+        public ImageDescriptor CropBitmap(Rectangle histRect)
         {
             Bitmap histBitmap = GetBitmap();
             if (histBitmap == null)
@@ -121,7 +121,7 @@ namespace Adapters
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public ImageDescriptor GetRegion(Rectangle histRect)
+        public ImageDescriptor CropFallback(Rectangle histRect)
         {
             return null;
         }
@@ -132,7 +132,7 @@ namespace Adapters
         /// only after the save completes.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public bool SaveTo(string fileName, ImageFormat imgFormat)
+        public bool TrySaveBitmap(string fileName, ImageFormat imgFormat)
         {
             Bitmap currentBitmap = GetBitmap();
             if (currentBitmap == null)
@@ -151,6 +151,8 @@ namespace Adapters
             SaveImage(currentBitmap, fileName, imgFormat);
             return true;
         }
+
+        internal static void Initialize(object adapter) { }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetImage(object view)

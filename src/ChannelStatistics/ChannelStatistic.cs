@@ -76,6 +76,8 @@ namespace ChannelStatistics
 
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void Halt() { Bootstrapper.agzk(); }
 
+        internal static void RegisterInstance(object statistic) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object ReadName(object source) { return ((LatencyStats)source).Name; }
 
         [MethodImpl(MethodImplOptions.NoInlining)] internal static long ReadSampleCount(object source) { return ((LatencyStats)source).GetTotal(); }

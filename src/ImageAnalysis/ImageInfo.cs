@@ -117,6 +117,8 @@ namespace ImageAnalysis
 
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void Halt() { Bootstrapper.agzk(); }
 
+        internal static void RegisterInstance(object info) { }
+
         [MethodImpl(MethodImplOptions.NoInlining)] internal static SourceKind ReadSource(object source) { return ((ImageDescriptor)source).Source; }
 
         [MethodImpl(MethodImplOptions.NoInlining)] internal static ImageOptions ReadInfo(object source) { return ((ImageDescriptor)source).GetSourceInfo(); }

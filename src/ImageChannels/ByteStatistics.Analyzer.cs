@@ -57,7 +57,7 @@ namespace ImageChannels
             byte[] buffer = new byte[decoder.GetBufferSize()];
             using (decoder)
             {
-                if (!decoder.TryDecode(index, buffer, out error))
+                if (!decoder.TryRead(index, buffer, out error))
                 {
                     return null;
                 }
@@ -211,6 +211,8 @@ namespace ImageChannels
                 _stats.SetLowCount(0);
                 _stats.SetHighCount(255);
             }
+
+            private static void Prepare(object accumulator) { }
 
             public void AddSample(int value)
             {

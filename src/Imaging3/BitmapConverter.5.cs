@@ -87,7 +87,7 @@ namespace Imaging3
         /// 256-entry blocks: red at offset 0, green at 256, blue at 512, and a fourth channel at
         /// 768, so it must hold at least 1024 counts.
         /// </summary>
-        private static ImageDescriptor BuildImageDescriptor(object histogram, int width, int height)
+        internal static ImageDescriptor BuildImageDescriptor(object histogram, int width, int height)
         {
             ImageDescriptor descriptor = new ImageDescriptor();
             descriptor.Source = gf.SourceKind.RawRgb;

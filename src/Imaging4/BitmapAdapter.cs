@@ -70,7 +70,7 @@ namespace Imaging4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool TryGetGlyph(int pixelX,
+        public bool TryGetEntry(int pixelX,
                                 int pixelY,
                                 out TaggedEntry pixelInfo)
         {
@@ -78,7 +78,7 @@ namespace Imaging4
 
             pixelInfo = default(TaggedEntry);
 
-            if (!TryGetImage(out pixelBitmap))
+            if (!TryGetRaster(out pixelBitmap))
             {
                 return false;
             }
@@ -124,21 +124,21 @@ namespace Imaging4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool TryGetImage(out RasterBuffer image)
+        public bool TryGetRaster(out RasterBuffer image)
         {
-            // Reads the sample layout used for per-pixel lookups. TryGetRawImage uses the strided
+            // Reads the sample layout used for per-pixel lookups. TryGetBuffer uses the strided
             // loader instead.
             return ImageLoader.TryLoad(content, out image);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool TryGetRawImage(out RasterBuffer image)
+        public bool TryGetBuffer(out RasterBuffer image)
         {
             return ImageLoader.TryLoadStrided(content, out image);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool TryMatchRegion(int pixelX,
+        public bool TryGetBounds(int pixelX,
                                    int pixelY,
                                    out ElementBounds bounds)
         {
@@ -146,7 +146,7 @@ namespace Imaging4
 
             bounds = default(ElementBounds);
 
-            if (!TryGetImage(out pixelBitmap)
+            if (!TryGetRaster(out pixelBitmap)
                 || pixelBitmap.Width <= 0
                 || pixelBitmap.Height <= 0)
             {
@@ -163,7 +163,7 @@ namespace Imaging4
             }
 
             // Out-of-range coordinates are clamped to the nearest edge pixel rather than rejected,
-            // unlike TryGetGlyph.
+            // unlike TryGetEntry.
             int column = Math.Min(pixelBitmap.Width - 1, Math.Max(0, pixelX));
             int row = Math.Min(pixelBitmap.Height - 1, Math.Max(0, pixelY));
 
@@ -235,7 +235,7 @@ namespace Imaging4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public bool TryGetFallback(int pixelX,
+        public bool TryGetTriplet(int pixelX,
                                    int pixelY,
                                    out IntTriple value)
         {
@@ -249,7 +249,7 @@ namespace Imaging4
         {
             RasterBuffer pixelBitmap;
 
-            if (!TryGetImage(out pixelBitmap))
+            if (!TryGetRaster(out pixelBitmap))
             {
                 return null;
             }
@@ -308,6 +308,8 @@ namespace Imaging4
             bitmap.Save(path, format);
             return true;
         }
+
+        private static void RegisterInstance(object adapter) { }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int ConvertSample(ushort sample,

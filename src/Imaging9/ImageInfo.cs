@@ -4,10 +4,11 @@ using Resources2;
 namespace Imaging9
 {
     /// <summary>
-    /// The memory layout of one raw YUV frame of the given size and format (the format index 0 to
-    /// 11 of the YUV panel): the byte size of the frame and, for each plane, where it starts, its
-    /// row stride, the bytes of a row and the number of rows. A positive row stride in the state
-    /// replaces the packed one; a state with all strides zero gives the packed layout.
+    /// The memory layout of one raw YUV frame of the given size and format (the YUV panel's format
+    /// index 0 to 11: Y8, I420, YV12, NV12, NV21, YUYV, YVYU, UYVY, I422, YV16, NV16, I444): the
+    /// byte size of the frame and, for each plane, where it starts, its row stride, the bytes of a
+    /// row and the number of rows. A positive row stride in the state replaces the packed one; a
+    /// state with all strides zero gives the packed layout.
     /// </summary>
     public sealed class ImageInfo
     {
@@ -81,10 +82,13 @@ namespace Imaging9
             switch (state.Format)
             {
                 case 0:
+                    // Luma only.
+                    lumaRowBytes = width;
+                    break;
                 case 5:
                 case 6:
                 case 7:
-                    // Packed 4:2:2 (YUYV, UYVY, YVYU, VYUY): two pixels in four bytes, one plane.
+                    // Packed 4:2:2 (YUYV, YVYU, UYVY): two pixels in four bytes, one plane.
                     lumaRowBytes = width * 2;
                     break;
                 case 1:

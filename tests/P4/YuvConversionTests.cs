@@ -43,12 +43,14 @@ namespace Tests.P4
         }
 
         [Fact]
-        public void YuyvFrameGivesTheMatrixColours()
+        public void PackedFramesFollowTheirByteOrder()
         {
-            // 2x1 YUYV (format 0): Y0 U Y1 V.
-            byte[] frame = { 100, 128, 50, 160 };
-            byte[] bgr = Convert(YuvConverter.ConvertMixedBufferToBgr, frame, 2, 1);
-            Assert.Equal(new byte[] { 100, 77, 145, 50, 27, 95 }, bgr);
+            // 2x1 YUYV (format 5): Y0 U Y1 V; UYVY (format 7) holds the same pixels as U Y0 V Y1.
+            byte[] expected = { 100, 77, 145, 50, 27, 95 };
+            Assert.Equal(expected, Convert(YuvConverter.DecodeYuvBlock, new byte[] { 100, 128, 50, 160 }, 2, 1));
+            Assert.Equal(expected, Convert(YuvConverter.DecodeYuvBlockReversed, new byte[] { 128, 100, 160, 50 }, 2, 1));
+            // Luma only (format 0): grey.
+            Assert.Equal(new byte[] { 100, 100, 100, 50, 50, 50 }, Convert(YuvConverter.ConvertMixedBufferToBgr, new byte[] { 100, 50 }, 2, 1));
         }
     }
 }

@@ -154,7 +154,7 @@ namespace App.Docking2
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool DecodePixelChannels(byte[] data, int offset, int width, int height, int format, int x, int y, out int luma, out int chromaU, out int chromaV)
+        internal static bool DecodePixelChannels(byte[] data, int offset, int width, int height, int format, int x, int y, out int luma, out int chromaU, out int chromaV)
         {
             // The outputs start at 0, so any early false return leaves luma, chromaU and chromaV
             // all zeroed. An unknown format or an out-of-range coordinate gives false instead of
@@ -289,7 +289,7 @@ namespace App.Docking2
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private bool TryReadByte(byte[] data, int index, out int value)
+        private static bool TryReadByte(byte[] data, int index, out int value)
         {
             value = 0;
             if (data == null || index < 0 || index >= data.Length)

@@ -226,30 +226,43 @@ namespace App.Imaging4
     
 
         /// <summary>
-        /// Converts packed YUYV 4:2:2 data (Y0, U, Y1, V) to 24 bpp BGR.
+        /// Converts a luma-only frame (one byte a pixel) to 24 bpp BGR: every pixel takes neutral
+        /// chroma, so the matrix's luma column alone sets the colour.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertMixedBufferToBgr(IntPtr e, object h, int i, int j, int o, ref nint x)
+        {
+            if (x == IntPtr.Zero)
+                x = AllocateBuffer(j * o);
+
+            byte* src = (byte*)e.ToPointer();
+            byte* dst = (byte*)x;
+            int[] matrix = ReadMatrix(h);
+            for (int row = j - 1; row >= 0; row--)
+            {
+                int srcIndex = row * i;
+                int dstIndex = row * o;
+                for (int col = 0; col < i; col++)
+                    WritePixel(dst, ref dstIndex, matrix, src[srcIndex + col], 0, 0);
+            }
+        }
+
+        /// <summary>
+        /// Converts packed YUYV 4:2:2 data (Y0, U, Y1, V) to 24 bpp BGR.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static unsafe void DecodeYuvBlock(IntPtr e, object h, int i, int j, int o, ref nint x)
         {
             DecodePackedPairs(e, h, i, j, o, ref x, 0, 2, 1, 3);
         }
 
         /// <summary>
-        /// Converts packed UYVY 4:2:2 data (U, Y0, V, Y1) to 24 bpp BGR.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static unsafe void DecodeYuvBlock(IntPtr e, object h, int i, int j, int o, ref nint x)
-        {
-            DecodePackedPairs(e, h, i, j, o, ref x, 1, 3, 0, 2);
-        }
-
-        /// <summary>
-        /// Converts packed VYUY 4:2:2 data (V, Y0, U, Y1) to 24 bpp BGR.
+        /// Converts packed UYVY 4:2:2 data (U, Y0, V, Y1), the byte-swapped YUYV, to 24 bpp BGR.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void DecodeYuvBlockReversed(IntPtr e, object h, int i, int j, int o, ref nint x)
         {
-            DecodePackedPairs(e, h, i, j, o, ref x, 1, 3, 2, 0);
+            DecodePackedPairs(e, h, i, j, o, ref x, 1, 3, 0, 2);
         }
 
         /// <summary>
