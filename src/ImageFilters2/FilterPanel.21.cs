@@ -6,8 +6,6 @@ namespace ImageFilters2
 {
     public partial class FilterPanel: DockContent
     {
-        object bufferHandle;
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void FilterRows(object input, object output, int width, int height,
                                double scale)
@@ -345,8 +343,10 @@ namespace ImageFilters2
             // path.
             if (disposing && bufferHandle != null)
                 ptz(bufferHandle);
+            if (disposing)
+                UnregisterInstance();
             // The base dispose runs whether or not a buffer was held.
-            DisposeForm(this, disposing);
+            base.Dispose(disposing);
         }
     }
 }

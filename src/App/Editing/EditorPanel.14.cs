@@ -60,7 +60,7 @@ namespace App.Editing
 			this.SetHigh(adjustments, highValue);
 			// The setters run before RefreshContent and UpdateBinding, so the refresh and the
 			// binding update see all four new values together.
-			this.RefreshContent(content);
+			this.InvokeUim(content);
 			this.UpdateBinding(commit, true);
 		}
 
@@ -75,7 +75,7 @@ namespace App.Editing
 				return;
 			}
 			this.RaiseSelectionChanged(false);
-			this.StopTimer(this.ItemBy);
+			StopTimer(this.ItemBy);
 			this.SetTimerInterval(this.ItemBy, this.GetRowHeight());
 			this.StartTimer(this.ItemBy);
 		}
@@ -435,7 +435,7 @@ namespace App.Editing
 		private void OnRefreshRequested(object sender, EventArgs e)
 		{
 			// Stopping the timer first keeps a queued tick from running after this commit.
-			this.StopTimer(this.ItemBy);
+			StopTimer(this.ItemBy);
 			this.CommitLayout(this.IsLayoutValid);
 		}
 	}

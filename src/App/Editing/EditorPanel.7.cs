@@ -25,7 +25,7 @@ namespace App.Editing
             // passes through unchanged.
             if ((inWideRange || inNarrowRange) && count % 2 != 0)
                 count--;
-            return gyb(1, count);
+            return MaxOf(1, count);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -48,7 +48,7 @@ namespace App.Editing
         {
             if (target == null)
                 return false;
-            if (gxl(target) || gyd(target) || gye(target))
+            if (IsReady(target) || gyd(target) || gye(target))
                 return true;
             return hch(target) != null;
         }
@@ -68,7 +68,7 @@ namespace App.Editing
             BindPage(page, request, false, copyBalance);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        bool IsReady() => ImageNode == null ? IsCollapsed : hgg(ImageNode);
+        bool IsReady() => ImageNode == null ? IsCollapsed : GetAhazFlag(ImageNode);
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void BindPage(ImageDockContent page, DecodeRequest request, bool merge, bool copyBalance = true)
@@ -76,27 +76,27 @@ namespace App.Editing
             if (page == null)
                 return;
 
-            var state = (ImageAdjustments) gyh(page);
+            var state = (ImageAdjustments) GetState(page);
 
-            var first = hgh(request);
-            var second = hgi(request) || request.IsLoaded;
-            var third = hgj(request);
+            var first = IsGmtSet(request);
+            var second = IsGmuSet(request) || request.IsLoaded;
+            var third = IsGmvSet(request);
 
             // Each flag is kept once set on the state. A decoded value can only turn a flag on
             // when merging, never clear one.
-            var firstFlag = hgk(state) || (merge && first);
-            var secondFlag = hgl(state) || (merge && second);
-            var thirdFlag = hgm(state) || (merge && third);
+            var firstFlag = IsLqkSet(state) || (merge && first);
+            var secondFlag = IsLqqSet(state) || (merge && second);
+            var thirdFlag = IsLqySet(state) || (merge && third);
 
-            hgn(state, firstFlag);
-            hgq(state, hgp(hgo(request), request.RawWidth));
-            hgs(state, hgp(hgr(request), request.RawWidth));
+            SetLqlFlag(state, firstFlag);
+            SetLqnValue(state, ScaleLxi(GetGmxValue(request), request.RawWidth));
+            hgs(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
             hgt(state, secondFlag);
-            hgv(state, (double) hed(hgu(request.ColorMatrix, 0)));
-            hgx(state, (double) hed(hgw(request.ColorMatrix)));
-            hgy(state, (double) hed(hgu(request.ColorMatrix, 3)));
+            hgv(state, (double) RoundAmount(hgu(request.ColorMatrix, 0)));
+            hgx(state, (double) RoundAmount(hgw(request.ColorMatrix)));
+            hgy(state, (double) RoundAmount(hgu(request.ColorMatrix, 3)));
             hgz(state, thirdFlag);
-            hhb(state, hha(request));
+            hhb(state, GetNormalizedScale(request));
             hhc(state, request.FlashMode);
             // When the balance array is null, or copyBalance is false, the request's own array
             // reference is stored as is. Only a non-null array with copyBalance set goes through
@@ -113,7 +113,7 @@ namespace App.Editing
             if (target == null)
                 return false;
 
-            if (!gxl(target))
+            if (!IsReady(target))
                 return false;
 
             var state = (ImageAdjustments) ((ImageDockContent) target).Source2;
@@ -121,7 +121,7 @@ namespace App.Editing
             if (state == null)
                 return true;
 
-            if (hgk(state) || hgl(state) || hgm(state) || hhg(state) || hhh(state))
+            if (IsLqkSet(state) || IsLqqSet(state) || IsLqySet(state) || IsSmoothing(state) || hhh(state))
                 return false;
 
             return !hhi(state);
@@ -132,7 +132,7 @@ namespace App.Editing
         {
             // The expected value is derived from the raw bit width. A non-positive result means
             // there is nothing to compare against, so the check fails.
-            var limit = (int) hfq(hhj(request.RawWidth));
+            var limit = (int) RoundValue(GetMaxValueForBits(request.RawWidth));
             if (limit <= 0)
                 return false;
 
@@ -180,7 +180,7 @@ namespace App.Editing
 
             // The value from hha counts only when it differs from 1.0 by more than 1e-6, so float
             // rounding near 1.0 is ignored.
-            return hhk(hha(request) - 1.0f) > 0.000001f;
+            return AbsValue(GetNormalizedScale(request) - 1.0f) > 0.000001f;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -227,21 +227,21 @@ namespace App.Editing
             if (!enabled || currentItem == null)
                 return;
 
-            var attached = rebind && gxl(currentItem);
+            var attached = rebind && IsReady(currentItem);
             // pending is read before hhn runs, so it reflects the state as it was before the
             // rebind.
-            var pending = attached && gxm(currentItem);
+            var pending = attached && IsRunning(currentItem);
 
             if (attached)
-                hhn(currentItem);
+                InvokeUdo(currentItem);
 
-            var refreshed = gxq(currentItem);
+            var refreshed = IsValid(currentItem);
             if (!refreshed)
-                refreshed = gxr(currentItem);
+                refreshed = IsConnected(currentItem);
 
             // gxz runs only when both refresh attempts report failure.
             if (!refreshed)
-                gxz(currentItem);
+                RepaintAll(currentItem);
 
             RefreshPending(refreshed);
 
@@ -264,18 +264,18 @@ namespace App.Editing
             if (currentItem != null && hho(currentItem))
                 return;
 
-            if (ItemBz == null || hfh(ItemBz) == null || gvo(hfh(ItemBz)))
+            if (ItemBz == null || GetWntValue(ItemBz) == null || HasBeenDisposed(GetWntValue(ItemBz)))
                 return;
 
-            var handled = refreshed && hhp(hfh(ItemBz), currentItem, gxl(currentItem));
+            var handled = refreshed && hhp(GetWntValue(ItemBz), currentItem, IsReady(currentItem));
             if (!handled)
-                hfi(hfh(ItemBz));
+                InvokeSwb(GetWntValue(ItemBz));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void SetCurrentNode(ImageDockContent node)
         {
-            if (AutoRefreshTimer == null || node == null || gvo(node))
+            if (AutoRefreshTimer == null || node == null || HasBeenDisposed(node))
                 return;
 
             // If ItemBz already accepts the node, the deferred refresh is dropped and no timer is
@@ -292,7 +292,7 @@ namespace App.Editing
             // and only the last node is refreshed.
             StopTimer(AutoRefreshTimer);
             SetTimerInterval(AutoRefreshTimer, 200);
-            hhr(AutoRefreshTimer);
+            StartTimer(AutoRefreshTimer);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -304,7 +304,7 @@ namespace App.Editing
             var node = (ImageDockContent) ItemCb;
             ItemCb = null;
 
-            if (ItemBz == null || node == null || gvo(node))
+            if (ItemBz == null || node == null || HasBeenDisposed(node))
                 return;
 
             // The refresh is applied only if the node is still the current item when the timer
