@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using App.Docking3;
-using App.Logging;
+using App.Diagnostics;
 using App.Reporting2;
 using Common2;
 using ei;
@@ -41,14 +41,14 @@ namespace Imaging10
         {
             error = null;
             // When timing is off, every stopwatch value stays 0 and no timing calls are made.
-            long totalStart = TimingEnabled ? DebugLogger.StartStopwatch() : 0L;
+            long totalStart = TimingEnabled ? LogWriter.StartStopwatchTicks() : 0L;
             if (!CanValidate(buffer, content))
             {
                 error = GetResourceString(259122);
                 return false;
             }
 
-            long stepStart = TimingEnabled ? DebugLogger.StartStopwatch() : 0L;
+            long stepStart = TimingEnabled ? LogWriter.StartStopwatchTicks() : 0L;
             ushort[] samples;
             // A palette holding at least Width*Height entries is used as the samples directly, and
             // decoding is skipped. A shorter palette falls through to a full decode.
@@ -63,7 +63,7 @@ namespace Imaging10
                 if (!PixelDecoder.TryDecodeInto(buffer, scratch, out samples, out error))
                     return false;
             }
-            double decodeMs = TimingEnabled ? DebugLogger.ElapsedMilliseconds(stepStart) : 0d;
+            double decodeMs = TimingEnabled ? LogWriter.ElapsedMillisecondsSince(stepStart) : 0d;
 
             // The content's options are filled from the buffer before the request is built from
             // them. ExtractSettings then starts from these values, and the request fields are set
@@ -103,22 +103,22 @@ namespace Imaging10
                 && Enum.TryParse(buffer.StorageFormat, true, out pattern))
                 request.Pattern = pattern;
 
-            stepStart = TimingEnabled ? DebugLogger.StartStopwatch() : 0L;
+            stepStart = TimingEnabled ? LogWriter.StartStopwatchTicks() : 0L;
             string directError;
             // A successful direct render ends the call here. The bitmap paths below run only when
             // it fails.
             if (content.TryRenderDirect(samples, out directError))
             {
                 if (TimingEnabled)
-                    DebugLogger.WriteLog(string.Format(GetResourceString(259226), buffer.GetFrameIndex(), decodeMs,
-                        DebugLogger.ElapsedMilliseconds(stepStart), DebugLogger.ElapsedMilliseconds(totalStart)));
+                    LogWriter.WriteLogEntry(string.Format(GetResourceString(259226), buffer.GetFrameIndex(), decodeMs,
+                        LogWriter.ElapsedMillisecondsSince(stepStart), LogWriter.ElapsedMillisecondsSince(totalStart)));
                 return true;
             }
-            double directMs = TimingEnabled ? DebugLogger.ElapsedMilliseconds(stepStart) : 0d;
+            double directMs = TimingEnabled ? LogWriter.ElapsedMillisecondsSince(stepStart) : 0d;
 
             Bitmap bitmap;
             uint[] pixels;
-            stepStart = TimingEnabled ? DebugLogger.StartStopwatch() : 0L;
+            stepStart = TimingEnabled ? LogWriter.StartStopwatchTicks() : 0L;
             // Rendering is tried in a fixed order of fallbacks: adjusted conversion, then the
             // built-in demosaic, then the plain 24 bpp render. Only the last one's failure makes
             // this method return false.
@@ -129,8 +129,8 @@ namespace Imaging10
                 content.SetImageWithPixelData(bitmap, pixels, true);
                 content.SetSourceData(samples);
                 if (TimingEnabled)
-                    DebugLogger.WriteLog(string.Format(GetResourceString(259420), buffer.GetFrameIndex(), decodeMs, directMs,
-                        DebugLogger.ElapsedMilliseconds(stepStart), DebugLogger.ElapsedMilliseconds(totalStart)));
+                    LogWriter.WriteLogEntry(string.Format(GetResourceString(259420), buffer.GetFrameIndex(), decodeMs, directMs,
+                        LogWriter.ElapsedMillisecondsSince(stepStart), LogWriter.ElapsedMillisecondsSince(totalStart)));
                 return true;
             }
 
@@ -144,12 +144,12 @@ namespace Imaging10
                 content.SetImageWithPixelData(bitmap, pixels, true);
                 content.SetSourceData(samples);
                 if (TimingEnabled)
-                    DebugLogger.WriteLog(string.Format(GetResourceString(259658), buffer.GetFrameIndex(), decodeMs, directMs,
-                        DebugLogger.ElapsedMilliseconds(stepStart), DebugLogger.ElapsedMilliseconds(totalStart)));
+                    LogWriter.WriteLogEntry(string.Format(GetResourceString(259658), buffer.GetFrameIndex(), decodeMs, directMs,
+                        LogWriter.ElapsedMillisecondsSince(stepStart), LogWriter.ElapsedMillisecondsSince(totalStart)));
                 return true;
             }
 
-            stepStart = TimingEnabled ? DebugLogger.StartStopwatch() : 0L;
+            stepStart = TimingEnabled ? LogWriter.StartStopwatchTicks() : 0L;
             if (!TryRenderBitmap(buffer, samples, request, true, out bitmap, out pixels, out error))
                 return false;
             // Only Mosaic and Grayscale profiles update a preview image.
@@ -157,8 +157,8 @@ namespace Imaging10
             content.SetImageWithPixelData(bitmap, pixels, true);
             content.SetSourceData(samples);
             if (TimingEnabled)
-                DebugLogger.WriteLog(string.Format(GetResourceString(259918), buffer.GetFrameIndex(), decodeMs, directMs,
-                    DebugLogger.ElapsedMilliseconds(stepStart), DebugLogger.ElapsedMilliseconds(totalStart)));
+                LogWriter.WriteLogEntry(string.Format(GetResourceString(259918), buffer.GetFrameIndex(), decodeMs, directMs,
+                    LogWriter.ElapsedMillisecondsSince(stepStart), LogWriter.ElapsedMillisecondsSince(totalStart)));
             return true;
         }
 

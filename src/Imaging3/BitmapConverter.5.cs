@@ -6,7 +6,7 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using App.Logging;
+using App.Diagnostics;
 using App.Rendering;
 using ImageFilters2;
 using Metrics;
@@ -324,7 +324,7 @@ namespace Imaging3
 
         internal static long GetHostTicks()
         {
-            return DebugLogger.StartStopwatch();
+            return LogWriter.StartStopwatchTicks();
         }
 
         internal static object GetResourceString(int id)
@@ -334,7 +334,7 @@ namespace Imaging3
 
         internal static double ConvertTicksToSeconds(long ticks)
         {
-            return DebugLogger.ElapsedMilliseconds(ticks);
+            return LogWriter.ElapsedMillisecondsSince(ticks);
         }
 
         internal static object FormatWithArgument(object format, object argument)
@@ -344,7 +344,7 @@ namespace Imaging3
 
         internal static void ReportMessage(object message)
         {
-            DebugLogger.WriteLog(message);
+            LogWriter.WriteLogEntry(message);
         }
 
         internal static object CreateDefaultState()

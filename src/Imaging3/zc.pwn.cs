@@ -266,7 +266,7 @@ namespace Imaging3
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void LogError(object e)
             {
-                App.Logging.DebugLogger.WriteLog(e);
+                App.Diagnostics.LogWriter.WriteLogEntry(e);
             }
         }
 
