@@ -279,59 +279,6 @@ namespace ImageFilters2
         }
 
         #endregion
-        /// <summary>
-        /// The sample storage of a raw frame. 0 means unset: the depth then follows the bit count
-        /// (ToDepthClass). The names the callers use for one value stand together; the order is
-        /// that of the format captions (resource ids 129614 ... 138280).
-        /// </summary>
-        public enum BayerPattern
-        {
-            None = 0, Auto = 0,
-            Depth8 = 1, Bits8 = 1, Mono8 = 1, Rggb = 1,
-            Depth16 = 2, Bits16 = 2, Mono16 = 2, Grbg = 2,
-            Depth32 = 3, Bits32 = 3, Mono32 = 3, Gbrg = 3,
-            Packed10 = 4, Bggr = 4,
-            Packed10Msb = 5, Rgbg = 5, XTrans = 5,
-            Packed12 = 6, Grgb = 6, Monochrome = 6,
-            Packed12Msb = 7, Gbgr = 7, Quad = 7,
-            Packed14 = 8, Bgrg = 8, Linear = 8
-        }
-
-        public struct DecodeRequest
-        {
-            public string Make;
-            public string Model;
-            public int RawWidth;
-            public int RawHeight;
-            public int TopMargin;
-            public int LeftMargin;
-            public int ColorCount;
-            public ushort[] RawImage;
-            public ushort[] CurveTable;
-            public int BlackLevel;
-            public int WhiteLevel;
-            public BayerPattern Pattern;
-            public int CropX;
-            public int CropY;
-            public string Description;
-            public ushort[] ColorMatrix;
-            public Rendering4.RenderMode Profile;
-            public ei.DemosaicMode Exif;
-            public int Orientation;
-            public int ShutterCount;
-            public int IsoSpeed;
-            public int FocalLength;
-            public int ApertureCode;
-            public float Exposure;
-            public int FlashMode;
-            public ushort[] WhiteBalance;
-            public int Sharpness;
-            public float Saturation;
-            public int Contrast;
-            public int NoiseLevel;
-            public bool HasThumbnail;
-            public bool IsLoaded;
-        }
     }
     #endregion
 }

@@ -67,8 +67,6 @@ namespace ImageFilters2
         // Numbers.
         [MethodImpl(MethodImplOptions.NoInlining)] private static int poq(int first, int second) { return Math.Max(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int pop(int first, int second) { return Math.Min(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int Maximum(int first, int second) { return Math.Max(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int Minimum(int first, int second) { return Math.Min(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int Max(int first, int second) { return Math.Max(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static double Sqrt(double value) { return Math.Sqrt(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static double pvx(double value) { return Math.Sqrt(value); }

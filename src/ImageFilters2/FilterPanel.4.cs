@@ -308,24 +308,6 @@ namespace ImageFilters2
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public static int GetClampedDuration(DecodeRequest request)
-		{
-			// Zero or negative means unset and maps to the 30 default; larger values are clamped
-			// to 300.
-			if (request.NoiseLevel <= 0)
-			{
-				return 30;
-			}
-			return Maximum(1, Minimum(300, request.NoiseLevel));
-		}
-
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public static bool IsEnabled(DecodeRequest request)
-		{
-			return request.HasThumbnail;
-		}
-
-		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public bool TryValidateSource(bool showErrors)
 		{
 			// Contrast 2 skips the size check entirely, so it is accepted whatever the file
