@@ -1,6 +1,7 @@
-// Stand-in for AForge.NET's AForge.Imaging.ImageStatistics: 256-bin histograms of an 8 bpp grayscale
-// image (Gray) or of the red, green and blue channels of a 24/32 bpp image, optionally over only the
-// pixels whose mask byte (mask[y, x]) is not zero.
+// Stand-in for AForge.NET's AForge.Imaging.ImageStatistics: histograms of a grayscale image (Gray;
+// 8 bpp: 256 bins, 16 bpp: 65536 bins) or of the red, green and blue channels of a colour image
+// (24/32 bpp: 256 bins, 48/64 bpp: 65536 bins), optionally over only the pixels whose mask byte
+// (mask[y, x]) is not zero.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -20,18 +21,24 @@ namespace AForge.Imaging
             if (mask != null && (mask.GetLength(0) != image.Height || mask.GetLength(1) != image.Width))
                 throw new ArgumentException("The mask must have the same size as the image.");
             PixelFormat format = image.PixelFormat;
-            int pixelSize;
+            int channels, sampleBytes;
             switch (format)
             {
-                case PixelFormat.Format8bppIndexed: pixelSize = 1; break;
-                case PixelFormat.Format24bppRgb: pixelSize = 3; break;
+                case PixelFormat.Format8bppIndexed: channels = 1; sampleBytes = 1; break;
+                case PixelFormat.Format16bppGrayScale: channels = 1; sampleBytes = 2; break;
+                case PixelFormat.Format24bppRgb: channels = 3; sampleBytes = 1; break;
                 case PixelFormat.Format32bppRgb:
                 case PixelFormat.Format32bppArgb:
-                case PixelFormat.Format32bppPArgb: pixelSize = 4; break;
+                case PixelFormat.Format32bppPArgb: channels = 4; sampleBytes = 1; break;
+                case PixelFormat.Format48bppRgb: channels = 3; sampleBytes = 2; break;
+                case PixelFormat.Format64bppArgb:
+                case PixelFormat.Format64bppPArgb: channels = 4; sampleBytes = 2; break;
                 default: throw new ArgumentException("Source pixel format is not supported: " + format);
             }
 
-            int[] gray = new int[256], red = new int[256], green = new int[256], blue = new int[256];
+            int bins = sampleBytes == 1 ? 256 : 65536;
+            long[] gray = new long[bins], red = new long[bins], green = new long[bins], blue = new long[bins];
+            int pixelSize = channels * sampleBytes;
             BitmapData data = image.LockBits(new Rectangle(0, 0, image.Width, image.Height), ImageLockMode.ReadOnly, format);
             try
             {
@@ -44,15 +51,16 @@ namespace AForge.Imaging
                         if (mask != null && mask[y, x] == 0)
                             continue;
                         PixelsCount++;
-                        if (pixelSize == 1)
+                        if (channels == 1)
                         {
-                            gray[row[p]]++;
+                            gray[Sample(row, p, sampleBytes)]++;
                         }
                         else
                         {
-                            red[row[p + 2]]++;
-                            green[row[p + 1]]++;
-                            blue[row[p]]++;
+                            // Samples are stored blue, green, red.
+                            blue[Sample(row, p, sampleBytes)]++;
+                            green[Sample(row, p + sampleBytes, sampleBytes)]++;
+                            red[Sample(row, p + 2 * sampleBytes, sampleBytes)]++;
                         }
                     }
                 }
@@ -62,7 +70,7 @@ namespace AForge.Imaging
                 image.UnlockBits(data);
             }
 
-            if (pixelSize == 1)
+            if (channels == 1)
             {
                 IsGrayscale = true;
                 Gray = new Histogram(gray);
@@ -73,6 +81,11 @@ namespace AForge.Imaging
                 Green = new Histogram(green);
                 Blue = new Histogram(blue);
             }
+        }
+
+        private static int Sample(byte[] row, int offset, int bytes)
+        {
+            return bytes == 1 ? row[offset] : row[offset] | row[offset + 1] << 8;
         }
 
         public bool IsGrayscale { get; }

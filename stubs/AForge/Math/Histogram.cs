@@ -1,10 +1,10 @@
 // Stand-in for AForge.NET's AForge.Math.Histogram: counts per value (bin index = value) and their
-// statistics, computed from the counts.
+// statistics, computed from the counts. The callers read the counts as long[].
 namespace AForge.Math
 {
     public class Histogram
     {
-        public Histogram(int[] values)
+        public Histogram(long[] values)
         {
             Values = values;
             long total = 0;
@@ -43,7 +43,7 @@ namespace AForge.Math
             StdDev = System.Math.Sqrt(squares / total);
         }
 
-        public int[] Values { get; }
+        public long[] Values { get; }
         public long TotalCount { get; }
         public double Mean { get; }
         public double StdDev { get; }
