@@ -49,7 +49,7 @@ namespace App.Docking3
 
 		private object cachedBitmap;
 
-		private object cachedKey;
+		private string cachedKey;
 
 		private readonly object BitmapLock;
 
@@ -99,7 +99,7 @@ namespace App.Docking3
 
 		private readonly object bitmapLock;
 
-		private object Source;
+		private Control Source;
 
 		private readonly object cacheLock;
 
@@ -489,23 +489,23 @@ namespace App.Docking3
 
 		private object contextMenu;
 
-		private object copyItem;
+		private ToolStripMenuItem copyItem;
 
-		private object curveBinding;
+		private ToolStripMenuItem curveBinding;
 
-		private object curveListener;
+		private ToolStripMenuItem curveListener;
 
-		private object curveSubscriber;
+		private ToolStripMenuItem curveSubscriber;
 
-		private object curveObserver;
+		private ToolStripMenuItem curveObserver;
 
 		private object curveHelper;
 
-		private object curveFilter;
+		private ToolStripMenuItem curveFilter;
 
-		private object closeItem;
+		private ToolStripMenuItem closeItem;
 
-		private object curveMarker;
+		private ToolStripMenuItem curveMarker;
 
 		private object curveLabel;
 
@@ -534,7 +534,7 @@ namespace App.Docking3
 		private Rectangle dirtyRect;
 
 		[DllImport("USER32.DLL", EntryPoint = "SendMessage")]
-		private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+		private static extern IntPtr SendWindowMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
 
 		[DllImport("uxtheme.dll", EntryPoint = "SetWindowTheme", CharSet = CharSet.Unicode)]
 		private static extern int SetWindowTheme(IntPtr hWnd, string subAppName, string subIdList);
@@ -631,116 +631,94 @@ namespace App.Docking3
 			}
 		}
 
-		public int Rows
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int Rows()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return layerIndex;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				layerIndex = value;
-			}
+			return layerIndex;
 		}
 
-		public int Index
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Rows(int value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return currentIndex;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				currentIndex = value;
-			}
+			layerIndex = value;
 		}
 
-		public Bitmap HoverImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int Index()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)hoverImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				hoverImage = value;
-			}
+			return currentIndex;
 		}
 
-		public Bitmap NormalImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void Index(int value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)normalImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				normalImage = value;
-			}
+			currentIndex = value;
 		}
 
-		public Bitmap PressedImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap HoverImage()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)cachedBitmap2;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				cachedBitmap2 = value;
-			}
+			return (Bitmap)hoverImage;
 		}
 
-		public Bitmap DisabledImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void HoverImage(Bitmap value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)disabledImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				disabledImage = value;
-			}
+			hoverImage = value;
 		}
 
-		public Bitmap ActiveImage
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap NormalImage()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return (Bitmap)activeImage;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				activeImage = value;
-			}
+			return (Bitmap)normalImage;
 		}
 
-		public bool IsSelected
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void NormalImage(Bitmap value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return applyOnResize;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				applyOnResize = value;
-			}
+			normalImage = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap PressedImage()
+		{
+			return (Bitmap)cachedBitmap2;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void PressedImage(Bitmap value)
+		{
+			cachedBitmap2 = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap DisabledImage()
+		{
+			return (Bitmap)disabledImage;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void DisabledImage(Bitmap value)
+		{
+			disabledImage = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public Bitmap ActiveImage()
+		{
+			return (Bitmap)activeImage;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void ActiveImage(Bitmap value)
+		{
+			activeImage = value;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsSelected()
+		{
+			return applyOnResize;
 		}
 
 		public int ItemCount
@@ -757,100 +735,84 @@ namespace App.Docking3
 			}
 		}
 
-		public bool IsPinned
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsPinned()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return isLoaded;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				isLoaded = value;
-			}
+			return isLoaded;
 		}
 
-		public bool IsActive
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void IsPinned(bool value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				return fixedSize;
-			}
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			set
-			{
-				fixedSize = value;
-			}
+			isLoaded = value;
 		}
 
-		public bool IsEngaged
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsActive()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				// Engaged when either backing flag is set. IsPinned and IsActive are the setters
-				// for these flags.
-				if (isLoaded)
-				{
-					return true;
-				}
-				if (fixedSize)
-				{
-					return true;
-				}
-				return false;
-			}
+			return fixedSize;
 		}
 
-		public int ComputeLayer
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public void IsActive(bool value)
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
-			{
-				// 0 when not engaged. A fixed-size window uses FrameLimit but never less than 1,
-				// so a FrameLimit of 0 or a negative value gives 1. Any other engaged window gives
-				// 1.
-				if (!IsEngaged)
-				{
-					return 0;
-				}
-				if (fixedSize)
-				{
-					return Math.Max(1, FrameLimit);
-				}
-				return 1;
-			}
+			fixedSize = value;
 		}
 
-		public bool HasMultipleLayers
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool IsEngaged()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			// Engaged when either backing flag is set. IsPinned and IsActive are the setters
+			// for these flags.
+			if (isLoaded)
 			{
-				if (IsEngaged)
-				{
-					// True only when fixed size and FrameLimit is above 1.
-					return ComputeLayer > 1;
-				}
-				return false;
+				return true;
 			}
+			if (fixedSize)
+			{
+				return true;
+			}
+			return false;
 		}
 
-		public bool HasFrame
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int ComputeLayer()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			// 0 when not engaged. A fixed-size window uses FrameLimit but never less than 1,
+			// so a FrameLimit of 0 or a negative value gives 1. Any other engaged window gives
+			// 1.
+			if (!IsEngaged())
 			{
-				AnimationClip clip = Frame;
-				if (clip != null)
-				{
-					// False when no player is attached, because Frame is then null.
-					return ContainsFrame(clip);
-				}
-				return false;
+				return 0;
 			}
+			if (fixedSize)
+			{
+				return Math.Max(1, FrameLimit);
+			}
+			return 1;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool HasMultipleLayers()
+		{
+			if (IsEngaged())
+			{
+				// True only when fixed size and FrameLimit is above 1.
+				return ComputeLayer() > 1;
+			}
+			return false;
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public bool HasFrame()
+		{
+			AnimationClip clip = Frame();
+			if (clip != null)
+			{
+				// False when no player is attached, because Frame is then null.
+				return ContainsFrame(clip);
+			}
+			return false;
 		}
 
 		public AnimationPlayer Source3
@@ -862,19 +824,16 @@ namespace App.Docking3
 			}
 		}
 
-		public AnimationClip Frame
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public AnimationClip Frame()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			// Frame, Strip and Queue all return null rather than throwing when no player is
+			// attached.
+			if (Label2 == null)
 			{
-				// Frame, Strip and Queue all return null rather than throwing when no player is
-				// attached.
-				if (Label2 == null)
-				{
-					return null;
-				}
-				return (AnimationClip)GetFrame(Label2);
+				return null;
 			}
+			return (AnimationClip)GetFrame(Label2);
 		}
 
 		public ResourceInfo Strip
@@ -903,19 +862,16 @@ namespace App.Docking3
 			}
 		}
 
-		public int LastIndex
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public int LastIndex()
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
-			get
+			if (IsEngaged())
 			{
-				if (IsEngaged)
-				{
-					// One below CurrentIndex, clamped at 0. For example, 5 gives 4, and 0 gives 0.
-					// It is 0 whenever the window is not engaged.
-					return Math.Max(0, CurrentIndex - 1);
-				}
-				return 0;
+				// One below CurrentIndex, clamped at 0. For example, 5 gives 4, and 0 gives 0.
+				// It is 0 whenever the window is not engaged.
+				return Math.Max(0, CurrentIndex - 1);
 			}
+			return 0;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -937,7 +893,7 @@ namespace App.Docking3
 			if (Label2 != null)
 			{
 				((AnimationPlayer)Label2).AddFrameChangedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
-				((AnimationPlayer)Label2).AddFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(HandleStateChange));
+				((AnimationPlayer)Label2).AddFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
 				((AnimationPlayer)Label2).AddErrorRaisedHandler(new EventHandler<ErrorEventArgs>(ResetAndRefresh));
 			}
 			// Called even when source is null, so the state reflects the detached case.
@@ -952,7 +908,7 @@ namespace App.Docking3
 				return;
 			}
 			((AnimationPlayer)Label2).RemoveFrameChangedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
-			((AnimationPlayer)Label2).RemoveFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(HandleStateChange));
+			((AnimationPlayer)Label2).RemoveFrameLoadedHandler(new EventHandler<ValueChangedEventArgs>(OnImageLoaded));
 			((AnimationPlayer)Label2).RemoveErrorRaisedHandler(new EventHandler<ErrorEventArgs>(ResetAndRefresh));
 			// Handlers are removed before the player is released, so no frame event arrives for a
 			// released player.
@@ -1016,7 +972,7 @@ namespace App.Docking3
 				// A selected window reloads its bitmap before showing it. An engaged or
 				// multi-layer window shows the frame without reloading. Any other window clears
 				// the target.
-				if (IsSelected)
+				if (IsSelected())
 				{
 					LoadBitmap2();
 					// When the frame cannot be shown, the target is cleared so it does not keep
@@ -1026,7 +982,7 @@ namespace App.Docking3
 						ClearTarget(GetTarget(dockHost2));
 					}
 				}
-				else if (IsEngaged || HasMultipleLayers)
+				else if (IsEngaged() || HasMultipleLayers())
 				{
 					if (!TryShowFrame(GetTarget(dockHost2), this, false))
 					{

@@ -46,8 +46,8 @@ namespace App.Editing
             if (frameBytes <= 0L)
                 return false;
 
-            int width = ToInt(GetWidthValue(StatusLabel));
-            int height = ToInt(GetHeightValue(StatusLabel));
+            int width = ToInt32Value(GetIhpAmount(StatusLabel));
+            int height = ToInt32Value(GetIhrAmount(StatusLabel));
             bool requireExactFrameSize = RequiresExactSize(content);
 
             List<FrameInfo> candidates = new List<FrameInfo>();
@@ -71,20 +71,20 @@ namespace App.Editing
             {
                 FrameInfo best = PickBestFrame(candidates);
                 if (best != null)
-                    SetSize(GetFrameWidth(best), GetFrameHeight(best));
+                    SetSize(hfy(best), GetItemHeight(best));
                 return true;
             }
 
             ResolutionDialog dialog = new ResolutionDialog((string)CastValue(GetResource(137622)), candidates, width, height);
             try
             {
-                Form parentForm = (Form)GetParentForm(this);
+                Form parentForm = (Form)FindParentForm(this);
                 SetDialogTopMost(dialog, parentForm != null && IsFormTopMost(parentForm));
                 // Cancelling or confirming with nothing selected leaves the fields unchanged and
                 // returns false.
-                if (ShowDialogWithOwner(dialog, GetDialogOwner()) != DialogResult.OK || GetSelectedFrame(dialog) == null)
+                if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)
                     return false;
-                SetSize(GetFrameWidth(GetSelectedFrame(dialog)), GetFrameHeight(GetSelectedFrame(dialog)));
+                SetSize(hfy(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
                 return true;
             }
             finally
@@ -104,8 +104,8 @@ namespace App.Editing
             isUpdating = true;
             try
             {
-                SetWidthValue(StatusLabel, ToDecimal(width));
-                SetHeightValue(StatusLabel, ToDecimal(height));
+                SetLevelQ(StatusLabel, ToDecimal(width));
+                SetLevelS(StatusLabel, ToDecimal(height));
             }
             finally
             {
@@ -218,11 +218,11 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool LoadSettings(ImageDockContent content, FilterPanel.DecodeRequest request)
         {
-            if ((object)content == null || !HasContent(content) || !HasAnimation(content))
+            if ((object)content == null || !HasContent(content) || !IsActive(content))
                 return false;
 
-            AnimationClip clip = (AnimationClip)GetAnimationClip(content);
-            if (clip == null || GetClipFrames(clip) == null || ((Array)GetClipFrames(clip)).Length == 0)
+            AnimationClip clip = (AnimationClip)GetDefaultValue(content);
+            if (clip == null || GetContext(clip) == null || ((Array)GetContext(clip)).Length == 0)
                 return false;
 
             // Looping is read before the new player replaces the clip state, then restored after
@@ -231,12 +231,12 @@ namespace App.Editing
             // The request is changed on a copy; content.Options is replaced only after dispatch
             // succeeds, so a failure leaves the document as it was.
             request = ImageCodec.CopyState(request, true);
-            request.WhiteLevel = GetWhiteLevel(request);
-            request.Contrast = (int)GetClipFormat(clip);
+            request.WhiteLevel = GetPdmCode(request);
+            request.Contrast = (int)GetPayload(clip);
 
             StackSampler sampler;
             string message;
-            if (!ResultResolver.TryDispatchResult(request, GetClipFormat(clip), GetClipFrames(clip), GetQualityLevel(request), UsesCompression(request), content, out sampler, out message))
+            if (!ResultResolver.TryDispatchResult(request, GetPayload(clip), GetContext(clip), GetPfpCode(request), UsesCompression(request), content, out sampler, out message))
             {
                 MessageDialogs.ShowMessage(message, CastValue(GetResource(137892)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
@@ -246,7 +246,7 @@ namespace App.Editing
             SetAnimationPlayer(content, new AnimationPlayer(sampler, 5));
             StartAnimation(content);
             content.RequestClose(true);
-            RefreshContent(content);
+            InvokeUim(content);
             if (looping)
                 EnableLooping(content);
             UpdateBinding(true, true);
@@ -266,7 +266,7 @@ namespace App.Editing
             RaiseSelectionChanged(false);
             // The selected index is clamped to the three render modes, so an empty selection (-1)
             // maps to the first one.
-            RenderMode mode = (RenderMode)Clamp(GetSelectedIndex(ExtraA), 0, 2);
+            RenderMode mode = (RenderMode)Clamp(GetJcxCount(ExtraA), 0, 2);
             ApplyPreset(new RenderMode?(mode), null, null, true);
         }
 
@@ -279,7 +279,7 @@ namespace App.Editing
                 return;
             }
             RaiseSelectionChanged(false);
-            DemosaicMode mode = ValidateDemosaic((DemosaicMode)Clamp(GetSelectedIndex(ExtraB), 0, GetItemCount(ExtraB) - 1));
+            DemosaicMode mode = ConvertRecord((DemosaicMode)Clamp(GetJcxCount(ExtraB), 0, GetNameCount(ExtraB) - 1));
             ApplyPreset(null, new DemosaicMode?(mode), null, true);
         }
 
@@ -304,7 +304,7 @@ namespace App.Editing
             StopTimer(ItemBu);
             if (isUpdating || !isReadOnly)
                 return;
-            float value = (float)ToDouble(GetControlValue(ExtraC));
+            float value = (float)ToDoubleValue(hip(ExtraC));
             ApplyPreset(null, null, new float?(value), true);
         }
 
@@ -355,24 +355,24 @@ namespace App.Editing
             // The demosaic choice is shown only in the default render mode. The saturation control
             // is enabled only for manual demosaic and is reset to 0 there, or 100 otherwise.
             bool isDefault = renderMode == RenderMode.Default;
-            SetEnabled(ExtraB, isDefault);
-            SetVisible(ExtraB, isDefault);
+            SetActivated(ExtraB, isDefault);
+            SetShown(ExtraB, isDefault);
             SetNumericValue(ExtraC, ToDecimal(demosaicMode == DemosaicMode.Manual ? 0 : 100));
-            SetEnabled(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
+            SetActivated(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
             if (FileNode != null)
-                InvalidateNode(FileNode);
+                InvokeIbp(FileNode);
             UpdateControlStates();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RefreshItems()
         {
-            int renderIndex = ExtraA != null ? GetSelectedIndex(ExtraA) : 0;
+            int renderIndex = ExtraA != null ? GetJcxCount(ExtraA) : 0;
             RenderMode renderMode = (RenderMode)Clamp(renderIndex, 0, 2);
             // With no demosaic list, the index range falls back to 0.
-            int maxIndex = ExtraB != null ? GetItemCount(ExtraB) - 1 : 0;
-            int demosaicIndex = ExtraB != null ? GetSelectedIndex(ExtraB) : 0;
-            DemosaicMode demosaicMode = ValidateDemosaic((DemosaicMode)Clamp(demosaicIndex, 0, maxIndex));
+            int maxIndex = ExtraB != null ? GetNameCount(ExtraB) - 1 : 0;
+            int demosaicIndex = ExtraB != null ? GetJcxCount(ExtraB) : 0;
+            DemosaicMode demosaicMode = ConvertRecord((DemosaicMode)Clamp(demosaicIndex, 0, maxIndex));
             UpdateDisplay(renderMode, demosaicMode);
         }
 

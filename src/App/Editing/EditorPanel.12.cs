@@ -25,7 +25,7 @@ namespace App.Editing
             {
                 // The mask is derived from the document's RawWidth, so documents with different
                 // bit widths get different curve lengths.
-                int mask = hjh(request.RawWidth);
+                int mask = ComputeMask(request.RawWidth);
                 ushort[] curve = (ushort[])hji(SelectedItem, mask);
 
                 // When hjj accepts the curve, the neutral settings are used (exposure 1, no flash,
@@ -50,15 +50,15 @@ namespace App.Editing
             // so the page state sees the edited exposure and curve.
             document.Options = request;
             ApplyPageState(document, document.Options, !rawMode);
-            hhn(document);
+            InvokeUdo(document);
 
             if (rawMode)
             {
-                hjk(document);
+                InvokeUmi(document);
             }
             else
             {
-                hfg(document);
+                InvokeUmr(document);
             }
 
             // Raw mode first tries the queued load path; only when that declines does it fall
@@ -75,7 +75,7 @@ namespace App.Editing
 
             if (apply)
             {
-                gxn(document, ItemBz, refreshAnalysis);
+                ForwardToService(document, ItemBz, refreshAnalysis);
             }
 
             if (notify && (object)document == currentItem)
@@ -102,7 +102,7 @@ namespace App.Editing
 
             // Documents for which gvo holds are neither rendered nor queued; false lets
             // ApplyDocument fall back to a direct render.
-            if (gvo(refresh.imageDoc))
+            if (HasBeenDisposed(refresh.imageDoc))
             {
                 return false;
             }
@@ -125,7 +125,7 @@ namespace App.Editing
                 return;
             }
 
-            if (gvo(document))
+            if (HasBeenDisposed(document))
             {
                 return;
             }
@@ -146,13 +146,13 @@ namespace App.Editing
                     SetCurrentNode(document);
                 }
 
-                ApplyChanges(select & apply && gxm(document));
+                ApplyChanges(select & apply && IsRunning(document));
                 return;
             }
 
             if (apply)
             {
-                gxn(document, ItemBz, select);
+                ForwardToService(document, ItemBz, select);
                 return;
             }
 
@@ -165,7 +165,7 @@ namespace App.Editing
                 return;
             }
 
-            RefreshPending(hjl(document));
+            RefreshPending(IsValid(document));
 
             if (select)
             {
@@ -194,7 +194,7 @@ namespace App.Editing
 
             ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
-            hjm(adjustments, har(hcl(ItemG), 0, 4));
+            hjm(adjustments, ClampInt(GetJcxCount(ItemG), 0, 4));
             // A curve is attached only when hjf is at least 2 and an item is selected; otherwise
             // null is passed.
             hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
@@ -264,13 +264,13 @@ namespace App.Editing
             {
                 bool ready = IsImageReady();
 
-                gvw(ItemH, ready);
-                gxf(ItemH, ready);
+                SetActivated(ItemH, ready);
+                SetShown(ItemH, ready);
             }
 
             if (NumberNode != null)
             {
-                hco(NumberNode);
+                InvokeIbp(NumberNode);
             }
         }
 
@@ -300,7 +300,7 @@ namespace App.Editing
             if (!hjq(ItemBx))
             {
                 SetTimerInterval(ItemBx, 16);
-                hhr(ItemBx);
+                StartTimer(ItemBx);
             }
         }
 
@@ -334,7 +334,7 @@ namespace App.Editing
 
             if (section == TextNode)
             {
-                IsInitialized = hgg(section);
+                IsInitialized = GetAhazFlag(section);
 
                 if (isBusy)
                 {
@@ -344,12 +344,12 @@ namespace App.Editing
                 }
                 else
                 {
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                 }
             }
             else if (section == ImageNode)
             {
-                IsCollapsed = hgg(section);
+                IsCollapsed = GetAhazFlag(section);
 
                 if (isBusy)
                 {
@@ -360,12 +360,12 @@ namespace App.Editing
                 }
                 else
                 {
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                 }
             }
             else if (section == NumberNode)
             {
-                IsRefreshPending = hgg(section);
+                IsRefreshPending = GetAhazFlag(section);
 
                 if (isBusy)
                 {
@@ -375,12 +375,12 @@ namespace App.Editing
                 }
                 else
                 {
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                 }
             }
             else if (section == DefaultNode)
             {
-                IsLayoutValid = hgg(section);
+                IsLayoutValid = GetAhazFlag(section);
 
                 // If not busy or not supported, the section is forced back to invalid and
                 // collapsed, but grj still runs in both cases.
@@ -394,13 +394,13 @@ namespace App.Editing
                     // Cleared explicitly so the stored flag does not keep the value hgg read from
                     // a section that could not be applied.
                     IsLayoutValid = false;
-                    gvx(section, false);
+                    SetNodeFlag(section, false);
                     grj(true);
                 }
             }
             else if (!isReadOnly)
             {
-                gvx(section, false);
+                SetNodeFlag(section, false);
             }
         }
 
@@ -416,8 +416,8 @@ namespace App.Editing
 
             // Margins are clamped to [0, GetScaleLimit()]; with the panel not read-only that limit
             // is 255.
-            MarginLeft = gyp(hip(ItemA), decimal.Zero, limit);
-            MarginTop = gyp(hip(ItemB), decimal.Zero, limit);
+            MarginLeft = ClampDecimal(hip(ItemA), decimal.Zero, limit);
+            MarginTop = ClampDecimal(hip(ItemB), decimal.Zero, limit);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -451,7 +451,7 @@ namespace App.Editing
                 return;
             }
 
-            if (gxl(document))
+            if (IsReady(document))
             {
                 hjr(ItemBz, document);
             }
@@ -473,11 +473,11 @@ namespace App.Editing
 
             // A positive bitDepth sets the upper clamp from that depth; zero or negative falls
             // back to 65535, the full ushort range, so the casts below cannot overflow.
-            decimal limit = (bitDepth > 0) ? hhv(bitDepth) : new decimal(65535);
+            decimal limit = (bitDepth > 0) ? GetMaxValueForBits(bitDepth) : new decimal(65535);
             // Both offsets are clamped to [0, limit] before conversion, so a negative margin
             // becomes 0 rather than wrapping when cast to ushort.
-            ushort leftValue = (ushort)hij(gyp(left, decimal.Zero, limit), bitDepth);
-            ushort topValue = (ushort)hij(gyp(top, decimal.Zero, limit), bitDepth);
+            ushort leftValue = (ushort)ScaleToUshort(ClampDecimal(left, decimal.Zero, limit), bitDepth);
+            ushort topValue = (ushort)ScaleToUshort(ClampDecimal(top, decimal.Zero, limit), bitDepth);
 
             if ((object)document == null)
             {
@@ -487,7 +487,7 @@ namespace App.Editing
             // Documents for which gxl holds take the packed ushort values and return early; the
             // adjustments path below is reached only for the others and uses the raw decimal
             // margins instead.
-            if (gxl(document))
+            if (IsReady(document))
             {
                 hjs(document, leftValue, topValue, collapsed);
 
@@ -497,7 +497,7 @@ namespace App.Editing
                     return;
                 }
 
-                gxn(document, ItemBz, render);
+                ForwardToService(document, ItemBz, render);
 
                 if (activate && (object)document == currentItem)
                 {
@@ -524,17 +524,17 @@ namespace App.Editing
                 return;
             }
 
-            // The limit is kept within [1, hhv(24)], so a zero or negative request still leaves a
+            // The limit is kept within [1, GetMaxValueForBits(24)], so a zero or negative request still leaves a
             // non-empty range.
-            limit = gyp(limit, decimal.One, hhv(24));
+            limit = ClampDecimal(limit, decimal.One, GetMaxValueForBits(24));
 
             hjt(ItemA, decimal.Zero, limit);
             hjt(ItemB, decimal.Zero, limit);
-            hbx(ItemB, limit);
+            SetMaximum(ItemB, limit);
 
             // Existing margins are re-clamped so they never exceed the new range of the controls.
-            MarginLeft = gyp(MarginLeft, decimal.Zero, limit);
-            MarginTop = gyp(MarginTop, decimal.Zero, limit);
+            MarginLeft = ClampDecimal(MarginLeft, decimal.Zero, limit);
+            MarginTop = ClampDecimal(MarginTop, decimal.Zero, limit);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -543,7 +543,7 @@ namespace App.Editing
             // Read-only panels scale by the current document's width; others use the fixed 255.
             if (isReadOnly)
             {
-                return hhv(GetCurrentPageIndex());
+                return GetMaxValueForBits(GetCurrentPageIndex());
             }
 
             return new decimal(255);
@@ -556,7 +556,7 @@ namespace App.Editing
 
             // Documents for which gxl holds report their RawWidth; otherwise the hint control
             // decides, and 14 is used when there is none.
-            if ((object)document != null && gxl(document))
+            if ((object)document != null && IsReady(document))
             {
                 return document.Options.RawWidth;
             }
@@ -566,7 +566,7 @@ namespace App.Editing
                 return 14;
             }
 
-            return hcm(hcl(HintText));
+            return IndexToBitDepth(GetJcxCount(HintText));
         }
     }
 }

@@ -24,45 +24,45 @@ namespace App.Editing
             var binder = new CurveModeBinder();
 
             CollapsibleSectionView toneSection = AddItem((string)GetResource(136256), false, true, true);
-            AddToSection(toneSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136276), (string)GetResource(136288), (string)GetResource(115410) }));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136256), -5m, 5m, 0m, 0.1m, 1));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136306), -100m, 100m, 0m, 1m, 0));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136320), -100m, 100m, 0m, 1m, 0));
-            AddToSection(toneSection, new ch.ColorSetting((string)GetResource(136342), 0, 255, 0, 255));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(131542), -100m, 100m, 0m, 1m, 0));
-            AddToSection(toneSection, new PercentSpinner((string)GetResource(136368), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136276), (string)GetResource(136288), (string)GetResource(115410) }));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136256), -5m, 5m, 0m, 0.1m, 1));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136306), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136320), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new ch.ColorSetting((string)GetResource(136342), 0, 255, 0, 255));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(131542), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(toneSection, new PercentSpinner((string)GetResource(136368), -100m, 100m, 0m, 1m, 0));
 
             CollapsibleSectionView colorSection = AddItem((string)GetResource(136392), false, true, true);
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136406), -100m, 100m, 0m, 1m, 0));
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136430), -100m, 100m, 0m, 1m, 0));
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136450), 2000m, 12000m, 6500m, 100m, 0));
-            AddToSection(colorSection, new PercentSpinner((string)GetResource(136476), -100m, 100m, 0m, 1m, 0));
-            AddToSection(colorSection, new ComboBoxPanel((string)GetResource(136488), new string[] { (string)GetResource(136506), (string)GetResource(131264), (string)GetResource(136524), (string)GetResource(136540) }));
-            AddToSection(colorSection, new ColorStrip((string)GetResource(136556), new Color[] { Color.FromArgb(220, 220, 220), Color.FromArgb(255, 220, 180), Color.FromArgb(180, 220, 255), Color.FromArgb(180, 255, 200) }));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136406), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136430), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136450), 2000m, 12000m, 6500m, 100m, 0));
+            AddNodeControl(colorSection, new PercentSpinner((string)GetResource(136476), -100m, 100m, 0m, 1m, 0));
+            AddNodeControl(colorSection, new ComboBoxPanel((string)GetResource(136488), new string[] { (string)GetResource(136506), (string)GetResource(131264), (string)GetResource(136524), (string)GetResource(136540) }));
+            AddNodeControl(colorSection, new ColorStrip((string)GetResource(136556), new Color[] { Color.FromArgb(220, 220, 220), Color.FromArgb(255, 220, 180), Color.FromArgb(180, 220, 255), Color.FromArgb(180, 255, 200) }));
 
             CollapsibleSectionView curveSection = AddItem((string)GetResource(136572), false, true, true);
             binder.rgbCurve = new ConversionHelper((string)GetResource(136596));
             binder.curveMode = new ComboBoxPanel((string)GetResource(115452), new string[] { (string)GetResource(130564), (string)GetResource(131276), (string)GetResource(131292) });
             // The default index is set before the handler is attached, so the initial selection
             // does not raise OnCurveModeChanged.
-            SetSelectedIndex(binder.curveMode, 2);
-            AttachChangeHandler(binder.curveMode, new EventHandler(binder.OnCurveModeChanged));
-            AddToSection(curveSection, binder.curveMode);
-            AddToSection(curveSection, binder.rgbCurve);
-            AddToSection(curveSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136618), (string)GetResource(136624), (string)GetResource(115410) }));
+            SetItemIndex(binder.curveMode, 2);
+            AttachItemChanged(binder.curveMode, new EventHandler(binder.OnCurveModeChanged));
+            AddNodeControl(curveSection, binder.curveMode);
+            AddNodeControl(curveSection, binder.rgbCurve);
+            AddNodeControl(curveSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136618), (string)GetResource(136624), (string)GetResource(115410) }));
 
             CollapsibleSectionView outputSection = AddItem((string)GetResource(136636), false, true, true);
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(136652), 0m, 100m, 0m, 1m, 0));
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(131350), 0.1m, 5m, 1m, 0.1m, 1));
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(136674), 0m, 255m, 0m, 1m, 0));
-            AddToSection(outputSection, new PercentSpinner((string)GetResource(136696), 0m, 100m, 0m, 1m, 0));
-            AddToSection(outputSection, new bw.BoolSetting((string)GetResource(136714), true));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(136652), 0m, 100m, 0m, 1m, 0));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(131350), 0.1m, 5m, 1m, 0.1m, 1));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(136674), 0m, 255m, 0m, 1m, 0));
+            AddNodeControl(outputSection, new PercentSpinner((string)GetResource(136696), 0m, 100m, 0m, 1m, 0));
+            AddNodeControl(outputSection, new bw.BoolSetting((string)GetResource(136714), true));
 
             CollapsibleSectionView optionsSection = AddItem((string)GetResource(136760), false, true, true);
-            AddToSection(optionsSection, new ComboBoxPanel((string)GetResource(136782), new string[] { (string)GetResource(136802), (string)GetResource(136816), (string)GetResource(136832), (string)GetResource(136850) }));
-            AddToSection(optionsSection, new bw.BoolSetting((string)GetResource(136868), false));
-            AddToSection(optionsSection, new bw.BoolSetting((string)GetResource(136902), false));
-            AddToSection(optionsSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136932), (string)GetResource(136942), (string)GetResource(136952) }));
+            AddNodeControl(optionsSection, new ComboBoxPanel((string)GetResource(136782), new string[] { (string)GetResource(136802), (string)GetResource(136816), (string)GetResource(136832), (string)GetResource(136850) }));
+            AddNodeControl(optionsSection, new bw.BoolSetting((string)GetResource(136868), false));
+            AddNodeControl(optionsSection, new bw.BoolSetting((string)GetResource(136902), false));
+            AddNodeControl(optionsSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136932), (string)GetResource(136942), (string)GetResource(136952) }));
 
             // Runs after every section has been added, so the layout covers all controls.
             FinishSettingsLayout();
@@ -80,7 +80,7 @@ namespace App.Editing
             {
                 StopTimer(ItemBt);
                 IsEnabledFlag = true;
-                SetText(StatusLabel, GetResource(135538));
+                SetIhvText(StatusLabel, GetResource(135538));
                 CaptureState();
                 return;
             }
@@ -89,7 +89,7 @@ namespace App.Editing
             // count from the latest edit, so a run of quick edits fires only once.
             StopTimer(ItemBt);
             SetTimerInterval(ItemBt, 16);
-            UpdatePreviewGeometry(ToPattern(GetNumericValue(NoteText)), ToInt32(GetNumericValue(HintText)));
+            UpdatePreviewGeometry(IndexToPattern(GetNumericValue(NoteText)), ToInt32(GetNumericValue(HintText)));
             CaptureState();
 
             // The same HintText value drives both the preview width and the scale, so the two stay
@@ -102,8 +102,8 @@ namespace App.Editing
             {
                 MarginLeft = 0m;
                 MarginTop = scale;
-                SetItemValue(ItemA, MarginLeft);
-                SetItemValue(ItemB, MarginTop);
+                SetDecimalValue(ItemA, MarginLeft);
+                SetDecimalValue(ItemB, MarginTop);
             }
             StartTimer(ItemBt);
         }
@@ -113,7 +113,7 @@ namespace App.Editing
             if (isUpdating || ItemBz == null || !isReadOnly) return;
             StopTimer(ItemBt);
             IsLoaded = true;
-            SetSummary(SummaryText, CastValue(GetResource(136964)));
+            SetLabelText(SummaryText, CastValue(GetResource(136964)));
         }
 
         private void OnValidating(object sender, EventArgs e)
@@ -127,7 +127,7 @@ namespace App.Editing
             if (!IsDirty && StatusLabel != null && HasFocus(StatusLabel))
             {
                 IsEnabledFlag = true;
-                SetText(StatusLabel, GetResource(135538));
+                SetIhvText(StatusLabel, GetResource(135538));
                 return;
             }
 
@@ -137,7 +137,7 @@ namespace App.Editing
             IsLoaded = false;
             IsEnabledFlag = false;
             if (!Validate()) return;
-            SetSummary(SummaryText, null);
+            SetLabelText(SummaryText, null);
             DrainPrimaryBuffer();
         }
 
@@ -147,14 +147,14 @@ namespace App.Editing
         private void CaptureState()
         {
             if (currentItem == null || BufferA == null || BufferB == null) return;
-            if (!IsChecked(BufferA)) return;
+            if (!IsJfuSet(BufferA)) return;
 
             FilterPanel.DecodeRequest request = ImageCodec.CopyState(((ImageDockContent)currentItem).Options, true);
-            request.RawHeight = ToInteger(GetFirstValue(StatusLabel));
-            request.TopMargin = ToInteger(GetSecondValue(StatusLabel));
+            request.RawHeight = ToInt32Value(GetIhpAmount(StatusLabel));
+            request.TopMargin = ToInt32Value(GetIhrAmount(StatusLabel));
             request.RawWidth = ToInt32(GetNumericValue(HintText));
-            request.Pattern = ToPattern(GetNumericValue(NoteText));
-            request.WhiteLevel = ComputeWhiteLevel(request);
+            request.Pattern = IndexToPattern(GetNumericValue(NoteText));
+            request.WhiteLevel = GetPdmCode(request);
             // LeftMargin is forced to 0 before the header is built, so the header derives that
             // value instead of using the old one.
             request.LeftMargin = 0;
@@ -172,7 +172,7 @@ namespace App.Editing
             try
             {
                 // The result is kept at 1 or more.
-                SetNumericValue(BufferB, Clamp(GetHeaderValue(header), 1m, int.MaxValue));
+                SetNumericValue(BufferB, Clamp(GetAfyoIndex(header), 1m, int.MaxValue));
             }
             finally
             {
@@ -199,7 +199,7 @@ namespace App.Editing
             ImageHeader header;
             string error;
             if (ImageHeader.TryCreate(request, default(MatchMode), out header, out error))
-                value = Math.Max(1, GetHeaderValue(header));
+                value = Math.Max(1, GetAfyoIndex(header));
 
             SetNumericValue(BufferB, Clamp(value, 1m, int.MaxValue));
             UpdateEnabledState();
@@ -210,7 +210,7 @@ namespace App.Editing
             if (BufferB != null && BufferA != null)
             {
                 // BufferB is editable only when BufferA is unchecked and isReadOnly is true.
-                SetEnabled(BufferB, isReadOnly && !IsChecked(BufferA));
+                SetActivated(BufferB, isReadOnly && !IsJfuSet(BufferA));
             }
         }
 
@@ -223,7 +223,7 @@ namespace App.Editing
             if (SummaryText != null && HasFocus(SummaryText))
             {
                 IsLoaded = true;
-                SetSummary(SummaryText, CastValue(GetResource(136964)));
+                SetLabelText(SummaryText, CastValue(GetResource(136964)));
                 return;
             }
 
@@ -265,7 +265,7 @@ namespace App.Editing
                 if (LoadSettings(document, request))
                 {
                     HandleEvent(document);
-                    RefreshDocument(ItemBz, document, true, false);
+                    InvokeWyg(ItemBz, document, true, false);
                     return true;
                 }
                 ApplyValues(document);
@@ -291,12 +291,12 @@ namespace App.Editing
                     ApplyValues(document);
                     return false;
                 }
-                RefreshDocument(ItemBz, document, true, false);
+                InvokeWyg(ItemBz, document, true, false);
                 return true;
             }
 
             if (IsDecodePending(document))
-                ResetDecode(document);
+                InvokeUdo(document);
 
             // Contrast is zeroed just before the open, after the range check has already used the
             // request.
@@ -306,7 +306,7 @@ namespace App.Editing
             if (((MainForm)ItemBz).TryOpenDocumentCore(document, request, false, changed, out openError))
             {
                 HandleEvent(document);
-                RefreshDocument(ItemBz, document, true, false);
+                InvokeWyg(ItemBz, document, true, false);
                 return true;
             }
 
