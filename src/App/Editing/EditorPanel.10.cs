@@ -62,7 +62,7 @@ namespace App.Editing
 
             // Standard aspect sizes come last; sizes already found only gain an extra label.
             AddStandardResolutions(candidates, frameBytes, requireExactFrameSize);
-            if (GetCount(candidates) == 0)
+            if (GetItemCount(candidates) == 0)
                 return false;
 
             // Without a dialog, the best candidate is applied straight away, and the method still
@@ -79,7 +79,7 @@ namespace App.Editing
             try
             {
                 Form parentForm = (Form)FindParentForm(this);
-                SetDialogTopMost(dialog, parentForm != null && IsFormTopMost(parentForm));
+                hfv(dialog, parentForm != null && hfu(parentForm));
                 // Cancelling or confirming with nothing selected leaves the fields unchanged and
                 // returns false.
                 if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)
@@ -90,7 +90,7 @@ namespace App.Editing
             finally
             {
                 if (dialog != null)
-                    DisposeDialog(dialog);
+                    ReleaseResource(dialog);
             }
         }
 
@@ -361,7 +361,7 @@ namespace App.Editing
             SetActivated(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
             if (FileNode != null)
                 InvokeIbp(FileNode);
-            UpdateControlStates();
+            RefreshLayout();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -137,7 +137,7 @@ namespace App.Editing
             bool found;
             // Raw images with pixel data are rendered first so the average reflects the rendered
             // colours; all others are sampled straight from the displayed bitmap.
-            if (IsRawImage(image) && HasRawPixels(image))
+            if (IsReady(image) && IsActive(image))
                 found = TryGetAverageColor(image, out r, out g, out b);
             else
                 found = TryGetAverageRgb(GetImage(image), out r, out g, out b);
@@ -170,7 +170,7 @@ namespace App.Editing
                 return false;
             if (ItemBz == null)
                 return false;
-            if (GetRenderer(ItemBz) == null)
+            if (GetAnimatedPanel(ItemBz) == null)
                 return false;
             byte[] pixels;
             int length;
@@ -184,7 +184,7 @@ namespace App.Editing
                 return false;
             using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
-                if (RenderPixels(GetRenderer(ItemBz), pixels, image.Metrics, bitmap) < 0)
+                if (RenderPixels(GetAnimatedPanel(ItemBz), pixels, image.Metrics, bitmap) < 0)
                     return false;
                 return TryGetAverageRgb(bitmap, out red, out green, out blue);
             }

@@ -13,7 +13,6 @@ using Globalization2;
 using Items;
 using Localization;
 using Resources2;
-using State;
 using Ui.Fonts;
 
 namespace App.Editing
@@ -238,12 +237,12 @@ namespace App.Editing
 
         private void OnControlLoad(object sender, EventArgs args)
         {
-            gsh();
+            ScheduleLayout();
         }
 
         private void OnControlAdded(object sender, ControlEventArgs args)
         {
-            gsi();
+            ScheduleLayout();
         }
 
         private void OnLayoutChanged(object sender, EventArgs args)
@@ -263,7 +262,7 @@ namespace App.Editing
                 return;
             }
 
-            gsf();
+            RequestScroll();
         }
 
         /// <summary>

@@ -43,7 +43,7 @@ namespace App.Editing
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetNameList(object target, object items) { ((Widgets2.ComboBoxPanel)target).SetItems((string[])items); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetNameCount(object target) { return ((Widgets2.ComboBoxPanel)target).GetItemCount(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static Decimal ToGrrAmount(int value) { return ToAmountValue(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static Decimal ToGrrAmount(int value) { return ConvertIntToDecimal(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetAmount(object target, Decimal value) { ((CurveControls.ConversionHelper)target).SetGamma(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double GetLqmValue(object target) { return ((ImageProcessing.ImageAdjustments)target).GetLumaRed(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static Decimal ToGrvAmount(double value, int digits) { return ToScaledAmount(value, digits); }
@@ -209,7 +209,7 @@ namespace App.Editing
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double RoundValue(double value) { return Math.Round(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsGkwValid(object value) { return IsReadOnlyItem(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetNameCount(object target) { return ((List<Rendering.FrameInfo>)target).Count; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemCount(object target) { return ((List<Rendering.FrameInfo>)target).Count; }
         /// <summary>
         /// Returns null when the control is not yet placed on a form. Check the result before
         /// passing it to GetTopMost or SetTopMost, which need a non-null Form.

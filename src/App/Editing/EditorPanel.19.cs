@@ -9,7 +9,6 @@ using App.Sidebar;
 using bd;
 using be;
 using bu;
-using cg;
 using ClipboardProfiles;
 using Contracts;
 using cz;
@@ -246,7 +245,7 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static int NormalizeInt(int value)
         {
-            return NormalizeValue(value);
+            return GetEffectiveBits(value);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -14,7 +14,7 @@ namespace App.Editing
 {
     public partial class EditorPanel : UserControl, ILayoutHost
     {
-        private sealed class LayoutDelegates
+        private sealed partial class LayoutDelegates
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void InvokeLayout(object control)

@@ -64,6 +64,7 @@ namespace App.Editing
         private object scrollHost;
         private object HeaderControl;
         private object FooterControl;
+        private object ScrollControl;
         private new object ContextMenu;
 
         // Timers: edit debounce (Bt), YUV edit (Bu), layout (Bv), bitrate (Bw), curve refresh (Bx),

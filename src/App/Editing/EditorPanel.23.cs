@@ -83,6 +83,8 @@ namespace App.Editing
             ItemC = AddSpinner(TextNode, 0m, 16m, 1m, 0.01m, 3, OnDetailsChanged);
             ItemD = AddSpinner(TextNode, 0m, 16m, 1m, 0.01m, 3, OnDetailsChanged);
             ItemE = AddSpinner(TextNode, 0m, 16m, 1m, 0.01m, 3, OnDetailsChanged);
+            AddButton(TextNode, global::Controls2.CheckToggleButton.OwnerHost.Auto);
+            AddButton(TextNode, global::Controls2.CheckToggleButton.OwnerHost.Reset);
 
             FileNode = AddSection(128272);
             ExtraA = AddChoice(FileNode, string.Empty, Enum.GetNames(typeof(Rendering4.RenderMode)), OnFormatChanged);
@@ -93,8 +95,8 @@ namespace App.Editing
             ItemG = AddChoice(NumberNode, string.Empty, new string[] { string.Empty, " ", (string)GetResource(130564), (string)GetResource(131276), (string)GetResource(131292) }, HandleSave);
             ItemH = AddSpinner(NumberNode, 0.1m, 10m, 1m, 0.01m, 2, HandleRefresh);
             ConversionHelper curve = new ConversionHelper(string.Empty);
-            AttachGridChanged(curve, new EventHandler(HandleButtonClick));
-            DetachGridChanged(curve, new EventHandler(HandleValidate));
+            AttachGridChanged(curve, new EventHandler(HandleValidate));
+            DetachGridChanged(curve, new EventHandler(HandleReset));
             SelectedItem = curve;
             AddNodeControl(NumberNode, curve);
 
@@ -328,6 +330,15 @@ namespace App.Editing
             AttachPageChanged(strip, changed);
             AddNodeControl(section, strip);
             return strip;
+        }
+
+        /// <summary>A white balance command button (Auto or Reset), told apart by its tag.</summary>
+        private void AddButton(object section, global::Controls2.CheckToggleButton.OwnerHost kind)
+        {
+            global::Controls2.CheckToggleButton button = new global::Controls2.CheckToggleButton(kind);
+            button.Tag = kind;
+            button.Click += HandleButtonClick;
+            AddNodeControl(section, button);
         }
 
         private static BoolSetting AddToggle(object section, bool value, EventHandler changed)

@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using App.Docking3;
 using App.Docking4;
 using App.Docking5;
+using AnimationClipAlias = Animation.AnimationClip;
 
 namespace App.Editing
 {
@@ -42,7 +43,6 @@ namespace App.Editing
         internal static decimal RoundToDecimal(double value) { return ToGrvAmount(value, 3); }
         internal static bool GetEnabledState(object control) { return ((Control)control).Enabled; }
         internal static bool VisibilityDiffers(object section, bool visible) { return section != null && GetVisible(section) != visible; }
-        internal static int GetArrayLength(object array, int dimension) { return ((Array)array).GetLength(dimension); }
         internal static int GetArrayItem(object matrix, int row, int column) { return ((int[,])matrix)[row, column]; }
         internal static void hfk(object matrix, int row, int column, int value) { ((int[,])matrix)[row, column] = value; }
         internal static AnimatedImagePanel GetAnimatedPanel(object host) { return (AnimatedImagePanel)GetWnzValue(host); }
@@ -60,6 +60,10 @@ namespace App.Editing
             if (control is Numeric.Controls.NumericField)
             {
                 return GetIlcAmount(control);
+            }
+            if (control is Widgets2.ComboBoxPanel)
+            {
+                return GetJcxCount(control);
             }
             return GetNlValue(control);
         }
@@ -89,6 +93,20 @@ namespace App.Editing
 
         internal static void SetMaximum(object spinner, decimal maximum) { hjt(spinner, 0m, maximum); }
         internal static decimal GetMaximum(object spinner) { return ((Control)spinner).Tag is decimal ? (decimal)((Control)spinner).Tag : ((bs.PercentSpinner)spinner).Value; }
+
+        internal static AnimationClipAlias GetClip(object document) { return (AnimationClipAlias)GetDefaultValue(document); }
+        internal static AnimationClipAlias GetAnimationClip(object document) { return (AnimationClipAlias)GetDefaultValue(document); }
+        internal static string GetDocumentSource(object document) { return (string)GetCurrentValue(document); }
+        internal static Array GetClipFrames(object clip) { return (Array)GetContext(clip); }
+        internal static int[,] CreateMatrix(int mode) { return (int[,])ToGlsObject(mode); }
+        internal static double hhj(int bits) { return (double)GetMaxValueForBits(bits); }
+        internal static double ToDoubleValue(double value) { return value; }
+        internal static int ClampInt(object value, int min, int max) { return ClampInt(ToInt32(value), min, max); }
+        internal static ImageFilters2.FilterPanel.BayerPattern IndexToPattern(decimal index) { return IndexToPattern((int)index); }
+        internal static void RefreshView(ImageDockContent document) { InvokeUim(document); }
+        private void SetItemEnabled(object item, bool enabled) { SetActivated(item, enabled); }
+        private bool IsItemChecked(object item) { return IsJfuSet(item); }
+        private void SetItemChecked(object item, bool value) { SetFieldEnabled(item, value); }
 
         /// <summary>Lays the sections out again in the host.</summary>
         private void LayoutSections()

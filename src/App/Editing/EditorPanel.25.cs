@@ -13,7 +13,6 @@ namespace App.Editing
     /// <summary>Helpers over the documents, their players and the main window.</summary>
     public partial class EditorPanel : UserControl
     {
-        internal static int GetCount(List<Rendering.FrameInfo> frames) { return frames.Count; }
         internal static string[] GetModeNames() { return Enum.GetNames(typeof(ei.DemosaicMode)); }
         internal static bool HasImageSet(object document) { return ((ImageDockContent)document).Image != null; }
         internal static ImageDockContent ActiveDocument(object host) { return (ImageDockContent)((MainForm)host).HostContent(); }

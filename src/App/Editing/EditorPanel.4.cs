@@ -303,7 +303,7 @@ namespace App.Editing
 					}
 					SetChildIndex2(GetChildControls(scrollHost), section, index);
 				}
-				UpdateScrollRange();
+				RefreshScroll();
 			}
 			finally
 			{
@@ -343,7 +343,7 @@ namespace App.Editing
 			// Cleared before the fields are refilled, and the buffer source is detached, so
 			// setting values here does not write back to a document.
 			IsVisibleFlag = false;
-			AssignSource(BufferD, null);
+			SetTagValue(BufferD, null);
 			if (hasDocument && document != null)
 			{
 				var state = document.Metrics;
@@ -367,7 +367,7 @@ namespace App.Editing
 				FillCells(cells);
 				SetCellsEnabled(state.ManualMatrix);
 				// A frame rate of 0 or less defaults to 30, and the result is clamped to 1..300.
-				SetNlValue(LabelText, ClampDecimal(NormalizeRate(state.FrameRate <= 0d ? new decimal(30) : ToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
+				SetNlValue(LabelText, ClampDecimal(RoundAmount(state.FrameRate <= 0d ? new decimal(30) : ToDecimal(state.FrameRate)), decimal.One, new decimal(300)));
 				SetActivated(LabelText, IsActive(document) || state.Mode != 0);
 			}
 			else

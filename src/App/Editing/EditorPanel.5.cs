@@ -109,7 +109,7 @@ namespace App.Editing
 			int top = ToInt32Value(GetIhrAmount(StatusLabel));
 			request.RawHeight = height;
 			request.TopMargin = top;
-			request.RawWidth = ToRawWidth(GetJcxCount(HintText));
+			request.RawWidth = IndexToBitDepth(GetJcxCount(HintText));
 			request.Pattern = IndexToPattern(GetJcxCount(NoteText));
 			request.WhiteLevel = GetPdmCode(request);
 			request.LeftMargin = IsJfuSet(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
@@ -152,9 +152,9 @@ namespace App.Editing
 		{
 			if (e == null)
 				return false;
-			if (!IsLoaded(e) || !HasClip(e))
+			if (!IsLoaded2(e) || !IsActive(e))
 				return false;
-			AnimationClip clip = GetDefaultValue(e);
+			AnimationClip clip = GetClip(e);
 			if (clip == null)
 				return false;
 			return GetPayload(clip) == MatchMode.Exact;
@@ -400,7 +400,7 @@ namespace App.Editing
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void SetRecordMatrix(ref AnimatedImagePanel.DeviceState e, int size)
 		{
-			e.ColorMatrix = ToGlsObject(size);
+			e.ColorMatrix = CreateMatrix(size);
 		}
 	}
 }

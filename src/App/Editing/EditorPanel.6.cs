@@ -138,7 +138,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   }
   AddStandardRatios(candidates,pixelCount,format,singleFrame);
   // With no exact fit from any source there is nothing to apply or offer.
-  if(GetCount(candidates)==0) { return false; }
+  if(GetItemCount(candidates)==0) { return false; }
   if(!showDialog) {
    Rendering.FrameInfo best=PickBestFrame(candidates);
    if(best==null) { return false; }

@@ -12,7 +12,6 @@ using Forms.ButtonLayout;
 using ImageFilters2;
 using Imaging7;
 using Rendering5;
-using State;
 using Widgets2;
 
 namespace App.Editing
@@ -65,7 +64,7 @@ namespace App.Editing
             AddNodeControl(optionsSection, new ButtonLayoutPanel(new string[] { (string)GetResource(136932), (string)GetResource(136942), (string)GetResource(136952) }));
 
             // Runs after every section has been added, so the layout covers all controls.
-            FinishSettingsLayout();
+            LayoutSections();
         }
 
         private void OnValueChanged(object sender, EventArgs e)
@@ -89,7 +88,7 @@ namespace App.Editing
             // count from the latest edit, so a run of quick edits fires only once.
             StopTimer(ItemBt);
             SetTimerInterval(ItemBt, 16);
-            UpdatePreviewGeometry(IndexToPattern(GetNumericValue(NoteText)), ToInt32(GetNumericValue(HintText)));
+            UpdatePatternNote(IndexToPattern(GetNumericValue(NoteText)), ToInt32(GetNumericValue(HintText)));
             CaptureState();
 
             // The same HintText value drives both the preview width and the scale, so the two stay
@@ -257,7 +256,7 @@ namespace App.Editing
             // options with the new request.
             FilterPanel.DecodeRequest previous = ImageCodec.CopyState(document.Options, true);
             FilterPanel.DecodeRequest request = BuildState(document);
-            bool changed = HasChanges(previous, request);
+            bool changed = StatesEqual(previous, request);
 
             // A decode that is still pending takes the new settings directly, with no range check.
             if (IsDecodePending(document))

@@ -43,7 +43,7 @@ namespace App.Editing
                 SetLevelS(StatusLabel, Clamp(ToDecimal(options.TopMargin <= 0
                     ? 1
                     : options.TopMargin), decimal.One, new decimal(65536)));
-                NotifyChanged(StatusLabel, null);
+                SetIhvText(StatusLabel, null);
 
                 if (ValueText != null)
                 {
@@ -55,7 +55,7 @@ namespace App.Editing
                 }
                 if (HintText != null)
                 {
-                    SetItemIndex(HintText, GetWidthItem(options.RawWidth));
+                    SetItemIndex(HintText, BitDepthToIndex(options.RawWidth));
                 }
 
                 // A None pattern is replaced by the default for the current depth, and the same
@@ -65,7 +65,7 @@ namespace App.Editing
                     : options.Pattern;
                 if (NoteText != null)
                 {
-                    SetItemIndex(NoteText, GetPatternItem(pattern));
+                    SetItemIndex(NoteText, PatternToIndex(pattern));
                 }
                 if (SummaryText != null)
                 {
@@ -85,7 +85,7 @@ namespace App.Editing
                 }
 
                 UpdatePatternNote(pattern, options.RawWidth);
-                AdjustScale(GetScaleForWidth(options.RawWidth));
+                AdjustScale(GetMaxValueForBits(options.RawWidth));
             }
             finally
             {
@@ -218,7 +218,7 @@ namespace App.Editing
             request.TopMargin = ToInt32Value(GetIhrAmount(StatusLabel));
             request.ColorCount = ClampInt(GetItemValue(ValueText), 0, 4);
             request.BlackLevel = ClampInt(GetItemValue(TooltipText), 0, 1);
-            request.RawWidth = ToWidth(GetItemValue(HintText));
+            request.RawWidth = ToInt32(GetItemValue(HintText));
             request.Pattern = IndexToPattern(GetItemValue(NoteText));
             request.WhiteLevel = GetPdmCode(request);
             request.CropX = ToInt32Value(GetNumericValue(SummaryText));
@@ -250,7 +250,7 @@ namespace App.Editing
             }
 
             ImageAdjustments adjustments = (ImageAdjustments)GetAdjustments(content);
-            SetAdvancedMode(adjustments, enabled);
+            SetLqlFlag(adjustments, enabled);
             if (enabled)
             {
                 SetLowerBound(adjustments, ScaleLxi(GetLowerLevel(request), request.RawWidth));
@@ -271,8 +271,8 @@ namespace App.Editing
             ushort newMax = MaxForBits(newBits);
             ushort lower = (ushort)ScaleToUshort(MarginLeft, oldBits);
             ushort upper = (ushort)ScaleToUshort(MarginTop, oldBits);
-            ushort scaledLower = ScaleLevel(lower, oldBits, newBits, oldMax, newMax);
-            ushort scaledUpper = ScaleLevel(upper, oldBits, newBits, oldMax, newMax);
+            ushort scaledLower = RoundToPrecision(lower, oldBits, newBits, oldMax, newMax);
+            ushort scaledUpper = RoundToPrecision(upper, oldBits, newBits, oldMax, newMax);
 
             // Keeps the upper level strictly above the lower one after rescaling. It first raises
             // the upper level to the full new range, and only pulls the lower level down when that
@@ -324,8 +324,8 @@ namespace App.Editing
 
             for (int index = 0; index < 4; index++)
             {
-                request.RawImage[index] = ScaleLevel(request.RawImage[index], oldBits, request.RawWidth, oldMax, newMax);
-                request.CurveTable[index] = ScaleLevel(request.CurveTable[index], oldBits, request.RawWidth, oldMax, newMax);
+                request.RawImage[index] = RoundToPrecision(request.RawImage[index], oldBits, request.RawWidth, oldMax, newMax);
+                request.CurveTable[index] = RoundToPrecision(request.CurveTable[index], oldBits, request.RawWidth, oldMax, newMax);
                 // A pair whose upper value is already above its lower value is left as scaled.
                 // Otherwise the same repair as in UpdateLimits is applied to this channel.
                 if (request.CurveTable[index] > request.RawImage[index])

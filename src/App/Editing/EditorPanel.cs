@@ -9,12 +9,9 @@ using App.Docking4;
 using App.Sidebar;
 using Common2;
 using Contracts;
-using DataViews;
 using FrameSources;
 using Globalization2;
 using ImageFilters2;
-using ImageTypes;
-using Importing;
 using Loading;
 using PixelScope;
 using ProfileFiltering;
@@ -41,13 +38,13 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         }
 
         RefreshState();
-        RefreshVisibleContent();
+        RefreshScroll();
     }
 
     protected override void OnSizeChanged(System.EventArgs e)
     {
         base.OnSizeChanged(e);
-        UpdateContentLayout();
+        LayoutSections();
     }
 
     protected override void OnHandleDestroyed(System.EventArgs e)
@@ -122,7 +119,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             return;
         }
 
-        UpdateContentLayout();
+        LayoutSections();
         Invalidate(true);
 
         Control host = (Control)scrollHost;
@@ -197,7 +194,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             StopIfPresent(RefreshTimer);
             if (host != null && !host.IsDisposed)
             {
-                ApplyPendingLayout();
+                LayoutSections();
                 ((DataBindingSource)scrollHost).RefreshLayout();
             }
         }
@@ -263,13 +260,13 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         SetSectionAutoSize(section, false);
         SetSectionCollapsible(section, collapsible);
         SetSectionCollapsed(section, collapsed);
-        SetSectionWidth(section, GetDefaultSectionWidth());
+        SetWidth2(section, GetDefaultSectionWidth());
         // Sections start with AutoSize off and the default width. The panel's resize and selection
         // handlers are attached before the section joins the host, and LayoutSections then places
         // it.
-        SetSectionIcon(section, CastValue(GetResource(128762)));
-        AddSectionResizeHandler(section, new EventHandler(OnPanelResize));
-        AddSectionSelectionHandler(section, new EventHandler(OnSelectionChanged));
+        SetNodeTitle(section, CastValue(GetResource(128762)));
+        AddResizeHandler(section, new EventHandler(OnPanelResize));
+        AddNodeCollapsedHandler(section, new EventHandler(OnSelectionChanged));
         AssignContextMenu(section, ContextMenu);
         ((Control)scrollHost).Controls.Add(section);
         LayoutSections();
@@ -501,14 +498,14 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         // The frame source is built only to prove the request can be resolved. It is released at
         // once, whether or not the build succeeded.
         FilterPanel.DecodeRequest request = ImageCodec.CopyState(((ProfileSnapshot)filter.Label).Session, true);
-        request.Make = GetCurrentValue(document);
+        request.Make = GetDocumentSource(document);
         if (string.IsNullOrEmpty(request.Model))
         {
             request.Model = (string)document.ThumbnailSource;
         }
 
         MatchMode matchMode = MatchMode.Auto;
-        AnimationClip clip = GetDefaultValue(document);
+        AnimationClip clip = GetAnimationClip(document);
         bool isAnimated = clip != null && GetKind(clip) == ImageKind.Animated;
         if (isAnimated)
         {
@@ -522,7 +519,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         FrameSource frames;
         string detail;
         bool built;
-        Array clipFrames = isAnimated ? GetContext(clip) : null;
+        Array clipFrames = isAnimated ? GetClipFrames(clip) : null;
         if (clipFrames != null && clipFrames.Length > 0)
         {
             built = ResultFactory.TryBuildArray(clipFrames, request, matchMode, out frames, out detail);
@@ -534,7 +531,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
 
         if (frames != null)
         {
-            ReleaseFrameSource(frames);
+            ReleaseResource(frames);
         }
 
         if (built)
