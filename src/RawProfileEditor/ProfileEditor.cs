@@ -33,6 +33,7 @@ using ProfileBridge;
 using ProfileManagement;
 using ProfileSync;
 using Resources2;
+using t;
 using Ui.Fonts;
 
 namespace RawProfileEditor
