@@ -259,7 +259,7 @@ namespace Playback
             {
                 // SeekFrame clamps the requested index and stores it, so a managed read also moves
                 // the current frame to the clamped position.
-                if (SeekFrame(index)) { return ((hu.FrameSource)frameSource).TryGetFrame(currentIndex, out frame, out error); }
+                if (SeekFrame(index)) { return ((hu.FrameSource)frameSource).TryReadFrame(currentIndex, out frame, out error); }
                 frame = null;
                 error = (string)LookupMessage(260842);
                 return false;
@@ -272,7 +272,7 @@ namespace Playback
                 return false;
             }
             // The resolved source is released even when TryGetFrame throws.
-            try { return resolved.TryGetFrame(index, out frame, out error); }
+            try { return resolved.TryReadFrame(index, out frame, out error); }
             finally { if (resolved != null) { ReleaseResource(resolved); } }
         }
 
@@ -314,17 +314,17 @@ namespace Playback
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object LookupMessage(int id) { return Resources2.ResourceStrings.Get(id); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool HasEnded(object e) { return ((App.Docking3.ImageDockContent)e).HasMultipleLayers(); }
+        internal static bool HasEnded(object e) { return ((App.Docking3.ImageDockContent)e).HasMultipleLayers; }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetManagedFrameCount(object e) { return ((hu.FrameSource)e).FrameCount; }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool IsNativeSource(object e) { return ((App.Docking3.ImageDockContent)e).IsEngaged(); }
+        internal static bool IsNativeSource(object e) { return ((App.Docking3.ImageDockContent)e).IsEngaged; }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static hp.ImageKind GetManagedKind(object e) { return ((hu.FrameSource)e).Kind; }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int GetNativeFrameCount(object e) { return ((App.Docking3.ImageDockContent)e).ComputeLayer(); }
+        internal static int GetNativeFrameCount(object e) { return ((App.Docking3.ImageDockContent)e).ComputeLayer; }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int GetNativeIndex(object e) { return ((App.Docking3.ImageDockContent)e).LastIndex(); }
+        internal static int GetNativeIndex(object e) { return ((App.Docking3.ImageDockContent)e).LastIndex; }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static double RoundValue(double e) { return Round(e); }
         [MethodImpl(MethodImplOptions.NoInlining)]
