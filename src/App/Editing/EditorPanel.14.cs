@@ -53,14 +53,14 @@ namespace App.Editing
 				return;
 			}
 			// The cast throws if GetAdjustments returns something other than ImageAdjustments.
-			ImageAdjustments adjustments = (ImageAdjustments)this.GetAdjustments(content);
+			ImageAdjustments adjustments = (ImageAdjustments)GetAdjustments(content);
 			this.SetAdjustmentEnabled(adjustments, enabled);
 			this.SetLow(adjustments, lowValue);
 			this.SetMid(adjustments, midValue);
 			this.SetHigh(adjustments, highValue);
 			// The setters run before RefreshContent and UpdateBinding, so the refresh and the
 			// binding update see all four new values together.
-			this.InvokeUim(content);
+			InvokeUim(content);
 			this.UpdateBinding(commit, true);
 		}
 
@@ -76,8 +76,8 @@ namespace App.Editing
 			}
 			this.RaiseSelectionChanged(false);
 			StopTimer(this.ItemBy);
-			this.SetTimerInterval(this.ItemBy, this.GetRowHeight());
-			this.StartTimer(this.ItemBy);
+			SetTimerInterval(this.ItemBy, this.GetRowHeight());
+			StartTimer(this.ItemBy);
 		}
 
 		private void OnViewResized(object sender, EventArgs e)
@@ -424,7 +424,7 @@ namespace App.Editing
 			// Each request records a new DragIndex value. RestoreScrollPosition can compare it
 			// with the current value to tell whether a newer request has replaced it.
 			request.restoreVersion = ++this.DragIndex;
-			((DataBindingSource)this.scrollHost).ScrollTo(request.requestedScrollY.Value);
+			((DataBindingSource)this.scrollHost).SetScrollY(request.requestedScrollY.Value);
 			if (!this.IsHandleCreated)
 			{
 				return;

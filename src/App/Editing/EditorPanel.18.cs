@@ -209,7 +209,7 @@ namespace App.Editing
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double RoundValue(double value) { return Math.Round(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsGkwValid(object value) { return IsReadOnlyItem(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemCount(object target) { return ((List<Rendering.FrameInfo>)target).Count; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemCount(object target) { return ((List<global::Rendering.FrameInfo>)target).Count; }
         /// <summary>
         /// Returns null when the control is not yet placed on a form. Check the result before
         /// passing it to GetTopMost or SetTopMost, which need a non-null Form.
@@ -225,8 +225,8 @@ namespace App.Editing
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static DialogResult ShowFormDialog(object target, object owner) { return ((Form)target).ShowDialog((IWin32Window)owner); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetOsbValue(object target) { return ((ResolutionPicker.ResolutionDialog)target).GetSelectedImage(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemWidth(object target) { return ((Rendering.FrameInfo)target).Width; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemHeight(object target) { return ((Rendering.FrameInfo)target).Height; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemWidth(object target) { return ((global::Rendering.FrameInfo)target).Width; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetItemHeight(object target) { return ((global::Rendering.FrameInfo)target).Height; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double ComputeGmc(int width, int height) { return FindClosestRatio(width, height); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double ComputeGme(int width, int height) { return GetTolerance(width, height); }
         /// <summary>

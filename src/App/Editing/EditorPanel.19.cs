@@ -1,4 +1,5 @@
 using System;
+using CurveControls;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
@@ -393,7 +394,7 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool IsMxReady(object panel)
         {
-            return ((LayoutPanel)panel).IsReady();
+            return ((LayoutPanel)panel).IsActive;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -409,13 +410,13 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool TryMxUpdate(object panel, bool force, int count)
         {
-            return ((LayoutPanel)panel).TryUpdate(force, count);
+            return ((LayoutPanel)panel).SetActive(force, count);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void RunMxUpdate(object panel)
         {
-            ((LayoutPanel)panel).RunUpdate();
+            ((LayoutPanel)panel).CancelDrag();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -25,7 +25,7 @@ namespace App.Editing
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void ApplyScrollOffset(object source, int offset)
             {
-                ((DataBindingSource)source).hrz(offset);
+                ((DataBindingSource)source).SetScrollY(offset);
             }
         }
 

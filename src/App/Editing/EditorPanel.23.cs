@@ -58,10 +58,10 @@ namespace App.Editing
             DetachNgChanged(StatusLabel, new EventHandler(OnValidating));
             AttachNgSelected(StatusLabel, new EventHandler(HandleLoaded));
             DetachNgSelected(StatusLabel, new EventHandler(HandleChanged2));
-            HintText = AddChoice(RootNode, Label(143346, 143368), new string[] { "8", "10", "12", "14", "16" }, OnValueChanged);
+            HintText = AddChoice(RootNode, Label(143346, 143368), new string[] { "8", "10", "12", "14", "16", "18", "20", "22", "24" }, OnValueChanged);
             ValueText = AddChoice(RootNode, Label(143376, 143406), new string[] { "0", "1", "2", "3", "4" }, OnValueChanged);
             TooltipText = AddChoice(RootNode, Label(143426, 143450), new string[] { "0", "1" }, OnValueChanged);
-            NoteText = AddChoice(RootNode, Label(143460, 143492), Enum.GetNames(typeof(ImageFilters2.FilterPanel.BayerPattern)), OnValueChanged);
+            NoteText = AddChoice(RootNode, Label(143460, 143492), new string[] { GetPatternName(ImageFilters2.FilterPanel.BayerPattern.Rggb), GetPatternName(ImageFilters2.FilterPanel.BayerPattern.Grbg), GetPatternName(ImageFilters2.FilterPanel.BayerPattern.Gbrg) }, OnValueChanged);
             AddNodeControl(RootNode, StatusLabel);
             SummaryText = new App.Controls5.LabeledNumericInput(Label(143504, 143534), 0m, int.MaxValue, 0m, 1m, 0);
             AttachLabelClick(SummaryText, new EventHandler(OnStatusRefresh));

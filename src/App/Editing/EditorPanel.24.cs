@@ -32,7 +32,7 @@ namespace App.Editing
 
         internal static void StartTimer(object timer) { ((Timer)timer).Start(); }
         internal static bool hjq(object timer) { return ((Timer)timer).Enabled; }
-        internal static int hfy(object frame) { return ((Rendering.FrameInfo)frame).Width; }
+        internal static int hfy(object frame) { return ((global::Rendering.FrameInfo)frame).Width; }
         internal static void SetTagValue(object control, object tag) { ((Control)control).Tag = tag; }
         internal static void SetToolbarState(object panel, bool value) { ((Control)panel).Enabled = value; }
         internal static bool TextEquals(object first, object second) { return string.Equals((string)first, (string)second, StringComparison.Ordinal); }

@@ -128,7 +128,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   int width=metrics.Width;
   int height=metrics.Height;
   bool singleFrame=IsActive(content);
-  System.Collections.Generic.List<Rendering.FrameInfo> candidates=new System.Collections.Generic.List<Rendering.FrameInfo>();
+  System.Collections.Generic.List<global::Rendering.FrameInfo> candidates=new System.Collections.Generic.List<global::Rendering.FrameInfo>();
   // The image's current size is tried first, so it gets the first label if another source produces
   // the same size.
   AddOrUpdateEntry(candidates,width,height,pixelCount,format,CastValue(GetResource(135908)),singleFrame);
@@ -140,7 +140,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   // With no exact fit from any source there is nothing to apply or offer.
   if(GetItemCount(candidates)==0) { return false; }
   if(!showDialog) {
-   Rendering.FrameInfo best=PickBestFrame(candidates);
+   global::Rendering.FrameInfo best=PickBestFrame(candidates);
    if(best==null) { return false; }
    return ApplyDimensions(hfy(best),GetItemHeight(best));
   }
@@ -171,14 +171,14 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   return this;
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
- private static Rendering.FrameInfo PickBestFrame(System.Collections.Generic.List<Rendering.FrameInfo> frames) {
+ private static global::Rendering.FrameInfo PickBestFrame(System.Collections.Generic.List<global::Rendering.FrameInfo> frames) {
   if(frames==null||frames.Count==0) { return null; }
   // A single candidate is returned without the frame-count check applied to longer lists.
   if(frames.Count==1) { return frames[0]; }
-  Rendering.FrameInfo best=null;
+  global::Rendering.FrameInfo best=null;
   double bestScore=double.MaxValue;
   for(int index=0; index<frames.Count; index++) {
-   Rendering.FrameInfo frame=frames[index];
+   global::Rendering.FrameInfo frame=frames[index];
    // Only candidates that account for exactly one frame can be auto-picked; multi-frame entries
    // appear only in the dialog.
    if(frame==null||frame.FrameCount!=1L) { continue; }
@@ -238,7 +238,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   return ValidateEdit(true);
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
- private static void AddOrUpdateEntry(System.Collections.Generic.List<Rendering.FrameInfo> frames,int width,int height,long pixelCount,int format,object label,bool singleFrame) {
+ private static void AddOrUpdateEntry(System.Collections.Generic.List<global::Rendering.FrameInfo> frames,int width,int height,long pixelCount,int format,object label,bool singleFrame) {
   if(frames==null||width<=0||height<=0) { return; }
   if(!CheckParity(width,format,true)||!CheckParity(height,format,false)) { return; }
   long area=((long)width*(long)height);
@@ -257,8 +257,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    }
    return;
   }
-  System.Collections.Generic.List<Rendering.FrameInfo> target=frames;
-  Rendering.FrameInfo entry=new Rendering.FrameInfo() {
+  System.Collections.Generic.List<global::Rendering.FrameInfo> target=frames;
+  global::Rendering.FrameInfo entry=new global::Rendering.FrameInfo() {
    Width=width,
    Height=height,
    FrameCount=frameCount
@@ -267,7 +267,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   target.Add(entry);
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
- private static void AddScaledEntries(System.Collections.Generic.List<Rendering.FrameInfo> frames,int width,int height,long pixelCount,int format,bool singleFrame) {
+ private static void AddScaledEntries(System.Collections.Generic.List<global::Rendering.FrameInfo> frames,int width,int height,long pixelCount,int format,bool singleFrame) {
   for(int index=0; index<((System.Array)ChangedEventKey).Length; index++) {
    int divisor=((int[])ChangedEventKey)[index];
    // A divisor is used only when it divides both sides evenly, so scaled sizes stay whole.
@@ -277,7 +277,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   }
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
- private static void AddStandardRatios(System.Collections.Generic.List<Rendering.FrameInfo> frames,long pixelCount,int format,bool singleFrame) {
+ private static void AddStandardRatios(System.Collections.Generic.List<global::Rendering.FrameInfo> frames,long pixelCount,int format,bool singleFrame) {
   AddEntriesForRatio(frames,pixelCount,format,4,3,singleFrame);
   AddEntriesForRatio(frames,pixelCount,format,3,2,singleFrame);
   AddEntriesForRatio(frames,pixelCount,format,16,9,singleFrame);
@@ -285,7 +285,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   AddEntriesForRatio(frames,pixelCount,format,1,1,singleFrame);
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
- private static void AddEntriesForRatio(System.Collections.Generic.List<Rendering.FrameInfo> frames,long pixelCount,int format,int ratioWidth,int ratioHeight,bool singleFrame) {
+ private static void AddEntriesForRatio(System.Collections.Generic.List<global::Rendering.FrameInfo> frames,long pixelCount,int format,int ratioWidth,int ratioHeight,bool singleFrame) {
   if(pixelCount<=0L||ratioWidth<=0||ratioHeight<=0) { return; }
   // Ideal width for area A and ratio w:h is sqrt(A*w/h); e.g. 1,920,000 pixels at 4:3 gives
   // sqrt(2,560,000) = 1600.

@@ -1,4 +1,5 @@
 using System;
+using CurveControls;
 using System.Drawing;
 using System.Windows.Forms;
 using App.Docking3;

@@ -219,7 +219,7 @@ namespace App.Editing
             request.ColorCount = ClampInt(GetItemValue(ValueText), 0, 4);
             request.BlackLevel = ClampInt(GetItemValue(TooltipText), 0, 1);
             request.RawWidth = ToInt32(GetItemValue(HintText));
-            request.Pattern = IndexToPattern(GetItemValue(NoteText));
+            request.Pattern = IndexToPattern(GetJcxCount(NoteText));
             request.WhiteLevel = GetPdmCode(request);
             request.CropX = ToInt32Value(GetNumericValue(SummaryText));
             request.LeftMargin = IsJfuSet(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));

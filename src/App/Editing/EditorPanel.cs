@@ -8,9 +8,11 @@ using App.Docking3;
 using App.Docking4;
 using App.Sidebar;
 using Common2;
+using bd;
 using Contracts;
-using FrameSources;
 using Globalization2;
+using hp;
+using hu;
 using ImageFilters2;
 using Loading;
 using PixelScope;
@@ -216,7 +218,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
                 host.PerformLayout();
                 if (scrollPosition.HasValue)
                 {
-                    ((DataBindingSource)scrollHost).SetScrollPosition(scrollPosition.Value);
+                    ((DataBindingSource)scrollHost).SetScrollY(scrollPosition.Value);
                 }
 
                 ((DataBindingSource)scrollHost).RefreshLayout();
