@@ -28,7 +28,26 @@ namespace ClipboardProfiles
 		private static EventHandler changedHandler;
 
 		[DllImport("USER32.DLL", EntryPoint = "GetClipboardSequenceNumber")]
-		private static extern uint GetClipboardSequenceNumber();
+		private static extern uint GetClipboardSequenceNumberNative();
+
+		/// <summary>
+		/// The clipboard's change count; where user32 is missing (Mono) it stays 0, so the cached
+		/// profile is served until this process copies again.
+		/// </summary>
+		private static uint GetClipboardSequenceNumber()
+		{
+			try
+			{
+				return GetClipboardSequenceNumberNative();
+			}
+			catch (DllNotFoundException)
+			{
+			}
+			catch (EntryPointNotFoundException)
+			{
+			}
+			return 0;
+		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static void AddChangedHandler(object value)
