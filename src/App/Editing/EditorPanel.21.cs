@@ -99,7 +99,7 @@ namespace App.Editing
         private static readonly object ClickEventKey = new int[0, 2];
         /// <summary>Divisors offered for each base size.</summary>
         private static readonly object ChangedEventKey = new int[] { 1 };
-        /// <summary>Names of the YUV formats, by format number.</summary>
-        private static readonly object SelectionKey = new string[12];
+        /// <summary>The YUV format choices, by format number (0 to 11).</summary>
+        private static readonly object SelectionKey = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "10", "11" };
     }
 }
