@@ -1478,7 +1478,7 @@ namespace RawProfileEditor
         {
             using (TextEntryDialog dialog = new TextEntryDialog(suggested, names))
             {
-                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText : null;
+                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText() : null;
             }
         }
 
