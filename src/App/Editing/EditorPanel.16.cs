@@ -1,4 +1,5 @@
 using System;
+using CurveControls;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -13,7 +14,6 @@ using Globalization2;
 using Items;
 using Localization;
 using Resources2;
-using State;
 using Ui.Fonts;
 
 namespace App.Editing
@@ -238,12 +238,12 @@ namespace App.Editing
 
         private void OnControlLoad(object sender, EventArgs args)
         {
-            gsh();
+            ScheduleLayout();
         }
 
         private void OnControlAdded(object sender, ControlEventArgs args)
         {
-            gsi();
+            ScheduleLayout();
         }
 
         private void OnLayoutChanged(object sender, EventArgs args)
@@ -263,7 +263,7 @@ namespace App.Editing
                 return;
             }
 
-            gsf();
+            RequestScroll();
         }
 
         /// <summary>
