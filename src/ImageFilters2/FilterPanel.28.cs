@@ -140,8 +140,8 @@ namespace ImageFilters2
             PreviewControl.Click += HandleConfirmClick;
             StartTimers();
 
-            SetAutoScaleSize(this, new SizeF(6f, 12f));
-            SetAutoScaleModeValue(this, AutoScaleMode.Font);
+            // The layout is in fixed pixels (LayoutDetails, RefreshLayout), so nothing is scaled.
+            SetAutoScaleModeValue(this, AutoScaleMode.None);
             SetBorderStyle(this, FormBorderStyle.FixedDialog);
             SetMaximizeBox(this, false);
             SetMinimizeBox(this, false);
