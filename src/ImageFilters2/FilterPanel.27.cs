@@ -194,6 +194,12 @@ namespace ImageFilters2
                 Trace.WriteLine(error);
                 return -1;
             }
+            return DecodeSamples(panel, request, raw);
+        }
+
+        /// <summary>The decode of RunPipeline for samples already read.</summary>
+        private static int DecodeSamples(FilterPanel panel, DecodeRequest request, ushort[] raw)
+        {
             int width = request.RawHeight;
             int height = request.TopMargin;
             int bits = BitLength(request.RawWidth);

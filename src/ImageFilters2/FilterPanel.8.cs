@@ -377,7 +377,13 @@ namespace ImageFilters2
             }
             else if (!DecodeImageCore(request, null, request.RawWidth, frame, out bitmap, out pixels, out descriptor, out result, out error))
             {
-                return false;
+                // Without the native renderer (as under Mono) the managed decode does the job.
+                if (DecodeSamples(this, request, frame) != 0)
+                {
+                    return false;
+                }
+                error = null;
+                return true;
             }
 
             // The old bitmap is disposed only when the pipeline returned a different object.
