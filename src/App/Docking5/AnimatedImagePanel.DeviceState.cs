@@ -6,6 +6,12 @@ namespace App.Docking5
     public partial class AnimatedImagePanel : DockContent
     {
         /// <summary>
+        /// Levels 0 to 11 map to a factor, for example level 7 gives 2.0. Any other level,
+        /// including negatives, returns 0.0, which callers must not divide by.
+        /// </summary>
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)] public static double GetScaleFactor(int level) { switch (level) { case 0: return 1.0; case 1: case 2: case 3: case 4: return 1.5; case 5: case 6: case 7: case 8: case 9: case 10: return 2.0; case 11: return 3.0; } return 0.0; }
+
+        /// <summary>
         /// This is a value type, so assigning it copies every field. FileNames and ColorMatrix are arrays,
         /// though, so copies still share the same array objects.
         /// </summary>

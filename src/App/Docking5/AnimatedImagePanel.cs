@@ -361,12 +361,6 @@ namespace App.Docking5
             return false;
         }
 
-        /// <summary>
-        /// Levels 0 to 11 map to a factor, for example level 7 gives 2.0. Any other level,
-        /// including negatives, returns 0.0, which callers must not divide by.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public static double GetScaleFactor(int level) { switch (level) { case 0: return 1.0; case 1: case 2: case 3: case 4: return 1.5; case 5: case 6: case 7: case 8: case 9: case 10: return 2.0; case 11: return 3.0; } return 0.0; }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static long ComputeLength(DeviceState state)
         {
