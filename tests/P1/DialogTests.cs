@@ -1,6 +1,8 @@
 using System.Linq;
 using System.Windows.Forms;
+using System;
 using Installer;
+using SystemInfo;
 using Resources2;
 using Xunit;
 
@@ -29,6 +31,27 @@ namespace Tests.P1
                 Assert.Equal(ResourceStrings.agwv(148096), first.GetControlFromPosition(0, 0).Text);
                 Assert.Equal(ResourceStrings.agwv(148140), first.GetControlFromPosition(0, 1).Text);
                 Assert.Equal(ResourceStrings.agwv(148176), first.GetControlFromPosition(1, 1).Text);
+            }
+        }
+
+        [Fact]
+        public void TheSystemInfoTableIsFilledAndCopied()
+        {
+            using (SystemInfoForm form = new SystemInfoForm())
+            {
+                form.Show();
+                Application.DoEvents();
+
+                TableLayoutPanel table = form.Controls.OfType<TableLayoutPanel>().Single();
+                Assert.Equal(11, table.RowCount);
+                Assert.Equal(ResourceStrings.agwv(146316), table.GetControlFromPosition(0, 4).Text);
+                Assert.Equal(Environment.OSVersion.VersionString, table.GetControlFromPosition(1, 4).Text);
+                Assert.EndsWith(Environment.Version.ToString(), table.GetControlFromPosition(1, 2).Text);
+
+                form.Controls.OfType<Button>().Single(b => b.Text == ResourceStrings.agwv(147224)).PerformClick();
+                string copied = Clipboard.GetText();
+                Assert.StartsWith(ResourceStrings.agwv(6846), copied);
+                Assert.Contains(ResourceStrings.agwv(147468) + Environment.OSVersion.VersionString, copied);
             }
         }
 
