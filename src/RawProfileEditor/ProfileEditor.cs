@@ -33,6 +33,7 @@ using ProfileBridge;
 using ProfileManagement;
 using ProfileSync;
 using Resources2;
+using t;
 using Ui.Fonts;
 
 namespace RawProfileEditor
@@ -1477,7 +1478,7 @@ namespace RawProfileEditor
         {
             using (TextEntryDialog dialog = new TextEntryDialog(suggested, names))
             {
-                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText : null;
+                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText() : null;
             }
         }
 

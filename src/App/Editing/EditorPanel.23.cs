@@ -58,10 +58,10 @@ namespace App.Editing
             DetachNgChanged(StatusLabel, new EventHandler(OnValidating));
             AttachNgSelected(StatusLabel, new EventHandler(HandleLoaded));
             DetachNgSelected(StatusLabel, new EventHandler(HandleChanged2));
-            HintText = AddChoice(RootNode, Label(143346, 143368), new string[] { "8", "10", "12", "14", "16" }, OnValueChanged);
+            HintText = AddChoice(RootNode, Label(143346, 143368), new string[] { "8", "10", "12", "14", "16", "18", "20", "22", "24" }, OnValueChanged);
             ValueText = AddChoice(RootNode, Label(143376, 143406), new string[] { "0", "1", "2", "3", "4" }, OnValueChanged);
             TooltipText = AddChoice(RootNode, Label(143426, 143450), new string[] { "0", "1" }, OnValueChanged);
-            NoteText = AddChoice(RootNode, Label(143460, 143492), Enum.GetNames(typeof(ImageFilters2.FilterPanel.BayerPattern)), OnValueChanged);
+            NoteText = AddChoice(RootNode, Label(143460, 143492), new string[] { GetPatternName(ImageFilters2.FilterPanel.BayerPattern.Rggb), GetPatternName(ImageFilters2.FilterPanel.BayerPattern.Grbg), GetPatternName(ImageFilters2.FilterPanel.BayerPattern.Gbrg) }, OnValueChanged);
             AddNodeControl(RootNode, StatusLabel);
             SummaryText = new App.Controls5.LabeledNumericInput(Label(143504, 143534), 0m, int.MaxValue, 0m, 1m, 0);
             AttachLabelClick(SummaryText, new EventHandler(OnStatusRefresh));
@@ -83,6 +83,8 @@ namespace App.Editing
             ItemC = AddSpinner(TextNode, 0m, 16m, 1m, 0.01m, 3, OnDetailsChanged);
             ItemD = AddSpinner(TextNode, 0m, 16m, 1m, 0.01m, 3, OnDetailsChanged);
             ItemE = AddSpinner(TextNode, 0m, 16m, 1m, 0.01m, 3, OnDetailsChanged);
+            AddButton(TextNode, global::Controls2.CheckToggleButton.OwnerHost.Auto);
+            AddButton(TextNode, global::Controls2.CheckToggleButton.OwnerHost.Reset);
 
             FileNode = AddSection(128272);
             ExtraA = AddChoice(FileNode, string.Empty, Enum.GetNames(typeof(Rendering4.RenderMode)), OnFormatChanged);
@@ -93,8 +95,8 @@ namespace App.Editing
             ItemG = AddChoice(NumberNode, string.Empty, new string[] { string.Empty, " ", (string)GetResource(130564), (string)GetResource(131276), (string)GetResource(131292) }, HandleSave);
             ItemH = AddSpinner(NumberNode, 0.1m, 10m, 1m, 0.01m, 2, HandleRefresh);
             ConversionHelper curve = new ConversionHelper(string.Empty);
-            AttachGridChanged(curve, new EventHandler(HandleButtonClick));
-            DetachGridChanged(curve, new EventHandler(HandleValidate));
+            AttachGridChanged(curve, new EventHandler(HandleValidate));
+            DetachGridChanged(curve, new EventHandler(HandleReset));
             SelectedItem = curve;
             AddNodeControl(NumberNode, curve);
 
@@ -328,6 +330,15 @@ namespace App.Editing
             AttachPageChanged(strip, changed);
             AddNodeControl(section, strip);
             return strip;
+        }
+
+        /// <summary>A white balance command button (Auto or Reset), told apart by its tag.</summary>
+        private void AddButton(object section, global::Controls2.CheckToggleButton.OwnerHost kind)
+        {
+            global::Controls2.CheckToggleButton button = new global::Controls2.CheckToggleButton(kind);
+            button.Tag = kind;
+            button.Click += HandleButtonClick;
+            AddNodeControl(section, button);
         }
 
         private static BoolSetting AddToggle(object section, bool value, EventHandler changed)
