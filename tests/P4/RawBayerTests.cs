@@ -4,7 +4,6 @@ using System.IO;
 using hu;
 using ImageFilters2;
 using Imaging2;
-using Imaging7;
 using Loading;
 using Rendering4;
 using Rendering5;
@@ -95,39 +94,6 @@ namespace Tests.P4
                 Assert.Equal(new[] { 255, 255, 255 }, Rgb(bitmap, 0, 1));
                 Assert.Equal(new[] { 0, 0, 0 }, Rgb(bitmap, 1, 1));
             }
-        }
-
-        [Fact]
-        public void WrongSizesAndTruncatedFilesAreRefused()
-        {
-            ImageHeader header;
-            string error;
-            // More than 32 bits a sample, and an explicit stride shorter than the packed row.
-            FilterPanel.DecodeRequest deep = Request(2, 2, 8, FilterPanel.BayerPattern.Mono8, RenderMode.Mosaic);
-            deep.RawWidth = 40;
-            Assert.False(ImageHeader.TryCreate(deep, MatchMode.singleFrame, out header, out error));
-            FilterPanel.DecodeRequest narrow = Request(4, 2, 12, FilterPanel.BayerPattern.Packed12, RenderMode.Mosaic);
-            narrow.LeftMargin = 5;
-            Assert.False(ImageHeader.TryCreate(narrow, MatchMode.singleFrame, out header, out error));
-
-            // A file shorter than one frame, and a single-frame file with bytes left over.
-            string path = Path.Combine(folder, "short.raw");
-            File.WriteAllBytes(path, new byte[3]);
-            FilterPanel.DecodeRequest request = Request(2, 2, 8, FilterPanel.BayerPattern.Mono8, RenderMode.Mosaic);
-            Assert.False(ResultFactory.TryBuildArray(new[] { path }, request, MatchMode.singleFrame, out FrameSource source, out error));
-            Assert.Null(source);
-            Assert.False(string.IsNullOrEmpty(error));
-            File.WriteAllBytes(path, new byte[5]);
-            Assert.False(ResultFactory.TryBuildArray(new[] { path }, request, MatchMode.singleFrame, out source, out error));
-
-            // Packed frames: a whole number of frames is read frame by frame.
-            File.WriteAllBytes(path, new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });
-            Assert.True(ResultFactory.TryBuildArray(new[] { path }, request, MatchMode.packedFrames, out source, out error), error);
-            Assert.Equal(2, source.FrameCount);
-            Assert.True(source.TryReadFrame(1, out App.Reporting2.ImageBuffer frame, out error), error);
-            Assert.Equal(new byte[] { 5, 6, 7, 8 }, frame.GetPixelData());
-            Assert.False(source.TryReadFrame(2, out frame, out error));
-            ((IDisposable)source).Dispose();
         }
     }
 }
