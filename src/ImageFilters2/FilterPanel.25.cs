@@ -70,9 +70,9 @@ namespace ImageFilters2
                     // a target channel, so index moves forward by two per tap.
                     for (int tap = 0; tap < 8; tap++)
                     {
-                        int source = qjg(lcode, rowPhase, colPhase, index);
-                        int target = qjg(lcode, rowPhase, colPhase, index + 1);
-                        sum[target] += image[pixel + source] * qjh(mul, rowPhase, colPhase, tap);
+                        int source = pye(lcode, rowPhase, colPhase, index);
+                        int target = pye(lcode, rowPhase, colPhase, index + 1);
+                        sum[target] += image[pixel + source] * pyf(mul, rowPhase, colPhase, tap);
                         index += 2;
                     }
 
@@ -80,8 +80,8 @@ namespace ImageFilters2
                     // carries on from where the tap loop stopped.
                     for (int channel = 0; channel < 3; channel++)
                     {
-                        int color = qjg(lcode, rowPhase, colPhase, index++);
-                        image[pixel + color] = sum[color] * qjh(csum, rowPhase, colPhase, channel);
+                        int color = pye(lcode, rowPhase, colPhase, index++);
+                        image[pixel + color] = sum[color] * pyf(csum, rowPhase, colPhase, channel);
                     }
                 }
 
@@ -279,41 +279,6 @@ namespace ImageFilters2
         }
 
         #endregion
-        public struct DecodeRequest
-        {
-            public string Make;
-            public string Model;
-            public int RawWidth;
-            public int RawHeight;
-            public int TopMargin;
-            public int LeftMargin;
-            public int ColorCount;
-            public ushort[] RawImage;
-            public ushort[] CurveTable;
-            public int BlackLevel;
-            public int WhiteLevel;
-            public BayerPattern Pattern;
-            public int CropX;
-            public int CropY;
-            public string Description;
-            public ushort[] ColorMatrix;
-            public Rendering4.RenderMode Profile;
-            public ei.DemosaicMode Exif;
-            public int Orientation;
-            public int ShutterCount;
-            public int IsoSpeed;
-            public int FocalLength;
-            public int ApertureCode;
-            public float Exposure;
-            public int FlashMode;
-            public ushort[] WhiteBalance;
-            public int Sharpness;
-            public float Saturation;
-            public int Contrast;
-            public int NoiseLevel;
-            public bool HasThumbnail;
-            public bool IsLoaded;
-        }
     }
     #endregion
 }

@@ -71,7 +71,7 @@ namespace ImageFilters2
                 // was actually acquired.
                 Monitor.Enter(sync, ref lockTaken);
                 string key = (string)ptw(name, variant);
-                pay.Remove(key);
+                cacheEntries.Remove(key);
             }
             finally
             {
@@ -118,7 +118,7 @@ namespace ImageFilters2
             try
             {
                 Monitor.Enter(sync, ref lockTaken);
-                if (!pay.TryGetValue(key, out CacheEntry entry))
+                if (!cacheEntries.TryGetValue(key, out CacheEntry entry))
                 {
                     return false;
                 }
@@ -377,7 +377,13 @@ namespace ImageFilters2
             }
             else if (!DecodeImageCore(request, null, request.RawWidth, frame, out bitmap, out pixels, out descriptor, out result, out error))
             {
-                return false;
+                // Without the native renderer (as under Mono) the managed decode does the job.
+                if (DecodeSamples(this, request, frame) != 0)
+                {
+                    return false;
+                }
+                error = null;
+                return true;
             }
 
             // The old bitmap is disposed only when the pipeline returned a different object.

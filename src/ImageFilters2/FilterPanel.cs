@@ -21,7 +21,7 @@ public partial class FilterPanel : DockContent
 
 	private object colorTable;
 
-	private Bitmap overlayBitmap;
+	private object overlayBitmap;
 
 	private object bitmapCache;
 
@@ -51,7 +51,7 @@ public partial class FilterPanel : DockContent
 
 	private Label secondaryLabel;
 
-	private Label countLabel;
+	private TextBox countLabel;
 
 	private GroupBox pathGroup;
 
@@ -65,7 +65,7 @@ public partial class FilterPanel : DockContent
 
 	private GroupBox thirdGroup;
 
-	private object heightTarget;
+	private TextBox heightTarget;
 
 	private CheckBox disableToggle;
 
@@ -85,7 +85,7 @@ public partial class FilterPanel : DockContent
 
 	private bool isLoaded;
 
-	private Label resultLabel;
+	private string[] resultLabel;
 
 	private static readonly Color ActiveCaptionColor;
 
@@ -109,7 +109,7 @@ public partial class FilterPanel : DockContent
 
 	public object SheetSize;
 
-	private static readonly object Divisors;
+	private static readonly int[] Divisors;
 
 	private object DecodedBuffer;
 
@@ -137,7 +137,7 @@ public partial class FilterPanel : DockContent
 
 	private object bufferHandle;
 
-	private Control HelpControl;
+	private ToolTip HelpControl;
 
 	private Control optionControl1;
 
@@ -205,7 +205,7 @@ public partial class FilterPanel : DockContent
 
 	private Control WidthBox;
 
-	public Control PreviewControl;
+	public Button PreviewControl;
 
 	private Control optionControl6;
 
@@ -229,9 +229,9 @@ public partial class FilterPanel : DockContent
 
 	private ComboBox channelKey;
 
-	private Control AspectBox;
+	private ComboBox AspectBox;
 
-	private object extraIndex;
+	private ComboBox extraIndex;
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private static string ReadString(Exception e)
@@ -373,186 +373,6 @@ public partial class FilterPanel : DockContent
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static BayerPattern ToDepthClass(int i)
-	{
-		// Only exactly 8 bits maps to the 8-bit class; anything above 16 maps to 32-bit, and
-		// everything else, including values below 8, maps to 16-bit.
-		if (i == 8)
-		{
-			return BayerPattern.Depth8;
-		}
-		if (i > 16)
-		{
-			return BayerPattern.Depth32;
-		}
-		return BayerPattern.Depth16;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static BayerPattern GetEffectiveDepth(DecodeRequest src)
-	{
-		// An explicit pattern takes priority over the one inferred from RawWidth.
-		if (src.Pattern != 0)
-		{
-			return src.Pattern;
-		}
-		return ToDepthClass(src.RawWidth);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static int GetBitsPerPixel(BayerPattern whGen, int iBits)
-	{
-		// When the pattern is unset (zero), the class is derived from the bit count, so 8 gives 1
-		// byte, 12 gives 2 and 20 gives 4; an unrecognized nonzero pattern yields 0.
-		switch ((whGen == 0) ? ToDepthClass(iBits) : whGen)
-		{
-		case BayerPattern.Depth8:
-			return 1;
-		case BayerPattern.Depth16:
-			return 2;
-		case BayerPattern.Depth32:
-			return 4;
-		default:
-			return 0;
-		}
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static int GetBitCount(DecodeRequest src)
-	{
-		return GetBitsPerPixel(src.Pattern, src.RawWidth);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static long ComputeItemCount(long lenVals, DecodeRequest src)
-	{
-		int num = GetBitCount(src);
-		if (num <= 0)
-		{
-			// A nonpositive bytes-per-pixel value means the depth is unknown, and -1 signals that
-			// to the caller instead of dividing by zero.
-			return -1L;
-		}
-		return lenVals / num;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static long ComputeBufferSize(int iw, int ih, DecodeRequest src)
-	{
-		int num = GetBitCount(src);
-		if (num <= 0)
-		{
-			return -1L;
-		}
-		// Widening to long before multiplying avoids int overflow on large frames, e.g. 8000 x
-		// 6000 x 4 = 192000000.
-		return (long)iw * (long)ih * num;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	private static int ScaleFrom24Bit(int s)
-	{
-		return Math.Max(1, Math.Min(24, s));
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	private static int ScaleFrom16Bit(int s)
-	{
-		return Math.Max(1, Math.Min(16, s));
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	private static int ScaleDownFrom16(int s)
-	{
-		return Math.Max(0, s - 16);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	private static int GetBitMask(int s)
-	{
-		int num = ScaleFrom24Bit(s);
-		// Shifting a long keeps 1 << 24 from overflowing; the clamp in ScaleFrom24Bit bounds the
-		// mask to 1..16777215.
-		return (int)((1L << num) - 1);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	private static int ParseScaledInt(object arg, int iMaxBitsSrc)
-	{
-		int max = GetBitMask(iMaxBitsSrc);
-		if (!int.TryParse((string)arg, out var num))
-		{
-			num = 0;
-		}
-		num = Math.Max(0, Math.Min(max, num));
-		if (iMaxBitsSrc > 16)
-		{
-			// For sources deeper than 16 bits the clamped value is rescaled to 0..65535 with
-			// rounding, e.g. 20 bits: 1048575 maps to 65535 and 524288 to 32768.
-			return (int)((num * 65535L + max / 2) / max);
-		}
-		return num;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	private static int ScaleToDepth(ushort valRaw, int iMaxBitsSrc)
-	{
-		if (iMaxBitsSrc <= 16)
-		{
-			return valRaw;
-		}
-		int num = GetBitMask(iMaxBitsSrc);
-		// Inverse of the scaling in ParseScaledInt: a 16-bit stored value is stretched back to the
-		// source mask with rounding, e.g. 65535 at 20 bits gives 1048575.
-		return (int)((((long)(ulong)valRaw * (long)num) + 32767) / 65535);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static void InitializeRange(ref DecodeRequest src, int iMaxBitsSrc)
-	{
-		// Arrays shorter than four entries are replaced so the four-channel loop below cannot
-		// index past the end.
-		if (src.RawImage == null || src.RawImage.Length < 4)
-		{
-			src.RawImage = new ushort[4];
-		}
-		if (src.CurveTable == null || src.CurveTable.Length < 4)
-		{
-			src.CurveTable = new ushort[4];
-		}
-		// Each of the four channels starts with low 0 and high at the largest value for the depth,
-		// so the result passes IsWithinRange for the same depth.
-		ushort max = (iMaxBitsSrc >= 16) ? ushort.MaxValue : ((ushort)((1 << iMaxBitsSrc) - 1));
-		for (int i = 0; i < 4; i++)
-		{
-			src.RawImage[i] = 0;
-			src.CurveTable[i] = max;
-		}
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool IsWithinRange(DecodeRequest src, int iMaxBitsOut)
-	{
-		if (src.RawImage == null || src.RawImage.Length < 4 || src.CurveTable == null || src.CurveTable.Length < 4)
-		{
-			return false;
-		}
-		// Below 16 bits the maximum is 2^n - 1, e.g. 255 for 8 bits; 16 or more bits use the full
-		// ushort range.
-		ushort num = (ushort)((iMaxBitsOut < 16) ? ((1 << iMaxBitsOut) - 1) : 65535);
-		for (int i = 0; i < 4; i++)
-		{
-			// Each of the four channels needs a low value below the maximum and a high value above
-			// its low value, so equal low and high bounds are rejected.
-			if (src.RawImage[i] >= num || src.CurveTable[i] > num || src.CurveTable[i] <= src.RawImage[i])
-			{
-				return false;
-			}
-		}
-		return true;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
 	private int GetStoredValue()
 	{
 		if (int.TryParse(AspectBox.Text, out var result))
@@ -561,20 +381,6 @@ public partial class FilterPanel : DockContent
 		}
 		// When the text does not parse, the raw width clamped to 1..24 bits is used.
 		return Math.Max(1, Math.Min(24, State.RawWidth));
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool ResetStatus(ref DecodeRequest src)
-	{
-		// Only the Linear and Log profiles are reset; the return value tells the caller whether
-		// anything changed.
-		if (src.Profile == Rendering4.RenderMode.Linear || src.Profile == Rendering4.RenderMode.Log)
-		{
-			src.Profile = default;
-			src.Exif = ei.DemosaicMode.Bilinear;
-			return true;
-		}
-		return false;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

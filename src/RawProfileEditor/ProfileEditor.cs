@@ -33,6 +33,7 @@ using ProfileBridge;
 using ProfileManagement;
 using ProfileSync;
 using Resources2;
+using t;
 using Ui.Fonts;
 
 namespace RawProfileEditor
@@ -454,7 +455,7 @@ namespace RawProfileEditor
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.ShowImageMargin = false;
             ContextBinding renderer = new ContextBinding(new ProviderWrapper(PanelHost.GetScheme(null)), true);
-            renderer.ApplyScheme(PanelHost.GetScheme(null));
+            renderer.SetColors(PanelHost.GetScheme(null));
             menu.Renderer = renderer;
             ToolStripMenuItem saveNamedItem = new ToolStripMenuItem(JoinText(LookupString(140798), LookupString(140848)));
             ToolStripMenuItem saveDefaultItem = new ToolStripMenuItem(JoinText(LookupString(140864), LookupString(140914)));
@@ -481,7 +482,7 @@ namespace RawProfileEditor
             ContextMenuStrip menu = new ContextMenuStrip();
             menu.ShowImageMargin = false;
             ContextBinding renderer = new ContextBinding(new ProviderWrapper(PanelHost.GetScheme(null)), true);
-            renderer.ApplyScheme(PanelHost.GetScheme(null));
+            renderer.SetColors(PanelHost.GetScheme(null));
             menu.Renderer = renderer;
             deleteMenuItem = new ToolStripMenuItem(JoinText(LookupString(141138), LookupString(141186)));
             applyWithDecodeMenuItem = new ToolStripMenuItem(JoinText(LookupString(141202), LookupString(141300)));
@@ -1477,7 +1478,7 @@ namespace RawProfileEditor
         {
             using (TextEntryDialog dialog = new TextEntryDialog(suggested, names))
             {
-                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText : null;
+                return dialog.ShowDialog(FindForm()) == DialogResult.OK ? dialog.EnteredText() : null;
             }
         }
 

@@ -111,7 +111,7 @@ namespace App.Editing
             if (!isUpdating && !IsExpanded)
                 RaiseSelectionChanged(false);
 
-            string text = (string)GetItemText(ItemG);
+            string text = (string)GetItemValue(ItemG);
             if (IsEmptyText(text))
             {
                 decimal amount;
@@ -161,7 +161,7 @@ namespace App.Editing
             }
             else
             {
-                SetItemText(SelectedItem, text);
+                SetGridTitle(SelectedItem, text);
                 UpdateControls();
                 ResetScrollBar();
             }
@@ -203,7 +203,7 @@ namespace App.Editing
             try
             {
                 if (ItemG != null)
-                    SetSelectedIndex(ItemG, 0);
+                    SetItemIndex(ItemG, 0);
 
                 if (ItemH != null)
                     SetNumericValue(ItemH, amount);
@@ -229,7 +229,7 @@ namespace App.Editing
             try
             {
                 if (ItemG != null)
-                    SetSelectedIndex(ItemG, selectedIndex);
+                    SetItemIndex(ItemG, selectedIndex);
 
                 if (ItemH != null)
                     SetNumericValue(ItemH, amount);
@@ -238,7 +238,7 @@ namespace App.Editing
                 // chooses the branch below.
                 object source;
                 if (ItemG != null)
-                    source = GetItemText(ItemG);
+                    source = GetItemValue(ItemG);
                 else
                     source = GetResource(131250);
 
@@ -253,7 +253,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    SetItemText(SelectedItem, text);
+                    SetGridTitle(SelectedItem, text);
                     // A preset takes priority over a range. When the adjustments carry neither,
                     // the item is reset.
                     if (adjustments != null && GetPreset(adjustments) != null)
@@ -337,12 +337,12 @@ namespace App.Editing
             ImageDockContent content = (ImageDockContent)currentItem;
             // Skips a missing or closed document, or one already held, so the highlight is not
             // toggled again.
-            if ((object)content == null || IsClosed(content) || ItemCc == (object)content)
+            if ((object)content == null || IsControlDisposed(content) || ItemCc == (object)content)
                 return;
 
             ReleaseSelection();
             ItemCc = content;
-            SetHighlighted(content, true);
+            SetTztFlag(content, true);
         }
 
         private void ReleaseSelection()
@@ -352,7 +352,7 @@ namespace App.Editing
             ImageDockContent content = (ImageDockContent)ItemCc;
             ItemCc = null;
             if ((object)content != null)
-                SetHighlighted(content, false);
+                SetTztFlag(content, false);
         }
 
         /// <summary>
@@ -368,7 +368,7 @@ namespace App.Editing
             // A document counts as locked only when the panel is read-only and the current item
             // has a layout. A locked document gets its layout applied with false; otherwise with
             // true.
-            bool locked = isReadOnly && currentItem != null && HasLayout(currentItem);
+            bool locked = isReadOnly && currentItem != null && IsFinished(currentItem);
             ApplyDocumentLayout((ImageDockContent)currentItem, !locked);
             if (locked)
             {

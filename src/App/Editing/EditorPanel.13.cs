@@ -67,13 +67,13 @@ namespace App.Editing
                 return;
             // Skips the write when the toggle already matches, so no change event fires
             // needlessly.
-            if (GetToggleState(TextNode) == active)
+            if (GetAhazFlag(TextNode) == active)
                 return;
             bool buckup = isUpdating;
             isUpdating = true;
             try
             {
-                SetToggleState(TextNode, active);
+                SetNodeFlag(TextNode, active);
             }
             finally
             {
@@ -93,7 +93,7 @@ namespace App.Editing
             blue = decimal.One;
             if (image == null)
                 return false;
-            if (!HasImage(image))
+            if (!HasImageSet(image))
                 return false;
             // Raw sample data is tried first; the decoder path runs only when that fails. Outputs
             // stay at 1 whenever false is returned.
@@ -129,7 +129,7 @@ namespace App.Editing
             blue = decimal.One;
             if (image == null)
                 return false;
-            if (GetBitmap(image) == null)
+            if (GetImage(image) == null)
                 return false;
             double r;
             double g;
@@ -137,10 +137,10 @@ namespace App.Editing
             bool found;
             // Raw images with pixel data are rendered first so the average reflects the rendered
             // colours; all others are sampled straight from the displayed bitmap.
-            if (IsRawImage(image) && HasRawPixels(image))
+            if (IsReady(image) && IsActive(image))
                 found = TryGetAverageColor(image, out r, out g, out b);
             else
-                found = TryGetAverageRgb(GetBitmap(image), out r, out g, out b);
+                found = TryGetAverageRgb(GetImage(image), out r, out g, out b);
             if (!found)
                 return false;
             double average = (r + g + b) / 3d;
@@ -170,7 +170,7 @@ namespace App.Editing
                 return false;
             if (ItemBz == null)
                 return false;
-            if (GetRenderer(ItemBz) == null)
+            if (GetAnimatedPanel(ItemBz) == null)
                 return false;
             byte[] pixels;
             int length;
@@ -184,7 +184,7 @@ namespace App.Editing
                 return false;
             using (Bitmap bitmap = new Bitmap(width, height, PixelFormat.Format24bppRgb))
             {
-                if (RenderPixels(GetRenderer(ItemBz), pixels, image.Metrics, bitmap) < 0)
+                if (RenderPixels(GetAnimatedPanel(ItemBz), pixels, image.Metrics, bitmap) < 0)
                     return false;
                 return TryGetAverageRgb(bitmap, out red, out green, out blue);
             }

@@ -53,14 +53,14 @@ namespace App.Editing
 				return;
 			}
 			// The cast throws if GetAdjustments returns something other than ImageAdjustments.
-			ImageAdjustments adjustments = (ImageAdjustments)this.GetAdjustments(content);
+			ImageAdjustments adjustments = (ImageAdjustments)GetAdjustments(content);
 			this.SetAdjustmentEnabled(adjustments, enabled);
 			this.SetLow(adjustments, lowValue);
 			this.SetMid(adjustments, midValue);
 			this.SetHigh(adjustments, highValue);
 			// The setters run before RefreshContent and UpdateBinding, so the refresh and the
 			// binding update see all four new values together.
-			this.RefreshContent(content);
+			InvokeUim(content);
 			this.UpdateBinding(commit, true);
 		}
 
@@ -75,9 +75,9 @@ namespace App.Editing
 				return;
 			}
 			this.RaiseSelectionChanged(false);
-			this.StopTimer(this.ItemBy);
-			this.SetTimerInterval(this.ItemBy, this.GetRowHeight());
-			this.StartTimer(this.ItemBy);
+			StopTimer(this.ItemBy);
+			SetTimerInterval(this.ItemBy, this.GetRowHeight());
+			StartTimer(this.ItemBy);
 		}
 
 		private void OnViewResized(object sender, EventArgs e)
@@ -424,7 +424,7 @@ namespace App.Editing
 			// Each request records a new DragIndex value. RestoreScrollPosition can compare it
 			// with the current value to tell whether a newer request has replaced it.
 			request.restoreVersion = ++this.DragIndex;
-			((DataBindingSource)this.scrollHost).ScrollTo(request.requestedScrollY.Value);
+			((DataBindingSource)this.scrollHost).SetScrollY(request.requestedScrollY.Value);
 			if (!this.IsHandleCreated)
 			{
 				return;
@@ -435,7 +435,7 @@ namespace App.Editing
 		private void OnRefreshRequested(object sender, EventArgs e)
 		{
 			// Stopping the timer first keeps a queued tick from running after this commit.
-			this.StopTimer(this.ItemBy);
+			StopTimer(this.ItemBy);
 			this.CommitLayout(this.IsLayoutValid);
 		}
 	}

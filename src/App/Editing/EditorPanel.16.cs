@@ -1,4 +1,5 @@
 using System;
+using CurveControls;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
@@ -13,7 +14,6 @@ using Globalization2;
 using Items;
 using Localization;
 using Resources2;
-using State;
 using Ui.Fonts;
 
 namespace App.Editing
@@ -26,7 +26,7 @@ namespace App.Editing
         /// </summary>
         private void RefreshScroll()
         {
-            if (isSuspended || gvm(this) || !IsVisible(this) || FooterControl == null || scrollHost == null || IsDragging)
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this) || FooterControl == null || scrollHost == null || IsDragging)
             {
                 return;
             }
@@ -36,10 +36,10 @@ namespace App.Editing
             try
             {
                 IsDragging = true;
-                Point position = gya(scrollHost);
+                Point position = GetScrollOffset(scrollHost);
                 // Offset is the negated Y of the position read from scrollHost.
                 int offset = -position.Y;
-                int maxOffset = gyb(0, GetDisplayRectangle(scrollHost).Height - GetControlClientSize(scrollHost).Height);
+                int maxOffset = MaxOf(0, GetDisplayRectangle(scrollHost).Height - GetControlClientSize(scrollHost).Height);
                 bool ready = IsMxReady(FooterControl);
                 // Two pixels of slack count as being at the end. With maxOffset 500, an offset of
                 // 498 or more is still at the end, and 497 counts as scrolled away. When there is
@@ -89,7 +89,7 @@ namespace App.Editing
             request.LayoutOwner = this;
             request.requestedScrollY = targetY;
 
-            if (isSuspended || gvm(this) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this))
             {
                 return;
             }
@@ -97,7 +97,7 @@ namespace App.Editing
             PerformControlLayout(this);
             PerformControlLayoutAgain(scrollHost);
             SetLayoutHostValue(scrollHost, request.requestedScrollY);
-            if (gvq(this))
+            if (HandleExists(this))
             {
                 BeginInvokeDelegate(this, new MethodInvoker(request.ApplyScrollRequest));
             }
@@ -128,29 +128,29 @@ namespace App.Editing
         /// </summary>
         private void SyncScrollBars()
         {
-            if (gvm(this) || scrollHost == null || gvo(scrollHost))
+            if (IsControlDisposed(this) || scrollHost == null || HasBeenDisposed(scrollHost))
             {
                 return;
             }
 
-            if (FooterControl != null && !gvo(FooterControl))
+            if (FooterControl != null && !HasBeenDisposed(FooterControl))
             {
-                gvn(this, true);
-                gxz(FooterControl);
+                InvalidateControl(this, true);
+                RepaintAll(FooterControl);
             }
 
-            gvp(scrollHost, true);
+            RepaintControl(scrollHost, true);
             if (GetParentControl(this) != null)
             {
                 InvalidateRegion(GetParentControl(this), GetControlBounds(this), true);
             }
 
-            if (gvq(this))
+            if (HandleExists(this))
             {
                 UpdateControl(this);
             }
 
-            if (gvs(scrollHost))
+            if (IsHandleAllocated(scrollHost))
             {
                 UpdateControlAgain(scrollHost);
             }
@@ -170,11 +170,11 @@ namespace App.Editing
             // IsHighlighted marks the input as still held, so OnScrollTick keeps accelerating
             // until StopSmoothing clears it.
             IsHighlighted = true;
-            AnimationSpeed = hjw(10d, AnimationSpeed);
-            hhr(SplitterControl);
+            AnimationSpeed = MinDouble(10d, AnimationSpeed);
+            StartTimer(SplitterControl);
             // One step is applied at once, so the first movement does not wait for the first timer
             // tick.
-            SetLayoutHostInt(scrollHost, RowCount * (int)hfq(AnimationSpeed));
+            SetLayoutHostInt(scrollHost, RowCount * (int)RoundValue(AnimationSpeed));
             RefreshScroll();
         }
 
@@ -194,7 +194,7 @@ namespace App.Editing
         {
             // The timer is stopped while the panel is suspended or hidden, so no movement builds
             // up off screen.
-            if (isSuspended || gvm(this) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || !IsVisible(this))
             {
                 AnimationSpeed = 0d;
                 StopTimer(SplitterControl);
@@ -216,7 +216,7 @@ namespace App.Editing
 
             if (AnimationSpeed >= 0.8 && HasScrollRoom())
             {
-                SetLayoutHostInt(scrollHost, RowCount * (int)hfq(AnimationSpeed));
+                SetLayoutHostInt(scrollHost, RowCount * (int)RoundValue(AnimationSpeed));
                 RefreshScroll();
                 return;
             }
@@ -238,12 +238,12 @@ namespace App.Editing
 
         private void OnControlLoad(object sender, EventArgs args)
         {
-            gsh();
+            ScheduleLayout();
         }
 
         private void OnControlAdded(object sender, ControlEventArgs args)
         {
-            gsi();
+            ScheduleLayout();
         }
 
         private void OnLayoutChanged(object sender, EventArgs args)
@@ -258,12 +258,12 @@ namespace App.Editing
 
         private void ProcessPendingScroll()
         {
-            if (isSuspended || gvm(this) || gvo(scrollHost) || !IsVisible(this))
+            if (isSuspended || IsControlDisposed(this) || HasBeenDisposed(scrollHost) || !IsVisible(this))
             {
                 return;
             }
 
-            gsf();
+            RequestScroll();
         }
 
         /// <summary>
@@ -340,7 +340,7 @@ namespace App.Editing
 
         internal static bool ReadReadyState(object helper)
         {
-            return ((ConversionHelper)helper).jvl();
+            return ((ConversionHelper)helper).HasSelection;
         }
 
         /// <summary>
@@ -502,7 +502,7 @@ namespace App.Editing
 
         internal static void BindItem(object binding, object scheme)
         {
-            ((ContextBinding)binding).bmb((ColorScheme)scheme);
+            ((ContextBinding)binding).SetColors((ColorScheme)scheme);
         }
 
         internal static void SetRenderer(object strip, object renderer)

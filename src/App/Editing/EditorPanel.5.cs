@@ -23,10 +23,10 @@ namespace App.Editing
 			string e;
 			if (!TryGetError(out e))
 			{
-				SetErrorText(TitleLabel, e);
+				SetIhvText(TitleLabel, e);
 				return;
 			}
-			SetErrorText(TitleLabel, null);
+			SetIhvText(TitleLabel, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -35,38 +35,38 @@ namespace App.Editing
 			AnimatedImagePanel.DeviceState record = e.Metrics;
 			if (TitleLabel != null)
 			{
-				record.Width = ToInt32Value(GetWidthValue(TitleLabel));
-				record.Height = ToInt32Value(GetHeightValue(TitleLabel));
+				record.Width = ToInt32Value(GetIhpAmount(TitleLabel));
+				record.Height = ToInt32Value(GetIhrAmount(TitleLabel));
 			}
 			if (SubtitleLabel != null)
 			{
 				// SelectionKey's length bounds the preset index, so a selection of -1 or past the
 				// end still maps to a valid preset.
-				record.PresetIndex = Clamp(GetSelectedIndex(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
+				record.Format = Clamp(GetJcxCount(SubtitleLabel), 0, ((Array)SelectionKey).Length - 1);
 			}
 			// When auto is checked every margin read from BufferD becomes zero, so the spin values
 			// are ignored entirely.
-			bool auto = BufferD != null ? IsAutoChecked(BufferD) : false;
+			bool auto = BufferD != null ? GetIkyFlag(BufferD) : false;
 			if (BufferD != null)
 			{
-				record.MarginLeft = auto ? 0 : ToInt32Value(GetLowerBound(BufferD));
+				record.YRowStride = auto ? 0 : ToInt32Value(GetIlaAmount(BufferD));
 			}
 			// The three remaining margins are reset first so that only the side the preset uses
 			// keeps a value; a preset using neither leaves them all at zero.
-			record.MarginTop = 0;
-			record.MarginRight = 0;
-			record.MarginBottom = 0;
-			if (UsesVerticalMargins(record.PresetIndex) && BufferD != null)
+			record.UvRowStride = 0;
+			record.ChromaRowStride = 0;
+			record.VRowStride = 0;
+			if (IsGkgFlag(record.Format) && BufferD != null)
 			{
-				record.MarginTop = auto ? 0 : ToInt32Value(GetUpperBound(BufferD));
+				record.UvRowStride = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
-			else if (UsesHorizontalMargins(record.PresetIndex) && BufferD != null)
+			else if (IsGkhFlag(record.Format) && BufferD != null)
 			{
 				// Horizontal presets share one upper-bound value between the right and bottom
 				// margins.
-				record.MarginRight = record.MarginBottom = auto ? 0 : ToInt32Value(GetUpperBound(BufferD));
+				record.ChromaRowStride = record.VRowStride = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
-			record.Scale = GetPresetScale(record.PresetIndex);
+			record.Scale = ToAbxiValue(record.Format);
 			return record;
 		}
 
@@ -80,20 +80,20 @@ namespace App.Editing
 			string e;
 			if (!TryResolveTarget(out e))
 			{
-				SetErrorText(StatusLabel, e);
+				SetIhvText(StatusLabel, e);
 				return;
 			}
-			SetErrorText(StatusLabel, null);
+			SetIhvText(StatusLabel, null);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private bool TryResolveTarget(out string e)
 		{
 			e = null;
-			ImageDockContent content = GetActiveContent(ItemBz);
+			ImageDockContent content = ActiveDocument(ItemBz);
 			if (content == null)
 				return true;
-			if (IsNullOrEmptyText(GetSourcePath(content)))
+			if (IsNullOrEmptyText(GetCurrentValue(content)))
 				return true;
 
 			FilterPanel.DecodeRequest request = content.Options;
@@ -105,14 +105,14 @@ namespace App.Editing
 			if (length <= 0L)
 				return false;
 
-			int height = ToInt32Value(GetWidthValue(StatusLabel));
-			int top = ToInt32Value(GetHeightValue(StatusLabel));
+			int height = ToInt32Value(GetIhpAmount(StatusLabel));
+			int top = ToInt32Value(GetIhrAmount(StatusLabel));
 			request.RawHeight = height;
 			request.TopMargin = top;
-			request.RawWidth = ToRawWidth(GetSelectedIndex(HintText));
-			request.Pattern = ToPattern(GetSelectedIndex(NoteText));
-			request.WhiteLevel = ComputeWhiteLevel(request);
-			request.LeftMargin = IsChecked(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
+			request.RawWidth = IndexToBitDepth(GetJcxCount(HintText));
+			request.Pattern = IndexToPattern(GetJcxCount(NoteText));
+			request.WhiteLevel = GetPdmCode(request);
+			request.LeftMargin = IsJfuSet(BufferA) ? 0 : ToInt32Value(GetNumericValue(BufferB));
 			// Incomplete dimensions or level are treated as "not yet entered" and report no error,
 			// so the header is only built once all three are positive.
 			if (height <= 0)
@@ -127,7 +127,7 @@ namespace App.Editing
 				return false;
 			// Frame size comes from the header built out of the request, so a zero or negative
 			// size falls through to the generic error below rather than dividing by zero.
-			long frameSize = GetFrameByteCount(header);
+			long frameSize = GetAfyoIndex(header);
 			if (frameSize > 0L)
 			{
 				// Some content must match one frame exactly; otherwise the data must hold a whole
@@ -152,12 +152,12 @@ namespace App.Editing
 		{
 			if (e == null)
 				return false;
-			if (!IsLoaded(e) || !HasClip(e))
+			if (!IsLoaded2(e) || !IsActive(e))
 				return false;
 			AnimationClip clip = GetClip(e);
 			if (clip == null)
 				return false;
-			return GetMatchMode(clip) == MatchMode.Exact;
+			return GetPayload(clip) == MatchMode.Exact;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -166,10 +166,10 @@ namespace App.Editing
 			error = null;
 			if (e == null)
 				return 0L;
-			if (IsNullOrEmptyText(GetSourcePath(e)))
+			if (IsNullOrEmptyText(GetCurrentValue(e)))
 				return 0L;
 			int length;
-			if (!FilterPanel.TryComputeLength(GetSourcePath(e), request.CropX, request.Model, out length, out error))
+			if (!FilterPanel.TryComputeLength(GetCurrentValue(e), request.CropX, request.Model, out length, out error))
 				return 0L;
 			// Subtracting CropX can go negative when the offset passes the end of the data; MaxOf
 			// keeps it at zero so callers see it as a failure.
@@ -184,11 +184,11 @@ namespace App.Editing
 			AnimatedImagePanel panel = GetAnimatedPanel(ItemBz);
 			if (panel == null)
 				return;
-			AnimatedImagePanel.DeviceState settings = panel.Settings;
+			AnimatedImagePanel.DeviceState settings = panel.DeviceSettings;
 			// The settings are copied into a local and assigned back because DeviceState is copied
 			// on read; editing panel.Settings in place would not stick.
 			panel.CopySettings(e, ref settings);
-			panel.Settings = settings;
+			panel.DeviceSettings = settings;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -196,7 +196,7 @@ namespace App.Editing
 		{
 			// Mode 2 is left untouched here, and the same mode makes CommitEntry load the cached
 			// data directly instead of going through ProcessImage.
-			if (e.PlaybackMode == 2)
+			if (e.Mode == 2)
 				return;
 			if (IsNullOrEmptyText(e.FilePath))
 				return;
@@ -222,8 +222,8 @@ namespace App.Editing
 			// For example, 4,096 bytes with a 1,024-byte frame gives 4 frames, which turns on both
 			// playback and looping; a single frame turns both off.
 			long frames = fileLength / frameLength;
-			e.PlaybackMode = frames > 1L ? 1 : 0;
-			e.LoopMode = frames > 1L ? 1 : 0;
+			e.Mode = frames > 1L ? 1 : 0;
+			e.FrameLayout = frames > 1L ? 1 : 0;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -237,17 +237,17 @@ namespace App.Editing
 			bool result = false;
 			// BeginUpdate and EndUpdate bracket every change so the content leaves update mode
 			// even when loading throws.
-			BeginUpdate(e);
+			InvokeUex(e);
 			try
 			{
 				if (NeedsReset(e))
 				{
-					ResetOptions(e);
-					ResetMetrics(e);
-					ResetView(e);
+					InvokeUmr(e);
+					InvokeUmi(e);
+					InvokeUmd(e);
 				}
 				AnimatedImagePanel.DeviceState metrics = e.Metrics;
-				if (metrics.PlaybackMode == 2)
+				if (metrics.Mode == 2)
 				{
 					result = ApplyEntry(e, true);
 					item = e;
@@ -271,7 +271,7 @@ namespace App.Editing
 			}
 			// This runs after EndUpdate so that closing happens outside the update bracket, and
 			// only when loading succeeded and the item is still open.
-			if (result && item != null && !IsClosed(item))
+			if (result && item != null && !IsControlDisposed(item))
 				SetEntryActive(item);
 			return result;
 		}
@@ -281,11 +281,11 @@ namespace App.Editing
 		{
 			if (e == null)
 				return;
-			if (IsClosed(e))
+			if (IsControlDisposed(e))
 				return;
 			RefreshView(e);
 			if (show)
-				ShowView(e);
+				InvokeXkp(ItemBz, e);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -293,12 +293,12 @@ namespace App.Editing
 		{
 			if (e == null)
 				return;
-			if (IsClosed(e))
+			if (IsControlDisposed(e))
 				return;
 			// The close is requested on the content before the host removes it.
 			e.RequestClose(true);
 			if (ItemBz != null)
-				CloseContent(ItemBz, e);
+				CloseDocument(ItemBz, e);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -307,7 +307,7 @@ namespace App.Editing
 			if (e == null)
 				return false;
 			bool result = false;
-			BeginUpdate(e);
+			InvokeUex(e);
 			try
 			{
 				result = ApplyEntry(e, true);
@@ -336,16 +336,16 @@ namespace App.Editing
 			string error;
 			if (!AnimatedImagePanel.TryReadCached(fileName, metrics.CacheKey, out data, out error))
 			{
-				ShowError(error);
+				ShowDialogResult(error);
 				return false;
 			}
 			if (LoadFrames(GetAnimatedPanel(ItemBz), data, metrics) < 0)
 				return false;
 			SetFrameCount(e, GetFrameCount(GetAnimatedPanel(ItemBz)));
-			ActivateContent(e);
+			InvokeUhe(e);
 			RefreshView(e);
 			if (show)
-				ShowView(e);
+				InvokeXkp(ItemBz, e);
 			return true;
 		}
 
@@ -354,7 +354,7 @@ namespace App.Editing
 		{
 			if (e == null)
 				return;
-			if (IsClosed(e))
+			if (IsControlDisposed(e))
 				return;
 			SaveState(e);
 			// State is saved first and always cleared on every path; the preview is redrawn only
@@ -372,10 +372,10 @@ namespace App.Editing
 			ClearState(e);
 			if (ItemBz == null)
 				return;
-			var preview = GetPreview(ItemBz);
+			var preview = GetWntValue(ItemBz);
 			if (preview == null)
 				return;
-			InvalidatePreview(preview);
+			InvokeSwb(preview);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -383,24 +383,24 @@ namespace App.Editing
 		{
 			return a.Width != b.Width
 				|| a.Height != b.Height
-				|| a.PresetIndex != b.PresetIndex
-				|| a.MarginLeft != b.MarginLeft
-				|| a.MarginTop != b.MarginTop
-				|| a.MarginRight != b.MarginRight
-				|| a.MarginBottom != b.MarginBottom
+				|| a.Format != b.Format
+				|| a.YRowStride != b.YRowStride
+				|| a.UvRowStride != b.UvRowStride
+				|| a.ChromaRowStride != b.ChromaRowStride
+				|| a.VRowStride != b.VRowStride
 				|| !(a.Scale == b.Scale);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static bool HandlesDiffer(AnimatedImagePanel.DeviceState a, AnimatedImagePanel.DeviceState b)
 		{
-			return a.OwnerId != b.OwnerId || a.HandleId != b.HandleId || !MatricesEqual(a.Matrix, b.Matrix);
+			return a.FilePath != b.FilePath || a.CacheKey != b.CacheKey || !IsGlwEqual(a.ColorMatrix, b.ColorMatrix);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private static void SetRecordMatrix(ref AnimatedImagePanel.DeviceState e, int size)
 		{
-			e.Matrix = CreateMatrix(size);
+			e.ColorMatrix = CreateMatrix(size);
 		}
 	}
 }

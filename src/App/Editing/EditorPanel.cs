@@ -8,13 +8,12 @@ using App.Docking3;
 using App.Docking4;
 using App.Sidebar;
 using Common2;
+using bd;
 using Contracts;
-using DataViews;
-using FrameSources;
 using Globalization2;
+using hp;
+using hu;
 using ImageFilters2;
-using ImageTypes;
-using Importing;
 using Loading;
 using PixelScope;
 using ProfileFiltering;
@@ -41,13 +40,13 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         }
 
         RefreshState();
-        RefreshVisibleContent();
+        RefreshScroll();
     }
 
     protected override void OnSizeChanged(System.EventArgs e)
     {
         base.OnSizeChanged(e);
-        UpdateContentLayout();
+        LayoutSections();
     }
 
     protected override void OnHandleDestroyed(System.EventArgs e)
@@ -105,7 +104,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         // The summary content is only cleared when the summary control exists.
         if (SummaryText != null)
         {
-            SetSummaryContent(SummaryText, null);
+            SetLabelText(SummaryText, null);
         }
 
         IsVisibleFlag = false;
@@ -122,7 +121,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             return;
         }
 
-        UpdateContentLayout();
+        LayoutSections();
         Invalidate(true);
 
         Control host = (Control)scrollHost;
@@ -197,7 +196,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             StopIfPresent(RefreshTimer);
             if (host != null && !host.IsDisposed)
             {
-                ApplyPendingLayout();
+                LayoutSections();
                 ((DataBindingSource)scrollHost).RefreshLayout();
             }
         }
@@ -219,7 +218,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
                 host.PerformLayout();
                 if (scrollPosition.HasValue)
                 {
-                    ((DataBindingSource)scrollHost).SetScrollPosition(scrollPosition.Value);
+                    ((DataBindingSource)scrollHost).SetScrollY(scrollPosition.Value);
                 }
 
                 ((DataBindingSource)scrollHost).RefreshLayout();
@@ -263,13 +262,13 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
         SetSectionAutoSize(section, false);
         SetSectionCollapsible(section, collapsible);
         SetSectionCollapsed(section, collapsed);
-        SetSectionWidth(section, GetDefaultSectionWidth());
+        SetWidth2(section, GetDefaultSectionWidth());
         // Sections start with AutoSize off and the default width. The panel's resize and selection
         // handlers are attached before the section joins the host, and LayoutSections then places
         // it.
-        SetSectionIcon(section, CastValue(GetResource(128762)));
-        AddSectionResizeHandler(section, new EventHandler(OnPanelResize));
-        AddSectionSelectionHandler(section, new EventHandler(OnSelectionChanged));
+        SetNodeTitle(section, CastValue(GetResource(128762)));
+        AddResizeHandler(section, new EventHandler(OnPanelResize));
+        AddNodeCollapsedHandler(section, new EventHandler(OnSelectionChanged));
         AssignContextMenu(section, ContextMenu);
         ((Control)scrollHost).Controls.Add(section);
         LayoutSections();
@@ -436,7 +435,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             return true;
         }
 
-        if (IsDocumentOpen(document))
+        if (IsLoaded2(document))
         {
             if (filter.ContainsName(ResourceStrings.GetString(128234)))
             {
@@ -458,10 +457,10 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
 
             // The fallback order is preview, then thumbnail. If neither refreshes, the document is
             // closed. This still counts as success.
-            bool refreshed = TryRefreshPreview(document);
+            bool refreshed = IsValid(document);
             if (!refreshed)
             {
-                refreshed = TryRefreshThumbnail(document);
+                refreshed = IsConnected(document);
             }
 
             if (!refreshed)
@@ -477,7 +476,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
             return true;
         }
 
-        if (!TryRefreshPreview(document))
+        if (!IsValid(document))
         {
             document.RequestClose(true);
         }
@@ -509,10 +508,10 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
 
         MatchMode matchMode = MatchMode.Auto;
         AnimationClip clip = GetAnimationClip(document);
-        bool isAnimated = clip != null && GetClipKind(clip) == ImageKind.Animated;
+        bool isAnimated = clip != null && GetKind(clip) == ImageKind.Animated;
         if (isAnimated)
         {
-            matchMode = GetClipMatchMode(clip);
+            matchMode = GetPayload(clip);
         }
         else if (request.Contrast >= 0 && request.Contrast <= 2)
         {
@@ -534,7 +533,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, ILayoutHost
 
         if (frames != null)
         {
-            ReleaseFrameSource(frames);
+            ReleaseResource(frames);
         }
 
         if (built)

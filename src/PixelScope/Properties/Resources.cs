@@ -1,17 +1,26 @@
 using System.Drawing;
-using System.Globalization;
+using System.Resources;
 
 namespace PixelScope.Properties
 {
     /// <summary>
-    /// The images that the program loads from its resources. The art itself is not part of the
-    /// sources, so every image is a blank (transparent) placeholder of the size the toolbar uses.
+    /// The program's own resources (the pictures its dialogs and windows show), read from
+    /// Resources.resx beside this file. The images are not among these sources, so the named
+    /// images below are blank (transparent) placeholders of the size the tool strips use.
     /// </summary>
     internal static class Resources
     {
-        private static readonly PlaceholderResourceManager manager = new PlaceholderResourceManager();
+        private static ResourceManager resourceManager;
 
-        internal static System.Resources.ResourceManager ResourceManager => manager;
+        internal static ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceManager == null)
+                    resourceManager = new ResourceManager("PixelScope.Properties.Resources", typeof(Resources).Assembly);
+                return resourceManager;
+            }
+        }
 
         internal static Bitmap ResourceOne() => Blank();
         internal static Bitmap ResourceTwo() => Blank();
@@ -26,13 +35,5 @@ namespace PixelScope.Properties
         internal static Bitmap adrr() => Blank();
 
         private static Bitmap Blank() => new Bitmap(16, 16);
-
-        /// <summary>Answers every image name with a blank placeholder.</summary>
-        private sealed class PlaceholderResourceManager : System.Resources.ResourceManager
-        {
-            public override object GetObject(string name) => Blank();
-
-            public override object GetObject(string name, CultureInfo culture) => Blank();
-        }
     }
 }
