@@ -283,7 +283,7 @@ namespace App.Docking4
         private void ApplyRearrangeLayout(object sender, EventArgs args)
         {
             var batch = new DocumentBatchOne();
-            batch.aann = this;
+            batch.Owner = this;
             batch.list = this.GetRecentContents(2);
             if (yel(batch.list) < 2)
             {
@@ -324,7 +324,7 @@ namespace App.Docking4
                 this.ActivateContents(batch.list);
                 // The last content in the list, the most recent one, is given the final
                 // activation.
-                yxt(batch.list[count - 1]);
+                yjv(batch.list[count - 1]);
                 for (var index = 0; index < count; index++)
                     {
                         SetEngineAutoRefresh(batch.list[index], engineStates[index]);
@@ -390,7 +390,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yxt(batch.list[count - 1]);
+                yjv(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally
@@ -447,7 +447,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yxt(batch.list[count - 1]);
+                yjv(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally

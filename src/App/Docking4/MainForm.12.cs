@@ -29,20 +29,20 @@ namespace App.Docking4
             bool logEnabled = TextEquals(ReadSetting(DecodeString(193180)), DecodeString(124864), StringComparison.OrdinalIgnoreCase) && ShouldTrace(e);
             if (logEnabled)
             {
-                this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor enter SyntaxMemberId=", h.ToString(), " activated=", this.HasFocus(e).ToString(), " size=",
-                    this.GetElementSize(e).Width.ToString(), "x", this.GetElementSize(e).Height.ToString(), " kind=", (string)this.GetKindName(e) }));
+                this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor enter SyntaxMemberId=", h.ToString(), " activated=", HasFocus(e).ToString(), " size=",
+                    GetElementSize(e).Width.ToString(), "x", GetElementSize(e).Height.ToString(), " kind=", (string)GetKindName(e) }));
             }
             // The dock panel is focused before the element so the element's focus comes from
             // inside the docking area. Swapping these two calls leaves the panel as the final
             // focus owner.
-            this.FocusElement(dockPanel);
-            this.FocusElement(e);
-            System.Drawing.Size size = this.GetElementSize(e);
+            FocusElement(dockPanel);
+            FocusElement(e);
+            System.Drawing.Size size = GetElementSize(e);
             // A width or height of 1 or less is treated as collapsed or not yet laid out. Such an
             // element is not activated even if it holds focus, and the method returns false.
-            if (this.HasFocus(e) && size.Width > 1 && size.Height > 1)
+            if (HasFocus(e) && size.Width > 1 && size.Height > 1)
             {
-                this.PrepareActivation(e);
+                PrepareActivation(e);
                 this.UpdateZoomLabel(e);
                 // When h is set, the element is asked to close right after it is prepared and its
                 // zoom label is updated. The method still returns true.
@@ -52,14 +52,14 @@ namespace App.Docking4
                 }
                 if (logEnabled)
                 {
-                    this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor activate begin SyntaxMemberId=", h.ToString(), " size=", size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)this.GetKindName(e) }));
+                    this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor activate begin SyntaxMemberId=", h.ToString(), " size=", size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)GetKindName(e) }));
                 }
                 return true;
             }
             if (logEnabled)
             {
-                this.WriteLog(this.Concat(new string[] { (string)DecodeString(197562), this.HasFocus(e).ToString(), " size=",
-                    size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)this.GetKindName(e) }));
+                this.WriteLog(this.Concat(new string[] { (string)DecodeString(197562), HasFocus(e).ToString(), " size=",
+                    size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)GetKindName(e) }));
             }
             return false;
         }
@@ -92,7 +92,7 @@ namespace App.Docking4
             // text-entry control. This lets Space, arrows, Home and End keep their editing meaning
             // inside fields. A false result from HandleNavigationKey lets the key continue to the
             // checks below.
-            if (!this.IsInputCaptured() && keys2 == Keys.None && this.IsNavigationKey(keys)
+            if (!this.IsInputCaptured() && keys2 == Keys.None && IsNavigationKey(keys)
                 && !this.IsTextEditingControl(this.GetFocusedControl()) && this.HandleNavigationKey(keys))
             {
                 return true;
@@ -101,7 +101,7 @@ namespace App.Docking4
             // Shift state is passed on as the second argument.
             if ((h & Keys.KeyCode) == Keys.Tab && (h & Keys.Control) == Keys.Control)
             {
-                ImageDockContent va = dockPanel == null ? null : this.GetActiveContent(dockPanel) as ImageDockContent;
+                ImageDockContent va = dockPanel == null ? null : GetActiveContent(dockPanel) as ImageDockContent;
                 if (va != null)
                 {
                     bool flag = (h & Keys.Shift) == Keys.Shift;
@@ -125,13 +125,13 @@ namespace App.Docking4
                 return false;
             }
             // An element that is neither playable nor browsable consumes no keys.
-            if (!this.IsPlayable(element) && !this.IsBrowsable(element))
+            if (!IsPlayable(element) && !IsBrowsable(element))
             {
                 return false;
             }
             // Playable is checked first, so an element that is both playable and browsable gets
             // frame controls, not image browsing.
-            if (this.IsPlayable(element))
+            if (IsPlayable(element))
             {
                 // A new FramePlayer wrapper is created for each key press; no player state is kept
                 // between keys.
@@ -139,26 +139,26 @@ namespace App.Docking4
                 switch (e)
                 {
                     case Keys.Space:
-                        this.TogglePlayback(player);
+                        TogglePlayback(player);
                         return true;
 
                     case Keys.Left:
                     // The comma and period keys mirror Left and Right as alternate step keys.
                     case Keys.Oemcomma:
-                        this.StepBackward(player);
+                        StepBackward(player);
                         return true;
 
                     case Keys.Right:
                     case Keys.OemPeriod:
-                        this.StepForward(player);
+                        StepForward(player);
                         return true;
 
                     case Keys.Home:
-                        this.GoToFirstFrame(player);
+                        GoToFirstFrame(player);
                         return true;
 
                     case Keys.End:
-                        this.GoToLastFrame(player);
+                        GoToLastFrame(player);
                         return true;
 
                     default:
@@ -168,25 +168,25 @@ namespace App.Docking4
             switch (e)
             {
                 case Keys.Space:
-                    this.ActivateImage(element);
+                    ActivateImage(element);
                     return true;
 
                 case Keys.Left:
                 case Keys.Oemcomma:
-                    this.ShowPreviousImage(element);
+                    ShowPreviousImage(element);
                     return true;
 
                 case Keys.Right:
                 case Keys.OemPeriod:
-                    this.ShowNextImage(element);
+                    ShowNextImage(element);
                     return true;
 
                 case Keys.Home:
-                    this.ShowFirstImage(element);
+                    ShowFirstImage(element);
                     return true;
 
                 case Keys.End:
-                    this.ShowLastImage(element);
+                    ShowLastImage(element);
                     return true;
 
                 default:
@@ -205,11 +205,11 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private ImageDockContent GetActiveElement()
         {
-            if (dockPanel == null || this.IsObjectDisposed(dockPanel))
+            if (dockPanel == null || IsObjectDisposed(dockPanel))
             {
                 return null;
             }
-            return this.GetActiveContent(dockPanel) as ImageDockContent;
+            return GetActiveContent(dockPanel) as ImageDockContent;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -220,12 +220,12 @@ namespace App.Docking4
             {
                 return null;
             }
-            if (this.IsObjectDisposed(h))
+            if (IsObjectDisposed(h))
             {
                 return null;
             }
             // Unlike FindFocusedElement, a browsable-only element yields null here.
-            if (this.IsPlayable(h))
+            if (IsPlayable(h))
             {
                 return h;
             }
@@ -240,11 +240,11 @@ namespace App.Docking4
             {
                 return null;
             }
-            if (this.IsObjectDisposed(h))
+            if (IsObjectDisposed(h))
             {
                 return null;
             }
-            if (this.IsPlayable(h) || this.IsBrowsable(h))
+            if (IsPlayable(h) || IsBrowsable(h))
             {
                 return h;
             }
@@ -310,14 +310,14 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsInteractiveHandle(IntPtr e)
         {
-            if (this.IsSpecialControl(this.GetFocusedControl()))
+            if (IsSpecialControl(this.GetFocusedControl()))
             {
                 return true;
             }
             // Child handles are resolved with ControlFromChildHandle, so a native child window
             // maps to its owning control.
             Control control = e == IntPtr.Zero ? null : (Control)ControlFromChildHandle(e);
-            return this.IsSpecialControl(control);
+            return IsSpecialControl(control);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -340,7 +340,7 @@ namespace App.Docking4
             {
                 return false;
             }
-            if (dockPanel == null || this.IsObjectDisposed(dockPanel))
+            if (dockPanel == null || IsObjectDisposed(dockPanel))
             {
                 return false;
             }
@@ -390,7 +390,7 @@ namespace App.Docking4
         {
             ActiveDocumentTracker tracker = new ActiveDocumentTracker();
             tracker.owner = this;
-            if (dockPanel == null || this.IsObjectDisposed(dockPanel) || !this.ybw(dockPanel))
+            if (dockPanel == null || IsObjectDisposed(dockPanel) || !ybw(dockPanel))
             {
                 return;
             }
@@ -406,7 +406,7 @@ namespace App.Docking4
             tracker.generation = ++this.dockIndex2;
             // The message goes to the dock panel before the callback is posted. The posted
             // callback then runs after the current input has been processed.
-            SendMessage(this.xwl(dockPanel), 11, 0, 0);
+            SendMessage(xwl(dockPanel), 11, 0, 0);
             try
             {
                 BeginInvokeAction(this, new Action(tracker.ApplyActiveDocument));

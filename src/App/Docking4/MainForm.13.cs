@@ -1,7 +1,7 @@
 namespace App.Docking4
 {
     using App.Docking3;
-    using App.Logging;
+    using App.Diagnostics;
     using Hosting;
     using System;
     using System.Drawing;
@@ -26,33 +26,33 @@ namespace App.Docking4
             // The flag is cleared before any work so a repeat call with the same token does
             // nothing.
             this.deferredQueued = false;
-            if ((this.dockPanel != null) && !this.ControlIsDisposed(this.dockPanel) && this.ControlHasHandle(this.dockPanel))
+            if ((this.dockPanel != null) && !IsObjectDisposed(this.dockPanel) && ybw(this.dockPanel))
             {
                 // Message 11 with wParam 1 turns panel redraw back on before the panel is laid out
                 // and repainted.
-                MainForm.SendMessage(this.ControlHandle(this.dockPanel), 11, 1, 0);
-                this.RelayoutControl(this.dockPanel);
-                this.InvalidateControl(this.dockPanel, true);
-                this.UpdateControl(this.dockPanel);
+                MainForm.SendMessage(xwl(this.dockPanel), 11, 1, 0);
+                RelayoutControl(this.dockPanel);
+                InvalidateControl(this.dockPanel, true);
+                UpdateControl(this.dockPanel);
             }
             // When the passed document is missing or disposed, the panel's active document is used
             // instead. If neither is usable, the method returns.
-            if ((document == null) || this.ControlIsDisposed(document))
+            if ((document == null) || IsObjectDisposed(document))
             {
-                document = (this.dockPanel != null) ? (this.GetActiveDocument(this.dockPanel) as ImageDockContent) : null;
+                document = (this.dockPanel != null) ? (GetActiveDocument(this.dockPanel) as ImageDockContent) : null;
             }
-            if ((document == null) || this.ControlIsDisposed(document))
+            if ((document == null) || IsObjectDisposed(document))
             {
                 return;
             }
-            this.RelayoutControl(document);
-            if (this.NeedsClosing(document))
+            RelayoutControl(document);
+            if (NeedsClosing(document))
             {
                 document.RequestClose(true);
                 return;
             }
-            this.InvalidateControl(document, true);
-            this.UpdateControl(document);
+            InvalidateControl(document, true);
+            UpdateControl(document);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -66,10 +66,10 @@ namespace App.Docking4
             this.cachedActivePane = document;
             if (this.refreshTimer != null)
             {
-                this.StopTimer(this.refreshTimer);
+                StopTimer(this.refreshTimer);
             }
             this.EnsureAutoHideTimer();
-            this.StopTimer(this.autoHideTimer);
+            StopTimer(this.autoHideTimer);
             this.StartTimer(this.autoHideTimer);
         }
 
@@ -81,8 +81,8 @@ namespace App.Docking4
                 return;
             }
             this.autoHideTimer = new Timer();
-            this.SetTimerInterval(this.autoHideTimer, 40);
-            this.AddTimerTick(this.autoHideTimer, new EventHandler(this.OnAutoHideTick));
+            SetTimerInterval(this.autoHideTimer, 40);
+            AddTimerTick(this.autoHideTimer, new EventHandler(this.OnAutoHideTick));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -90,7 +90,7 @@ namespace App.Docking4
         {
             // While Control is held the refresh is skipped and IsLocked stays set. The stopped
             // timer is not restarted here, so the refresh happens on the next ShowDocument call.
-            if ((this.GetModifierKeys() & Keys.Control) != Keys.Control)
+            if ((GetModifierKeysNow() & Keys.Control) != Keys.Control)
             {
                 this.RefreshDocumentLayout();
             }
@@ -117,33 +117,33 @@ namespace App.Docking4
             // area. When no screen can be found, a fallback size is used instead, and the result
             // is clamped to at least 1x1. For example, a 800x600 document on a 1920x1040 working
             // area yields 1920x1040.
-            Size size = (document != null) ? this.MeasureDocument(document) : Size.Empty;
+            Size size = (document != null) ? MeasureDocument(document) : Size.Empty;
             try
             {
                 object screenSource;
-                if (this.UsesHandleScreen(this))
+                if (UsesHandleScreen(this))
                 {
-                    screenSource = this.ScreenFromHandle(this.GetWindowHandle(this));
+                    screenSource = this.ScreenFromHandle(GetWindowHandle(this));
                 }
                 else
                 {
-                    screenSource = this.ScreenFromControl(this);
+                    screenSource = ycqc(this);
                 }
                 Screen screen = (Screen)screenSource;
-                Rectangle area = (screen != null) ? this.GetWorkingArea(screen) : Rectangle.Empty;
+                Rectangle area = (screen != null) ? GetWorkingArea(screen) : Rectangle.Empty;
                 if (!area.IsEmpty)
                 {
-                    size.Width = this.MaxOf(size.Width, area.Width);
-                    size.Height = this.MaxOf(size.Height, area.Height);
+                    size.Width = MaxOf(size.Width, area.Width);
+                    size.Height = MaxOf(size.Height, area.Height);
                 }
             }
             catch
             {
-                size.Width = this.MaxOf(size.Width, this.GetFallbackSize(this).Width);
-                size.Height = this.MaxOf(size.Height, this.GetFallbackSize(this).Height);
+                size.Width = this.MaxOf(size.Width, GetFallbackSize(this).Width);
+                size.Height = this.MaxOf(size.Height, GetFallbackSize(this).Height);
             }
-            size.Width = this.MaxOf(1, size.Width);
-            size.Height = this.MaxOf(1, size.Height);
+            size.Width = MaxOf(1, size.Width);
+            size.Height = MaxOf(1, size.Height);
             return size;
         }
 
@@ -154,17 +154,17 @@ namespace App.Docking4
             // return handles a tick that arrives after the lock was already cleared.
             if (this.autoHideTimer != null)
             {
-                this.StopTimer(this.autoHideTimer);
+                StopTimer(this.autoHideTimer);
             }
             if (!this.IsLocked)
             {
                 return;
             }
             this.IsLocked = false;
-            ImageDockContent document = (this.dockPanel != null) ? (this.GetActiveDocument(this.dockPanel) as ImageDockContent) : null;
+            ImageDockContent document = (this.dockPanel != null) ? (GetActiveDocument(this.dockPanel) as ImageDockContent) : null;
             // The active document from the panel is preferred, falling back to the one stored by
             // ShowDocument. The stored reference is always cleared so it is not kept alive.
-            if ((document == null) || this.ControlIsDisposed(document))
+            if ((document == null) || IsObjectDisposed(document))
             {
                 document = (ImageDockContent)this.activeDocument2;
             }
@@ -174,17 +174,17 @@ namespace App.Docking4
             this.UpdateCaption(document);
             this.RegisterContent(document);
             this.ToggleVisibility(document);
-            if ((this.pendingContent != null) && !this.ControlIsDisposed(this.pendingContent))
+            if ((this.pendingContent != null) && !IsObjectDisposed(this.pendingContent))
             {
-                this.NotifyPending(this.pendingContent, document);
+                AddContentToCollection(this.pendingContent, document);
             }
-            if ((this.CurrentItem != null) && !this.ControlIsDisposed(this.CurrentItem))
+            if ((this.CurrentItem != null) && !IsObjectDisposed(this.CurrentItem))
             {
-                this.NotifyCurrent(this.CurrentItem, document);
+                AddContentToContainer(this.CurrentItem, document);
             }
-            if ((this.ActiveContent != null) && !this.ControlIsDisposed(this.ActiveContent))
+            if ((this.ActiveContent != null) && !IsObjectDisposed(this.ActiveContent))
             {
-                this.NotifyActive(this.ActiveContent, document);
+                AttachHostContent(this.ActiveContent, document);
             }
             this.ConfigureRefreshTimer(document);
         }
@@ -193,28 +193,28 @@ namespace App.Docking4
         public bool TryActivateDocument(ImageDockContent document, bool backward)
         {
             DockPanel panel = (DockPanel)this.dockPanel;
-            if ((panel == null) || this.ControlIsDisposed(panel))
+            if ((panel == null) || IsObjectDisposed(panel))
             {
                 return false;
             }
             // With one document or none there is nothing to step to.
-            if (this.GetContentCount(this.GetDocumentPane(panel)) <= 1)
+            if (this.GetContentCount(GetDocumentPane(panel)) <= 1)
             {
                 return false;
             }
             this.ShowDocument(document);
             // The search starts from the given document, then from the panel's active content, and
             // otherwise from index 0.
-            int index = (document != null) ? this.IndexOfContent(this.GetDocumentPane(panel), document) : -1;
-            if ((index < 0) && (this.GetActiveContent(panel) != null))
+            int index = (document != null) ? this.IndexOfContent(GetDocumentPane(panel), document) : -1;
+            if ((index < 0) && (GetActiveContent(panel) != null))
             {
-                index = this.IndexOfContent(this.GetDocumentPane(panel), this.GetActiveContent(panel));
+                index = this.IndexOfContent(GetDocumentPane(panel), GetActiveContent(panel));
             }
             if (index < 0)
             {
                 index = 0;
             }
-            int remaining = this.GetContentCount(this.GetDocumentPane(panel));
+            int remaining = this.GetContentCount(GetDocumentPane(panel));
             // At most one full lap is made, wrapping at both ends, so a pane with no usable
             // ImageDockContent returns false instead of looping forever. The count is re-read on
             // each step.
@@ -222,14 +222,14 @@ namespace App.Docking4
             {
                 if (backward)
                 {
-                    index = (index - 1 < 0) ? (this.GetContentCount(this.GetDocumentPane(panel)) - 1) : (index - 1);
+                    index = (index - 1 < 0) ? (this.GetContentCount(GetDocumentPane(panel)) - 1) : (index - 1);
                 }
                 else
                 {
-                    index = (index + 1 > this.GetContentCount(this.GetDocumentPane(panel)) - 1) ? 0 : (index + 1);
+                    index = (index + 1 > this.GetContentCount(GetDocumentPane(panel)) - 1) ? 0 : (index + 1);
                 }
-                ImageDockContent candidate = this.GetContentAt(this.GetDocumentPane(panel), index) as ImageDockContent;
-                if ((candidate != null) && !this.ControlIsDisposed(candidate))
+                ImageDockContent candidate = this.GetContentAt(GetDocumentPane(panel), index) as ImageDockContent;
+                if ((candidate != null) && !IsObjectDisposed(candidate))
                 {
                     this.ShowDocumentPane(candidate);
                     return true;
@@ -359,10 +359,10 @@ namespace App.Docking4
                 }
                 if (document.IsSelected() && document.HasFrame())
                 {
-                    long started = DebugLogger.StartStopwatch();
+                    long started = LogWriter.StartStopwatchTicks();
                     bool ready = document.IsReady();
-                    object[] args = new object[] { ready, DebugLogger.ElapsedMilliseconds(started), document.Visible, document.ClientSize.Width, document.ClientSize.Height, document.Text ?? string.Empty };
-                    DebugLogger.WriteLog(string.Format(@"{{""a"":""wyc-async"",""t"":""30"",""b"":""{0}"",""a"":""{1}"",""v"":""{2}"",""w"":""{3}"",""h"":""{4}"",""i"":""{5}""}}", args));
+                    object[] args = new object[] { ready, LogWriter.ElapsedMillisecondsSince(started), document.Visible, document.ClientSize.Width, document.ClientSize.Height, document.Text ?? string.Empty };
+                    LogWriter.WriteLogEntry(string.Format(@"{{""a"":""wyc-async"",""t"":""30"",""b"":""{0}"",""a"":""{1}"",""v"":""{2}"",""w"":""{3}"",""h"":""{4}"",""i"":""{5}""}}", args));
                 }
             }
             finally
@@ -426,7 +426,7 @@ namespace App.Docking4
             }
             if (document.IsSelected() && document.HasFrame())
             {
-                DebugLogger.WriteLog(@"{""a"":""wyc-final-async"",""t"":""30"",""a"":""" + ReferenceEquals(panel.ActiveDocument, document) + @""",""UX"":""" + ((this.StatusItem != null) && ((Control)this.StatusItem).Visible) + @""",""HE"":""" + (document.TabText ?? string.Empty) + @""",""TE"":""" + (document.Text ?? string.Empty) + " IsNCM=" + document.DescribeNonClientState());
+                LogWriter.WriteLogEntry(@"{""a"":""wyc-final-async"",""t"":""30"",""a"":""" + ReferenceEquals(panel.ActiveDocument, document) + @""",""UX"":""" + ((this.StatusItem != null) && ((Control)this.StatusItem).Visible) + @""",""HE"":""" + (document.TabText ?? string.Empty) + @""",""TE"":""" + (document.Text ?? string.Empty) + " IsNCM=" + document.DescribeNonClientState());
             }
             if (paneLog && document.IsEngaged())
             {
@@ -437,14 +437,14 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void EnsureDummyDocument()
         {
-            if (this.dummyCreated || (this.dockPanel == null) || this.ControlIsDisposed(this.dockPanel))
+            if (this.dummyCreated || (this.dockPanel == null) || IsObjectDisposed(this.dockPanel))
             {
                 return;
             }
             // The flag is set before the documents count is checked, so this method does its work
             // at most once, even when documents already exist.
             this.dummyCreated = true;
-            if (this.GetDocumentsCount(this.dockPanel) > 0)
+            if (GetDocumentsCount(this.dockPanel) > 0)
             {
                 return;
             }
@@ -453,11 +453,11 @@ namespace App.Docking4
             try
             {
                 content = new DockContent();
-                this.SetControlText(content, string.Empty);
+                SetControlText(content, string.Empty);
                 // The temporary content is shown and activated only to set up the document area,
                 // and is always closed and disposed afterwards.
-                this.ShowContent(content, this.dockPanel, DockState.Document);
-                this.ActivateContent(content);
+                ShowContent(content, this.dockPanel, DockState.Document);
+                ActivateContent(content);
             }
             finally
             {
@@ -465,8 +465,8 @@ namespace App.Docking4
                 {
                     try
                     {
-                        this.CloseContent(content);
-                        this.DisposeContent(content);
+                        CloseContent(content);
+                        DisposeObject(content);
                     }
                     catch
                     {

@@ -7,7 +7,6 @@ using FileTools;
 using Hosting;
 using ImageFilters2;
 using ImageViewer3;
-using PageModel;
 using PropertyGridDocking;
 using Settings;
 using System;
@@ -65,7 +64,7 @@ namespace App.Docking4
                     ((FilterPanel)activeSession).State = panelState;
                     // The panel has to be refreshed after its state is assigned, or it keeps
                     // showing the old values.
-                    RefreshFilterPanel(activeSession);
+                    yma(activeSession);
                 }
             }
 
@@ -214,7 +213,7 @@ namespace App.Docking4
         /// </summary>
         private void LoadLabelTexts()
         {
-            LoadTextSection(GetString(200014));
+            WriteLog(GetString(200014));
             SetLabelText(cachedSlot32, Translate(GetString(74)));
             SetLabelText(cachedSlot41, Translate(GetString(94)));
             SetLabelText(CachedSlot42, Translate(GetString(214)));
@@ -222,8 +221,8 @@ namespace App.Docking4
             SetLabelText(cachedSlot44, Translate(GetString(310)));
             SetLabelText(cachedSlot45, Translate(GetString(376)));
             SetLabelText(cachedSlot46, Translate(GetString(134)));
-            LoadTextSection(GetString(200084));
-            LoadTextSection(GetString(200150));
+            WriteLog(GetString(200084));
+            WriteLog(GetString(200150));
             SetLabelText(cachedSlot53, Translate(GetString(404)));
             SetLabelText(cachedSlot54, Translate(GetString(460)));
             SetLabelText(cachedSlot55, Translate(GetString(502)));
@@ -235,8 +234,8 @@ namespace App.Docking4
             SetLabelText(cachedSlot33, Translate(GetString(174)));
             SetLabelText(cachedSlot34, Translate(GetString(238)));
             SetLabelText(authorLabel, Translate(GetString(432)));
-            LoadTextSection(GetString(200254));
-            LoadTextSection(GetString(200354));
+            WriteLog(GetString(200254));
+            WriteLog(GetString(200354));
             SetLabelText(cachedSlot36, Translate(GetString(262)));
             SetLabelText(autoHideToggle, Translate(GetString(986)));
             SetLabelText(ToolbarHost, Translate(GetString(1016)));
@@ -260,8 +259,8 @@ namespace App.Docking4
             SetLabelText(cachedSlot38, Translate(GetString(1076)));
             SetLabelText(cachedSlot39, Translate(GetString(890)));
             SetLabelText(cachedSlot40, Translate(GetString(628)));
-            LoadTextSection(GetString(200438));
-            LoadTextSection(GetString(200518));
+            WriteLog(GetString(200438));
+            WriteLog(GetString(200518));
             SetItemText(HelpButton, Translate(GetString(916)));
             SetItemText(SettingsButton, Translate(GetString(942)));
             SetItemText(ExportButton, Translate(GetString(1106)));
@@ -288,7 +287,7 @@ namespace App.Docking4
             SetItemText(LastButton, Translate(GetString(2394)));
             // The caption depends on whether the show-labels button's tag is the full-screen icon.
             // A missing or non-IconKind tag counts as false.
-            UpdateCaption(GetTag(ShowLabelsButton) is IconKind && (IconKind)GetTag(ShowLabelsButton) == IconKind.FullScreen);
+            UpdateCaption(ymk(ShowLabelsButton) is IconKind && (IconKind)ymk(ShowLabelsButton) == IconKind.FullScreen);
             SetItemText(CommentButton, Translate(GetString(2474)));
             UpdateFullScreenButton();
             ApplyRoleChanges();
@@ -301,11 +300,11 @@ namespace App.Docking4
 
             ApplyDocumentTitle(FindHostContent());
             RefreshDockTexts(dockPanel);
-            LoadTextSection(GetString(200618));
-            LoadTextSection(GetString(200714));
+            WriteLog(GetString(200618));
+            WriteLog(GetString(200714));
             SetMenuText(cachedSlot8, Translate(GetString(2122)));
             SetMenuText(ImageWriter, Translate(GetString(2154)));
-            LoadTextSection(GetString(200780));
+            WriteLog(GetString(200780));
         }
 
         /// <summary>

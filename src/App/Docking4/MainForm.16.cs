@@ -23,13 +23,13 @@ namespace App.Docking4
             {
                 // Every empty panel reference is logged with the same placeholder text in place of
                 // a type name.
-                string text = ((dockPanel != null) ? ((string)GetTypeName(GetRuntimeType(dockPanel))) : ((string)LoadString(180264)));
-                string text2 = ((auxiliaryControl != null) ? ((string)GetTypeName(GetRuntimeType(auxiliaryControl))) : ((string)LoadString(180264)));
-                string text3 = ((toolWindow != null) ? ((string)GetTypeName(GetRuntimeType(toolWindow))) : ((string)LoadString(180264)));
-                string text4 = ((StatusItem != null) ? ((string)GetTypeName(GetRuntimeType(StatusItem))) : ((string)LoadString(180264)));
-                string text5 = ((activeContent3 != null) ? ((string)GetTypeName(GetRuntimeType(GetContentControl(activeContent3)))) : ((string)LoadString(180264)));
-                string text6 = ((dockPanel != null && GetActiveContent(dockPanel) != null) ? ((string)GetTypeDisplayName(GetActiveContent(dockPanel).GetType())) : ((string)LoadString(180264)));
-                AppendLogText(ReadLabelText(), ConcatAll(new string[] { GetElapsed(clock).TotalMilliseconds.ToString((string)LoadString(158038)), (string)LoadString(158202), message, (string)LoadString(187246), GetHandleState(this).ToString(), (string)LoadString(183658), GetFocusState(this).ToString(), (string)LoadString(201394), (string)GetTypeName(GetRuntimeType(this)), (string)LoadString(201420), text2, (string)LoadString(201448), text3, (string)LoadString(201478), text4, (string)LoadString(201508), text5, (string)LoadString(201540), text, (string)LoadString(201566), text6, (string)yaz() }));
+                string text = ((dockPanel != null) ? ((string)GetTypeName(GetExceptionType(dockPanel))) : ((string)LoadString(180264)));
+                string text2 = ((auxiliaryControl != null) ? ((string)GetTypeName(GetExceptionType(auxiliaryControl))) : ((string)LoadString(180264)));
+                string text3 = ((toolWindow != null) ? ((string)GetTypeName(GetExceptionType(toolWindow))) : ((string)LoadString(180264)));
+                string text4 = ((StatusItem != null) ? ((string)GetTypeName(GetExceptionType(StatusItem))) : ((string)LoadString(180264)));
+                string text5 = ((activeContent3 != null) ? ((string)GetTypeName(GetExceptionType(GetInnerControl(activeContent3)))) : ((string)LoadString(180264)));
+                string text6 = ((dockPanel != null && GetActiveContent(dockPanel) != null) ? ((string)GetTypeName(GetActiveContent(dockPanel).GetType())) : ((string)LoadString(180264)));
+                AppendLogText(ReadLabelText(), ConcatAll(new string[] { GetElapsed(clock).TotalMilliseconds.ToString((string)LoadString(158038)), (string)LoadString(158202), message, (string)LoadString(187246), GetHandleState(this).ToString(), (string)LoadString(183658), GetFocusState(this).ToString(), (string)LoadString(201394), (string)GetTypeName(GetExceptionType(this)), (string)LoadString(201420), text2, (string)LoadString(201448), text3, (string)LoadString(201478), text4, (string)LoadString(201508), text5, (string)LoadString(201540), text, (string)LoadString(201566), text6, (string)yaz() }));
             }
             catch
             {
@@ -54,7 +54,7 @@ namespace App.Docking4
             HandleStateChange(-1);
             // The new handle is removed from handleSet in case an earlier window left that same
             // handle value in the set.
-            handleSet.Remove(GetHandleOf(this));
+            handleSet.Remove(xwl(this));
             UpdateLayoutState();
             UpdateWindowRegion();
             Interlocked.Exchange(ref actionIndex, 0);
@@ -112,14 +112,14 @@ namespace App.Docking4
             {
                 if (!isPending)
                 {
-                    InvokeLater(this, new Action(ReportErrorAndReset));
+                    BeginInvokeAction(this, new Action(ReportErrorAndReset));
                 }
             }
             else
             {
-                InvokeLater(this, new Action(EnsureVisible));
+                BeginInvokeAction(this, new Action(EnsureVisible));
             }
-            InvokeLater(this, new Action(ScheduleFlush));
+            BeginInvokeAction(this, new Action(ScheduleFlush));
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ScheduleFlush()
@@ -138,7 +138,7 @@ namespace App.Docking4
                 callback = new WaitCallback(CachedCallbacks.Instance.TimeAndLog);
                 CachedCallbacks.WorkCallback = callback;
             }
-            QueueWork(callback);
+            QueueWorkItem(callback);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnPaintBackground(PaintEventArgs e)

@@ -152,7 +152,7 @@ namespace App.Docking4 {
             if (e.Msg == 0x0112 /*WM_SYSCOMMAND*/ && command == 0xF120 /*SC_RESTORE*/ && this.IsHidden && this.dragMode2 == DragMode.FullScreen) {
                 System.Drawing.Rectangle bounds = this.anchorBounds;
                 if (bounds.IsEmpty) {
-                    bounds = GetWorkingArea(GetScreen(this));
+                    bounds = GetWorkingArea(ycqc(this));
                 }
                 bool overlay = TryUpdateOverlay(bounds);
                 bool layoutStarted = false;
@@ -166,7 +166,7 @@ namespace App.Docking4 {
                     SetControlBounds(this, bounds);
                     ApplyRestoredBounds(bounds);
                     SetFormFlag(this, true);
-                    SetItemVisible(this.cachedSlot94, true);
+                    SetControlVisible(this.cachedSlot94, true);
                     SetButtonImage(this.RightControl, AlternateState);
                     UpdateFullScreenButton();
                     UpdateWindowRegion();
@@ -197,7 +197,7 @@ namespace App.Docking4 {
                     this.IsHidden = false;
                     this.isMouseActive = false;
                     this.isCaptureEnabled = false;
-                    SetItemVisible(this.cachedSlot94, false);
+                    SetControlVisible(this.cachedSlot94, false);
                     SetButtonImage(this.RightControl, ActivateTag);
                     UpdateFullScreenButton();
                     UpdateLayout();
@@ -295,14 +295,14 @@ namespace App.Docking4 {
                     this.deferredLayout = false;
                     App.Docking3.ImageDockContent content = this.dockPanel != null ? GetActiveContent(this.dockPanel) as App.Docking3.ImageDockContent : null;
                     this.captureOwner = content;
-                    if ((object)content != null && !IsContentDisposed(content)) {
+                    if ((object)content != null && !IsObjectDisposed(content)) {
                         try {
                             ApplyDocumentSize(content, ComputeDocumentSize(content));
                         }
                         catch (System.Exception ex) {
                             // A failure while sizing the document is logged, not rethrown, so the
                             // move/size loop can continue.
-                            LogError(ConcatFour(LoadText(201982), GetTypeName(GetExceptionType(ex)), LoadText(123126), GetExceptionMessage(ex)));
+                            WriteLog(ConcatFourStrings(LoadText(201982), GetTypeName(GetExceptionType(ex)), LoadText(123126), GetExceptionMessage(ex)));
                         }
                     }
                 }
@@ -317,7 +317,7 @@ namespace App.Docking4 {
                 // Falls back to the current active content if the document captured at loop start
                 // is gone or disposed.
                 App.Docking3.ImageDockContent content = (App.Docking3.ImageDockContent)this.captureOwner;
-                if ((object)content == null || IsContentDisposed(content)) {
+                if ((object)content == null || IsObjectDisposed(content)) {
                     content = this.dockPanel != null ? GetActiveContent(this.dockPanel) as App.Docking3.ImageDockContent : null;
                 }
                 try {
@@ -379,8 +379,8 @@ namespace App.Docking4 {
                     this.isMouseActive = false;
                     this.isCaptureEnabled = false;
                     UpdateLayout();
-                    if (IsItemVisible(this.cachedSlot94)) {
-                        SetItemVisible(this.cachedSlot94, false);
+                    if (IsShown(this.cachedSlot94)) {
+                        SetControlVisible(this.cachedSlot94, false);
                     }
                     if (GetItemState(this.RightControl) != ActivateTag) {
                         SetButtonImage(this.RightControl, ActivateTag);

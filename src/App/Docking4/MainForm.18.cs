@@ -6,7 +6,7 @@ using System.Windows.Forms;
 namespace App.Docking4 {
 	public partial class MainForm : Form, Hosting.IImageHost {
 		private void ApplyBorderlessStyle() {
-			if (web) {
+			if (isChangingWindowState) {
 				return;
 			}
 			if (allowResize) {
@@ -18,20 +18,20 @@ namespace App.Docking4 {
 			if (FormBorderStyle != FormBorderStyle.None) {
 				return;
 			}
-			web = true;
+			isChangingWindowState = true;
 			try {
 				SetBorderStyle(FormBorderStyle.None);
-				SetSlotState(cachedSlot94, false);
+				SetMenuItemChecked(cachedSlot94, false);
 				SetButtonImage(RightControl, ActivateTag);
 				UpdateFullScreenButton();
 				UpdateLayoutState();
 			} finally {
-				web = false;
+				isChangingWindowState = false;
 			}
 		}
 
 		private void ApplyWindowState2() {
-			if (web) {
+			if (isChangingWindowState) {
 				return;
 			}
 			if (allowResize) {
@@ -40,9 +40,9 @@ namespace App.Docking4 {
 			if (WindowState != FormWindowState.Maximized) {
 				return;
 			}
-			// The web flag blocks re-entry while the size and style changes below raise events
+			// This flag blocks re-entry while the size and style changes below raise events
 			// that call back into this method.
-			web = true;
+			isChangingWindowState = true;
 			try {
 				// Remembers the normal bounds only the first time and only when they have a real
 				// size, so a later maximize cannot overwrite them with the working-area rectangle.
@@ -56,11 +56,11 @@ namespace App.Docking4 {
 				ApplyBorderStyle(FormBorderStyle.None, false);
 				UpdateLayoutState();
 				ScheduleDeferredAction();
-				SetSlotState(cachedSlot94, false);
+				SetMenuItemChecked(cachedSlot94, false);
 				SetButtonImage(RightControl, AlternateState);
 				UpdateFullScreenButton();
 			} finally {
-				web = false;
+				isChangingWindowState = false;
 			}
 		}
 
@@ -197,7 +197,7 @@ namespace App.Docking4 {
 				return false;
 			}
 			// The resize cursor is shown on hover. A drag starts only on WM_LBUTTONDOWN (513).
-			Cursor.Current = GetResizeCursor(code);
+			Cursor.Current = GetEdgeCursor(code);
 			if (m.Msg != 513) {
 				return false;
 			}
@@ -389,7 +389,7 @@ namespace App.Docking4 {
 			if (IsHandleCreated) {
 				SetCapture(Handle);
 			}
-			Cursor.Current = GetResizeCursor(hitCode);
+			Cursor.Current = GetEdgeCursor(hitCode);
 		}
 	}
 }

@@ -150,74 +150,74 @@ namespace App.Docking4
 			{
 				if (this.lastTickOwner != null)
 				{
-					this.WriteLog((string)this.GetString(202052));
-					this.ReleaseTickOwner(this.lastTickOwner);
+					this.WriteLog((string)GetString(202052));
+					DisposeObject(this.lastTickOwner);
 					this.lastTickOwner = null;
 				}
 				if (this.contextMenu != null)
 				{
-					this.StopComponent(this.contextMenu);
+					StopTimer(this.contextMenu);
 					// Each timer is stopped before its tick handler is detached and it is
 					// disposed, so no tick runs against a form that is being torn down.
-					this.DetachTick(this.contextMenu, new EventHandler(this.OnPollTick));
-					this.DisposeComponent(this.contextMenu);
+					DetachTick(this.contextMenu, new EventHandler(this.OnPollTick));
+					DisposeObject(this.contextMenu);
 					this.contextMenu = null;
 				}
 				this.ResetState();
 				if (this.layoutListener != null)
 				{
-					this.DisposeListener(this.layoutListener);
+					DisposeListener(this.layoutListener);
 				}
 				if (this.activationListener != null)
 				{
-					this.DisposeListener(this.activationListener);
+					DisposeListener(this.activationListener);
 				}
 				if (this.readonlySlot3 != null)
 				{
-					this.DisposeListener(this.readonlySlot3);
+					DisposeListener(this.readonlySlot3);
 				}
 				if (this.clickListener != null)
 				{
-					this.DisposeListener(this.clickListener);
+					DisposeListener(this.clickListener);
 				}
 				if (this.keyListener != null)
 				{
-					this.DisposeListener(this.keyListener);
+					DisposeListener(this.keyListener);
 				}
 				if (this.paintListener != null)
 				{
-					this.DisposeListener(this.paintListener);
+					DisposeListener(this.paintListener);
 				}
 				if (this.refreshTimer != null)
 				{
-					this.StopComponent(this.refreshTimer);
-					this.DetachTick(this.refreshTimer, new EventHandler(this.OnRefreshTick));
-					this.DisposeComponent(this.refreshTimer);
+					StopTimer(this.refreshTimer);
+					DetachTick(this.refreshTimer, new EventHandler(this.OnRefreshTick));
+					DisposeObject(this.refreshTimer);
 					this.refreshTimer = null;
 				}
 				if (this.actionTarget != null)
 				{
-					this.StopComponent(this.actionTarget);
-					this.DisposeComponent(this.actionTarget);
+					StopTimer(this.actionTarget);
+					DisposeObject(this.actionTarget);
 					this.actionTarget = null;
 				}
 				if (this.autoHideTimer != null)
 				{
-					this.StopComponent(this.autoHideTimer);
-					this.DetachTick(this.autoHideTimer, new EventHandler(this.OnAutoHideTick));
-					this.DisposeComponent(this.autoHideTimer);
+					StopTimer(this.autoHideTimer);
+					DetachTick(this.autoHideTimer, new EventHandler(this.OnAutoHideTick));
+					DisposeObject(this.autoHideTimer);
 				}
 				this.autoHideTimer = null;
 				if (this.autoHideTarget != null)
 				{
-					this.StopComponent(this.autoHideTarget);
-					this.DetachTick(this.autoHideTarget, new EventHandler(this.OnTimerTick));
-					this.DisposeComponent(this.autoHideTarget);
+					StopTimer(this.autoHideTarget);
+					DetachTick(this.autoHideTarget, new EventHandler(this.OnTimerTick));
+					DisposeObject(this.autoHideTarget);
 					this.autoHideTarget = null;
 				}
 				if (this.OverflowItem != null)
 				{
-					this.DisposeComponent(this.OverflowItem);
+					DisposeObject(this.OverflowItem);
 					this.OverflowItem = null;
 					this.LastHoveredItem = null;
 					this.PressedItem = null;
@@ -225,37 +225,37 @@ namespace App.Docking4
 				}
 				if (this.ToolTip != null)
 				{
-					this.StopComponent(this.ToolTip);
-					this.DetachTick(this.ToolTip, new EventHandler(this.OnLayoutChanged));
-					this.DisposeComponent(this.ToolTip);
+					StopTimer(this.ToolTip);
+					DetachTick(this.ToolTip, new EventHandler(this.OnLayoutChanged));
+					DisposeObject(this.ToolTip);
 					this.ToolTip = null;
 				}
 				if (this.PopupWindow != null)
 				{
-					this.StopComponent(this.PopupWindow);
-					this.DetachTick(this.PopupWindow, new EventHandler(this.OnMouseHoverCheck));
-					this.DisposeComponent(this.PopupWindow);
+					StopTimer(this.PopupWindow);
+					DetachTick(this.PopupWindow, new EventHandler(this.OnMouseHoverCheck));
+					DisposeObject(this.PopupWindow);
 					this.PopupWindow = null;
 				}
 				if (this.hostObject != null)
 				{
 					// One handler is attached to three host events; all three must be detached, or
 					// the host keeps this form alive.
-					this.DetachHostResize(this.hostObject, new EventHandler(this.HandleParentResize));
-					this.DetachHostLocation(this.hostObject, new EventHandler(this.HandleParentResize));
-					this.DetachHostVisibility(this.hostObject, new EventHandler(this.HandleParentResize));
+					DetachHostResize(this.hostObject, new EventHandler(this.HandleParentResize));
+					DetachHostLocation(this.hostObject, new EventHandler(this.HandleParentResize));
+					DetachHostVisibility(this.hostObject, new EventHandler(this.HandleParentResize));
 					this.hostObject = null;
 				}
 				this.DisposeOverlay();
 				this.ResetHandle();
 				if (this.IconImage != null)
 				{
-					this.DisposeImage(this.IconImage);
+					DisposeImage(this.IconImage);
 					this.IconImage = null;
 				}
 				if (this.cachedSlot26 != null)
 				{
-					this.ReleaseCachedSlot(this.cachedSlot26);
+					DisposeObject(this.cachedSlot26);
 				}
 			}
 			// The base class is disposed last, after all owned resources have been released.

@@ -1,4 +1,5 @@
 using System;
+using App.Docking3;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;

@@ -169,7 +169,7 @@ namespace App.Docking4
             Theme = new VS2015DarkTheme();
             cachedSlot64 = new ContextMenuStrip(cachedSlot26);
             cachedSlot68 = new ImageList(cachedSlot26);
-            DisposeResource(DecodeString(202076));
+            WriteLog(DecodeString(202076));
             // Layout is suspended on every container before properties are set, so sizes, docking
             // and item lists do not each trigger a relayout. Every SuspendLayout here must be
             // matched by a ResumeLayout at the end, or that container stops laying out.
@@ -224,9 +224,9 @@ namespace App.Docking4
             // The DragEnter handler has to set e.Effect to something other than None. If it does
             // not, WinForms never raises DragDrop on this panel, and dropped files are silently
             // ignored.
-            StatusItem.DragEnter += new DragEventHandler(OnDragEnter2);
-            StatusItem.Paint += new PaintEventHandler(OnPaintCanvas);
-            StatusItem.Resize += new EventHandler(OnResizeRefresh);
+            StatusItem.DragEnter += new DragEventHandler(OnDragEnter);
+            StatusItem.Paint += new PaintEventHandler(CountChildPaint);
+            StatusItem.Resize += new EventHandler(OnLayoutChanged2);
 
             dockPanel.AllowDrop = true;
             // Back and fore colors both come from GetPanelColor, so any text the dock panel draws
@@ -255,7 +255,7 @@ namespace App.Docking4
             // panel is in front decides which DragEnter/DragDrop pair runs.
             dockPanel.DragDrop += new DragEventHandler(HandleFileDrop);
             dockPanel.DragEnter += new DragEventHandler(OnDragEnter);
-            DisposeResource(DecodeString(202206));
+            WriteLog(DecodeString(202206));
 
             BottomControl.Dock = DockStyle.Bottom;
             BottomControl.GripStyle = ToolStripGripStyle.Hidden;
@@ -292,7 +292,7 @@ namespace App.Docking4
             BottomControl.Size = new Size(908, 25);
             BottomControl.TabIndex = 10;
             BottomControl.Text = DecodeString(121206);
-            DisposeResource(DecodeString(202328));
+            WriteLog(DecodeString(202328));
 
             // These labels start at zero width with no margin or padding, so they take no space in
             // the strip until text is assigned and AutoSize widens them.
@@ -485,7 +485,7 @@ namespace App.Docking4
             cachedSlot136.Size = new Size(23, 22);
             cachedSlot136.Text = DecodeString(121642);
             cachedSlot136.Visible = false;
-            cachedSlot136.Click += new EventHandler(ReloadByType);
+            cachedSlot136.Click += new EventHandler(ApplyReorderLayout);
 
             bottomPanel.Alignment = ToolStripItemAlignment.Right;
             bottomPanel.AutoToolTip = false;
@@ -496,7 +496,7 @@ namespace App.Docking4
             bottomPanel.Size = new Size(23, 22);
             bottomPanel.Text = DecodeString(203272);
             bottomPanel.Visible = false;
-            bottomPanel.Click += new EventHandler(ResetView);
+            bottomPanel.Click += new EventHandler(ApplySplitLayout);
 
             cachedSlot161.Alignment = ToolStripItemAlignment.Right;
             cachedSlot161.AutoToolTip = false;
@@ -518,7 +518,7 @@ namespace App.Docking4
             cachedSlot138.Size = new Size(23, 22);
             cachedSlot138.Text = DecodeString(203344);
             cachedSlot138.Visible = false;
-            cachedSlot138.Click += new EventHandler(ForwardLoad);
+            cachedSlot138.Click += new EventHandler(StackContents);
 
             cachedSlot160.Alignment = ToolStripItemAlignment.Right;
             cachedSlot160.AutoToolTip = false;
@@ -557,7 +557,7 @@ namespace App.Docking4
             activeContentFactory.ToolTipText = DecodeString(6242);
             activeContentFactory.Visible = false;
             activeContentFactory.Click += new EventHandler(ToggleVisibilityHandler);
-            DisposeResource(DecodeString(203580));
+            WriteLog(DecodeString(203580));
 
             RightBadge.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             RightBadge.BackColor = GetPanelColor();
@@ -591,7 +591,7 @@ namespace App.Docking4
             LeftBadge.TabIndex = 7;
             LeftBadge.UseVisualStyleBackColor = true;
             LeftBadge.Click += new EventHandler(OnRefreshRequested);
-            DisposeResource(DecodeString(203706));
+            WriteLog(DecodeString(203706));
 
             // Zero strip padding lets the 25 px buttons and 27 px separators use the full 27 px
             // height.
@@ -640,7 +640,7 @@ namespace App.Docking4
             BottomToolStrip.MouseDown += new MouseEventHandler(ToolStripMouseDown);
             BottomToolStrip.MouseMove += new MouseEventHandler(HandleCapturedMouseUp);
             BottomToolStrip.MouseUp += new MouseEventHandler(HandleMouseClick);
-            DisposeResource(DecodeString(203800));
+            WriteLog(DecodeString(203800));
 
             HelpButton.DisplayStyle = ToolStripItemDisplayStyle.Image;
             HelpButton.ImageTransparentColor = GetImageKeyColor();
@@ -1239,7 +1239,7 @@ namespace App.Docking4
             cachedSlot37.Text = DecodeString(4932);
             // Calls like this one sit between sections. Each takes a decoded string, and they are
             // placed at the boundary of each block of property settings.
-            DisposeResource(DecodeString(207750));
+            WriteLog(DecodeString(207750));
 
             cachedSlot38.Name = DecodeString(207824);
             cachedSlot38.Size = new Size(160, 22);
@@ -1285,7 +1285,7 @@ namespace App.Docking4
             ContentHost.TabIndex = 5;
             ContentHost.Text = DecodeString(208012);
             ContentHost.Visible = false;
-            DisposeResource(DecodeString(208040));
+            WriteLog(DecodeString(208040));
 
             // A width of 0 only holds until Text is set. The label auto-sizes, so it grows to fit
             // its text.
@@ -1426,7 +1426,7 @@ namespace App.Docking4
             cachedSlot68.ColorDepth = ColorDepth.Depth8Bit;
             cachedSlot68.ImageSize = new Size(16, 16);
             cachedSlot68.TransparentColor = GetTransparentColor();
-            DisposeResource(DecodeString(209078));
+            WriteLog(DecodeString(209078));
 
             this.AllowDrop = true;
             // Inherit takes the scaling mode of the parent. A top-level form has no parent, so no
@@ -1463,7 +1463,7 @@ namespace App.Docking4
             // anything that must run on close cannot assume the close will go ahead.
             this.Closing += new CancelEventHandler(SaveLayoutState);
             this.Load += new EventHandler(OnFormLoad);
-            DisposeResource(DecodeString(209220));
+            WriteLog(DecodeString(209220));
 
             // ResumeLayout(false) lifts the suspension without laying out. The PerformLayout that
             // follows on each strip and panel then runs one layout pass with all children already
@@ -1484,7 +1484,7 @@ namespace App.Docking4
             activeContent3.ResumeLayout(false);
             activeContent3.PerformLayout();
             this.ResumeLayout(false);
-            DisposeResource(DecodeString(209316));
+            WriteLog(DecodeString(209316));
         }
     }
 }

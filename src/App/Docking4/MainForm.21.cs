@@ -31,7 +31,7 @@ namespace App.Docking4
             // The color scheme and colors are applied after all three strips are styled so they
             // are not replaced by the theme's styling.
             this.ApplyColorScheme();
-            this.ApplyColors();
+            this.ApplyColorsToControls();
         }
 
         public bool CreateNewDocumentOnChange
@@ -118,7 +118,7 @@ namespace App.Docking4
         private bool ContainsDocumentNamed(string name)
         {
             // A blank name is reported as free, as is any name when no dock panel exists yet.
-            if (this.IsEmptyEntry(name))
+            if (IsEmptyEntry(name))
                 return false;
             if (this.dockPanel == null)
                 return false;
@@ -127,7 +127,7 @@ namespace App.Docking4
                 ImageDockContent document = content as ImageDockContent;
                 if (document == null)
                     continue;
-                if (string.Equals(this.GetCaptionText(document), name, StringComparison.OrdinalIgnoreCase))
+                if (string.Equals(GetCaptionText(document), name, StringComparison.OrdinalIgnoreCase))
                     return true;
             }
             return false;
@@ -154,7 +154,7 @@ namespace App.Docking4
                 // otherwise width and height must both be equal.
                 if (size.Width != -1 && (image.Width != size.Width || image.Height != size.Height))
                     continue;
-                names.Add(this.GetCaptionText(content));
+                names.Add(GetCaptionText(content));
                 images.Add(image);
             }
             ItemPickerForm picker = new ItemPickerForm();
@@ -164,11 +164,11 @@ namespace App.Docking4
                 return (Bitmap)null;
             // An OK result with nothing selected still returns null, so callers must treat null as
             // both cancel and no choice.
-            if (this.GetSelectedIndex(picker) == -1)
+            if (GetSelectedIndex(picker) == -1)
                 return (Bitmap)null;
             // Names and images are added in the same order, so the picker index addresses the
             // matching bitmap.
-            return (Bitmap)images[this.GetSelectedIndex(picker)];
+            return (Bitmap)images[GetSelectedIndex(picker)];
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -183,7 +183,7 @@ namespace App.Docking4
             this.ClearLayoutState();
             // Each panel is committed before its state is read, and panels that are null or
             // disposed are skipped so their earlier saved values stay.
-            if (this.activeSession != null && !this.IsObjectDisposed(this.activeSession))
+            if (this.activeSession != null && !IsObjectDisposed(this.activeSession))
             {
                 this.CommitSession(this.activeSession);
                 filterState = ImageCodec.CopyState(((FilterPanel)this.activeSession).State, true);
@@ -193,7 +193,7 @@ namespace App.Docking4
                     WindowSettings.CopyCoreState(this.pendingPart, ref filterState);
                 ((WindowSettings)this.Binder).FilterState = filterState;
             }
-            if (this.currentRecord != null && !this.IsObjectDisposed(this.currentRecord))
+            if (this.currentRecord != null && !IsObjectDisposed(this.currentRecord))
             {
                 this.CommitRecord(this.currentRecord);
                 deviceState = ((AnimatedImagePanel)this.currentRecord).CurrentState;
@@ -225,10 +225,10 @@ namespace App.Docking4
             ((WindowSettings)this.Binder).Location = bounds.Location;
             ((WindowSettings)this.Binder).WindowSize = bounds.Size;
             ((WindowSettings)this.Binder).IsEnabled = coversScreen;
-            ((WindowSettings)this.Binder).Title = this.GetDeviceName(screen);
-            ((WindowSettings)this.Binder).Bounds = this.GetScreenWorkingArea(screen);
+            ((WindowSettings)this.Binder).Title = GetDeviceName(screen);
+            ((WindowSettings)this.Binder).Bounds = GetScreenWorkingArea(screen);
 
-            if (this.pendingContent != null && !this.IsObjectDisposed(this.pendingContent))
+            if (this.pendingContent != null && !IsObjectDisposed(this.pendingContent))
             {
                 ((WindowSettings)this.Binder).MaxRetries = this.ReadMaxRetries(this.pendingContent);
                 ((WindowSettings)this.Binder).BaseDelay = this.ReadBaseDelay(this.pendingContent);
@@ -237,10 +237,10 @@ namespace App.Docking4
                 ((WindowSettings)this.Binder).AspectRatio = this.ReadAspectRatio(this.pendingContent);
                 ((WindowSettings)this.Binder).IsEnhanced = this.ReadIsEnhanced(this.pendingContent);
                 ((WindowSettings)this.Binder).CaptionText = this.ReadCaptionText(this.pendingContent);
-                ((WindowSettings)this.Binder).LabelText = this.ReadLabelText(this.pendingContent);
+                ((WindowSettings)this.Binder).LabelText = ReadLabelText(this.pendingContent);
                 ((WindowSettings)this.Binder).HeaderText = this.ReadHeaderText(this.pendingContent);
             }
-            if (this.CurrentItem != null && !this.IsObjectDisposed(this.CurrentItem))
+            if (this.CurrentItem != null && !IsObjectDisposed(this.CurrentItem))
             {
                 ((WindowSettings)this.Binder).FooterText = this.ReadFooterText(this.CurrentItem);
                 ((WindowSettings)this.Binder).PrefixText = this.ReadPrefixText(this.CurrentItem);

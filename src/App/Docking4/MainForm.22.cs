@@ -16,27 +16,27 @@ namespace App.Docking4
         /// </summary>
         private void OnFormLoad(object sender, EventArgs e)
         {
-            WriteLog((string)DecryptString(209464));
-            TraceStep(DecryptString(209488));
-            TraceStep(DecryptString(209530));
+            WriteLog((string)DecodeString(209464));
+            WriteLog(DecodeString(209488));
+            WriteLog(DecodeString(209530));
             EnsureFloatWindowFactory();
             SetDockPanelTheme(dockPanel, Theme);
             ApplyVisualStudioTheme(VisualStudioToolStripExtender.VsVersion.Vs2015, (ThemeBase)Theme);
             AttachHostEvents();
-            TraceStep(DecryptString(209578));
-            WriteLog((string)DecryptString(209622));
+            WriteLog(DecodeString(209578));
+            WriteLog((string)DecodeString(209622));
             defaultLocation = ((WindowSettings)Binder).Location;
             defaultSize = ((WindowSettings)Binder).WindowSize;
             isClientSizeChanged = ((WindowSettings)Binder).IsEnabled;
             // The working area comes from the screen that contains the saved window rectangle, so
             // placement follows the monitor the window was last on.
             bounds = GetScreenWorkingArea(FindContainingScreen(new Rectangle(defaultLocation, defaultSize)));
-            TraceStep(DecryptString(209668));
+            WriteLog(DecodeString(209668));
             // The same settings are read again here so the window-placement fields hold values
             // from the matching settings before the panel state is restored.
             if (IsSameSettings(Binder, CachedText))
             {
-                TraceStep(DecryptString(209706));
+                WriteLog(DecodeString(209706));
                 defaultLocation = ((WindowSettings)Binder).Location;
                 defaultSize = ((WindowSettings)Binder).WindowSize;
                 isClientSizeChanged = ((WindowSettings)Binder).IsEnabled;
@@ -71,18 +71,18 @@ namespace App.Docking4
                 // These display flags are traced only when at least one is set.
                 if (((WindowSettings)Binder).ShowBorder || ((WindowSettings)Binder).ShowGrid || ((WindowSettings)Binder).ShowStatus)
                 {
-                    TraceStep(JoinStrings(new string[] { (string)DecryptString(209758), ((WindowSettings)Binder).ShowBorder.ToString(), (string)DecryptString(209882), ((WindowSettings)Binder).ShowGrid.ToString(), (string)DecryptString(209908), ((WindowSettings)Binder).ShowStatus.ToString() }));
+                    WriteLog(JoinStrings(new string[] { (string)DecodeString(209758), ((WindowSettings)Binder).ShowBorder.ToString(), (string)DecodeString(209882), ((WindowSettings)Binder).ShowGrid.ToString(), (string)DecodeString(209908), ((WindowSettings)Binder).ShowStatus.ToString() }));
                 }
-                TraceStep(DecryptString(209938));
+                WriteLog(DecodeString(209938));
             }
-            TraceStep(DecryptString(209986));
-            TraceStep(DecryptString(210020));
+            WriteLog(DecodeString(209986));
+            WriteLog(DecodeString(210020));
             ApplyWindowState();
-            TraceStep(DecryptString(210084));
+            WriteLog(DecodeString(210084));
             bool hasStartupFiles = HasStartupFiles(commandArgs);
             try
             {
-                TraceStep(DecryptString(210144));
+                WriteLog(DecodeString(210144));
                 isAutoSizeSuppressed = HasSavedLayout(CachedHint);
                 bool hasOverrides = ((WindowSettings)Binder).ShowBorder || ((WindowSettings)Binder).ShowGrid || ((WindowSettings)Binder).ShowStatus || ((WindowSettings)Binder).IsLocked || ((WindowSettings)Binder).IsExpanded;
                 // The saved layout is skipped when no startup files are given and no display
@@ -90,7 +90,7 @@ namespace App.Docking4
                 if (isAutoSizeSuppressed && !hasStartupFiles && !hasOverrides)
                 {
                     isIconVisible = true;
-                    TraceStep(DecryptString(210204));
+                    WriteLog(DecodeString(210204));
                 }
                 else if (isAutoSizeSuppressed)
                 {
@@ -110,27 +110,27 @@ namespace App.Docking4
                 // ClearState runs only after the layout step succeeds; on an exception the catch
                 // runs instead.
                 ClearState();
-                TraceStep(DecryptString(210306));
+                WriteLog(DecodeString(210306));
             }
             catch (Exception ex)
             {
-                TraceStep(DecryptString(210362));
+                WriteLog(DecodeString(210362));
                 LogException(ex);
                 // When loading fails, the form continues as if no layout had been saved.
                 isAutoSizeSuppressed = false;
             }
-            TraceStep(DecryptString(210424));
+            WriteLog(DecodeString(210424));
             RefreshContents();
-            TraceStep(DecryptString(210504));
+            WriteLog(DecodeString(210504));
             // The flag is true exactly when startup files are being opened.
             isClosing = hasStartupFiles;
-            TraceStep(DecryptString(210580));
+            WriteLog(DecodeString(210580));
             if (hasStartupFiles)
             {
-                TraceStep(DecryptString(210630));
+                WriteLog(DecodeString(210630));
                 // A placeholder document is made before the files are opened.
                 EnsureDummyDocument();
-                TraceStep(DecryptString(210722));
+                WriteLog(DecodeString(210722));
             }
             bool toggleFirst = ShouldToggleFirst(commandArgs);
             // ToggleMaximize runs once on every path: before opening the files when the arguments
@@ -146,9 +146,9 @@ namespace App.Docking4
                 // the call.
                 if (IsVerboseOpen(commandArgs))
                 {
-                    TraceStep(DecryptString(210810));
+                    WriteLog(DecodeString(210810));
                     OpenFiles((string[])commandArgs);
-                    TraceStep(DecryptString(210876));
+                    WriteLog(DecodeString(210876));
                 }
                 else
                 {
@@ -164,9 +164,9 @@ namespace App.Docking4
                 ToggleMaximize();
                 ProcessFiles((string[])commandArgs);
             }
-            TraceStep(DecryptString(210938));
-            WriteLog((string)DecryptString(210984));
-            TraceStep(DecryptString(211004));
+            WriteLog(DecodeString(210938));
+            WriteLog((string)DecodeString(210984));
+            WriteLog(DecodeString(211004));
         }
     }
 }

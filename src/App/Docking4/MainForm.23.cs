@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 
 using Hosting;
+using ei;
 
 namespace App.Docking4
 {
@@ -434,7 +435,7 @@ namespace App.Docking4
                 // empty.
                 colorCache = colorInputs.ToArray();
                 commandArgs = new string[0];
-                AppendLog(ContentLogTarget(), string.Concat(new string[]
+                AppendLogText(ReadDataPath(), string.Concat(new string[]
                 {
                     DateTime.Now.ToString(LoadText(125708)),
                     LoadText(213142), colorCache.Length.ToString(),
@@ -462,7 +463,7 @@ namespace App.Docking4
             {
                 contentLayoutCache = layoutInputs.ToArray();
                 commandArgs = new string[0];
-                AppendLog(LayoutLogTarget(), string.Concat(new string[]
+                AppendLogText(ReadLogPath(), string.Concat(new string[]
                 {
                     DateTime.Now.ToString(LoadText(125708)),
                     LoadText(213142), contentLayoutCache.Length.ToString(),
@@ -497,7 +498,7 @@ namespace App.Docking4
 
                 inputPaths = inputs.ToArray();
                 commandArgs = new string[0];
-                AppendLog(TraceLogTarget(), string.Concat(new string[]
+                AppendLogText(ReadStartupPath(), string.Concat(new string[]
                 {
                     DateTime.Now.ToString(LoadText(125708)),
                     LoadText(213142), inputPaths.Length.ToString(),

@@ -7,6 +7,7 @@ namespace App.Docking4
     using System.Windows.Forms;
     using App.Docking3;
     using App.Exporting;
+    using App.Reporting2;
     using App.Packaging;
     using Common;
     using Common2;
@@ -15,8 +16,7 @@ namespace App.Docking4
     using ImageFilters2;
     using global::Imaging.Raster;
     using Imaging10;
-    using Imaging11;
-    using Imaging3;
+    using global::Imaging3;
     using Loading;
     using Rendering2;
     using Rendering5;

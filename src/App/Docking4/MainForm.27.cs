@@ -8,18 +8,17 @@ using System.Windows.Forms;
 using App.Docking3;
 using App.Docking5;
 using App.Reporting2;
+using Reading;
+using Imaging10;
 using Hosting;
 using ImageFilters2;
 using ImageProcessing;
 using ImageViewer2;
 using Rendering5;
-using ar;
 using at;
 using fa;
 using gq;
-using ha;
 using hp;
-using hq;
 using ir;
 
 namespace App.Docking4
@@ -305,7 +304,7 @@ namespace App.Docking4
                 context.rightSequence = GetFrameSequence(rightSource);
                 // GPU surface mode is expected only when both sources derive from FrameSourceBase.
                 context.expectedGpuSurface = leftSource is FrameSourceBase && rightSource is FrameSourceBase;
-                viewer = new ImageViewerForm(leftSource, rightSource, this, GetAdjustments(context.leftDoc), GetAdjustments(context.rightDoc));
+                viewer = new ImageViewerForm(leftSource, rightSource, this, FindPane(context.leftDoc), FindPane(context.rightDoc));
                 // Ownership of both sources passes to the viewer here; clearing the locals keeps
                 // the catch block from disposing sources the viewer now holds.
                 leftSource = null;

@@ -13,7 +13,7 @@ namespace App.Docking4
     using Hosting;
     using ImageFilters2;
     using global::Imaging.Raster;
-    using Imaging3;
+    using global::Imaging3;
 
     public partial class MainForm : System.Windows.Forms.Form, IDockHost
     {

@@ -582,7 +582,7 @@ namespace App.Docking4
         public void CaptureToFile()
         {
             // The capture proceeds only when this form can be placed in the document dock state.
-            if (!EnsureDockState(this, DockState2.Document))
+            if (!EnsureDockState(this, fu.DockState2.Document))
                 return;
 
             // Empty or negative bounds produce no bitmap. The Bitmap constructor would throw on a

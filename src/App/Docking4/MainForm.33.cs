@@ -143,13 +143,13 @@ namespace App.Docking4
 
             if (h == null)
             {
-                ytq(ymh(xwr(233662)));
+                ShowMessageBox(ymh(xwr(233662)));
                 return;
             }
 
             if (i == null)
             {
-                ytq(ymh(xwr(233662)));
+                ShowMessageBox(ymh(xwr(233662)));
                 return;
             }
 
@@ -157,7 +157,7 @@ namespace App.Docking4
             // missing-pane case.
             if (h == i)
             {
-                ytq(ymh(xwr(233450)));
+                ShowMessageBox(ymh(xwr(233450)));
                 return;
             }
 
@@ -179,11 +179,11 @@ namespace App.Docking4
 
             // Contents whose size is 1 pixel or less in either dimension are rejected as float
             // candidates; for example, 1x400 is refused and 2x2 is accepted.
-            Size size = yck(e);
+            Size size = GetElementSize(e);
             if (size.Width <= 1)
                 return false;
 
-            size = yck(e);
+            size = GetElementSize(e);
             return size.Height > 1;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -276,7 +276,7 @@ namespace App.Docking4
             if (this.cachedSlot124 == null)
                 return true;
 
-            yzz(this.cachedSlot124, ycz(xwr(233736), GetFileName(ysa(j) ?? string.Empty), xwr(233764), GetFileName(ysa(i) ?? string.Empty)));
+            SetLabelText(this.cachedSlot124, ycz(xwr(233736), GetFileName(yyg(j) ?? string.Empty), xwr(233764), GetFileName(yyg(i) ?? string.Empty)));
             this.ApplyDocumentTitle(null);
 
             return true;
@@ -308,8 +308,8 @@ namespace App.Docking4
             e.StartPosition = FormStartPosition.CenterScreen;
             // Both viewer window setups place the window on the screen given by yix for this form
             // before maximising, so the maximised bounds come from that screen.
-            var screen = (Screen)yix(this);
-            e.Location = ybi(screen);
+            var screen = (Screen)ycqc(this);
+            e.Location = GetScreenBounds(screen);
             e.WindowState = FormWindowState.Maximized;
             RefreshDocument(e);
             yxp(e);
@@ -319,8 +319,8 @@ namespace App.Docking4
         private void ConfigureContentWindow(App.Imaging.ImageViewer4 e)
         {
             e.StartPosition = FormStartPosition.CenterScreen;
-            var screen = (Screen)yix(this);
-            e.Location = ybi(screen);
+            var screen = (Screen)ycqc(this);
+            e.Location = GetScreenBounds(screen);
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;
             yxp(e);

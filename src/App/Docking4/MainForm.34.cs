@@ -11,7 +11,6 @@ using at;
 using Common;
 using Common2;
 using Decoding2;
-using Dialogs;
 using Frames;
 using gq;
 using Hosting;

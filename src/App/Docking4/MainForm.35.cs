@@ -99,7 +99,7 @@ namespace App.Docking4
 			((WindowSettings)Binder).ShowBorder = visible;
 			if (autoHideToggle != null)
 			{
-				SetChecked(autoHideToggle, visible);
+				SetMenuItemChecked(autoHideToggle, visible);
 			}
 			if (visible)
 			{
@@ -143,11 +143,11 @@ namespace App.Docking4
 			}
 			if (VisibilityHost != null)
 			{
-				SetChecked(VisibilityHost, visible);
+				SetMenuItemChecked(VisibilityHost, visible);
 			}
 			if (SizeHost != null)
 			{
-				SetButtonChecked(SizeHost, visible);
+				SetItemChecked(SizeHost, visible);
 			}
 			if (visible)
 			{
@@ -164,7 +164,7 @@ namespace App.Docking4
 				}
 				if (!wasVisible)
 				{
-					BindDocument(ActiveContent, GetActiveContent(dockPanel) as ImageDockContent);
+					AttachHostContent(ActiveContent, GetActiveContent(dockPanel) as ImageDockContent);
 				}
 			}
 			else
@@ -195,9 +195,9 @@ namespace App.Docking4
 			state.refresh = new Action(state.RefreshView);
 			// Off the UI thread the refresh is posted to the form, unless it is closing; the flag
 			// stays set until the posted loop resets it.
-			if (NeedsInvoke(this) && !IsClosing(this))
+			if (NeedsInvoke(this) && !IsShuttingDown(this))
 			{
-				PostToUi(this, new Action(state.RunRefreshLoop));
+				PostAction(this, new Action(state.RunRefreshLoop));
 				return;
 			}
 			try
@@ -316,11 +316,11 @@ namespace App.Docking4
 			{
 				return;
 			}
-			if (HasLeftPane() && GetPane(pendingContent) != null)
+			if (HasLeftPane() && GetContentPane(pendingContent) != null)
 			{
 				// With the left pane present the preview takes the top quarter of that pane;
 				// otherwise it docks on the left by itself.
-				ShowInPane(content, GetPane(pendingContent), DockAlignment.Top, 0.25);
+				zdq(content, GetContentPane(pendingContent), DockAlignment.Top, 0.25);
 				return;
 			}
 			ShowContent(content, dockPanel, DockState.DockLeft);
@@ -333,11 +333,11 @@ namespace App.Docking4
 			{
 				return;
 			}
-			if (HasRightPane() && GetPane(CurrentItem) != null)
+			if (HasRightPane() && GetContentPane(CurrentItem) != null)
 			{
 				// Placed in the bottom three quarters of the right pane's window when that pane is
 				// shown.
-				ShowInPane(panel, GetPane(CurrentItem), DockAlignment.Bottom, 0.75);
+				zdq(panel, GetContentPane(CurrentItem), DockAlignment.Bottom, 0.75);
 				return;
 			}
 			ShowContent(panel, dockPanel, DockState.DockLeft);
@@ -349,7 +349,7 @@ namespace App.Docking4
 			((WindowSettings)Binder).ShowGrid = visible;
 			if (ToolbarHost != null)
 			{
-				SetChecked(ToolbarHost, visible);
+				SetMenuItemChecked(ToolbarHost, visible);
 			}
 			if (visible)
 			{
@@ -382,7 +382,7 @@ namespace App.Docking4
 				return;
 			}
 			((WindowSettings)Binder).IsLocked = visible;
-			SetChecked(cachedSlot49, visible);
+			SetMenuItemChecked(cachedSlot49, visible);
 			if (visible)
 			{
 				ShowContent(EnsureTextEditor(), dockPanel, DockState.DockRight);
@@ -412,7 +412,7 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void HandleLayoutChanged(object sender, EventArgs e)
 		{
-			ApplyLayoutChange();
+			HideInactiveContents();
 		}
 	}
 }

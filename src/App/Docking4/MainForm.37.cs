@@ -48,7 +48,7 @@ namespace App.Docking4
             if (overlay == null)
                 return false;
 
-            return overlay.Visible;
+            return ((Control)overlay).Visible;
         }
 
         /// <summary>

@@ -84,7 +84,7 @@ namespace App.Docking4
         /// </summary>
         private static Bitmap LoadImageBitmap(object content, BitmapCacheKey channel)
         {
-            if (content == null || !IsImageContent(content))
+            if (content == null || !ymc(content))
                 return null;
 
             var document = (ImageDockContent)content;
@@ -135,7 +135,7 @@ namespace App.Docking4
         /// </summary>
         private static unsafe Bitmap DecodeToBitmap(object content, BitmapCacheKey channel)
         {
-            var source = (gq.BitmapSource)GetRasterSource(content);
+            var source = (gq.BitmapSource)GetBitmapSource(content);
             if (source == null)
                 return null;
 
@@ -277,10 +277,10 @@ namespace App.Docking4
                 parts[0] = ResolveString(236412);
                 parts[1] = content == null ? ResolveString(180264) : GetCaptionText(content);
                 parts[2] = ResolveString(183658);
-                parts[3] = (content != null && IsContentLoaded(content)).ToString();
+                parts[3] = (content != null && IsLayoutReady(content)).ToString();
                 parts[4] = ResolveString(181062);
-                parts[5] = content == null ? string.Empty : GetContentPath(content);
-                WriteDiagnostic(string.Concat(parts));
+                parts[5] = content == null ? string.Empty : yyg(content);
+                WriteLog(string.Concat(parts));
             }
 
             if (traceEnabled)
@@ -301,8 +301,8 @@ namespace App.Docking4
                 SetControlVisible(StatusItem, true);
                 UpdateStatusItem(StatusItem);
                 SetControlCursor(this, GetArrowCursor());
-                SetEnabled(CachedSlot74, false);
-                SetEnabled(CachedSlot79, false);
+                SetItemEnabled(CachedSlot74, false);
+                SetItemEnabled(CachedSlot79, false);
                 UpdateMenuState();
                 if (deferredQueued)
                     UpdateDocumentVisibility(dockIndex2, null);
@@ -312,7 +312,7 @@ namespace App.Docking4
                 ReleaseResource(content);
                 SetControlVisible(StatusItem, false);
                 SaveDocument();
-                if (IsRenderable(content))
+                if (IsLayoutReady(content))
                 {
                     // A renderer is applied only when the mode's getter returns one. Other modes
                     // keep the current renderer.
@@ -369,10 +369,10 @@ namespace App.Docking4
 
             // Each linked panel is retargeted only if it still exists and is not disposed.
             if (pendingContent != null && !IsControlDisposed(pendingContent))
-                SetPendingTarget(pendingContent, content);
+                AddContentToCollection(pendingContent, content);
 
             if (CurrentItem != null && !IsControlDisposed(CurrentItem))
-                SetCurrentTarget(CurrentItem, content);
+                AddContentToContainer(CurrentItem, content);
 
             if (ActiveContent != null && !IsControlDisposed(ActiveContent))
             {
@@ -381,7 +381,7 @@ namespace App.Docking4
                 if (activeCount > 0)
                     cachedItem = content;
                 else
-                    SetActiveTarget(ActiveContent, content);
+                    AttachHostContent(ActiveContent, content);
             }
 
             ConfigureRefreshTimer(content);

@@ -7,11 +7,10 @@ using App.Docking3;
 using App.Reporting2;
 using App.Rendering;
 using App.Ui2;
-using ex;
 using gg;
 using gq;
 using hp;
-using hq;
+using Rendering5;
 using hu;
 using hx;
 using ImageFilters2;
@@ -50,7 +49,7 @@ namespace App.Docking4
 				return;
 			}
 			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
-			yjr(ActiveContent, activeDocument as ImageDockContent);
+			AttachHostContent(ActiveContent, activeDocument as ImageDockContent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -158,8 +157,8 @@ namespace App.Docking4
 			{
 				return false;
 			}
-			AnimationClip clip = (AnimationClip)zct(content);
-			bool isSequence = clip != null && ywt(clip) == ImageKind.Sequence;
+			AnimationClip clip = (AnimationClip)GetClip(content);
+			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
 			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.qbi));
@@ -254,7 +253,7 @@ namespace App.Docking4
 			{
 				return yxu(content);
 			}
-			AnimationClip clip = (AnimationClip)zct(content);
+			AnimationClip clip = (AnimationClip)GetClip(content);
 			if (clip == null || !ywy(clip))
 			{
 				return int.MinValue;
@@ -319,12 +318,12 @@ namespace App.Docking4
 			// edited in place therefore keeps its cached thumbnail.
 			int hash = bitmap.GetHashCode();
 			int tabIndex = GetTabIndex(content);
-			string text = (string)zek(content);
+			string text = (string)yyg(content);
 			// With default options, stored metadata whose size matches the bitmap is returned
 			// directly, and the thumbnail cache is left untouched.
-			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == xzx(bitmap) && GetLayerHeight(content.CurrentMetadata) == xzz(bitmap))
+			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap) && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
 			{
-				SetLayerName(content.CurrentMetadata, ysa(content));
+				SetLayerName(content.CurrentMetadata, yyg(content));
 				return (ImageDescriptor)content.CurrentMetadata;
 			}
 			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && ynf(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
@@ -332,7 +331,7 @@ namespace App.Docking4
 				return (ImageDescriptor)autoHidePane;
 			}
 			autoHidePane = ResizeImageRegion(bitmap, region, options);
-			SetLayerName(autoHidePane, ysa(content));
+			SetLayerName(autoHidePane, yyg(content));
 			documentPane = content;
 			lastHandle = bitmap;
 			lastRegion = region;

@@ -48,7 +48,7 @@ namespace App.Docking4
             bottomAutoHidePane = RenderTileRegion(content, region, mode);
             if (bottomAutoHidePane != null)
             {
-                SetLayerName(bottomAutoHidePane, ysa(content));
+                SetLayerName(bottomAutoHidePane, yyg(content));
             }
             // These fields and bottomAutoHidePane form one cache entry and must always be written
             // together, or a later hit would return a tile for a different key.
@@ -148,12 +148,12 @@ namespace App.Docking4
             // reused directly once its width and height agree with the bitmap's.
             if (mode == ImageOptions.eNone
                 && content.CurrentMetadata != null
-                && GetLayerWidth(content.CurrentMetadata) == xzx(bitmap)
-                && GetLayerHeight(content.CurrentMetadata) == xzz(bitmap))
+                && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap)
+                && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
             {
                 // The layer name is refreshed on every hit so the returned descriptor carries the
                 // content's current name.
-                SetLayerName(content.CurrentMetadata, ysa(content));
+                SetLayerName(content.CurrentMetadata, yyg(content));
                 descriptor = (ImageDescriptor)content.CurrentMetadata;
                 return true;
             }
@@ -200,7 +200,7 @@ namespace App.Docking4
             {
                 return false;
             }
-            SetLayerName(((ImageDockContent)content).CurrentMetadata, ysa(content));
+            SetLayerName(((ImageDockContent)content).CurrentMetadata, yyg(content));
             descriptor = (ImageDescriptor)((ImageDockContent)content).CurrentMetadata;
             return true;
         }

@@ -13,18 +13,18 @@ namespace App.Docking4
         {
             // Walks the dock panel's contents from last to first, so removing one with zbl/zbt
             // does not shift the indexes still to be visited.
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
                 // The panel's list may hold items that are not ImageDockContent, so they are skipped
                 // before the cast on the next line.
-                if (!(ykx(yen(dockPanel), i) is ImageDockContent))
+                if (!(GetItem(GetContents(dockPanel), i) is ImageDockContent))
                     continue;
 
-                ImageDockContent o = (ImageDockContent)ykx(yen(dockPanel), i);
+                ImageDockContent o = (ImageDockContent)GetItem(GetContents(dockPanel), i);
 
                 // Contents flagged by yjy, other than e, are removed with zbl then zbt when zeu
                 // allows it; those that zeu refuses are left alone and skip the zoom reset below.
-                if (yjy(o) == true && o != e)
+                if (HasMetrics(o) == true && o != e)
                 {
                     if (zeu(o) == false)
                         continue;
@@ -58,11 +58,11 @@ namespace App.Docking4
                 return;
             if (dockPanel == null)
                 return;
-            // Returns early when IsControlDisposed(e) is true or yjy(e) is false, as well as when e or the panel
+            // Returns early when IsControlDisposed(e) is true or HasMetrics(e) is false, as well as when e or the panel
             // is null.
             if (IsControlDisposed(e))
                 return;
-            if (!yjy(e))
+            if (!HasMetrics(e))
                 return;
 
             // The content is added to the panel again when zas gives null or its dock state is
@@ -91,7 +91,7 @@ namespace App.Docking4
         {
             // The thumbnail refresh and the zea call on CurrentItem only happen when e is usable;
             // h is handled on its own and is shown even when e is null.
-            if (e != null && !IsControlDisposed(e) && yjy(e))
+            if (e != null && !IsControlDisposed(e) && HasMetrics(e))
             {
                 RefreshThumbnail(e, true);
 
@@ -119,9 +119,9 @@ namespace App.Docking4
 
             // Counts only contents that pass yjt. activeBatch stays 0 when e is null or is not
             // among those contents.
-            for (int i = 0; i < yku(yen(dockPanel)); i++)
+            for (int i = 0; i < GetCount(GetContents(dockPanel)); i++)
             {
-                ImageDockContent o = ykx(yen(dockPanel), i) as ImageDockContent;
+                ImageDockContent o = GetItem(GetContents(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
                 if (!HasMetrics(o))
@@ -153,7 +153,7 @@ namespace App.Docking4
 
             // The process object is passed to xxy in the finally block, so it is released even
             // when reading the figures or formatting the string throws.
-            Process p = (Process)ybn();
+            Process p = (Process)GetCurrentProcess();
             try
             {
                 RefreshProcessInfo(p);
@@ -240,7 +240,7 @@ namespace App.Docking4
             // Walks up the parent chain from the control that owns the handle. The first match
             // decides the bucket: a ImageDockContent comes before ContentHost, which comes before the
             // dock panel.
-            Control ec = (Control)ykk(e.HWnd);
+            Control ec = (Control)ControlFromChildHandle(e.HWnd);
 
             while (ec != null)
             {
@@ -262,7 +262,7 @@ namespace App.Docking4
                     return;
                 }
 
-                ec = (Control)ykl(ec);
+                ec = (Control)GetParent(ec);
             }
 
             // Counted here when no control is found for the handle, or when no ancestor matches
@@ -299,14 +299,14 @@ namespace App.Docking4
         {
             // Does the same as TraverseAndActivate; the two bodies have to be changed together to
             // keep the same behavior.
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                if (!(ykx(yen(dockPanel), i) is ImageDockContent))
+                if (!(GetItem(GetContents(dockPanel), i) is ImageDockContent))
                     continue;
 
-                ImageDockContent o = (ImageDockContent)ykx(yen(dockPanel), i);
+                ImageDockContent o = (ImageDockContent)GetItem(GetContents(dockPanel), i);
 
-                if (yjy(o) == true && o != e)
+                if (HasMetrics(o) == true && o != e)
                 {
                     if (zeu(o) == false)
                         continue;
@@ -336,13 +336,13 @@ namespace App.Docking4
         {
             // Runs backward for the same reason as the other loops, because zbl and zbt can remove
             // the current item. Unlike HideContent, no content is spared.
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                ImageDockContent o = ykx(yen(dockPanel), i) as ImageDockContent;
+                ImageDockContent o = GetItem(GetContents(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
 
-                if (yjy(o) == true && zeu(o) == true)
+                if (HasMetrics(o) == true && zeu(o) == true)
                 {
                     zbl(o);
                     zbt(o);
@@ -370,15 +370,15 @@ namespace App.Docking4
             if (autoHideTarget != null)
                 xye(autoHideTarget);
 
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                ImageDockContent o = ykx(yen(dockPanel), i) as ImageDockContent;
+                ImageDockContent o = GetItem(GetContents(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
 
                 // Here every content flagged by yjy is removed, without the zeu check that the
                 // other loops use.
-                if (yjy(o) == true)
+                if (HasMetrics(o) == true)
                 {
                     zbl(o);
                     zbt(o);

@@ -25,7 +25,7 @@ namespace App.Docking4
                 PerformLayoutOnce(((Control)activeContent3).Parent, visited);
             }
             PerformLayoutOnce(auxiliaryControl, visited);
-            PerformLayoutOnce(win, visited);
+            PerformLayoutOnce(layoutPanel, visited);
 
             var panel = (DockPanel)dockPanel;
             // Without a live dock panel there are no panes or contents to walk, so only the fixed

@@ -30,7 +30,7 @@ namespace App.Docking4
             if (allowResize)
                 return;
             var screen = (Screen)ycqc(this);
-            var restoreBounds = ybi(screen);
+            var restoreBounds = GetScreenBounds(screen);
             var simulatedMaximized = TryUpdateOverlay(restoreBounds);
             var foundMaximizedApp = false;
             try
@@ -103,7 +103,7 @@ namespace App.Docking4
                     var bounds = GetScreenBounds(screen);
                     SetMaximizedBounds(this, bounds);
                     if (WindowState != FormWindowState.Maximized)
-                        yef(this, FormWindowState.Maximized);
+                        SetFormWindowState(this, FormWindowState.Maximized);
                     // isCaptureEnabled is true only after returning to a maximized window.
                     isCaptureEnabled = true;
                 }
@@ -139,8 +139,8 @@ namespace App.Docking4
         {
             if (cachedSlot132 == null)
                 return;
-            SetToolStripItemImage(cachedSlot132, allowResize ? DefaultLayout : DefaultIcon);
-            SetToolStripItemTooltip(cachedSlot132, allowResize ? GetWindowOwner(xwr(1812)) : GetWindowOwner(xwr(2058)));
+            SetItemImage(cachedSlot132, allowResize ? DefaultLayout : DefaultIcon);
+            ymj(cachedSlot132, allowResize ? Translate(xwr(1812)) : Translate(xwr(2058)));
         }
         private void ToggleFullScreen(object sender, EventArgs e)
         {
@@ -202,7 +202,7 @@ namespace App.Docking4
                             znn(width, n / cols, n - n / cols * cols, dci);
                     }
 
-                    ShowDockContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
+                    ShowContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
                     for (int c = 1; c < cols; c++)
                     {
                         var rc = ration;
@@ -252,7 +252,7 @@ namespace App.Docking4
                     }
 
                     ration = 1.0;
-                    ShowDockContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
+                    ShowContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
                     for (int c = 1; c < cols; c++)
                     {
                         var rc = ration;
@@ -278,7 +278,7 @@ namespace App.Docking4
                         ration = rc * ration;
                     }
 
-                    yxt((ImageDockContent)documents[zno(width, 0, cols - 1)]);
+                    yjv((ImageDockContent)documents[zno(width, 0, cols - 1)]);
                     // The last column holds fewer documents than there are rows, so its splits
                     // divide by last instead of rows.
                     var last = len - rows * (cols - 1);
@@ -321,7 +321,7 @@ namespace App.Docking4
                     // The first document becomes the document pane, the second splits it in half
                     // below, and any further ones are shown in the first one's pane.
                     if (column == 0)
-                        ShowDockContent(document, dockPanel, DockState.Document);
+                        ShowContent(document, dockPanel, DockState.Document);
                     else if (column == 1)
                         zdq(document, yeo(dh.list[0]), DockAlignment.Bottom, 0.5);
                     else
@@ -330,7 +330,7 @@ namespace App.Docking4
 
                 ShowContentsAround(dh.list, dh.list[0]);
                 ActivateContents(dh.list);
-                yxt(dh.list[count - 1]);
+                yjv(dh.list[count - 1]);
                 ResolveContents(dh.list);
             }
             finally

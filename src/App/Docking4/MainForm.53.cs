@@ -108,7 +108,6 @@ namespace App.Docking4
         /// exist.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void WriteAllTextToFile(object path, object text) { File.WriteAllText((string)path, (string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsStateValid(object hook) { return ((KeyboardHook)hook).EnsureInstalled(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetAllScreens() { return Screen.AllScreens; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetBuilderLength(object builder) { return ((StringBuilder)builder).Length; }
         /// <summary>

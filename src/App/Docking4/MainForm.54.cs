@@ -82,12 +82,6 @@ public partial class MainForm : Form, IDockHost
     return DecodeToBitmap(source, key);
   }
 
-  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  internal static RenderMode CreateImageMetrics(object entry)
-  {
-    return GetEntryRank(entry);
-  }
-
   /// <summary>
   /// LockBits pins the pixels until UnlockBitmapBits is called with the returned data on the same
   /// bitmap, so callers should unlock in a finally block. The bitmap cannot be locked again before
@@ -104,7 +98,7 @@ public partial class MainForm : Form, IDockHost
   /// UnlockBitmapBits touches memory GDI+ may already have released.
   /// </summary>
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  internal static nint GetBitmapDataScan0(object data)
+  internal static IntPtr GetBitmapDataScan0(object data)
   {
     return ((System.Drawing.Imaging.BitmapData)data).Scan0;
   }
@@ -174,7 +168,7 @@ public partial class MainForm : Form, IDockHost
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
   internal static bool ProcessInputEvent(object first, int firstIndex, object second, int secondIndex)
   {
-    return HandleInputEvent(first, firstIndex, second, secondIndex);
+    return IsSameEntry(first, firstIndex, second, secondIndex);
   }
 
   /// <summary>
@@ -326,7 +320,7 @@ public partial class MainForm : Form, IDockHost
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
   internal static bool IsWorkerActive(object worker, object other)
   {
-    return CheckWorkerActive(worker, other);
+    return EntriesEqual(worker, other);
   }
 
   /// <summary>
@@ -430,12 +424,6 @@ public partial class MainForm : Form, IDockHost
   internal static void ApplyDockState(object panel, bool first, bool second)
   {
     ((HistogramPanel)panel).ReloadSourceItems(first, second);
-  }
-
-  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  internal static AnimatedImagePanel.DeviceState ResolveTileRequest(AnimatedImagePanel.DeviceState state)
-  {
-    return ResolveDeviceState(state);
   }
 
   /// <summary>
@@ -986,12 +974,6 @@ public partial class MainForm : Form, IDockHost
   internal static void DrawTextString(object graphics, object text, object font, object brush, System.Drawing.RectangleF layout, object format)
   {
     ((Graphics)graphics).DrawString((string)text, (Font)font, (System.Drawing.Brush)brush, layout, (StringFormat)format);
-  }
-
-  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  internal static void PaintRegion(object graphics, Rectangle bounds, object item)
-  {
-    DrawItemRow(graphics, bounds, item);
   }
 
   /// <summary>

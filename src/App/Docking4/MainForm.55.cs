@@ -237,7 +237,7 @@ namespace App.Docking4
                         return false;
                     }
                     BitmapInfo info = default(BitmapInfo);
-                    info.Info.Size = (uint)GetMarshalSize(GetTypeFromHandle(GetTypeHandle(33554798)));
+                    info.Info.Size = (uint)GetMarshalSize(typeof(BitmapInfoHeader));
                     info.Info.Left = newSize.Width;
                     // A negative height makes the DIB top-down, so row 0 is the top scanline,
                     // matching the BitBlt coordinates.
@@ -326,7 +326,7 @@ namespace App.Docking4
                 }
                 if (Owner != null)
                 {
-                    DrawImageAt(GetPaintGraphics(e), Owner, Point.Empty);
+                    DrawImageAt(GetPaintGraphics(e), Owner, 0, 0);
                     return;
                 }
                 // Black is drawn when neither a DIB capture nor a fallback image exists.
@@ -345,7 +345,7 @@ namespace App.Docking4
                     Owner = null;
                 }
                 ReleaseLayer();
-                DisposeForm(this, disposing);
+                base.Dispose(disposing);
             }
 
             internal static void SetAutoScaleMode(object target, AutoScaleMode value)
@@ -526,11 +526,6 @@ namespace App.Docking4
             internal static int MaxInt(int first, int second)
             {
                 return Math.Max(first, second);
-            }
-
-            internal static RuntimeTypeHandle GetTypeHandle(int token)
-            {
-                return iu.TypeResolver.agzn(token);
             }
 
             internal static Type GetTypeFromHandle(RuntimeTypeHandle handle)

@@ -66,7 +66,7 @@ namespace App.Docking4
                 {
                     continue;
                 }
-                badges = badges.IsEmpty ? badgeBounds[index] : yfj(badges, badgeBounds[index]);
+                badges = badges.IsEmpty ? badgeBounds[index] : CombineBounds(badges, badgeBounds[index]);
             }
             if (!badges.IsEmpty)
             {
@@ -126,7 +126,7 @@ namespace App.Docking4
             {
                 return;
             }
-            int sourceWidth = xzx(image);
+            int sourceWidth = zgbImg(image);
             // Clamps the left and right edge widths so that together they fit within the narrower
             // of the source and target widths. The middle then gets the rest on each side and is
             // stretched from sourceMiddle to targetMiddle.
@@ -222,9 +222,9 @@ namespace App.Docking4
             // Only the source size matters here. The layout bounds are expressed relative to the
             // image origin, not to source.X/Y.
             Rectangle sourceArea = new Rectangle(Point.Empty, source.Size);
-            Rectangle visibleArea = yfn(sourceArea, layout.Bounds);
+            Rectangle visibleArea = IntersectBounds(sourceArea, layout.Bounds);
             Rectangle clientArea = layout.ClientBounds;
-            Rectangle visibleClient = yfn(visibleArea, clientArea);
+            Rectangle visibleClient = IntersectBounds(visibleArea, clientArea);
             if (visibleClient.IsEmpty)
             {
                 return;
@@ -250,7 +250,7 @@ namespace App.Docking4
                 targetArea.Y + (targetArea.Height < contentHeight ? -scrollY : (targetArea.Height - contentHeight) / 2),
                 contentWidth,
                 contentHeight);
-            Rectangle visibleContent = yfn(targetArea, contentRect);
+            Rectangle visibleContent = IntersectBounds(targetArea, contentRect);
             if (visibleContent.IsEmpty)
             {
                 return;

@@ -29,7 +29,7 @@ namespace App.Docking4
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void DisposeComponent(object e)
+            internal static void DisposeObject(object e)
             {
                 ((Component)e).Dispose();
             }
@@ -123,7 +123,7 @@ namespace App.Docking4
                 }
                 else
                 {
-                    Owner.xek();
+                    xek();
                 }
             }
         }

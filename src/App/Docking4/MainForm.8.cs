@@ -44,7 +44,7 @@ namespace App.Docking4
             {
                 if (adorner != null && !IsObjectDisposed(adorner))
                 {
-                    CloseObject(adorner);
+                    CloseContentForm(adorner);
                 }
             }
         }
@@ -93,7 +93,7 @@ namespace App.Docking4
             }
 
             TrackControl((Control)auxiliaryControl);
-            TrackControl((Control)secondaryControl);
+            TrackControl((Control)layoutPanel);
             TrackControl((Control)dockPanel);
             if (dockPanel != null && !IsObjectDisposed(dockPanel))
             {
@@ -110,13 +110,13 @@ namespace App.Docking4
                         var pane = dockContent != null ? (Control)GetContentPane(dockContent) : null;
                         // Hidden panes and contents are left out, so their layout is never
                         // suspended.
-                        if (pane != null && IsObjectVisible(pane))
+                        if (pane != null && IsShown(pane))
                         {
                             TrackControl(pane);
                         }
 
                         var control = content as Control;
-                        if (control != null && IsObjectVisible(control))
+                        if (control != null && IsShown(control))
                         {
                             TrackControl(control);
                         }
@@ -366,7 +366,7 @@ namespace App.Docking4
                     }
                     catch (Exception ex)
                     {
-                        LogMessage(DecodeString(196934) + GetTypeName(GetObjectType(ex)) + DecodeString(123126) + GetMessage(ex));
+                        LogMessage(DecodeString(196934) + GetTypeName(GetExceptionType(ex)) + DecodeString(123126) + GetErrorMessage(ex));
                         RefreshDockItems();
                     }
                 }
@@ -375,7 +375,7 @@ namespace App.Docking4
                     RefreshDockItems();
                 }
 
-                var hasActiveContent = activeContent2 != null && !IsObjectDisposed(activeContent2) && IsObjectVisible(activeContent2);
+                var hasActiveContent = activeContent2 != null && !IsObjectDisposed(activeContent2) && IsShown(activeContent2);
                 if (!isRestoreDone)
                 {
                     EnableRedraw();
@@ -413,7 +413,7 @@ namespace App.Docking4
                     }
                     catch (Exception ex)
                     {
-                        LogMessage(DecodeString(197018) + GetTypeName(GetObjectType(ex)) + DecodeString(123126) + GetMessage(ex));
+                        LogMessage(DecodeString(197018) + GetTypeName(GetExceptionType(ex)) + DecodeString(123126) + GetErrorMessage(ex));
                         RefreshDockItems();
                     }
 
@@ -460,9 +460,9 @@ namespace App.Docking4
                     {
                         ConfigureRefreshTimer(activeDocument);
                     }
-                    else if (CurrentItem != null && !IsObjectDisposed(CurrentItem) && IsObjectVisible(CurrentItem) && activeDocument != null && !IsObjectDisposed(activeDocument) && cachedSlot2 != (object)activeDocument)
+                    else if (CurrentItem != null && !IsObjectDisposed(CurrentItem) && IsShown(CurrentItem) && activeDocument != null && !IsObjectDisposed(activeDocument) && cachedSlot2 != (object)activeDocument)
                     {
-                        SetActiveDocument(CurrentItem, activeDocument);
+                        AddContentToContainer(CurrentItem, activeDocument);
                     }
                 }
 
@@ -488,7 +488,7 @@ namespace App.Docking4
         {
             if (CurrentItem != null && !IsObjectDisposed(CurrentItem))
             {
-                ResetPaneState(CurrentItem);
+                ClearStatus(CurrentItem);
             }
         }
 
@@ -568,7 +568,7 @@ namespace App.Docking4
                 return;
             }
 
-            PostToUi(this, new Action(EnsureInitialized));
+            PostAction(this, new Action(EnsureInitialized));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -592,7 +592,7 @@ namespace App.Docking4
             isLayoutPending = true;
             try
             {
-                PostToUi(this, new Action(update.RunStateMachine));
+                PostAction(this, new Action(update.RunStateMachine));
             }
             catch (InvalidOperationException)
             {

@@ -33,7 +33,7 @@ namespace App.Docking4
             // is empty or blank, h stands alone. Both empty gives an empty caption.
             if (!string.IsNullOrEmpty(h))
             {
-                if (IsBlankText(i))
+                if (IsEmptyEntry(i))
                 {
                     i = h;
                 }
@@ -47,7 +47,7 @@ namespace App.Docking4
             SetStripToolTip(BottomControl, string.IsNullOrEmpty(i) ? GetString(121206) : FormatText(GetString(235216), i));
             // An empty caption leaves the window title empty rather than showing the formatted
             // template with nothing in it.
-            SetFormText(this, string.IsNullOrEmpty(i) ? string.Empty : FormatText(GetString(235256), i));
+            SetControlText(this, string.IsNullOrEmpty(i) ? string.Empty : FormatText(GetString(235256), i));
         }
 
         private void ClearState()
@@ -68,22 +68,22 @@ namespace App.Docking4
         {
             bool h;
 
-            h = e != null && HasNavigation(e);
+            h = e != null && IsBrowsable(e);
 
-            SetItemVisible(cachedSlot102, h);
-            SetItemVisible(NextButton, h);
-            SetItemVisible(PreviousButton, h);
-            SetItemVisible(LastButton, h);
-            SetItemVisible(CachedSlot85, h);
-            SetItemVisible(CachedSlot82, h);
-            SetItemVisible(ShowLabelsButton, h);
+            SetControlVisible(cachedSlot102, h);
+            SetControlVisible(NextButton, h);
+            SetControlVisible(PreviousButton, h);
+            SetControlVisible(LastButton, h);
+            SetControlVisible(CachedSlot85, h);
+            SetControlVisible(CachedSlot82, h);
+            SetControlVisible(ShowLabelsButton, h);
 
             if (!h)
                 return;
 
             SetItemEnabled(NextButton, CanMoveNext(e));
             SetItemEnabled(PreviousButton, CanMovePrevious(e));
-            SetItemEnabled(LastButton, CanMoveLast(e));
+            SetItemEnabled(LastButton, CanMoveNext(e));
             SetItemEnabled(CachedSlot85, IsSlot85Available(e));
             SetItemEnabled(CachedSlot82, IsSlot82Available(e));
             SetItemEnabled(ShowLabelsButton, true);
@@ -132,20 +132,20 @@ namespace App.Docking4
                 // With no element, every document-specific item is hidden. Enabled is reset to
                 // true and the labels check is cleared, so a later document starts from a neutral
                 // state and not from whatever the previous one left.
-                SetItemVisible(cachedSlot129, false);
-                SetItemVisible(PublicSlot130, false);
-                SetItemVisible(HeaderLabel, false);
-                SetItemVisible(cachedSlot125, false);
-                SetItemVisible(cachedSlot126, false);
-                SetItemVisible(cachedSlot127, false);
-                SetItemVisible(cachedSlot128, false);
-                SetItemVisible(NextButton, false);
-                SetItemVisible(PreviousButton, false);
-                SetItemVisible(CachedSlot85, false);
-                SetItemVisible(CachedSlot82, false);
-                SetItemVisible(LastButton, false);
-                SetItemVisible(ShowLabelsButton, false);
-                SetItemVisible(cachedSlot102, false);
+                SetControlVisible(cachedSlot129, false);
+                SetControlVisible(PublicSlot130, false);
+                SetControlVisible(HeaderLabel, false);
+                SetControlVisible(cachedSlot125, false);
+                SetControlVisible(cachedSlot126, false);
+                SetControlVisible(cachedSlot127, false);
+                SetControlVisible(cachedSlot128, false);
+                SetControlVisible(NextButton, false);
+                SetControlVisible(PreviousButton, false);
+                SetControlVisible(CachedSlot85, false);
+                SetControlVisible(CachedSlot82, false);
+                SetControlVisible(LastButton, false);
+                SetControlVisible(ShowLabelsButton, false);
+                SetControlVisible(cachedSlot102, false);
                 SetItemEnabled(NextButton, true);
                 SetItemEnabled(PreviousButton, true);
                 SetItemEnabled(CachedSlot85, true);
@@ -168,17 +168,17 @@ namespace App.Docking4
                     SetItemText(cachedSlot126, "");
                     SetItemText(cachedSlot127, "");
                     SetItemText(cachedSlot128, "");
-                    SetItemVisible(cachedSlot125, false);
-                    SetItemVisible(cachedSlot126, false);
-                    SetItemVisible(cachedSlot127, false);
-                    SetItemVisible(cachedSlot128, false);
+                    SetControlVisible(cachedSlot125, false);
+                    SetControlVisible(cachedSlot126, false);
+                    SetControlVisible(cachedSlot127, false);
+                    SetControlVisible(cachedSlot128, false);
                 }
                 else
                 {
-                    SetItemVisible(cachedSlot125, true);
-                    SetItemVisible(cachedSlot126, true);
-                    SetItemVisible(cachedSlot127, false);
-                    SetItemVisible(cachedSlot128, false);
+                    SetControlVisible(cachedSlot125, true);
+                    SetControlVisible(cachedSlot126, true);
+                    SetControlVisible(cachedSlot127, false);
+                    SetControlVisible(cachedSlot128, false);
                 }
             }
             else if (o)
@@ -195,37 +195,37 @@ namespace App.Docking4
                     SetItemText(cachedSlot126, "");
                     SetItemText(cachedSlot127, "");
                     SetItemText(cachedSlot128, "");
-                    SetItemVisible(cachedSlot125, false);
-                    SetItemVisible(cachedSlot126, false);
-                    SetItemVisible(cachedSlot127, false);
-                    SetItemVisible(cachedSlot128, false);
+                    SetControlVisible(cachedSlot125, false);
+                    SetControlVisible(cachedSlot126, false);
+                    SetControlVisible(cachedSlot127, false);
+                    SetControlVisible(cachedSlot128, false);
                 }
                 else
                 {
-                    SetItemVisible(cachedSlot125, true);
-                    SetItemVisible(cachedSlot126, true);
-                    SetItemVisible(cachedSlot127, false);
-                    SetItemVisible(cachedSlot128, false);
+                    SetControlVisible(cachedSlot125, true);
+                    SetControlVisible(cachedSlot126, true);
+                    SetControlVisible(cachedSlot127, false);
+                    SetControlVisible(cachedSlot128, false);
                 }
             }
             else
             {
                 // Unlike the null case, this keeps the two position and size items visible while
                 // hiding the navigation and header items.
-                SetItemVisible(cachedSlot129, false);
-                SetItemVisible(PublicSlot130, false);
-                SetItemVisible(HeaderLabel, false);
-                SetItemVisible(cachedSlot125, true);
-                SetItemVisible(cachedSlot126, true);
-                SetItemVisible(cachedSlot127, false);
-                SetItemVisible(cachedSlot128, false);
-                SetItemVisible(NextButton, false);
-                SetItemVisible(PreviousButton, false);
-                SetItemVisible(CachedSlot85, false);
-                SetItemVisible(CachedSlot82, false);
-                SetItemVisible(LastButton, false);
-                SetItemVisible(ShowLabelsButton, false);
-                SetItemVisible(cachedSlot102, false);
+                SetControlVisible(cachedSlot129, false);
+                SetControlVisible(PublicSlot130, false);
+                SetControlVisible(HeaderLabel, false);
+                SetControlVisible(cachedSlot125, true);
+                SetControlVisible(cachedSlot126, true);
+                SetControlVisible(cachedSlot127, false);
+                SetControlVisible(cachedSlot128, false);
+                SetControlVisible(NextButton, false);
+                SetControlVisible(PreviousButton, false);
+                SetControlVisible(CachedSlot85, false);
+                SetControlVisible(CachedSlot82, false);
+                SetControlVisible(LastButton, false);
+                SetControlVisible(ShowLabelsButton, false);
+                SetControlVisible(cachedSlot102, false);
                 SetItemEnabled(NextButton, true);
                 SetItemEnabled(PreviousButton, true);
                 SetItemEnabled(CachedSlot85, true);
@@ -242,87 +242,87 @@ namespace App.Docking4
 
             if (x <= 1)
             {
-                SetItemVisible(activeContentFactory, false);
-                SetItemVisible(cachedSlot141, false);
-                SetItemVisible(cachedSlot142, false);
-                SetItemVisible(bottomLabel, false);
-                SetItemVisible(cachedSlot160, false);
-                SetItemVisible(cachedSlot138, false);
-                SetItemVisible(cachedSlot161, false);
-                SetItemVisible(bottomPanel, false);
-                SetItemVisible(cachedSlot136, false);
-                SetItemVisible(cachedSlot135, false);
-                SetItemVisible(cachedSlot134, false);
-                SetItemVisible(cachedSlot133, false);
+                SetControlVisible(activeContentFactory, false);
+                SetControlVisible(cachedSlot141, false);
+                SetControlVisible(cachedSlot142, false);
+                SetControlVisible(bottomLabel, false);
+                SetControlVisible(cachedSlot160, false);
+                SetControlVisible(cachedSlot138, false);
+                SetControlVisible(cachedSlot161, false);
+                SetControlVisible(bottomPanel, false);
+                SetControlVisible(cachedSlot136, false);
+                SetControlVisible(cachedSlot135, false);
+                SetControlVisible(cachedSlot134, false);
+                SetControlVisible(cachedSlot133, false);
             }
             else if (x == 2)
             {
                 // RefreshLayoutControls runs before the visibility changes in every branch with
                 // two or more documents, and never in the one-document branch.
                 RefreshLayoutControls();
-                SetItemVisible(activeContentFactory, true);
-                SetItemVisible(cachedSlot141, true);
-                SetItemVisible(cachedSlot142, true);
-                SetItemVisible(bottomLabel, true);
-                SetItemVisible(cachedSlot160, true);
-                SetItemVisible(cachedSlot138, true);
-                SetItemVisible(cachedSlot161, false);
-                SetItemVisible(bottomPanel, false);
-                SetItemVisible(cachedSlot136, false);
-                SetItemVisible(cachedSlot135, false);
-                SetItemVisible(cachedSlot134, false);
-                SetItemVisible(cachedSlot133, true);
+                SetControlVisible(activeContentFactory, true);
+                SetControlVisible(cachedSlot141, true);
+                SetControlVisible(cachedSlot142, true);
+                SetControlVisible(bottomLabel, true);
+                SetControlVisible(cachedSlot160, true);
+                SetControlVisible(cachedSlot138, true);
+                SetControlVisible(cachedSlot161, false);
+                SetControlVisible(bottomPanel, false);
+                SetControlVisible(cachedSlot136, false);
+                SetControlVisible(cachedSlot135, false);
+                SetControlVisible(cachedSlot134, false);
+                SetControlVisible(cachedSlot133, true);
             }
             else if (x == 3)
             {
                 RefreshLayoutControls();
-                SetItemVisible(activeContentFactory, true);
-                SetItemVisible(cachedSlot141, true);
-                SetItemVisible(cachedSlot142, true);
-                SetItemVisible(bottomLabel, true);
-                SetItemVisible(cachedSlot160, true);
-                SetItemVisible(cachedSlot138, true);
-                SetItemVisible(cachedSlot161, true);
-                SetItemVisible(bottomPanel, true);
-                SetItemVisible(cachedSlot136, true);
-                SetItemVisible(cachedSlot135, false);
-                SetItemVisible(cachedSlot134, false);
-                SetItemVisible(cachedSlot133, true);
+                SetControlVisible(activeContentFactory, true);
+                SetControlVisible(cachedSlot141, true);
+                SetControlVisible(cachedSlot142, true);
+                SetControlVisible(bottomLabel, true);
+                SetControlVisible(cachedSlot160, true);
+                SetControlVisible(cachedSlot138, true);
+                SetControlVisible(cachedSlot161, true);
+                SetControlVisible(bottomPanel, true);
+                SetControlVisible(cachedSlot136, true);
+                SetControlVisible(cachedSlot135, false);
+                SetControlVisible(cachedSlot134, false);
+                SetControlVisible(cachedSlot133, true);
                 // cachedSlot111 is set only in the three-document branch and no other branch
                 // changes it.
-                SetItemVisible(cachedSlot111, true);
+                SetControlVisible(cachedSlot111, true);
             }
             else if (x == 4 || x == 5)
             {
                 RefreshLayoutControls();
-                SetItemVisible(activeContentFactory, true);
-                SetItemVisible(cachedSlot141, true);
-                SetItemVisible(cachedSlot142, true);
-                SetItemVisible(bottomLabel, true);
-                SetItemVisible(cachedSlot160, true);
-                SetItemVisible(cachedSlot138, true);
-                SetItemVisible(cachedSlot161, true);
-                SetItemVisible(bottomPanel, true);
-                SetItemVisible(cachedSlot136, true);
-                SetItemVisible(cachedSlot135, true);
-                SetItemVisible(cachedSlot134, false);
-                SetItemVisible(cachedSlot133, true);
+                SetControlVisible(activeContentFactory, true);
+                SetControlVisible(cachedSlot141, true);
+                SetControlVisible(cachedSlot142, true);
+                SetControlVisible(bottomLabel, true);
+                SetControlVisible(cachedSlot160, true);
+                SetControlVisible(cachedSlot138, true);
+                SetControlVisible(cachedSlot161, true);
+                SetControlVisible(bottomPanel, true);
+                SetControlVisible(cachedSlot136, true);
+                SetControlVisible(cachedSlot135, true);
+                SetControlVisible(cachedSlot134, false);
+                SetControlVisible(cachedSlot133, true);
             }
             else
             {
                 RefreshLayoutControls();
-                SetItemVisible(activeContentFactory, true);
-                SetItemVisible(cachedSlot141, true);
-                SetItemVisible(cachedSlot142, true);
-                SetItemVisible(bottomLabel, true);
-                SetItemVisible(cachedSlot160, true);
-                SetItemVisible(cachedSlot138, true);
-                SetItemVisible(cachedSlot161, true);
-                SetItemVisible(bottomPanel, true);
-                SetItemVisible(cachedSlot136, true);
-                SetItemVisible(cachedSlot135, true);
-                SetItemVisible(cachedSlot134, true);
-                SetItemVisible(cachedSlot133, true);
+                SetControlVisible(activeContentFactory, true);
+                SetControlVisible(cachedSlot141, true);
+                SetControlVisible(cachedSlot142, true);
+                SetControlVisible(bottomLabel, true);
+                SetControlVisible(cachedSlot160, true);
+                SetControlVisible(cachedSlot138, true);
+                SetControlVisible(cachedSlot161, true);
+                SetControlVisible(bottomPanel, true);
+                SetControlVisible(cachedSlot136, true);
+                SetControlVisible(cachedSlot135, true);
+                SetControlVisible(cachedSlot134, true);
+                SetControlVisible(cachedSlot133, true);
             }
         }
 
@@ -363,11 +363,11 @@ namespace App.Docking4
         {
             if (e != null)
             {
-                SetStatusVisible(StatusItem, false);
+                SetControlVisible(StatusItem, false);
             }
             else
             {
-                SetStatusVisible(StatusItem, true);
+                SetControlVisible(StatusItem, true);
                 RefreshStatus(StatusItem);
             }
         }

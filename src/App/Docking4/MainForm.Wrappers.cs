@@ -11,6 +11,12 @@ using App.Docking5;
 using ImageFilters2;
 using Resources2;
 using Settings;
+using Common;
+using Common2;
+using App.Docking2;
+using ImageViewer3;
+using gg;
+using Imaging.Metadata;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace App.Docking4
@@ -624,7 +630,7 @@ namespace App.Docking4
         internal static string LoadString(int id) => ResourceStrings.GetString(id);
         internal static string ConcatAll(string[] parts) => string.Concat(parts);
         internal static DialogResult ShowModal(object form) => ((Form)form).ShowDialog();
-        internal static gq.BitmapSource GetBitmapSource(object document) => (gq.BitmapSource)((ImageDockContent)document).Source2;
+        internal static gq.BitmapSource GetBitmapSource(object document) => (gq.BitmapSource)((ImageDockContent)document).ActiveSource;
         internal static object GetPixels(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Samples;
         internal static int GetWidth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
         internal static int GetHeight(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
@@ -710,7 +716,7 @@ namespace App.Docking4
 
         // The playback keys: a clip plays or steps, a document of several images browses.
         internal static bool IsPlayable(ImageDockContent element) => new Playback.FramePlayer(element).IsAnimated();
-        internal static bool IsBrowsable(ImageDockContent element) => element.ItemCount > 1;
+        internal static bool IsBrowsable(object element) => ((ImageDockContent)element).ItemCount > 1;
 
         internal static void TogglePlayback(Playback.FramePlayer player)
         {
@@ -787,7 +793,7 @@ namespace App.Docking4
         internal static void ActivateWindow(object form) => ((Form)form).Activate();
         private bool IsCaptureMode() => captureActive;
         internal static void RunOnUiThread(object control, Action action) => ((Control)control).BeginInvoke(action);
-        internal static void ApplyThemeTo(object form) => ((MainForm)form).ApplyColors();
+        internal static void ApplyThemeTo(object form) => ((MainForm)form).ApplyColorsToControls();
         internal static void DisposeTimer(object timer) => ((IDisposable)timer).Dispose();
         internal static string GetCaption(object content) => ((DockContent)content).TabText;
         internal static DockState GetPageState(object content) => ((DockContent)content).DockState;
@@ -1291,7 +1297,6 @@ namespace App.Docking4
         // The compare windows (ImageViewer2.ImageViewerForm, App.Imaging.ImageViewer4).
         internal static void ShowMessageBox(object text) =>
             MessageDialogs.ShowMessage((string)text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
-        internal static object GetAdjustments(object document) => ((ImageDockContent)document).Adjustments;
         internal static object CallEqr(object document) => ((ImageDockContent)document).Layout;
         internal static bool CheckUbb(object document) => ((ImageDockContent)document).ActiveImage != null;
         internal static Bitmap GetUba(object document) => ((ImageDockContent)document).ActiveImage;
@@ -1327,5 +1332,526 @@ namespace App.Docking4
         internal static object GetMetadataValue9(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Frames;
         internal static bool SaveBitmapSource(gq.BitmapSource source, string path, ImageFormat format) => source.TrySaveBitmap(path, format);
         internal static bool IsDeviceDocument(object document) => ((ImageDockContent)document).HasMetrics;
+
+        // The side panes: created on demand, labelled, and given back the settings they had.
+        internal static bool CanApplyOptions(object content) => ((ImageDockContent)content).IsRaw;
+        internal static bool CanApplyMetrics(object content) => ((ImageDockContent)content).HasMetrics;
+        internal static void RefreshImagePanel(object panel) => ((AnimatedImagePanel)panel).SyncSettings();
+        internal static void SetContentName(object control, object name) => ((Control)control).Name = (string)name;
+        internal static void AddChangedHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged += handler;
+        internal static void AddVisibilityHandler(object control, EventHandler handler) => ((Control)control).VisibleChanged += handler;
+        internal static void BindHistogram(object pane, object content) => ((App.Docking2.HistogramPanel)pane).SetTarget((ImageDockContent)content);
+        internal static void BindPreview(object pane, object content) => ((ImageViewer3.PreviewDockContent)pane).SetActivePane((ImageDockContent)content);
+
+        internal static void ApplyDockSettings(object pane, int maxRetries, int baseDelay, int secondaryDelay, int tertiaryDelay,
+            object captionText, object labelText, object headerText, double aspectRatio, bool isEnhanced)
+        {
+            App.Docking2.HistogramPanel histogram = (App.Docking2.HistogramPanel)pane;
+            histogram.MaxRetries = maxRetries;
+            histogram.BaseDelay = baseDelay;
+            histogram.SecondaryDelay = secondaryDelay;
+            histogram.TertiaryDelay = tertiaryDelay;
+            histogram.CaptionText = (string)captionText;
+            histogram.LabelText = (string)labelText;
+            histogram.HeaderText = (string)headerText;
+            histogram.AspectRatio = aspectRatio;
+            histogram.IsEnhanced = isEnhanced;
+        }
+
+        internal static void SetCaptionFormat(object pane, object footerText, object prefixText)
+        {
+            ((ImageViewer3.PreviewDockContent)pane).SetStates((string)footerText, (string)prefixText);
+        }
+
+        internal static void SetItemText(object item, object text)
+        {
+            if (item is ToolStripItem toolItem)
+                toolItem.Text = (string)text;
+            else
+                ((Control)item).Text = (string)text;
+        }
+
+        internal static void SetMenuText(object dialog, object text) => ((FileDialog)dialog).Title = (string)text;
+
+        /// <summary>The tabs show the documents' own titles in the current language.</summary>
+        internal static void RefreshDockTexts(object dockPanel)
+        {
+            foreach (IDockContent content in ((DockPanel)dockPanel).Contents)
+            {
+                DockContent dockContent = content as DockContent;
+                if (dockContent != null && !string.IsNullOrEmpty(dockContent.Text))
+                    dockContent.TabText = dockContent.Text;
+            }
+        }
+
+        internal static object GetBoundItem(object item) => ((ToolStripItem)item).Tag;
+
+        internal static void OpenBoundItem(object item, bool activate)
+        {
+            if (item is Form form)
+            {
+                form.Show();
+                if (activate)
+                    form.Activate();
+            }
+        }
+
+        internal static string GetString(int id) => ResourceStrings.GetString(id);
+
+        // Overloads the callers use beside the existing forms.
+        internal static Rectangle GetWorkingArea(object screen) => ((Screen)screen).WorkingArea;
+        internal static void ShowContent(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
+        internal static void ActivateContent(object content) => ((DockContent)content).Activate();
+        internal static void SetBorderStyle(object form, FormBorderStyle style) => ((Form)form).FormBorderStyle = style;
+        internal static void ApplyDockState(object content, ImageDockContent.ColorAdjustment adjustment, ImageDockContent.DockPanel2 side) => ((ImageDockContent)content).SetView(adjustment, side);
+        internal static Bitmap RenderIcon(ImageDockContent content, BitmapCacheKey kind) => content.LoadBitmap(true);
+        internal static void RefreshDisplay(ImageDockContent content) => content.UpdateDisplay();
+
+        // Documents in the dock panel (Ctrl+Tab, the restore of the window).
+        internal static Keys GetModifierKeysNow() => Control.ModifierKeys;
+        internal static void RelayoutControl(object control) => ((Control)control).PerformLayout();
+        internal static bool NeedsClosing(object content) => ((ImageDockContent)content).IsClosing;
+        internal static Size MeasureDocument(object content) => ((Control)content).Size;
+        internal static bool UsesHandleScreen(object form) => ((Control)form).IsHandleCreated;
+        internal static object ScreenFromHandle(IntPtr handle) => Screen.FromHandle(handle);
+        internal static Size GetFallbackSize(object form) => SystemInformation.PrimaryMonitorSize;
+        internal static object GetDocumentPane(object dockPanel) => ((DockPanel)dockPanel).ActiveDocumentPane;
+        internal static int GetContentCount(object pane) => pane == null ? 0 : ((DockPane)pane).Contents.Count;
+        internal static int IndexOfContent(object pane, object content) => ((DockPane)pane).Contents.IndexOf((IDockContent)content);
+        internal static object GetContentAt(object pane, int index) => ((DockPane)pane).Contents[index];
+        internal static int GetDocumentsCount(object dockPanel) => ((DockPanel)dockPanel).DocumentsCount;
+        internal static string LoadText(int id) => ResourceStrings.GetString(id);
+        internal static string ConcatPair(object a, object b) => string.Concat((string)a, (string)b);
+        internal static bool HandlesDiffer(IntPtr a, IntPtr b) => a != b;
+        internal static bool HandlesEqual(IntPtr a, IntPtr b) => a == b;
+        internal static IntPtr ToHandle(int value) => new IntPtr(value);
+        internal static void SetControlBounds(object control, Rectangle bounds) => ((Control)control).Bounds = bounds;
+        internal static void SetFormFlag(object form, bool value) => ((Form)form).TopMost = value;
+        internal static bool IsModeActive(int hitCode) => hitCode != 0;
+        internal static void SetTracking(object control, bool value) => ((Control)control).Capture = value;
+
+        /// <summary>The bounds kept inside the virtual screen.</summary>
+        internal static Rectangle ClampBounds(Rectangle bounds)
+        {
+            Rectangle screen = SystemInformation.VirtualScreen;
+            bounds.Width = Math.Min(bounds.Width, screen.Width);
+            bounds.Height = Math.Min(bounds.Height, screen.Height);
+            bounds.X = Math.Max(screen.Left, Math.Min(bounds.X, screen.Right - bounds.Width));
+            bounds.Y = Math.Max(screen.Top, Math.Min(bounds.Y, screen.Bottom - bounds.Height));
+            return bounds;
+        }
+
+        /// <summary>The bounds widened by the frame, so the client area keeps its size once the border shows.</summary>
+        internal static Rectangle AdjustBounds(Rectangle bounds) => Rectangle.Inflate(bounds, SystemInformation.FrameBorderSize.Width, SystemInformation.FrameBorderSize.Height);
+
+        private void ApplyDocumentSize(ImageDockContent content, Size size) => content.ClientSize = size;
+        private void CompleteCapture(ImageDockContent content) => content.Invalidate(true);
+
+        // The layouts of the documents (MainForm.50) and the side panes shown beside them.
+        internal static int yel<T>(List<T> list) => list.Count;
+        internal static void znn(int[,] grid, int row, int column, int value) => grid[row, column] = value;
+        internal static int zno(int[,] grid, int row, int column) => grid[row, column];
+        internal static void zdq(object content, object pane, DockAlignment alignment, double proportion) => ((DockContent)content).Show((DockPane)pane, alignment, proportion);
+        internal static object yeo(object content) => ((DockContent)content).Pane;
+        internal static bool IsContentVisible(object content) => ((DockContent)content).Visible && !((DockContent)content).IsHidden;
+        internal static bool NeedsInvoke(object control) => ((Control)control).InvokeRequired;
+        internal static void RunAction(Action action) => action();
+        internal static bool IsAutoHideState(DockState state) =>
+            state == DockState.DockLeftAutoHide || state == DockState.DockRightAutoHide || state == DockState.DockTopAutoHide || state == DockState.DockBottomAutoHide;
+        internal static bool IsPaneShown(object content) =>
+            content != null && !((Control)content).IsDisposed && ((DockContent)content).DockState != DockState.Hidden && ((DockContent)content).DockState != DockState.Unknown;
+        internal static bool ShouldHide(object content) => ((ImageDockContent)content).ShouldAutoHide(false);
+        internal static void HideImageContent(object content) => ((ImageDockContent)content).HideWithEffect();
+
+        private void ReleasePrimaryView()
+        {
+            if (pendingContent != null && !pendingContent.IsDisposed)
+                pendingContent.SetTarget(null);
+        }
+
+        // The navigation buttons of the bottom strip follow the current document.
+        internal static string JoinText(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
+        internal static bool CanMoveNext(object content) => ((ImageDockContent)content).CurrentIndex < ((ImageDockContent)content).ItemCount - 1;
+        internal static bool CanMovePrevious(object content) => ((ImageDockContent)content).CurrentIndex > 0;
+        internal static bool IsSlot85Available(object content) => content != null;
+        internal static bool IsSlot82Available(object content) => ((ImageDockContent)content).ItemCount > 1;
+        internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).ShowLabels;
+        internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers;
+        internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage == null;
+        internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
+        internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
+
+        internal static FormBorderStyle ycv(object form) => ((Form)form).FormBorderStyle;
+        internal static Rectangle ycw(object form) => ((Form)form).Bounds;
+        internal static bool IsFormTopMost(object form) => ((Form)form).TopMost;
+        internal static void ydy(object form, bool topMost) => ((Form)form).TopMost = topMost;
+
+        // The colours, images and handlers the window is built with (InitializeLayout2).
+        internal static Color GetPanelColor() => Charcoal;
+        internal static Color GetImageKeyColor() => Color.Magenta;
+        internal static Color GetSeparatorColor() => InactiveCaptionColor;
+        internal static Color GetAccentColor() => Color.FromArgb(0, 122, 204);
+        internal static object GetIconResource() => LoadDefaultIcon();
+
+        internal static Icon LoadIcon(object image)
+        {
+            try
+            {
+                return Icon.FromHandle(((Bitmap)image).GetHicon());
+            }
+            catch (Exception)
+            {
+                return SystemIcons.Application;
+            }
+        }
+
+        /// <summary>Printing is not offered: the button does nothing.</summary>
+        private void OnNoOp(object sender, EventArgs e)
+        {
+        }
+
+        private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e) => WriteLog(e.ClickedItem.Name);
+
+        // Two documents compared (UpdateLayout2 and its picking of the two panes).
+        private ImageDockContent ResolvePane(ImageDockContent content) =>
+            content != null && !content.IsDisposed && content.DockPanel != null ? content : null;
+
+        private ImageDockContent GetActivePane() => ResolvePane(LastSelected as ImageDockContent);
+
+        private ImageDockContent GetDefaultPane() => ResolvePane(ActiveContent2 as ImageDockContent);
+
+        /// <summary>Starts the comparison of two documents (ImageCompareStateMachine), which opens the compare window that suits them.</summary>
+        private void AnimateDocks(ImageDockContent left, ImageDockContent right)
+        {
+            ImageCompareStateMachine machine = default(ImageCompareStateMachine);
+            machine.builder = System.Runtime.CompilerServices.AsyncVoidMethodBuilder.Create();
+            machine.owner = this;
+            machine.leftDoc = left;
+            machine.rightDoc = right;
+            machine.state = -1;
+            machine.builder.Start(ref machine);
+        }
+
+        internal static bool zcl(object content) => IsContentVisible(content);
+
+        /// <summary>Two documents can be laid over each other when their images have the same size.</summary>
+        internal static bool zcm(ImageDockContent first, ImageDockContent second) =>
+            first.ActiveImage != null && second.ActiveImage != null && first.ActiveImage.Size == second.ActiveImage.Size;
+
+        internal static void yjj(object form, bool value) => ((Form)form).ShowInTaskbar = value;
+        internal static void zco(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetAutoLevels(value);
+        internal static void zcp(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetDenoise(value);
+        internal static void zcq(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetSharpenEnabled(value);
+
+        // Reading a raw document again from its source (MainForm.43).
+        internal static long GetSourceOffset(object content) => ((ImageDockContent)content).Options.CropX;
+        internal static void UpdateStatusItem(object control) => ((Control)control).Invalidate();
+        internal static void ChangePaneState(object content) => ((ImageDockContent)content).UpdateState();
+
+        internal static object GetImageResourceOne() => ResourceImage("ribbon1");
+        internal static object GetImageResourceTwo() => ResourceImage("ribbon2");
+        internal static object GetImageResourceThree() => ResourceImage("ribbon3");
+        internal static object GetImageResourceFour() => ResourceImage("ribbon4");
+        internal static object GetImageResourceFive() => ResourceImage("ribbon5");
+        internal static object GetImageResourceSix() => ResourceImage("ribbon6");
+        internal static object GetImageResourceSeven() => ResourceImage("ribbon7");
+        internal static object GetImageResourceEight() => ResourceImage("ribbon8");
+        internal static object GetImageResourceNine() => ResourceImage("ribbon9");
+
+        // Stopping what other documents play or render (TraverseAndActivate).
+        internal static bool zeu(object content) => ((ImageDockContent)content).IsRunning;
+        internal static void zbl(object content) => ((ImageDockContent)content).DetachSource();
+        internal static void zbt(object content) => ((ImageDockContent)content).ReleaseResources();
+        internal static bool zev(object player) => ((Rendering2.AnimationPlayer)player).IsPlaying;
+        internal static void zea(object pane) => ((Control)pane).Refresh();
+        internal static bool xoo(object content) => content != null && ((ImageDockContent)content).ActiveImage != null;
+
+        internal static void CloseContentForm(object form) => ((Form)form).Close();
+        internal static object GetInnerControl(object container) => ((ToolStripContainer)container).ContentPanel;
+        private Control FindHostControl() => FindPropertyControl("AutoHideStripControl");
+
+        private void LayoutContent(Size size)
+        {
+            if (Size != size)
+                Size = size;
+            LayoutContents();
+        }
+
+        /// <summary>The documents whose layout was held back are redrawn once the window is laid out again.</summary>
+        private void ApplyCandidateDocuments(List<ImageDockContent> documents)
+        {
+            foreach (ImageDockContent document in documents)
+            {
+                if (document != null && !document.IsDisposed)
+                    RefreshDocument(document);
+            }
+            documents.Clear();
+        }
+
+        /// <summary>Lets go of what a finished or dropped work item holds.</summary>
+        internal static void StopWorker(object entry) => ReleaseEntryBitmap(entry);
+
+        /// <summary>The luma plane of a YUV frame (8 bits a sample, the first plane), drawn grey.</summary>
+        internal static unsafe void ProcessTileRequest(object buffer, AnimatedImagePanel.DeviceState state, BitmapCacheKey key, object target)
+        {
+            byte[] samples = (byte[])buffer;
+            BitmapData data = (BitmapData)target;
+            byte* scan0 = (byte*)data.Scan0.ToPointer();
+            for (int y = 0; y < data.Height; y++)
+            {
+                byte* row = scan0 + y * data.Stride;
+                for (int x = 0; x < data.Width; x++)
+                {
+                    int index = y * data.Width + x;
+                    byte value = index < samples.Length ? samples[index] : (byte)0;
+                    row[x * 3] = value;
+                    row[x * 3 + 1] = value;
+                    row[x * 3 + 2] = value;
+                }
+            }
+        }
+
+        // Sequences of frames behind a document (AnimationClip).
+        internal static Rendering5.MatchMode yxb(object clip) => ((Animation.AnimationClip)clip).MatchMode;
+        internal static object zcy(object clip) => ((Animation.AnimationClip)clip).PatternNames;
+        internal static bool ywy(object clip) => ((Animation.AnimationClip)clip).FrameCount > 1;
+        internal static int yxu(object content) => ((ImageDockContent)content).CurrentIndex;
+        internal static int zgbImg(object image) => ((Image)image).Width;
+        internal static int zgcImg(object image) => ((Image)image).Height;
+
+        // Start-up (OnFormLoad): the settings and the dock layout of the last session.
+        internal static void SetDockPanelTheme(object dockPanel, object theme) => ((DockPanel)dockPanel).Theme = (ThemeBase)theme;
+        internal static bool IsSameSettings(object settings, object path) => ((WindowSettings)settings).Load((string)path);
+        internal static bool HasStartupFiles(object args) => args != null && ((string[])args).Length > 0;
+        internal static bool HasSavedLayout(object path) => File.Exists((string)path);
+        internal static void LoadDockLayout(object dockPanel, object path, object deserialize) =>
+            ((DockPanel)dockPanel).LoadFromXml((string)path, (DeserializeDockContent)deserialize);
+        private bool ShouldToggleFirst(object args) => IsCoveringScreen();
+        private bool IsVerboseOpen(object args) => traceEnabled;
+
+        // Closing: what the window let go of (MainForm.19).
+        internal static void DetachTick(object timer, EventHandler handler) => ((Timer)timer).Tick -= handler;
+        internal static void DetachHostResize(object control, EventHandler handler) => ((Control)control).Resize -= handler;
+        internal static void DetachHostLocation(object control, EventHandler handler) => ((Control)control).LocationChanged -= handler;
+        internal static void DetachHostVisibility(object control, EventHandler handler) => ((Control)control).VisibleChanged -= handler;
+
+        /// <summary>A message filter leaves the application's filters; anything else is disposed.</summary>
+        internal static void DisposeListener(object listener)
+        {
+            if (listener is IMessageFilter filter)
+                Application.RemoveMessageFilter(filter);
+            if (listener is IDisposable disposable)
+                disposable.Dispose();
+        }
+
+        // The queue of files handed to the window (OpenFiles, ProcessQueue).
+        private void OnRunScheduled()
+        {
+            System.Threading.Interlocked.Exchange(ref actionIndex, 0);
+            RunLoop();
+        }
+
+        private void OnActionTimerTick(object sender, EventArgs e) => ProcessQueue();
+
+        internal static string[] FilterAndSort(string[] paths)
+        {
+            List<string> folders = new List<string>();
+            foreach (string path in paths)
+            {
+                if (Directory.Exists(path))
+                    folders.Add(path);
+            }
+            folders.Sort(StringComparer.OrdinalIgnoreCase);
+            return folders.ToArray();
+        }
+
+        internal static string[] CollectMatchingPaths(string[] paths) => Array.FindAll(paths, File.Exists);
+
+        internal static string[] CollectOtherPaths(string[] paths) => Array.FindAll(paths, IsOtherPath);
+
+        /// <summary>A source that is neither a file nor a folder, such as a device address.</summary>
+        internal static bool IsOtherPath(string path) => !string.IsNullOrWhiteSpace(path) && !File.Exists(path) && !Directory.Exists(path);
+
+        /// <summary>Several other sources are opened together when the user agrees; one opens on its own.</summary>
+        internal static bool ConfirmReplace(string[] others, out bool cancelled)
+        {
+            cancelled = false;
+            if (others.Length < 2)
+                return false;
+            DialogResult result = MessageDialogs.ShowMessage(LoadString(231658), Application.ProductName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, true);
+            cancelled = result == DialogResult.Cancel;
+            return result == DialogResult.Yes;
+        }
+
+        private void OnDocumentShown(ImageDockContent content) => RefreshDocument(content);
+
+        // The self-test trace (MainForm.16).
+        internal static string GetHandleState(object control) => ((Control)control).IsHandleCreated.ToString();
+        internal static string GetFocusState(object control) => ((Control)control).ContainsFocus.ToString();
+        internal static TimeSpan GetElapsed(object clock) => ((Stopwatch)clock).Elapsed;
+
+        // Start-up arguments and the logs of a layout run (MainForm.23).
+        internal static string DescribePath(object path) => (string)path;
+        internal static ei.DemosaicMode ResolveDemosaicMode(ei.DemosaicMode mode) =>
+            Environment.ProcessorCount > 1 ? mode : ei.DemosaicMode.Bilinear;
+
+        // Events of the caption buttons and the walk over the child controls.
+        internal static void xyu(object control, bool value) => ((Control)control).TabStop = value;
+        internal static void xxd(object control, MouseEventHandler handler) => ((Control)control).MouseDown += handler;
+        internal static void xxg(object control, MouseEventHandler handler) => ((Control)control).MouseUp += handler;
+        internal static object yai(object control) => ((Control)control).Controls;
+        internal static object xxp(object collection) => ((System.Collections.IEnumerable)collection).GetEnumerator();
+        internal static bool xxx(object enumerator) => ((System.Collections.IEnumerator)enumerator).MoveNext();
+        internal static object xxq(object enumerator) => ((System.Collections.IEnumerator)enumerator).Current;
+        internal static void yeq(List<ImageDockContent> list) => list.Clear();
+
+        // Drawing the window's picture in parts (MainForm.6).
+        internal static Rectangle IntersectBounds(Rectangle a, Rectangle b) => Rectangle.Intersect(a, b);
+        internal static void yfk(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
+        internal static void yfl(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
+        internal static void yfm(object graphics, object image, Rectangle source, Rectangle target) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
+        internal static void yfo(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOverlay((Graphics)graphics, frame, area);
+        /// <summary>fit to screen: every open document is fitted to its window and refreshed</summary>
+        private void xec() => TerminateItems(allContents);
+
+        /// <summary>set while the borderless or maximized style is applied, so the events it raises don't re-enter</summary>
+        private bool isChangingWindowState;
+
+        private Point GetStartLocation() => ComputeCenteredBounds().Location;
+
+        /// <summary>the document's tab blinks three times: its back colour swaps with the highlight on every tick</summary>
+        private void OnFlashTick(object sender, EventArgs e)
+        {
+            ImageDockContent document = imageCache as ImageDockContent;
+            flashCount++;
+            if (document == null || document.IsDisposed || flashCount > 6)
+            {
+                flashTimer.Stop();
+                flashTimer.Dispose();
+                if (document != null && !document.IsDisposed)
+                    document.BackColor = flashBackColor;
+                return;
+            }
+            if (flashCount == 1)
+                flashBackColor = document.BackColor;
+            document.BackColor = flashCount % 2 == 1 ? SystemColors.Highlight : flashBackColor;
+        }
+
+        private Color flashBackColor;
+
+        internal static string FormatRectangle(Rectangle rectangle)
+        {
+            return rectangle.X + "," + rectangle.Y + "," + rectangle.Width + "x" + rectangle.Height;
+        }
+
+        private void ReportRectangle(string label, Rectangle rectangle) => WriteLog(label + FormatRectangle(rectangle));
+
+        private static bool IsMouseHeld() => (Control.MouseButtons & MouseButtons.Left) != 0;
+
+        private static bool IsMenuVisible(object menu) => ((ToolStripDropDown)menu).Visible;
+
+        /// <summary>the choices made in the open dialog become the remembered source state for the next open</summary>
+        private void ApplyFileSettings(string path)
+        {
+            FilterPanel.DecodeRequest state = ImageCodec.CopyState(GetToolbarRenderer().State, true);
+            cachedDocument = state;
+            ((WindowSettings)Binder).SourceState = ImageCodec.CopyState(state, true);
+        }
+
+        /// <summary>a hidden histogram pane drops its document and computes nothing</summary>
+        private void SuspendHistogram()
+        {
+            if (pendingContent != null && !pendingContent.IsDisposed)
+                pendingContent.QueueDocument(null);
+        }
+
+        /// <summary>
+        /// The histogram pane shows the document's statistics: of its crop area when one is set,
+        /// else of the whole image. Nothing happens while isActive is set or without a live pane.
+        /// </summary>
+        public void RenderElement(ImageDockContent document)
+        {
+            if (isActive || pendingContent == null || pendingContent.IsDisposed)
+                return;
+            if (document == null || document.IsDisposed)
+            {
+                pendingContent.QueueDocument(null);
+                return;
+            }
+            ImageOptions mode = GetCropMode(document);
+            pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
+        }
+
+        /// <summary>the preview pane shows the active document again</summary>
+        private void ResetSource()
+        {
+            if (activeContent == null || activeContent.IsDisposed || !activeContent.Visible)
+                return;
+            activeContent.ShowContent(dockPanel.ActiveDocument as ImageDockContent);
+            activeContent.Refresh();
+        }
+
+        internal static bool yyh(string first, string second) => !string.Equals(first, second);
+
+        internal static bool yjm(object control) => ((Control)control).Disposing;
+
+        private ImageOptions GetImageOptions(ImageDockContent document) => GetCropMode(document);
+
+        private Rectangle GetSourceRegion(ImageDockContent document, ImageOptions mode) => GetCropRectangle(document, mode);
+
+        private ImageDescriptor GetScaledBitmap(ImageDockContent document, Rectangle region, ImageOptions mode) => GetTileDescriptor(document, region, mode);
+
+        internal static object ysb(object content) => GetDisplayedImage(content);
+
+        /// <summary>the raw-open dialog, made on first use</summary>
+        private FilterPanel GetOrCreateOptionsDialog()
+        {
+            if (activeSession == null || activeSession.IsDisposed)
+                activeSession = new FilterPanel(this);
+            return activeSession;
+        }
+
+        /// <summary>the multi-frame YUV panel, made on first use</summary>
+        private AnimatedImagePanel GetOrCreateLayoutWindow()
+        {
+            if (currentRecord == null || currentRecord.IsDisposed)
+                currentRecord = new AnimatedImagePanel(this);
+            return currentRecord;
+        }
+
+        /// <summary>the colour of the displayed image at a pixel of the document; false outside it</summary>
+        public bool TryResolveColor(ImageDockContent document, Point cell, out Color color)
+        {
+            color = Color.Empty;
+            Bitmap bitmap = document == null || document.IsDisposed ? null : GetDisplayedImage(document) as Bitmap;
+            if (bitmap == null || cell.X < 0 || cell.Y < 0 || cell.X >= bitmap.Width || cell.Y >= bitmap.Height)
+                return false;
+            color = bitmap.GetPixel(cell.X, cell.Y);
+            return true;
+        }
+
+        /// <summary>a licensed feature check for the panes (the licence message shows when it fails)</summary>
+        public bool IsInState(fu.DockState2 state) => IsInDockState(state);
+
+        /// <summary>true when both images of a comparison are chosen and open</summary>
+        public bool HasActivePaneChanged()
+        {
+            return ResolvePane(activePane as ImageDockContent) != null && ResolvePane(floatingCache as ImageDockContent) != null && activePane != floatingCache;
+        }
+
+        /// <summary>the title of the image chosen as the left of a comparison, or empty</summary>
+        public string GetActiveTitle() => ResolvePane(activePane as ImageDockContent) == null ? string.Empty : ((ImageDockContent)activePane).Text;
+
+        /// <summary>the title of the image chosen as the right of a comparison, or empty</summary>
+        public string GetDefaultTitle() => ResolvePane(floatingCache as ImageDockContent) == null ? string.Empty : ((ImageDockContent)floatingCache).Text;
+
+        /// <summary>a press on a document makes it the active one</summary>
+        public void ActivatePane(ImageDockContent document)
+        {
+            if (document == null || document.IsDisposed || document.DockPanel == null)
+                return;
+            if (((DockPanel)dockPanel).ActiveDocument != document)
+                document.Activate();
+        }
     }
 }

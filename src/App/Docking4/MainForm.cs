@@ -673,25 +673,27 @@ public partial class MainForm : Form, IDockHost {
   }
 
   /// <summary>
-  /// Reading goes through EnsureSecondaryView; writing stores the value in CurrentItem.
+  /// Reading goes through EnsureSecondaryView; writing stores the value in activeContent, the
+  /// field EnsureSecondaryView keeps the preview pane in.
   /// </summary>
   public PreviewDockContent GetMainMenuSource() {
     return EnsureSecondaryView();
   }
 
   public void SetMainMenuSource(PreviewDockContent value) {
-    CurrentItem = value;
+    activeContent = value;
   }
 
   /// <summary>
-  /// Reading goes through EnsureGridView; writing stores the value in activeContent.
+  /// Reading goes through EnsureGridView; writing stores the value in CurrentItem, the field
+  /// EnsureGridView keeps the status pane in.
   /// </summary>
   public ToolDockContent GetStatusProvider() {
     return EnsureGridView();
   }
 
   public void SetStatusProvider(ToolDockContent value) {
-    activeContent = value;
+    CurrentItem = value;
   }
 
   /// <summary>

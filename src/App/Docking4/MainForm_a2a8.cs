@@ -305,7 +305,7 @@ namespace App.Docking4
                 // The timer is stopped and disposed before the close request, so it fires only
                 // once.
                 StopTimer(exitTimer);
-                DisposeComponent(exitTimer);
+                DisposeObject(exitTimer);
                 errorReporter.owner.RequestCloseAfter((string)ConcatStrings(errorReporter.reason, LookupString(273500)), 0);
             }
 
@@ -316,7 +316,7 @@ namespace App.Docking4
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static void DisposeComponent(object e)
+            internal static void DisposeObject(object e)
             {
                 ((System.ComponentModel.Component)e).Dispose();
             }
@@ -407,7 +407,7 @@ namespace App.Docking4
                     if (currentState != 0)
                     {
                         comparePair = new MainForm.ComparePair();
-                        comparePair.owner = mainForm;
+                        comparePair.Owner = mainForm;
                         comparePair.leftDoc = leftDoc;
                         comparePair.rightDoc = rightDoc;
                         // With a missing document there is nothing to compare, so it finishes
@@ -440,7 +440,7 @@ namespace App.Docking4
                             ImageViewerForm fullScreenViewer;
                             try
                             {
-                                fullScreenViewer = new ImageViewerForm(mainForm.leftDocument, mainForm.rightDocument, mainForm, (ImageAdjustments)GetAdjustments(comparePair.leftDoc), (ImageAdjustments)GetAdjustments(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
+                                fullScreenViewer = new ImageViewerForm(mainForm.leftDocument, mainForm.rightDocument, mainForm, (ImageAdjustments)FindPane(comparePair.leftDoc), (ImageAdjustments)FindPane(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
                             }
                             catch (Exception ex)
                             {
@@ -491,7 +491,7 @@ namespace App.Docking4
                                 ImageViewerForm sourceViewer;
                                 try
                                 {
-                                    sourceViewer = new ImageViewerForm(leftSource, rightSource, mainForm, (ImageAdjustments)GetAdjustments(comparePair.leftDoc), (ImageAdjustments)GetAdjustments(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
+                                    sourceViewer = new ImageViewerForm(leftSource, rightSource, mainForm, (ImageAdjustments)FindPane(comparePair.leftDoc), (ImageAdjustments)FindPane(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
                                     // Once the viewer is constructed it is taken to own both
                                     // sources. Nulling the locals stops the cleanup code below
                                     // from disposing sources the viewer is still using.

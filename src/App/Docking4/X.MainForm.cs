@@ -274,7 +274,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PositionControls()
         {
-            if (CaptionBar == null || LeftBadge == null || RightControl == null || RightBadge == null)
+            if (layoutPanel == null || LeftBadge == null || RightControl == null || RightBadge == null)
             {
                 return;
             }
@@ -284,7 +284,7 @@ namespace App.Docking4
             int closeWidth = 28;
             int gap = 1;
             int top = 0;
-            int width = CaptionBar.ClientSize.Width;
+            int width = layoutPanel.ClientSize.Width;
             // A zero width means the bar is not laid out yet; skipping avoids placing every button
             // at 0.
             if (width <= 0)
@@ -306,9 +306,9 @@ namespace App.Docking4
             Color captionColor = ActiveCaptionColor;
             Color hoverColor = Color.FromArgb(48, 48, 48);
 
-            if (CaptionBar != null)
+            if (layoutPanel != null)
             {
-                CaptionBar.BackColor = captionColor;
+                layoutPanel.BackColor = captionColor;
             }
 
             if (ContentPanel != null)

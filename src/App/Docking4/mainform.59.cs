@@ -22,7 +22,7 @@ namespace App.Docking4
 				// The timer is stopped and disposed first so this one-shot check cannot fire again
 				// while it is still running or shutting down.
 				StopTimer(shortcutTimer);
-				DisposeComponent(shortcutTimer);
+				DisposeObject(shortcutTimer);
 				bool stateValidBefore = IsAnyKeyDown();
 				string diagnostics = string.Empty;
 				// Each read of compareForTimer repeats the null and disposed test, so a viewer
@@ -121,7 +121,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void DisposeComponent(object component)
+			internal static void DisposeObject(object component)
 			{
 				((Component)component).Dispose();
 			}
@@ -221,7 +221,7 @@ namespace App.Docking4
 			internal void OnStepTick(object sender, EventArgs e)
 			{
 				StopTimer(stepTimer);
-				DisposeComponent(stepTimer);
+				DisposeObject(stepTimer);
 				// Playback is stopped, then the control repaints and pending messages are pumped
 				// so the frame index read next reflects the stop.
 				new FramePlayer(activeDoc).Stop();
@@ -281,7 +281,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void DisposeComponent(object component)
+			internal static void DisposeObject(object component)
 			{
 				((Component)component).Dispose();
 			}
@@ -359,7 +359,7 @@ namespace App.Docking4
 			internal void OnDocumentTick(object sender, EventArgs e)
 			{
 				StopTimer(shortcutTimer);
-				DisposeComponent(shortcutTimer);
+				DisposeObject(shortcutTimer);
 				// The active document is captured on both sides of the key handling so the log
 				// shows the switch even when the check fails.
 				ImageDockContent activeBefore = GetActiveDocument(Owner.dockPanel) as ImageDockContent;
@@ -420,7 +420,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void DisposeComponent(object component)
+			internal static void DisposeObject(object component)
 			{
 				((Component)component).Dispose();
 			}
@@ -507,7 +507,7 @@ namespace App.Docking4
 				// to the filter so no real keystroke reaches the application.
 				const int WmKeyDown = 0x0100;
 				StopTimer(shortcutTimer);
-				DisposeComponent(shortcutTimer);
+				DisposeObject(shortcutTimer);
 				Message message = CreateMessage(GetControlHandle(input), WmKeyDown, new IntPtr((int)Keys.Right), IntPtr.Zero);
 				// A missing listener counts as not filtered, which on its own satisfies the first
 				// part of the unchanged test.
@@ -546,7 +546,7 @@ namespace App.Docking4
 				if (input != null)
 				{
 					RemoveControl(GetControls(Owner), input);
-					DisposeComponent(input);
+					DisposeObject(input);
 					// Clearing the field stops a second run from removing or disposing the same
 					// box twice.
 					input = null;
