@@ -29,7 +29,7 @@ namespace App.Docking4
             bool logEnabled = TextEquals(ReadSetting(DecodeString(193180)), DecodeString(124864), StringComparison.OrdinalIgnoreCase) && ShouldTrace(e);
             if (logEnabled)
             {
-                this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor enter SyntaxMemberId=", h.ToString(), " activated=", HasFocus(e).ToString(), " size=",
+                this.WriteLog(Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor enter SyntaxMemberId=", h.ToString(), " activated=", HasFocus(e).ToString(), " size=",
                     GetElementSize(e).Width.ToString(), "x", GetElementSize(e).Height.ToString(), " kind=", (string)GetKindName(e) }));
             }
             // The dock panel is focused before the element so the element's focus comes from
@@ -52,13 +52,13 @@ namespace App.Docking4
                 }
                 if (logEnabled)
                 {
-                    this.WriteLog(this.Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor activate begin SyntaxMemberId=", h.ToString(), " size=", size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)GetKindName(e) }));
+                    this.WriteLog(Concat(new string[] { "WTW::ShouldRouteHotkeyOwnershipForAnchor activate begin SyntaxMemberId=", h.ToString(), " size=", size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)GetKindName(e) }));
                 }
                 return true;
             }
             if (logEnabled)
             {
-                this.WriteLog(this.Concat(new string[] { (string)DecodeString(197562), HasFocus(e).ToString(), " size=",
+                this.WriteLog(Concat(new string[] { (string)DecodeString(197562), HasFocus(e).ToString(), " size=",
                     size.Width.ToString(), "x", size.Height.ToString(), " kind=", (string)GetKindName(e) }));
             }
             return false;

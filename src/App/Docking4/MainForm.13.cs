@@ -70,7 +70,7 @@ namespace App.Docking4
             }
             this.EnsureAutoHideTimer();
             StopTimer(this.autoHideTimer);
-            this.StartTimer(this.autoHideTimer);
+            StartTimer(this.autoHideTimer);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -123,7 +123,7 @@ namespace App.Docking4
                 object screenSource;
                 if (UsesHandleScreen(this))
                 {
-                    screenSource = this.ScreenFromHandle(GetWindowHandle(this));
+                    screenSource = ScreenFromHandle(GetWindowHandle(this));
                 }
                 else
                 {
@@ -139,8 +139,8 @@ namespace App.Docking4
             }
             catch
             {
-                size.Width = this.MaxOf(size.Width, GetFallbackSize(this).Width);
-                size.Height = this.MaxOf(size.Height, GetFallbackSize(this).Height);
+                size.Width = MaxOf(size.Width, GetFallbackSize(this).Width);
+                size.Height = MaxOf(size.Height, GetFallbackSize(this).Height);
             }
             size.Width = MaxOf(1, size.Width);
             size.Height = MaxOf(1, size.Height);
@@ -198,23 +198,23 @@ namespace App.Docking4
                 return false;
             }
             // With one document or none there is nothing to step to.
-            if (this.GetContentCount(GetDocumentPane(panel)) <= 1)
+            if (GetContentCount(GetDocumentPane(panel)) <= 1)
             {
                 return false;
             }
             this.ShowDocument(document);
             // The search starts from the given document, then from the panel's active content, and
             // otherwise from index 0.
-            int index = (document != null) ? this.IndexOfContent(GetDocumentPane(panel), document) : -1;
+            int index = (document != null) ? IndexOfContent(GetDocumentPane(panel), document) : -1;
             if ((index < 0) && (GetActiveContent(panel) != null))
             {
-                index = this.IndexOfContent(GetDocumentPane(panel), GetActiveContent(panel));
+                index = IndexOfContent(GetDocumentPane(panel), GetActiveContent(panel));
             }
             if (index < 0)
             {
                 index = 0;
             }
-            int remaining = this.GetContentCount(GetDocumentPane(panel));
+            int remaining = GetContentCount(GetDocumentPane(panel));
             // At most one full lap is made, wrapping at both ends, so a pane with no usable
             // ImageDockContent returns false instead of looping forever. The count is re-read on
             // each step.
@@ -222,13 +222,13 @@ namespace App.Docking4
             {
                 if (backward)
                 {
-                    index = (index - 1 < 0) ? (this.GetContentCount(GetDocumentPane(panel)) - 1) : (index - 1);
+                    index = (index - 1 < 0) ? (GetContentCount(GetDocumentPane(panel)) - 1) : (index - 1);
                 }
                 else
                 {
-                    index = (index + 1 > this.GetContentCount(GetDocumentPane(panel)) - 1) ? 0 : (index + 1);
+                    index = (index + 1 > GetContentCount(GetDocumentPane(panel)) - 1) ? 0 : (index + 1);
                 }
-                ImageDockContent candidate = this.GetContentAt(GetDocumentPane(panel), index) as ImageDockContent;
+                ImageDockContent candidate = GetContentAt(GetDocumentPane(panel), index) as ImageDockContent;
                 if ((candidate != null) && !IsObjectDisposed(candidate))
                 {
                     this.ShowDocumentPane(candidate);
@@ -257,7 +257,7 @@ namespace App.Docking4
             bool paneLog = string.Equals(System.Environment.GetEnvironmentVariable("PIXEL_SCOPE_PANE_LOG"), "true", StringComparison.OrdinalIgnoreCase);
             if (paneLog && document.IsEngaged())
             {
-                this.ReportFailure("FD/wyc.before docks=" + panel.DocumentsCount + " e.Visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
+                ReportFailure("FD/wyc.before docks=" + panel.DocumentsCount + " e.Visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
             }
             bool redrawSuspended = false;
             bool layoutSuspended = false;
@@ -316,7 +316,7 @@ namespace App.Docking4
                 document.Focus();
                 if (paneLog && document.IsEngaged())
                 {
-                    this.ReportFailure("FD/wyc.afterShow visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " dock=" + panel.ClientSize.Width + "x" + panel.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
+                    ReportFailure("FD/wyc.afterShow visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " dock=" + panel.ClientSize.Width + "x" + panel.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
                 }
                 // The placeholder has done its job once the document shares its pane, so it is
                 // closed right away. The document is then activated so it keeps the tab focus that
@@ -334,7 +334,7 @@ namespace App.Docking4
                 panel.SuspendLayout();
                 if (paneLog && document.IsEngaged())
                 {
-                    this.ReportFailure("FD/wyc.afterLayout visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
+                    ReportFailure("FD/wyc.afterLayout visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
                 }
                 // Level, scale and client size are captured before the callback runs. A change to
                 // scale or size only counts when the level is unchanged and the document is still
@@ -354,7 +354,7 @@ namespace App.Docking4
                     }
                     if (paneLog && document.IsEngaged())
                     {
-                        this.ReportFailure("FD/wyc.afterAction visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
+                        ReportFailure("FD/wyc.afterAction visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
                     }
                 }
                 if (document.IsSelected() && document.HasFrame())
@@ -403,7 +403,7 @@ namespace App.Docking4
                 }
                 if (paneLog && document.IsEngaged())
                 {
-                    this.ReportFailure("FD/wyc.beforeActivate visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
+                    ReportFailure("FD/wyc.beforeActivate visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
                 }
             }
             if (layoutSuspended)
@@ -430,7 +430,7 @@ namespace App.Docking4
             }
             if (paneLog && document.IsEngaged())
             {
-                this.ReportFailure("FD/wyc.end visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
+                ReportFailure("FD/wyc.end visible=" + document.Visible + " e.ClientSize=" + document.ClientSize.Width + "x" + document.ClientSize.Height + " IsNCM=" + document.DescribeNonClient());
             }
         }
 

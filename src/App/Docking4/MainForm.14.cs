@@ -96,9 +96,9 @@ namespace App.Docking4
                 return;
             }
 
-            AnimatedImagePanel.DeviceState deviceState = ((AnimatedImagePanel)currentRecord).DeviceSettings;
+            AnimatedImagePanel.DeviceState deviceState = ((AnimatedImagePanel)currentRecord).Device;
             WindowSettings.CopyExtendedState(metrics, ref deviceState);
-            ((AnimatedImagePanel)currentRecord).DeviceSettings = deviceState;
+            ((AnimatedImagePanel)currentRecord).Device = deviceState;
             RefreshImagePanel(currentRecord);
         }
 

@@ -220,7 +220,7 @@ namespace App.Docking4
             StatusItem.Name = DecodeString(202166);
             StatusItem.Size = new Size(908, 418);
             StatusItem.TabIndex = 11;
-            StatusItem.DragDrop += new DragEventHandler(OnDragDrop);
+            StatusItem.DragDrop += new DragEventHandler(HandleFileDrop);
             // The DragEnter handler has to set e.Effect to something other than None. If it does
             // not, WinForms never raises DragDrop on this panel, and dropped files are silently
             // ignored.

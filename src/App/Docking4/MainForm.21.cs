@@ -196,7 +196,7 @@ namespace App.Docking4
             if (this.currentRecord != null && !IsObjectDisposed(this.currentRecord))
             {
                 this.CommitRecord(this.currentRecord);
-                deviceState = ((AnimatedImagePanel)this.currentRecord).CurrentState;
+                deviceState = ((AnimatedImagePanel)this.currentRecord).Device;
                 // While busy, the extended part of the fallback state overwrites the live panel
                 // state.
                 if (this.isBusy)
@@ -240,10 +240,11 @@ namespace App.Docking4
                 ((WindowSettings)this.Binder).LabelText = ReadLabelText(this.pendingContent);
                 ((WindowSettings)this.Binder).HeaderText = this.ReadHeaderText(this.pendingContent);
             }
-            if (this.CurrentItem != null && !IsObjectDisposed(this.CurrentItem))
+            // The preview pane's two states are the ones restored into it at start (SetCaptionFormat).
+            if (this.activeContent != null && !IsObjectDisposed(this.activeContent))
             {
-                ((WindowSettings)this.Binder).FooterText = this.ReadFooterText(this.CurrentItem);
-                ((WindowSettings)this.Binder).PrefixText = this.ReadPrefixText(this.CurrentItem);
+                ((WindowSettings)this.Binder).FooterText = this.ReadFooterText(this.activeContent);
+                ((WindowSettings)this.Binder).PrefixText = this.ReadPrefixText(this.activeContent);
             }
             // Settings are written before the dock layout, after every field above has been filled
             // in.

@@ -412,7 +412,7 @@ namespace App.Docking4
                 {
                     string path = (string)((object[])inputPaths)[index];
                     TraceLine(string.Concat((string)LoadString(216330), path));
-                    ImageDockContent content = new ImageDockContent(path, (IImageHost)this, this);
+                    ImageDockContent content = new ImageDockContent(path, (IDockHost)this, this);
                     SetControlText(content, GetFileName(path));
                     ytx(content, dockPanel);
                     ConfigureContent(content);
@@ -471,7 +471,7 @@ namespace App.Docking4
                 {
                     string path = (string)((object[])inputPaths)[index];
                     TraceLine(string.Concat((string)LoadString(216330), path));
-                    ImageDockContent content = new ImageDockContent(path, (IImageHost)this, this);
+                    ImageDockContent content = new ImageDockContent(path, (IDockHost)this, this);
                     SetControlText(content, GetFileName(path));
                     ytx(content, dockPanel);
                     ConfigureContent(content);

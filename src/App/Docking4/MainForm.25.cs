@@ -274,7 +274,7 @@ namespace App.Docking4
             try
             {
                 ImageBuffer buffer;
-                if (!frames.TryGetFrame(0, out buffer, out error))
+                if (!frames.TryReadFrame(0, out buffer, out error))
                 {
                     return false;
                 }
@@ -304,7 +304,7 @@ namespace App.Docking4
             // The paths are sorted on a copy so the caller's array stays unchanged. The first name
             // after sorting becomes the page identity and the source for the settings.
             string[] files = (string[])paths.Clone();
-            Array.Sort<string>(files, new Comparison<string>(this.CompareNames));
+            Array.Sort<string>(files, new Comparison<string>(CompareNames));
 
             FilterPanel.DecodeRequest request = this.GetToolbarRenderer() != null
                 ? ImageCodec.CopyState(this.GetToolbarRenderer().State, true)
@@ -498,7 +498,7 @@ namespace App.Docking4
             try
             {
                 ImageBuffer buffer;
-                if (!frames.TryGetFrame(0, out buffer, out error))
+                if (!frames.TryReadFrame(0, out buffer, out error))
                 {
                     return false;
                 }

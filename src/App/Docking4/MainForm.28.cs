@@ -35,7 +35,7 @@ namespace App.Docking4
                 state.activeDoc.Focus();
                 // Bounds and Text are recorded after activation, so the tick handler compares
                 // against the state the document had once it was brought forward.
-                state.frameBefore = state.activeDoc.Bounds;
+                state.frameBefore = StepState.GetDocumentVersion(state.activeDoc);
                 state.stateBefore = state.activeDoc.Text;
                 state.stepTimer = new System.Windows.Forms.Timer();
                 // The interval has a floor of 50 ms; with autoHideWidth at 20, the timer still
@@ -255,7 +255,7 @@ namespace App.Docking4
                 state.target.Activate();
                 state.target.BringToFront();
                 state.target.Focus();
-                state.frameBefore = state.target.Bounds;
+                state.frameBefore = FormHelpers.GetDocumentCount(state.target);
                 state.input = new TextBox();
                 state.input.Name = "testInput";
                 state.input.Text = "输入测试";

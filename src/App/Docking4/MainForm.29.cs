@@ -35,7 +35,7 @@ namespace App.Docking4
 
 			// The device state goes on the dock theme before any image is processed, so the new
 			// document picks it up.
-			GetDockTheme().abvo = deviceState;
+			GetDockTheme().Device = deviceState;
 			yxz(GetDockTheme(), null);
 
 			ImageDockContent document = null;

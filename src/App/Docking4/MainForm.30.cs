@@ -126,7 +126,7 @@ namespace App.Docking4
             WriteLog(FormatValues(
                 LookupString(231050),
                 yyt(stepStart),
-                result == null ? string.Empty : ToDisplayText(GetResultImage(result))));
+                result == null ? string.Empty : ToDisplayText(GetResultReport(result))));
 
             stepStart = GetTimestamp();
 

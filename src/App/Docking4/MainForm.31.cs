@@ -28,15 +28,15 @@ namespace App.Docking4
         private static string FormatEntryLabel(AnimatedImagePanel.DeviceState state)
         {
             string path;
-            if (state.acjo != null && state.acjo.Length > 0)
+            if (state.FileNames != null && state.FileNames.Length > 0)
             {
-                path = state.acjo[0];
+                path = state.FileNames[0];
             }
             else
             {
-                path = state.acjm;
+                path = state.FilePath;
             }
-            int count = state.acjo != null ? state.acjo.Length : 0;
+            int count = state.FileNames != null ? state.FileNames.Length : 0;
             string name = (string)GetFileName(path);
             // An empty or null name is replaced by "" so the concatenation below always has a
             // string to work with.
@@ -445,7 +445,7 @@ namespace App.Docking4
         /// </summary>
         private bool TryCreatePreview(string path, string id, out ImageDockContent preview, out string error)
         {
-            FilterPanel.DecodeRequest request = null;
+            FilterPanel.DecodeRequest request = default(FilterPanel.DecodeRequest);
             preview = null;
             error = null;
             if (GetToolbarRenderer() != null)
@@ -544,7 +544,7 @@ namespace App.Docking4
                     return;
                 }
                 ImageBuffer buffer;
-                if (!source.__na9cdf8cc53aa3ffd1474964c(0, out buffer, out error))
+                if (!source.TryReadFrame(0, out buffer, out error))
                 {
                     return;
                 }
@@ -553,7 +553,7 @@ namespace App.Docking4
                 {
                     return;
                 }
-                if (codec.__n013701c17c7d146688da3832(buffer, content, out error))
+                if (codec.TryValidate(buffer, content, out error))
                 {
                     yvr(content, "film_2.png");
                 }
@@ -612,7 +612,7 @@ namespace App.Docking4
         }
         private static string FormatTitle(AnimatedImagePanel.DeviceState state, long currentSize, long totalSize)
         {
-            return (string)yzs("{0} - {1}px² ({2}), {3} Byte / {4} Byte", new object[] { state.acjs, state.acjt, zbg(state.acjr), currentSize, totalSize });
+            return (string)yzs("{0} - {1}px² ({2}), {3} Byte / {4} Byte", new object[] { state.Width, state.Height, zbg(state.Format), currentSize, totalSize });
         }
         /// <summary>
         /// Values 0 to 11 map to fixed German labels. Any other value is shown as its number, so

@@ -34,11 +34,11 @@ namespace App.Docking4
             // checked against this length or reads exactly this many bytes.
             byte[] data = new byte[size];
 
-            if (imageInfo.Metrics.SourceKind == 0)
+            if (imageInfo.Metrics.Mode == 0)
             {
                 byte[] cached;
                 string cacheError;
-                if (!AnimatedImagePanel.TryReadCached(imageInfo.Metrics.SourcePath, imageInfo.Metrics.CacheKey, out cached, out cacheError))
+                if (!AnimatedImagePanel.TryReadCached(imageInfo.Metrics.FilePath, imageInfo.Metrics.CacheKey, out cached, out cacheError))
                 {
                     ShowError(cacheError);
                     return -1;
@@ -81,7 +81,7 @@ namespace App.Docking4
                     return -1;
 
                 SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
-                SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
+                SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                 SetContentLoaded(imageInfo, true);
                 SetContentData(imageInfo, data);
                 // With visibleDockContent false, the content is fully updated but left in place
@@ -98,7 +98,7 @@ namespace App.Docking4
                 return 0;
             }
 
-            if (imageInfo.Metrics.SourceKind == 1)
+            if (imageInfo.Metrics.Mode == 1)
             {
                 Decoding2.ImageDecoder decoder;
                 string resolveError;
@@ -111,11 +111,11 @@ namespace App.Docking4
                 // The decoder is only used to confirm that the source resolves. For a file source
                 // the bytes are read from the path, so the decoder is disposed at once.
                 DisposeObject(decoder);
-                PrepareFile(imageInfo.Metrics.SourcePath);
+                PrepareFile(imageInfo.Metrics.FilePath);
                 string readError;
-                // TryReadFileBytes replaces data through its out parameter, so the preallocated
+                // TryReadCached replaces data through its out parameter, so the preallocated
                 // buffer serves only to pass the expected length.
-                if (!AnimatedImagePanel.TryReadFileBytes(imageInfo.Metrics.SourcePath, data.Length, out data, out readError))
+                if (!AnimatedImagePanel.TryReadCached(imageInfo.Metrics.FilePath, imageInfo.Metrics.CacheKey, out data, out readError))
                 {
                     TryQueueName(readError);
                     return -1;
@@ -146,7 +146,7 @@ namespace App.Docking4
 
                 SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                 SetContentText(imageInfo, itemText);
-                SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
+                SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                 // For file and decoder sources the raw buffer is not kept as content data. The
                 // bytes are held as the single frame added next.
                 SetContentData(imageInfo, null);
@@ -167,7 +167,7 @@ namespace App.Docking4
 
             // Source kinds other than 0, 1 and 2 are ignored and reported as handled (0), not as a
             // failure.
-            if (imageInfo.Metrics.SourceKind != 2)
+            if (imageInfo.Metrics.Mode != 2)
                 return 0;
 
             ProcessItem(imageInfo);
@@ -180,7 +180,7 @@ namespace App.Docking4
 
             // A decoder source needs at least one attachment. Without one, the user is told and
             // the call fails before any decoder is resolved.
-            if (imageInfo.Metrics.Attachments == null || imageInfo.Metrics.Attachments.Length == 0)
+            if (imageInfo.Metrics.FileNames == null || imageInfo.Metrics.FileNames.Length == 0)
             {
                 MessageDialogs.ShowMessage(LookupString(233300), LookupString(233378), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return -1;
@@ -200,7 +200,7 @@ namespace App.Docking4
                 // The decoded buffer is sized by the decoder itself rather than by the metrics, so
                 // the size check used for cached data does not apply here.
                 decoded = new byte[GetDecodedSize(imageDecoder)];
-                if (!imageDecoder.TryDecode(0, decoded, out decodeError))
+                if (!imageDecoder.TryRead(0, decoded, out decodeError))
                 {
                     TryQueueName(decodeError);
                     return -1;
@@ -270,11 +270,11 @@ namespace App.Docking4
                 }
 
                 RestoreItemState(session);
-                GetDockTheme().CurrentSettings.CacheKey = cacheKey;
-                GetDockTheme().CurrentSettings.SourcePath = itemText;
+                GetDockTheme().Device.CacheKey = cacheKey;
+                GetDockTheme().Device.FilePath = itemText;
                 // Attachments are sorted before they are stored. A null list becomes empty rather
                 // than null.
-                GetDockTheme().CurrentSettings.Attachments = SortedOrEmpty(attachments, false);
+                GetDockTheme().Device.FileNames = SortedOrEmpty(attachments, false);
 
                 // Without a session, the cacheInvalid field decides whether the settings dialog is
                 // shown. With a session, the dialog is shown only when the session is not dirty.
@@ -297,11 +297,11 @@ namespace App.Docking4
                         ApplyPanelSettings(GetDockTheme());
                         // For decoder sources the source path is replaced by the first sorted
                         // attachment, so the resolver and caption use that file.
-                        if (GetDockTheme().CurrentSettings.SourceKind == 2)
+                        if (GetDockTheme().Device.Mode == 2)
                         {
-                            GetDockTheme().CurrentSettings.Attachments = SortedOrEmpty(attachments, false);
-                            if (GetDockTheme().CurrentSettings.Attachments != null && GetDockTheme().CurrentSettings.Attachments.Length != 0)
-                                GetDockTheme().CurrentSettings.SourcePath = GetDockTheme().CurrentSettings.Attachments[0];
+                            GetDockTheme().Device.FileNames = SortedOrEmpty(attachments, false);
+                            if (GetDockTheme().Device.FileNames != null && GetDockTheme().Device.FileNames.Length != 0)
+                                GetDockTheme().Device.FilePath = GetDockTheme().Device.FileNames[0];
                         }
 
                         SetItemSource(session, itemText);
@@ -315,14 +315,14 @@ namespace App.Docking4
                 }
 
                 PreparePanel(GetDockTheme());
-                int size = GetBufferSize(GetDockTheme().CurrentSettings);
+                int size = GetBufferSize(GetDockTheme().Device);
                 if (size <= 0)
                     return -1;
 
                 byte[] data = new byte[size];
                 try
                 {
-                    if (GetDockTheme().CurrentSettings.SourceKind == 0)
+                    if (GetDockTheme().Device.Mode == 0)
                     {
                         byte[] cached;
                         string cacheError;
@@ -335,7 +335,7 @@ namespace App.Docking4
                         long cachedLength = cached.Length;
                         if (cached.Length < data.Length)
                         {
-                            MessageDialogs.ShowMessage(FormatSizeMismatch(GetDockTheme().CurrentSettings, data.Length, cachedLength), Translate(LookupString(233258)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                            MessageDialogs.ShowMessage(FormatSizeMismatch(GetDockTheme().Device, data.Length, cachedLength), Translate(LookupString(233258)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                             // data is released before the retry, so the nested call does not hold
                             // two buffers.
                             data = null;
@@ -356,7 +356,7 @@ namespace App.Docking4
                         // shorter ones were already rejected above.
                         if (size != cachedLength)
                         {
-                            MessageDialogs.ShowMessage(FormatSizeMismatch(GetDockTheme().CurrentSettings, data.Length, cachedLength), Translate(LookupString(233258)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                            MessageDialogs.ShowMessage(FormatSizeMismatch(GetDockTheme().Device, data.Length, cachedLength), Translate(LookupString(233258)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                             data = null;
                             if (!ShouldRetry(session, itemText))
                                 return -1;
@@ -371,29 +371,29 @@ namespace App.Docking4
                         // bitmap. The ref parameter then hands it back to the caller.
                         if (imageInfo == null)
                         {
-                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().CurrentSettings) < 0)
+                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().Device) < 0)
                                 return -1;
 
                             imageInfo = new ImageDockContent((Bitmap)GetPanelImage(GetDockTheme()), this, this);
                             RegisterContent(imageInfo);
-                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                             imageInfo.ThumbnailSource = cacheKey;
                             SetContentText(imageInfo, itemText);
                             SetContentLoaded(imageInfo, true);
                             // The current settings are copied into the content metrics, so a later
                             // ProcessImage call can reload this tab from them.
-                            GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
+                            GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
                             SetContentData(imageInfo, data);
                         }
                         else
                         {
-                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().CurrentSettings) < 0)
+                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().Device) < 0)
                                 return -1;
 
-                            GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
+                            GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
                             SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                             SetContentText(imageInfo, itemText);
-                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                             SetContentLoaded(imageInfo, true);
                             SetContentData(imageInfo, data);
                         }
@@ -407,11 +407,11 @@ namespace App.Docking4
                         return 0;
                     }
 
-                    if (GetDockTheme().CurrentSettings.SourceKind == 1)
+                    if (GetDockTheme().Device.Mode == 1)
                     {
                         Decoding2.ImageDecoder decoder;
                         string resolveError;
-                        if (!SourceResolver.TryResolveSource(GetDockTheme().CurrentSettings, out decoder, out resolveError))
+                        if (!SourceResolver.TryResolveSource(GetDockTheme().Device, out decoder, out resolveError))
                         {
                             TryQueueName(resolveError);
                             return -1;
@@ -420,7 +420,7 @@ namespace App.Docking4
                         DisposeObject(decoder);
                         PrepareFile(GetPanelPath(GetDockTheme()));
                         string readError;
-                        if (!AnimatedImagePanel.TryReadFileBytes(GetPanelPath(GetDockTheme()), data.Length, out data, out readError))
+                        if (!AnimatedImagePanel.TryReadCached(GetPanelPath(GetDockTheme()), GetDockTheme().Device.CacheKey, out data, out readError))
                         {
                             TryQueueName(readError);
                             return -1;
@@ -441,7 +441,7 @@ namespace App.Docking4
                         // reports that it needs replacing. Otherwise the existing tab is reused.
                         if (imageInfo == null || NeedsNewContent(imageInfo))
                         {
-                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().CurrentSettings) < 0)
+                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().Device) < 0)
                                 return -1;
 
                             imageInfo = new ImageDockContent((Bitmap)GetPanelImage(GetDockTheme()), this, this);
@@ -449,20 +449,20 @@ namespace App.Docking4
                             SetContentData(imageInfo, null);
                             imageInfo.ThumbnailSource = cacheKey;
                             SetContentText(imageInfo, itemText);
-                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
-                            GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
+                            GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
                         }
                         else
                         {
                             // For reuse, the metrics are copied before loading, so the tab keeps
                             // the new settings even if LoadImageData fails.
-                            GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
-                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().CurrentSettings) < 0)
+                            GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
+                            if (LoadImageData(GetDockTheme(), data, GetDockTheme().Device) < 0)
                                 return -1;
 
                             SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                             SetContentText(imageInfo, itemText);
-                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().CurrentSettings.SourcePath));
+                            SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                             SetContentData(imageInfo, null);
                         }
 
@@ -480,7 +480,7 @@ namespace App.Docking4
                         return 0;
                     }
 
-                    if (GetDockTheme().CurrentSettings.SourceKind == 2)
+                    if (GetDockTheme().Device.Mode == 2)
                     {
                         ProcessItem(imageInfo);
                         if (imageInfo != null)
@@ -495,11 +495,11 @@ namespace App.Docking4
 
                         // A decoder source with no attachments falls through all branches and
                         // reaches the final return 0 without loading anything.
-                        if (GetDockTheme().CurrentSettings.Attachments != null && GetDockTheme().CurrentSettings.Attachments.Length != 0)
+                        if (GetDockTheme().Device.FileNames != null && GetDockTheme().Device.FileNames.Length != 0)
                         {
                             Decoding2.ImageDecoder decoder;
                             string decodeError;
-                            if (!SourceResolver.TryResolveSource(GetDockTheme().CurrentSettings, out decoder, out decodeError))
+                            if (!SourceResolver.TryResolveSource(GetDockTheme().Device, out decoder, out decodeError))
                             {
                                 TryQueueName(decodeError);
                                 return -1;
@@ -508,7 +508,7 @@ namespace App.Docking4
                             try
                             {
                                 byte[] decoded = new byte[GetDecodedSize(decoder)];
-                                if (!decoder.TryDecode(0, decoded, out decodeError))
+                                if (!decoder.TryRead(0, decoded, out decodeError))
                                 {
                                     TryQueueName(decodeError);
                                     return -1;
@@ -516,7 +516,7 @@ namespace App.Docking4
 
                                 if (imageInfo == null || NeedsNewContent(imageInfo))
                                 {
-                                    if (LoadImageData(GetDockTheme(), decoded, GetDockTheme().CurrentSettings) < 0)
+                                    if (LoadImageData(GetDockTheme(), decoded, GetDockTheme().Device) < 0)
                                         return -1;
 
                                     imageInfo = new ImageDockContent((Bitmap)GetPanelImage(GetDockTheme()), this, this);
@@ -524,18 +524,18 @@ namespace App.Docking4
                                     SetContentData(imageInfo, null);
                                     imageInfo.ThumbnailSource = cacheKey;
                                     SetContentText(imageInfo, itemText);
-                                    SetContentCaption(imageInfo, GetSettingsTitle(GetDockTheme().CurrentSettings));
-                                    GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
+                                    SetContentCaption(imageInfo, GetSettingsTitle(GetDockTheme().Device));
+                                    GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
                                 }
                                 else
                                 {
-                                    GetDockTheme().CopySettings(GetDockTheme().CurrentSettings, ref imageInfo.Metrics);
-                                    if (LoadImageData(GetDockTheme(), decoded, GetDockTheme().CurrentSettings) < 0)
+                                    GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
+                                    if (LoadImageData(GetDockTheme(), decoded, GetDockTheme().Device) < 0)
                                         return -1;
 
                                     SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
                                     SetContentText(imageInfo, itemText);
-                                    SetContentCaption(imageInfo, GetSettingsTitle(GetDockTheme().CurrentSettings));
+                                    SetContentCaption(imageInfo, GetSettingsTitle(GetDockTheme().Device));
                                     SetContentData(imageInfo, null);
                                 }
 

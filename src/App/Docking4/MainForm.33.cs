@@ -309,7 +309,7 @@ namespace App.Docking4
             // Both viewer window setups place the window on the screen given by yix for this form
             // before maximising, so the maximised bounds come from that screen.
             var screen = (Screen)ycqc(this);
-            e.Location = GetScreenBounds(screen);
+            e.Location = GetScreenBounds(screen).Location;
             e.WindowState = FormWindowState.Maximized;
             RefreshDocument(e);
             yxp(e);
@@ -320,7 +320,7 @@ namespace App.Docking4
         {
             e.StartPosition = FormStartPosition.CenterScreen;
             var screen = (Screen)ycqc(this);
-            e.Location = GetScreenBounds(screen);
+            e.Location = GetScreenBounds(screen).Location;
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;
             yxp(e);

@@ -96,7 +96,7 @@ namespace App.Docking4
                 return false;
             if (IsEmptyValue(depth) || IsEmptyValue(filt_msk))
                 return false;
-            if (IsLocked(src_img) || IsLocked(tar_img))
+            if (IsDocumentLocked(src_img) || IsDocumentLocked(tar_img))
                 return false;
             if (!IsSupported(depth) || !IsSupported(filt_msk))
                 return false;
@@ -110,7 +110,7 @@ namespace App.Docking4
         private static bool IsValidSource(object form)
         {
             FrameSourceBase source = form as FrameSourceBase;
-            return source != null && IsReady(source);
+            return source != null && IsSourceReady(source);
         }
 
         private bool TryOpenDocument(ImageDockContent atzImg, out IFrameSource imgFile, out string filename)
@@ -309,7 +309,7 @@ namespace App.Docking4
             }
             ImageDockContent img = (ImageDockContent)(object)a;
             // Conversion runs only when the image is not already 8bpp indexed.
-            if (GetPixelFormat(GetImage(img)) != PixelFormat.Format8bppIndexed)
+            if (GetPixelFormat(GetDocumentImage(img)) != PixelFormat.Format8bppIndexed)
             {
                 ConvertToIndexed(img);
             }

@@ -80,7 +80,7 @@ namespace App.Docking4
                 {
                     // The image is copied so saving works on a bitmap separate from the displayed
                     // one.
-                    bitmap = imageContent.CloneImage(true);
+                    bitmap = imageContent.CloneImageProcessed(true);
                     if (bitmap == null)
                         throw new InvalidOperationException(Translate("<unreadable>"));
                 }
@@ -185,7 +185,7 @@ namespace App.Docking4
             {
                 // Header and back button are enabled only while the active document holds an
                 // image.
-                if (((ImageDockContent)content).HasImage)
+                if (((ImageDockContent)content).HasImage())
                 {
                     panel.Header.Enabled = true;
                     panel.BackButton.Enabled = true;
@@ -213,7 +213,7 @@ namespace App.Docking4
                 return;
 
             DockContent content = (DockContent)dockPanel.ActiveDocument;
-            preview.ShowContent(content as ImageDockContent);
+            preview.SetActivePane(content as ImageDockContent);
             preview.Refresh();
         }
 
@@ -288,9 +288,9 @@ namespace App.Docking4
             // Point (-1, -1) is passed when the entry is already visible, in place of the drag
             // location.
             if (!IsEntryVisible(content))
-                GetMainMenuSource().Show(content, e.Location);
+                GetMainMenuSource().HandleMouseMove(content, e.Location);
             else
-                GetMainMenuSource().Show(content, new Point(-1, -1));
+                GetMainMenuSource().HandleMouseMove(content, new Point(-1, -1));
         }
 
         internal void SetMinimumExtent(int duration)

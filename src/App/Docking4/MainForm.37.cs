@@ -40,7 +40,7 @@ namespace App.Docking4
 
             // An entry counts as shown either through its image or through a visible overlay, so
             // both are checked.
-            if (e.HasImage && e.IsShown)
+            if (e.HasImage() && e.IsShown)
                 return true;
 
             var overlay = e.Overlay;
@@ -274,7 +274,7 @@ namespace App.Docking4
         private void ApplyEntry(ImageDockContent e, bool h)
         {
             // A null entry goes to UpdateDetails, which clears the labels.
-            if (e != null && e.HasImage)
+            if (e != null && e.HasImage())
                 UpdateLabels(e, h);
             else
                 UpdateDetails(e, h);
@@ -301,8 +301,8 @@ namespace App.Docking4
             // A tagged entry at the position is preferred over the raw pixel values. If neither
             // lookup succeeds, the previous label text is kept.
             if (source.TryGetEntry(i.X, i.Y, out entry))
-                label.Text = (string)label.Tag + GetText(235126) + entry.Index.ToString() + GetText(235158) + entry.Name;
-            else if (source.TryGetPixel(i.X, i.Y, out pixel))
+                label.Text = (string)label.Tag + GetText(235126) + entry.Value.ToString() + GetText(235158) + entry.Text;
+            else if (source.TryGetTriplet(i.X, i.Y, out pixel))
                 label.Text = (string)label.Tag + GetText(235184) + pixel.ValueA.ToString() + GetText(8688) + pixel.ValueB.ToString() + GetText(8688) + pixel.ValueC.ToString();
         }
 
@@ -312,22 +312,22 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateLabels(ImageDockContent e, bool h)
         {
-            ResourceInfo info = ResourceInfo.FromClip(BuildRecord(e));
+            ResourceInfo info = App.FrameLabels.FrameLabelFormatter.BuildLabel(BuildRecord(e));
             ToolStripItem slot129 = (ToolStripItem)cachedSlot129;
             ToolStripItem slot130 = (ToolStripItem)PublicSlot130;
             ToolStripItem header = (ToolStripItem)HeaderLabel;
 
-            if (e != null && info != null && info.IsAvailable)
+            if (e != null && info != null && info.IsEnabled())
             {
                 slot129.Text = string.Empty;
                 slot129.Visible = false;
-                slot130.Text = info.Title + GetText(234586);
-                slot130.Tag = info.Title;
+                slot130.Text = info.GetTitle() + GetText(234586);
+                slot130.Tag = info.GetTitle();
                 // The extra suffix is appended only when h is set. The Tags keep the bare title
                 // and detail without suffixes.
-                header.Text = info.Detail + (h ? GetText(234586) : string.Empty);
-                header.Tag = info.Detail;
-                ApplyCaption(info.Title, info.Detail);
+                header.Text = info.GetSubtitle() + (h ? GetText(234586) : string.Empty);
+                header.Tag = info.GetSubtitle();
+                ApplyCaption(info.GetTitle(), info.GetSubtitle());
                 slot130.Visible = true;
                 header.Visible = true;
             }
@@ -354,9 +354,9 @@ namespace App.Docking4
 
             // Unlike UpdateLabels, an unavailable record leaves the labels as they are instead of
             // clearing them.
-            ResourceInfo info = ResourceInfo.FromClip(BuildRecord(e));
+            ResourceInfo info = App.FrameLabels.FrameLabelFormatter.BuildLabel(BuildRecord(e));
 
-            if (info == null || !info.IsAvailable)
+            if (info == null || !info.IsEnabled())
                 return;
 
             ToolStripItem slot129 = (ToolStripItem)cachedSlot129;
@@ -364,9 +364,9 @@ namespace App.Docking4
 
             slot129.Text = string.Empty;
             slot129.Visible = false;
-            slot130.Text = info.Title + GetText(234586);
-            slot130.Tag = info.Title;
-            ApplyCaption(info.Title, string.Empty);
+            slot130.Text = info.GetTitle() + GetText(234586);
+            slot130.Tag = info.GetTitle();
+            ApplyCaption(info.GetTitle(), string.Empty);
             slot130.Visible = true;
         }
 
@@ -376,7 +376,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private AnimationClip BuildRecord(ImageDockContent e)
         {
-            if (e == null || !e.HasImage)
+            if (e == null || !e.HasImage())
                 return null;
 
             // Zero, negative and NaN maximums all compare false, so they become 0.
@@ -391,28 +391,28 @@ namespace App.Docking4
             MatchMode mode = MatchMode.None;
 
             // Channel mode 2 takes precedence. Mode 1, or more than one frame, counts as multiple.
-            if (e.Metrics.ChannelMode == 2)
+            if (e.Metrics.FrameLayout == 2)
                 mode = MatchMode.Paired;
-            else if (e.Metrics.ChannelMode == 1 || e.FrameCount > 1)
+            else if (e.Metrics.FrameLayout == 1 || e.FrameCount > 1)
                 mode = MatchMode.Multiple;
 
             AnimationClip clip = new AnimationClip();
             clip.Kind = ImageKind.Image;
             // Only the file name is shown, never the directory; a missing path gives an empty
             // name.
-            clip.Name = !string.IsNullOrEmpty(e.FilePath) ? Path.GetFileName(e.FilePath) : string.Empty;
-            clip.FrameIndex = e.FrameIndex;
+            clip.SetLabel(!string.IsNullOrEmpty(e.FilePath) ? Path.GetFileName(e.FilePath) : string.Empty);
+            clip.SetStartIndex(e.FrameIndex);
             // The frame number is one-based for display; the index stays zero-based. Example:
             // index 0 shows as frame 1.
-            clip.FrameNumber = e.FrameIndex + 1;
+            clip.SetEndIndex(e.FrameIndex + 1);
             clip.FrameCount = e.FrameCount;
-            clip.Scale = scale;
-            clip.MaxValue = highest;
-            clip.BitDepth = e.Metrics.BitDepth;
-            clip.HasImage = e.HasImage;
-            clip.IsShown = e.IsShown;
-            clip.IsModified = false;
-            clip.MatchMode = mode;
+            clip.SetLoopCount(scale);
+            clip.SetFrameDuration(highest);
+            clip.Repeat = e.Metrics.Repeat;
+            clip.SetPaused(e.HasImage());
+            clip.SetReversed(e.IsShown);
+            clip.SetVisible(false);
+            clip.SetSheet(mode);
             return clip;
         }
 
@@ -422,7 +422,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void PublishRecord(ImageDockContent e)
         {
-            OptionSet options = OptionSet.FromClip(BuildRecord(e));
+            OptionSet options = App.FrameLabels.FrameLabelFormatter.BuildNavigation(BuildRecord(e));
             UpdateFromItem(options);
         }
 
@@ -437,15 +437,15 @@ namespace App.Docking4
             ToolStripItem slot130 = (ToolStripItem)PublicSlot130;
             ToolStripItem header = (ToolStripItem)HeaderLabel;
 
-            if (info != null && info.IsAvailable)
+            if (info != null && info.IsEnabled())
             {
                 slot129.Text = string.Empty;
                 slot129.Visible = false;
-                slot130.Text = info.Title + GetText(234586);
-                slot130.Tag = info.Title;
-                header.Text = info.Detail + (h ? GetText(234586) : string.Empty);
-                header.Tag = info.Detail;
-                ApplyCaption(info.Title, info.Detail);
+                slot130.Text = info.GetTitle() + GetText(234586);
+                slot130.Tag = info.GetTitle();
+                header.Text = info.GetSubtitle() + (h ? GetText(234586) : string.Empty);
+                header.Tag = info.GetSubtitle();
+                ApplyCaption(info.GetTitle(), info.GetSubtitle());
                 slot130.Visible = true;
                 header.Visible = true;
             }

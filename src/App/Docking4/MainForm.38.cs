@@ -44,7 +44,7 @@ namespace App.Docking4
             SetTopLevel(this.imageinfocurrent, false);
             SetBorderStyle(this.imageinfocurrent, FormBorderStyle.None);
             SetDock(this.imageinfocurrent, DockStyle.Fill);
-            AddControl(GetControls(this.GetStatusProvider().HostPanel), this.imageinfocurrent);
+            AddControl(GetControls(this.GetStatusProvider().Body), this.imageinfocurrent);
             AttachElement(this.imageinfocurrent, e);
             // Embedded and document elements keep the hosted form out of the taskbar. Other
             // elements keep whatever taskbar setting the form already has.

@@ -177,11 +177,11 @@ namespace App.Docking4
 			ybh(builder, ymc(content) ? xwr(235478) : xwr(235458));
 			if (ymc(content))
 			{
-				ybf(ybh(builder, ((int)content.Options.qaw).ToString()), ':');
+				ybf(ybh(builder, ((int)content.Options.Profile).ToString()), ':');
 			}
 			if (HasMetrics(content))
 			{
-				ybf(ybh(ybh(builder, xwr(235490)), content.Metrics.acjr.ToString()), ':');
+				ybf(ybh(ybh(builder, xwr(235490)), content.Metrics.Format.ToString()), ':');
 			}
 			
 			kinds = xno(content);

@@ -24,7 +24,7 @@ namespace App.Docking4
             // Overlay and difference views on a ready layout are drawn from the compare images, so
             // no thumbnail is rendered or cached for them.
             if (HasOverlay(e)
-                && (e.Options.Mode == Rendering4.RenderMode.Overlay || e.Options.Mode == Rendering4.RenderMode.Difference)
+                && (e.Options.Profile == Rendering4.RenderMode.Overlay || e.Options.Profile == Rendering4.RenderMode.Difference)
                 && IsLayoutReady(e))
             {
                 ApplyDockState(e, ImageDockContent.ColorAdjustment.None, MapContentSide(kind));
@@ -233,9 +233,9 @@ namespace App.Docking4
             }
             if (e != null && HasOverlay(e))
             {
-                if (dockPosition != e.Options.Mode
-                    || dockOffsetX != e.Options.OffsetX
-                    || dockOffsetY != e.Options.OffsetY)
+                if (dockPosition != e.Options.Profile
+                    || dockOffsetX != e.Options.CropX
+                    || dockOffsetY != e.Options.CropY)
                 {
                     return true;
                 }
@@ -247,8 +247,8 @@ namespace App.Docking4
             return dockWidthA != GetDockWidth(e)
                 || dockHeightA != e.Metrics.Height
                 || dockWidthB != e.Metrics.Width
-                || bottomEdge != e.Metrics.Bottom
-                || dockIndexC != e.Metrics.Index;
+                || bottomEdge != e.Metrics.Format
+                || dockIndexC != e.Metrics.Mode;
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ClearThumbnails(Bitmap e)
@@ -291,7 +291,7 @@ namespace App.Docking4
             Bitmap replacement;
             if (HasOverlay(content))
             {
-                Rendering4.RenderMode mode = content.Options.Mode;
+                Rendering4.RenderMode mode = content.Options.Profile;
                 if (mode == Rendering4.RenderMode.Overlay)
                 {
                     // Compare images are built on demand when the needed one is absent.

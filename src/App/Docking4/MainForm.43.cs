@@ -109,7 +109,7 @@ namespace App.Docking4
             // null is returned.
             using (decoder)
             {
-                if (!decoder.TryRead(GetSourceOffset(content), buffer, out error))
+                if (!decoder.TryRead((int)GetSourceOffset(content), buffer, out error))
                     return null;
             }
 
@@ -143,13 +143,13 @@ namespace App.Docking4
             if (!source.TryGetRaster(out raster))
                 return null;
 
-            var samples = raster.Samples;
+            var samples = raster.GetSamples();
             int width = raster.Width;
             int height = raster.Height;
             // The bit depth is clamped to 1..16, so the shift is never negative and the mask never
             // needs more than 16 bits.
             int bitDepth = Math.Max(1, Math.Min(16, raster.BitDepth));
-            int pattern = raster.Pattern;
+            int pattern = raster.GetStorageFormat();
             int shift = bitDepth > 8 ? bitDepth - 8 : 0;
             // At 16 bits the mask is set directly to 65535 rather than built from a shift.
             int mask = bitDepth >= 16 ? 65535 : (1 << bitDepth) - 1;
@@ -316,7 +316,7 @@ namespace App.Docking4
                 {
                     // A renderer is applied only when the mode's getter returns one. Other modes
                     // keep the current renderer.
-                    switch (content.Options.RenderMode)
+                    switch (content.Options.Profile)
                     {
                         case RenderMode.Normal:
                         case RenderMode.Passthrough:

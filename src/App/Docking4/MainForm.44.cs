@@ -37,7 +37,7 @@ namespace App.Docking4
 			// check that TryReadEntry requires before reading.
 			if (ymc(content))
 			{
-				UpdateActiveContent(value: true);
+				UpdateActiveContent(visible: true);
 			}
 		}
 
@@ -118,7 +118,7 @@ namespace App.Docking4
 				return false;
 			}
 			BitmapSource source = (BitmapSource)GetBitmapSource(content);
-			if (source != null && source.__n7c6a740254b805e87c47cff0(out RasterBuffer raster))
+			if (source != null && source.TryGetRaster(out RasterBuffer raster))
 			{
 				pixels = (ushort[])yvm(raster);
 				width = yvi(raster);
@@ -161,7 +161,7 @@ namespace App.Docking4
 			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
-			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.qbi));
+			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.Contrast));
 			MatchMode mode = (MatchMode)modeValue;
 			string[] paths = null;
 			int frameIndex = 0;
@@ -174,11 +174,11 @@ namespace App.Docking4
 			// also empty, nothing is read.
 			if (paths == null || paths.Length == 0)
 			{
-				if (xyd(content.Options.qag))
+				if (xyd(content.Options.Make))
 				{
 					return false;
 				}
-				paths = new string[1] { content.Options.qag };
+				paths = new string[1] { content.Options.Make };
 			}
 			FrameSource frameSource = null;
 			try
@@ -187,7 +187,7 @@ namespace App.Docking4
 				{
 					return false;
 				}
-				if (!frameSource.__na9cdf8cc53aa3ffd1474964c(frameIndex, out ImageBuffer frame, out text))
+				if (!frameSource.TryReadFrame(frameIndex, out ImageBuffer frame, out text))
 				{
 					return false;
 				}
@@ -203,28 +203,28 @@ namespace App.Docking4
 				// Width, height and bit depth from the frame fill in only values that are not yet
 				// positive, so settings the user has entered take precedence. Row bytes are always
 				// overwritten.
-				if (content.Options.qaj <= 0)
+				if (content.Options.RawHeight <= 0)
 				{
-					content.Options.qaj = width;
+					content.Options.RawHeight = width;
 				}
-				if (content.Options.qak <= 0)
+				if (content.Options.TopMargin <= 0)
 				{
-					content.Options.qak = height;
+					content.Options.TopMargin = height;
 				}
-				if (content.Options.qai <= 0)
+				if (content.Options.RawWidth <= 0)
 				{
-					content.Options.qai = GetFrameBitDepth(frame);
+					content.Options.RawWidth = GetFrameBitDepth(frame);
 				}
-				content.Options.qap = GetFrameRowBytes(frame);
+				content.Options.BlackLevel = GetFrameRowBytes(frame);
 				// The storage format is applied as a Bayer pattern only when it parses as one,
 				// ignoring case. Any other text leaves the current pattern unchanged.
 				if (!xyd(GetFrameStorageFormat(frame)) && Enum.TryParse<FilterPanel.BayerPattern>((string)GetFrameStorageFormat(frame), ignoreCase: true, out FilterPanel.BayerPattern result))
 				{
-					content.Options.qar = result;
+					content.Options.Pattern = result;
 				}
 				if (!xyd(GetFrameCompression(frame)))
 				{
-					content.Options.qag = (string)GetFrameCompression(frame);
+					content.Options.Make = (string)GetFrameCompression(frame);
 				}
 				yzo(content, pixels, DecodeFrame(frame, content.Options));
 				return true;

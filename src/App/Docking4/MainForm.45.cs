@@ -24,9 +24,9 @@ namespace App.Docking4
             {
                 return null;
             }
-            int stride = content.Metrics.Stride;
-            int rows = content.Metrics.Rows;
-            int depth = content.Metrics.BitDepth;
+            int stride = content.Metrics.YRowStride;
+            int rows = content.Metrics.Height;
+            int depth = content.Metrics.Format;
             int index = yxu(content);
             // The stride, row count and bit depth are part of the key, so a content object whose
             // metrics changed in place still misses the cache even though it is the same
@@ -192,11 +192,11 @@ namespace App.Docking4
             {
                 return false;
             }
-            if (GetLayerWidth(((ImageDockContent)content).CurrentMetadata) != ((ImageDockContent)content).Options.Width)
+            if (GetLayerWidth(((ImageDockContent)content).CurrentMetadata) != ((ImageDockContent)content).Options.RawHeight)
             {
                 return false;
             }
-            if (GetLayerHeight(((ImageDockContent)content).CurrentMetadata) != ((ImageDockContent)content).Options.Height)
+            if (GetLayerHeight(((ImageDockContent)content).CurrentMetadata) != ((ImageDockContent)content).Options.TopMargin)
             {
                 return false;
             }
@@ -228,13 +228,13 @@ namespace App.Docking4
         private static AnimatedImagePanel.DeviceState CloneDeviceState(AnimatedImagePanel.DeviceState state)
         {
             AnimatedImagePanel.DeviceState copy = state;
-            if (state.Labels != null)
+            if (state.FileNames != null)
             {
-                copy.Labels = (string[])yvs(state.Labels);
+                copy.FileNames = (string[])yvs(state.FileNames);
             }
-            if (state.Matrix != null)
+            if (state.ColorMatrix != null)
             {
-                copy.Matrix = (int[,])yvs(state.Matrix);
+                copy.ColorMatrix = (int[,])yvs(state.ColorMatrix);
             }
             return copy;
         }

@@ -31,7 +31,7 @@ namespace App.Docking4
             if (document == null)
             {
                 if (activeDocument != null && !activeDocument.IsDisposed)
-                    activeDocument.Clear();
+                    activeDocument.SelectItem(null);
                 return;
             }
 
@@ -123,8 +123,8 @@ namespace App.Docking4
             ImageDockContent document = content as ImageDockContent;
             if (document != null)
             {
-                width = document.ImageWidth;
-                height = document.ImageHeight;
+                width = document.PreferredSize().Width;
+                height = document.PreferredSize().Height;
                 // An empty or null FilePath gives no file name, so Path.GetFileName is never
                 // called on it.
                 fileName = string.IsNullOrEmpty(document.FilePath) ? "" : Path.GetFileName(document.FilePath);
@@ -191,7 +191,7 @@ namespace App.Docking4
 
             // Rounds half up for positive factors, for example 1.255 gives 125.5 + 0.5, which
             // truncates to 126.
-            int percent = (int)(document.ZoomFactor * 100d + 0.5);
+            int percent = (int)(document.GetScale() * 100d + 0.5);
             cachedSlot123.Text = percent.ToString() + "";
         }
 
@@ -352,7 +352,7 @@ namespace App.Docking4
         /// </summary>
         private int LoadFiles(string[] files, bool accepted)
         {
-            string[] targets = ResolveDropTarget(files);
+            string[] targets = (string[])ResolveDropTarget(files);
             if (targets.Length == 0)
                 return 0;
 

@@ -269,7 +269,7 @@ namespace App.Docking4
             {
                 actionTarget.Stop();
             }
-            string[] args = GetRequestPayload(command);
+            string[] args = (string[])GetRequestPayload(command);
             Trace.WriteLine(string.Concat(new string[] { LoadString(237596), GetRequestSequence(command).ToString(), LoadString(125636), GetRequestSource(command).ToString(), LoadString(237682), GetRequestPriority(command).ToString() }));
             // Set before bringing the window forward and opening files, so any nested ProcessQueue
             // call during that work backs off. The finally block clears it and gives the next
@@ -444,10 +444,10 @@ namespace App.Docking4
                                 {
                                     return;
                                 }
-                                // When several files arrive and OpenMode is 2, the first
+                                // When several files arrive and the dialog's Contrast is 2, the first
                                 // OpenDocument call handles the whole set. The remaining file
                                 // paths are then skipped with a null current item.
-                                if (files != null && files.Length > 1 && GetToolbarRenderer() != null && GetToolbarRenderer().Settings.OpenMode == 2)
+                                if (files != null && files.Length > 1 && GetToolbarRenderer() != null && GetToolbarRenderer().State.Contrast == 2)
                                 {
                                     fileHandled = true;
                                 }
@@ -465,9 +465,9 @@ namespace App.Docking4
                                 {
                                     return;
                                 }
-                                // FolderMode 2 behaves the same way for folders: the first folder
+                                // Device mode 2 behaves the same way for folders: the first folder
                                 // call covers the others in folders.
-                                if (GetDockTheme().Settings.FolderMode == 2)
+                                if (GetDockTheme().Device.Mode == 2)
                                 {
                                     folderHandled = true;
                                 }

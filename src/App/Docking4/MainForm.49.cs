@@ -303,7 +303,7 @@ namespace App.Docking4
             }
             if (HasMetrics(e))
             {
-                e.Metrics.IsPlaying = show;
+                e.Metrics.IsEnabled = show;
             }
             if (HasOptions(e))
             {

@@ -100,7 +100,13 @@ namespace App.Docking4
             if (activeDocument == null || activeDocument.IsDisposed)
                 return;
 
-            var grid = (PropertyGrid)CurrentItem;
+            // The grid, when the tool pane holds one, is a child of the pane's body.
+            PropertyGrid grid = null;
+            if (CurrentItem != null && CurrentItem.Body is Control body)
+            {
+                foreach (Control child in body.Controls)
+                    grid = grid ?? child as PropertyGrid;
+            }
             // The side panel is only pointed at the active document while it is shown; a hidden or
             // closed grid leaves cachedSlot2 unchanged.
             if (grid == null || grid.IsDisposed || !grid.Visible)

@@ -598,7 +598,7 @@ namespace App.Docking4
                     (string)GetText(181062),
                     (string)DescribeObject(j),
                     (string)GetText(240528),
-                    Title(),
+                    Title,
                 }));
             }
 
@@ -638,7 +638,7 @@ namespace App.Docking4
                     (string)GetText(181062),
                     (string)DescribeObject(j),
                     (string)GetText(240632),
-                    Title(),
+                    Title,
                 }));
             }
 

@@ -228,7 +228,7 @@ namespace App.Docking4
         /// buttons recorded in a mouse event.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static MouseButtons GetMouseButtonsState() { return Control.MouseButtons; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object ConcatFourStrings(object first, object second, object third, object fourth) { return string.Concat((string)first, (string)second, (string)third, (string)fourth); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static string ConcatFourStrings(object first, object second, object third, object fourth) { return string.Concat((string)first, (string)second, (string)third, (string)fourth); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool ContainsPointClient(object control, Point point) { return IsHitFree(control, point); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static MouseButtons GetMouseButton(object args) { return ((MouseEventArgs)args).Button; }
         /// <summary>

@@ -522,7 +522,7 @@ public partial class MainForm : Form, IDockHost
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
   internal static bool CanAcceptDrop(object args)
   {
-    return Program.ContainsStartupFlag(args);
+    return Program.ContainsStartupFlag((string[])args);
   }
 
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -934,14 +934,6 @@ public partial class MainForm : Form, IDockHost
     ((Graphics)graphics).TextRenderingHint = hint;
   }
 
-  /// <summary>
-  /// This delegates to DrawCheckIcon with the same graphics and bounds.
-  /// </summary>
-  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-  internal static void FillRectangleArea(object graphics, Rectangle bounds)
-  {
-    DrawCheckIcon(graphics, bounds);
-  }
 
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
   internal static void SetStringAlignment(object format, System.Drawing.StringAlignment alignment)

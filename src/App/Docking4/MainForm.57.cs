@@ -108,7 +108,7 @@ namespace App.Docking4
 
             internal static void PaintRect(object graphics, Rectangle bounds, Color color)
             {
-                DrawChevron(graphics, bounds, color);
+                DrawChevron((Graphics)graphics, bounds, color);
             }
 
             internal static void SetArrowColor(object args, Color color)
@@ -231,6 +231,16 @@ namespace App.Docking4
             private readonly Color backColor;
             private readonly Color selectedColor;
             private readonly Color arrowColor;
+
+            /// <summary>the scheme's colours, with the flat back, selection and arrow colours of the strip</summary>
+            public ToolStripColorRenderer(App.Theming.ColorScheme scheme, Color back, Color selected, Color arrow)
+                : base(new ProfessionalColorTable())
+            {
+                SetColors(scheme);
+                backColor = back;
+                selectedColor = selected;
+                arrowColor = arrow;
+            }
 
             /// <summary>
             /// Fills only AffectedBounds with the flat back colour, so the professional gradient is

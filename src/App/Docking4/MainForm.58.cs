@@ -14,7 +14,7 @@ namespace App.Docking4
         {
             internal static void InvokeOcj(object e)
             {
-                Launcher.Program.WriteLogEntry(e);
+                Launcher.Program.WriteLogEntry((string)e);
             }
 
             internal static void RunDocumentUiq(object e)

@@ -603,7 +603,7 @@ namespace App.Docking4
             [MethodImpl(MethodImplOptions.NoInlining)]
             public DeferredUpdate()
             {
-                EnsureInitialized();
+                Diagnostics2.Bootstrapper.EnsureInitialized();
             }
         }
     }

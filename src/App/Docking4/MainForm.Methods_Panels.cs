@@ -56,7 +56,7 @@ namespace App.Docking4
 
         private void ApplyItem(ImageDockContent e)
         {
-            UpdateFromItem((OptionSet)(e != null ? GetItem(e) : null));
+            UpdateFromItem(e != null ? App.FrameLabels.FrameLabelFormatter.BuildNavigation(BuildRecord(e)) : null);
         }
 
         /// <summary>

@@ -16,7 +16,6 @@ using Common2;
 using App.Docking2;
 using ImageViewer3;
 using gg;
-using Imaging.Metadata;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace App.Docking4
@@ -52,6 +51,7 @@ namespace App.Docking4
         internal static bool zat(object content) => ((DockContent)content).IsHidden;
         internal static DockState yev(object content) => ((DockContent)content).DockState;
         internal static void ytx(object content, object dockPanel) => ((DockContent)content).Show((DockPanel)dockPanel);
+        internal static void ytx(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
         internal static void yla(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
 
         // The progress window of a batch of raw files (Installer.SetupForm).
@@ -86,8 +86,8 @@ namespace App.Docking4
         internal static bool zav(object panel, bool showErrors) => ((FilterPanel)panel).TryValidateSource(showErrors);
         internal static object zaw(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
         internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
-        internal static void yma(object panel) => ((FilterPanel)panel).UpdateControls();
-        internal static void ysj(object panel) => ((FilterPanel)panel).SaveSettings();
+        internal static void yma(object panel) => ((FilterPanel)panel).RefreshDisplay2();
+        internal static void ysj(object panel) => ((FilterPanel)panel).LoadSettings();
         internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.MainBitmap : ((AnimatedImagePanel)panel).Bitmap;
         internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
         internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
@@ -95,18 +95,19 @@ namespace App.Docking4
         internal static object GetPanelHost(object panel) => ((FilterPanel)panel).OutputHost;
         internal static object GetPanelMetadata(object panel) => ((FilterPanel)panel).ColorTable;
         internal static object yzm(object panel) => ((FilterPanel)panel).ScaledPixels;
-        internal static int yzn(FilterPanel.DecodeRequest request) => request.RawWidth;
-        internal static void SetDocumentImage(object content, object image) => ((ImageDockContent)content).NormalImage = (Bitmap)image;
+        internal static object yzn(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
+        internal static void SetDocumentImage(object content, object image) => ((ImageDockContent)content).NormalImage((Bitmap)image);
         internal static void SetDocumentOriginal(object content, object image) => ((ImageDockContent)content).SourceImage = image;
-        internal static void yzf(object content, object image) => ((ImageDockContent)content).HoverImage = (Bitmap)image;
-        internal static void yzj(object content, object image) => ((ImageDockContent)content).DisabledImage = (Bitmap)image;
-        internal static void yzh(object content, object image) => ((ImageDockContent)content).PressedImage = (Bitmap)image;
-        internal static void yzo(object content, object pixels, int bitDepth) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
+        internal static void yzf(object content, object image) => ((ImageDockContent)content).HoverImage((Bitmap)image);
+        internal static void yzj(object content, object image) => ((ImageDockContent)content).DisabledImage((Bitmap)image);
+        internal static void yzh(object content, object image) => ((ImageDockContent)content).PressedImage((Bitmap)image);
+        /// <summary>the document takes the decoded samples; it describes them itself from its Options</summary>
+        internal static void yzo(object content, object pixels, object descriptor) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
         internal static void SetDocumentFlag(object content, bool value) => ((ImageDockContent)content).IsRaw = value;
         internal static void SetColorCount(object content, int count) => ((ImageDockContent)content).ColorCount = count;
         internal static void SetRawWidth(object content, int width) => ((ImageDockContent)content).RawWidth = width;
-        internal static void yuk(object content, object path) => ((ImageDockContent)content).SourcePath = (string)path;
-        internal static object yyg(object content) => ((ImageDockContent)content).SourcePath;
+        internal static void yuk(object content, object path) => ((ImageDockContent)content).SetLabel((string)path);
+        internal static string yyg(object content) => ((ImageDockContent)content).GetLabel();
         internal static bool ymc(object content) => ((ImageDockContent)content).IsRaw;
         internal static void zbc(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
 
@@ -236,34 +237,34 @@ namespace App.Docking4
         }
 
         // The YUV panel (AnimatedImagePanel) and the frame settings it works with.
-        internal static int GetBufferSize(AnimatedImagePanel.DeviceState state) => AnimatedImagePanel.GetFrameSize(state);
+        internal static int GetBufferSize(AnimatedImagePanel.DeviceState state) => (int)AnimatedImagePanel.ComputeLength(state);
         internal static int LoadImageData(object panel, byte[] data, AnimatedImagePanel.DeviceState state) => ((AnimatedImagePanel)panel).RenderFromBytes(data, state);
-        internal static object GetPanelPath(object panel) => ((AnimatedImagePanel)panel).CurrentSettings.SourcePath;
+        internal static object GetPanelPath(object panel) => ((AnimatedImagePanel)panel).Device.FilePath;
         internal static void ResetPanel(object panel) => ((AnimatedImagePanel)panel).ComputeScale();
         internal static void SetPanelAttachments(object panel, int count, string[] attachments) => ((AnimatedImagePanel)panel).ApplyLevelWithFilters(count, attachments);
         internal static void ApplyPanelSettings(object panel) => ((AnimatedImagePanel)panel).SaveSettings();
         internal static void PreparePanel(object panel) => ((AnimatedImagePanel)panel).LoadSettings();
         internal static void PrepareFile(object path) => AnimatedImagePanel.PrepareFile((string)path);
-        internal static int GetDecodedSize(object decoder) => ((Decoding2.ImageDecoder)decoder).FrameSize;
+        internal static int GetDecodedSize(object decoder) => ((Decoding2.ImageDecoder)decoder).GetBufferSize();
 
         internal static string GetSettingsTitle(AnimatedImagePanel.DeviceState state) =>
-            string.Concat(Path.GetFileName(state.SourcePath), " (", state.Attachments == null ? 0 : state.Attachments.Length, ")");
+            string.Concat(Path.GetFileName(state.FilePath), " (", state.FileNames == null ? 0 : state.FileNames.Length, ")");
 
         internal static string FormatSizeMismatch(AnimatedImagePanel.DeviceState state, long expected, long actual) =>
-            string.Concat(state.SourcePath, ": ", expected.ToString(), " / ", actual.ToString());
+            string.Concat(state.FilePath, ": ", expected.ToString(), " / ", actual.ToString());
 
         // A session of a series of YUV files: the settings of its first file serve the others.
         private void RestoreItemState(ImageSession session)
         {
             if (session != null && session.IsDirty)
-                GetDockTheme().CurrentSettings = session.Model;
+                GetDockTheme().Device = session.Model;
         }
 
         private static void SetItemSource(ImageSession session, object text)
         {
             if (session == null)
                 return;
-            session.Model.SourcePath = (string)text;
+            session.Model.FilePath = (string)text;
         }
 
         private static bool ShouldRetry(ImageSession session, object text) => session == null || !session.IsDirty;
@@ -276,7 +277,7 @@ namespace App.Docking4
 
         // The document of a YUV file.
         internal static void SetContentCaption(object content, object text) => ((DockContent)content).TabText = (string)text;
-        internal static void SetContentLoaded(object content, bool value) => ((ImageDockContent)content).IsLoaded = value;
+        internal static void SetContentLoaded(object content, bool value) => ((ImageDockContent)content).IsPinned(value);
         internal static void SetContentData(object content, byte[] data) => ((ImageDockContent)content).Data = data;
         internal static void SetContentMultiFrame(object content, bool value) => ((ImageDockContent)content).IsMultiFrame = value;
         internal static void ClearContentFrames(object content) => ((ImageDockContent)content).RecycleFrames();
@@ -460,7 +461,7 @@ namespace App.Docking4
                 return BitmapCacheKey.Rgb;
             Dictionary<Rendering4.RenderMode, BitmapCacheKey> byMode;
             BitmapCacheKey kind;
-            if (contentToolStateMap.TryGetValue(content, out byMode) && byMode.TryGetValue(content.Options.Mode, out kind))
+            if (contentToolStateMap.TryGetValue(content, out byMode) && byMode.TryGetValue(content.Options.Profile, out kind))
                 return kind;
             if (contentToolMap.TryGetValue(content, out kind))
                 return kind;
@@ -477,23 +478,23 @@ namespace App.Docking4
                 byMode = new Dictionary<Rendering4.RenderMode, BitmapCacheKey>();
                 contentToolStateMap[content] = byMode;
             }
-            byMode[content.Options.Mode] = kind;
+            byMode[content.Options.Profile] = kind;
         }
 
         // What a document shows and how (the view of BitmapCacheKey).
-        internal static object GetDisplayedImage(object content) => ((ImageDockContent)content).ActiveImage;
-        internal static void SetDisplayedImage(object content, object image) => ((ImageDockContent)content).ActiveImage = (Bitmap)image;
-        internal static bool HasOverlay(object content) => ((ImageDockContent)content).HasMultipleLayers;
+        internal static object GetDisplayedImage(object content) => ((ImageDockContent)content).ActiveImage();
+        internal static void SetDisplayedImage(object content, object image) => ((ImageDockContent)content).ActiveImage((Bitmap)image);
+        internal static bool HasOverlay(object content) => ((ImageDockContent)content).HasMultipleLayers();
         internal static bool IsLayoutReady(object content) => ((ImageDockContent)content).IsReady();
-        internal static bool IsPinned(object content) => ((ImageDockContent)content).IsPinned;
+        internal static bool IsPinned(object content) => ((ImageDockContent)content).IsPinned();
         internal static bool IsDisplaySuspended(object content) => ((ImageDockContent)content).IsSuspended;
         internal static bool IsSplitMode(object content) => ((ImageDockContent)content).IsSplitView;
         internal static void SetColorAdjustment(object content, ImageDockContent.ColorAdjustment adjustment) => ((ImageDockContent)content).Adjustment = adjustment;
         internal static void InvalidateContent(object content) => ((Control)content).Invalidate();
         internal static int GetDockWidth(object content) => ((ImageDockContent)content).Metrics.Width;
-        internal static object GetOverlayImage(object content) => ((ImageDockContent)content).HoverImage;
-        internal static object GetDifferenceImage(object content) => ((ImageDockContent)content).PressedImage;
-        internal static object GetBaseImage(object content) => ((ImageDockContent)content).NormalImage;
+        internal static object GetOverlayImage(object content) => ((ImageDockContent)content).HoverImage();
+        internal static object GetDifferenceImage(object content) => ((ImageDockContent)content).PressedImage();
+        internal static object GetBaseImage(object content) => ((ImageDockContent)content).NormalImage();
         internal static void UpdateCompareImages(object content) => ((ImageDockContent)content).UpdateDisplay();
         internal static bool HasMetrics(object content) => ((ImageDockContent)content).HasMetrics;
 
@@ -596,13 +597,13 @@ namespace App.Docking4
 
         // The status pane (ToolDockContent) shows the details of the current image (FileDetailsForm).
         internal static void AttachElement(object form, object content) => ((FileTools.FileDetailsForm)form).UpdateFileDetails((ImageDockContent)content);
-        internal static void ClearStatus(object pane) => ((App.Docking.ToolDockContent)pane).HostPanel.Controls.Clear();
+        internal static void ClearStatus(object pane) => ((Control)((App.Docking.ToolDockContent)pane).Body).Controls.Clear();
         internal static void RefreshStatus(object pane) => ((Control)pane).Refresh();
         internal static bool IsDocument(object content) => ((DockContent)content).DockState == DockState.Document;
         internal static bool IsEmbedded(object content) => ((DockContent)content).DockPanel != null && !((DockContent)content).IsFloat;
         internal static object GetImageSource(object content) => ((ImageDockContent)content).SourceImage;
-        internal static bool CanFitPage(object content) => ((ImageDockContent)content).ActiveImage != null;
-        internal static bool CanRotate(object content) => ((ImageDockContent)content).ActiveImage != null;
+        internal static bool CanFitPage(object content) => ((ImageDockContent)content).ActiveImage() != null;
+        internal static bool CanRotate(object content) => ((ImageDockContent)content).ActiveImage() != null;
 
         /// <summary>The pane selected before the given one, in the order they were last selected.</summary>
         private ImageDockContent FindPreviousPane(ImageDockContent content)
@@ -616,13 +617,13 @@ namespace App.Docking4
         internal static string GetDocumentName(object document) => ((Control)document).Text;
         internal static void ReleaseBitmap(object bitmap) => ((IDisposable)bitmap).Dispose();
         internal static bool IsRawDocument(object document) => ((ImageDockContent)document).IsRaw;
-        internal static bool IsFrameDocument(object document) => ((ImageDockContent)document).HasFrame;
+        internal static bool IsFrameDocument(object document) => ((ImageDockContent)document).HasFrame();
         internal static object GetPlainBitmap(object document) => ((ImageDockContent)document).GetBitmap();
         internal static object GetClip(object document) => ((ImageDockContent)document).Frame;
         internal static hp.ImageKind GetImageKind(object clip) => ((Animation.AnimationClip)clip).Kind;
         internal static int GetFrameCount(object clip) => ((Animation.AnimationClip)clip).FrameCount;
-        internal static Rendering5.MatchMode GetMatchMode(object clip) => ((Animation.AnimationClip)clip).MatchMode;
-        internal static object GetPatternNames(object clip) => ((Animation.AnimationClip)clip).PatternNames;
+        internal static Rendering5.MatchMode GetMatchMode(object clip) => ((Animation.AnimationClip)clip).GetSheet();
+        internal static object GetPatternNames(object clip) => ((Animation.AnimationClip)clip).GetTags();
         internal static object CloneArray(object array) => ((Array)array).Clone();
         internal static bool IsEmptyValue(object value) => string.IsNullOrEmpty(value as string);
         internal static bool IsSupported(object value) => !string.IsNullOrEmpty(value as string);
@@ -631,10 +632,10 @@ namespace App.Docking4
         internal static string ConcatAll(string[] parts) => string.Concat(parts);
         internal static DialogResult ShowModal(object form) => ((Form)form).ShowDialog();
         internal static gq.BitmapSource GetBitmapSource(object document) => (gq.BitmapSource)((ImageDockContent)document).ActiveSource;
-        internal static object GetPixels(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Samples;
+        internal static object GetPixels(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
         internal static int GetWidth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
         internal static int GetHeight(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
-        internal static int GetBayerPattern(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Pattern;
+        internal static int GetBayerPattern(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetStorageFormat();
         internal static int GetBitDepth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
         internal static double Power(double x, double y) => Math.Pow(x, y);
         internal static double LimitTo(double maximum, double value) => Math.Min(maximum, Math.Max(0d, value));
@@ -670,7 +671,7 @@ namespace App.Docking4
         /// <summary>Turns the document's image into an 8-bit indexed image of its grey levels.</summary>
         private static void ConvertToIndexed(ImageDockContent document)
         {
-            Bitmap source = document.ActiveImage;
+            Bitmap source = document.ActiveImage();
             if (source == null)
                 return;
             Bitmap indexed = new Bitmap(source.Width, source.Height, PixelFormat.Format8bppIndexed);
@@ -696,7 +697,7 @@ namespace App.Docking4
             {
                 indexed.UnlockBits(data);
             }
-            document.ActiveImage = indexed;
+            document.ActiveImage(indexed);
             document.Invalidate();
         }
 
@@ -736,15 +737,15 @@ namespace App.Docking4
         internal static void ShowFirstImage(ImageDockContent element) => element.ResetPosition();
         internal static void ShowLastImage(ImageDockContent element) => element.RequestLast();
 
-        internal static bool IsContentSelected(object content) => ((ImageDockContent)content).IsSelected;
+        internal static bool IsContentSelected(object content) => ((ImageDockContent)content).IsSelected();
         internal static string FormatArray(object format, object[] args) => string.Format((string)format, args);
         internal static string FormatText(object format, object value) => string.Format((string)format, value);
         internal static string FormatValue(object format, object value) => string.Format((string)format, value);
         internal static string FormatValues(object format, object first, object second) => string.Format((string)format, first, second);
         internal static string FormatValues(object format, object first, object second, object third) => string.Format((string)format, first, second, third);
-        internal static object GetPixelData(object buffer) => ((App.Reporting2.ImageBuffer)buffer).Pixels;
+        internal static object GetPixelData(object buffer) => ((App.Reporting2.ImageBuffer)buffer).GetPixelData();
         internal static string ToDisplayText(object value) => value == null ? string.Empty : value.ToString();
-        internal static object GetResultImage(object result) => ((Imaging3.BitmapConverter.BitmapResult)result).Bitmap;
+        internal static object GetResultReport(object result) => ((global::Imaging3.BitmapConverter.BitmapResult)result).BuildReport();
         internal static int GetCropValue(FilterPanel.DecodeRequest request) => request.CropY;
         internal static object ToArrayObject(List<string> list) => list.ToArray();
         internal static void RestartTimer(object timer)
@@ -762,18 +763,19 @@ namespace App.Docking4
 
         /// <summary>The layout a raw document is shown with: fitted to its pane.</summary>
         internal static object ComputeLayout(object document) => ((ImageDockContent)document).GetScale();
-        internal static void ApplyLayout(object document, object scale) => ((ImageDockContent)document).Zoom = (double)scale;
+        internal static void ApplyLayout(object document, object scale) => ((ImageDockContent)document).Scale = (float)(double)scale;
 
         // A new current document reaches the side panes.
         internal static void AddContentToCollection(object histogram, object content) => ((App.Docking2.HistogramPanel)histogram).SetActiveElement((ImageDockContent)content);
-        internal static void AddContentToContainer(object pane, object content) => ((App.Docking.ToolDockContent)pane).ShowDetails((ImageDockContent)content);
+        /// <summary>the tool pane (pane) shows the details of the document</summary>
+        private void AddContentToContainer(object pane, object content) => ShowCurrentImage((ImageDockContent)content);
         internal static void AttachHostContent(object panel, object content) => ((global::Docking.Views.DocumentPanel)panel).UpdateItem((ImageDockContent)content);
 
         // Start-up of the type and the strings, images and messages of the window's self-test.
         internal static void InitializeRuntime() => Diagnostics2.Bootstrapper.EnsureInitialized();
         internal static string GetText(int id) => ResourceStrings.GetString(id);
         internal static string GetText(object control) => ((Control)control).Text;
-        internal static object ResolveValue(object text) => text;
+        internal static string ResolveValue(object text) => (string)text;
         internal static Image GetCursorBrush() => RenderIcon(IconKind.Close);
         internal static Image GetHighlightBrush() => RenderIcon(IconKind.FullScreen);
         internal static Image GetOverlayFont() => RenderIcon(IconKind.Restore);
@@ -785,8 +787,8 @@ namespace App.Docking4
         internal static string ToUpperText(object text) => ((string)text).ToUpperInvariant();
         internal static string GetSuffix(object path) => Path.GetExtension((string)path);
         internal static int ParseInt(object text) => int.Parse((string)text, System.Globalization.CultureInfo.InvariantCulture);
-        internal static int CreatePattern(int bitDepth) => bitDepth <= 8 ? 1 : 2;
-        internal static int ReadPixel(int bytesPerSample, int bitDepth) => (1 << bitDepth) - 1;
+        internal static FilterPanel.BayerPattern CreatePattern(int bitDepth) => FilterPanel.ToDepthClass(bitDepth);
+        internal static int ReadPixel(FilterPanel.BayerPattern depthClass, int bitDepth) => (1 << bitDepth) - 1;
         internal static bool HasSample(FilterPanel.DecodeRequest request, int bitDepth) => request.BlackLevel >= 0 && request.BlackLevel < (1 << bitDepth);
         internal static bool ContainsText(object text, object part) => ((string)text).IndexOf((string)part, StringComparison.OrdinalIgnoreCase) >= 0;
         internal static bool IsShown(object control) => ((Control)control).Visible;
@@ -804,7 +806,7 @@ namespace App.Docking4
         internal static void FocusPage(object content) => ((Control)content).Focus();
 
         /// <summary>Orders file names as people read them: digit runs by their value.</summary>
-        private int CompareNames(string left, string right) => CompareEntries(left, right);
+        private static int CompareNames(string left, string right) => CompareEntries(left, right);
 
         // The overlay shown while the window changes state (OverlayWindow).
         private string ResolveString(int id) => ResourceStrings.GetString(id);
@@ -882,7 +884,7 @@ namespace App.Docking4
         internal static string yun(string[] files, Rendering5.MatchMode mode, int frameCount) =>
             string.Concat(Path.GetFileName(files[0]), " (", frameCount.ToString(), ")");
         internal static void yuo(object content, object player) => ((ImageDockContent)content).Attach((Rendering2.AnimationPlayer)player);
-        internal static void yuh(object player) => ((Rendering2.AnimationPlayer)player).Start();
+        internal static void yuh(object player) => ((Rendering2.AnimationPlayer)player).SeekToNow();
         internal static object yws(object text, object pattern) => System.Text.RegularExpressions.Regex.Match((string)text, (string)pattern);
         internal static bool yrw(object match) => ((System.Text.RegularExpressions.Match)match).Success;
         internal static object yrx(object match) => ((System.Text.RegularExpressions.Match)match).Groups;
@@ -940,7 +942,7 @@ namespace App.Docking4
         internal static void ExitProcess(int code) => Environment.Exit(code);
         internal static void InvokeOnControl(object control, MethodInvoker method) => ((Control)control).Invoke(method);
         internal static void ConfigureContent(object content) => ((ImageDockContent)content).Prepare();
-        internal static string GetContentSource(object content) => ((ImageDockContent)content).SourcePath;
+        internal static string GetContentSource(object content) => ((ImageDockContent)content).FilePath;
         internal static string GetCaptionText(object content) => ((Control)content).Text;
         internal static void FinishLoading() => Application.DoEvents();
         internal static void ApplyAction(object content, fa.ActionKind action) => ((ImageDockContent)content).HandleChange(action);
@@ -967,7 +969,7 @@ namespace App.Docking4
         internal static bool UsesRecord(object content) => ((ImageDockContent)content).HasMetrics;
         internal static object GetAnimation(object content) => ((ImageDockContent)content).Frame;
         internal static bool CanAnimate(object clip) => ((Animation.AnimationClip)clip).Kind == hp.ImageKind.Animated;
-        internal static bool IsAnimationPaused(object clip) => ((Animation.AnimationClip)clip).IsPaused;
+        internal static bool IsAnimationPaused(object clip) => ((Animation.AnimationClip)clip).IsPaused();
         internal static object GetViewer(object content) => ((ImageDockContent)content).PreviewOwner;
         internal static bool HasOptions(object content) => ((ImageDockContent)content).IsRaw;
 
@@ -986,26 +988,26 @@ namespace App.Docking4
             return name.Trim();
         }
 
-        private Bitmap GetContentImage(ImageDockContent content) => content.ActiveImage;
+        private Bitmap GetContentImage(ImageDockContent content) => content.ActiveImage();
         private void SetPickerTitle(SelectionDialogs.ItemPickerForm picker, string caption) => picker.HeaderText = caption;
         private void SetPickerItems(SelectionDialogs.ItemPickerForm picker, System.Collections.ArrayList names) => picker.Items = names;
-        private void CommitSession(object panel) => ((FilterPanel)panel).SaveSettings();
+        private void CommitSession(object panel) => ((FilterPanel)panel).LoadSettings();
         private void CommitRecord(object panel) => ((AnimatedImagePanel)panel).CommitInputs();
         private Rectangle GetFormBounds(object form) => ((Form)form).Bounds;
         private void SaveSettings(object settings, object path) => ((WindowSettings)settings).Save((string)path);
         private void SaveDockLayout(object dockPanel, object path) => ((DockPanel)dockPanel).SaveAsXml((string)path);
 
         // What the histogram pane and the status pane keep between sessions.
-        private int ReadMaxRetries(object pane) => ((App.Docking2.HistogramPanel)pane).MaxRetries;
-        private int ReadBaseDelay(object pane) => ((App.Docking2.HistogramPanel)pane).BaseDelay;
-        private int ReadSecondaryDelay(object pane) => ((App.Docking2.HistogramPanel)pane).SecondaryDelay;
-        private int ReadTertiaryDelay(object pane) => ((App.Docking2.HistogramPanel)pane).TertiaryDelay;
-        private double ReadAspectRatio(object pane) => ((App.Docking2.HistogramPanel)pane).AspectRatio;
-        private bool ReadIsEnhanced(object pane) => ((App.Docking2.HistogramPanel)pane).IsEnhanced;
-        private string ReadCaptionText(object pane) => ((App.Docking2.HistogramPanel)pane).CaptionText;
-        private string ReadHeaderText(object pane) => ((App.Docking2.HistogramPanel)pane).HeaderText;
-        private string ReadFooterText(object pane) => ((App.Docking.ToolDockContent)pane).FooterText;
-        private string ReadPrefixText(object pane) => ((App.Docking.ToolDockContent)pane).PrefixText;
+        private int ReadMaxRetries(object pane) => ((App.Docking2.HistogramPanel)pane).RedValue;
+        private int ReadBaseDelay(object pane) => ((App.Docking2.HistogramPanel)pane).GreenValue;
+        private int ReadSecondaryDelay(object pane) => ((App.Docking2.HistogramPanel)pane).BlueValue;
+        private int ReadTertiaryDelay(object pane) => ((App.Docking2.HistogramPanel)pane).AlphaValue;
+        private double ReadAspectRatio(object pane) => ((App.Docking2.HistogramPanel)pane).Scale;
+        private bool ReadIsEnhanced(object pane) => ((App.Docking2.HistogramPanel)pane).IsReadOnly;
+        private string ReadCaptionText(object pane) => ((App.Docking2.HistogramPanel)pane).FirstText;
+        private string ReadHeaderText(object pane) => ((App.Docking2.HistogramPanel)pane).ThirdText;
+        private string ReadFooterText(object pane) => ((ImageViewer3.PreviewDockContent)pane).PrimaryState;
+        private string ReadPrefixText(object pane) => ((ImageViewer3.PreviewDockContent)pane).SecondaryState;
 
         // Documents opened from a stack of files (MainForm.25).
         internal static object yvf(object content) => ((ImageDockContent)content).FrameSource;
@@ -1017,8 +1019,8 @@ namespace App.Docking4
         internal static int yvi(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
         internal static int yvj(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
         internal static int yvk(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
-        internal static int yvl(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Pattern;
-        internal static object yvm(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Samples;
+        internal static int yvl(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetStorageFormat();
+        internal static object yvm(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
         internal static string yvpn(string[] files, Rendering5.MatchMode mode) =>
             files.Length == 1 ? Path.GetFileName(files[0]) : string.Concat(Path.GetFileName(files[0]), " (", files.Length.ToString(), ")");
         internal static int yvt(FilterPanel.DecodeRequest request) => request.ShutterCount;
@@ -1298,15 +1300,15 @@ namespace App.Docking4
         internal static void ShowMessageBox(object text) =>
             MessageDialogs.ShowMessage((string)text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
         internal static object CallEqr(object document) => ((ImageDockContent)document).Layout;
-        internal static bool CheckUbb(object document) => ((ImageDockContent)document).ActiveImage != null;
-        internal static Bitmap GetUba(object document) => ((ImageDockContent)document).ActiveImage;
-        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).ActiveImage.Size;
+        internal static bool CheckUbb(object document) => ((ImageDockContent)document).ActiveImage() != null;
+        internal static Bitmap GetUba(object document) => ((ImageDockContent)document).ActiveImage();
+        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).ActiveImage().Size;
         internal static double GetUbrValue(object document) => ((ImageDockContent)document).Zoom;
-        internal static int GetUasState(object document) => ((ImageDockContent)document).ColorCount;
-        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsPinned;
-        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsSelected;
+        internal static int GetUasState(object document) => ((ImageDockContent)document).Options.ColorCount;
+        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsPinned();
+        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsSelected();
         internal static bool CallXhn(object left, object right, object leftSource, object rightSource) =>
-            string.Equals(((ImageDockContent)left).SourcePath, ((ImageDockContent)right).SourcePath, StringComparison.OrdinalIgnoreCase);
+            string.Equals(((ImageDockContent)left).FilePath, ((ImageDockContent)right).FilePath, StringComparison.OrdinalIgnoreCase);
         internal static bool CheckNf3(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
         internal static void FocusControl(object control) => ((Control)control).Focus();
         internal static void ShowControl(object control) => ((Control)control).Show();
@@ -1317,7 +1319,7 @@ namespace App.Docking4
                 ((Image)image).Dispose();
         }
         internal static void AddFormClosed(object form, FormClosedEventHandler handler) => ((Form)form).FormClosed += handler;
-        internal static object GetFrameSequence(object source) => ((Reading.IFrameSource)source).FrameCount;
+        internal static bool GetFrameSequence(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
         internal static int GetFrameCount(Reading.IFrameSource source) => source.FrameCount;
 
         // The values of a frame sequence's descriptor (Imaging.Metadata.ImageDescriptor) in the trace.
@@ -1346,16 +1348,7 @@ namespace App.Docking4
         internal static void ApplyDockSettings(object pane, int maxRetries, int baseDelay, int secondaryDelay, int tertiaryDelay,
             object captionText, object labelText, object headerText, double aspectRatio, bool isEnhanced)
         {
-            App.Docking2.HistogramPanel histogram = (App.Docking2.HistogramPanel)pane;
-            histogram.MaxRetries = maxRetries;
-            histogram.BaseDelay = baseDelay;
-            histogram.SecondaryDelay = secondaryDelay;
-            histogram.TertiaryDelay = tertiaryDelay;
-            histogram.CaptionText = (string)captionText;
-            histogram.LabelText = (string)labelText;
-            histogram.HeaderText = (string)headerText;
-            histogram.AspectRatio = aspectRatio;
-            histogram.IsEnhanced = isEnhanced;
+            ((App.Docking2.HistogramPanel)pane).ApplySettings(maxRetries, baseDelay, secondaryDelay, tertiaryDelay, (string)captionText, (string)labelText, (string)headerText, aspectRatio, isEnhanced);
         }
 
         internal static void SetCaptionFormat(object pane, object footerText, object prefixText)
@@ -1476,8 +1469,8 @@ namespace App.Docking4
         internal static bool IsSlot85Available(object content) => content != null;
         internal static bool IsSlot82Available(object content) => ((ImageDockContent)content).ItemCount > 1;
         internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).ShowLabels;
-        internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers;
-        internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage == null;
+        internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers();
+        internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage() == null;
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
         internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
 
@@ -1536,7 +1529,7 @@ namespace App.Docking4
 
         /// <summary>Two documents can be laid over each other when their images have the same size.</summary>
         internal static bool zcm(ImageDockContent first, ImageDockContent second) =>
-            first.ActiveImage != null && second.ActiveImage != null && first.ActiveImage.Size == second.ActiveImage.Size;
+            first.ActiveImage() != null && second.ActiveImage() != null && first.ActiveImage().Size == second.ActiveImage().Size;
 
         internal static void yjj(object form, bool value) => ((Form)form).ShowInTaskbar = value;
         internal static void zco(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetAutoLevels(value);
@@ -1559,12 +1552,12 @@ namespace App.Docking4
         internal static object GetImageResourceNine() => ResourceImage("ribbon9");
 
         // Stopping what other documents play or render (TraverseAndActivate).
-        internal static bool zeu(object content) => ((ImageDockContent)content).IsRunning;
+        internal static bool zeu(object content) => ((ImageDockContent)content).IsRunning();
         internal static void zbl(object content) => ((ImageDockContent)content).DetachSource();
         internal static void zbt(object content) => ((ImageDockContent)content).ReleaseResources();
-        internal static bool zev(object player) => ((Rendering2.AnimationPlayer)player).IsPlaying;
+        internal static bool zev(object player) => ((Rendering2.AnimationPlayer)player).IsRunning();
         internal static void zea(object pane) => ((Control)pane).Refresh();
-        internal static bool xoo(object content) => content != null && ((ImageDockContent)content).ActiveImage != null;
+        internal static bool xoo(object content) => content != null && ((ImageDockContent)content).ActiveImage() != null;
 
         internal static void CloseContentForm(object form) => ((Form)form).Close();
         internal static object GetInnerControl(object container) => ((ToolStripContainer)container).ContentPanel;
@@ -1612,8 +1605,8 @@ namespace App.Docking4
         }
 
         // Sequences of frames behind a document (AnimationClip).
-        internal static Rendering5.MatchMode yxb(object clip) => ((Animation.AnimationClip)clip).MatchMode;
-        internal static object zcy(object clip) => ((Animation.AnimationClip)clip).PatternNames;
+        internal static Rendering5.MatchMode yxb(object clip) => ((Animation.AnimationClip)clip).GetSheet();
+        internal static object zcy(object clip) => ((Animation.AnimationClip)clip).GetTags();
         internal static bool ywy(object clip) => ((Animation.AnimationClip)clip).FrameCount > 1;
         internal static int yxu(object content) => ((ImageDockContent)content).CurrentIndex;
         internal static int zgbImg(object image) => ((Image)image).Width;
@@ -1787,7 +1780,7 @@ namespace App.Docking4
         {
             if (activeContent == null || activeContent.IsDisposed || !activeContent.Visible)
                 return;
-            activeContent.ShowContent(dockPanel.ActiveDocument as ImageDockContent);
+            activeContent.SetActivePane(dockPanel.ActiveDocument as ImageDockContent);
             activeContent.Refresh();
         }
 
@@ -1799,7 +1792,7 @@ namespace App.Docking4
 
         private Rectangle GetSourceRegion(ImageDockContent document, ImageOptions mode) => GetCropRectangle(document, mode);
 
-        private ImageDescriptor GetScaledBitmap(ImageDockContent document, Rectangle region, ImageOptions mode) => GetTileDescriptor(document, region, mode);
+        private App.Rendering.ImageDescriptor GetScaledBitmap(ImageDockContent document, Rectangle region, ImageOptions mode) => GetTileDescriptor(document, region, mode);
 
         internal static object ysb(object content) => GetDisplayedImage(content);
 
@@ -1853,5 +1846,28 @@ namespace App.Docking4
             if (((DockPanel)dockPanel).ActiveDocument != document)
                 document.Activate();
         }
+                internal static object ConcatStrings(string[] parts) => string.Concat(parts);
+
+                internal static string ConcatStrings(object first, object second, object third, object fourth) => string.Concat((string)first, (string)second, (string)third, (string)fourth);
+
+                internal static string JoinStrings(string[] parts) => string.Concat(parts);
+
+                internal static void SetTopLevel(object form, bool value) => ((Form)form).TopLevel = value;
+
+                private static bool IsDocumentLocked(object document) => ((ImageDockContent)document).IsBoundsLocked;
+
+                private static bool IsSourceReady(at.FrameSourceBase source) => source.IsSpecialKind();
+
+                private static Image GetDocumentImage(object document) => ((ImageDockContent)document).ActiveImage();
+                /// <summary>the caption and status text follow the active content</summary>
+                private void UpdateCaption() => UpdateCaption(dockPanel == null ? null : ((DockPanel)dockPanel).ActiveContent as DockContent);
+                internal static void StartTimer(object timer) => ((Timer)timer).Start();
+
+                private void WriteLog(object message) => WriteLog((string)message);
+
+                /// <summary>a side pane (not a document) is hidden</summary>
+                private static void HideContent(DockContent pane) => pane.Hide();
+
+                internal static void SetDesktopBounds(object form, Rectangle bounds) => ((Form)form).SetDesktopBounds(bounds.X, bounds.Y, bounds.Width, bounds.Height);
     }
 }

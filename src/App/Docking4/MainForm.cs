@@ -86,7 +86,7 @@ public partial class MainForm : Form, IDockHost {
   private gg.ImageOptions lastStatus;
   private int hashValue;
   private int lastClickX;
-  private object pendingLabel;
+  private string pendingLabel;
   private object bottomAutoHidePane;
   private object activeSource;
   private Rectangle activeBounds;
@@ -113,7 +113,7 @@ public partial class MainForm : Form, IDockHost {
   private int minHeight;
   private object previewCacheA;
   private object previewCacheB;
-  private object currentName;
+  private string currentName;
   private bool isEnabled;
   private bool isMoving;
   private int resizeEdge;
@@ -170,7 +170,7 @@ public partial class MainForm : Form, IDockHost {
   private bool isContentEnabled;
   private bool isContentFocused;
   private ei.DemosaicMode dockState;
-  private object outputFilter;
+  private string outputFilter;
   private string[] colorCache;
   private Timer flashTimer;
   private object imageCache;
@@ -481,9 +481,9 @@ public partial class MainForm : Form, IDockHost {
   /// InitializeComponents.
   /// </summary>
   private System.Windows.Forms.ToolTip OverflowItem;
-  private object LastHoveredItem;
-  private object PressedItem;
-  private object caption;
+  private ToolStripItem LastHoveredItem;
+  private ToolStripItem PressedItem;
+  private string caption;
   /// <summary>
   /// Despite its name, this is a Timer, not a tooltip. Its interval follows the tooltip's initial
   /// delay, and its Tick runs OnLayoutChanged.

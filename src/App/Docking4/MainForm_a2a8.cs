@@ -468,7 +468,7 @@ namespace App.Docking4
                         // per-document state rather than from frame sources or rendered bitmaps.
                         if (!IsRawDocument(comparePair.leftDoc) && !IsRawDocument(comparePair.rightDoc) && !IsFrameDocument(comparePair.leftDoc) && !IsFrameDocument(comparePair.rightDoc) && CheckUbb(comparePair.leftDoc) && CheckUbb(comparePair.rightDoc))
                         {
-                            ImageViewer4 stateViewer = new ImageViewer4(GetUba(comparePair.leftDoc), GetUbtSize(comparePair.leftDoc), GetUbrValue(comparePair.leftDoc), (uint)(int)GetUasState(comparePair.leftDoc), CheckUat(comparePair.leftDoc), CheckUau(comparePair.leftDoc), GetUba(comparePair.rightDoc), GetUbtSize(comparePair.rightDoc), GetUbrValue(comparePair.rightDoc), (uint)(int)GetUasState(comparePair.rightDoc), CheckUat(comparePair.rightDoc), CheckUau(comparePair.rightDoc), (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
+                            App.Imaging.ImageViewer4 stateViewer = new App.Imaging.ImageViewer4(GetUba(comparePair.leftDoc), GetUbtSize(comparePair.leftDoc), GetUbrValue(comparePair.leftDoc), (uint)(int)GetUasState(comparePair.leftDoc), CheckUat(comparePair.leftDoc), CheckUau(comparePair.leftDoc), GetUba(comparePair.rightDoc), GetUbtSize(comparePair.rightDoc), GetUbrValue(comparePair.rightDoc), (uint)(int)GetUasState(comparePair.rightDoc), CheckUat(comparePair.rightDoc), CheckUau(comparePair.rightDoc), (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
                             mainForm.ConfigureContentWindow(stateViewer);
                             SetCompleted();
                             return;
@@ -608,10 +608,10 @@ namespace App.Docking4
                         SetCompleted();
                         return;
                     }
-                    ImageViewer4 compareViewer;
+                    App.Imaging.ImageViewer4 compareViewer;
                     try
                     {
-                        compareViewer = new ImageViewer4(imageHolder.leftImage, imageHolder.rightImage, (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
+                        compareViewer = new App.Imaging.ImageViewer4(imageHolder.leftImage, imageHolder.rightImage, (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
                     }
                     catch
                     {

@@ -453,9 +453,9 @@ namespace App.Docking4
                 BottomControl.BackColor = BorderColor;
                 BottomControl.ForeColor = foreground;
                 BottomControl.Font = SystemFonts.MenuFont;
-                if (RendererSource != null && RendererSource.Theme != null)
+                if (RendererSource != null && RendererSource.Colors() != null)
                 {
-                    BottomControl.Renderer = new ToolStripColorRenderer((App.Theming.ColorScheme)RendererSource.Theme, BorderColor, background, foreground);
+                    BottomControl.Renderer = new ToolStripColorRenderer((App.Theming.ColorScheme)RendererSource.Colors(), BorderColor, background, foreground);
                 }
             }
 

@@ -408,7 +408,7 @@ namespace App.Docking4
 					(string)LookupString(273148),
 					selectedNames,
 					(string)LookupString(240632),
-					Owner.Title()
+					Owner.Title
 				}));
 				Owner.ReportShutdown((string)(changed ? LookupString(273178) : LookupString(227234)), changed ? 0 : 3);
 			}
