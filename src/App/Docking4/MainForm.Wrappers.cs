@@ -775,7 +775,8 @@ namespace App.Docking4
         internal static void InitializeRuntime() => Diagnostics2.Bootstrapper.EnsureInitialized();
         internal static string GetText(int id) => ResourceStrings.GetString(id);
         internal static string GetText(object control) => ((Control)control).Text;
-        internal static string ResolveValue(object text) => (string)text;
+        /// <summary>the full path of a settings or data file of that name in the per-user data folder</summary>
+        internal static string ResolveValue(object text) => (string)AppStorage.StorageLocator.GetStoragePath(text);
         internal static Image GetCursorBrush() => RenderIcon(IconKind.Close);
         internal static Image GetHighlightBrush() => RenderIcon(IconKind.FullScreen);
         internal static Image GetOverlayFont() => RenderIcon(IconKind.Restore);
@@ -1741,7 +1742,8 @@ namespace App.Docking4
 
         private static bool IsMouseHeld() => (Control.MouseButtons & MouseButtons.Left) != 0;
 
-        private static bool IsMenuVisible(object menu) => ((ToolStripDropDown)menu).Visible;
+        /// <summary>whether the drag poll timer runs</summary>
+        private static bool IsMenuVisible(object pollTimer) => ((Timer)pollTimer).Enabled;
 
         /// <summary>the choices made in the open dialog become the remembered source state for the next open</summary>
         private void ApplyFileSettings(string path)

@@ -25,6 +25,49 @@ namespace App.Docking4;
 /// </summary>
 public partial class MainForm : Form, IDockHost {
   /// <summary>
+  /// The main window for the start-up arguments: the menus, toolbars and dock panel are built
+  /// here, and OnFormLoad later applies the theme, the saved settings and layout, then opens the
+  /// files among the arguments.
+  /// </summary>
+  public MainForm(string[] args) {
+    allContents = new List<ImageDockContent>();
+    contentList = new List<ImageDockContent>();
+    hiddenNames = new List<string>();
+    childForms = new HashSet<Form>();
+    dockedContents = new HashSet<DockContent>();
+    pendingActions = new Queue<QueuedCommand>();
+    childWindowHandles = new List<IntPtr>();
+    childControls = new List<Control>();
+    controlSet = new HashSet<Control>();
+    dockRecords = new List<DockRecord>();
+    closedRecords = new List<DockRecord>();
+    dockItems = new List<ImageDockContent>();
+    collectedItems = new HashSet<ImageDockContent>();
+    candidateDocuments = new List<ImageDockContent>();
+    handleSet = new HashSet<IntPtr>();
+    buttons = new List<ToolStripButton>();
+    contentToolMap = new Dictionary<ImageDockContent, BitmapCacheKey>();
+    contentToolStateMap = new Dictionary<ImageDockContent, Dictionary<RenderMode, BitmapCacheKey>>();
+    bitmapByKind = new Dictionary<BitmapCacheKey, Bitmap>();
+    DockPanes = new List<ImageDockContent>();
+    lockObject = new object();
+    cacheLock = new object();
+    cachedSlot29 = new object();
+    clock = System.Diagnostics.Stopwatch.StartNew();
+    // Commands queued from other threads run only on the thread that made the window.
+    actionLimit = System.Threading.Thread.CurrentThread.ManagedThreadId;
+    Binder = new WindowSettings();
+    DocumentTag = new DeserializeDockContent(CreateDockContent);
+    cacheInvalid = true;
+    commandArgs = args ?? new string[0];
+    InitializeLayout2();
+    ParseArguments(args);
+    // Keys meant for floating panes and other windows of the application pass this filter too.
+    paintListener = new MessageFilter(this);
+    Application.AddMessageFilter((IMessageFilter)paintListener);
+  }
+
+  /// <summary>
   /// This count is static, so one value is shared by every MainForm in the process.
   /// </summary>
   public static int InstanceCount;
@@ -310,7 +353,7 @@ public partial class MainForm : Form, IDockHost {
   private bool isDragging2;
   private bool isDirty3;
   private bool hookInstalled;
-  private object contextMenu;
+  private Timer contextMenu;
   private Point lastMouseLocation;
   private bool isTooltipVisible;
   private long clickDeadlineTicks;
