@@ -89,7 +89,7 @@ namespace ScrollablePanels
             // Runs before every message the panel receives, so the scroll bars are hidden again
             // each time a message could have shown them; 3 selects both the horizontal and the
             // vertical bar, and 0 hides them.
-            ShowScrollBar(this.Handle, 3, 0);
+            try { ShowScrollBar(this.Handle, 3, 0); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
             base.WndProc(ref m);
         }
 

@@ -96,6 +96,11 @@ namespace ImageViewer4 {
             return (string)ResourceStrings.agwv(id);
         }
         
+        /// <summary>The cursor files are not among the resources: a missing one falls back to the hand.</summary>
+        private static Cursor LoadCursor(System.IO.Stream stream) {
+            return stream == null ? Cursors.Hand : new Cursor(stream);
+        }
+        
         public Bitmap Image {
             get {
                 return image;
@@ -107,6 +112,21 @@ namespace ImageViewer4 {
         
         public ImageViewerForm(System.Drawing.Bitmap image, string title) : 
                 this(image, title, false) {
+        }
+        
+        /// <summary>
+        /// Opens at 100 % (level 8 of the zoom table) with panning on; with disposeImageOnClose the
+        /// form owns the bitmap and disposes it when closed.
+        /// </summary>
+        public ImageViewerForm(System.Drawing.Bitmap image, string title, bool disposeImageOnClose) {
+            this.image = image;
+            this.title = title;
+            this.disposeImageOnClose = disposeImageOnClose;
+            zoomLevels = new float[] { 1f / 16f, 1f / 12f, 1f / 8f, 1f / 6f, 1f / 4f, 1f / 3f, 1f / 2f, 2f / 3f, 1f, 1.5f, 2f, 3f, 4f, 6f, 8f, 12f, 16f };
+            zoomIndex = 8;
+            zoom = zoomLevels[zoomIndex];
+            panEnabled = true;
+            InitializeViewer();
         }
         
         /// <summary>
@@ -129,7 +149,7 @@ namespace ImageViewer4 {
             base.WndProc(ref m);
             if (viewPanel != null && viewPanel.IsHandleCreated) {
                 // 3 selects both horizontal and vertical bars; show 0 hides them.
-                ShowScrollBar(viewPanel.Handle, ScrollBarBoth, 0);
+                try { ShowScrollBar(viewPanel.Handle, ScrollBarBoth, 0); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
             }
         }
         
@@ -153,8 +173,8 @@ namespace ImageViewer4 {
             ApplyColors();
             ZoomChanged += new System.EventHandler(UpdateZoomLabel);
             System.Reflection.Assembly assembly = GetType().Assembly;
-            handCursor = new Cursor(assembly.GetManifestResourceStream(LookUpString(8098)));
-            dragCursor = new Cursor(assembly.GetManifestResourceStream(LookUpString(8170)));
+            handCursor = LoadCursor(assembly.GetManifestResourceStream(LookUpString(8098)));
+            dragCursor = LoadCursor(assembly.GetManifestResourceStream(LookUpString(8170)));
             viewPanel.Cursor = handCursor;
             KeyPreview = true;
             viewPanel.AutoScroll = true;
@@ -885,6 +905,10 @@ namespace ImageViewer4 {
             
             public ViewerToolStripRenderer() {
                 dyz(this);
+            }
+            
+            /// <summary>The base renderer's constructor, which C# has already run.</summary>
+            private static void dyz(object renderer) {
             }
         }
     }
