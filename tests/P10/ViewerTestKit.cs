@@ -41,6 +41,31 @@ namespace Tests.P10
             method.Invoke(control, new object[] { args });
         }
 
+        /// <summary>Raises a toolbar item's mouse event through its protected On... method.</summary>
+        public static void RaiseItem(ToolStripItem item, string onMethod, EventArgs args)
+        {
+            MethodInfo method = typeof(ToolStripItem).GetMethod(onMethod, BindingFlags.Instance | BindingFlags.NonPublic);
+            method.Invoke(item, new object[] { args });
+        }
+
+        /// <summary>The colour a control paints at its centre.</summary>
+        public static Color PaintedCentre(Control control)
+        {
+            using (Bitmap shot = new Bitmap(control.Width, control.Height))
+            {
+                control.DrawToBitmap(shot, new Rectangle(Point.Empty, control.Size));
+                return shot.GetPixel(control.Width / 2, control.Height / 2);
+            }
+        }
+
+        public static Bitmap Solid(int width, int height, Color color)
+        {
+            Bitmap bitmap = new Bitmap(width, height);
+            using (Graphics graphics = Graphics.FromImage(bitmap))
+                graphics.Clear(color);
+            return bitmap;
+        }
+
         public static void Press(Form form, Keys key)
         {
             MethodInfo method = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);

@@ -209,7 +209,8 @@ namespace App.Imaging
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnMouseWheel(object sender, MouseEventArgs e)
 		{
-			bool isHost = sender == this.ScrollHost;
+			// The wheel is wired to the split panels, so the left panel counts as the host view.
+			bool isHost = sender == this.ScrollHost || sender == this.previousButton.Panel1;
 			Point imagePoint;
 			Point anchor;
 			if (isHost)
@@ -282,6 +283,99 @@ namespace App.Imaging
 		}
 
 		/// <summary>
+		/// the + button: both views one preset up, about the centre of each view
+		/// </summary>
+		private void ArrangeImageLayout(object sender, EventArgs e)
+		{
+			this.zoomIndex = Math.Min(this.zoomIndex + 1, this.currentItem.Length - 1);
+			this.StepZoom(this.currentItem[this.zoomIndex]);
+		}
+
+		/// <summary>
+		/// the - button; a zoom between two presets first snaps down to the lower one
+		/// </summary>
+		private void ZoomOut(object sender, EventArgs e)
+		{
+			if (this.MinScale <= this.currentItem[this.zoomIndex])
+			{
+				this.zoomIndex = Math.Max(this.zoomIndex - 1, 0);
+			}
+			this.StepZoom(this.currentItem[this.zoomIndex]);
+		}
+
+		/// <summary>
+		/// the 100 % button (level 8 of the zoom table)
+		/// </summary>
+		private void UpdateCanvasLayout(object sender, EventArgs e)
+		{
+			this.zoomIndex = 8;
+			this.StepZoom(this.currentItem[this.zoomIndex]);
+		}
+
+		/// <summary>
+		/// the fit button: the scale at which the left image fits the smaller view, for both views
+		/// </summary>
+		private void FitToWindow(object sender, EventArgs e)
+		{
+			Size viewSize = new Size(ekx(GetClientSize(this.ScrollHost).Width, GetClientSize(this.ViewportControl).Width), ekx(GetClientSize(this.ScrollHost).Height, GetClientSize(this.ViewportControl).Height));
+			this.MinScale = MinOfFloats((float)viewSize.Width / (float)this.imageWidth, (float)viewSize.Height / (float)this.imageHeight);
+			this.ZoomScale = this.MinScale;
+			this.FindNearestZoomIndex();
+			this.RaiseZoomChanged();
+		}
+
+		/// <summary>
+		/// the preset interval [level i, level i+1) that holds MinScale; outside the table the index stays
+		/// </summary>
+		private void FindNearestZoomIndex()
+		{
+			for (int index = 0; index < this.currentItem.Length - 1; index++)
+			{
+				if (this.currentItem[index] <= this.MinScale && this.MinScale < this.currentItem[index + 1])
+				{
+					this.zoomIndex = index;
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// sets both views to the scale and keeps the image point at the centre of each view in place
+		/// </summary>
+		private void StepZoom(float scale)
+		{
+			Point host = ZoomedCentre(this.ScrollHost, this.imageWidth, this.imageHeight, this.MinScale, scale);
+			Point view = ZoomedCentre(this.ViewportControl, this.NaturalWidth, this.NaturalHeight, this.ZoomScale, scale);
+			this.MinScale = scale;
+			this.ZoomScale = scale;
+			// The extents grow before the positions are set, so the positions are not clamped
+			// against the old extents.
+			this.ApplySizes();
+			this.ScrollHost.AutoScrollPosition = host;
+			this.ViewportControl.AutoScrollPosition = view;
+			this.RaiseZoomChanged();
+		}
+
+		/// <summary>
+		/// the scroll position that keeps the point at the view's centre under it at the new scale;
+		/// zooming in past the fit scale measures from the fit scale, where the image was centred
+		/// </summary>
+		private static Point ZoomedCentre(ScrollableControl control, int width, int height, float oldScale, float newScale)
+		{
+			Size client = control.ClientSize;
+			Point scroll = control.AutoScrollPosition;
+			float fitX = client.Width / (float)width;
+			float fitY = client.Height / (float)height;
+			float ratioX = newScale > fitX && fitX > oldScale ? newScale / fitX : newScale / oldScale;
+			float ratioY = newScale > fitY && fitY > oldScale ? newScale / fitY : newScale / oldScale;
+			int x = (int)((-scroll.X + client.Width / 2d) * ratioX - client.Width / 2d + 0.5);
+			int y = (int)((-scroll.Y + client.Height / 2d) * ratioY - client.Height / 2d + 0.5);
+			x = Math.Min(Math.Max(0, x), Math.Max(0, (int)(width * newScale + 0.5) - client.Width));
+			y = Math.Min(Math.Max(0, y), Math.Max(0, (int)(height * newScale + 0.5) - client.Height));
+			return new Point(x, y);
+		}
+
+		/// <summary>
 		/// applies the current zoom to both views and notifies listeners
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -338,7 +432,6 @@ namespace App.Imaging
 			// pixels.
 			graphics.PixelOffsetMode = PixelOffsetMode.Half;
 			graphics.DrawImage(this.BackupImage, x, y, width, height);
-			this.ScrollHost.Invalidate();
 		}
 	}
 }

@@ -22,7 +22,7 @@ namespace App.Imaging
 				return;
 			}
 			Graphics graphics = e.Graphics;
-			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ViewportControl));
+			Rectangle rectangle = new Rectangle(new Point(0, 0), GetClientSize(ViewportControl));
 			Pen pen = new Pen(Color.FromArgb(0, 0, 0));
 			// Drawn size is the natural size times ZoomScale, truncated toward zero; e.g. 1000 px
 			// at 0.333 zoom gives 333 px.
@@ -33,7 +33,7 @@ namespace App.Imaging
 			// centred; e.g. a 400 px view and 300 px picture give left = 50.
 			if (rectangle.Width < width)
 			{
-				left = elh(ViewportControl).X;
+				left = GetAutoScrollPosition(ViewportControl).X;
 			}
 			else
 			{
@@ -42,7 +42,7 @@ namespace App.Imaging
 			int top;
 			if (rectangle.Height < height)
 			{
-				top = elh(ViewportControl).Y;
+				top = GetAutoScrollPosition(ViewportControl).Y;
 			}
 			else
 			{
@@ -61,9 +61,8 @@ namespace App.Imaging
 			// Half pixel offset lines pixel centres up with the destination grid, so
 			// nearest-neighbour blocks stay even.
 			graphics.PixelOffsetMode = PixelOffsetMode.Half;
-			elt(graphics, CurrentImage, left, top, width, height);
-			ekl(ViewportControl);
-			elu(pen);
+			DrawScaledImage(graphics, CurrentImage, left, top, width, height);
+			DisposePen(pen);
 		}
 
 		/// <summary>
@@ -75,16 +74,16 @@ namespace App.Imaging
 		{
 			// Nothing is presented for a missing control or one failing the elv/ehe checks, or one
 			// with zero width or height.
-			if (control == null || elv(control) || !ehe(control))
+			if (control == null || IsSurfaceDisposed(control) || !IsHandleReady(control))
 			{
 				return;
 			}
-			Size size = eku(control);
+			Size size = GetClientSize(control);
 			if (size.Width <= 0)
 			{
 				return;
 			}
-			size = eku(control);
+			size = GetClientSize(control);
 			if (size.Height <= 0)
 			{
 				return;
@@ -101,12 +100,12 @@ namespace App.Imaging
 			int sourceWidth = useHost ? imageWidth : NaturalWidth;
 			int sourceHeight = useHost ? imageHeight : NaturalHeight;
 			float scale = useHost ? MinScale : ZoomScale;
-			Point scrollPosition = elh(useHost ? ScrollHost : ViewportControl);
+			Point scrollPosition = GetAutoScrollPosition(useHost ? ScrollHost : ViewportControl);
 			// Drawn size is at least 1 px, so a tiny scale never passes an empty rectangle to the
 			// renderer.
 			int width = egz(1, (int)(sourceWidth * scale));
 			int height = egz(1, (int)(sourceHeight * scale));
-			size = eku(control);
+			size = GetClientSize(control);
 			int left;
 			if (size.Width < width)
 			{
@@ -114,10 +113,10 @@ namespace App.Imaging
 			}
 			else
 			{
-				size = eku(control);
+				size = GetClientSize(control);
 				left = (size.Width - width) / 2;
 			}
-			size = eku(control);
+			size = GetClientSize(control);
 			int top;
 			if (size.Height < height)
 			{
@@ -125,7 +124,7 @@ namespace App.Imaging
 			}
 			else
 			{
-				size = eku(control);
+				size = GetClientSize(control);
 				top = (size.Height - height) / 2;
 			}
 			// Filter level rises as the scale falls: 6 below 0.25, 4 below 0.5, 0 otherwise; e.g.
@@ -143,12 +142,12 @@ namespace App.Imaging
 			{
 				filterLevel = 0;
 			}
-			IntPtr handle = ehd(control);
-			size = eku(control);
+			IntPtr handle = GetHandle(control);
+			size = GetClientSize(control);
 			int controlWidth = size.Width;
-			size = eku(control);
+			size = GetClientSize(control);
 			string message;
-			PixelScopeInterop.PresentCachedTexture(borderColor, handle, controlWidth, size.Height, new RectangleF((float)left, (float)top, (float)width, (float)height), out message, scale < 1f, elx(elw(control)), (uint)filterLevel, fillColor, textColor, showBorder, showLabel);
+			PixelScopeInterop.PresentCachedTexture(borderColor, handle, controlWidth, size.Height, new RectangleF((float)left, (float)top, (float)width, (float)height), out message, scale < 1f, ToArgbValue(GetBackColor(control)), (uint)filterLevel, fillColor, textColor, showBorder, showLabel);
 		}
 
 		/// <summary>
@@ -177,7 +176,7 @@ namespace App.Imaging
 			{
 				ekl(ViewportControl);
 			}
-			elp(this);
+			ForceControlUpdate(this);
 		}
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
@@ -189,12 +188,12 @@ namespace App.Imaging
 				object backup = BackupImage;
 				if (backup != null)
 				{
-					ely(backup);
+					ReleaseImage(backup);
 				}
 				object current = CurrentImage;
 				if (current != null)
 				{
-					ely(current);
+					ReleaseImage(current);
 				}
 				BackupImage = null;
 				CurrentImage = null;
@@ -208,13 +207,13 @@ namespace App.Imaging
 		/// </summary>
 		private void ComputeViewOffset(Point location, out Point imagePoint, out Point clientPoint)
 		{
-			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ScrollHost));
+			Rectangle rectangle = new Rectangle(new Point(0, 0), GetClientSize(ScrollHost));
 			int width = (int)(imageWidth * MinScale);
 			int height = (int)(imageHeight * MinScale);
 			int left;
 			if (rectangle.Width < width)
 			{
-				left = elh(ScrollHost).X;
+				left = GetAutoScrollPosition(ScrollHost).X;
 			}
 			else
 			{
@@ -223,7 +222,7 @@ namespace App.Imaging
 			int top;
 			if (rectangle.Height < height)
 			{
-				top = elh(ScrollHost).Y;
+				top = GetAutoScrollPosition(ScrollHost).Y;
 			}
 			else
 			{
@@ -236,7 +235,7 @@ namespace App.Imaging
 			x = (int)((x - left) / MinScale);
 			y = (int)((y - top) / MinScale);
 			imagePoint = new Point(x, y);
-			clientPoint = ema(this, new Point((int)(x * MinScale + left), (int)(y * MinScale + top)));
+			clientPoint = ConvertPointToScreen(this, new Point((int)(x * MinScale + left), (int)(y * MinScale + top)));
 		}
 
 		/// <summary>
@@ -244,13 +243,13 @@ namespace App.Imaging
 		/// </summary>
 		private void ComputeFitOffset(Point location, out Point imagePoint, out Point clientPoint)
 		{
-			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ViewportControl));
+			Rectangle rectangle = new Rectangle(new Point(0, 0), GetClientSize(ViewportControl));
 			int width = (int)(NaturalWidth * ZoomScale);
 			int height = (int)(NaturalHeight * ZoomScale);
 			int left;
 			if (rectangle.Width < width)
 			{
-				left = elh(ViewportControl).X;
+				left = GetAutoScrollPosition(ViewportControl).X;
 			}
 			else
 			{
@@ -259,7 +258,7 @@ namespace App.Imaging
 			int top;
 			if (rectangle.Height < height)
 			{
-				top = elh(ViewportControl).Y;
+				top = GetAutoScrollPosition(ViewportControl).Y;
 			}
 			else
 			{
@@ -270,7 +269,7 @@ namespace App.Imaging
 			x = (int)((x - left) / ZoomScale);
 			y = (int)((y - top) / ZoomScale);
 			imagePoint = new Point(x, y);
-			clientPoint = ema(this, new Point((int)(x * ZoomScale + left), (int)(y * ZoomScale + top)));
+			clientPoint = ConvertPointToScreen(this, new Point((int)(x * ZoomScale + left), (int)(y * ZoomScale + top)));
 		}
 
 		private void HandleMouseDown(object sender, MouseEventArgs e)
@@ -289,15 +288,15 @@ namespace App.Imaging
 				IsDragging = true;
 				ComputeViewOffset(new Point(e.X, e.Y), out imagePoint, out DragOrigin);
 				ComputeFitOffset(new Point(e.X, e.Y), out imagePoint, out PointerAnchor);
-				scrollPosition = elh(ScrollHost);
+				scrollPosition = GetAutoScrollPosition(ScrollHost);
 				// Scroll origins are stored negated, matching the sign used when they are added
 				// back in HandleMouseMove.
 				int hostX = -scrollPosition.X;
-				scrollPosition = elh(ScrollHost);
+				scrollPosition = GetAutoScrollPosition(ScrollHost);
 				int hostY = -scrollPosition.Y;
-				scrollPosition = elh(ViewportControl);
+				scrollPosition = GetAutoScrollPosition(ViewportControl);
 				int viewX = -scrollPosition.X;
-				scrollPosition = elh(ViewportControl);
+				scrollPosition = GetAutoScrollPosition(ViewportControl);
 				int viewY = -scrollPosition.Y;
 				ScrollOrigin = new Point(hostX, hostY);
 				ScrollOffset = new Point(viewX, viewY);
@@ -311,9 +310,9 @@ namespace App.Imaging
 			IsPanning = false;
 			IsDragging = true;
 			ComputeFitOffset(new Point(e.X, e.Y), out imagePoint, out PointerAnchor);
-			scrollPosition = elh(ViewportControl);
+			scrollPosition = GetAutoScrollPosition(ViewportControl);
 			int offsetX = -scrollPosition.X;
-			scrollPosition = elh(ViewportControl);
+			scrollPosition = GetAutoScrollPosition(ViewportControl);
 			int offsetY = -scrollPosition.Y;
 			ScrollOffset = new Point(offsetX, offsetY);
 			ehj(ViewportControl, ClickHandle);
@@ -323,7 +322,7 @@ namespace App.Imaging
 		{
 			if (IsPanning && IsDragging)
 			{
-				Rectangle hostRect = new Rectangle(new Point(0, 0), elg(ScrollHost));
+				Rectangle hostRect = new Rectangle(new Point(0, 0), GetClientSize(ScrollHost));
 				int hostWidth = (int)(imageWidth * MinScale);
 				int hostHeight = (int)(imageHeight * MinScale);
 				Point imagePoint;
@@ -338,13 +337,13 @@ namespace App.Imaging
 				// can go negative.
 				int hostX = ekx(hostWidth - hostRect.Width, egz(-deltaX + ScrollOrigin.X, 0));
 				int hostY = ekx(hostHeight - hostRect.Height, egz(-deltaY + ScrollOrigin.Y, 0));
-				Rectangle viewRect = new Rectangle(new Point(0, 0), elg(ViewportControl));
+				Rectangle viewRect = new Rectangle(new Point(0, 0), GetClientSize(ViewportControl));
 				int viewWidth = (int)(NaturalWidth * ZoomScale);
 				int viewHeight = (int)(NaturalHeight * ZoomScale);
 				int viewX = ekx(viewWidth - viewRect.Width, egz(-deltaX + ScrollOffset.X, 0));
 				int viewY = ekx(viewHeight - viewRect.Height, egz(-deltaY + ScrollOffset.Y, 0));
-				eli(ScrollHost, new Point(hostX, hostY));
-				eli(ViewportControl, new Point(viewX, viewY));
+				SetAutoScrollPosition(ScrollHost, new Point(hostX, hostY));
+				SetAutoScrollPosition(ViewportControl, new Point(viewX, viewY));
 				UpdateScrollState(true, true);
 				return;
 			}
@@ -352,7 +351,7 @@ namespace App.Imaging
 			{
 				return;
 			}
-			Rectangle rectangle = new Rectangle(new Point(0, 0), elg(ViewportControl));
+			Rectangle rectangle = new Rectangle(new Point(0, 0), GetClientSize(ViewportControl));
 			int width = (int)(NaturalWidth * ZoomScale);
 			int height = (int)(NaturalHeight * ZoomScale);
 			Point point;
@@ -360,7 +359,7 @@ namespace App.Imaging
 			ComputeFitOffset(new Point(e.X, e.Y), out point, out pointer);
 			int x = ekx(width - rectangle.Width, egz(-(pointer.X - PointerAnchor.X) + ScrollOffset.X, 0));
 			int y = ekx(height - rectangle.Height, egz(-(pointer.Y - PointerAnchor.Y) + ScrollOffset.Y, 0));
-			eli(ViewportControl, new Point(x, y));
+			SetAutoScrollPosition(ViewportControl, new Point(x, y));
 			UpdateScrollState(false, true);
 		}
 

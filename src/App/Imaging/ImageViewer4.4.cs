@@ -20,14 +20,14 @@ namespace App.Imaging
         {
             if (GetScrollOrientation(e) == ScrollOrientation.HorizontalScroll)
             {
-                SetScrollPosition(ScrollHost, new Point(GetScrollValue(e), -GetScrollPosition(ScrollHost).Y));
+                SetAutoScrollPosition(ScrollHost, new Point(GetScrollNewValue(e), -GetAutoScrollPosition(ScrollHost).Y));
             }
             else if (GetScrollOrientation(e) == ScrollOrientation.VerticalScroll)
             {
-                SetScrollPosition(ScrollHost, new Point(-GetScrollPosition(ScrollHost).X, GetScrollValue(e)));
+                SetAutoScrollPosition(ScrollHost, new Point(-GetAutoScrollPosition(ScrollHost).X, GetScrollNewValue(e)));
             }
             // Redraw straight away so the mirrored view does not lag a frame behind.
-            RefreshView(ScrollHost);
+            RedrawControl(ScrollHost);
         }
 
         /// <summary>
@@ -39,13 +39,13 @@ namespace App.Imaging
         {
             if (GetScrollOrientation(e) == ScrollOrientation.HorizontalScroll)
             {
-                SetScrollPosition(ViewportControl, new Point(GetScrollValue(e), -GetScrollPosition(ViewportControl).Y));
+                SetAutoScrollPosition(ViewportControl, new Point(GetScrollNewValue(e), -GetAutoScrollPosition(ViewportControl).Y));
             }
             else if (GetScrollOrientation(e) == ScrollOrientation.VerticalScroll)
             {
-                SetScrollPosition(ViewportControl, new Point(-GetScrollPosition(ViewportControl).X, GetScrollValue(e)));
+                SetAutoScrollPosition(ViewportControl, new Point(-GetAutoScrollPosition(ViewportControl).X, GetScrollNewValue(e)));
             }
-            RefreshView(ViewportControl);
+            RedrawControl(ViewportControl);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -54,12 +54,12 @@ namespace App.Imaging
             // The fit is computed on the extent both views can show, so one scale suits both of
             // them.
             Size viewSize = new Size(
-                CombineExtent(GetViewSize(ScrollHost).Width, GetViewSize(ViewportControl).Width),
-                CombineExtent(GetViewSize(ScrollHost).Height, GetViewSize(ViewportControl).Height));
+                ekx(GetClientSize(ScrollHost).Width, GetClientSize(ViewportControl).Width),
+                ekx(GetClientSize(ScrollHost).Height, GetClientSize(ViewportControl).Height));
             Rectangle area = new Rectangle(new Point(0, 0), viewSize);
             // The candidates are each axis's view-to-image ratio. For example, an 800x600 view and
             // a 1600x900 image give 0.5 and about 0.667.
-            MinScale = SelectScale((float)area.Width / (float)NaturalWidth, (float)area.Height / (float)NaturalHeight);
+            MinScale = MinOfFloats((float)area.Width / (float)NaturalWidth, (float)area.Height / (float)NaturalHeight);
             // Every layout change resets the zoom to the fitted minimum, so any manual zoom is
             // lost on resize.
             ZoomScale = MinScale;
@@ -92,6 +92,78 @@ namespace App.Imaging
                 ShowGrid = false;
                 UpdateScrollState(true, false);
             }
+        }
+
+        /// <summary>
+        /// Saves a screenshot of the window (licensed documents only); the toolbar hint is hidden
+        /// while the screen is copied.
+        /// </summary>
+        private void SaveImageAs(object sender, EventArgs e)
+        {
+            if (!MatchesFilter(this, fu.DockState2.Document))
+            {
+                return;
+            }
+            helpButton2.Text = string.Empty;
+            RedrawControl(this);
+            SaveFileDialog dialog = new SaveFileDialog();
+            try
+            {
+                SetDialogTitle(dialog, eha(1506));
+                SetDialogFilter(dialog, eha(2186));
+                SetOverwritePrompt(dialog, false);
+                if (ShowDialogResult(dialog) == DialogResult.OK)
+                {
+                    try
+                    {
+                        Rectangle bounds = ConvertRectangleToScreen(this, GetClientBounds(this));
+                        using (Bitmap shot = new Bitmap(bounds.Width, bounds.Height))
+                        {
+                            Graphics graphics = (Graphics)CreateGraphicsFromImage(shot);
+                            try
+                            {
+                                CopyScreenRegion(graphics, bounds.Left, bounds.Top, 0, 0, shot.Size);
+                                SaveImageToFile(shot, GetSelectedFileName(dialog), GetPngFormat());
+                            }
+                            finally
+                            {
+                                DisposeGraphics(graphics);
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        ShowConfirmation(GetExceptionMessage(ex));
+                    }
+                }
+            }
+            finally
+            {
+                DisposeObject(dialog);
+            }
+            helpButton2.Text = eha(121642);
+        }
+
+        /// <summary>Once shown, the two views are centred after the first layout has run.</summary>
+        private void OnCommandClicked(object sender, EventArgs e)
+        {
+            StartInvokeDelegate(this, new MethodInvoker(CenterViewport));
+        }
+
+        /// <summary>The header row, the splitter and the split view keep the toolbar columns in step.</summary>
+        private void OnLayoutSizeChanged(object sender, EventArgs e)
+        {
+            ResizeStrips();
+        }
+
+        private void OnSplitterMoved(object sender, SplitterEventArgs e)
+        {
+            ResizeStrips();
+        }
+
+        private void OnSplitSizeChanged(object sender, EventArgs e)
+        {
+            ResizeStrips();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -128,19 +200,19 @@ namespace App.Imaging
             }
             string path = (string)(useBackup ? imagePath : fallbackImagePath);
             ImageViewerForm viewer = new ImageViewerForm(image, path, captured);
-            Screen screen = (Screen)GetScreen(this);
+            Screen screen = (Screen)GetScreenFromControl(this);
             // The bounds are applied before and again after the window is raised, and only then is
             // it maximized, so it covers the screen this form is on. Keep that order.
             SetStartPosition(viewer, FormStartPosition.Manual);
             SetBorderStyle(viewer, FormBorderStyle.None);
             SetWindowState(viewer, FormWindowState.Normal);
-            SetFormBounds(viewer, GetScreenBounds(screen));
-            ApplyScreenArea(viewer, GetScreenBounds(screen));
+            SetControlBounds(viewer, GetScreenBounds(screen));
+            SetDesktopBounds(viewer, GetScreenBounds(screen));
             SetTopMost(viewer, true);
             BringFormToFront(viewer);
-            SetFormBounds(viewer, GetScreenBounds(screen));
+            SetControlBounds(viewer, GetScreenBounds(screen));
             SetWindowState(viewer, FormWindowState.Maximized);
-            ShowForm(viewer);
+            ShowControl(viewer);
             ActivateForm(viewer);
         }
 
@@ -149,7 +221,7 @@ namespace App.Imaging
         {
             captured = false;
             Bitmap image = (Bitmap)(useBackup ? BackupImage : CurrentImage);
-            if (IsImageUsable(image))
+            if (IsSizeValid(image))
             {
                 return image;
             }
@@ -195,8 +267,8 @@ namespace App.Imaging
             }
             try
             {
-                Point origin = MapToScreen(control, Point.Empty);
-                Graphics graphics = (Graphics)GetGraphicsFor(bitmap);
+                Point origin = MapPointToScreen(control, Point.Empty);
+                Graphics graphics = (Graphics)CreateGraphicsFromImage(bitmap);
                 try
                 {
                     CopyScreenArea(graphics, origin, Point.Empty, GetClientSize(control));

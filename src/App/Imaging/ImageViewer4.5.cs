@@ -490,11 +490,6 @@ namespace App.Imaging {
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static RuntimeTypeHandle ResolveTypeHandle(int token) {
-            return global::Reflection.TypeResolver.agzn(token);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static Type ResolveType(RuntimeTypeHandle handle) {
             return Type.GetTypeFromHandle(handle);
         }
@@ -714,6 +709,136 @@ namespace App.Imaging {
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ResumeControlLayout2(object control, bool performLayout) {
             ((Control)control).ResumeLayout(performLayout);
+        }
+
+        internal static void eia(object control, Point value) {
+            ((Control)control).Location = value;
+        }
+
+        internal static void eib(object control, Size value) {
+            ((Control)control).Size = value;
+        }
+
+        internal static object ehm(object container) {
+            return ((SplitContainer)container).Panel1;
+        }
+
+        internal static object eho(object container) {
+            return ((SplitContainer)container).Panel2;
+        }
+
+        internal static object eik(object container) {
+            return ((ToolStripContainer)container).ContentPanel;
+        }
+
+        internal static object eim(object control) {
+            return ((Control)control).Controls;
+        }
+
+
+        internal static void ehx(object controls, object control) {
+            ((Control.ControlCollection)controls).Add((Control)control);
+        }
+
+        internal static void ehn(object control, bool value) {
+            ((ScrollableControl)control).AutoScroll = value;
+        }
+
+
+        internal static void eiv(object control, DockStyle value) {
+            ((Control)control).Dock = value;
+        }
+
+        internal static void ejy(object strip, ToolStripGripStyle value) {
+            ((ToolStrip)strip).GripStyle = value;
+        }
+
+        internal static void eke(object strip, Size value) {
+            ((ToolStrip)strip).ImageScalingSize = value;
+        }
+
+        internal static object ejb(object strip) {
+            return ((ToolStrip)strip).Items;
+        }
+
+        internal static void ejd(object items, ToolStripItem[] value) {
+            ((ToolStripItemCollection)items).AddRange(value);
+        }
+
+        internal static void ejz(object strip, ToolStripRenderMode value) {
+            ((ToolStrip)strip).RenderMode = value;
+        }
+
+        internal static void eje(object item, ToolStripItemAlignment value) {
+            ((ToolStripItem)item).Alignment = value;
+        }
+
+        internal static void ehc(object item, object text) {
+            ((ToolStripItem)item).Text = (string)text;
+        }
+
+        internal static void eij(object item, object text) {
+            ((ToolStripItem)item).ToolTipText = (string)text;
+        }
+
+        internal static void eie(object control, object text) {
+            ((Control)control).Text = (string)text;
+        }
+
+        internal static void ehk(object form, bool value) {
+            ((Form)form).KeyPreview = value;
+        }
+
+        internal static void ehj(object control, object cursor) {
+            ((Control)control).Cursor = (Cursor)cursor;
+        }
+
+        internal static void ekl(object control) {
+            ((Control)control).Invalidate();
+        }
+
+        internal static int ekx(int first, int second) {
+            return Math.Min(first, second);
+        }
+
+        internal static int egz(int first, int second) {
+            return Math.Max(first, second);
+        }
+
+        internal static Size GetClientSize(object control) {
+            return ((Control)control).ClientSize;
+        }
+
+        internal static IntPtr GetHandle(object control) {
+            return ((Control)control).Handle;
+        }
+
+        internal static void DisposeObject(object value) {
+            ((IDisposable)value).Dispose();
+        }
+
+        internal static void BringFormToFront(object form) {
+            ((Form)form).BringToFront();
+        }
+
+        internal static void ActivateForm(object form) {
+            ((Form)form).Activate();
+        }
+
+        internal static ToolStrip GetToolStrip(object args) {
+            return ((ToolStripRenderEventArgs)args).ToolStrip;
+        }
+
+        internal static Graphics GetRenderGraphics(object args) {
+            return ((ToolStripRenderEventArgs)args).Graphics;
+        }
+
+        internal static Rectangle GetAffectedBounds(object args) {
+            return ((ToolStripRenderEventArgs)args).AffectedBounds;
+        }
+
+        internal static void FillBrushRectangle(object graphics, object brush, Rectangle bounds) {
+            ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

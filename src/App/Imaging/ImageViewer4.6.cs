@@ -15,6 +15,11 @@ namespace App.Imaging
                 eqa(this);
             }
 
+            /// <summary>The base renderer's constructor, which C# has already run.</summary>
+            private static void eqa(object renderer)
+            {
+            }
+
             /// <summary>
             /// Only buttons drawn with DisplayStyle None get the flat dark fill; every other button
             /// falls through to the professional renderer.

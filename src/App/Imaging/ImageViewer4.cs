@@ -7,6 +7,169 @@ namespace App.Imaging
 {
     public partial class ImageViewer4 : Form
     {
+        /// <summary>The shared flat renderer of the toolbars (StyleToolStrip).</summary>
+        private static readonly ToolStripRenderer StateKey = new ButtonRenderer();
+
+        // The left view (ScrollHost) shows BackupImage at MinScale, the right one (ViewportControl)
+        // CurrentImage at ZoomScale; overlayImage keeps the left image while the right one is held
+        // over it.
+        private Bitmap BackupImage;
+        private Bitmap CurrentImage;
+        private Bitmap overlayImage;
+        private string imagePath;
+        private string fallbackImagePath;
+        private int imageWidth;
+        private int imageHeight;
+        private int NaturalWidth;
+        private int NaturalHeight;
+        private float MinScale;
+        private float ZoomScale;
+        private float[] currentItem;
+        private int zoomIndex;
+        private EventHandler completedHandler;
+        private bool ShowGrid;
+
+        // Panning: ClickPending and IsZoomEnabled allow it on the left and right views.
+        private bool ClickPending;
+        private bool IsZoomEnabled;
+        private bool IsPanning;
+        private bool IsDragging;
+        private Point DragOrigin;
+        private Point PointerAnchor;
+        private Point ScrollOrigin;
+        private Point ScrollOffset;
+        private Cursor PaintHandle;
+        private Cursor ClickHandle;
+
+        // The native-texture mode (IsLoaded): each side's cached texture and its present flags.
+        private bool IsLoaded;
+        private uint BorderColorA;
+        private uint FillColorA;
+        private uint TextColorA;
+        private bool ShowBorder;
+        private bool ShowLabel;
+        private uint BorderColorB;
+        private uint FillColorB;
+        private uint TextColorB;
+        private bool ShowHint;
+        private bool ShowTitle;
+
+        private System.ComponentModel.IContainer infoLabel;
+        private ToolStripPanel messageLabel;
+        private ToolStripPanel modeLabel;
+        private ToolStripPanel themeLabel;
+        private ToolStripPanel zoomLabel;
+        private ToolStripContentPanel pathLabel;
+        private SplitContainer previousButton;
+        private ScrollablePanels.FlickerFreePanel ScrollHost;
+        private ScrollablePanels.FlickerFreePanel ViewportControl;
+        private ToolStrip footerStrip;
+        private ToolStrip helpButton;
+        private ToolStripButton widthLabel;
+        private ToolStripButton sizeLabel;
+        private ToolStripButton countLabel;
+        private ToolStripButton depthLabel;
+        private ToolStripButton offsetLabel;
+        private ToolStripButton newButton;
+        private ToolStripButton nameLabel;
+        private ToolStripButton hintLabel;
+        private ToolStripButton saveButton;
+        private ToolStripButton exitButton;
+        private ToolStripButton helpButton2;
+        private ToolStripButton edgeLabel;
+        private ToolStripLabel rateLabel;
+        private ToolStripLabel dimensionLabel;
+        private ToolStripLabel centerLabel;
+        private ToolStripLabel lengthLabel;
+        private ToolStripLabel headerLabel;
+        private ToolStripLabel footerLabel;
+        private ToolStripSeparator noteLabel;
+        private ToolStripSeparator captionLabel;
+        private ToolStripSeparator authorLabel;
+        private ToolStripSeparator tipLabel;
+        private ToolStripContainer contentHost;
+        private TableLayoutPanel bodyLayout;
+        private TableLayoutPanel mainLayout;
+        private ToolStrip menuPanel;
+        private ToolStrip captionPanel;
+        private ToolStrip bottomStrip;
+
+        /// <summary>Compares two rendered bitmaps; the caller keeps them and disposes them on FormClosed.</summary>
+        public ImageViewer4(Bitmap leftImage, Bitmap rightImage, string leftTitle, string rightTitle)
+        {
+            BackupImage = leftImage;
+            CurrentImage = rightImage;
+            InitializeViewer(leftTitle, rightTitle, leftImage.Size, rightImage.Size);
+        }
+
+        /// <summary>
+        /// Compares the documents' cached native textures: each side's texture, image size, present
+        /// flags and mask, and its two overlay switches.
+        /// </summary>
+        public ImageViewer4(uint leftTexture, Size leftSize, uint leftFlags, uint leftMask, bool leftOverlay, bool leftGrid, uint rightTexture, Size rightSize, uint rightFlags, uint rightMask, bool rightOverlay, bool rightGrid, string leftTitle, string rightTitle)
+        {
+            IsLoaded = true;
+            BorderColorA = leftTexture;
+            FillColorA = leftFlags;
+            TextColorA = leftMask;
+            ShowBorder = leftOverlay;
+            ShowLabel = leftGrid;
+            BorderColorB = rightTexture;
+            FillColorB = rightFlags;
+            TextColorB = rightMask;
+            ShowHint = rightOverlay;
+            ShowTitle = rightGrid;
+            InitializeViewer(leftTitle, rightTitle, leftSize, rightSize);
+        }
+
+        /// <summary>Both views open at 100 % (level 8 of the zoom table), panning on.</summary>
+        private void InitializeViewer(string leftTitle, string rightTitle, Size leftSize, Size rightSize)
+        {
+            imagePath = leftTitle;
+            fallbackImagePath = rightTitle;
+            imageWidth = leftSize.Width;
+            imageHeight = leftSize.Height;
+            NaturalWidth = rightSize.Width;
+            NaturalHeight = rightSize.Height;
+            currentItem = new float[] { 1f / 16f, 1f / 12f, 1f / 8f, 1f / 6f, 1f / 4f, 1f / 3f, 1f / 2f, 2f / 3f, 1f, 1.5f, 2f, 3f, 4f, 6f, 8f, 12f, 16f };
+            zoomIndex = 8;
+            MinScale = ZoomScale = currentItem[zoomIndex];
+            ClickPending = IsZoomEnabled = true;
+            SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
+            BuildLayout2();
+            completedHandler += new EventHandler(UpdateZoomLabels);
+            System.Reflection.Assembly assembly = GetType().Assembly;
+            PaintHandle = LoadCursor(assembly.GetManifestResourceStream(eha(8098)));
+            ClickHandle = LoadCursor(assembly.GetManifestResourceStream(eha(8170)));
+            ScrollHost.Cursor = PaintHandle;
+            ViewportControl.Cursor = PaintHandle;
+            ScrollHost.AutoScroll = true;
+            ViewportControl.AutoScroll = true;
+            dimensionLabel.Text = leftTitle;
+            centerLabel.Text = imageWidth + eha(115682) + imageHeight;
+            headerLabel.Text = rightTitle;
+            footerLabel.Text = NaturalWidth + eha(115682) + NaturalHeight;
+            BuildLayout();
+            ApplyColors();
+            InitializeItems();
+            if (IsLoaded)
+                ApplySizes();
+            else
+                UpdateSizes();
+            UpdateZoomLabels(this, EventArgs.Empty);
+        }
+
+        /// <summary>The cursor files are not among the resources: a missing one falls back to the hand.</summary>
+        private static Cursor LoadCursor(System.IO.Stream stream)
+        {
+            return stream == null ? Cursors.Hand : new Cursor(stream);
+        }
+
+        private static string eha(int id)
+        {
+            return (string)Resources2.ResourceStrings.agwv(id);
+        }
+
         /// <summary>
         /// Builds the header row at most once. It returns early if any required control is missing
         /// or if mainLayout already exists, so later calls do nothing.
@@ -203,7 +366,7 @@ namespace App.Imaging
 
             strip.GripStyle = ToolStripGripStyle.Hidden;
             strip.RenderMode = ToolStripRenderMode.Professional;
-            strip.Tag = StateKey;
+            strip.Renderer = StateKey;
             // AutoSize is off so the widths set in ResizeStrips hold. CanOverflow is off so items
             // never move into an overflow menu, which would make the measured width wrong.
             strip.AutoSize = false;
@@ -340,14 +503,14 @@ namespace App.Imaging
 
         private void InitializeItems()
         {
-            SetIcon(countLabel, MainForm.IconKind.Info);
-            SetIcon(hintLabel, MainForm.IconKind.Info);
-            SetIcon(offsetLabel, MainForm.IconKind.Offset);
-            SetIcon(newButton, MainForm.IconKind.New);
-            SetIcon(nameLabel, MainForm.IconKind.Label);
-            SetIcon(saveButton, MainForm.IconKind.Save);
-            SetIcon(helpButton2, MainForm.IconKind.Help);
-            SetIcon(exitButton, MainForm.IconKind.Exit);
+            ApplyViewSetting(countLabel, MainForm.IconKind.Info);
+            ApplyViewSetting(hintLabel, MainForm.IconKind.Info);
+            ApplyViewSetting(offsetLabel, MainForm.IconKind.Offset);
+            ApplyViewSetting(newButton, MainForm.IconKind.New);
+            ApplyViewSetting(nameLabel, MainForm.IconKind.Label);
+            ApplyViewSetting(saveButton, MainForm.IconKind.Save);
+            ApplyViewSetting(helpButton2, MainForm.IconKind.Help);
+            ApplyViewSetting(exitButton, MainForm.IconKind.Exit);
 
             // Setting images changes the item widths, so the strips are measured again afterwards.
             ResizeStrips();
