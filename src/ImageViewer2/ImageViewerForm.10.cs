@@ -50,7 +50,7 @@ namespace ImageViewer2
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsStateUnchanged() {
-            return ObjectsEqual(lastInput, lastInputMark) && ObjectsEqual(baseLayer, activeSource);
+            return IsSameTarget(lastInput, lastInputMark) && IsSameTarget(baseLayer, activeSource);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -92,24 +92,24 @@ namespace ImageViewer2
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RenderFrame2() {
-            long start = GetTickCount();
+            long start = ReadTimestamp();
             ShiftOffsets(1);
             bool multiColumn = columns > 1;
             bool multiRow = bufferLength > 1;
             ShowPageLabels();
             ResetControls();
             if (multiColumn) {
-                long renderStart = GetTickCount();
+                long renderStart = ReadTimestamp();
                 RenderFrame();
                 if (isBusy) {
-                    renderMillis += ElapsedSince(renderStart);
+                    renderMillis += GetElapsedMillis(renderStart);
                 }
             }
             if (multiRow) {
-                long layoutStart = GetTickCount();
+                long layoutStart = ReadTimestamp();
                 RenderOverlay();
                 if (isBusy) {
-                    layoutMillis += ElapsedSince(layoutStart);
+                    layoutMillis += GetElapsedMillis(layoutStart);
                 }
             }
             if (ShowGuides) {
@@ -132,10 +132,10 @@ namespace ImageViewer2
             // Timing totals are accumulated only while isBusy is set.
             if (isBusy) {
                 dropCount++;
-                elapsedMs += ElapsedSince(start);
+                elapsedMs += GetElapsedMillis(start);
                 ReportStatistics();
             }
-            MeasureFrameRate(GetTickCount());
+            MeasureFrameRate(ReadTimestamp());
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -217,7 +217,7 @@ namespace ImageViewer2
             {
                 return;
             }
-            timeBeginPeriod(1u);
+            try { timeBeginPeriod(1u); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -226,7 +226,7 @@ namespace ImageViewer2
             {
                 return;
             }
-            timeEndPeriod(1u);
+            try { timeEndPeriod(1u); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -252,7 +252,7 @@ namespace ImageViewer2
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ReleaseRender() {
-            SignalSync(gridBrush);
+            ResetEventHandle(gridBrush);
             Interlocked.Exchange(ref filterIndex, 0);
             EndTimerPeriod();
         }
@@ -261,7 +261,7 @@ namespace ImageViewer2
         private bool TryWaitUntil(long deadline) {
             SpinWait spinner = default(SpinWait);
             while (activeEffect == null && !IsLocked) {
-                long remaining = deadline - GetTickCount();
+                long remaining = deadline - ReadTimestamp();
                 if (remaining <= 0L) {
                     return true;
                 }
@@ -269,7 +269,7 @@ namespace ImageViewer2
                 // spins. Coarse waits save CPU, and spinning keeps the deadline precise.
                 double remainingMs = remaining * 1000d / Stopwatch.Frequency;
                 if (remainingMs > 2d) {
-                    SleepFor(1);
+                    SleepThread(1);
                 } else if (remainingMs > 0.2) {
                     YieldThread();
                 } else {
@@ -281,24 +281,24 @@ namespace ImageViewer2
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void RunLoop() {
-            long next = GetTickCount();
+            long next = ReadTimestamp();
             try {
                 while (activeEffect == null) {
-                    WaitSync(gridBrush);
+                    WaitOneHandle(gridBrush);
                     if (activeEffect != null) {
                         return;
                     }
                     // While locked, the loop passes the signal back to itself and keeps waiting on
                     // it without rendering.
                     if (IsLocked) {
-                        SignalSync(gridBrush);
+                        ResetEventHandle(gridBrush);
                         continue;
                     }
                     // Ticks per frame come from Stopwatch.Frequency divided by the clamped rate;
                     // at 30 fps with a 10,000,000 Hz frequency this is 333,333 ticks. The floor of
                     // one tick keeps the schedule moving forward.
                     long interval = MaxLong(1L, (long)(Stopwatch.Frequency / ComputeFrameTime()));
-                    long now = GetTickCount();
+                    long now = ReadTimestamp();
                     // TryWaitUntil returns false when it is cut short by a lock or a shutdown, and
                     // the loop then goes back to the top to re-check those conditions instead of
                     // rendering.
@@ -311,8 +311,8 @@ namespace ImageViewer2
                     // cacheBytes instead of posting again.
                     if (Interlocked.CompareExchange(ref filterIndex, 1, 0) == 0) {
                         try {
-                            if (!IsFormDisposed(this) && IsFormHandleCreated(this)) {
-                                Interlocked.Exchange(ref filterSeed, GetTickCount());
+                            if (!IsControlDisposed(this) && IsControlHandleCreated(this)) {
+                                Interlocked.Exchange(ref filterSeed, ReadTimestamp());
                                 BeginInvokeOn(this, new MethodInvoker(DoRender));
                             } else {
                                 Interlocked.Exchange(ref filterIndex, 0);
@@ -324,7 +324,7 @@ namespace ImageViewer2
                         Interlocked.Increment(ref cacheBytes);
                     }
                     next += interval;
-                    now = GetTickCount();
+                    now = ReadTimestamp();
                     // If the loop has fallen more than one interval behind, the schedule restarts
                     // from now instead of firing a burst of catch-up frames.
                     if (next < now - interval) {
@@ -338,7 +338,7 @@ namespace ImageViewer2
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DoRender() {
-            long now = GetTickCount();
+            long now = ReadTimestamp();
             // filterSeed holds the tick at which the render was posted, so the difference measures
             // how long the posted call waited in the UI queue, in milliseconds. A zero value means
             // no stamp was taken.
@@ -348,7 +348,7 @@ namespace ImageViewer2
             }
             Interlocked.Increment(ref droppedFrames);
             try {
-                if (IsFormDisposed(this) || IsLocked || isClosing) {
+                if (IsControlDisposed(this) || IsLocked || isClosing) {
                     return;
                 }
                 RenderFrame2();
@@ -375,7 +375,7 @@ namespace ImageViewer2
                 LogSyncState();
                 return;
             }
-            if (!IsInDockState(this, fu.DockState2.Document)) {
+            if (!CheckEntry(this, fu.DockState2.Document)) {
                 return;
             }
             UpdateToggleImage(true);
@@ -417,12 +417,12 @@ namespace ImageViewer2
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing) {
             if (disposing) {
-                ReleaseLayers();
+                ReleaseView();
                 if (firstPageHandle != null) {
                     DisposeObject(firstPageHandle);
                 }
             }
-            DisposeBase(this, disposing);
+            base.Dispose(disposing);
         }
     }
 }

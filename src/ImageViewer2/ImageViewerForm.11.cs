@@ -115,8 +115,6 @@ namespace ImageViewer2
 		
 		internal static void DisposeForm(object form, bool disposing) => ((ImageViewerForm)form).Dispose(disposing);
 		
-		internal static RuntimeTypeHandle ResolveTypeHandle(int token) => global::Reflection.TypeResolver.agzn(token);
-		
 		internal static Type TypeOfHandle(RuntimeTypeHandle handle) => Type.GetTypeFromHandle(handle);
 		
 		internal static void BeginInitObject(object component) => ((System.ComponentModel.ISupportInitialize)component).BeginInit();
@@ -216,6 +214,307 @@ namespace ImageViewer2
 		internal static bool EqualsWithComparison(object first, object second, StringComparison comparison) => String.Equals((string)first, (string)second, comparison);
 
 		internal static void SetCapture(object control, bool value) => ((Control)control).Capture = value;
+
+		internal static string ResolveResourceId(int id) => (string)global::Resources2.ResourceStrings.agwv(id);
+
+		internal static string Translate(object key) => (string)global::Localization.CultureSettings.ResolveCultureName(key);
+
+		internal static void InitializeSettings() => Diagnostics2.Bootstrapper.agzk();
+
+		/// <summary>
+		/// The cursor files are not among the resources: a missing one falls back to the hand.
+		/// </summary>
+		internal static Cursor LoadCursor(System.IO.Stream stream) => stream == null ? Cursors.Hand : new Cursor(stream);
+
+		internal static Type GetObjectType(object value) => value.GetType();
+
+		internal static object OpenResourceStream(object assembly, object name) => ((System.Reflection.Assembly)assembly).GetManifestResourceStream((string)name);
+
+		internal static object CombineHandlers(object first, object second) => Delegate.Combine((Delegate)first, (Delegate)second);
+
+		internal static object RemoveHandler(object first, object second) => Delegate.Remove((Delegate)first, (Delegate)second);
+
+		internal static void InvokeEventHandler(object handler, object sender, object args) => ((EventHandler)handler)(sender, (EventArgs)args);
+
+		internal static object ConcatTwo(object first, object second) => string.Concat(first, second);
+
+		internal static object ConcatThree(object first, object second, object third) => string.Concat(first, second, third);
+
+		internal static object ConcatFour(object first, object second, object third, object fourth) => string.Concat(first, second, third, fourth);
+
+		internal static object ConcatStrings(string[] parts) => string.Concat(parts);
+
+		internal static object FormatText(object format, object[] args) => string.Format((string)format, args);
+
+		internal static bool AreStringsEqual(object first, object second) => string.Equals((string)first, (string)second);
+
+		internal static bool IsNullOrEmptyValue(object value) => value == null || value as string == string.Empty;
+
+		internal static int MaxInt(int first, int second) => Math.Max(first, second);
+
+		internal static int MinInt(int first, int second) => Math.Min(first, second);
+
+		internal static long MaxLong(long first, long second) => Math.Max(first, second);
+
+		internal static double MaxDouble(double first, double second) => Math.Max(first, second);
+
+		internal static byte MaxByte(byte first, byte second) => Math.Max(first, second);
+
+		internal static double RoundDouble(double value) => Math.Round(value);
+
+		internal static long ReadTimestamp() => System.Diagnostics.Stopwatch.GetTimestamp();
+
+		internal static DateTime GetNow() => DateTime.Now;
+
+		internal static DateTime GetCurrentTime() => DateTime.UtcNow;
+
+		internal static DateTime ConvertTime(DateTime time) => time.ToLocalTime();
+
+		internal static object FormatTime(DateTime time, object format) => time.ToString((string)format);
+
+		internal static object GetNewLine() => Environment.NewLine;
+
+		/// <summary>
+		/// The statistics of the playback loop go to the error stream; they are written only while
+		/// diagnostics are on.
+		/// </summary>
+		internal static object GetLogTarget() => Console.Error;
+
+		internal static void AppendLogText(object target, object text) => ((System.IO.TextWriter)target).Write((string)text);
+
+		internal static void WriteLogText(object target, object text) => ((System.IO.TextWriter)target).Write((string)text);
+
+		internal static object GetExceptionType(object exception) => exception.GetType();
+
+		internal static object GetMemberName(object type) => ((Type)type).Name;
+
+		internal static object GetExceptionMessage(object exception) => ((Exception)exception).Message;
+
+		internal static bool IsControlDisposed(object control) => ((Control)control).IsDisposed;
+
+		internal static bool IsControlVisible(object control) => ((Control)control).Visible;
+
+		internal static bool IsControlHandleCreated(object control) => ((Control)control).IsHandleCreated;
+
+		internal static IntPtr GetControlWindowHandle(object control) => ((Control)control).Handle;
+
+		internal static Size GetClientSize(object control) => ((Control)control).ClientSize;
+
+		internal static Color GetBackgroundColor(object control) => ((Control)control).BackColor;
+
+		internal static uint ToArgbValue(Color color) => PixelScope2.PixelScopeInterop.ColorToRgbValue(color);
+
+		internal static void InvalidateControl(object control) => ((Control)control).Invalidate();
+
+		internal static void UpdateControl(object control) => ((Control)control).Update();
+
+		internal static void SetControlVisible(object control, bool value) => ((Control)control).Visible = value;
+
+		internal static void BringControlToFront(object control) => ((Control)control).BringToFront();
+
+		internal static void SetControlCursor(object control, object cursor) => ((Control)control).Cursor = (Cursor)cursor;
+
+		internal static void CloseForm(object form) => ((Form)form).Close();
+
+		internal static object BeginInvokeOn(object control, object method) => ((Control)control).BeginInvoke((Delegate)method);
+
+		/// <summary>Each resize of the control runs the handler.</summary>
+		internal static void AttachHandler(object control, object handler) => ((Control)control).SizeChanged += (EventHandler)handler;
+
+		internal static void SetKeyPreview(object form, bool value) => ((Form)form).KeyPreview = value;
+
+		internal static void SetControlStyle(object form, ControlStyles styles, bool value) => ((ImageViewerForm)form).SetStyle(styles, value);
+
+		internal static void RegisterMessageFilter(object filter) => Application.AddMessageFilter((IMessageFilter)filter);
+
+		internal static void DisposeContext(object filter) => Application.RemoveMessageFilter((IMessageFilter)filter);
+
+		internal static Message CreateWindowMessage(IntPtr handle, int message, IntPtr wParam, IntPtr lParam) => Message.Create(handle, message, wParam, lParam);
+
+		internal static void DisposeObject(object value) => ((IDisposable)value).Dispose();
+
+		internal static void DisposeImage(object image) => ((Image)image).Dispose();
+
+		/// <summary>A bitmap that GDI+ refuses to release is left to the finalizer.</summary>
+		internal static void DisposeImageSafely(object image)
+		{
+			try
+			{
+				((Image)image).Dispose();
+			}
+			catch (ArgumentException)
+			{
+			}
+			catch (InvalidOperationException)
+			{
+			}
+		}
+
+		internal static int GetImageWidth(object image) => ((Image)image).Width;
+
+		internal static int GetImageHeight(object image) => ((Image)image).Height;
+
+		internal static PixelFormat GetImagePixelFormat(object image) => ((Image)image).PixelFormat;
+
+		internal static Color GetBitmapPixel(object image, int x, int y) => ((Bitmap)image).GetPixel(x, y);
+
+		/// <summary>The side's adjustments applied to a copy of the frame; null when there are none to apply.</summary>
+		internal static Bitmap GetWrappedValue(object image, object adjustments) => image != null && global::ImageFilters.GuidedFilter.IsSupportedValue(adjustments) ? global::ImageFilters.GuidedFilter.CreateLutBitmap(image, adjustments) : null;
+
+		internal static void SetEnabledState(object adjustments, bool value) => ((ImageProcessing.ImageAdjustments)adjustments).SetAutoLevels(value);
+
+		internal static void SetVisibleState(object adjustments, bool value) => ((ImageProcessing.ImageAdjustments)adjustments).SetDenoise(value);
+
+		internal static void SetLockState(object adjustments, bool value) => ((ImageProcessing.ImageAdjustments)adjustments).SetSharpenEnabled(value);
+
+		internal static bool IsEntryReady(object document) => ((App.Docking3.ImageDockContent)document).IsRaw;
+
+		internal static object GetDocumentLayout(object document) => App.Layout.FrameLayout.FromHandle(document);
+
+		internal static uint fty(object layout) => ((App.Layout.FrameLayout)layout).GetPrimaryExtent();
+
+		internal static uint ftz(object layout) => ((App.Layout.FrameLayout)layout).GetOrientation();
+
+		internal static bool fua(object layout) => ((App.Layout.FrameLayout)layout).GetHasTransparency();
+
+		internal static bool fub(object layout) => ((App.Layout.FrameLayout)layout).GetIsInterlaced();
+
+		internal static bool IsMarkedReady(object source) => ((at.FrameSourceBase)source).IsSpecialKind();
+
+		internal static object GetFrameImage(object source) => ((Reading.IFrameSource)source).GetName();
+
+		/// <summary>The main window's YUV panel, which turns one frame of bytes into a bitmap.</summary>
+		internal static object ReadSnapshot(object owner) => ((App.Docking4.MainForm)owner).GetDockTheme();
+
+		/// <summary>Negative when the panel could not convert the frame.</summary>
+		internal int ProcessImageBytes(object panel, object data, App.Docking5.AnimatedImagePanel.DeviceState state, object bitmap) => ((App.Docking5.AnimatedImagePanel)panel).RenderIntoBitmap((byte[])data, state, (Bitmap)bitmap);
+
+		internal static double ReadDrawTime() => PixelScope2.PixelScopeInterop.GetConvertMs();
+
+		internal static double ReadAnchorXTime() => PixelScope2.PixelScopeInterop.GetAdjustMs();
+
+		internal static double ReadAnchorYTime() => PixelScope2.PixelScopeInterop.GetScaleMs();
+
+		internal static double ReadPaintTime() => PixelScope2.PixelScopeInterop.GetPresentMs();
+
+		internal static Point GetScrollPosition(object control) => ((ScrollableControl)control).AutoScrollPosition;
+
+		internal static void SetScrollPosition(object control, Point value) => ((ScrollableControl)control).AutoScrollPosition = value;
+
+		internal static void SetContentSize(object control, Size value) => ((ScrollableControl)control).AutoScrollMinSize = value;
+
+		internal static void SetAutoScroll(object control, bool value) => ((ScrollableControl)control).AutoScroll = value;
+
+		internal static object GetVerticalScroll(object control) => ((ScrollableControl)control).VerticalScroll;
+
+		internal static object GetHorizontalScroll(object control) => ((ScrollableControl)control).HorizontalScroll;
+
+		internal static void SetScrollEnabled(object scroll, bool value) => ((ScrollProperties)scroll).Enabled = value;
+
+		internal static void SetScrollVisible(object scroll, bool value) => ((ScrollProperties)scroll).Visible = value;
+
+		internal static ToolStripContentPanel GetHostPanel(object container) => ((ToolStripContainer)container).ContentPanel;
+
+		internal static object GetFirstPanel(object container) => ((SplitContainer)container).Panel1;
+
+		internal static object GetSecondPanel(object container) => ((SplitContainer)container).Panel2;
+
+		/// <summary>The toolbar rows of the host take the form's colour too.</summary>
+		internal static void SetHostColor(object container, Color color)
+		{
+			ToolStripContainer host = (ToolStripContainer)container;
+			host.BackColor = color;
+			host.TopToolStripPanel.BackColor = color;
+			host.BottomToolStripPanel.BackColor = color;
+			host.LeftToolStripPanel.BackColor = color;
+			host.RightToolStripPanel.BackColor = color;
+		}
+
+		internal static Color GetTextColor() => Color.Gainsboro;
+
+		internal static void SetPanelAutoSize(object panel, bool value) => ((Panel)panel).AutoSize = value;
+
+		internal static void SetPanelTabStop(object panel, bool value) => ((Panel)panel).TabStop = value;
+
+		internal static int ftc(object control) => ((Control)control).Left;
+
+		internal static int fte(object control) => ((Control)control).Top;
+
+		internal static Rectangle ftu(object control) => ((Control)control).Bounds;
+
+		internal static bool ftv(Rectangle first, Rectangle second) => first != second;
+
+		internal static void ftw(object control, Rectangle value) => ((Control)control).Bounds = value;
+
+		internal static void ftm(object control, bool invalidateChildren) => ((Control)control).Invalidate(invalidateChildren);
+
+		internal static void ftn(object timer) => ((System.Windows.Forms.Timer)timer).Stop();
+
+		internal static void fto(object timer) => ((System.Windows.Forms.Timer)timer).Dispose();
+
+		internal static void ftp(object timer, int interval) => ((System.Windows.Forms.Timer)timer).Interval = interval;
+
+		internal static void ftq(object timer, object handler) => ((System.Windows.Forms.Timer)timer).Tick += (EventHandler)handler;
+
+		internal static void ftr(object timer) => ((System.Windows.Forms.Timer)timer).Start();
+
+		internal static void SetItemText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
+
+		internal static void InvalidateItem(object item) => ((ToolStripItem)item).Invalidate();
+
+		internal static object GetItemFont(object item) => ((ToolStripItem)item).Font;
+
+		internal static Size MeasureTextSize(object text, object font) => TextRenderer.MeasureText((string)text, (Font)font);
+
+		internal static void SetItemAutoSize(object item, bool value) => ((ToolStripItem)item).AutoSize = value;
+
+		internal static void SetItemWidth(object item, int value) => ((ToolStripItem)item).Width = value;
+
+		internal static void SetItemTextAlign(object item, ContentAlignment value) => ((ToolStripItem)item).TextAlign = value;
+
+		internal static void ApplyIcon(object item, App.Docking4.MainForm.IconKind kind) => App.Docking4.MainForm.StyleToolButton(item, kind);
+
+		internal static void SetStripAutoSize(object strip, bool value) => ((ToolStrip)strip).AutoSize = value;
+
+		internal static void SetStripCanOverflow(object strip, bool value) => ((ToolStrip)strip).CanOverflow = value;
+
+		internal static void SetStripStretch(object strip, bool value) => ((ToolStrip)strip).Stretch = value;
+
+		internal static void SetStripPadding(object strip, Padding value) => ((ToolStrip)strip).Padding = value;
+
+		internal static void SetStripMargin(object strip, Padding value) => ((ToolStrip)strip).Margin = value;
+
+		internal void AddAlignedItems(ToolStripItemAlignment alignment, ToolStripItem[] items)
+		{
+			foreach (ToolStripItem item in items)
+			{
+				item.Alignment = alignment;
+			}
+		}
+
+		internal static Keys GetKeyCode(object args) => ((KeyEventArgs)args).KeyCode;
+
+		internal static void SetHandled(object args, bool value) => ((KeyEventArgs)args).Handled = value;
+
+		internal static void SetSuppressKeyPress(object args, bool value) => ((KeyEventArgs)args).SuppressKeyPress = value;
+
+		internal static Keys GetModifierKeys() => Control.ModifierKeys;
+
+		internal static MouseButtons GetMouseButton(object args) => ((MouseEventArgs)args).Button;
+
+		internal static int GetMouseX(object args) => ((MouseEventArgs)args).X;
+
+		internal static int GetMouseY(object args) => ((MouseEventArgs)args).Y;
+
+		internal static ToolStrip GetToolStrip(object args) => ((ToolStripRenderEventArgs)args).ToolStrip;
+
+		internal static Color GetToolStripBackColor(object strip) => ((ToolStrip)strip).BackColor;
+
+		internal static Graphics GetRenderGraphics(object args) => ((ToolStripRenderEventArgs)args).Graphics;
+
+		internal static Rectangle GetAffectedBounds(object args) => ((ToolStripRenderEventArgs)args).AffectedBounds;
+
+		internal static void PaintRectangle(object graphics, object brush, Rectangle bounds) => ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
 
 		sealed class ColorPanel : Panel {
 			

@@ -20,7 +20,7 @@ namespace ImageViewer2
                     this.ShowPageLabel();
                     return;
                 }
-                if (this.IsLeftRegionVisible() && this.TryRenderSource((Reading.IFrameSource)this.lastInputMark, this.currentColumn, (ScrollablePanels.FlickerFreePanel)this.LeftPlaceholder, (Panel)this.LeftImage, this.sourceWidth, this.sourceHeight, this.zoomFactor, (string)this.ResolveResourceId(124106)))
+                if (this.IsLeftRegionVisible() && this.TryRenderSource((Reading.IFrameSource)this.lastInputMark, this.currentColumn, (ScrollablePanels.FlickerFreePanel)this.LeftPlaceholder, (Panel)this.LeftImage, this.sourceWidth, this.sourceHeight, this.zoomFactor, (string)ResolveResourceId(124106)))
                 {
                     this.ShowPageLabel();
                     return;
@@ -41,7 +41,7 @@ namespace ImageViewer2
             }
             // On a failed decode the page label is still refreshed and the left image is left
             // unchanged.
-            if (!((Decoding2.ImageDecoder)this.lastInput).TryDecodeInto(this.currentColumn, (byte[])this.cursorLayer, out _))
+            if (!((Decoding2.ImageDecoder)this.lastInput).TryRead(this.currentColumn, (byte[])this.cursorLayer, out _))
             {
                 this.ShowPageLabel();
                 return;
@@ -53,7 +53,7 @@ namespace ImageViewer2
                 this.ShowPageLabel();
                 return;
             }
-            if (this.IsLeftRegionVisible() && this.TryExportImage((byte[])this.cursorLayer, this.leftDocument, (ScrollablePanels.FlickerFreePanel)this.LeftPlaceholder, (Panel)this.LeftImage, this.sourceWidth, this.sourceHeight, this.zoomFactor, (string)this.ResolveResourceId(124106)))
+            if (this.IsLeftRegionVisible() && this.TryExportImage((byte[])this.cursorLayer, this.leftDocument, (ScrollablePanels.FlickerFreePanel)this.LeftPlaceholder, (Panel)this.LeftImage, this.sourceWidth, this.sourceHeight, this.zoomFactor, (string)ResolveResourceId(124106)))
             {
                 this.ShowPageLabel();
                 return;
@@ -70,7 +70,7 @@ namespace ImageViewer2
             if (this.isBusy) { this.frameCount++; }
             // A negative result stops before the buffer swap and label update, leaving the
             // previous image displayed.
-            if (this.ProcessImageBytes(this.ReadSnapshot(this.sourceHandle), this.cursorLayer, this.leftDocument, this.leftLayer) < 0) return;
+            if (this.ProcessImageBytes(ReadSnapshot(this.sourceHandle), this.cursorLayer, this.leftDocument, this.leftLayer) < 0) return;
             this.SwapBuffers();
             this.ShowPageLabel();
         }
@@ -80,7 +80,7 @@ namespace ImageViewer2
         {
             if (this.baseLayer == null)
             {
-                if (this.IsRightRegionVisible() && this.TryRenderSource((Reading.IFrameSource)this.activeSource, this.currentRow, (ScrollablePanels.FlickerFreePanel)this.RightPlaceholder, (Panel)this.RightImage, this.RightMarginX, this.RightMarginY, this.RightZoom, (string)this.ResolveResourceId(124118)))
+                if (this.IsRightRegionVisible() && this.TryRenderSource((Reading.IFrameSource)this.activeSource, this.currentRow, (ScrollablePanels.FlickerFreePanel)this.RightPlaceholder, (Panel)this.RightImage, this.RightMarginX, this.RightMarginY, this.RightZoom, (string)ResolveResourceId(124118)))
                 {
                     this.ShowRowLabel();
                     return;
@@ -97,12 +97,12 @@ namespace ImageViewer2
             {
                 this.hintLayer = new byte[length];
             }
-            if (!((Decoding2.ImageDecoder)this.baseLayer).TryDecodeInto(this.currentRow, (byte[])this.hintLayer, out _))
+            if (!((Decoding2.ImageDecoder)this.baseLayer).TryRead(this.currentRow, (byte[])this.hintLayer, out _))
             {
                 this.ShowRowLabel();
                 return;
             }
-            if (this.IsRightRegionVisible() && this.TryExportImage((byte[])this.hintLayer, this.overlayDimensions, (ScrollablePanels.FlickerFreePanel)this.RightPlaceholder, (Panel)this.RightImage, this.RightMarginX, this.RightMarginY, this.RightZoom, (string)this.ResolveResourceId(124118)))
+            if (this.IsRightRegionVisible() && this.TryExportImage((byte[])this.hintLayer, this.overlayDimensions, (ScrollablePanels.FlickerFreePanel)this.RightPlaceholder, (Panel)this.RightImage, this.RightMarginX, this.RightMarginY, this.RightZoom, (string)ResolveResourceId(124118)))
             {
                 this.ShowRowLabel();
                 return;
@@ -115,7 +115,7 @@ namespace ImageViewer2
 
             this.EnsureOverlayBitmap();
             if (this.isBusy) { this.frameCount++; }
-            if (this.ProcessImageBytes(this.ReadSnapshot(this.sourceHandle), this.hintLayer, this.overlayDimensions, this.overlayWorkingBitmap) < 0) return;
+            if (this.ProcessImageBytes(ReadSnapshot(this.sourceHandle), this.hintLayer, this.overlayDimensions, this.overlayWorkingBitmap) < 0) return;
             this.ResetBuffers();
             this.ShowRowLabel();
         }
@@ -125,10 +125,10 @@ namespace ImageViewer2
         {
             // The existing bitmap is reused only when width, height and 32bpp RGB format all match
             // the left document; any mismatch disposes it and allocates a new one.
-            if (this.leftLayer != null && this.GetImageWidth(this.leftLayer) == this.leftDocument.Width && this.GetImageHeight(this.leftLayer) == this.leftDocument.Height && this.GetImagePixelFormat(this.leftLayer) == PixelFormat.Format32bppRgb) return;
+            if (this.leftLayer != null && GetImageWidth(this.leftLayer) == this.leftDocument.Width && GetImageHeight(this.leftLayer) == this.leftDocument.Height && GetImagePixelFormat(this.leftLayer) == PixelFormat.Format32bppRgb) return;
 
             object previous = this.leftLayer;
-            if (previous != null) { this.DisposeImage(previous); }
+            if (previous != null) { DisposeImage(previous); }
             this.leftLayer = new Bitmap(this.leftDocument.Width, this.leftDocument.Height, PixelFormat.Format32bppRgb);
         }
 
@@ -136,10 +136,10 @@ namespace ImageViewer2
         private void EnsureOverlayBitmap()
         {
             // Same reuse rule as the main bitmap, measured against the overlay dimensions.
-            if (this.overlayWorkingBitmap != null && this.GetImageWidth(this.overlayWorkingBitmap) == this.overlayDimensions.Width && this.GetImageHeight(this.overlayWorkingBitmap) == this.overlayDimensions.Height && this.GetImagePixelFormat(this.overlayWorkingBitmap) == PixelFormat.Format32bppRgb) return;
+            if (this.overlayWorkingBitmap != null && GetImageWidth(this.overlayWorkingBitmap) == this.overlayDimensions.Width && GetImageHeight(this.overlayWorkingBitmap) == this.overlayDimensions.Height && GetImagePixelFormat(this.overlayWorkingBitmap) == PixelFormat.Format32bppRgb) return;
 
             object previous = this.overlayWorkingBitmap;
-            if (previous != null) { this.DisposeImage(previous); }
+            if (previous != null) { DisposeImage(previous); }
             this.overlayWorkingBitmap = new Bitmap(this.overlayDimensions.Width, this.overlayDimensions.Height, PixelFormat.Format32bppRgb);
         }
 
@@ -152,7 +152,7 @@ namespace ImageViewer2
             // concatenated as empty.
             if (!((Reading.IFrameSource)this.lastInputMark).TryGetFrame(this.currentColumn, out Bitmap frame, out string error) || frame == null)
             {
-                this.ReleaseResource(this.ConcatTwo(this.ResolveResourceId(124132), error ?? string.Empty));
+                WriteLogEntry(ConcatTwo(ResolveResourceId(124132), error ?? string.Empty));
                 return false;
             }
 
@@ -175,7 +175,7 @@ namespace ImageViewer2
 
             if (!((Reading.IFrameSource)this.activeSource).TryGetFrame(this.currentRow, out Bitmap frame, out string error) || frame == null)
             {
-                this.ReleaseResource(this.ConcatTwo(this.ResolveResourceId(124228), error ?? string.Empty));
+                WriteLogEntry(ConcatTwo(ResolveResourceId(124228), error ?? string.Empty));
                 return false;
             }
 
@@ -197,7 +197,7 @@ namespace ImageViewer2
             if (bitmap == this.leftLayer || bitmap == this.overlayWorkingBitmap) return;
             if (bitmap == this.sourceImage || bitmap == this.loadedImage || bitmap == this.cachedThumbnail) return;
             if (bitmap == this.frameBitmapA || bitmap == this.frameBitmapB) return;
-            this.DisposeImageSafely(bitmap);
+            DisposeImageSafely(bitmap);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -206,7 +206,7 @@ namespace ImageViewer2
             Bitmap previous = (Bitmap)this.frameBitmapA;
             // The wrapped result may be null, in which case the left working layer itself becomes
             // the displayed image.
-            this.frameBitmapA = this.GetWrappedValue(this.leftLayer, this.ResolveTarget(false));
+            this.frameBitmapA = GetWrappedValue(this.leftLayer, this.ResolveTarget(false));
             Bitmap current = (Bitmap)(this.frameBitmapA ?? this.leftLayer);
             if (this.ShowGuides)
             {
@@ -221,14 +221,14 @@ namespace ImageViewer2
             // The old front buffer is disposed only when it is no longer shown as the source image
             // or held as the cached thumbnail; otherwise the pane would paint a disposed bitmap.
             if (previous == null || previous == this.sourceImage || previous == this.cachedThumbnail) return;
-            this.DisposeImageSafely(previous);
+            DisposeImageSafely(previous);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ResetBuffers()
         {
             Bitmap previous = (Bitmap)this.frameBitmapB;
-            this.frameBitmapB = this.GetWrappedValue(this.overlayWorkingBitmap, this.ResolveTarget(true));
+            this.frameBitmapB = GetWrappedValue(this.overlayWorkingBitmap, this.ResolveTarget(true));
             // Falls back to the overlay working bitmap when wrapping yields null, so the loaded
             // image is never left null after a successful overlay render.
             this.loadedImage = this.frameBitmapB ?? this.overlayWorkingBitmap;
@@ -240,54 +240,46 @@ namespace ImageViewer2
             // Same rule as the left buffer swap: the old overlay buffer survives while it is still
             // the source or loaded image.
             if (previous == null || previous == this.sourceImage || previous == this.loadedImage) return;
-            this.DisposeImageSafely(previous);
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static Bitmap CastBitmap(object source, object key)
-        {
-            // Returns null for an unregistered key instead of attempting the cast.
-            if (!IsRegistered(key)) return null;
-            return (Bitmap)GetRegisteredValue(source, key);
+            DisposeImageSafely(previous);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void InitializeView()
         {
-            Assembly assembly = this.GetObjectType(this).Assembly;
-            this.historyCursor = new Cursor((Stream)this.OpenResourceStream(assembly, this.ResolveResourceId(8098)));
-            this.clipboardData = new Cursor((Stream)this.OpenResourceStream(assembly, this.ResolveResourceId(8170)));
-            this.SetControlCursor(this.LeftPlaceholder, this.historyCursor);
-            this.SetControlCursor(this.RightPlaceholder, this.historyCursor);
+            Assembly assembly = GetObjectType(this).Assembly;
+            this.historyCursor = LoadCursor((Stream)OpenResourceStream(assembly, ResolveResourceId(8098)));
+            this.clipboardData = LoadCursor((Stream)OpenResourceStream(assembly, ResolveResourceId(8170)));
+            SetControlCursor(this.LeftPlaceholder, this.historyCursor);
+            SetControlCursor(this.RightPlaceholder, this.historyCursor);
 
-            this.SetKeyPreview(this, true);
-            if (this.hostContext != null) { this.RegisterMessageFilter(this.hostContext); }
-            this.AddChangedHandler(new EventHandler(this.ShowZoomStatus));
-            this.SetControlStyle(this, ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.OptimizedDoubleBuffer, true);
+            SetKeyPreview(this, true);
+            if (this.hostContext != null) { RegisterMessageFilter(this.hostContext); }
+            this.AddChangedHandler(new EventHandler(this.OnZoomChanged));
+            SetControlStyle(this, ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.SupportsTransparentBackColor | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer | ControlStyles.OptimizedDoubleBuffer, true);
 
-            this.SetAutoScroll(this.GetHostPanel(this.ActiveHost), true);
-            this.SetAutoScroll(this.GetFirstPanel(this.FallbackControl), true);
-            this.SetAutoScroll(this.GetSecondPanel(this.FallbackControl), true);
+            SetAutoScroll(GetHostPanel(this.ActiveHost), true);
+            SetAutoScroll(GetFirstPanel(this.FallbackControl), true);
+            SetAutoScroll(GetSecondPanel(this.FallbackControl), true);
 
-            this.SetAutoScroll(this.LeftPlaceholder, true);
-            this.SetScrollEnabled(this.GetVerticalScroll(this.LeftPlaceholder), true);
-            this.SetScrollVisible(this.GetVerticalScroll(this.LeftPlaceholder), true);
-            this.SetScrollEnabled(this.GetHorizontalScroll(this.LeftPlaceholder), true);
-            this.SetScrollVisible(this.GetHorizontalScroll(this.LeftPlaceholder), true);
+            SetAutoScroll(this.LeftPlaceholder, true);
+            SetScrollEnabled(GetVerticalScroll(this.LeftPlaceholder), true);
+            SetScrollVisible(GetVerticalScroll(this.LeftPlaceholder), true);
+            SetScrollEnabled(GetHorizontalScroll(this.LeftPlaceholder), true);
+            SetScrollVisible(GetHorizontalScroll(this.LeftPlaceholder), true);
 
-            this.SetAutoScroll(this.RightPlaceholder, true);
-            this.SetScrollEnabled(this.GetVerticalScroll(this.RightPlaceholder), true);
-            this.SetScrollVisible(this.GetVerticalScroll(this.RightPlaceholder), true);
-            this.SetScrollEnabled(this.GetHorizontalScroll(this.RightPlaceholder), true);
-            this.SetScrollVisible(this.GetHorizontalScroll(this.RightPlaceholder), true);
+            SetAutoScroll(this.RightPlaceholder, true);
+            SetScrollEnabled(GetVerticalScroll(this.RightPlaceholder), true);
+            SetScrollVisible(GetVerticalScroll(this.RightPlaceholder), true);
+            SetScrollEnabled(GetHorizontalScroll(this.RightPlaceholder), true);
+            SetScrollVisible(GetHorizontalScroll(this.RightPlaceholder), true);
 
-            this.SetItemText(this.footerControl, this.FormatCaption(this.firstPath));
-            this.SetItemText(this.borderControl, this.FormatCaption(this.bannerText));
-            this.SetItemText(this.bannerControl, this.FormatImageCaption(this.sourceImage, this.sourceWidth, this.sourceHeight));
-            this.SetItemText(this.accentControl, this.FormatImageCaption(this.loadedImage, this.RightMarginX, this.RightMarginY));
+            SetItemText(this.footerControl, ToStringSafe(this.firstPath));
+            SetItemText(this.borderControl, ToStringSafe(this.bannerText));
+            SetItemText(this.bannerControl, FormatValue(this.sourceImage, this.sourceWidth, this.sourceHeight));
+            SetItemText(this.accentControl, FormatValue(this.loadedImage, this.RightMarginX, this.RightMarginY));
 
             this.BuildLayout();
-            this.LayoutCanvases();
+            this.UpdateContentSizes();
             this.ApplyColors();
             this.SetItemTexts();
             this.RefreshLayout();

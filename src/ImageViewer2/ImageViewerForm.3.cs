@@ -125,7 +125,7 @@ namespace ImageViewer2 {
             try {
                 // If GetValueText yields nothing or throws, the input itself is returned cast to
                 // string, which throws again for a value that is not a string.
-                var text = (string)GetValueText(value);
+                var text = (string)Translate(value);
 
                 if (IsNullOrEmptyValue(text)) {
                     return (string)value;
@@ -201,7 +201,7 @@ namespace ImageViewer2 {
                 this.lastWarning.ForeColor = foreground;
             }
 
-            GetHostControl(this.ActiveHost).BackColor = background;
+            GetHostPanel(this.ActiveHost).BackColor = background;
             this.mainLayout.BackColor = background;
             InvalidateControl(this.mainLayout);
             this.FallbackControl.BackColor = background;
@@ -218,7 +218,7 @@ namespace ImageViewer2 {
             this.accentControl.ForeColor = foreground;
             this.homeButton.ForeColor = foreground;
             this.openItem.ForeColor = foreground;
-            ClearState(this.homeButton);
+            AlignPanelText(this.homeButton);
 
             this.ConfigureToolStrip(this.ReleaseTarget);
             this.ConfigureToolStrip(this.FailureTarget);
@@ -349,7 +349,7 @@ namespace ImageViewer2 {
             }
 
             // When toggled is true the restore icon is shown, otherwise the full-screen icon.
-            SetIcon(this.fullscreenItem, toggled ? IconKind.Restore : IconKind.FullScreen);
+            ApplyIcon(this.fullscreenItem, toggled ? IconKind.Restore : IconKind.FullScreen);
             InvalidateItem(this.fullscreenItem);
         }
 
@@ -429,7 +429,7 @@ namespace ImageViewer2 {
             SetPanelAutoSize(panel, true);
             SetPanelTabStop(panel, false);
             SetControlCursor(panel, this.historyCursor);
-            SetPanelVisible(panel, false);
+            SetControlVisible(panel, false);
             parent.Controls.Add(panel);
 
             return panel;

@@ -22,7 +22,7 @@ namespace ImageViewer2
             // With an image missing, this only logs which side is absent and does no layout.
             if (!BothImagesLoaded)
             {
-                ReleaseResource(ConcatFour(ResolveResourceId(124758), LeftImage != null ? ResolveResourceId(124864) : ResolveResourceId(124858), ResolveResourceId(124870), RightImage != null ? ResolveResourceId(124864) : ResolveResourceId(124858)));
+                WriteLogEntry(ConcatFour(ResolveResourceId(124758), LeftImage != null ? ResolveResourceId(124864) : ResolveResourceId(124858), ResolveResourceId(124870), RightImage != null ? ResolveResourceId(124864) : ResolveResourceId(124858)));
                 return;
             }
 
@@ -32,7 +32,7 @@ namespace ImageViewer2
                 RepaintPanels();
             }
 
-            ReleaseResource(ConcatStrings(new string[] { (string)ResolveResourceId(124902), ComputeFrameTime().ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(124986), ComputeFrameRate().ToString(), (string)ResolveResourceId(125014), sourceWidth.ToString(), (string)ResolveResourceId(115682), sourceHeight.ToString(), (string)ResolveResourceId(123942), RightMarginX.ToString(), (string)ResolveResourceId(115682), RightMarginY.ToString(), (string)ResolveResourceId(125030), GetClientSize(LeftImage).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(LeftImage).Height.ToString(), (string)ResolveResourceId(124870), GetClientSize(RightImage).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(RightImage).Height.ToString() }));
+            WriteLogEntry(ConcatStrings(new string[] { (string)ResolveResourceId(124902), ComputeFrameTime().ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(124986), ComputeFrameRate().ToString(), (string)ResolveResourceId(125014), sourceWidth.ToString(), (string)ResolveResourceId(115682), sourceHeight.ToString(), (string)ResolveResourceId(123942), RightMarginX.ToString(), (string)ResolveResourceId(115682), RightMarginY.ToString(), (string)ResolveResourceId(125030), GetClientSize(LeftImage).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(LeftImage).Height.ToString(), (string)ResolveResourceId(124870), GetClientSize(RightImage).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(RightImage).Height.ToString() }));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -55,7 +55,7 @@ namespace ImageViewer2
 
             bool redrawSuspended = false;
             // ActiveHost is preferred. FallbackControl is used only when no host is active.
-            object hostObject = ActiveHost != null ? fqx(ActiveHost) : FallbackControl;
+            object hostObject = ActiveHost != null ? GetHostPanel(ActiveHost) : FallbackControl;
             System.Windows.Forms.Control host = (System.Windows.Forms.Control)hostObject;
             try
             {
@@ -68,22 +68,22 @@ namespace ImageViewer2
                     redrawSuspended = true;
                 }
 
-                fti(LeftImage, leftVisible);
-                fti(RightImage, rightVisible);
+                SetControlVisible(LeftImage, leftVisible);
+                SetControlVisible(RightImage, rightVisible);
                 if (leftVisible)
                 {
-                    ftl(LeftImage);
+                    BringControlToFront(LeftImage);
                 }
 
                 if (rightVisible)
                 {
-                    ftl(RightImage);
+                    BringControlToFront(RightImage);
                 }
 
                 // FailureTarget and ReleaseTarget are passed to ftl after the images on every
                 // repaint, whichever sides are visible.
-                ftl(FailureTarget);
-                ftl(ReleaseTarget);
+                BringControlToFront(FailureTarget);
+                BringControlToFront(ReleaseTarget);
             }
             finally
             {
@@ -167,12 +167,12 @@ namespace ImageViewer2
                 BothImagesLoaded = false;
                 if (LeftImage != null)
                 {
-                    fti(LeftImage, false);
+                    SetControlVisible(LeftImage, false);
                 }
 
                 if (RightImage != null)
                 {
-                    fti(RightImage, false);
+                    SetControlVisible(RightImage, false);
                 }
 
                 InvalidateControl(LeftPlaceholder);
@@ -200,7 +200,7 @@ namespace ImageViewer2
                 InvalidateControl(RightPlaceholder);
             }
 
-            ReleaseResource(ConcatFour(ResolveResourceId(125060), IsControlVisible(LeftImage) ? ConcatThree(GetClientSize(LeftImage).Width.ToString(), ResolveResourceId(115682), GetClientSize(LeftImage).Height.ToString()) : ResolveResourceId(125164), ResolveResourceId(124870), IsControlVisible(RightImage) ? ConcatThree(GetClientSize(RightImage).Width.ToString(), ResolveResourceId(115682), GetClientSize(RightImage).Height.ToString()) : ResolveResourceId(125164)));
+            WriteLogEntry(ConcatFour(ResolveResourceId(125060), IsControlVisible(LeftImage) ? ConcatThree(GetClientSize(LeftImage).Width.ToString(), ResolveResourceId(115682), GetClientSize(LeftImage).Height.ToString()) : ResolveResourceId(125164), ResolveResourceId(124870), IsControlVisible(RightImage) ? ConcatThree(GetClientSize(RightImage).Width.ToString(), ResolveResourceId(115682), GetClientSize(RightImage).Height.ToString()) : ResolveResourceId(125164)));
             return true;
         }
 
@@ -229,7 +229,7 @@ namespace ImageViewer2
             // The state is logged only when a busy operation is actually being cleared.
             if (isBusy && clearBusy)
             {
-                ReleaseResource(ConcatFour(ResolveResourceId(125180), BothImagesLoaded ? ResolveResourceId(124864) : ResolveResourceId(124858), ResolveResourceId(125256), NeedsRedraw ? ResolveResourceId(124864) : ResolveResourceId(124858)));
+                WriteLogEntry(ConcatFour(ResolveResourceId(125180), BothImagesLoaded ? ResolveResourceId(124864) : ResolveResourceId(124858), ResolveResourceId(125256), NeedsRedraw ? ResolveResourceId(124864) : ResolveResourceId(124858)));
             }
 
             if (clearBusy)
@@ -254,12 +254,12 @@ namespace ImageViewer2
 
             if (LeftImage != null)
             {
-                fti(LeftImage, false);
+                SetControlVisible(LeftImage, false);
             }
 
             if (RightImage != null)
             {
-                fti(RightImage, false);
+                SetControlVisible(RightImage, false);
             }
         }
 
@@ -268,7 +268,7 @@ namespace ImageViewer2
         {
             if (isBusy)
             {
-                ReleaseResource(ConcatFour(ResolveResourceId(125276), BothImagesLoaded ? ResolveResourceId(124864) : ResolveResourceId(124858), ResolveResourceId(125256), NeedsRedraw ? ResolveResourceId(124864) : ResolveResourceId(124858)));
+                WriteLogEntry(ConcatFour(ResolveResourceId(125276), BothImagesLoaded ? ResolveResourceId(124864) : ResolveResourceId(124858), ResolveResourceId(125256), NeedsRedraw ? ResolveResourceId(124864) : ResolveResourceId(124858)));
             }
 
             // isBusy is always cleared. It is logged only if it was set.
@@ -305,7 +305,7 @@ namespace ImageViewer2
                 return System.Drawing.RectangleF.Empty;
             }
 
-            System.Drawing.Rectangle viewport = fts(panel);
+            System.Drawing.Rectangle viewport = GetClientBounds(panel);
             // MaxInt keeps each scaled side at least 1 pixel, so a zero size or zoom still yields
             // a drawable rectangle. The cast truncates, so 333 * 0.5 gives 166.
             int scaledWidth = MaxInt(1, (int)(width * zoom));
@@ -313,8 +313,8 @@ namespace ImageViewer2
             // When the scaled image is wider than the viewport it keeps the panel's current X
             // offset from ftt; otherwise it is centred. For example, width 640 at zoom 0.5 gives
             // 320, and in an 800-wide viewport left is (800 - 320) / 2 = 240.
-            int left = viewport.Width < scaledWidth ? ftt(panel).X : (viewport.Width - scaledWidth) / 2;
-            int top = viewport.Height < scaledHeight ? ftt(panel).Y : (viewport.Height - scaledHeight) / 2;
+            int left = viewport.Width < scaledWidth ? GetScrollPosition(panel).X : (viewport.Width - scaledWidth) / 2;
+            int top = viewport.Height < scaledHeight ? GetScrollPosition(panel).Y : (viewport.Height - scaledHeight) / 2;
             System.Drawing.Rectangle imageRect = new System.Drawing.Rectangle(left, top, scaledWidth, scaledHeight);
 
             System.Drawing.Rectangle visible = viewport;
@@ -348,7 +348,7 @@ namespace ImageViewer2
             }
 
             System.Drawing.RectangleF destination = ComputeImageBounds(panel, target, width, height, zoom);
-            uint pitch = ftx(fst(panel));
+            uint pitch = ToArgbValue(GetBackgroundColor(panel));
             uint filter = 0u;
             // Zoom below 0.25 selects filter 6, and zoom from 0.25 to just under 0.5 selects
             // filter 4. Zoom of 0.5 and above, and zoom of 0 or less, keep filter 0.
@@ -374,7 +374,7 @@ namespace ImageViewer2
                 return true;
             }
 
-            ReleaseResource(ConcatStrings(new string[] { (string)ResolveResourceId(125394), mode, (string)ResolveResourceId(125474), error, (string)ResolveResourceId(125492), GetClientSize(target).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(target).Height.ToString(), (string)ResolveResourceId(125514), destination.X.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(7648), destination.Y.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(7648), destination.Width.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(115682), destination.Height.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(125530), zoom.ToString((string)ResolveResourceId(125546)) }));
+            WriteLogEntry(ConcatStrings(new string[] { (string)ResolveResourceId(125394), mode, (string)ResolveResourceId(125474), error, (string)ResolveResourceId(125492), GetClientSize(target).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(target).Height.ToString(), (string)ResolveResourceId(125514), destination.X.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(7648), destination.Y.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(7648), destination.Width.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(115682), destination.Height.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(125530), zoom.ToString((string)ResolveResourceId(125546)) }));
             // A failed draw marks the view dirty and drops the loaded state without redrawing. It
             // also leaves isBusy untouched, so the caller's busy flag survives.
             NeedsRedraw = true;

@@ -69,7 +69,7 @@ namespace ImageViewer2
 			}
 			// The failure line records the error, the frame image, the client size, the bounds and
 			// the zoom, so the failed draw can be reproduced from the log alone.
-			ReleaseResource(ConcatStrings(new string[]
+			WriteLogEntry(ConcatStrings(new string[]
 			{
 				(string)ResolveResourceId(125554), label, (string)ResolveResourceId(125474), error ?? string.Empty, (string)ResolveResourceId(125636), (string)GetFrameImage(source), (string)ResolveResourceId(125492),
 				GetClientSize(host).Width.ToString(), (string)ResolveResourceId(115682), GetClientSize(host).Height.ToString(), (string)ResolveResourceId(125514), bounds.X.ToString((string)ResolveResourceId(124098)), (string)ResolveResourceId(7648),
@@ -262,7 +262,7 @@ namespace ImageViewer2
 			// The session token combines the start time with this form's hash code, so reports
 			// from several forms in one log can be told apart.
 			busyToken = ConcatThree(now.ToString((string)ResolveResourceId(125758)), ResolveResourceId(125796), GetHashCode().ToString((string)ResolveResourceId(125802)));
-			startTicks = GetTickCount();
+			startTicks = ReadTimestamp();
 			dropCount = 0;
 			pageHeight = 0;
 			pageIndex = 0;
@@ -347,7 +347,7 @@ namespace ImageViewer2
 			}
 			// Ticks are converted to milliseconds with Stopwatch.Frequency. The pass rate is then
 			// dropCount per second, for example 30 passes in 1500 ms gives 20.
-			double elapsed = (GetTickCount() - startTicks) * 1000d / Stopwatch.Frequency;
+			double elapsed = (ReadTimestamp() - startTicks) * 1000d / Stopwatch.Frequency;
 			// Each divisor is clamped to 1, so an average with zero samples prints 0 instead of
 			// dividing by zero. For example, drawMillis 12.0 over pageHeight 4 gives 3.0 ms per
 			// draw.
@@ -382,7 +382,7 @@ namespace ImageViewer2
 				zoomFactor,
 				ShowGuides ? 1 : 0
 			});
-			ReleaseResource(report);
+			WriteLogEntry(report);
 		}
 
 		/// <summary>
@@ -454,7 +454,7 @@ namespace ImageViewer2
 			isLoading = true;
 			// Without a live window handle BeginInvoke cannot be used, so the queue is processed
 			// synchronously instead.
-			if (IsHandleReady(this) && !IsShuttingDown(this))
+			if (IsControlHandleCreated(this) && !IsControlDisposed(this))
 			{
 				BeginInvokeOn(this, new MethodInvoker(RefreshIfNotBusy));
 			}
@@ -513,7 +513,7 @@ namespace ImageViewer2
 			{
 				DisposeContext(hostContext);
 			}
-			ReleaseLayers();
+			ReleaseView();
 			base.OnClosing(e);
 		}
 	}

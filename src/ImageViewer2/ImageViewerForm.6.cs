@@ -16,74 +16,74 @@ namespace ImageViewer2
         {
             // A second call returns here, so closing the window more than once frees nothing
             // twice.
-            if (fdm)
+            if (isMinimized)
             {
                 return;
             }
-            fdm = true;
+            isMinimized = true;
 
-            if (fdt != null)
+            if (RefreshTimer != null)
             {
                 // The split is detached before it is disposed and the field cleared, so no later
                 // call reaches a disposed split.
-                DetachSplit(fdt);
-                DisposeSplit(fdt);
-                fdt = null;
+                ftn(RefreshTimer);
+                fto(RefreshTimer);
+                RefreshTimer = null;
             }
-            fdu = false;
+            isLoading = false;
             ReleaseOverlay();
 
-            if (fbh != null)
+            if (lastInput != null)
             {
-                DisposeObject(fbh);
-                fbh = null;
+                DisposeObject(lastInput);
+                lastInput = null;
             }
-            if (fbi != null)
+            if (baseLayer != null)
             {
-                DisposeObject(fbi);
-                fbi = null;
+                DisposeObject(baseLayer);
+                baseLayer = null;
             }
-            if (fbj != null)
+            if (lastInputMark != null)
             {
-                DisposeObject(fbj);
-                fbj = null;
+                DisposeObject(lastInputMark);
+                lastInputMark = null;
             }
-            if (fbk != null)
+            if (activeSource != null)
             {
-                DisposeObject(fbk);
-                fbk = null;
+                DisposeObject(activeSource);
+                activeSource = null;
             }
 
             // These references are only dropped, not disposed.
-            faa = null;
-            fab = null;
-            fac = null;
+            sourceImage = null;
+            loadedImage = null;
+            cachedThumbnail = null;
 
-            if (fbn != null)
+            if (leftLayer != null)
             {
-                DisposeImage(fbn);
+                DisposeImage(leftLayer);
             }
-            if (fbo != null)
+            if (overlayWorkingBitmap != null)
             {
-                DisposeImage(fbo);
+                DisposeImage(overlayWorkingBitmap);
             }
-            if (fbp != null)
+            if (frameBitmapA != null)
             {
-                DisposeImage(fbp);
+                DisposeImage(frameBitmapA);
             }
-            if (fbq != null)
+            if (frameBitmapB != null)
             {
-                DisposeImage(fbq);
+                DisposeImage(frameBitmapB);
             }
 
             // The fields are cleared only after all four images are disposed, so each non-null
             // image is disposed exactly once.
-            fbn = null;
-            fbo = null;
-            fbp = null;
-            fbq = null;
-            fbl = null;
-            fbm = null;
+            leftLayer = null;
+            overlayWorkingBitmap = null;
+            frameBitmapA = null;
+            frameBitmapB = null;
+            cursorLayer = null;
+            hintLayer = null;
 
             // Runs last, once every image and object has been released and set to null.
             ResetViewState(false, true);
@@ -94,8 +94,8 @@ namespace ImageViewer2
         protected override void OnShown(EventArgs e)
         {
             // The form is recorded as current both when first shown and on every later activation.
-            fdv = this;
-            CallBaseOnShown(this, e);
+            activeInstance = this;
+            base.OnShown(e);
             // Centring needs the client sizes, which are final only once the window is shown;
             // UpdateView runs after, on the centred positions.
             CenterScrollPositions();
@@ -107,8 +107,8 @@ namespace ImageViewer2
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void OnActivated(EventArgs e)
         {
-            fdv = this;
-            CallBaseOnActivated(this, e);
+            activeInstance = this;
+            base.OnActivated(e);
         }
 
         /// <version>06.07.2025</version> 
@@ -117,29 +117,29 @@ namespace ImageViewer2
         {
             // With no image, the previous width and height are kept, so the content size still
             // reflects the last image.
-            if (faa != null)
+            if (sourceImage != null)
             {
-                fad = GetImageWidth(faa);
-                fae = GetImageHeight(faa);
+                sourceWidth = GetImageWidth(sourceImage);
+                sourceHeight = GetImageHeight(sourceImage);
             }
-            if (fab != null)
+            if (loadedImage != null)
             {
-                faf = GetImageWidth(fab);
-                fag = GetImageHeight(fab);
+                RightMarginX = GetImageWidth(loadedImage);
+                RightMarginY = GetImageHeight(loadedImage);
             }
             // The cast truncates; an 801-pixel width at zoom 0.5 gives 400.
-            SetContentSize(feh, new Size((int)(fad * fah), (int)(fae * fah)));
-            SetContentSize(fei, new Size((int)(faf * fai), (int)(fag * fai)));
+            SetContentSize(LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor), (int)(sourceHeight * zoomFactor)));
+            SetContentSize(RightPlaceholder, new Size((int)(RightMarginX * RightZoom), (int)(RightMarginY * RightZoom)));
         }
 
         /// <version>12.07.2025</version>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void CenterScrollPositions()
         {
-            Rectangle viewport = new Rectangle(new Point(0, 0), GetClientSize(feh));
-            Point position = GetScrollPosition(feh);
-            int width = (int)(fad * fah);
-            int height = (int)(fae * fah);
+            Rectangle viewport = new Rectangle(new Point(0, 0), GetClientSize(LeftPlaceholder));
+            Point position = GetScrollPosition(LeftPlaceholder);
+            int width = (int)(sourceWidth * zoomFactor);
+            int height = (int)(sourceHeight * zoomFactor);
             if (viewport.Width < width)
             {
                 // The shift binds more loosely than the subtraction, so this halves the excess:
@@ -151,12 +151,12 @@ namespace ImageViewer2
             {
                 position.Y = height - viewport.Height >> 1;
             }
-            SetScrollPosition(feh, position);
+            SetScrollPosition(LeftPlaceholder, position);
 
-            viewport = new Rectangle(new Point(0, 0), GetClientSize(fei));
-            position = GetScrollPosition(fei);
-            width = (int)(faf * fai);
-            height = (int)(fag * fai);
+            viewport = new Rectangle(new Point(0, 0), GetClientSize(RightPlaceholder));
+            position = GetScrollPosition(RightPlaceholder);
+            width = (int)(RightMarginX * RightZoom);
+            height = (int)(RightMarginY * RightZoom);
             if (viewport.Width < width)
             {
                 position.X = width - viewport.Width >> 1;
@@ -165,7 +165,7 @@ namespace ImageViewer2
             {
                 position.Y = height - viewport.Height >> 1;
             }
-            SetScrollPosition(fei, position);
+            SetScrollPosition(RightPlaceholder, position);
         }
 
         /// <version>23.10.2025</version>
@@ -198,8 +198,8 @@ namespace ImageViewer2
         private void OnZoomChanged(object sender, EventArgs e)
         {
             // Adding 0.5 rounds to the nearest percent: zoom 1.256 shows 126, 1.254 shows 125.
-            int percent = (int)(fah * 100f + 0.5);
-            SetItemText(fem, ConcatTwo(percent.ToString(), ResolveResourceId(115902)));
+            int percent = (int)(zoomFactor * 100f + 0.5);
+            SetItemText(homeButton, ConcatTwo(percent.ToString(), ResolveResourceId(115902)));
             LayoutToolbar();
         }
 
@@ -207,7 +207,7 @@ namespace ImageViewer2
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnViewMouseDown(object sender, MouseEventArgs e)
         {
-            if (!fal)
+            if (!dragFirstActive)
             {
                 return;
             }
@@ -216,30 +216,30 @@ namespace ImageViewer2
             Point position;
             // A plain left click drags both views; a right click or a pan click drags only the
             // main view.
-            if (GetMouseButton(e) == MouseButtons.Left && !IsPanClick(e))
+            if (GetMouseButton(e) == MouseButtons.Left && !IsControlLeftClick(e))
             {
-                SetControlCursor(feh, faw);
-                fam = true;
-                fan = true;
+                SetControlCursor(LeftPlaceholder, clipboardData);
+                isSelecting = true;
+                dragActive = true;
                 // Only the converted point of the grab is kept; location is overwritten and
                 // unused.
-                ConvertToPrimaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out faj);
-                ConvertToSecondaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out fak);
-                position = GetScrollPosition(feh);
+                ConvertToPrimaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out dragStart);
+                ConvertToSecondaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out dragCurrent);
+                position = GetScrollPosition(LeftPlaceholder);
                 // Scroll positions are stored negated, as positive offsets, and compared the same
                 // way in OnViewMouseMove.
-                fao = new Point(-position.X, -position.Y);
-                position = GetScrollPosition(fei);
-                fap = new Point(-position.X, -position.Y);
+                selectionStart = new Point(-position.X, -position.Y);
+                position = GetScrollPosition(RightPlaceholder);
+                selectionEnd = new Point(-position.X, -position.Y);
             }
-            else if (GetMouseButton(e) == MouseButtons.Right || IsPanClick(e))
+            else if (GetMouseButton(e) == MouseButtons.Right || IsControlLeftClick(e))
             {
-                SetControlCursor(feh, faw);
-                fam = true;
-                fan = false;
-                ConvertToPrimaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out faj);
-                position = GetScrollPosition(feh);
-                fao = new Point(-position.X, -position.Y);
+                SetControlCursor(LeftPlaceholder, clipboardData);
+                isSelecting = true;
+                dragActive = false;
+                ConvertToPrimaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out dragStart);
+                position = GetScrollPosition(LeftPlaceholder);
+                selectionStart = new Point(-position.X, -position.Y);
             }
         }
 
@@ -247,37 +247,37 @@ namespace ImageViewer2
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void OnViewMouseMove(object sender, MouseEventArgs e)
         {
-            if (!fam)
+            if (!isSelecting)
             {
                 return;
             }
 
             Point location;
             Point current;
-            if (fan)
+            if (dragActive)
             {
-                Rectangle primaryRect = GetClientRectangle(feh);
-                int primaryWidth = (int)(fad * fah);
-                int primaryHeight = (int)(fae * fah);
+                Rectangle primaryRect = GetClientBounds(LeftPlaceholder);
+                int primaryWidth = (int)(sourceWidth * zoomFactor);
+                int primaryHeight = (int)(sourceHeight * zoomFactor);
                 ConvertToPrimaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out current);
-                int shiftX = current.X - faj.X;
-                int shiftY = current.Y - faj.Y;
+                int shiftX = current.X - dragStart.X;
+                int shiftY = current.Y - dragStart.Y;
                 // The new offset is the grab offset minus the mouse shift, floored at 0 and then
                 // capped at content minus viewport, so the cap is applied last. Offset 100 with
                 // the mouse moved 30 right gives 70.
-                int primaryX = MinInt(primaryWidth - primaryRect.Width, MaxInt(-shiftX + fao.X, 0));
-                int primaryY = MinInt(primaryHeight - primaryRect.Height, MaxInt(-shiftY + fao.Y, 0));
+                int primaryX = MinInt(primaryWidth - primaryRect.Width, MaxInt(-shiftX + selectionStart.X, 0));
+                int primaryY = MinInt(primaryHeight - primaryRect.Height, MaxInt(-shiftY + selectionStart.Y, 0));
 
-                Rectangle secondaryRect = GetClientRectangle(fei);
-                int secondaryWidth = (int)(faf * fai);
-                int secondaryHeight = (int)(fag * fai);
+                Rectangle secondaryRect = GetClientBounds(RightPlaceholder);
+                int secondaryWidth = (int)(RightMarginX * RightZoom);
+                int secondaryHeight = (int)(RightMarginY * RightZoom);
                 // The main view's shift is applied to the companion view, so both move by the same
                 // amount even at different zooms.
-                int secondaryX = MinInt(secondaryWidth - secondaryRect.Width, MaxInt(-shiftX + fap.X, 0));
-                int secondaryY = MinInt(secondaryHeight - secondaryRect.Height, MaxInt(-shiftY + fap.Y, 0));
+                int secondaryX = MinInt(secondaryWidth - secondaryRect.Width, MaxInt(-shiftX + selectionEnd.X, 0));
+                int secondaryY = MinInt(secondaryHeight - secondaryRect.Height, MaxInt(-shiftY + selectionEnd.Y, 0));
 
-                Point primaryPosition = GetScrollPosition(feh);
-                Point secondaryPosition = GetScrollPosition(fei);
+                Point primaryPosition = GetScrollPosition(LeftPlaceholder);
+                Point secondaryPosition = GetScrollPosition(RightPlaceholder);
                 // Positions are written only when they change, so a drag that hits the edge makes
                 // no redundant scroll or refresh.
                 bool primaryChanged = primaryX != -primaryPosition.X || primaryY != -primaryPosition.Y;
@@ -285,11 +285,11 @@ namespace ImageViewer2
 
                 if (primaryChanged)
                 {
-                    SetScrollPosition(feh, new Point(primaryX, primaryY));
+                    SetScrollPosition(LeftPlaceholder, new Point(primaryX, primaryY));
                 }
                 if (secondaryChanged)
                 {
-                    SetScrollPosition(fei, new Point(secondaryX, secondaryY));
+                    SetScrollPosition(RightPlaceholder, new Point(secondaryX, secondaryY));
                 }
                 if (primaryChanged || secondaryChanged)
                 {
@@ -299,17 +299,17 @@ namespace ImageViewer2
             }
             else
             {
-                Rectangle viewRect = GetClientRectangle(feh);
-                int width = (int)(fad * fah);
-                int height = (int)(fae * fah);
+                Rectangle viewRect = GetClientBounds(LeftPlaceholder);
+                int width = (int)(sourceWidth * zoomFactor);
+                int height = (int)(sourceHeight * zoomFactor);
                 ConvertToPrimaryPoint(new Point(GetMouseX(e), GetMouseY(e)), out location, out current);
-                int x = MinInt(width - viewRect.Width, MaxInt(-(current.X - faj.X) + fao.X, 0));
-                int y = MinInt(height - viewRect.Height, MaxInt(-(current.Y - faj.Y) + fao.Y, 0));
+                int x = MinInt(width - viewRect.Width, MaxInt(-(current.X - dragStart.X) + selectionStart.X, 0));
+                int y = MinInt(height - viewRect.Height, MaxInt(-(current.Y - dragStart.Y) + selectionStart.Y, 0));
 
-                Point position = GetScrollPosition(feh);
+                Point position = GetScrollPosition(LeftPlaceholder);
                 if (x != -position.X || y != -position.Y)
                 {
-                    SetScrollPosition(feh, new Point(x, y));
+                    SetScrollPosition(LeftPlaceholder, new Point(x, y));
                     ScheduleRefresh(true, false);
                 }
             }
@@ -320,12 +320,12 @@ namespace ImageViewer2
         private void OnViewMouseUp(object sender, MouseEventArgs e)
         {
             // The drag ends only if one was started while dragging was enabled.
-            bool wasDragging = fam && fal;
+            bool wasDragging = isSelecting && dragFirstActive;
             if (wasDragging)
             {
-                SetControlCursor(feh, fav);
-                fam = false;
-                fan = false;
+                SetControlCursor(LeftPlaceholder, historyCursor);
+                isSelecting = false;
+                dragActive = false;
                 // Processes refreshes queued during the drag so the final position is drawn.
                 ProcessRefreshQueue();
             }

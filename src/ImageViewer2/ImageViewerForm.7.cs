@@ -291,7 +291,7 @@ namespace ImageViewer2
             Point imagePoint;
             // A left press with no pan gesture starts a selection; a right press or a pan gesture
             // falls through to panning.
-            if (e.Button == MouseButtons.Left && !IsPanGesture(e))
+            if (e.Button == MouseButtons.Left && !IsControlLeftClick(e))
             {
                 SetControlCursor(RightPlaceholder, clipboardData);
                 isSelecting = true;
@@ -309,7 +309,7 @@ namespace ImageViewer2
                 return;
             }
 
-            if (e.Button != MouseButtons.Right && !IsPanGesture(e))
+            if (e.Button != MouseButtons.Right && !IsControlLeftClick(e))
             {
                 return;
             }

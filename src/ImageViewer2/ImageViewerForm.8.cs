@@ -15,7 +15,7 @@ namespace ImageViewer2
 			// pane scrolls, further down.
 			if (isSelecting && dragActive)
 			{
-				Rectangle leftRect = GetClientRectangle(LeftPlaceholder);
+				Rectangle leftRect = GetClientBounds(LeftPlaceholder);
 				int leftWidth = (int)(sourceWidth * zoomFactor);
 				int leftHeight = (int)(sourceHeight * zoomFactor);
 				System.Drawing.Point primaryPoint;
@@ -30,7 +30,7 @@ namespace ImageViewer2
 				int leftX = MinInt(leftWidth - leftRect.Width, MaxInt(-deltaX + selectionStart.X, 0));
 				int leftY = MinInt(leftHeight - leftRect.Height, MaxInt(-deltaY + selectionStart.Y, 0));
 
-				Rectangle rightRect = GetClientRectangle(RightPlaceholder);
+				Rectangle rightRect = GetClientBounds(RightPlaceholder);
 				int rightWidth = (int)(RightMarginX * RightZoom);
 				int rightHeight = (int)(RightMarginY * RightZoom);
 				int rightX = MinInt(rightWidth - rightRect.Width, MaxInt(-deltaX + selectionEnd.X, 0));
@@ -55,7 +55,7 @@ namespace ImageViewer2
 
 			if (dragActive)
 			{
-				Rectangle rightRect = GetClientRectangle(RightPlaceholder);
+				Rectangle rightRect = GetClientBounds(RightPlaceholder);
 				int rightWidth = (int)(RightMarginX * RightZoom);
 				int rightHeight = (int)(RightMarginY * RightZoom);
 				System.Drawing.Point primaryPoint;
@@ -194,7 +194,7 @@ namespace ImageViewer2
 				if ((current is System.Windows.Forms.NumericUpDown)) return true;
 				if ((current is System.Windows.Forms.DomainUpDown)) return true;
 				if ((current is System.Windows.Forms.DataGridView)) return true;
-				current = (System.Windows.Forms.Control)GetParentControl(current);
+				current = (System.Windows.Forms.Control)ReadParentControl(current);
 			}
 
 			return false;
@@ -254,8 +254,8 @@ namespace ImageViewer2
 			RightZoom = newZoom;
 
 			// Content sizes are rounded to the nearest pixel, matching the clamp bounds above.
-			ApplyBounds((FlickerFreePanel)LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor + 0.5), (int)(sourceHeight * zoomFactor + 0.5)), new System.Drawing.Point(leftX, leftY));
-			ApplyBounds((FlickerFreePanel)RightPlaceholder, new Size((int)(RightMarginX * RightZoom + 0.5), (int)(RightMarginY * RightZoom + 0.5)), new System.Drawing.Point(rightX, rightY));
+			ApplyPanelLayout((FlickerFreePanel)LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor + 0.5), (int)(sourceHeight * zoomFactor + 0.5)), new System.Drawing.Point(leftX, leftY));
+			ApplyPanelLayout((FlickerFreePanel)RightPlaceholder, new Size((int)(RightMarginX * RightZoom + 0.5), (int)(RightMarginY * RightZoom + 0.5)), new System.Drawing.Point(rightX, rightY));
 
 			// The event is raised only when there are subscribers. Its EventArgs is null.
 			if (zoomChanged != null)
@@ -297,8 +297,8 @@ namespace ImageViewer2
 			rightY = MinInt(MaxInt(0, rightY), MaxInt(0, (int)(RightMarginY * newZoom + 0.5) - rightClient.Height));
 			RightZoom = newZoom;
 
-			ApplyBounds((FlickerFreePanel)LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor), (int)(sourceHeight * zoomFactor)), new System.Drawing.Point(leftX, leftY));
-			ApplyBounds((FlickerFreePanel)RightPlaceholder, new Size((int)(RightMarginX * RightZoom), (int)(RightMarginY * RightZoom)), new System.Drawing.Point(rightX, rightY));
+			ApplyPanelLayout((FlickerFreePanel)LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor), (int)(sourceHeight * zoomFactor)), new System.Drawing.Point(leftX, leftY));
+			ApplyPanelLayout((FlickerFreePanel)RightPlaceholder, new Size((int)(RightMarginX * RightZoom), (int)(RightMarginY * RightZoom)), new System.Drawing.Point(rightX, rightY));
 
 			if (zoomChanged != null)
 				InvokeEventHandler(zoomChanged, this, null);

@@ -77,7 +77,7 @@ namespace ImageViewer2
 			clientSize = GetClientSize(RightPlaceholder);
 			// The right vertical offset subtracts half the control height rather than half the
 			// client height.
-			int rightY = (int)((-scroll.Y + clientSize.Height / 2d) * rightScaleY - GetControlHeight(RightPlaceholder) / 2d + 0.5);
+			int rightY = (int)((-scroll.Y + clientSize.Height / 2d) * rightScaleY - ReadControlHeight(RightPlaceholder) / 2d + 0.5);
 			clientSize = GetClientSize(RightPlaceholder);
 			rightX = MinInt(MaxInt(0, rightX), MaxInt(0, (int)(RightMarginX * newZoom + 0.5) - clientSize.Width));
 			clientSize = GetClientSize(RightPlaceholder);
@@ -87,11 +87,11 @@ namespace ImageViewer2
 			RightZoom = newZoom;
 			// Size and scroll position are applied together for each panel, after both zooms have
 			// been committed.
-			ApplyBounds((FlickerFreePanel)LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor), (int)(sourceHeight * zoomFactor)), new Point(leftX, leftY));
-			ApplyBounds((FlickerFreePanel)RightPlaceholder, new Size((int)(RightMarginX * RightZoom), (int)(RightMarginY * RightZoom)), new Point(rightX, rightY));
+			ApplyPanelLayout((FlickerFreePanel)LeftPlaceholder, new Size((int)(sourceWidth * zoomFactor), (int)(sourceHeight * zoomFactor)), new Point(leftX, leftY));
+			ApplyPanelLayout((FlickerFreePanel)RightPlaceholder, new Size((int)(RightMarginX * RightZoom), (int)(RightMarginY * RightZoom)), new Point(rightX, rightY));
 			if (zoomChanged != null)
 			{
-				RaiseEvent(zoomChanged, this, null);
+				InvokeEventHandler(zoomChanged, this, null);
 			}
 			UpdateView();
 		}
@@ -122,7 +122,7 @@ namespace ImageViewer2
 			Rectangle rectangle = new Rectangle(new Point(0, 0), size);
 			// The smaller of the two axis ratios keeps the whole left image visible. For example,
 			// an 800x600 area over a 1600x900 image gives min(0.5, 0.667) = 0.5.
-			zoomFactor = MinFloat((float)rectangle.Width / (float)sourceWidth, (float)rectangle.Height / (float)sourceHeight);
+			zoomFactor = MinSingle((float)rectangle.Width / (float)sourceWidth, (float)rectangle.Height / (float)sourceHeight);
 			RightZoom = zoomFactor;
 			FindZoomStepIndex();
 			ApplyLayout();
@@ -135,7 +135,7 @@ namespace ImageViewer2
 			Rectangle rectangle = new Rectangle(new Point(0, 0), size);
 			// Same fit, but measured against the right image dimensions. Both sides then share
 			// that zoom.
-			zoomFactor = MinFloat((float)rectangle.Width / (float)RightMarginX, (float)rectangle.Height / (float)RightMarginY);
+			zoomFactor = MinSingle((float)rectangle.Width / (float)RightMarginX, (float)rectangle.Height / (float)RightMarginY);
 			RightZoom = zoomFactor;
 			FindZoomStepIndex();
 			ApplyLayout();
@@ -145,7 +145,7 @@ namespace ImageViewer2
 		private void HandleSaveImage(object sender, EventArgs e)
 		{
 			// Saving runs only while the form is docked as a document.
-			if (!IsDockState(this, fu.DockState2.Document))
+			if (!CheckEntry(this, fu.DockState2.Document))
 			{
 				return;
 			}
@@ -153,30 +153,30 @@ namespace ImageViewer2
 			{
 				// The button text is cleared and the form refreshed before capture, so the label
 				// does not appear in the screenshot.
-				SetControlText(buttonHandle, string.Empty);
+				SetItemText(buttonHandle, string.Empty);
 			}
-			RefreshForm(this);
+			RefreshControl(this);
 			SaveFileDialog saveFileDialog = new SaveFileDialog();
 			try
 			{
-				SetDialogTitle(saveFileDialog, GetResourceString(ResolveResourceId(1506)));
-				SetDialogFilter(saveFileDialog, GetResourceString(ResolveResourceId(2186)));
+				SetDialogTitle(saveFileDialog, Translate(ResolveResourceId(1506)));
+				SetDialogFilter(saveFileDialog, Translate(ResolveResourceId(2186)));
 				SetOverwritePrompt(saveFileDialog, false);
-				if (ShowFileDialog(saveFileDialog) == DialogResult.OK)
+				if (ShowDialogOf(saveFileDialog) == DialogResult.OK)
 				{
 					try
 					{
-						Rectangle rectangle = ToScreenRectangle(this, GetClientRectangle(this));
+						Rectangle rectangle = ToScreenRectangle(this, GetClientBounds(this));
 						Bitmap item = new Bitmap(rectangle.Width, rectangle.Height);
 						try
 						{
-							Graphics graphics = (Graphics)GetImageGraphics(item);
+							Graphics graphics = (Graphics)CreateGraphicsFromImage(item);
 							try
 							{
 								// Copies the form's client area from the screen, so anything
 								// overlapping the window at that moment is captured too.
-								CopyFromScreen(graphics, rectangle.Left, rectangle.Top, 0, 0, GetImageSize(item));
-								SaveBitmap(item, GetFileName(saveFileDialog), GetSaveFormat());
+								CopyScreenPixels(graphics, rectangle.Left, rectangle.Top, 0, 0, GetImageSize(item));
+								SaveImageAs(item, GetDialogFileName(saveFileDialog), GetPngFormat());
 							}
 							finally
 							{
@@ -196,7 +196,7 @@ namespace ImageViewer2
 					}
 					catch (Exception ex)
 					{
-						ShowMessage(GetExceptionMessage(ex));
+						ShowPromptDialog(GetExceptionMessage(ex));
 					}
 				}
 			}
@@ -211,7 +211,7 @@ namespace ImageViewer2
 			{
 				// Restores the button label after the dialog closes, whether or not a file was
 				// saved.
-				SetControlText(buttonHandle, GetResourceString(ResolveResourceId(120968)));
+				SetItemText(buttonHandle, Translate(ResolveResourceId(120968)));
 			}
 		}
 
@@ -324,7 +324,7 @@ namespace ImageViewer2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void HandleShowInfo(object sender, EventArgs e)
 		{
-			ShowInformation(this);
+			CloseForm(this);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -354,7 +354,7 @@ namespace ImageViewer2
 			SetBorderStyle(viewer, FormBorderStyle.None);
 			SetWindowState(viewer, FormWindowState.Maximized);
 			SetTopMost(viewer, true);
-			ShowForm(viewer);
+			ShowControl(viewer);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -124,12 +124,12 @@ namespace ImageViewer2
             // FallbackControl.Panel1
             // 
             this.FallbackControl.Panel1.Controls.Add(this.LeftPlaceholder);
-            this.FallbackControl.Panel1.MouseMove += new System.Windows.Forms.MouseEventHandler(this.HandleMouseMove);
+            this.FallbackControl.Panel1.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.HandleMouseMove);
             // 
             // FallbackControl.Panel2
             // 
             this.FallbackControl.Panel2.Controls.Add(this.RightPlaceholder);
-            this.FallbackControl.Panel2.MouseMove += new System.Windows.Forms.MouseEventHandler(this.HandleMouseMove);
+            this.FallbackControl.Panel2.MouseWheel += new System.Windows.Forms.MouseEventHandler(this.HandleMouseMove);
             this.FallbackControl.Size = new System.Drawing.Size(803, 551);
             this.FallbackControl.SplitterDistance = 401;
             this.FallbackControl.SplitterWidth = 1;
@@ -144,9 +144,9 @@ namespace ImageViewer2
             this.LeftPlaceholder.TabIndex = 0;
             this.LeftPlaceholder.Paint += new System.Windows.Forms.PaintEventHandler(this.PaintPrimary);
             this.LeftPlaceholder.MouseDoubleClick += new System.Windows.Forms.MouseEventHandler(this.HandleMaximizeClick);
-            this.LeftPlaceholder.MouseDown += new System.Windows.Forms.MouseEventHandler(this.HandleMouseDrag);
-            this.LeftPlaceholder.MouseMove += new System.Windows.Forms.MouseEventHandler(this.UpdateSelectionDrag);
-            this.LeftPlaceholder.MouseUp += new System.Windows.Forms.MouseEventHandler(this.HandleMouseUp);
+            this.LeftPlaceholder.MouseDown += new System.Windows.Forms.MouseEventHandler(this.OnViewMouseDown);
+            this.LeftPlaceholder.MouseMove += new System.Windows.Forms.MouseEventHandler(this.OnViewMouseMove);
+            this.LeftPlaceholder.MouseUp += new System.Windows.Forms.MouseEventHandler(this.OnViewMouseUp);
             // 
             // RightPlaceholder
             // 

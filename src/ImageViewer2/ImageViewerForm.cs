@@ -5,6 +5,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Animation;
+using at;
 using App.Docking3;
 using App.Docking4;
 using App.Docking5;
@@ -67,8 +68,8 @@ namespace ImageViewer2
         private readonly object defaultRightPen;
         private readonly object cachedResult;
         private readonly object cachedHandle;
-        private object LeftImage;
-        private object RightImage;
+        private Panel LeftImage;
+        private Panel RightImage;
         private bool BothImagesLoaded;
         private bool NeedsRedraw;
         private AnimatedImagePanel.DeviceState leftDocument;
@@ -76,9 +77,9 @@ namespace ImageViewer2
         private bool ShowGuides;
         private static readonly object syncRoot;
         private static readonly bool isDiagnosticsEnabled;
-        private static readonly object defaultHandler;
-        private object lastError;
-        private object lastWarning;
+        private static readonly ToolStripRenderer defaultHandler = new ButtonRenderer();
+        private ToolStrip lastError;
+        private ToolStrip lastWarning;
         private bool isBusy;
         private object busyToken;
         private long startTicks;
@@ -122,45 +123,45 @@ namespace ImageViewer2
         private bool isLoadingPage;
         private bool IsLocked;
         private object firstPageHandle;
-        private object secondPageHandle;
-        private object horizontalScrollBar;
-        private object verticalScrollBar;
-        private object leftScrollHandle;
-        private object rightScrollHandle;
-        private object mainLayout;
-        private object FallbackControl;
-        private object LeftPlaceholder;
-        private object RightPlaceholder;
-        private object FailureTarget;
-        private object ReleaseTarget;
-        private object footerToolStrip;
-        private object homeButton;
-        private object backButton;
-        private object forwardButton;
-        private object panelHandle;
-        private object buttonHandle;
-        private object labelHandle;
-        private object footerControl;
-        private object ActiveHost;
-        private object editHandle;
-        private object addressItem;
-        private object checkHandle;
-        private object borderControl;
-        private object groupHandle;
-        private object bannerControl;
-        private object accentControl;
-        private object gripHandle;
-        private object printItem;
-        private object exitItem;
-        private object canvasHandle;
-        private object openItem;
-        private object cursorHandle;
-        private object iconHandle;
-        private object copyItem;
-        private object brushHandle;
-        private object penHandle;
-        private object countField;
-        private object fullscreenItem;
+        private ToolStripPanel secondPageHandle;
+        private ToolStripPanel horizontalScrollBar;
+        private ToolStripPanel verticalScrollBar;
+        private ToolStripPanel leftScrollHandle;
+        private ToolStripContentPanel rightScrollHandle;
+        private TableLayoutPanel mainLayout;
+        private SplitContainer FallbackControl;
+        private ScrollablePanels.FlickerFreePanel LeftPlaceholder;
+        private ScrollablePanels.FlickerFreePanel RightPlaceholder;
+        private ToolStrip FailureTarget;
+        private ToolStrip ReleaseTarget;
+        private ToolStrip footerToolStrip;
+        private ToolStripLabel homeButton;
+        private ToolStripButton backButton;
+        private ToolStripButton forwardButton;
+        private ToolStripButton panelHandle;
+        private ToolStripButton buttonHandle;
+        private ToolStripButton labelHandle;
+        private ToolStripLabel footerControl;
+        private ToolStripContainer ActiveHost;
+        private ToolStripButton editHandle;
+        private ToolStripButton addressItem;
+        private ToolStripSeparator checkHandle;
+        private ToolStripLabel borderControl;
+        private ToolStripButton groupHandle;
+        private ToolStripLabel bannerControl;
+        private ToolStripLabel accentControl;
+        private ToolStripButton gripHandle;
+        private ToolStripButton printItem;
+        private ToolStripButton exitItem;
+        private ToolStripButton canvasHandle;
+        private ToolStripLabel openItem;
+        private ToolStripLabel cursorHandle;
+        private ToolStripButton iconHandle;
+        private ToolStripButton copyItem;
+        private ToolStripLabel brushHandle;
+        private ToolStripButton penHandle;
+        private ToolStripButton countField;
+        private ToolStripButton fullscreenItem;
 
         // Windows API
 
@@ -225,7 +226,7 @@ namespace ImageViewer2
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ConvertToText(object value)
         {
-            return (string)LookupValue(value);
+            return (string)Translate(value);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -292,7 +293,7 @@ namespace ImageViewer2
         {
             // Message 256 is WM_KEYDOWN, and the key code goes in wParam. The hand-made message is
             // offered to the host filter as if the form had received that keystroke.
-            Message message = CreateWindowMessage(GetControlHandle(this), 256, new IntPtr((int)key), IntPtr.Zero);
+            Message message = CreateWindowMessage(GetControlWindowHandle(this), 256, new IntPtr((int)key), IntPtr.Zero);
             // When there is no host context, the key is reported as not filtered.
             return hostContext != null && ((IMessageFilter)hostContext).PreFilterMessage(ref message);
         }
@@ -475,12 +476,12 @@ namespace ImageViewer2
                 // Runs after every message the form handles, because the child controls can bring
                 // their scroll bars back on later layout or resize messages. Bar value 3 is
                 // SB_BOTH and show value 0 hides them, so both bars go away together.
-                ShowScrollBar(GetControlWindowHandle(LeftPlaceholder), 3, 0);
+                try { ShowScrollBar(GetControlWindowHandle(LeftPlaceholder), 3, 0); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
             }
 
             if (RightPlaceholder != null && IsControlHandleCreated(RightPlaceholder))
             {
-                ShowScrollBar(GetControlWindowHandle(RightPlaceholder), 3, 0);
+                try { ShowScrollBar(GetControlWindowHandle(RightPlaceholder), 3, 0); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
             }
         }
 
@@ -552,31 +553,381 @@ namespace ImageViewer2
             InitializeSettings();
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static int CountMatchingItems(object item, int limit)
+        /// <summary>
+        /// Compares two YUV settings: each side reads its frames from the file that its settings
+        /// name, and the main window's YUV panel converts them. A setting whose file cannot be
+        /// opened fails the constructor with the reader's message.
+        /// </summary>
+        internal ImageViewerForm(AnimatedImagePanel.DeviceState leftState, AnimatedImagePanel.DeviceState rightState, MainForm owner, ImageAdjustments leftAdjustments, ImageAdjustments rightAdjustments, FrameLayout leftLayout, FrameLayout rightLayout, ImageDockContent leftContent, ImageDockContent rightContent)
+            : this(owner, leftAdjustments, rightAdjustments, leftLayout, rightLayout, leftContent, rightContent)
         {
-            // A null or disposed item counts as having no entries.
-            if (item == null || IsControlDisposed(item))
+            leftDocument = leftState;
+            overlayDimensions = rightState;
+            ImageDecoder leftDecoder = OpenDecoder(leftState);
+            ImageDecoder rightDecoder;
+            try
             {
-                return 0;
+                rightDecoder = OpenDecoder(rightState);
             }
+            catch
+            {
+                leftDecoder.Dispose();
+                throw;
+            }
+            lastInput = leftDecoder;
+            baseLayer = rightDecoder;
+            expectedLength = leftDecoder.GetBufferSize();
+            elapsedTicks = rightDecoder.GetBufferSize();
+            InitializeCompare(leftDecoder.GetPath(), rightDecoder.GetPath(), leftDecoder.FrameCount, rightDecoder.FrameCount, new Size(leftState.Width, leftState.Height), new Size(rightState.Width, rightState.Height));
+        }
 
-            int count = 0;
-            AnimationClip clip = (AnimationClip)GetEntryName(item);
-            if (clip != null)
-            {
-                count = GetCharacterCount(clip);
-            }
-            else if (IsEntryValid(item))
-            {
-                count = GetEntryLength(item);
-            }
+        /// <summary>
+        /// Compares two frame sources; the form owns them from here on and disposes them when it
+        /// closes.
+        /// </summary>
+        internal ImageViewerForm(IFrameSource leftSource, IFrameSource rightSource, MainForm owner, ImageAdjustments leftAdjustments, ImageAdjustments rightAdjustments, FrameLayout leftLayout, FrameLayout rightLayout, ImageDockContent leftContent, ImageDockContent rightContent)
+            : this(owner, leftAdjustments, rightAdjustments, leftLayout, rightLayout, leftContent, rightContent)
+        {
+            lastInputMark = leftSource;
+            activeSource = rightSource;
+            InitializeCompare(leftSource.GetName(), rightSource.GetName(), leftSource.FrameCount, rightSource.FrameCount, new Size(leftSource.Width, leftSource.Height), new Size(rightSource.Width, rightSource.Height));
+        }
 
-            // Limit is raised to at least 1, and the count is capped at limit minus 1. For
-            // example, with limit 10 and count 25 the result is 9. With limit 0 or 1 the result is
-            // always 0.
-            limit = MaxInt(1, limit);
-            return MaxInt(0, MinInt(count, limit - 1));
+        /// <summary>
+        /// What both kinds of compare share: each side's default adjustments, layout and document,
+        /// the playback signal and the window's hotkey filter.
+        /// </summary>
+        private ImageViewerForm(MainForm owner, ImageAdjustments leftAdjustments, ImageAdjustments rightAdjustments, FrameLayout leftLayout, FrameLayout rightLayout, ImageDockContent leftContent, ImageDockContent rightContent)
+        {
+            InitializeSettings();
+            defaultLeftBrush = leftAdjustments;
+            defaultRightBrush = rightAdjustments;
+            defaultLeftPen = leftLayout;
+            defaultRightPen = rightLayout;
+            cachedResult = leftContent;
+            cachedHandle = rightContent;
+            gridBrush = new ManualResetEvent(false);
+            hostContext = new HotkeyFilter(this);
+            sourceHandle = owner;
+        }
+
+        private static ImageDecoder OpenDecoder(AnimatedImagePanel.DeviceState state)
+        {
+            ImageDecoder decoder;
+            string message;
+            if (!Resolution.SourceResolver.TryResolveSource(state, out decoder, out message))
+            {
+                throw new InvalidOperationException(message);
+            }
+            return decoder;
+        }
+
+        /// <summary>
+        /// Both sides open paused on their first frame at 100 % (level 8 of the zoom table), with
+        /// panning on. The step count is the longer side's; sides of different lengths are
+        /// recorded as such.
+        /// </summary>
+        private void InitializeCompare(string leftTitle, string rightTitle, int leftFrames, int rightFrames, Size leftSize, Size rightSize)
+        {
+            firstPath = leftTitle;
+            bannerText = rightTitle;
+            columns = leftFrames;
+            bufferLength = rightFrames;
+            rotationAngle = MaxInt(MaxInt(1, columns), bufferLength);
+            axesDiffer = columns != bufferLength;
+            sourceWidth = leftSize.Width;
+            sourceHeight = leftSize.Height;
+            RightMarginX = rightSize.Width;
+            RightMarginY = rightSize.Height;
+            zoomSteps = new float[] { 1f / 16f, 1f / 12f, 1f / 8f, 1f / 6f, 1f / 4f, 1f / 3f, 1f / 2f, 2f / 3f, 1f, 1.5f, 2f, 3f, 4f, 6f, 8f, 12f, 16f };
+            zoomIndex = 8;
+            zoomFactor = RightZoom = 1f;
+            dragFirstActive = true;
+            IsLocked = true;
+            currentColumn = 0;
+            currentRow = 0;
+            InitializeComponent();
+            InitializeView();
+            SetOutputText(ResolveResourceId(126758));
+            RenderFrame();
+            RenderOverlay();
+            ApplyLayout();
+        }
+
+        static ImageViewerForm()
+        {
+            syncRoot = new object();
+        }
+
+        private void ShowPageLabel()
+        {
+            SetItemText(cursorHandle, NextColumn() + "/" + MaxInt(1, columns));
+        }
+
+        private void ShowRowLabel()
+        {
+            SetItemText(brushHandle, NextRow() + "/" + MaxInt(1, bufferLength));
+        }
+
+        private void ShowPageLabels()
+        {
+            ShowPageLabel();
+            ShowRowLabel();
+        }
+
+        /// <summary>The frame numbers are painted before the frames, while playback keeps the UI thread busy.</summary>
+        private void ResetControls()
+        {
+            InvalidateItem(cursorHandle);
+            InvalidateItem(brushHandle);
+        }
+
+        private int NextPageNumber()
+        {
+            return MaxInt(NextColumn(), NextRow());
+        }
+
+        private bool IsMultiPage()
+        {
+            return HasMultipleColumns() || HasMultipleRows();
+        }
+
+        private bool HasMultipleColumns()
+        {
+            return columns > 1;
+        }
+
+        private bool HasMultipleRows()
+        {
+            return bufferLength > 1;
+        }
+
+        /// <summary>Moves both sides by the same number of frames; each wraps round its own length.</summary>
+        private void ShiftOffsets(int delta)
+        {
+            currentColumn = WrapFrame(currentColumn + delta, columns);
+            currentRow = WrapFrame(currentRow + delta, bufferLength);
+        }
+
+        private static int WrapFrame(int index, int count)
+        {
+            count = MaxInt(1, count);
+            return (index % count + count) % count;
+        }
+
+        private void SetOutputText(string text)
+        {
+            statusText = text;
+            SetItemText(openItem, Translate(text));
+        }
+
+        /// <summary>Counts the frames shown in the current second of playback.</summary>
+        private void MeasureFrameRate(long now)
+        {
+            frameCount2++;
+            if (now - lastTick >= System.Diagnostics.Stopwatch.Frequency)
+            {
+                lastTick = now;
+                frameCount2 = 0;
+            }
+        }
+
+        /// <summary>Starts the paced playback thread once and lets it run.</summary>
+        private void ResumeRender()
+        {
+            if (activeFilter == null || !IsThreadAlive(activeFilter))
+            {
+                Thread thread = new Thread(new ThreadStart(RunLoop));
+                SetThreadBackground(thread, true);
+                activeFilter = thread;
+                StartThread(thread);
+            }
+            BeginTimerPeriod();
+            SignalEvent(gridBrush);
+        }
+
+        /// <summary>Stops the playback thread for good (the form is closing).</summary>
+        private void ReleaseOverlay()
+        {
+            activeEffect = this;
+            SignalEvent(gridBrush);
+            if (activeFilter != null && activeFilter != CurrentThreadObject())
+            {
+                JoinThreadFor(activeFilter, 1000);
+            }
+            activeFilter = null;
+            EndTimerPeriod();
+        }
+
+        /// <summary>One tick after the window is shown: the native surfaces are tried once.</summary>
+        private void ProcessPendingItems(object sender, EventArgs e)
+        {
+            ftn(RefreshTimer);
+            TryPrepareImages();
+        }
+
+        private void RefreshIfNotBusy()
+        {
+            if (IsControlDisposed(this))
+            {
+                isLoading = false;
+                return;
+            }
+            ProcessRefreshQueue();
+        }
+
+        private void RefreshLayout(object sender, EventArgs e)
+        {
+            RefreshLayout();
+        }
+
+        private void RefreshLayout()
+        {
+            LayoutToolbar();
+        }
+
+        private void HandleSplitterMoved(object sender, SplitterEventArgs e)
+        {
+            RefreshLayout();
+        }
+
+        private void HandleResize(object sender, EventArgs e)
+        {
+            RefreshLayout();
+        }
+
+        private void HandleFormShown(object sender, EventArgs e)
+        {
+            ScheduleRefresh(true, false);
+        }
+
+        private void HandleFormActivated(object sender, EventArgs e)
+        {
+            ScheduleRefresh(false, true);
+        }
+
+        /// <summary>
+        /// Sizes the toolbar columns: the flip button sits over the splitter, the zoom buttons to
+        /// its left, the playback buttons to its right; the left strip takes the room before them.
+        /// </summary>
+        private void LayoutToolbar()
+        {
+            if (mainLayout == null || lastError == null || lastWarning == null || mainLayout.ColumnStyles.Count < 5)
+            {
+                return;
+            }
+            int zoomWidth = MeasureStrip(footerToolStrip);
+            int flipWidth = MeasureStrip(lastError);
+            int playWidth = MeasureStrip(lastWarning);
+            int centre = FallbackControl.SplitterDistance + FallbackControl.SplitterWidth / 2;
+            int spacer = MinInt(MaxInt(0, centre - zoomWidth - flipWidth / 2), MaxInt(0, mainLayout.ClientSize.Width - zoomWidth - flipWidth - playWidth));
+            int[] widths = { spacer, zoomWidth, flipWidth, playWidth };
+            for (int index = 0; index < widths.Length; index++)
+            {
+                mainLayout.ColumnStyles[index].SizeType = SizeType.Absolute;
+                mainLayout.ColumnStyles[index].Width = widths[index];
+            }
+            mainLayout.PerformLayout();
+        }
+
+        private static int MeasureStrip(ToolStrip strip)
+        {
+            int width = 0;
+            foreach (ToolStripItem item in strip.Items)
+            {
+                if (item.Available)
+                {
+                    width += item.Width + item.Margin.Horizontal;
+                }
+            }
+            return width;
+        }
+
+        /// <summary>
+        /// The frame a side shows now, as a bitmap (page 1 is the left side, 2 the right); a side
+        /// with nothing to read reports the empty-page message.
+        /// </summary>
+        private bool TryGetPageBitmap(int page, out Bitmap bitmap, out string message)
+        {
+            bool left = page == 1;
+            bitmap = null;
+            object decoder = left ? lastInput : baseLayer;
+            object source = left ? lastInputMark : activeSource;
+            int index = MaxInt(0, left ? currentColumn : currentRow);
+            if (decoder != null)
+            {
+                byte[] buffer = null;
+                if (!TryReadChunk(decoder, index, left ? expectedLength : elapsedTicks, ref buffer, out message))
+                {
+                    return false;
+                }
+                AnimatedImagePanel.DeviceState state = left ? leftDocument : overlayDimensions;
+                bitmap = new Bitmap(state.Width, state.Height, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+                if (ProcessImageBytes(ReadSnapshot(sourceHandle), buffer, state, bitmap) < 0)
+                {
+                    bitmap.Dispose();
+                    bitmap = null;
+                    return false;
+                }
+                return true;
+            }
+            if (source != null)
+            {
+                return ((IFrameSource)source).TryGetFrame(index, out bitmap, out message);
+            }
+            message = ResolveResourceId(123134);
+            return true;
+        }
+
+        /// <summary>The native image panels pass their mouse events on to the view under them.</summary>
+        private void HandleLeftMouseDown(object sender, MouseEventArgs e)
+        {
+            OnViewMouseDown(LeftPlaceholder, TranslateMouseEvent(e, LeftImage, LeftPlaceholder));
+        }
+
+        private void HandleLeftMouseMove(object sender, MouseEventArgs e)
+        {
+            OnViewMouseMove(LeftPlaceholder, TranslateMouseEvent(e, LeftImage, LeftPlaceholder));
+        }
+
+        private void HandleLeftMouseUp(object sender, MouseEventArgs e)
+        {
+            OnViewMouseUp(LeftPlaceholder, TranslateMouseEvent(e, LeftImage, LeftPlaceholder));
+        }
+
+        private void HandleLeftMouseClick(object sender, MouseEventArgs e)
+        {
+            Focus();
+        }
+
+        private void HandleLeftMouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            HandleMaximizeClick(LeftPlaceholder, TranslateMouseEvent(e, LeftImage, LeftPlaceholder));
+        }
+
+        private void HandleRightMouseDown(object sender, MouseEventArgs e)
+        {
+            HandleMouseDown(RightPlaceholder, TranslateMouseEvent(e, RightImage, RightPlaceholder));
+        }
+
+        private void HandleRightMouseMove(object sender, MouseEventArgs e)
+        {
+            HandleMouseDrag2(RightPlaceholder, TranslateMouseEvent(e, RightImage, RightPlaceholder));
+        }
+
+        private void HandleRightMouseUp(object sender, MouseEventArgs e)
+        {
+            HandleMouseUp2(RightPlaceholder, TranslateMouseEvent(e, RightImage, RightPlaceholder));
+        }
+
+        private void HandleRightMouseClick(object sender, MouseEventArgs e)
+        {
+            Focus();
+        }
+
+        private void HandleRightMouseDoubleClick(object sender, MouseEventArgs e)
+        {
+            HandleFullscreenClick(RightPlaceholder, TranslateMouseEvent(e, RightImage, RightPlaceholder));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -619,13 +970,13 @@ namespace ImageViewer2
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsLeftRegionVisible()
         {
-            return AreEqualValues(lastInput, lastInputMark);
+            return IsSameTarget(lastInput, lastInputMark);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool IsRightRegionVisible()
         {
-            return AreEqualValues(baseLayer, activeSource);
+            return IsSameTarget(baseLayer, activeSource);
         }
     }
 }
