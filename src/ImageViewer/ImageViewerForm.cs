@@ -849,7 +849,7 @@ namespace ImageViewer
 
         private void InitializeComponent()
         {
-            ComponentResourceManager resources = new ComponentResourceManager(Type.GetTypeFromHandle(iu.TypeResolver.agzn(33554496)));
+            ComponentResourceManager resources = new ComponentResourceManager(typeof(ImageViewerForm));
             this.toolStripPanel1 = new ToolStripPanel();
             this.toolStripPanel2 = new ToolStripPanel();
             this.toolStripPanel3 = new ToolStripPanel();
