@@ -851,9 +851,11 @@ namespace Common
             string texts = resources[(string)language];
             if (!string.IsNullOrEmpty(texts))
             {
-                // Each resource string must hold at least eight parts separated by '|' in the
-                // order of the keys below, or the indexing throws.
+                // Each resource string holds eight parts separated by '|' in the order of the keys
+                // below. A string without them (the hidden-string stand-in's placeholder) gives
+                // every caption the whole string, so the dialog still shows.
                 List<string> parts = texts.Split(new char[] { '|' }).ToList();
+                while (parts.Count < 8) parts.Add(texts);
                 result = new Dictionary<string, string>
                 {
                     { ResourceStrings.agwv(7840), parts[0] },

@@ -122,7 +122,10 @@ namespace Localization
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void ApplyStoredCulture()
         {
-            ApplyCulture(ResolveSavedCulture());
+            // A culture name the runtime doesn't know (the hidden-string stand-in's placeholder)
+            // leaves the system culture in place, so the start goes on.
+            try { ApplyCulture(ResolveSavedCulture()); }
+            catch (CultureNotFoundException) { }
         }
 
         /// <summary>

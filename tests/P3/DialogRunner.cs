@@ -45,9 +45,7 @@ namespace Tests.P3
 
         /// <summary>
         /// Presses OK on a dialog shown modeless and asks it to close, as the modal loop would.
-        /// The refusal's message goes through MessageDialogs, whose button texts are hidden
-        /// strings here, so it throws instead of showing; the dialog must stay open either way
-        /// (a message that does show is closed).
+        /// The refusal's message (through MessageDialogs) is closed; the dialog must stay open.
         /// </summary>
         public static void PressOkAndClose(Form dialog)
         {

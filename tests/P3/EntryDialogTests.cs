@@ -85,9 +85,9 @@ namespace Tests.P3
                 TextBox width = DialogRunner.All<TextBox>(dialog)[0];
                 Assert.Equal("640", width.Text);
                 width.Text = "0";
-                // The size check refuses it and shows its message through MessageDialogs, which
-                // throws on the hidden button texts before the dialog can reset its result.
-                Assert.ThrowsAny<Exception>(() => dialog.AcceptButton.PerformClick());
+                // The size check refuses it with its message, and the dialog stays open.
+                DialogRunner.PressOkAndClose(dialog);
+                Assert.True(dialog.Visible);
                 Assert.Equal(0, dialog.GetWidth());
                 Assert.Equal(0, dialog.GetHeight());
                 Assert.Equal(0, dialog.BitDepth);

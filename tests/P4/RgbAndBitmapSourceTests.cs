@@ -27,16 +27,16 @@ namespace Tests.P4
         {
             // The channel orders are named by hidden strings: with their placeholders no format
             // matches, so a well-formed frame ends in the importer's unsupported-format message.
-            Assert.False(RawImageImporter.TryReadBitmap(RgbFrame("s171408", false, new byte[6], 2, 1), out Bitmap bitmap, out string error));
+            Assert.False(RawImageImporter.TryReadBitmap(RgbFrame("_171408", false, new byte[6], 2, 1), out Bitmap bitmap, out string error));
             Assert.Null(bitmap);
             Assert.Equal(Resources2.ResourceStrings.GetString(258786) + "S171408", error);
 
             // A frame of another kind, or without pixels, fails before the format is read.
-            ImageBuffer raw = RgbFrame("s171408", false, new byte[6], 2, 1);
+            ImageBuffer raw = RgbFrame("_171408", false, new byte[6], 2, 1);
             raw.Kind = hp.ImageKind.Raw;
             Assert.False(RawImageImporter.TryReadBitmap(raw, out bitmap, out error));
             Assert.Equal(Resources2.ResourceStrings.GetString(258512), error);
-            Assert.False(RawImageImporter.TryReadBitmap(RgbFrame("s171408", false, null, 2, 1), out bitmap, out error));
+            Assert.False(RawImageImporter.TryReadBitmap(RgbFrame("_171408", false, null, 2, 1), out bitmap, out error));
             Assert.Equal(Resources2.ResourceStrings.GetString(258570), error);
         }
 

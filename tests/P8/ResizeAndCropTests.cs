@@ -77,10 +77,24 @@ namespace Tests.P8
             {
                 dialog.ImageSize = new Size(100, 100);
                 dialog.Show();
-                // The refusal message cannot be built from the placeholder strings (its button
-                // texts are split from a hidden string), so showing it throws; the size is refused
-                // before that.
-                Record.Exception(() => Confirm(dialog, 65536, 65536, 0));
+                // The size is refused with a message, which is closed here.
+                bool messageShown = false;
+                Timer closer = new Timer { Interval = 50 };
+                closer.Tick += (s, e) =>
+                {
+                    foreach (Form other in Application.OpenForms)
+                    {
+                        if (other == dialog || !other.Visible) continue;
+                        messageShown = true;
+                        closer.Stop();
+                        other.Close();
+                        return;
+                    }
+                };
+                closer.Start();
+                Confirm(dialog, 65536, 65536, 0);
+                closer.Stop();
+                Assert.True(messageShown);
                 Assert.Null(dialog.Filter);
                 Assert.NotEqual(DialogResult.OK, dialog.DialogResult);
             }
