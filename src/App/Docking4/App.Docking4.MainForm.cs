@@ -10,13 +10,13 @@ namespace App.Docking4
     {
         private void OnResetClicked(object sender, EventArgs args)
         {
-            SendReport((string)xwr(239116));
+            WriteLog((string)xwr(239116));
             UpdateLayoutState();
         }
 
         private void OnExportClicked(object sender, EventArgs args)
         {
-            SendReport((string)xwr(239148));
+            WriteLog((string)xwr(239148));
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace App.Docking4
                 var disposable = enumerator as IDisposable;
                 if (disposable != null)
                 {
-                    xxy(disposable);
+                    DisposeObject(disposable);
                 }
             }
         }
@@ -142,13 +142,13 @@ namespace App.Docking4
         {
             var request = new FocusRequest();
             request.target = (Control)cachedSlot163;
-            if ((request.target == null) || ycg(request.target))
+            if ((request.target == null) || IsControlDisposed(request.target))
             {
                 return;
             }
             if (CanControlFocus(request.target))
             {
-                ydl(this, new Action(request.FocusTarget));
+                BeginInvokeDelegate(this, new Action(request.FocusTarget));
             }
         }
 
@@ -283,7 +283,7 @@ namespace App.Docking4
         private void ApplyRearrangeLayout(object sender, EventArgs args)
         {
             var batch = new DocumentBatchOne();
-            batch.aann = this;
+            batch.Owner = this;
             batch.list = this.GetRecentContents(2);
             if (yel(batch.list) < 2)
             {
@@ -324,7 +324,7 @@ namespace App.Docking4
                 this.ActivateContents(batch.list);
                 // The last content in the list, the most recent one, is given the final
                 // activation.
-                yxt(batch.list[count - 1]);
+                yjv(batch.list[count - 1]);
                 for (var index = 0; index < count; index++)
                     {
                         SetEngineAutoRefresh(batch.list[index], engineStates[index]);
@@ -390,7 +390,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yxt(batch.list[count - 1]);
+                yjv(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally
@@ -447,7 +447,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yxt(batch.list[count - 1]);
+                yjv(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally

@@ -1,4 +1,5 @@
 using System;
+using App.Docking3;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
@@ -10,9 +11,9 @@ namespace App.Docking4
         private void UpdateMenuState()
         {
             if (Selection == null) { return; }
-            DockElement element = FindHostContent();
+            ImageDockContent element = FindHostContent();
             bool hasContent = element != null && ysb(element) != null;
-            ylx(Selection, false);
+            SetControlVisible(Selection, false);
             if (!hasContent)
             {
                 ClearButtons();

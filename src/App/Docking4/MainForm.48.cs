@@ -9,22 +9,22 @@ namespace App.Docking4
     public partial class MainForm : Form, Hosting.IImageHost
     {
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void TraverseAndActivate(DockElement e)
+        public void TraverseAndActivate(ImageDockContent e)
         {
             // Walks the dock panel's contents from last to first, so removing one with zbl/zbt
             // does not shift the indexes still to be visited.
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                // The panel's list may hold items that are not DockElement, so they are skipped
+                // The panel's list may hold items that are not ImageDockContent, so they are skipped
                 // before the cast on the next line.
-                if (!(ykx(yen(dockPanel), i) is DockElement))
+                if (!(GetItem(GetContents(dockPanel), i) is ImageDockContent))
                     continue;
 
-                DockElement o = (DockElement)ykx(yen(dockPanel), i);
+                ImageDockContent o = (ImageDockContent)GetItem(GetContents(dockPanel), i);
 
                 // Contents flagged by yjy, other than e, are removed with zbl then zbt when zeu
                 // allows it; those that zeu refuses are left alone and skip the zoom reset below.
-                if (yjy(o) == true && o != e)
+                if (HasMetrics(o) == true && o != e)
                 {
                     if (zeu(o) == false)
                         continue;
@@ -52,17 +52,17 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowContent(DockElement e)
+        public void ShowContent(ImageDockContent e)
         {
             if (e == null)
                 return;
             if (dockPanel == null)
                 return;
-            // Returns early when ycg(e) is true or yjy(e) is false, as well as when e or the panel
+            // Returns early when IsControlDisposed(e) is true or HasMetrics(e) is false, as well as when e or the panel
             // is null.
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return;
-            if (!yjy(e))
+            if (!HasMetrics(e))
                 return;
 
             // The content is added to the panel again when zas gives null or its dock state is
@@ -70,47 +70,47 @@ namespace App.Docking4
             if (zas(e) == null || yev(e) == DockState.Hidden)
                 ytx(e, dockPanel);
 
-            yty(e);
+            RefreshDocument(e);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowContent2(DockElement e)
+        public void ShowContent2(ImageDockContent e)
         {
             // Same as ShowContentOrRestore with true.
             PlaceContent(e, null, true);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void ShowContentOrRestore(DockElement e, bool h)
+        public void ShowContentOrRestore(ImageDockContent e, bool h)
         {
             PlaceContent(e, null, h);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private void PlaceContent(DockElement e, DockElement h, bool i)
+        private void PlaceContent(ImageDockContent e, ImageDockContent h, bool i)
         {
             // The thumbnail refresh and the zea call on CurrentItem only happen when e is usable;
             // h is handled on its own and is shown even when e is null.
-            if (e != null && !ycg(e) && yjy(e))
+            if (e != null && !IsControlDisposed(e) && HasMetrics(e))
             {
                 RefreshThumbnail(e, true);
 
                 // When i is true, zea runs on CurrentItem, which may be a different content from
                 // e.
-                if (i && CurrentItem != null && !ycg(CurrentItem))
+                if (i && CurrentItem != null && !IsControlDisposed(CurrentItem))
                     zea(CurrentItem);
             }
 
             if (h != null)
             {
-                if (ycg(h))
+                if (IsControlDisposed(h))
                     return;
-                yty(h);
+                RefreshDocument(h);
             }
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void WriteDiagnostics(DockElement e)
+        public void WriteDiagnostics(ImageDockContent e)
         {
             int panes = 0, shown = 0, closable = 0, busy = 0, activeBatch = 0, totalBatch = 0;
             long sumTotal = 0L;
@@ -119,12 +119,12 @@ namespace App.Docking4
 
             // Counts only contents that pass yjt. activeBatch stays 0 when e is null or is not
             // among those contents.
-            for (int i = 0; i < yku(yen(dockPanel)); i++)
+            for (int i = 0; i < GetCount(GetContents(dockPanel)); i++)
             {
-                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                ImageDockContent o = GetItem(GetContents(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
-                if (!yjt(o))
+                if (!HasMetrics(o))
                     continue;
 
                 panes++;
@@ -147,13 +147,13 @@ namespace App.Docking4
             // a non-null e.
             long activeTotal = e != null ? GetEngineTotalBytes(e) : 0L;
             long activeUsed = e != null ? GetEngineUsedBytes(e) : 0L;
-            bool pendingShown = pendingContent != null && !ycg(pendingContent) && yea(pendingContent);
-            bool activeShown = activeDocument != null && !ycg(activeDocument) && yea(activeDocument);
+            bool pendingShown = pendingContent != null && !IsControlDisposed(pendingContent) && yea(pendingContent);
+            bool activeShown = activeDocument != null && !IsControlDisposed(activeDocument) && yea(activeDocument);
             bool hasImage = xoo(e);
 
             // The process object is passed to xxy in the finally block, so it is released even
             // when reading the figures or formatting the string throws.
-            Process p = (Process)ybn();
+            Process p = (Process)GetCurrentProcess();
             try
             {
                 RefreshProcessInfo(p);
@@ -191,7 +191,7 @@ namespace App.Docking4
             {
                 if (p != null)
                 {
-                    xxy(p);
+                    DisposeObject(p);
                 }
             }
         }
@@ -238,13 +238,13 @@ namespace App.Docking4
                 return;
 
             // Walks up the parent chain from the control that owns the handle. The first match
-            // decides the bucket: a DockElement comes before ContentHost, which comes before the
+            // decides the bucket: a ImageDockContent comes before ContentHost, which comes before the
             // dock panel.
-            Control ec = (Control)ykk(e.HWnd);
+            Control ec = (Control)ControlFromChildHandle(e.HWnd);
 
             while (ec != null)
             {
-                if (ec is DockElement)
+                if (ec is ImageDockContent)
                 {
                     System.Threading.Interlocked.Increment(ref DeactivateCount);
                     return;
@@ -262,7 +262,7 @@ namespace App.Docking4
                     return;
                 }
 
-                ec = (Control)ykl(ec);
+                ec = (Control)GetParent(ec);
             }
 
             // Counted here when no control is found for the handle, or when no ancestor matches
@@ -295,18 +295,18 @@ namespace App.Docking4
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void HideContent(DockElement e)
+        public void HideContent(ImageDockContent e)
         {
             // Does the same as TraverseAndActivate; the two bodies have to be changed together to
             // keep the same behavior.
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                if (!(ykx(yen(dockPanel), i) is DockElement))
+                if (!(GetItem(GetContents(dockPanel), i) is ImageDockContent))
                     continue;
 
-                DockElement o = (DockElement)ykx(yen(dockPanel), i);
+                ImageDockContent o = (ImageDockContent)GetItem(GetContents(dockPanel), i);
 
-                if (yjy(o) == true && o != e)
+                if (HasMetrics(o) == true && o != e)
                 {
                     if (zeu(o) == false)
                         continue;
@@ -336,13 +336,13 @@ namespace App.Docking4
         {
             // Runs backward for the same reason as the other loops, because zbl and zbt can remove
             // the current item. Unlike HideContent, no content is spared.
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                ImageDockContent o = GetItem(GetContents(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
 
-                if (yjy(o) == true && zeu(o) == true)
+                if (HasMetrics(o) == true && zeu(o) == true)
                 {
                     zbl(o);
                     zbt(o);
@@ -370,15 +370,15 @@ namespace App.Docking4
             if (autoHideTarget != null)
                 xye(autoHideTarget);
 
-            for (int i = yku(yen(dockPanel)) - 1; i >= 0; i--)
+            for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
-                DockElement o = ykx(yen(dockPanel), i) as DockElement;
+                ImageDockContent o = GetItem(GetContents(dockPanel), i) as ImageDockContent;
                 if (o == null)
                     continue;
 
                 // Here every content flagged by yjy is removed, without the zeu check that the
                 // other loops use.
-                if (yjy(o) == true)
+                if (HasMetrics(o) == true)
                 {
                     zbl(o);
                     zbt(o);

@@ -15,6 +15,7 @@ using ImageFilters2;
 using ImageViewer3;
 using PropertyGridDocking;
 using Rendering4;
+using Settings;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace App.Docking4;
@@ -27,19 +28,19 @@ public partial class MainForm : Form, IDockHost {
   /// This count is static, so one value is shared by every MainForm in the process.
   /// </summary>
   public static int InstanceCount;
-  private static object CachedText;
-  private static object CachedHint;
+  private static string CachedText;
+  private static string CachedHint;
   private object DocumentTag;
   private int pendingIndex;
-  public object Binder;
-  private object pendingContent;
-  private object CurrentItem;
-  public object ActiveContent;
-  private object activeContent;
-  private object activeSession;
-  private object currentRecord;
-  private object imageInfoValue;
-  private object activeDocument;
+  public WindowSettings Binder;
+  private HistogramPanel pendingContent;
+  private ToolDockContent CurrentItem;
+  public global::Docking.Views.DocumentPanel ActiveContent;
+  private PreviewDockContent activeContent;
+  private FilterPanel activeSession;
+  private AnimatedImagePanel currentRecord;
+  private FileDetailsForm imageInfoValue;
+  private PropertyGridPanel activeDocument;
   private bool isDocked;
   private FilterPanel.DecodeRequest cachedDocument;
   private bool isDirty;
@@ -97,7 +98,7 @@ public partial class MainForm : Form, IDockHost {
   private int changeCount;
   private object currentItem;
   private object captionCache;
-  private object iconCache;
+  private System.Threading.CancellationTokenSource iconCache;
   private object autoHideTarget;
   private object currentEntry;
   private object lastEntry;
@@ -141,7 +142,7 @@ public partial class MainForm : Form, IDockHost {
   private object sourcePath;
   private object tabOverflowHandle;
   private object destinationPath;
-  private object inputPaths;
+  private string[] inputPaths;
   private bool ignoreErrors;
   private int tabScrollOffset;
   private int formatVersion;
@@ -155,7 +156,7 @@ public partial class MainForm : Form, IDockHost {
   private bool isTabDisposed;
   private object contentHostCache;
   private object contentRenderCache;
-  private object contentLayoutCache;
+  private string[] contentLayoutCache;
   private bool isContentDirty;
   private int borderWidth;
   private int contentHeight;
@@ -170,11 +171,11 @@ public partial class MainForm : Form, IDockHost {
   private bool isContentFocused;
   private ei.DemosaicMode dockState;
   private object outputFilter;
-  private object colorCache;
-  private object flashTimer;
+  private string[] colorCache;
+  private Timer flashTimer;
   private object imageCache;
   private int flashCount;
-  private object iconSource;
+  private Timer iconSource;
   private List<ImageDockContent> pages;
   private int pageIndex;
   private readonly bool enableNcPaint;
@@ -239,7 +240,7 @@ public partial class MainForm : Form, IDockHost {
   private readonly object cacheLock;
   private readonly Queue<QueuedCommand> pendingActions;
   private long actionTimestamp;
-  private object actionTarget;
+  private Timer actionTarget;
   private readonly int actionLimit;
   private int actionIndex;
   private bool isActionRunning;
@@ -268,15 +269,15 @@ public partial class MainForm : Form, IDockHost {
   private bool contentChanged;
   private object cachedSlot1;
   private object cachedSlot2;
-  private object activeContent2;
-  private object cachedSlot4;
+  private OverlayWindow activeContent2;
+  private Bitmap cachedSlot4;
   private object cachedSlot5;
   private readonly List<DockRecord> dockRecords;
   private readonly List<DockRecord> closedRecords;
   private Rectangle dropBounds;
   private Rectangle frameClip;
-  private object fadeTimer;
-  private object adorner;
+  private Timer fadeTimer;
+  private Form adorner;
   private int frameCount;
   private readonly List<ImageDockContent> dockItems;
   private readonly HashSet<ImageDockContent> collectedItems;
@@ -318,105 +319,106 @@ public partial class MainForm : Form, IDockHost {
   private int hitTestCode;
   private Point dragOrigin2;
   private Rectangle lastRectangle;
-  private object cachedSlot6;
-  private object auxiliaryControl;
-  private object cachedSlot8;
-  private object ImageWriter;
-  private object SelectedFormat;
-  public object dockPanel;
-  public object ContentHost;
-  private object cachedSlot11;
-  private object cachedSlot12;
-  private object cachedSlot13;
-  private object cachedSlot14;
-  private object cachedSlot15;
-  private object cachedSlot16;
-  private object cachedSlot17;
-  private object cachedSlot18;
-  private object cachedSlot19;
-  private object cachedSlot20;
-  private object cachedSlot21;
-  private object cachedSlot22;
-  private object cachedSlot23;
-  public object CachedSlot24;
-  private object activeContent3;
-  private object cachedSlot26;
-  private object Theme;
-  private object cachedSlot28;
+  private Control cachedSlot6;
+  private Panel auxiliaryControl;
+  private Panel layoutPanel;
+  private OpenFileDialog cachedSlot8;
+  private SaveFileDialog ImageWriter;
+  private string SelectedFormat;
+  public DockPanel dockPanel;
+  public StatusStrip ContentHost;
+  private ToolStripStatusLabel cachedSlot11;
+  private ToolStripStatusLabel cachedSlot12;
+  private ToolStripStatusLabel cachedSlot13;
+  private ToolStripStatusLabel cachedSlot14;
+  private ToolStripStatusLabel cachedSlot15;
+  private ToolStripStatusLabel cachedSlot16;
+  private ToolStripStatusLabel cachedSlot17;
+  private ToolStripStatusLabel cachedSlot18;
+  private ToolStripStatusLabel cachedSlot19;
+  private ToolStripStatusLabel cachedSlot20;
+  private ToolStripStatusLabel cachedSlot21;
+  private ToolStripStatusLabel cachedSlot22;
+  private ToolStripStatusLabel cachedSlot23;
+  public ToolStripStatusLabel CachedSlot24;
+  private ToolStripContainer activeContent3;
+  private System.ComponentModel.Container cachedSlot26;
+  private ThemeBase Theme;
+  private VisualStudioToolStripExtender cachedSlot28;
   private readonly object cachedSlot29;
-  private object ContentPanel;
-  private object IconImage;
-  private object cachedSlot32;
-  private object cachedSlot33;
-  private object cachedSlot34;
-  private object authorLabel;
-  private object cachedSlot36;
-  private object cachedSlot37;
-  private object cachedSlot38;
-  private object cachedSlot39;
-  private object cachedSlot40;
-  private object cachedSlot41;
-  public object CachedSlot42;
-  private object cachedSlot43;
-  private object cachedSlot44;
-  private object cachedSlot45;
-  private object cachedSlot46;
-  private object autoHideToggle;
-  private object ToolbarHost;
-  private object cachedSlot49;
-  private object VisibilityHost;
-  private object cachedSlot51;
-  private object cachedSlot52;
-  private object cachedSlot53;
-  private object cachedSlot54;
-  private object cachedSlot55;
-  private object cachedSlot56;
-  private object cachedSlot57;
-  private object cachedSlot58;
-  private object cachedSlot59;
-  private object cachedSlot60;
-  private object cachedSlot61;
-  private object cachedSlot62;
-  private object cachedSlot63;
-  private object cachedSlot64;
-  private object cachedSlot65;
-  private object BottomToolStrip;
-  private object ZoomInButton;
-  private object cachedSlot68;
-  private object ZoomOutButton;
-  private object FitWidthButton;
-  private object ActualSizeButton;
-  private object FitPageButton;
-  private object RotateLeftButton;
-  public object CachedSlot74;
-  private object FlipButton;
-  private object PrintButton;
-  private object SaveButton;
-  private object OpenButton;
-  public object CachedSlot79;
-  private object NextButton;
-  private object PreviousButton;
-  public object CachedSlot82;
-  private object LastButton;
-  private object ShowLabelsButton;
-  public object CachedSlot85;
+  private SystemMenuStrip ContentPanel;
+  private Image IconImage;
+  private ToolStripMenuItem cachedSlot32;
+  private ToolStripMenuItem cachedSlot33;
+  private ToolStripMenuItem cachedSlot34;
+  private ToolStripMenuItem authorLabel;
+  private ToolStripMenuItem cachedSlot36;
+  private ToolStripMenuItem cachedSlot37;
+  private ToolStripMenuItem cachedSlot38;
+  private ToolStripMenuItem cachedSlot39;
+  private ToolStripMenuItem cachedSlot40;
+  private ToolStripMenuItem cachedSlot41;
+  public ToolStripMenuItem CachedSlot42;
+  private ToolStripMenuItem cachedSlot43;
+  private ToolStripMenuItem cachedSlot44;
+  private ToolStripMenuItem cachedSlot45;
+  private ToolStripMenuItem cachedSlot46;
+  private ToolStripMenuItem autoHideToggle;
+  private ToolStripMenuItem ToolbarHost;
+  private ToolStripMenuItem cachedSlot49;
+  private ToolStripMenuItem VisibilityHost;
+  private ToolStripMenuItem cachedSlot51;
+  private ToolStripMenuItem cachedSlot52;
+  private ToolStripMenuItem cachedSlot53;
+  private ToolStripMenuItem cachedSlot54;
+  private ToolStripMenuItem cachedSlot55;
+  private ToolStripMenuItem cachedSlot56;
+  private ToolStripMenuItem cachedSlot57;
+  private ToolStripMenuItem cachedSlot58;
+  private ToolStripMenuItem cachedSlot59;
+  private ToolStripMenuItem cachedSlot60;
+  private ToolStripMenuItem cachedSlot61;
+  private ToolStripMenuItem cachedSlot62;
+  private ToolStripMenuItem cachedSlot63;
+  private ContextMenuStrip cachedSlot64;
+  private ToolStripMenuItem cachedSlot65;
+  private ToolStrip BottomToolStrip;
+  private ToolStripButton ZoomInButton;
+  private ImageList cachedSlot68;
+  private ToolStripButton ZoomOutButton;
+  private ToolStripButton FitWidthButton;
+  private ToolStripButton ActualSizeButton;
+  private ToolStripButton FitPageButton;
+  private ToolStripButton RotateLeftButton;
+  public ToolStripButton CachedSlot74;
+  private ToolStripButton FlipButton;
+  private ToolStripButton PrintButton;
+  private ToolStripButton SaveButton;
+  private ToolStripButton OpenButton;
+  public ToolStripButton CachedSlot79;
+  private ToolStripButton NextButton;
+  private ToolStripButton PreviousButton;
+  public ToolStripButton CachedSlot82;
+  private ToolStripButton LastButton;
+  private ToolStripButton ShowLabelsButton;
+  public ToolStripButton CachedSlot85;
   private object cachedSlot86;
-  private object LeftBadge;
-  private object RightBadge;
-  private object RightControl;
-  private object cachedSlot90;
-  private object cachedSlot91;
-  private object cachedSlot92;
-  private object cachedSlot93;
-  private object cachedSlot94;
-  private new object HelpButton;
-  private object SettingsButton;
-  private object ExportButton;
-  private object ShareButton;
-  private object ShowGridButton;
-  private object SizeHost;
-  private object CommentButton;
-  private object cachedSlot102;
+  private Button LeftBadge;
+  private NoFocusButton RightBadge;
+  private NoFocusButton RightControl;
+  private ToolStripMenuItem cachedSlot90;
+  private ToolStripMenuItem cachedSlot91;
+  private ToolStripMenuItem cachedSlot92;
+  private ToolStripMenuItem cachedSlot93;
+  private ToolStripMenuItem cachedSlot94;
+  private new ToolStripButton HelpButton;
+  private ToolStripButton SettingsButton;
+  private ToolStripButton ExportButton;
+  private ToolStripButton ShareButton;
+  private ToolStripButton ShowGridButton;
+  private ToolStripButton SizeHost;
+  private ToolStripButton CommentButton;
+  private ToolStripSeparator cachedSlot102;
   private object Selection;
   private readonly List<ToolStripButton> buttons;
   private object cachedSlot104;
@@ -437,43 +439,43 @@ public partial class MainForm : Form, IDockHost {
   private int dockWidthB;
   private int bottomEdge;
   private int dockIndexC;
-  private object RendererSource;
-  private object cachedSlot111;
-  private object cachedSlot112;
-  private object cachedSlot113;
-  private object cachedSlot114;
-  private object blockLabel;
-  private object cachedSlot116;
-  private object cachedSlot117;
-  private object cachedSlot118;
-  private object cachedSlot119;
-  private object cachedSlot120;
-  private object cachedSlot121;
-  private object cachedSlot122;
+  private Items.ContextBinding RendererSource;
+  private ToolStripMenuItem cachedSlot111;
+  private ToolStripSeparator cachedSlot112;
+  private ToolStripMenuItem cachedSlot113;
+  private ToolStripMenuItem cachedSlot114;
+  private ToolStripMenuItem blockLabel;
+  private ToolStripMenuItem cachedSlot116;
+  private ToolStripSeparator cachedSlot117;
+  private ToolStripSeparator cachedSlot118;
+  private ToolStripMenuItem cachedSlot119;
+  private ToolStripSeparator cachedSlot120;
+  private ToolStripSeparator cachedSlot121;
+  private ToolStripSeparator cachedSlot122;
   /// <summary>
   /// The bottom toolbar. ConfigureToolStrip and InitializeComponents do nothing while it is null.
   /// </summary>
   private ToolStrip BottomControl;
-  private object cachedSlot123;
-  private object cachedSlot124;
-  private object cachedSlot125;
-  private object cachedSlot126;
-  private object cachedSlot127;
-  private object cachedSlot128;
-  private object cachedSlot129;
-  public object PublicSlot130;
-  public object HeaderLabel;
-  private object cachedSlot132;
-  private object cachedSlot133;
-  private object cachedSlot134;
-  private object cachedSlot135;
-  private object cachedSlot136;
-  private object bottomPanel;
-  private object cachedSlot138;
-  private object bottomLabel;
-  private object activeContentFactory;
-  private object cachedSlot141;
-  private object cachedSlot142;
+  private ToolStripLabel cachedSlot123;
+  private ToolStripLabel cachedSlot124;
+  private ToolStripLabel cachedSlot125;
+  private ToolStripLabel cachedSlot126;
+  private ToolStripLabel cachedSlot127;
+  private ToolStripLabel cachedSlot128;
+  private ToolStripLabel cachedSlot129;
+  public ToolStripLabel PublicSlot130;
+  public ToolStripLabel HeaderLabel;
+  private ToolStripButton cachedSlot132;
+  private ToolStripButton cachedSlot133;
+  private ToolStripButton cachedSlot134;
+  private ToolStripButton cachedSlot135;
+  private ToolStripButton cachedSlot136;
+  private ToolStripButton bottomPanel;
+  private ToolStripButton cachedSlot138;
+  private ToolStripButton bottomLabel;
+  private ToolStripButton activeContentFactory;
+  private ToolStripLabel cachedSlot141;
+  private ToolStripLabel cachedSlot142;
   /// <summary>
   /// Despite its name, this is the tooltip component for the bottom toolbar. It is created once, by
   /// InitializeComponents.
@@ -491,26 +493,26 @@ public partial class MainForm : Form, IDockHost {
   /// Despite its name, this is a Timer. It ticks every 160 ms and runs OnMouseHoverCheck.
   /// </summary>
   private Timer PopupWindow;
-  private object cachedSlot146;
-  private object cachedSlot147;
-  private object cachedSlot148;
-  private object cachedSlot149;
-  private object autoHidePane2;
-  private object cachedSlot151;
-  private object cachedSlot152;
-  private object cachedSlot153;
-  private object cachedSlot154;
-  private object cachedSlot155;
-  private object cachedSlot156;
-  private object cachedSlot157;
-  private object cachedSlot158;
-  private object SearchButton;
-  private object cachedSlot160;
-  private object cachedSlot161;
+  private ToolStripDropDownButton cachedSlot146;
+  private ToolStripMenuItem cachedSlot147;
+  private ToolStripMenuItem cachedSlot148;
+  private ToolStripMenuItem cachedSlot149;
+  private ToolStripMenuItem autoHidePane2;
+  private ToolStripMenuItem cachedSlot151;
+  private ToolStripMenuItem cachedSlot152;
+  private ToolStripMenuItem cachedSlot153;
+  private ToolStripPanel cachedSlot154;
+  private ToolStripPanel cachedSlot155;
+  private ToolStripPanel cachedSlot156;
+  private ToolStripPanel cachedSlot157;
+  private ToolStripContentPanel cachedSlot158;
+  private ToolStripButton SearchButton;
+  private ToolStripButton cachedSlot160;
+  private ToolStripButton cachedSlot161;
   private bool isLayoutBuilt;
   private bool isInitialized;
   private bool isLoaded;
-  private object StatusItem;
+  private Panel StatusItem;
   public List<ImageDockContent> DockPanes;
   private object cachedSlot163;
   private object cachedSlot164;
@@ -540,12 +542,12 @@ public partial class MainForm : Form, IDockHost {
   private readonly object paintListener;
   private bool cacheInvalid;
   private bool isCancelled;
-  private static readonly object DefaultRenderer;
-  private static readonly object ActivateTag;
-  private static readonly object AlternateState;
-  private static readonly object DefaultPen;
-  private static readonly object DefaultIcon;
-  private static readonly object DefaultLayout;
+  private static readonly Image DefaultRenderer;
+  private static readonly Image ActivateTag;
+  private static readonly Image AlternateState;
+  private static readonly Image DefaultPen;
+  private static readonly Image DefaultIcon;
+  private static readonly Image DefaultLayout;
 
   /// <summary>
   /// Reads a window's style word; the form uses it with index -16 (GWL_STYLE). CharSet.Auto binds
@@ -671,25 +673,27 @@ public partial class MainForm : Form, IDockHost {
   }
 
   /// <summary>
-  /// Reading goes through EnsureSecondaryView; writing stores the value in CurrentItem.
+  /// Reading goes through EnsureSecondaryView; writing stores the value in activeContent, the
+  /// field EnsureSecondaryView keeps the preview pane in.
   /// </summary>
   public PreviewDockContent GetMainMenuSource() {
     return EnsureSecondaryView();
   }
 
   public void SetMainMenuSource(PreviewDockContent value) {
-    CurrentItem = value;
+    activeContent = value;
   }
 
   /// <summary>
-  /// Reading goes through EnsureGridView; writing stores the value in activeContent.
+  /// Reading goes through EnsureGridView; writing stores the value in CurrentItem, the field
+  /// EnsureGridView keeps the status pane in.
   /// </summary>
   public ToolDockContent GetStatusProvider() {
     return EnsureGridView();
   }
 
   public void SetStatusProvider(ToolDockContent value) {
-    activeContent = value;
+    CurrentItem = value;
   }
 
   /// <summary>

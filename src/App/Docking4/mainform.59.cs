@@ -22,7 +22,7 @@ namespace App.Docking4
 				// The timer is stopped and disposed first so this one-shot check cannot fire again
 				// while it is still running or shutting down.
 				StopTimer(shortcutTimer);
-				DisposeComponent(shortcutTimer);
+				DisposeObject(shortcutTimer);
 				bool stateValidBefore = IsAnyKeyDown();
 				string diagnostics = string.Empty;
 				// Each read of compareForTimer repeats the null and disposed test, so a viewer
@@ -50,7 +50,7 @@ namespace App.Docking4
 					{
 						activeNames = (string)ConcatStrings(activeNames, LookupString(7648));
 					}
-					activeNames = (string)ConcatStrings(activeNames, GetControlText(doc));
+					activeNames = (string)ConcatStrings(activeNames, GetText(doc));
 				}
 
 				// All readings must be taken before the viewer is closed, because closing may
@@ -121,7 +121,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void DisposeComponent(object component)
+			internal static void DisposeObject(object component)
 			{
 				((Component)component).Dispose();
 			}
@@ -187,7 +187,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetControlText(object control)
+			internal static object GetText(object control)
 			{
 				return ((Control)control).Text;
 			}
@@ -221,7 +221,7 @@ namespace App.Docking4
 			internal void OnStepTick(object sender, EventArgs e)
 			{
 				StopTimer(stepTimer);
-				DisposeComponent(stepTimer);
+				DisposeObject(stepTimer);
 				// Playback is stopped, then the control repaints and pending messages are pumped
 				// so the frame index read next reflects the stop.
 				new FramePlayer(activeDoc).Stop();
@@ -281,7 +281,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void DisposeComponent(object component)
+			internal static void DisposeObject(object component)
 			{
 				((Component)component).Dispose();
 			}
@@ -359,7 +359,7 @@ namespace App.Docking4
 			internal void OnDocumentTick(object sender, EventArgs e)
 			{
 				StopTimer(shortcutTimer);
-				DisposeComponent(shortcutTimer);
+				DisposeObject(shortcutTimer);
 				// The active document is captured on both sides of the key handling so the log
 				// shows the switch even when the check fails.
 				ImageDockContent activeBefore = GetActiveDocument(Owner.dockPanel) as ImageDockContent;
@@ -380,7 +380,7 @@ namespace App.Docking4
 					{
 						selectedNames = (string)ConcatStrings(selectedNames, LookupString(7648));
 					}
-					selectedNames = (string)ConcatStrings(selectedNames, GetControlText(doc));
+					selectedNames = (string)ConcatStrings(selectedNames, GetText(doc));
 				}
 				// Diagnostics are written after the scan, so anything they change on the target is
 				// not seen by the count above.
@@ -396,11 +396,11 @@ namespace App.Docking4
 					(string)LookupString(220078),
 					changed.ToString(),
 					(string)LookupString(194802),
-					(string)GetControlText(target),
+					(string)GetText(target),
 					(string)LookupString(273012),
-					(string)((activeBefore == null) ? LookupString(180264) : GetControlText(activeBefore)),
+					(string)((activeBefore == null) ? LookupString(180264) : GetText(activeBefore)),
 					(string)LookupString(273050),
-					(string)((activeAfter == null) ? LookupString(180264) : GetControlText(activeAfter)),
+					(string)((activeAfter == null) ? LookupString(180264) : GetText(activeAfter)),
 					(string)LookupString(273086),
 					HasContent(target).ToString(),
 					(string)LookupString(273116),
@@ -420,7 +420,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void DisposeComponent(object component)
+			internal static void DisposeObject(object component)
 			{
 				((Component)component).Dispose();
 			}
@@ -462,7 +462,7 @@ namespace App.Docking4
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetControlText(object control)
+			internal static object GetText(object control)
 			{
 				return ((Control)control).Text;
 			}
@@ -507,7 +507,7 @@ namespace App.Docking4
 				// to the filter so no real keystroke reaches the application.
 				const int WmKeyDown = 0x0100;
 				StopTimer(shortcutTimer);
-				DisposeComponent(shortcutTimer);
+				DisposeObject(shortcutTimer);
 				Message message = CreateMessage(GetControlHandle(input), WmKeyDown, new IntPtr((int)Keys.Right), IntPtr.Zero);
 				// A missing listener counts as not filtered, which on its own satisfies the first
 				// part of the unchanged test.
@@ -530,7 +530,7 @@ namespace App.Docking4
 					(string)LookupOption(273298),
 					textEditing.ToString(),
 					(string)LookupOption(194802),
-					(string)GetControlText(target),
+					(string)GetText(target),
 					(string)LookupOption(272720),
 					frameBefore.ToString(),
 					(string)LookupOption(272750),
@@ -538,7 +538,7 @@ namespace App.Docking4
 					(string)LookupOption(273086),
 					ready.ToString(),
 					(string)LookupOption(273330),
-					(string)((Owner.GetFocusedControl() == null) ? LookupOption(180264) : GetMemberName(Owner.GetFocusedControl().GetType()))
+					(string)((Owner.GetFocusedControl() == null) ? LookupOption(180264) : GetTypeName(Owner.GetFocusedControl().GetType()))
 				}));
 
 				// The temporary text box is removed from the form and disposed after logging,
@@ -546,7 +546,7 @@ namespace App.Docking4
 				if (input != null)
 				{
 					RemoveControl(GetControls(Owner), input);
-					DisposeComponent(input);
+					DisposeObject(input);
 					// Clearing the field stops a second run from removing or disposing the same
 					// box twice.
 					input = null;
