@@ -57,7 +57,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static Point ControlPointToScreen(object s, Point p) => ((Control)s).PointToScreen(p);
     internal static bool CheckBoolFlags(bool prev, bool cur, int interval, int tickCount) => FramePlayer.IsAtLastFrame(prev, cur, interval, tickCount);
     internal static void AttachDocument2(object form, object content) => ((MainForm)form).TraverseAndActivate((ImageDockContent)content);
-    internal static object GetImageResource() => MainForm.LoadDefaultIcon();
+    internal static object GetImageResource() => PixelScope.Properties.Resources.adrr();
     internal static void InvalidateRegion(object o, Rectangle r) => ((Control)o).Invalidate(r);
     internal static bool IsEnabledState() => LogWriter.GetIsEnabled();
     internal static int GetIntSetting() => LogWriter.NextSequence();
@@ -89,7 +89,7 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static object GetSecondaryTarget(object form) => ((MainForm)form).GetDefaultTitle();
     internal static object CreateManager() => MainForm.LoadDefaultIcon();
     internal static Color TransparentColor() => Color.Transparent;
-    internal static object GetSecondaryImage() => MainForm.LoadDefaultIcon();
+    internal static object GetSecondaryImage() => PixelScope.Properties.Resources.adri();
     /// <summary>
     /// Cap and join setters change the pen in place, so a shared pen keeps these settings for every
     /// later draw call that uses it.
