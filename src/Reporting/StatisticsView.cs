@@ -385,5 +385,10 @@ namespace Reporting
         {
             return (string)ResourceStrings.agwv(id);
         }
+
+        private static void PrepareControl(object control)
+        {
+            Diagnostics2.Bootstrapper.agzk();
+        }
     }
 }

@@ -380,7 +380,7 @@ namespace App.Docking2
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		internal static object LookupString(int id)
+		internal static string LookupString(int id)
 		{
 			return ResourceStrings.agwv(id);
 		}

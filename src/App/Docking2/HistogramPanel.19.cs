@@ -86,7 +86,7 @@ namespace App.Docking2
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void UpdateControl(object control) { ((Control)control).Update(); }
         private sealed partial class ChannelStatistics
         {
-            public object Source; public object Data; public object Colors; public long Sum; public double Mean; public double StdDev; public int Median; public int Minimum; public int Maximum;
+            public object Source; public long[][] Data; public object Colors; public long Sum; public double Mean; public double StdDev; public int Median; public int Minimum; public int Maximum;
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static ChannelStatistics CreateFromColor(object source, object stats, Color color)
             {
@@ -167,7 +167,7 @@ namespace App.Docking2
                 // counted, not weighted by pixel count. Example: means 10 and 30 give 20 even if
                 // one image has far more pixels. The median is integer division of the summed
                 // medians, so 3 and 4 give 3.
-                return new ChannelStatistics() { Source = source, Data = ToJaggedArray(histograms), Colors = colors, Sum = total, Mean = meanSum / count, StdDev = stdDevSum / count, Median = medianSum / count, Minimum = minimum, Maximum = maximum };
+                return new ChannelStatistics() { Source = source, Data = (long[][])ToJaggedArray(histograms), Colors = colors, Sum = total, Mean = meanSum / count, StdDev = stdDevSum / count, Median = medianSum / count, Minimum = minimum, Maximum = maximum };
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             public static ChannelStatistics CreateFromData(object source, object data, object colors, long sum, double mean, double stdDev, int median, int minimum, int maximum)
@@ -176,7 +176,7 @@ namespace App.Docking2
                 // when that count is zero or less. A null or empty data array, or rows that are
                 // all null, therefore fall back to the caller's value. Example: rows {2,3} and {5}
                 // give 10, which replaces any sum argument.
-                long computed = GetComputedSum(data); return new ChannelStatistics() { Source = source, Data = data, Colors = colors, Sum = computed > 0 ? computed : sum, Mean = mean, StdDev = stdDev, Median = median, Minimum = minimum, Maximum = maximum };
+                long computed = GetComputedSum(data); return new ChannelStatistics() { Source = source, Data = (long[][])data, Colors = colors, Sum = computed > 0 ? computed : sum, Mean = mean, StdDev = stdDev, Median = median, Minimum = minimum, Maximum = maximum };
             }
             [MethodImpl(MethodImplOptions.NoInlining)]
             private static long ComputeSum(object data)

@@ -261,7 +261,7 @@ namespace App.Docking2
 
             internal static void RaiseMouseLeave(object control, object args)
             {
-                ((ExportWorker)control).OnMouseLeave((EventArgs)args);
+                ((ExportWorker)control).MouseLeaveBase((EventArgs)args);
             }
 
             internal static long MaxLong(long first, long second)

@@ -22,7 +22,7 @@ namespace App.Docking2
 		/// </summary>
 		private void HandleMouseMove(object sender, PositionEventArgs e)
 		{
-			if (OwnerDocument != null && IsSuspended(OwnerDocument))
+			if (OwnerDocument != null && ShouldIgnoreTarget(OwnerDocument))
 			{
 				return;
 			}
@@ -73,7 +73,7 @@ namespace App.Docking2
 		/// </summary>
 		private void TrackPoint(Point point)
 		{
-			if (OwnerDocument != null && IsSuspended(OwnerDocument))
+			if (OwnerDocument != null && ShouldIgnoreTarget(OwnerDocument))
 			{
 				return;
 			}
@@ -139,7 +139,7 @@ namespace App.Docking2
 					return;
 				}
 				IntTriple triple;
-				if (IsNoneSelected() && source != null && source.TryGetTriple(cell.X, cell.Y, out triple))
+				if (IsNoneSelected() && source != null && source.TryGetTriplet(cell.X, cell.Y, out triple))
 				{
 					DrawMarker(ScaleLabel, point, triple.ValueA, triple.ValueB, triple.ValueC);
 					return;
@@ -222,12 +222,12 @@ namespace App.Docking2
 			{
 				return false;
 			}
-			code = bounds.Code;
-			left = bounds.Left;
-			top = bounds.Top;
-			extent = bounds.Extent;
-			level = bounds.Level;
-			return bounds.FlagA || bounds.FlagB || bounds.FlagC || bounds.FlagD;
+			code = bounds.FirstValue;
+			left = bounds.SecondValue;
+			top = bounds.ThirdValue;
+			extent = bounds.FourthValue;
+			level = bounds.ValueMask;
+			return bounds.HasFirst || bounds.HasSecond || bounds.HasThird || bounds.HasFourth;
 		}
 
 		/// <summary>
@@ -236,7 +236,7 @@ namespace App.Docking2
 		/// </summary>
 		public void SetActiveElement(ImageDockContent element)
 		{
-			if ((object)element != null && OwnerDocument != null && IsSuspended(OwnerDocument))
+			if ((object)element != null && OwnerDocument != null && ShouldIgnoreTarget(OwnerDocument))
 			{
 				return;
 			}
@@ -271,7 +271,7 @@ namespace App.Docking2
 
 		private void OnActiveElementChanged(object sender, EventArgs e)
 		{
-			if (OwnerDocument != null && IsSuspended(OwnerDocument))
+			if (OwnerDocument != null && ShouldIgnoreTarget(OwnerDocument))
 			{
 				return;
 			}
@@ -280,7 +280,7 @@ namespace App.Docking2
 
 		private void OnActiveElementMouseMove(object sender, PositionEventArgs e)
 		{
-			if (OwnerDocument != null && IsSuspended(OwnerDocument))
+			if (OwnerDocument != null && ShouldIgnoreTarget(OwnerDocument))
 			{
 				return;
 			}

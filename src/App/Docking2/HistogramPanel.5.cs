@@ -161,7 +161,7 @@ namespace App.Docking2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void InitializeControls2()
 		{
-			this.errorLabel = new Label();
+			this.errorLabel = new LinkLabel();
 			SetControlLocation(this.errorLabel, new Point(5, 60));
 			SetControlSize(this.errorLabel, new Size(60, 15));
 			SetControlText(this.errorLabel, WrapValue(LookupString(175420)));
@@ -360,10 +360,10 @@ namespace App.Docking2
 			this.isPopulated = true;
 			if (changed)
 			{
-				ClearItems(GetComboItems(this.ItemList));
+				ClearComboItems(GetComboItems(this.ItemList));
 				foreach (string item in items)
 				{
-					AddItem(GetComboItems(this.ItemList), item);
+					AddComboItem(GetComboItems(this.ItemList), item);
 				}
 			}
 			this.formatKey = text;

@@ -20,8 +20,8 @@ namespace App.Docking2 {
             // quaternary groups are disabled after it, so only the summary rows stay usable for
             // combined-channel data.
             this.SetPrimaryControlsEnabled(true);
-            this.SetColorPalette(this.ValueSource, colors);
-            this.SetDataMatrix(this.ValueSource, new long[][] { redCounts, greenCounts, blueCounts });
+            SetColorPalette(this.ValueSource, colors);
+            SetDataMatrix(this.ValueSource, new long[][] { redCounts, greenCounts, blueCounts });
             ((object[])this.SeriesValues)[0] = this.SumSeries(redCounts, greenCounts, blueCounts);
             ((object[])this.SeriesValues)[1] = null;
             ((object[])this.SeriesValues)[2] = null;
@@ -30,7 +30,7 @@ namespace App.Docking2 {
                 // so it names the bin with the largest combined count across all three channels,
                 // not the peak of any single channel.
                 peak = this.FindPeakIndex((long[])((object[])this.SeriesValues)[0]);
-                this.SetControlText(this.RowFiveValue, peak >= 0 ? peak.ToString() : string.Empty);
+                SetControlText(this.RowFiveValue, peak >= 0 ? peak.ToString() : string.Empty);
             }
             ((long[])this.SeriesTotals)[0] = pixelCount;
             ((long[])this.SeriesTotals)[1] = 0L;
@@ -48,7 +48,7 @@ namespace App.Docking2 {
             // The output length is the longest of the three arrays; a null array counts as length
             // 0. With lengths 256, 256 and 0 (null blue), the sums have 256 bins holding red+green
             // only. If all three are null the result is an empty array, never null.
-            length = this.MaxOf(redCounts == null ? 0 : redCounts.Length, this.MaxOf(greenCounts == null ? 0 : greenCounts.Length, blueCounts == null ? 0 : blueCounts.Length));
+            length = MaxOf(redCounts == null ? 0 : redCounts.Length, MaxOf(greenCounts == null ? 0 : greenCounts.Length, blueCounts == null ? 0 : blueCounts.Length));
             sums = new long[length];
             for (x = 0; x < length; x++) {
                 // Each array is bounds-checked on its own, so channels of different lengths add
@@ -75,13 +75,13 @@ namespace App.Docking2 {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void DisplayMetrics(double mean, double deviation, int minimum, int maximum, int median, int peak) {
-            this.SetControlText(this.RowOneValue, mean.ToString((string)this.LookupString(157784)));
-            this.SetControlText(this.AltRowFourValue, deviation.ToString((string)this.LookupString(157784)));
-            this.SetControlText(this.RowTwoValue, minimum.ToString());
-            this.SetControlText(this.RowThreeValue, maximum.ToString());
-            this.SetControlText(this.RowFourValue, median.ToString());
+            SetControlText(this.RowOneValue, mean.ToString((string)LookupString(157784)));
+            SetControlText(this.AltRowFourValue, deviation.ToString((string)LookupString(157784)));
+            SetControlText(this.RowTwoValue, minimum.ToString());
+            SetControlText(this.RowThreeValue, maximum.ToString());
+            SetControlText(this.RowFourValue, median.ToString());
             if (this.RowFiveValue != null) {
-                this.SetControlText(this.RowFiveValue, peak >= 0 ? peak.ToString() : string.Empty);
+                SetControlText(this.RowFiveValue, peak >= 0 ? peak.ToString() : string.Empty);
             }
             this.ShowRatio(mean, deviation);
         }
@@ -122,32 +122,32 @@ namespace App.Docking2 {
             // Zero deviation is checked first so a flat image shows its own message before the
             // mean test; a zero divisor would otherwise make the quotient infinite.
             if (deviation == 0) {
-                this.SetControlText(this.AltRowFiveValue, this.LookupString(177734));
+                SetControlText(this.AltRowFiveValue, LookupString(177734));
                 return;
             }
             if (mean <= 0) {
-                this.SetControlText(this.AltRowFiveValue, this.LookupString(177236));
+                SetControlText(this.AltRowFiveValue, LookupString(177236));
                 return;
             }
             if (deviation < 0) {
-                this.SetControlText(this.AltRowFiveValue, this.LookupString(177236));
+                SetControlText(this.AltRowFiveValue, LookupString(177236));
                 return;
             }
             // Decibel ratio of mean to deviation: 20·log10(mean/deviation). For example, mean 128
             // and deviation 12.8 give 20·log10(10) = 20.0. Earlier branches have ruled out zero or
             // negative deviation and a mean at or below zero, so the argument is always positive
             // here.
-            this.SetControlText(this.AltRowFiveValue, (20.0 * this.Log10Value(mean / deviation)).ToString((string)this.LookupString(157784)));
+            SetControlText(this.AltRowFiveValue, (20.0 * Log10Value(mean / deviation)).ToString((string)LookupString(157784)));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ClearLabels2() {
             // Both fifth-row labels may be null, so each is checked before it is cleared.
             if (this.AltRowFiveValue != null) {
-                this.SetControlText(this.AltRowFiveValue, string.Empty);
+                SetControlText(this.AltRowFiveValue, string.Empty);
             }
             if (this.RowFiveValue != null) {
-                this.SetControlText(this.RowFiveValue, string.Empty);
+                SetControlText(this.RowFiveValue, string.Empty);
             }
         }
 
@@ -155,10 +155,10 @@ namespace App.Docking2 {
         private string GetHeaderText() {
             // Falls back to a fixed lookup string when no list is present or nothing in it is
             // selected.
-            if (this.ItemList != null && this.GetSelectedItem(this.ItemList) != null) {
-                return this.GetSelectedItem(this.ItemList).ToString();
+            if (this.ItemList != null && GetSelectedItem(this.ItemList) != null) {
+                return GetSelectedItem(this.ItemList).ToString();
             }
-            return (string)this.LookupString(4422);
+            return (string)LookupString(4422);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -173,14 +173,14 @@ namespace App.Docking2 {
                 } else {
                     percent = 0;
                 }
-                this.WriteEntry(this.OwnerDocument, label, channel, count, percent);
+                WriteEntry(this.OwnerDocument, label, channel, count, percent);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void FlushLog() {
             if (this.OwnerDocument != null) {
-                this.FlushEntries(this.OwnerDocument);
+                FlushEntries(this.OwnerDocument);
             }
         }
 
@@ -195,7 +195,7 @@ namespace App.Docking2 {
                 } else {
                     percent = 0;
                 }
-                this.WriteRecord(this.OwnerDocument, label, start, end, count, percent);
+                WriteRecord(this.OwnerDocument, label, start, end, count, percent);
             }
         }
 
@@ -269,28 +269,28 @@ namespace App.Docking2 {
             // Clears the chart data, every value label and the series slots, then finishes with
             // the optional fifth-row labels through ClearLabels2. Captions are not cleared here;
             // only values are.
-            this.SetDataMatrix(this.ValueSource, null);
-            this.SetDataArray(this.ValueSource, null);
-            this.SetControlText(this.RowOneValue, string.Empty);
-            this.SetControlText(this.AltRowFourValue, string.Empty);
-            this.SetControlText(this.RowTwoValue, string.Empty);
-            this.SetControlText(this.RowThreeValue, string.Empty);
-            this.SetControlText(this.RowFourValue, string.Empty);
-            this.SetControlText(this.AltRowOneValue, string.Empty);
-            this.SetControlText(this.AltRowTwoValue, string.Empty);
-            this.SetControlText(this.AltRowThreeValue, string.Empty);
-            this.SetDataArray(this.autoHideCheckBox, null);
-            this.SetControlText(this.blueMeanLabel, string.Empty);
-            this.SetControlText(this.eighthPanel, string.Empty);
-            this.SetControlText(this.checkBox, string.Empty);
-            this.SetControlText(this.categoryBox, string.Empty);
-            this.SetControlText(this.headerLabel01, string.Empty);
-            this.SetDataArray(this.channelSwatch, null);
-            this.SetControlText(this.cancelButton, string.Empty);
-            this.SetControlText(this.countLabel, string.Empty);
-            this.SetControlText(this.minimumLabel, string.Empty);
-            this.SetControlText(this.meanLabel, string.Empty);
-            this.SetControlText(this.groupLabel, string.Empty);
+            SetDataMatrix(this.ValueSource, null);
+            SetDataArray(this.ValueSource, null);
+            SetControlText(this.RowOneValue, string.Empty);
+            SetControlText(this.AltRowFourValue, string.Empty);
+            SetControlText(this.RowTwoValue, string.Empty);
+            SetControlText(this.RowThreeValue, string.Empty);
+            SetControlText(this.RowFourValue, string.Empty);
+            SetControlText(this.AltRowOneValue, string.Empty);
+            SetControlText(this.AltRowTwoValue, string.Empty);
+            SetControlText(this.AltRowThreeValue, string.Empty);
+            SetDataArray(this.autoHideCheckBox, null);
+            SetControlText(this.blueMeanLabel, string.Empty);
+            SetControlText(this.eighthPanel, string.Empty);
+            SetControlText(this.checkBox, string.Empty);
+            SetControlText(this.categoryBox, string.Empty);
+            SetControlText(this.headerLabel01, string.Empty);
+            SetDataArray(this.channelSwatch, null);
+            SetControlText(this.cancelButton, string.Empty);
+            SetControlText(this.countLabel, string.Empty);
+            SetControlText(this.minimumLabel, string.Empty);
+            SetControlText(this.meanLabel, string.Empty);
+            SetControlText(this.groupLabel, string.Empty);
             ((object[])this.SeriesValues)[0] = null;
             ((object[])this.SeriesValues)[1] = null;
             ((object[])this.SeriesValues)[2] = null;

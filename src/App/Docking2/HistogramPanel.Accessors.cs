@@ -196,7 +196,7 @@ namespace App.Docking2
             return ((ColorPanel)panel).GetPurple();
         }
 
-        internal static object GetBins(object stats)
+        internal static long[] GetBins(object stats)
         {
             return ((LatencyStats)stats).GetBuffer();
         }

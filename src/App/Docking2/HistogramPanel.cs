@@ -76,7 +76,7 @@ namespace App.Docking2
             // The caption stays empty and the name carries the key, because the paint handler
             // draws the content from the name.
             SetControlText(button, string.Empty);                             // no text: owner-draw
-            SetName(button, name);
+            SetControlName(button, name);
             // The tag keeps the entry's index, which links the button back to its row in the list.
             SetTag(button, index);
             SetFlatStyle(button, System.Windows.Forms.FlatStyle.Flat);
@@ -103,7 +103,7 @@ namespace App.Docking2
         {
             Button button = new Button();
             SetControlText(button, string.Empty);
-            SetName(button, name);
+            SetControlName(button, name);
             SetTag(button, index);
             SetFlatStyle(button, System.Windows.Forms.FlatStyle.Flat);
             SetBorderSize(GetFlatAppearance(button), 0);
@@ -123,7 +123,7 @@ namespace App.Docking2
         {
             Button button = new Button();
             SetControlText(button, string.Empty);
-            SetName(button, LookupString(176004));
+            SetControlName(button, LookupString(176004));
             // A tag of -1 marks the toggle, since it does not stand for a single entry the way the
             // indexed buttons do.
             SetTag(button, -1);

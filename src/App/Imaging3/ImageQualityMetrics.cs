@@ -156,6 +156,23 @@ namespace App.Imaging3
             return true;
         }
 
+        /// <summary>
+        /// The channel (0 red, 1 green of the red row, 2 green of the blue row, 3 blue) of each
+        /// mosaic slot (top-left, top-right, bottom-left, bottom-right): pattern 0 has red
+        /// top-left, 1 bottom-right, 2 top-right and 3 bottom-left, as the histogram pane reads
+        /// the sites.
+        /// </summary>
+        private static int[] GetPatternChannels(int pattern)
+        {
+            switch (pattern)
+            {
+                case 1: return new[] { 3, 2, 1, 0 };
+                case 2: return new[] { 1, 0, 3, 2 };
+                case 3: return new[] { 2, 3, 0, 1 };
+                default: return new[] { 0, 1, 2, 3 };
+            }
+        }
+
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int GetLevel(
             object values,
@@ -168,8 +185,8 @@ namespace App.Imaging3
             if (((System.Array)values).Length == 0) return fallback;
             // An out-of-range index reuses the first entry, so a one-element level table applies
             // to all four slots.
-            if (index < 0 || index >= ((System.Array)values).Length) return ((char[])values)[0];
-            return ((char[])values)[index];
+            if (index < 0 || index >= ((System.Array)values).Length) return ((ushort[])values)[0];
+            return ((ushort[])values)[index];
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

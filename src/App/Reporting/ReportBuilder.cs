@@ -19,7 +19,7 @@ namespace App.Reporting
             // A non-null content must be a MainForm, or the cast throws.
             MainForm form = (MainForm)content;
             if (form.dockPanel == null) return null;
-            ImageDockContent document = form.dockPanel.ActiveDocument as ImageDockContent;
+            ImageDockContent document = ((WeifenLuo.WinFormsUI.Docking.DockPanel)form.dockPanel).ActiveDocument as ImageDockContent;
             // An active document that is not an ImageDockContent, or is not selected, yields null.
             if (document == null || !document.IsSelected()) return null;
             return document;
@@ -87,8 +87,8 @@ namespace App.Reporting
                 }
 
                 // The decoded image's size takes precedence over the size in the decode options.
-                if (document.SourceImage != null)
-                    resolution = FormatDimensionsText(document.SourceImage.Width, document.SourceImage.Height);
+                if (document.ImageSnapshot != null)
+                    resolution = FormatDimensionsText(document.ImageSnapshot.Width, document.ImageSnapshot.Height);
                 else if (document.Options.RawHeight > 0 && document.Options.TopMargin > 0)
                     resolution = FormatDimensionsText(document.Options.RawHeight, document.Options.TopMargin);
             }
