@@ -120,6 +120,8 @@ namespace App.Docking2
 
         internal static object GetClickCursor() { return Cursors.Hand; }
 
+        internal static object GetControlName(object control) { return ((Control)control).Name; }
+
         internal static void SetTag(object control, object tag) { ((Control)control).Tag = tag; }
 
         internal static object GetTag(object control) { return ((Control)control).Tag; }

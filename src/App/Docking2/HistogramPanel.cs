@@ -179,7 +179,7 @@ namespace App.Docking2
         private void PaintItemButton(object sender, System.Windows.Forms.PaintEventArgs args)
         {
             Button button = sender as Button; if (button == null) return;
-            string name = (string)(GetName(button) ?? string.Empty);
+            string name = (string)(GetControlName(button) ?? string.Empty);
             bool active = MatchesButtonState(button);
 
             // Special and menu-key names get a one-pixel inset and all other names get three. Both
@@ -203,7 +203,7 @@ namespace App.Docking2
         private void PaintSimpleButton(object sender, System.Windows.Forms.PaintEventArgs args)
         {
             Button button = sender as Button; if (button == null) return;
-            string name = (string)(GetName(button) ?? string.Empty);
+            string name = (string)(GetControlName(button) ?? string.Empty);
             bool active = MatchesButtonState(button);
             // Simple buttons are inset by 4 pixels horizontally and 3 vertically. A 26 by 20
             // button gets a 18 by 14 area starting at (4, 3).
