@@ -295,6 +295,36 @@ namespace Tests.P6
         }
 
         [Fact]
+        public void DraggingTheDividerResizesTheCharts()
+        {
+            using (HistogramPanel panel = CreatePanel())
+            {
+                panel.CreateControl();
+                // A grey image has one chart, so the chart's height follows the divider rather
+                // than the free space.
+                panel.SetBitmap(Mosaic());
+                SparkChart chart = Part<SparkChart>(panel, "ValueSource");
+                Control divider = Part<Control>(panel, "DividerPanel");
+                int before = chart.Height;
+                try
+                {
+                    // The divider follows the pointer: 60 pixels down makes the chart 60 taller.
+                    Cursor.Position = new Point(100, 100);
+                    Raise(divider, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 2, 0));
+                    Cursor.Position = new Point(100, 160);
+                    Raise(divider, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 5, 62, 0));
+                    Raise(divider, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 62, 0));
+                    Assert.Equal(before + 60, chart.Height);
+                }
+                finally
+                {
+                    // The chart proportion is shared by every panel: the default comes back.
+                    panel.ApplySettings(0, 0, 0, 0, "", "", "", 0.5625, false);
+                }
+            }
+        }
+
+        [Fact]
         public void RgbReadoutCyclesItsUnitsOnClick()
         {
             using (HistogramPanel panel = CreatePanel())
