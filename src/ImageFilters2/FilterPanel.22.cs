@@ -212,41 +212,10 @@ namespace ImageFilters2
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        internal static object GetIgnoreCaseComparer()
-        {
-            // Ordinal comparison ignoring case, so lookups do not depend on the current culture.
-            return StringComparer.OrdinalIgnoreCase;
-        }
-
-        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static bool IsControlDisposed(object control)
         {
             // Lets callers check for disposal before touching a control after the form has closed.
             return ((Control)control).IsDisposed;
-        }
-
-        private partial class CacheEntry
-        {
-            public object Payload = default;
-
-            public DateTime? Timestamp = default;
-
-            public int Counter = default;
-
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public CacheEntry()
-            {
-                // WarmUp runs before field initialisation in every nested type, so any shared
-                // setup is in place before fields are touched.
-                WarmUp();
-                InitializeFields(this);
-            }
-
-            [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static void WarmUp()
-            {
-                Bootstrapper.Initialize();
-            }
         }
 
         private sealed partial class ChunkState

@@ -48,7 +48,6 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsEmpty(object text) { return string.IsNullOrEmpty((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsBlank(object text) { return string.IsNullOrWhiteSpace((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsNullOrEmpty(object text) { return string.IsNullOrEmpty((string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pok(object text) { return string.IsNullOrEmpty((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool ptx(object text) { return string.IsNullOrEmpty((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool psf(object first, object second) { return string.Equals((string)first, (string)second); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int pse(object text) { return int.Parse((string)text); }
@@ -175,7 +174,6 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static void pvd(object resource) { ((IDisposable)resource).Dispose(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void DisposePanel(FilterPanel panel) { panel.Dispose(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void pue() { GC.Collect(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void InitializeFields(object instance) { }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void Initialize() { Diagnostics2.Bootstrapper.Initialize(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void qjn(object instance) { }
         [MethodImpl(MethodImplOptions.NoInlining)] private static Bitmap pui(object samples, int width, int height) { return Imaging3.BitmapConverter.CreateBitmapFromRgb16(samples, width, height); }
@@ -186,9 +184,7 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static object pus() { return Stopwatch.StartNew(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void put(Stopwatch watch) { watch.Stop(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static TimeSpan puu(Stopwatch watch) { return watch.Elapsed; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pua(object sync) { Monitor.Exit(sync); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool ptv() { return !HasActiveInstances(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object ptw(object name, object variant) { return string.Concat(name, "|", variant); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetInterval(System.Windows.Forms.Timer timer, int interval) { timer.Interval = interval; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void AddTickHandler(System.Windows.Forms.Timer timer, EventHandler handler) { timer.Tick += handler; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void StartTimer(System.Windows.Forms.Timer timer) { timer.Start(); }

@@ -17,9 +17,7 @@ namespace ImageFilters2
             ActiveCaptionColor = SystemColors.ActiveCaption;
             InactiveCaptionColor = SystemColors.InactiveCaption;
             Divisors = new[] { 1, 2, 4, 8 };
-            cacheLock = new object();
             cacheLock2 = new object();
-            cacheEntries = new Dictionary<string, CacheEntry>((StringComparer)GetIgnoreCaseComparer());
         }
 
         /// <summary>

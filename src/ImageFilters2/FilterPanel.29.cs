@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Threading;
+using Diagnostics2;
 using System.Runtime.CompilerServices;
 using WeifenLuo.WinFormsUI.Docking;
 
@@ -285,4 +288,72 @@ public partial class FilterPanel : DockContent
 
 	[MethodImpl(MethodImplOptions.NoInlining)] private static int Maximum(int first, int second) { return Math.Max(first, second); }
 	[MethodImpl(MethodImplOptions.NoInlining)] private static int Minimum(int first, int second) { return Math.Min(first, second); }
+
+	// The file data read for decoding, by file and variant (TryLoadFileData); documents drop theirs when they close.
+	private static readonly object cacheLock = new object();
+
+	private static readonly Dictionary<string, CacheEntry> cacheEntries = new Dictionary<string, CacheEntry>((StringComparer)GetIgnoreCaseComparer());
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public static void RemoveCacheEntry(object name, object variant)
+	{
+		if (pok(name))
+		{
+			return;
+		}
+
+		object sync = cacheLock;
+		bool lockTaken = false;
+		try
+		{
+			// Monitor.Enter with lockTaken ensures the finally releases the lock only if it
+			// was actually acquired.
+			Monitor.Enter(sync, ref lockTaken);
+			string key = (string)ptw(name, variant);
+			cacheEntries.Remove(key);
+		}
+		finally
+		{
+			if (lockTaken)
+			{
+				pua(sync);
+			}
+		}
+	}
+
+	[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+	internal static object GetIgnoreCaseComparer()
+	{
+		// Ordinal comparison ignoring case, so lookups do not depend on the current culture.
+		return StringComparer.OrdinalIgnoreCase;
+	}
+
+	private partial class CacheEntry
+	{
+		public object Payload = default;
+
+		public DateTime? Timestamp = default;
+
+		public int Counter = default;
+
+		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		public CacheEntry()
+		{
+			// WarmUp runs before field initialisation in every nested type, so any shared
+			// setup is in place before fields are touched.
+			WarmUp();
+			InitializeFields(this);
+		}
+
+		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		internal static void WarmUp()
+		{
+			Bootstrapper.Initialize();
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)] private static bool pok(object text) { return string.IsNullOrEmpty((string)text); }
+	[MethodImpl(MethodImplOptions.NoInlining)] private static object ptw(object name, object variant) { return string.Concat(name, "|", variant); }
+	[MethodImpl(MethodImplOptions.NoInlining)] private static void pua(object sync) { Monitor.Exit(sync); }
+	[MethodImpl(MethodImplOptions.NoInlining)] private static void InitializeFields(object instance) { }
 }

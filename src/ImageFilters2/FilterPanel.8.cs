@@ -56,33 +56,6 @@ namespace ImageFilters2
         // Cache helpers (centralized locking)
         // -------------------------
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void RemoveCacheEntry(object name, object variant)
-        {
-            if (pok(name))
-            {
-                return;
-            }
-
-            object sync = cacheLock;
-            bool lockTaken = false;
-            try
-            {
-                // Monitor.Enter with lockTaken ensures the finally releases the lock only if it
-                // was actually acquired.
-                Monitor.Enter(sync, ref lockTaken);
-                string key = (string)ptw(name, variant);
-                cacheEntries.Remove(key);
-            }
-            finally
-            {
-                if (lockTaken)
-                {
-                    pua(sync);
-                }
-            }
-        }
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool TryComputeLength(object name, int level, object variant, out int length, out string error)
         {
             length = 0;

@@ -119,10 +119,6 @@ public partial class FilterPanel : DockContent
 
 	private int currentLevel;
 
-	private static readonly object cacheLock;
-
-	private static readonly Dictionary<string, CacheEntry> cacheEntries;
-
 	private static int activeInstances;
 
 	private static readonly object primaryTable;
