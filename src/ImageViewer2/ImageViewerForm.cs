@@ -10,7 +10,6 @@ using App.Docking4;
 using App.Docking5;
 using App.Layout;
 using Decoding2;
-using FrameSources;
 using ImageProcessing;
 using Reading;
 

@@ -98,8 +98,8 @@ namespace App.Docking3
         internal static object GetImageSource(object source) => ((gq.BitmapSource)source).GetBitmap();
         internal static object GetRasterData(object raster) => ((Imaging.Raster.RasterBuffer)raster).GetSamples();
         internal static object GetBuffer(object raster) => ((Imaging.Raster.RasterBuffer)raster).GetSamples();
-        internal static Imaging.Metadata.ImageDescriptor DescribeRequest(ImageFilters2.FilterPanel.DecodeRequest request) => Imaging.Metadata.ImageDescriptor.ParseSource(request);
-        internal static bool DescriptorsMatch(Imaging.Metadata.ImageDescriptor first, Imaging.Metadata.ImageDescriptor second) => first == second;
+        internal static global::Imaging.Metadata.ImageDescriptor DescribeRequest(ImageFilters2.FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
+        internal static bool DescriptorsMatch(global::Imaging.Metadata.ImageDescriptor first, global::Imaging.Metadata.ImageDescriptor second) => first == second;
 
         // The adjustments, drawn by the managed path of the guided filter.
         internal static bool IsValidRequest(object adjustments) => GuidedFilter.IsSupportedValue(adjustments);
