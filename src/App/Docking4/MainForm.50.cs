@@ -17,7 +17,7 @@ namespace App.Docking4
             {
                 if (ycv(this) != FormBorderStyle.None)
                     return false;
-                var screenBounds = ybk(GetScreenFromControl(this));
+                var screenBounds = GetScreenBounds(ycqc(this));
                 return ycw(this).Equals(screenBounds);
             }
 
@@ -29,8 +29,8 @@ namespace App.Docking4
             // read by ToggleFullScreen and the button.
             if (allowResize)
                 return;
-            var screen = (Screen)GetScreenFromControl(this);
-            var restoreBounds = ybi(screen);
+            var screen = (Screen)ycqc(this);
+            var restoreBounds = GetScreenBounds(screen);
             var simulatedMaximized = TryUpdateOverlay(restoreBounds);
             var foundMaximizedApp = false;
             try
@@ -52,10 +52,10 @@ namespace App.Docking4
                     TrySetBounds(restoreBounds);
                 allowResize = true;
                 isCaptureEnabled = false;
-                ydp(this, restoreBounds);
+                SetMaximizedBounds(this, restoreBounds);
                 ydy(this, true);
-                ydq(cachedSlot94, true);
-                ydr(RightControl, AlternateState);
+                SetMenuItemChecked(cachedSlot94, true);
+                SetButtonImage(RightControl, AlternateState);
                 UpdateFullScreenButton();
                 UpdateWindowRegion();
             }
@@ -84,10 +84,10 @@ namespace App.Docking4
             if (!allowResize)
                 return;
             restoringToScreenMaximized = previousWindowState == FormWindowState.Maximized;
-            screen = (Screen)GetScreenFromControl(this);
+            screen = (Screen)ycqc(this);
             // Target bounds are computed before any state changes. A maximized restore uses the
             // screen rectangle from ybk.
-            restoreToBounds = restoringToScreenMaximized ? ybk(screen) : ComputeStartBounds();
+            restoreToBounds = restoringToScreenMaximized ? GetScreenBounds(screen) : ComputeStartBounds();
             simulatedMaximized = TryUpdateOverlay(restoreToBounds);
             foundMaximizedApp = false;
             try
@@ -100,10 +100,10 @@ namespace App.Docking4
                 ApplyBorderStyle(FormBorderStyle.None, false);
                 if (restoringToScreenMaximized)
                 {
-                    var bounds = ybk(screen);
-                    ydp(this, bounds);
+                    var bounds = GetScreenBounds(screen);
+                    SetMaximizedBounds(this, bounds);
                     if (WindowState != FormWindowState.Maximized)
-                        yef(this, FormWindowState.Maximized);
+                        SetFormWindowState(this, FormWindowState.Maximized);
                     // isCaptureEnabled is true only after returning to a maximized window.
                     isCaptureEnabled = true;
                 }
@@ -117,8 +117,8 @@ namespace App.Docking4
                     isCaptureEnabled = false;
                     UpdateLayout();
                 }
-                ydq(cachedSlot94, false);
-                ydr(RightControl, restoringToScreenMaximized ? AlternateState : ActivateTag);
+                SetMenuItemChecked(cachedSlot94, false);
+                SetButtonImage(RightControl, restoringToScreenMaximized ? AlternateState : ActivateTag);
                 UpdateFullScreenButton();
                 UpdateWindowRegion();
             }
@@ -139,8 +139,8 @@ namespace App.Docking4
         {
             if (cachedSlot132 == null)
                 return;
-            SetToolStripItemImage(cachedSlot132, allowResize ? DefaultLayout : DefaultIcon);
-            SetToolStripItemTooltip(cachedSlot132, allowResize ? GetWindowOwner(xwr(1812)) : GetWindowOwner(xwr(2058)));
+            SetItemImage(cachedSlot132, allowResize ? DefaultLayout : DefaultIcon);
+            ymj(cachedSlot132, allowResize ? Translate(xwr(1812)) : Translate(xwr(2058)));
         }
         private void ToggleFullScreen(object sender, EventArgs e)
         {
@@ -202,7 +202,7 @@ namespace App.Docking4
                             znn(width, n / cols, n - n / cols * cols, dci);
                     }
 
-                    ShowDockContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
+                    ShowContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
                     for (int c = 1; c < cols; c++)
                     {
                         var rc = ration;
@@ -252,7 +252,7 @@ namespace App.Docking4
                     }
 
                     ration = 1.0;
-                    ShowDockContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
+                    ShowContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
                     for (int c = 1; c < cols; c++)
                     {
                         var rc = ration;
@@ -278,7 +278,7 @@ namespace App.Docking4
                         ration = rc * ration;
                     }
 
-                    yxt((ImageDockContent)documents[zno(width, 0, cols - 1)]);
+                    yjv((ImageDockContent)documents[zno(width, 0, cols - 1)]);
                     // The last column holds fewer documents than there are rows, so its splits
                     // divide by last instead of rows.
                     var last = len - rows * (cols - 1);
@@ -321,7 +321,7 @@ namespace App.Docking4
                     // The first document becomes the document pane, the second splits it in half
                     // below, and any further ones are shown in the first one's pane.
                     if (column == 0)
-                        ShowDockContent(document, dockPanel, DockState.Document);
+                        ShowContent(document, dockPanel, DockState.Document);
                     else if (column == 1)
                         zdq(document, yeo(dh.list[0]), DockAlignment.Bottom, 0.5);
                     else
@@ -330,7 +330,7 @@ namespace App.Docking4
 
                 ShowContentsAround(dh.list, dh.list[0]);
                 ActivateContents(dh.list);
-                yxt(dh.list[count - 1]);
+                yjv(dh.list[count - 1]);
                 ResolveContents(dh.list);
             }
             finally

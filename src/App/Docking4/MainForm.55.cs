@@ -24,7 +24,7 @@ namespace App.Docking4
 
             public bool UpdateLayered(Rectangle bounds, Form owner)
             {
-                if (IsDisposed(this))
+                if (IsObjectDisposed(this))
                 {
                     return false;
                 }
@@ -75,7 +75,7 @@ namespace App.Docking4
                         }
                         SetOwner(this, owner);
                         SetBounds(this, bounds);
-                        IntPtr handle = GetHandle(this);
+                        IntPtr handle = xwl(this);
                         bool redrawSuspended = false;
                         bool positioned = false;
                         try
@@ -144,7 +144,7 @@ namespace App.Docking4
             /// </summary>
             public void Release()
             {
-                if (IsDisposed(this))
+                if (IsObjectDisposed(this))
                 {
                     return;
                 }
@@ -237,7 +237,7 @@ namespace App.Docking4
                         return false;
                     }
                     BitmapInfo info = default(BitmapInfo);
-                    info.Info.Size = (uint)GetMarshalSize(GetTypeFromHandle(GetTypeHandle(33554798)));
+                    info.Info.Size = (uint)GetMarshalSize(typeof(BitmapInfoHeader));
                     info.Info.Left = newSize.Width;
                     // A negative height makes the DIB top-down, so row 0 is the top scanline,
                     // matching the BitBlt coordinates.
@@ -326,7 +326,7 @@ namespace App.Docking4
                 }
                 if (Owner != null)
                 {
-                    DrawImageAt(GetPaintGraphics(e), Owner, Point.Empty);
+                    DrawImageAt(GetPaintGraphics(e), Owner, 0, 0);
                     return;
                 }
                 // Black is drawn when neither a DIB capture nor a fallback image exists.
@@ -345,7 +345,7 @@ namespace App.Docking4
                     Owner = null;
                 }
                 ReleaseLayer();
-                DisposeForm(this, disposing);
+                base.Dispose(disposing);
             }
 
             internal static void SetAutoScaleMode(object target, AutoScaleMode value)
@@ -383,7 +383,7 @@ namespace App.Docking4
                 ((Form)target).ShowInTaskbar = value;
             }
 
-            internal static void SetStartPosition(object target, FormStartPosition value)
+            internal static void yjh(object target, FormStartPosition value)
             {
                 ((Form)target).StartPosition = value;
             }
@@ -418,7 +418,7 @@ namespace App.Docking4
                 return ((CaptureContext)target).IsValid();
             }
 
-            internal static IntPtr GetHandle(object target)
+            internal static IntPtr xwl(object target)
             {
                 return ((Control)target).Handle;
             }
@@ -448,21 +448,6 @@ namespace App.Docking4
                 return ((Screen)target).Bounds;
             }
 
-            internal static int GetEntryCount(object target)
-            {
-                return ((List<MonitorLayout>)target).Count;
-            }
-
-            internal static void ClearEntries(object target)
-            {
-                ((List<MonitorLayout>)target).Clear();
-            }
-
-            internal static MonitorInfo ToScreenInfo(Rectangle rectangle)
-            {
-                return FindMonitorInfo(rectangle);
-            }
-
             internal static Rectangle UnionRectangles(Rectangle first, Rectangle second)
             {
                 return Rectangle.Union(first, second);
@@ -473,7 +458,7 @@ namespace App.Docking4
                 return Rectangle.Intersect(first, second);
             }
 
-            internal static bool IsDisposed(object target)
+            internal static bool IsObjectDisposed(object target)
             {
                 return ((Control)target).IsDisposed;
             }
@@ -541,11 +526,6 @@ namespace App.Docking4
             internal static int MaxInt(int first, int second)
             {
                 return Math.Max(first, second);
-            }
-
-            internal static RuntimeTypeHandle GetTypeHandle(int token)
-            {
-                return iu.TypeResolver.agzn(token);
             }
 
             internal static Type GetTypeFromHandle(RuntimeTypeHandle handle)
