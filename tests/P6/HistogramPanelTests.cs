@@ -76,7 +76,7 @@ namespace Tests.P6
             using (HistogramPanel panel = CreatePanel())
             {
                 panel.SetBitmap(RedRamp());
-                SelectItem(Part<ComboBox>(panel, "ItemList"), "s149912");
+                SelectItem(Part<ComboBox>(panel, "ItemList"), "_149912");
 
                 Assert.Equal(RedCounts(), ChartValues(Part<SparkChart>(panel, "ValueSource")));
                 // Median, minimum and maximum of the 32 red samples; mean and deviation are shown
@@ -87,7 +87,7 @@ namespace Tests.P6
 
                 // The luma of the same pixels (0.299 R + 0.587 G + 0.114 B): 46, 49, 76, 121
                 // and 123; half of the 32 samples are reached at 76.
-                SelectItem(Part<ComboBox>(panel, "ItemList"), "s174960");
+                SelectItem(Part<ComboBox>(panel, "ItemList"), "_174960");
                 Assert.Equal("76", Text(panel, "RowTwoValue"));
                 Assert.Equal("46", Text(panel, "RowThreeValue"));
                 Assert.Equal("123", Text(panel, "RowFourValue"));
@@ -134,7 +134,7 @@ namespace Tests.P6
                     for (int x = 0; x < 40; x++)
                         bitmap.SetPixel(x, y, Color.FromArgb(y == 0 && x < 10 ? 200 : 20, 0, 0));
                 panel.SetBitmap(bitmap);
-                SelectItem(Part<ComboBox>(panel, "ItemList"), "s149912");
+                SelectItem(Part<ComboBox>(panel, "ItemList"), "_149912");
                 SparkChart chart = Part<SparkChart>(panel, "ValueSource");
                 int linear = LitPixels(chart);
 
@@ -154,7 +154,7 @@ namespace Tests.P6
             using (HistogramPanel panel = CreatePanel())
             {
                 panel.SetBitmap(RedRamp());
-                SelectItem(Part<ComboBox>(panel, "ItemList"), "s149912");
+                SelectItem(Part<ComboBox>(panel, "ItemList"), "_149912");
                 SparkChart chart = Part<SparkChart>(panel, "ValueSource");
                 int left = (chart.ClientRectangle.Right - chart.PlotWidth) / 2 + 1;
                 int middle = left + chart.PlotWidth / 2;
@@ -169,7 +169,7 @@ namespace Tests.P6
                 Raise(chart, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, left, y, 0));
                 Raise(chart, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, middle, y, 0));
                 Raise(chart, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, middle, y, 0));
-                string[] range = Text(panel, "AltRowOneValue").Split(new[] { "s175694" }, StringSplitOptions.None);
+                string[] range = Text(panel, "AltRowOneValue").Split(new[] { "_175694" }, StringSplitOptions.None);
                 int from = int.Parse(range[0]), to = int.Parse(range[1]);
                 Assert.Equal(0, from);
                 Assert.InRange(to, 101, 249);
@@ -279,14 +279,14 @@ namespace Tests.P6
                 SparkChart chart = Part<SparkChart>(panel, "ValueSource");
 
                 // Each site's 12 samples fall into one of 256 bins (value / 16).
-                SelectItem(sites, "s177360");
+                SelectItem(sites, "_177360");
                 Assert.Equal(12, ChartValues(chart)[62]);
                 Assert.Equal("1000", Text(panel, "RowTwoValue"));
-                SelectItem(sites, "s177406");
+                SelectItem(sites, "_177406");
                 Assert.Equal(12, ChartValues(chart)[250]);
                 Assert.Equal("4000", Text(panel, "RowFourValue"));
                 // Both greens together.
-                SelectItem(sites, "s177420");
+                SelectItem(sites, "_177420");
                 Assert.Equal(12, ChartValues(chart)[125]);
                 Assert.Equal(12, ChartValues(chart)[137]);
                 Assert.Equal("2000", Text(panel, "RowThreeValue"));
@@ -332,11 +332,11 @@ namespace Tests.P6
                 Control table = Part<Control>(panel, "FooterPanel");
                 Control first = Part<Control>(panel, "NameLabel");
                 Raise(table, "OnClick", EventArgs.Empty);
-                Assert.Equal("s177282", first.Text);
+                Assert.Equal("_177282", first.Text);
                 Raise(table, "OnClick", EventArgs.Empty);
-                Assert.Equal("s177292", first.Text);
+                Assert.Equal("_177292", first.Text);
                 Raise(table, "OnClick", EventArgs.Empty);
-                Assert.Equal("s177306", first.Text);
+                Assert.Equal("_177306", first.Text);
             }
         }
 

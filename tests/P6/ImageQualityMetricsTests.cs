@@ -52,11 +52,11 @@ namespace Tests.P6
             FilterPanel.DecodeRequest request = Request(0);
             request.RawHeight = 0;
             Assert.False(ImageQualityMetrics.TryComputeFromUShorts(request, Mosaic(0, 1000, 2000, 3000), 12, out red, out green, out blue, out error));
-            Assert.Equal("s157180", error);
+            Assert.Equal("_157180", error);
             Assert.Equal(1.0, red);
             // Samples all at the black level leave no usable site.
             Assert.False(ImageQualityMetrics.TryComputeFromShorts(Request(0), new short[48], 12, out red, out green, out blue, out error));
-            Assert.Equal("s157384", error);
+            Assert.Equal("_157384", error);
         }
     }
 }

@@ -38,12 +38,12 @@ namespace App.Docking4 {
                 parts[3] = e.WParam.ToInt64().ToString((string)LoadText(190880));
                 parts[4] = (string)LoadText(201886);
                 parts[5] = e.LParam.ToInt64().ToString((string)LoadText(190880));
-                SendReport((string)ConcatAll(parts));
+                WriteLog((string)ConcatAll(parts));
             }
             if (e.Msg == 0x0215 /*WM_CAPTURECHANGED*/) {
                 // base.WndProc runs before ScheduleRefresh, so the refresh is queued after default
                 // capture handling has finished.
-                SendReport((string)ConcatPair(LoadText(201910), DescribeWindow(e.LParam)));
+                WriteLog((string)ConcatPair(LoadText(201910), DescribeWindow(e.LParam)));
                 base.WndProc(ref e);
                 ScheduleRefresh();
                 return;
@@ -152,7 +152,7 @@ namespace App.Docking4 {
             if (e.Msg == 0x0112 /*WM_SYSCOMMAND*/ && command == 0xF120 /*SC_RESTORE*/ && this.IsHidden && this.dragMode2 == DragMode.FullScreen) {
                 System.Drawing.Rectangle bounds = this.anchorBounds;
                 if (bounds.IsEmpty) {
-                    bounds = GetWorkingArea(GetScreen(this));
+                    bounds = GetWorkingArea(ycqc(this));
                 }
                 bool overlay = TryUpdateOverlay(bounds);
                 bool layoutStarted = false;
@@ -166,8 +166,8 @@ namespace App.Docking4 {
                     SetControlBounds(this, bounds);
                     ApplyRestoredBounds(bounds);
                     SetFormFlag(this, true);
-                    SetItemVisible(this.cachedSlot94, true);
-                    SetItemState(this.RightControl, AlternateState);
+                    SetControlVisible(this.cachedSlot94, true);
+                    SetButtonImage(this.RightControl, AlternateState);
                     UpdateFullScreenButton();
                     UpdateWindowRegion();
                 }
@@ -197,8 +197,8 @@ namespace App.Docking4 {
                     this.IsHidden = false;
                     this.isMouseActive = false;
                     this.isCaptureEnabled = false;
-                    SetItemVisible(this.cachedSlot94, false);
-                    SetItemState(this.RightControl, ActivateTag);
+                    SetControlVisible(this.cachedSlot94, false);
+                    SetButtonImage(this.RightControl, ActivateTag);
                     UpdateFullScreenButton();
                     UpdateLayout();
                 }
@@ -295,14 +295,14 @@ namespace App.Docking4 {
                     this.deferredLayout = false;
                     App.Docking3.ImageDockContent content = this.dockPanel != null ? GetActiveContent(this.dockPanel) as App.Docking3.ImageDockContent : null;
                     this.captureOwner = content;
-                    if ((object)content != null && !IsContentDisposed(content)) {
+                    if ((object)content != null && !IsObjectDisposed(content)) {
                         try {
                             ApplyDocumentSize(content, ComputeDocumentSize(content));
                         }
                         catch (System.Exception ex) {
                             // A failure while sizing the document is logged, not rethrown, so the
                             // move/size loop can continue.
-                            LogError(ConcatFour(LoadText(201982), GetTypeName(GetExceptionType(ex)), LoadText(123126), GetExceptionMessage(ex)));
+                            WriteLog(ConcatFourStrings(LoadText(201982), GetTypeName(GetExceptionType(ex)), LoadText(123126), GetExceptionMessage(ex)));
                         }
                     }
                 }
@@ -317,7 +317,7 @@ namespace App.Docking4 {
                 // Falls back to the current active content if the document captured at loop start
                 // is gone or disposed.
                 App.Docking3.ImageDockContent content = (App.Docking3.ImageDockContent)this.captureOwner;
-                if ((object)content == null || IsContentDisposed(content)) {
+                if ((object)content == null || IsObjectDisposed(content)) {
                     content = this.dockPanel != null ? GetActiveContent(this.dockPanel) as App.Docking3.ImageDockContent : null;
                 }
                 try {
@@ -379,11 +379,11 @@ namespace App.Docking4 {
                     this.isMouseActive = false;
                     this.isCaptureEnabled = false;
                     UpdateLayout();
-                    if (IsItemVisible(this.cachedSlot94)) {
-                        SetItemVisible(this.cachedSlot94, false);
+                    if (IsShown(this.cachedSlot94)) {
+                        SetControlVisible(this.cachedSlot94, false);
                     }
                     if (GetItemState(this.RightControl) != ActivateTag) {
-                        SetItemState(this.RightControl, ActivateTag);
+                        SetButtonImage(this.RightControl, ActivateTag);
                     }
                 }
                 else if (isMaximizedFromHidden) {

@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 
+using Hosting;
+using ei;
+
 namespace App.Docking4
 {
     public partial class MainForm : Form, IImageHost
@@ -432,7 +435,7 @@ namespace App.Docking4
                 // empty.
                 colorCache = colorInputs.ToArray();
                 commandArgs = new string[0];
-                AppendLog(ContentLogTarget(), string.Concat(new string[]
+                AppendLogText(ReadDataPath(), string.Concat(new string[]
                 {
                     DateTime.Now.ToString(LoadText(125708)),
                     LoadText(213142), colorCache.Length.ToString(),
@@ -460,7 +463,7 @@ namespace App.Docking4
             {
                 contentLayoutCache = layoutInputs.ToArray();
                 commandArgs = new string[0];
-                AppendLog(LayoutLogTarget(), string.Concat(new string[]
+                AppendLogText(ReadLogPath(), string.Concat(new string[]
                 {
                     DateTime.Now.ToString(LoadText(125708)),
                     LoadText(213142), contentLayoutCache.Length.ToString(),
@@ -495,7 +498,7 @@ namespace App.Docking4
 
                 inputPaths = inputs.ToArray();
                 commandArgs = new string[0];
-                AppendLog(TraceLogTarget(), string.Concat(new string[]
+                AppendLogText(ReadStartupPath(), string.Concat(new string[]
                 {
                     DateTime.Now.ToString(LoadText(125708)),
                     LoadText(213142), inputPaths.Length.ToString(),

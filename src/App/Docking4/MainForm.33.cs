@@ -53,13 +53,13 @@ namespace App.Docking4
             if (this.dockPanel == null)
                 return 0;
 
-            if (ycg(this.dockPanel))
+            if (IsControlDisposed(this.dockPanel))
                 return 0;
 
             int e = 0;
             foreach (DockContent h in ((DockPanel)this.dockPanel).Documents)
             {
-                if (h is ImageDockContent doc && !ycg(doc))
+                if (h is ImageDockContent doc && !IsControlDisposed(doc))
                     e++;
             }
             return e;
@@ -70,7 +70,7 @@ namespace App.Docking4
             if (e == null)
                 return;
 
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return;
 
             // The left and right slots are exclusive: a content placed on the left is removed from
@@ -87,7 +87,7 @@ namespace App.Docking4
             if (e == null)
                 return;
 
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return;
 
             this.floatingCache = e;
@@ -132,7 +132,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void UpdateLayout2()
         {
-            if (!yyn(this, fu.DockState2.Compare))
+            if (!EnsureDockState(this, fu.DockState2.Compare))
                 return;
 
             // Captured before AnimateDocks so the slots are reset only if they held a live pane
@@ -143,13 +143,13 @@ namespace App.Docking4
 
             if (h == null)
             {
-                ytq(ymh(xwr(233662)));
+                ShowMessageBox(ymh(xwr(233662)));
                 return;
             }
 
             if (i == null)
             {
-                ytq(ymh(xwr(233662)));
+                ShowMessageBox(ymh(xwr(233662)));
                 return;
             }
 
@@ -157,7 +157,7 @@ namespace App.Docking4
             // missing-pane case.
             if (h == i)
             {
-                ytq(ymh(xwr(233450)));
+                ShowMessageBox(ymh(xwr(233450)));
                 return;
             }
 
@@ -171,7 +171,7 @@ namespace App.Docking4
             if (e == null)
                 return false;
 
-            if (ycg(e))
+            if (IsControlDisposed(e))
                 return false;
 
             if (!yea(e) || !ydh(e))
@@ -179,11 +179,11 @@ namespace App.Docking4
 
             // Contents whose size is 1 pixel or less in either dimension are rejected as float
             // candidates; for example, 1x400 is refused and 2x2 is accepted.
-            Size size = yck(e);
+            Size size = GetElementSize(e);
             if (size.Width <= 1)
                 return false;
 
-            size = yck(e);
+            size = GetElementSize(e);
             return size.Height > 1;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -227,7 +227,7 @@ namespace App.Docking4
         {
             // An existing hover region that is still open and passes zcl short-circuits the
             // search, so no new pair is chosen.
-            if (this.hoverRegion != null && !ycg(this.hoverRegion) && zcl(this.hoverRegion))
+            if (this.hoverRegion != null && !IsControlDisposed(this.hoverRegion) && zcl(this.hoverRegion))
                 return true;
 
             ImageDockContent e, h;
@@ -276,7 +276,7 @@ namespace App.Docking4
             if (this.cachedSlot124 == null)
                 return true;
 
-            yzz(this.cachedSlot124, ycz(xwr(233736), ytf(ysa(j) ?? string.Empty), xwr(233764), ytf(ysa(i) ?? string.Empty)));
+            SetLabelText(this.cachedSlot124, ycz(xwr(233736), GetFileName(yyg(j) ?? string.Empty), xwr(233764), GetFileName(yyg(i) ?? string.Empty)));
             this.ApplyDocumentTitle(null);
 
             return true;
@@ -291,7 +291,7 @@ namespace App.Docking4
             if (current == null)
                 return false;
 
-            if (ycg(current))
+            if (IsControlDisposed(current))
                 return false;
 
             bool h = zcl(current);
@@ -308,24 +308,24 @@ namespace App.Docking4
             e.StartPosition = FormStartPosition.CenterScreen;
             // Both viewer window setups place the window on the screen given by yix for this form
             // before maximising, so the maximised bounds come from that screen.
-            var screen = (Screen)yix(this);
-            e.Location = ybi(screen);
+            var screen = (Screen)ycqc(this);
+            e.Location = GetScreenBounds(screen);
             e.WindowState = FormWindowState.Maximized;
-            yty(e);
+            RefreshDocument(e);
             yxp(e);
             yjj(e, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void ConfigureContentWindow(ImageViewer4 e)
+        private void ConfigureContentWindow(App.Imaging.ImageViewer4 e)
         {
             e.StartPosition = FormStartPosition.CenterScreen;
-            var screen = (Screen)yix(this);
-            e.Location = ybi(screen);
+            var screen = (Screen)ycqc(this);
+            e.Location = GetScreenBounds(screen);
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;
             yxp(e);
             yjj(e, true);
-            yty(e);
+            RefreshDocument(e);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private Bitmap GetContentBitmap(ImageDockContent e)
@@ -362,7 +362,7 @@ namespace App.Docking4
             j = null;
             i = null;
 
-            if (e == null || ycg(e))
+            if (e == null || IsControlDisposed(e))
             {
                 // A null or ycg content produces an error message in i instead of a frame source.
                 i = (string)xwr(233776);
@@ -371,7 +371,7 @@ namespace App.Docking4
 
             // Content types are tried in order: document, then image view for ymc contents, with
             // the bitmap entry as the last fallback.
-            if (yjt(e))
+            if (HasMetrics(e))
                 return this.TryOpenDocument(e, out j, out i);
 
             if (ymc(e))

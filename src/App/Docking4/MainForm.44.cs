@@ -7,17 +7,18 @@ using App.Docking3;
 using App.Reporting2;
 using App.Rendering;
 using App.Ui2;
-using ex;
 using gg;
 using gq;
 using hp;
-using hq;
+using Rendering5;
 using hu;
 using hx;
 using ImageFilters2;
 using Imaging.Raster;
 using Loading;
 using WeifenLuo.WinFormsUI.Docking;
+
+using Hosting;
 
 namespace App.Docking4
 {
@@ -43,12 +44,12 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void UpdateContent()
 		{
-			if (ActiveContent == null || ycg(ActiveContent))
+			if (ActiveContent == null || IsControlDisposed(ActiveContent))
 			{
 				return;
 			}
 			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
-			yjr(ActiveContent, activeDocument as ImageDockContent);
+			AttachHostContent(ActiveContent, activeDocument as ImageDockContent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -116,7 +117,7 @@ namespace App.Docking4
 			{
 				return false;
 			}
-			BitmapSource source = (BitmapSource)yvh(content);
+			BitmapSource source = (BitmapSource)GetBitmapSource(content);
 			if (source != null && source.__n7c6a740254b805e87c47cff0(out RasterBuffer raster))
 			{
 				pixels = (ushort[])yvm(raster);
@@ -156,8 +157,8 @@ namespace App.Docking4
 			{
 				return false;
 			}
-			AnimationClip clip = (AnimationClip)zct(content);
-			bool isSequence = clip != null && ywt(clip) == ImageKind.Sequence;
+			AnimationClip clip = (AnimationClip)GetClip(content);
+			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
 			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.qbi));
@@ -197,8 +198,8 @@ namespace App.Docking4
 				width = GetFrameWidth(frame);
 				height = GetFrameHeight(frame);
 				content.PreviewOwner = pixels;
-				yvo(content, GetFrameBitDepth(frame));
-				yvn(content, GetFrameChannelCount(frame));
+				SetRawWidth(content, GetFrameBitDepth(frame));
+				SetColorCount(content, GetFrameChannelCount(frame));
 				// Width, height and bit depth from the frame fill in only values that are not yet
 				// positive, so settings the user has entered take precedence. Row bytes are always
 				// overwritten.
@@ -234,7 +235,7 @@ namespace App.Docking4
 				// returns.
 				if (frameSource != null)
 				{
-					xxy(frameSource);
+					DisposeObject(frameSource);
 				}
 			}
 		}
@@ -248,11 +249,11 @@ namespace App.Docking4
 				// empty cache and a document without pages compare consistently.
 				return int.MinValue;
 			}
-			if (yjt(content))
+			if (HasMetrics(content))
 			{
 				return yxu(content);
 			}
-			AnimationClip clip = (AnimationClip)zct(content);
+			AnimationClip clip = (AnimationClip)GetClip(content);
 			if (clip == null || !ywy(clip))
 			{
 				return int.MinValue;
@@ -317,12 +318,12 @@ namespace App.Docking4
 			// edited in place therefore keeps its cached thumbnail.
 			int hash = bitmap.GetHashCode();
 			int tabIndex = GetTabIndex(content);
-			string text = (string)zek(content);
+			string text = (string)yyg(content);
 			// With default options, stored metadata whose size matches the bitmap is returned
 			// directly, and the thumbnail cache is left untouched.
-			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == xzx(bitmap) && GetLayerHeight(content.CurrentMetadata) == xzz(bitmap))
+			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap) && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
 			{
-				SetLayerName(content.CurrentMetadata, ysa(content));
+				SetLayerName(content.CurrentMetadata, yyg(content));
 				return (ImageDescriptor)content.CurrentMetadata;
 			}
 			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && ynf(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
@@ -330,7 +331,7 @@ namespace App.Docking4
 				return (ImageDescriptor)autoHidePane;
 			}
 			autoHidePane = ResizeImageRegion(bitmap, region, options);
-			SetLayerName(autoHidePane, ysa(content));
+			SetLayerName(autoHidePane, yyg(content));
 			documentPane = content;
 			lastHandle = bitmap;
 			lastRegion = region;
