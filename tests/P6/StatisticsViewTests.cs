@@ -32,7 +32,7 @@ namespace Tests.P6
                 // The hovered bin as the histogram pane reports it: 4 of 32 pixels.
                 view.SetSummaryText("R", 100, 4, 12.5);
                 Label summary = (Label)typeof(StatisticsView).GetField("_summaryValue", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(view);
-                Assert.Equal("Rs258048100s2580564 (12.5000%)", summary.Text);
+                Assert.Equal("R_258048100_2580564 (12.5000%)", summary.Text);
                 view.ClearSummary();
                 Assert.Equal("N/A", summary.Text);
 
