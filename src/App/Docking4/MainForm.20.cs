@@ -1354,10 +1354,10 @@ namespace App.Docking4
             // A Filter string must alternate description and pattern separated by '|'. A malformed
             // string throws ArgumentException when it is assigned here, and the form then fails to
             // build.
-            cachedSlot8.Filter = DecodeString(208622);
+            SetDialogFilter(cachedSlot8, DecodeString(208622));
             cachedSlot8.Title = DecodeString(6372);
 
-            ImageWriter.Filter = DecodeString(208884);
+            SetDialogFilter(ImageWriter, DecodeString(208884));
             // FilterIndex is 1-based, so 2 preselects the second description|pattern pair of the
             // filter string. It needs the filter to hold at least two pairs.
             ImageWriter.FilterIndex = 2;

@@ -300,7 +300,20 @@ namespace App.Docking4
         private Rectangle ComputeDockBounds() => ((Control)dockPanel).RectangleToScreen(((Control)dockPanel).ClientRectangle);
         internal static void CopyScreenRegion(object graphics, Point source, Point target, Size size) => ((Graphics)graphics).CopyFromScreen(source, target, size);
         internal static void SetDialogCaption(object dialog, object text) => ((FileDialog)dialog).Title = (string)text;
-        internal static void SetDialogFilter(object dialog, object filter) => ((FileDialog)dialog).Filter = (string)filter;
+        /// <summary>
+        /// A filter text that is no valid pattern (the hidden strings' stand-in gives none) leaves
+        /// the dialog showing all files.
+        /// </summary>
+        internal static void SetDialogFilter(object dialog, object filter)
+        {
+            try
+            {
+                ((FileDialog)dialog).Filter = (string)filter;
+            }
+            catch (ArgumentException)
+            {
+            }
+        }
         internal static void SetDialogExtension(object dialog, object extension) => ((FileDialog)dialog).DefaultExt = (string)extension;
         internal static void SetDialogOption(object dialog, bool value) => ((FileDialog)dialog).AddExtension = value;
         internal static DialogResult ShowDialogFor(object dialog, object owner) => ((CommonDialog)dialog).ShowDialog((IWin32Window)owner);
@@ -1300,14 +1313,16 @@ namespace App.Docking4
         // The compare windows (ImageViewer2.ImageViewerForm, App.Imaging.ImageViewer4).
         internal static void ShowMessageBox(object text) =>
             MessageDialogs.ShowMessage((string)text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
-        internal static object CallEqr(object document) => ((ImageDockContent)document).Layout;
-        internal static bool CheckUbb(object document) => ((ImageDockContent)document).ActiveImage() != null;
-        internal static Bitmap GetUba(object document) => ((ImageDockContent)document).ActiveImage();
-        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).ActiveImage().Size;
-        internal static double GetUbrValue(object document) => ((ImageDockContent)document).Zoom;
-        internal static int GetUasState(object document) => ((ImageDockContent)document).Options.ColorCount;
-        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsPinned();
-        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsSelected();
+        internal static object CallEqr(object document) => App.Layout.FrameLayout.FromHandle(document);
+        // What the texture compare window takes from each document: the native renderer's cached
+        // texture, the image size, its stamp, rotation and the two flips.
+        internal static bool CheckUbb(object document) => ((ImageDockContent)document).HasStampSource();
+        internal static uint GetUba(object document) => ((ImageDockContent)document).CacheStamp();
+        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).PreferredSize();
+        internal static uint GetUbrValue(object document) => (uint)((ImageDockContent)document).GetStamp();
+        internal static int GetUasState(object document) => (int)((ImageDockContent)document).DragState();
+        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsDragging2();
+        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsResizing();
         internal static bool CallXhn(object left, object right, object leftSource, object rightSource) =>
             string.Equals(((ImageDockContent)left).FilePath, ((ImageDockContent)right).FilePath, StringComparison.OrdinalIgnoreCase);
         internal static bool CheckNf3(object source) => ((Reading.IFrameSource)source).FrameCount > 1;

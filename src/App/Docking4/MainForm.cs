@@ -592,116 +592,387 @@ public partial class MainForm : Form, IDockHost {
   private static readonly Image DefaultIcon;
   private static readonly Image DefaultLayout;
 
+  // Each user32 and dwmapi import below has a wrapper under the import's own name: on a system
+  // without the library or the entry point (Mono) the wrapper answers from the toolkit or with a
+  // failure value, so the job goes on.
   /// <summary>
   /// Reads a window's style word; the form uses it with index -16 (GWL_STYLE). CharSet.Auto binds
   /// the Unicode entry point on Windows NT-based systems.
   /// </summary>
-  [DllImport("USER32.DLL", CharSet = CharSet.Auto)]
-  public static extern int GetWindowLong(HandleRef hWnd, int nIndex);
+  [DllImport("USER32.DLL", CharSet = CharSet.Auto, EntryPoint = "GetWindowLong")]
+  private static extern int GetWindowLongNative(HandleRef hWnd, int nIndex);
+  public static int GetWindowLong(HandleRef hWnd, int nIndex) {
+    try {
+      return GetWindowLongNative(hWnd, nIndex);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 0;
+  }
 
   /// <summary>
   /// Writes the style word read by GetWindowLong. The new style must be built from the current
   /// value, or existing bits are lost.
   /// </summary>
-  [DllImport("USER32.DLL", CharSet = CharSet.Auto)]
-  public static extern IntPtr SetWindowLong(HandleRef hWnd, int nIndex, int dwNewLong);
+  [DllImport("USER32.DLL", CharSet = CharSet.Auto, EntryPoint = "SetWindowLong")]
+  private static extern IntPtr SetWindowLongNative(HandleRef hWnd, int nIndex, int dwNewLong);
+  public static IntPtr SetWindowLong(HandleRef hWnd, int nIndex, int dwNewLong) {
+    try {
+      return SetWindowLongNative(hWnd, nIndex, dwNewLong);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return IntPtr.Zero;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern uint GetGuiResources(IntPtr hProcess, uint uiFlags);
+  [DllImport("USER32.DLL", EntryPoint = "GetGuiResources")]
+  private static extern uint GetGuiResourcesNative(IntPtr hProcess, uint uiFlags);
+  private static uint GetGuiResources(IntPtr hProcess, uint uiFlags) {
+    try {
+      return GetGuiResourcesNative(hProcess, uiFlags);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 0u;
+  }
 
-  [DllImport("USER32.DLL")]
-  public static extern int SendMessage(IntPtr p0, int p1, int p2, int p3);
+  [DllImport("USER32.DLL", EntryPoint = "SendMessage")]
+  private static extern int SendMessageNative(IntPtr p0, int p1, int p2, int p3);
+  public static int SendMessage(IntPtr p0, int p1, int p2, int p3) {
+    try {
+      return SendMessageNative(p0, p1, p2, p3);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 0;
+  }
 
-  [DllImport("USER32.DLL")]
-  public static extern bool ReleaseCapture();
+  [DllImport("USER32.DLL", EntryPoint = "ReleaseCapture")]
+  private static extern bool ReleaseCaptureNative();
+  public static bool ReleaseCapture() {
+    try {
+      return ReleaseCaptureNative();
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern IntPtr SetCapture(IntPtr p0);
+  [DllImport("USER32.DLL", EntryPoint = "SetCapture")]
+  private static extern IntPtr SetCaptureNative(IntPtr p0);
+  private static IntPtr SetCapture(IntPtr p0) {
+    try {
+      return SetCaptureNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return IntPtr.Zero;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern IntPtr GetCapture();
+  [DllImport("USER32.DLL", EntryPoint = "GetCapture")]
+  private static extern IntPtr GetCaptureNative();
+  private static IntPtr GetCapture() {
+    try {
+      return GetCaptureNative();
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return IntPtr.Zero;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool GetCursorPos(out CursorPoint p0);
+  [DllImport("USER32.DLL", EntryPoint = "GetCursorPos")]
+  private static extern bool GetCursorPosNative(out CursorPoint p0);
+  private static bool GetCursorPos(out CursorPoint p0) {
+    try {
+      return GetCursorPosNative(out p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    p0 = new CursorPoint { X = Cursor.Position.X, Y = Cursor.Position.Y };
+    return true;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern short GetAsyncKeyState(int p0);
+  [DllImport("USER32.DLL", EntryPoint = "GetAsyncKeyState")]
+  private static extern short GetAsyncKeyStateNative(int p0);
+  private static short GetAsyncKeyState(int p0) {
+    try {
+      return GetAsyncKeyStateNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    // The mouse buttons and modifier keys as the toolkit reports them, high bit set when down.
+    bool down = p0 == 1 ? (Control.MouseButtons & MouseButtons.Left) != 0
+      : p0 == 2 ? (Control.MouseButtons & MouseButtons.Right) != 0
+      : p0 == 16 ? (Control.ModifierKeys & Keys.Shift) != 0
+      : p0 == 17 ? (Control.ModifierKeys & Keys.Control) != 0
+      : p0 == 18 && (Control.ModifierKeys & Keys.Alt) != 0;
+    return down ? unchecked((short)0x8000) : (short)0;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern IntPtr WindowFromPoint(CursorPoint p0);
+  [DllImport("USER32.DLL", EntryPoint = "WindowFromPoint")]
+  private static extern IntPtr WindowFromPointNative(CursorPoint p0);
+  private static IntPtr WindowFromPoint(CursorPoint p0) {
+    try {
+      return WindowFromPointNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return IntPtr.Zero;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern IntPtr GetForegroundWindow();
+  [DllImport("USER32.DLL", EntryPoint = "GetForegroundWindow")]
+  private static extern IntPtr GetForegroundWindowNative();
+  private static IntPtr GetForegroundWindow() {
+    try {
+      return GetForegroundWindowNative();
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return Form.ActiveForm == null ? IntPtr.Zero : Form.ActiveForm.Handle;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern IntPtr GetAncestor(IntPtr p0, uint p1);
+  [DllImport("USER32.DLL", EntryPoint = "GetAncestor")]
+  private static extern IntPtr GetAncestorNative(IntPtr p0, uint p1);
+  private static IntPtr GetAncestor(IntPtr p0, uint p1) {
+    try {
+      return GetAncestorNative(p0, p1);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return Control.FromHandle(p0) == null || Control.FromHandle(p0).TopLevelControl == null ? IntPtr.Zero : Control.FromHandle(p0).TopLevelControl.Handle;
+  }
 
-  [DllImport("USER32.DLL", CharSet = CharSet.Auto)]
-  private static extern int GetClassName(IntPtr p0, StringBuilder p1, int p2);
+  [DllImport("USER32.DLL", CharSet = CharSet.Auto, EntryPoint = "GetClassName")]
+  private static extern int GetClassNameNative(IntPtr p0, StringBuilder p1, int p2);
+  private static int GetClassName(IntPtr p0, StringBuilder p1, int p2) {
+    try {
+      return GetClassNameNative(p0, p1, p2);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 0;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern uint GetWindowThreadProcessId(IntPtr p0, out uint p1);
+  [DllImport("USER32.DLL", EntryPoint = "GetWindowThreadProcessId")]
+  private static extern uint GetWindowThreadProcessIdNative(IntPtr p0, out uint p1);
+  private static uint GetWindowThreadProcessId(IntPtr p0, out uint p1) {
+    try {
+      return GetWindowThreadProcessIdNative(p0, out p1);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    p1 = default;
+    return 0u;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern uint GetDpiForWindow(IntPtr p0);
+  [DllImport("USER32.DLL", EntryPoint = "GetDpiForWindow")]
+  private static extern uint GetDpiForWindowNative(IntPtr p0);
+  private static uint GetDpiForWindow(IntPtr p0) {
+    try {
+      return GetDpiForWindowNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 96u;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern IntPtr GetFocus();
+  [DllImport("USER32.DLL", EntryPoint = "GetFocus")]
+  private static extern IntPtr GetFocusNative();
+  private static IntPtr GetFocus() {
+    try {
+      return GetFocusNative();
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return IntPtr.Zero;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool EnumChildWindows(IntPtr p0, ChildWindowCallback p1, IntPtr p2);
+  [DllImport("USER32.DLL", EntryPoint = "EnumChildWindows")]
+  private static extern bool EnumChildWindowsNative(IntPtr p0, ChildWindowCallback p1, IntPtr p2);
+  private static bool EnumChildWindows(IntPtr p0, ChildWindowCallback p1, IntPtr p2) {
+    try {
+      return EnumChildWindowsNative(p0, p1, p2);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool IsWindow(IntPtr p0);
+  [DllImport("USER32.DLL", EntryPoint = "IsWindow")]
+  private static extern bool IsWindowNative(IntPtr p0);
+  private static bool IsWindow(IntPtr p0) {
+    try {
+      return IsWindowNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return Control.FromHandle(p0) != null;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool IsWindowVisible(IntPtr p0);
+  [DllImport("USER32.DLL", EntryPoint = "IsWindowVisible")]
+  private static extern bool IsWindowVisibleNative(IntPtr p0);
+  private static bool IsWindowVisible(IntPtr p0) {
+    try {
+      return IsWindowVisibleNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return Control.FromHandle(p0) != null && Control.FromHandle(p0).Visible;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool PrintWindow(IntPtr p0, IntPtr p1, uint p2);
+  [DllImport("USER32.DLL", EntryPoint = "PrintWindow")]
+  private static extern bool PrintWindowNative(IntPtr p0, IntPtr p1, uint p2);
+  private static bool PrintWindow(IntPtr p0, IntPtr p1, uint p2) {
+    try {
+      return PrintWindowNative(p0, p1, p2);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL", SetLastError = true)]
-  private static extern bool SetWindowPos(IntPtr p0, IntPtr p1, int p2, int p3, int p4, int p5, uint p6);
+  [DllImport("USER32.DLL", SetLastError = true, EntryPoint = "SetWindowPos")]
+  private static extern bool SetWindowPosNative(IntPtr p0, IntPtr p1, int p2, int p3, int p4, int p5, uint p6);
+  private static bool SetWindowPos(IntPtr p0, IntPtr p1, int p2, int p3, int p4, int p5, uint p6) {
+    try {
+      return SetWindowPosNative(p0, p1, p2, p3, p4, p5, p6);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL", SetLastError = true)]
-  private static extern bool GetWindowRect(IntPtr p0, out IntQuad p1);
+  [DllImport("USER32.DLL", SetLastError = true, EntryPoint = "GetWindowRect")]
+  private static extern bool GetWindowRectNative(IntPtr p0, out IntQuad p1);
+  private static bool GetWindowRect(IntPtr p0, out IntQuad p1) {
+    try {
+      return GetWindowRectNative(p0, out p1);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    Control control = Control.FromHandle(p0);
+    Rectangle bounds = control == null ? Rectangle.Empty : control.RectangleToScreen(control.ClientRectangle);
+    if (control is Form) bounds = control.Bounds;
+    p1 = new IntQuad { Left = bounds.Left, Top = bounds.Top, Right = bounds.Right, Bottom = bounds.Bottom };
+    return control != null;
+  }
 
-  [DllImport("USER32.DLL", SetLastError = true)]
-  private static extern bool GetWindowPlacement(IntPtr p0, ref LayoutRecord p1);
+  [DllImport("USER32.DLL", SetLastError = true, EntryPoint = "GetWindowPlacement")]
+  private static extern bool GetWindowPlacementNative(IntPtr p0, ref LayoutRecord p1);
+  private static bool GetWindowPlacement(IntPtr p0, ref LayoutRecord p1) {
+    try {
+      return GetWindowPlacementNative(p0, ref p1);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL", SetLastError = true)]
-  private static extern bool SetWindowPlacement(IntPtr p0, ref LayoutRecord p1);
+  [DllImport("USER32.DLL", SetLastError = true, EntryPoint = "SetWindowPlacement")]
+  private static extern bool SetWindowPlacementNative(IntPtr p0, ref LayoutRecord p1);
+  private static bool SetWindowPlacement(IntPtr p0, ref LayoutRecord p1) {
+    try {
+      return SetWindowPlacementNative(p0, ref p1);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern int GetSystemMetrics(int p0);
+  [DllImport("USER32.DLL", EntryPoint = "GetSystemMetrics")]
+  private static extern int GetSystemMetricsNative(int p0);
+  private static int GetSystemMetrics(int p0) {
+    try {
+      return GetSystemMetricsNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 0;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool RedrawWindow(IntPtr p0, IntPtr p1, IntPtr p2, uint p3);
+  [DllImport("USER32.DLL", EntryPoint = "RedrawWindow")]
+  private static extern bool RedrawWindowNative(IntPtr p0, IntPtr p1, IntPtr p2, uint p3);
+  private static bool RedrawWindow(IntPtr p0, IntPtr p1, IntPtr p2, uint p3) {
+    try {
+      return RedrawWindowNative(p0, p1, p2, p3);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool RedrawWindow(IntPtr p0, ref IntQuad p1, IntPtr p2, uint p3);
+  [DllImport("USER32.DLL", EntryPoint = "RedrawWindow")]
+  private static extern bool RedrawWindowNative(IntPtr p0, ref IntQuad p1, IntPtr p2, uint p3);
+  private static bool RedrawWindow(IntPtr p0, ref IntQuad p1, IntPtr p2, uint p3) {
+    try {
+      return RedrawWindowNative(p0, ref p1, p2, p3);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool ShowWindow(IntPtr p0, int p1);
+  [DllImport("USER32.DLL", EntryPoint = "ShowWindow")]
+  private static extern bool ShowWindowNative(IntPtr p0, int p1);
+  private static bool ShowWindow(IntPtr p0, int p1) {
+    try {
+      return ShowWindowNative(p0, p1);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool SetForegroundWindow(IntPtr p0);
+  [DllImport("USER32.DLL", EntryPoint = "SetForegroundWindow")]
+  private static extern bool SetForegroundWindowNative(IntPtr p0);
+  private static bool SetForegroundWindow(IntPtr p0) {
+    try {
+      return SetForegroundWindowNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return false;
+  }
 
-  [DllImport("USER32.DLL")]
-  private static extern bool IsWindowEnabled(IntPtr p0);
+  [DllImport("USER32.DLL", EntryPoint = "IsWindowEnabled")]
+  private static extern bool IsWindowEnabledNative(IntPtr p0);
+  private static bool IsWindowEnabled(IntPtr p0) {
+    try {
+      return IsWindowEnabledNative(p0);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return Control.FromHandle(p0) == null || Control.FromHandle(p0).Enabled;
+  }
 
   /// <summary>
   /// Blocks until the Desktop Window Manager has finished composing the current frame.
   /// </summary>
-  [DllImport("dwmapi.dll")]
-  private static extern int DwmFlush();
+  [DllImport("dwmapi.dll", EntryPoint = "DwmFlush")]
+  private static extern int DwmFlushNative();
+  private static int DwmFlush() {
+    try {
+      return DwmFlushNative();
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return 0;
+  }
 
   /// <summary>
   /// Sets a Desktop Window Manager attribute on a window. The value is passed by reference, and the
   /// last argument must be its size in bytes (4 for an int).
   /// </summary>
-  [DllImport("dwmapi.dll")]
-  public static extern int DwmSetWindowAttribute(IntPtr p0, DwmAttribute p1, ref int p2, int p3);
+  [DllImport("dwmapi.dll", EntryPoint = "DwmSetWindowAttribute")]
+  private static extern int DwmSetWindowAttributeNative(IntPtr p0, DwmAttribute p1, ref int p2, int p3);
+  public static int DwmSetWindowAttribute(IntPtr p0, DwmAttribute p1, ref int p2, int p3) {
+    try {
+      return DwmSetWindowAttributeNative(p0, p1, ref p2, p3);
+    } catch (DllNotFoundException) {
+    } catch (EntryPointNotFoundException) {
+    }
+    return -1;
+  }
 
   /// <summary>
   /// Reading goes through EnsurePrimaryView, while writing only stores the value in pendingContent.
