@@ -947,8 +947,12 @@ namespace App.Docking4
 
             // Menu images are scaled to 24×24 whatever their source size.
             ContentPanel.ImageScalingSize = new Size(24, 24);
+            // The two 66-pixel menus (auto-save and channel extraction) stand between the first
+            // menu and the second, in the order their sections follow below.
             ContentPanel.Items.AddRange(new ToolStripItem[] {
                 cachedSlot32,
+                cachedSlot52,
+                cachedSlot57,
                 cachedSlot33,
                 cachedSlot36,
                 cachedSlot37});

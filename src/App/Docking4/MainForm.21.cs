@@ -77,6 +77,8 @@ namespace App.Docking4
             this.SaveDocument();
             // The page is added through the callback once the document has been shown.
             this.ShowDocumentWithCallback(document, new Action<ImageDockContent>(this.AddPage));
+            // Like a document opened from a file, the new one joins the recent list the layouts use.
+            this.ToggleItemSelection(document);
             return true;
         }
 

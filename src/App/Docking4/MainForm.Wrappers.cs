@@ -597,7 +597,13 @@ namespace App.Docking4
         internal static void SetTimerInterval(object timer, int interval) => ((Timer)timer).Interval = interval;
         internal static void AddTimerTick(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
         internal static void SetItemEnabled(object item, bool enabled) => ((ToolStripItem)item).Enabled = enabled;
-        internal static void SetItemChecked(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
+        internal static void SetItemChecked(object item, bool isChecked)
+        {
+            if (item is ToolStripMenuItem menuItem)
+                menuItem.Checked = isChecked;
+            else
+                ((ToolStripButton)item).Checked = isChecked;
+        }
         internal static void InvalidateItem(object item) => ((ToolStripItem)item).Invalidate();
         internal static void SetItemImage(object item, object image) => ((ToolStripItem)item).Image = (Image)image;
         internal static bool IsItemEnabled(object item) => ((ToolStripItem)item).Enabled;
