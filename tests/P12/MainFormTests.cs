@@ -203,6 +203,16 @@ namespace Tests.P12
                 Pump();
                 shown = HistogramShown(form);
                 Assert.NotEqual(before, shown);
+
+                // Ctrl+N shows the preview pane and hides it again.
+                Func<bool> previewShown = () => Field<DockPanel>(form, "dockPanel").Contents.OfType<ImageViewer3.PreviewDockContent>().Any(p => p.Visible && p.DockState != DockState.Hidden);
+                bool previewBefore = previewShown();
+                MenuItem(form, Keys.Control | Keys.N).PerformClick();
+                Pump();
+                Assert.NotEqual(previewBefore, previewShown());
+                MenuItem(form, Keys.Control | Keys.N).PerformClick();
+                Pump();
+                Assert.Equal(previewBefore, previewShown());
             }
             finally
             {

@@ -294,7 +294,7 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private bool HasRightPane()
 		{
-			return IsPaneShown(CurrentItem);
+			return IsPaneShown(activeContent);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -333,11 +333,11 @@ namespace App.Docking4
 			{
 				return;
 			}
-			if (HasRightPane() && GetContentPane(CurrentItem) != null)
+			if (HasRightPane() && GetContentPane(activeContent) != null)
 			{
 				// Placed in the bottom three quarters of the right pane's window when that pane is
 				// shown.
-				zdq(panel, GetContentPane(CurrentItem), DockAlignment.Bottom, 0.75);
+				zdq(panel, GetContentPane(activeContent), DockAlignment.Bottom, 0.75);
 				return;
 			}
 			ShowContent(panel, dockPanel, DockState.DockLeft);
@@ -364,9 +364,9 @@ namespace App.Docking4
 				}
 				RefreshPreview(preview);
 			}
-			else if (CurrentItem != null && !IsControlDisposed(CurrentItem))
+			else if (activeContent != null && !IsControlDisposed(activeContent))
 			{
-				HideContent(CurrentItem);
+				HideContent(activeContent);
 			}
 			ClearState();
 		}

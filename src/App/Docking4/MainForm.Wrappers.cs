@@ -283,7 +283,19 @@ namespace App.Docking4
         internal static void ClearContentFrames(object content) => ((ImageDockContent)content).RecycleFrames();
         internal static void AddContentFrame(object content, byte[] data, int index) => ((ImageDockContent)content).SetBuffer(data, index);
         internal static bool ShouldRefreshPreview(object timer) => timer is Timer t && t.Enabled;
-        internal static void RefreshPreview(object content) => ((ImageDockContent)content).RefreshContent();
+        /// <summary>a document redraws its content; the preview pane shows the active document again</summary>
+        internal static void RefreshPreview(object content)
+        {
+            if (content is PreviewDockContent preview)
+            {
+                preview.SetActivePane(preview.DockPanel == null ? null : preview.DockPanel.ActiveDocument as ImageDockContent);
+                preview.Refresh();
+            }
+            else
+            {
+                ((ImageDockContent)content).RefreshContent();
+            }
+        }
         internal static void StopPreview(object content) => ((ImageDockContent)content).DetachSource();
         internal static void ResetContent(object content) => ((ImageDockContent)content).ResetState();
         internal static void UpdateContentLayout(object content) => ((ImageDockContent)content).RefreshDockLayout();
