@@ -25,6 +25,49 @@ namespace App.Docking4;
 /// </summary>
 public partial class MainForm : Form, IDockHost {
   /// <summary>
+  /// The main window for the start-up arguments: the menus, toolbars and dock panel are built
+  /// here, and OnFormLoad later applies the theme, the saved settings and layout, then opens the
+  /// files among the arguments.
+  /// </summary>
+  public MainForm(string[] args) {
+    allContents = new List<ImageDockContent>();
+    contentList = new List<ImageDockContent>();
+    hiddenNames = new List<string>();
+    childForms = new HashSet<Form>();
+    dockedContents = new HashSet<DockContent>();
+    pendingActions = new Queue<QueuedCommand>();
+    childWindowHandles = new List<IntPtr>();
+    childControls = new List<Control>();
+    controlSet = new HashSet<Control>();
+    dockRecords = new List<DockRecord>();
+    closedRecords = new List<DockRecord>();
+    dockItems = new List<ImageDockContent>();
+    collectedItems = new HashSet<ImageDockContent>();
+    candidateDocuments = new List<ImageDockContent>();
+    handleSet = new HashSet<IntPtr>();
+    buttons = new List<ToolStripButton>();
+    contentToolMap = new Dictionary<ImageDockContent, BitmapCacheKey>();
+    contentToolStateMap = new Dictionary<ImageDockContent, Dictionary<RenderMode, BitmapCacheKey>>();
+    bitmapByKind = new Dictionary<BitmapCacheKey, Bitmap>();
+    DockPanes = new List<ImageDockContent>();
+    lockObject = new object();
+    cacheLock = new object();
+    cachedSlot29 = new object();
+    clock = System.Diagnostics.Stopwatch.StartNew();
+    // Commands queued from other threads run only on the thread that made the window.
+    actionLimit = System.Threading.Thread.CurrentThread.ManagedThreadId;
+    Binder = new WindowSettings();
+    DocumentTag = new DeserializeDockContent(CreateDockContent);
+    cacheInvalid = true;
+    commandArgs = args ?? new string[0];
+    InitializeLayout2();
+    ParseArguments(args);
+    // Keys meant for floating panes and other windows of the application pass this filter too.
+    paintListener = new MessageFilter(this);
+    Application.AddMessageFilter((IMessageFilter)paintListener);
+  }
+
+  /// <summary>
   /// This count is static, so one value is shared by every MainForm in the process.
   /// </summary>
   public static int InstanceCount;
@@ -86,7 +129,7 @@ public partial class MainForm : Form, IDockHost {
   private gg.ImageOptions lastStatus;
   private int hashValue;
   private int lastClickX;
-  private object pendingLabel;
+  private string pendingLabel;
   private object bottomAutoHidePane;
   private object activeSource;
   private Rectangle activeBounds;
@@ -113,7 +156,7 @@ public partial class MainForm : Form, IDockHost {
   private int minHeight;
   private object previewCacheA;
   private object previewCacheB;
-  private object currentName;
+  private string currentName;
   private bool isEnabled;
   private bool isMoving;
   private int resizeEdge;
@@ -170,7 +213,7 @@ public partial class MainForm : Form, IDockHost {
   private bool isContentEnabled;
   private bool isContentFocused;
   private ei.DemosaicMode dockState;
-  private object outputFilter;
+  private string outputFilter;
   private string[] colorCache;
   private Timer flashTimer;
   private object imageCache;
@@ -310,7 +353,7 @@ public partial class MainForm : Form, IDockHost {
   private bool isDragging2;
   private bool isDirty3;
   private bool hookInstalled;
-  private object contextMenu;
+  private Timer contextMenu;
   private Point lastMouseLocation;
   private bool isTooltipVisible;
   private long clickDeadlineTicks;
@@ -481,9 +524,9 @@ public partial class MainForm : Form, IDockHost {
   /// InitializeComponents.
   /// </summary>
   private System.Windows.Forms.ToolTip OverflowItem;
-  private object LastHoveredItem;
-  private object PressedItem;
-  private object caption;
+  private ToolStripItem LastHoveredItem;
+  private ToolStripItem PressedItem;
+  private string caption;
   /// <summary>
   /// Despite its name, this is a Timer, not a tooltip. Its interval follows the tooltip's initial
   /// delay, and its Tick runs OnLayoutChanged.
