@@ -508,11 +508,11 @@ namespace ImageViewer3
         }
 
         internal static bool IsPaneLoaded(object pane) {
-            return ((App.Docking3.ImageDockContent)pane).IsEngaged;
+            return ((App.Docking3.ImageDockContent)pane).IsEngaged();
         }
 
         internal static bool IsPaneStreaming(object pane) {
-            return ((App.Docking3.ImageDockContent)pane).IsRunning;
+            return ((App.Docking3.ImageDockContent)pane).IsRunning();
         }
 
         internal static object GetPaneSession(object pane) {

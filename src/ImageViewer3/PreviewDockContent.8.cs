@@ -115,12 +115,12 @@ namespace ImageViewer3
 
             internal static bool IsReady(object e)
             {
-                return ((ImageDockContent)e).HasMultipleLayers;
+                return ((ImageDockContent)e).HasMultipleLayers();
             }
 
             internal static bool IsActive(object e)
             {
-                return ((ImageDockContent)e).IsActive2;
+                return ((ImageDockContent)e).IsActive2();
             }
 
             internal static object GetSourceObject(object e)
@@ -135,7 +135,7 @@ namespace ImageViewer3
 
             internal static bool HasImage(object e)
             {
-                return ((ImageDockContent)e).IsSelected;
+                return ((ImageDockContent)e).IsSelected();
             }
 
             internal static bool CanLoad(object e)
@@ -465,7 +465,7 @@ namespace ImageViewer3
 
             internal static int GetCount(object e)
             {
-                return ((ImageDockContent)e).LastIndex;
+                return ((ImageDockContent)e).LastIndex();
             }
 
             internal static object GetName(object e)
@@ -475,7 +475,7 @@ namespace ImageViewer3
 
             internal static bool HasSelection(object e)
             {
-                return ((ImageDockContent)e).IsEngaged;
+                return ((ImageDockContent)e).IsEngaged();
             }
 
             internal static object CompareValues(object e, object h)

@@ -51,12 +51,12 @@ namespace ImageViewer3
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool HasContent(object e)
                 {
-                    return ((ImageDockContent)e).HasMultipleLayers;
+                    return ((ImageDockContent)e).HasMultipleLayers();
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool IsPending(object e)
                 {
-                    return ((ImageDockContent)e).IsActive2;
+                    return ((ImageDockContent)e).IsActive2();
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static void InvalidateControl(object e)
@@ -128,12 +128,12 @@ namespace ImageViewer3
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool HasPreviewContent(object e)
                 {
-                    return ((ImageDockContent)e).HasMultipleLayers;
+                    return ((ImageDockContent)e).HasMultipleLayers();
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static bool IsPendingUpdate(object e)
                 {
-                    return ((ImageDockContent)e).IsActive2;
+                    return ((ImageDockContent)e).IsActive2();
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal static void DisposePreviewImage(object e)

@@ -314,17 +314,17 @@ namespace Playback
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object LookupMessage(int id) { return Resources2.ResourceStrings.Get(id); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool HasEnded(object e) { return ((App.Docking3.ImageDockContent)e).HasMultipleLayers; }
+        internal static bool HasEnded(object e) { return ((App.Docking3.ImageDockContent)e).HasMultipleLayers(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetManagedFrameCount(object e) { return ((hu.FrameSource)e).FrameCount; }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool IsNativeSource(object e) { return ((App.Docking3.ImageDockContent)e).IsEngaged; }
+        internal static bool IsNativeSource(object e) { return ((App.Docking3.ImageDockContent)e).IsEngaged(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static hp.ImageKind GetManagedKind(object e) { return ((hu.FrameSource)e).Kind; }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int GetNativeFrameCount(object e) { return ((App.Docking3.ImageDockContent)e).ComputeLayer; }
+        internal static int GetNativeFrameCount(object e) { return ((App.Docking3.ImageDockContent)e).ComputeLayer(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static int GetNativeIndex(object e) { return ((App.Docking3.ImageDockContent)e).LastIndex; }
+        internal static int GetNativeIndex(object e) { return ((App.Docking3.ImageDockContent)e).LastIndex(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static double RoundValue(double e) { return Round(e); }
         [MethodImpl(MethodImplOptions.NoInlining)]

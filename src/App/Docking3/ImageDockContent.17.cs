@@ -516,7 +516,7 @@ namespace App.Docking3
         }
 
         // Playback: the frame timer shows the next frame of the sequence while running.
-        private void AdvanceState()
+        internal void AdvanceState()
         {
             if (IsActive2())
                 Shutdown();

@@ -269,7 +269,7 @@ namespace App.Docking3
             RequestClose(close);
         }
 
-        private bool IsUpdateSuspended()
+        internal bool IsUpdateSuspended()
         {
             return suspendDepth > 0;
         }

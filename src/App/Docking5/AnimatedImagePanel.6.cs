@@ -126,7 +126,7 @@ namespace App.Docking5
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetListCount(object e)
         {
-            return ((System.Collections.Generic.List<Rendering.FrameInfo>)e).Count;
+            return ((System.Collections.Generic.List<global::Rendering.FrameInfo>)e).Count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -171,13 +171,13 @@ namespace App.Docking5
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetItemWidth(object e)
         {
-            return ((Rendering.FrameInfo)e).Width;
+            return ((global::Rendering.FrameInfo)e).Width;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetItemHeight(object e)
         {
-            return ((Rendering.FrameInfo)e).Height;
+            return ((global::Rendering.FrameInfo)e).Height;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
