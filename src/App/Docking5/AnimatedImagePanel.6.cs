@@ -420,44 +420,6 @@ namespace App.Docking5
             return System.StringComparer.OrdinalIgnoreCase;
         }
 
-        private partial class CacheEntry
-        {
-            public object Payload;
-            /// <summary>
-            /// Null until a time is assigned.
-            /// </summary>
-            public Nullable<DateTime> LastUpdated;
-
-            /// <summary>Instance hook; nothing implements it.</summary>
-            static partial void InitializeEntry(CacheEntry instance);
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public CacheEntry()
-            {
-                // The bootstrapper is initialized before the entry's own fields are set.
-                InitializeRuntime();
-                InitializeEntry(this);
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void InitializeRuntime()
-            {
-                Diagnostics2.Bootstrapper.Initialize();
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool AlwaysTrue()
-            {
-                return true;
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool AlwaysFalse()
-            {
-                return false;
-            }
-        }
-
         [Serializable]
         private sealed partial class FilterSet
         {

@@ -16,24 +16,9 @@ namespace App.Docking5
     {
         private object ownerState;
         private object userState;
-        private static readonly object entriesLock = new object();
-        private static readonly Dictionary<string, CacheEntry> entryCache = new Dictionary<string, CacheEntry>();
-        private static int activeOperations;
         public int DisplayIndex;
         public object Payload;
         
-        /// <summary>
-        /// Interlocked keeps the count right when operations begin and end on different threads.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] public static void BeginOperation() { Interlocked.Increment(ref activeOperations); }
-
-        [MethodImpl(MethodImplOptions.NoInlining)] public static void EndOperation() { Interlocked.Decrement(ref activeOperations); }
-
-        /// <summary>
-        /// Volatile.Read makes sure this sees the latest count written by other threads.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool HasActiveOperations() { return Volatile.Read(ref activeOperations) > 0; }
-
         private static readonly object cacheLock = new int[] { 1, 2, 4 };
         
         private bool isBusy;
@@ -60,12 +45,9 @@ namespace App.Docking5
         private object currentImage;
         private int cachedStride;
         public DeviceState Device;
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string ResolveText(object value, object context)
-        {
-            return IsNullOrEmptyString(context) ? (string)(value ?? string.Empty) : (string)ConcatThreeStrings(context, LookupResourceValue(149886), value);
-        }
-        
+        // The frame last rendered (RenderFromBytes) and the number of files set up (ApplyLevelWithFilters).
+        public Image Image => (Image)currentImage;
+        public int FrameCount => frameCount;
         [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object value) { return (string)GetGlobalValue(value); }
 
         private Container headerLabel;
@@ -273,92 +255,6 @@ namespace App.Docking5
                 SetExStyle(createParams, GetExStyle(createParams) | 0x02000000);
                 return createParams;
             }
-        }
-
-        /// <summary>
-        /// The whole lookup, existence check and read happen under one lock, so two callers asking
-        /// for the same key cannot both read the file and race to store it.
-        /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool TryReadCached(object path, object method, out byte[] bytes, out string error)
-        {
-            bytes = null;
-            error = null;
-            if (IsNullOrEmptyString(path))
-            {
-                error = (string)LookupResourceValue(243696);
-                return false;
-            }
-            // When bypassCache is set, the stored entry is not returned, but the fresh read below
-            // still replaces it, so later callers get the new bytes.
-            bool bypassCache = IsHelperReady();
-            // The key is built from both path and method, so one path read two ways gets two
-            // separate entries.
-            string key = (string)InvokeHelper(path, method);
-            object sync = entriesLock;
-            bool lockTaken = false;
-            try
-            {
-                Monitor.Enter(sync, ref lockTaken);
-                CacheEntry entry;
-                if (!bypassCache && entryCache.TryGetValue(key, out entry))
-                {
-                    bytes = (byte[])entry.Payload;
-                    return true;
-                }
-                // A missing path is reported and nothing is cached, so a later call checks again
-                // instead of getting a stored failure.
-                if (!FileExists(path))
-                {
-                    error = (string)ConcatTwoStrings(path, LookupResourceValue(243736));
-                    return false;
-                }
-                DateTime? modified = GetFileLastWriteUtc(path);
-                byte[] data = (byte[])ReadFileBytes(path);
-                entryCache[key] = new CacheEntry { Payload = data, LastUpdated = modified };
-                bytes = data;
-                return true;
-            }
-            finally
-            {
-                // Release only if Enter actually took the lock; releasing an unheld monitor would
-                // throw.
-                if (lockTaken)
-                {
-                    ReleaseMonitor(sync);
-                }
-            }
-        }
-        
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool TryGetFileLength(object path, object method, out long length, out string error)
-        {
-            length = 0L;
-            error = null;
-            // A path that passes both checks is measured directly. If that throws, the error is
-            // returned with no fallback to the cache.
-            if (!IsNullOrEmptyString(path) && FileExists(path))
-            {
-                try
-                {
-                    length = GetFileLength(new FileInfo((string)path));
-                    return true;
-                }
-                catch (Exception ex)
-                {
-                    error = (string)GetExceptionMessage(ex);
-                    return false;
-                }
-            }
-            // Any other path goes through the cached read, and its length is the byte count of
-            // what was read.
-            byte[] bytes;
-            if (TryReadCached(path, method, out bytes, out error))
-            {
-                length = bytes.Length;
-                return true;
-            }
-            return false;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

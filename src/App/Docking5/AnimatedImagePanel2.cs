@@ -46,30 +46,6 @@ public partial class AnimatedImagePanel : DockContent
 		return false;
 	}
 
-	/// <summary>
-	/// A null argument returns true. A non-string argument throws InvalidCastException.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool IsNullOrEmptyString(object text)
-	{
-		return string.IsNullOrEmpty((string)text);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object LookupResourceValue(int id)
-	{
-		return ResourceStrings.agwv(id);
-	}
-
-	/// <summary>
-	/// Null parts concatenate as empty strings, so the result is never null.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object ConcatThreeStrings(object first, object second, object third)
-	{
-		return (string)first + (string)second + (string)third;
-	}
-
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static object GetGlobalValue(object key)
 	{
@@ -108,78 +84,6 @@ public partial class AnimatedImagePanel : DockContent
 	internal static void SetExStyle(object createParams, int exStyle)
 	{
 		((CreateParams)createParams).ExStyle = exStyle;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool IsHelperReady()
-	{
-		return HasActiveOperations();
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object InvokeHelper(object first, object second)
-	{
-		return ResolveText(first, second);
-	}
-
-	/// <summary>
-	/// This returns false, never throws, for null, empty or invalid paths and for paths the caller
-	/// cannot access.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool FileExists(object path)
-	{
-		return System.IO.File.Exists((string)path);
-	}
-
-	/// <summary>
-	/// For a missing file this returns a fixed sentinel time instead of throwing.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static DateTime GetFileLastWriteUtc(object path)
-	{
-		return System.IO.File.GetLastWriteTimeUtc((string)path);
-	}
-
-	/// <summary>
-	/// The whole file is loaded into memory. Files of 2 GB or more throw IOException.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object ReadFileBytes(object path)
-	{
-		return System.IO.File.ReadAllBytes((string)path);
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object ConcatTwoStrings(object first, object second)
-	{
-		return (string)first + (string)second;
-	}
-
-	/// <summary>
-	/// This throws SynchronizationLockException unless the calling thread holds the lock. Each
-	/// Monitor.Enter needs exactly one matching Exit on the same thread.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static void ReleaseMonitor(object lockObject)
-	{
-		Monitor.Exit(lockObject);
-	}
-
-	/// <summary>
-	/// FileInfo caches the length from its first access. It throws FileNotFoundException if the
-	/// file does not exist.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static long GetFileLength(object fileInfo)
-	{
-		return ((FileInfo)fileInfo).Length;
-	}
-
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static object GetExceptionMessage(object exception)
-	{
-		return ((Exception)exception).Message;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -240,48 +144,10 @@ public partial class AnimatedImagePanel : DockContent
 		return ((Stream)stream).Length;
 	}
 
-	/// <summary>
-	/// This may return fewer bytes than count, and returns 0 only at end of stream. Callers must
-	/// loop until they have all the bytes they need.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static int ReadStreamBytes(object stream, object buffer, int offset, int count)
-	{
-		return ((Stream)stream).Read((byte[])buffer, offset, count);
-	}
-
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static void DisposeObject(object disposable)
 	{
 		((IDisposable)disposable).Dispose();
-	}
-
-	/// <summary>
-	/// A null text throws NullReferenceException. A null other returns false.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool EqualsWithComparison(object text, object other, StringComparison comparison)
-	{
-		return ((string)text).Equals((string)other, comparison);
-	}
-
-	/// <summary>
-	/// An empty suffix always matches. A null suffix throws ArgumentNullException.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static bool EndsWithComparison(object text, object suffix, StringComparison comparison)
-	{
-		return ((string)text).EndsWith((string)suffix, comparison);
-	}
-
-	/// <summary>
-	/// The cast requires exactly Dictionary&lt;string, CacheEntry&gt;. Any other instantiation
-	/// throws.
-	/// </summary>
-	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static int GetDictionaryCount(object dictionary)
-	{
-		return ((Dictionary<string, CacheEntry>)dictionary).Count;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

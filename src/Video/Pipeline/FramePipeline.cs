@@ -4,7 +4,7 @@ using System.Threading;
 using App.Reporting2;
 using hp;
 using hu;
-using hx;
+using PixelDecoding;
 using ir;
 using Diagnostics2;
 
