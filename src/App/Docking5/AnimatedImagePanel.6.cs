@@ -126,7 +126,7 @@ namespace App.Docking5
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetListCount(object e)
         {
-            return ((System.Collections.Generic.List<Rendering.FrameInfo>)e).Count;
+            return ((System.Collections.Generic.List<global::Rendering.FrameInfo>)e).Count;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -171,13 +171,13 @@ namespace App.Docking5
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetItemWidth(object e)
         {
-            return ((Rendering.FrameInfo)e).Width;
+            return ((global::Rendering.FrameInfo)e).Width;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetItemHeight(object e)
         {
-            return ((Rendering.FrameInfo)e).Height;
+            return ((global::Rendering.FrameInfo)e).Height;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -418,44 +418,6 @@ namespace App.Docking5
         {
             // Compares by character code, ignoring case, with no culture rules.
             return System.StringComparer.OrdinalIgnoreCase;
-        }
-
-        private partial class CacheEntry
-        {
-            public object Payload;
-            /// <summary>
-            /// Null until a time is assigned.
-            /// </summary>
-            public Nullable<DateTime> LastUpdated;
-
-            /// <summary>Instance hook; nothing implements it.</summary>
-            static partial void InitializeEntry(CacheEntry instance);
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public CacheEntry()
-            {
-                // The bootstrapper is initialized before the entry's own fields are set.
-                InitializeRuntime();
-                InitializeEntry(this);
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void InitializeRuntime()
-            {
-                Diagnostics2.Bootstrapper.Initialize();
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool AlwaysTrue()
-            {
-                return true;
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static bool AlwaysFalse()
-            {
-                return false;
-            }
         }
 
         [Serializable]
