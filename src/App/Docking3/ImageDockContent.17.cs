@@ -65,7 +65,7 @@ namespace App.Docking3
             renderLock = new object();
             sourceLock = new object();
             gridSync = new object();
-            previewLayer = new object();
+            previewLayer = new PageLoading.PageLoader();
             gridLock = new ManualResetEvent(false);
             bitmapPool = new Queue<Bitmap>();
             activeBitmaps = new HashSet<Bitmap>();
@@ -135,9 +135,7 @@ namespace App.Docking3
             if (IsDragging)
                 PaintSelection(graphics);
             Zoom = Scale;
-            Point origin = ComputeOrigin();
-            OffsetX = origin.X;
-            OffsetY = origin.Y;
+            paintedOrigin = ComputeOrigin();
             base.OnPaint(e);
         }
 
@@ -293,13 +291,15 @@ namespace App.Docking3
         // The last painted scale and origin.
         private bool IsScaleOutdated() => Math.Abs(Zoom - Scale) > 0.0001;
 
-        private bool IsOriginOutdated() => ComputeOrigin() != new Point(OffsetX, OffsetY);
+        private Point paintedOrigin;
+
+        private bool IsOriginOutdated() => ComputeOrigin() != paintedOrigin;
 
         private bool NeedsRedraw() => NeedsLayoutUpdate();
 
         private bool NeedsRepaint() => NeedsLayoutUpdate();
 
-        private void RefreshOverlay(bool update)
+        internal void RefreshOverlay(bool update = false)
         {
             Invalidate();
             if (update)

@@ -215,7 +215,7 @@ namespace App.Docking3
 
 		public object Source2;
 
-		internal readonly object previewLayer;
+		internal readonly PageLoading.PageLoader previewLayer;
 
 		public object FrameTimer;
 

@@ -55,8 +55,9 @@ namespace App.Editing
                 || HasEntry(filter, GetResource(128386)) || HasEntry(filter, GetResource(128422));
         }
         internal static long GetFrameLength(AnimatedImagePanel.DeviceState state) { return (long)state.Width * state.Height; }
-        internal static int GetFrameCount(object panel) { return ((AnimatedImagePanel)panel).FrameCount; }
-        internal static void SetFrameCount(object document, int count) { ((ImageDockContent)document).Metrics.FrameLayout = count > 1 ? 1 : 0; }
+        /// <summary>The frame the panel rendered last, which the document then shows.</summary>
+        internal static object GetFrameCount(object panel) { return GetCodecImage(panel); }
+        internal static void SetFrameCount(object document, object frame) { SetImage(document, frame); }
         internal static int LoadFrames(object panel, byte[] data, AnimatedImagePanel.DeviceState state) { return DecodeBytes(panel, data, state); }
         internal static void SaveState(object document) { ((ImageDockContent)document).SuspendUpdates(); }
         internal static void ClearState(object document) { ((ImageDockContent)document).ResumeUpdates(); }

@@ -73,20 +73,10 @@ namespace App.Editing
         internal static object GetRasterSamples(RasterBuffer raster) { return raster.GetSamples(); }
         internal static int GetRasterWidth(RasterBuffer raster) { return raster.BitDepth; }
 
-        /// <summary>Renders raw pixels through the frame renderer and copies the frame into the bitmap.</summary>
+        /// <summary>Renders raw pixels through the frame renderer into the bitmap, which has the frame's size.</summary>
         internal static int RenderPixels(object panel, byte[] pixels, AnimatedImagePanel.DeviceState state, Bitmap bitmap)
         {
-            int result = DecodeBytes(panel, pixels, state);
-            Image frame = (Image)GetCodecImage(panel);
-            if (result < 0 || frame == null)
-            {
-                return -1;
-            }
-            using (Graphics graphics = Graphics.FromImage(bitmap))
-            {
-                graphics.DrawImage(frame, 0, 0, bitmap.Width, bitmap.Height);
-            }
-            return result;
+            return ((AnimatedImagePanel)panel).RenderIntoBitmap(pixels, state, bitmap);
         }
 
         /// <summary>Writes white balance gains into the document's adjustments.</summary>

@@ -184,11 +184,11 @@ namespace App.Editing
 			AnimatedImagePanel panel = GetAnimatedPanel(ItemBz);
 			if (panel == null)
 				return;
-			AnimatedImagePanel.DeviceState settings = panel.DeviceSettings;
+			AnimatedImagePanel.DeviceState settings = panel.Device;
 			// The settings are copied into a local and assigned back because DeviceState is copied
 			// on read; editing panel.Settings in place would not stick.
 			panel.CopySettings(e, ref settings);
-			panel.DeviceSettings = settings;
+			panel.Device = settings;
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -214,7 +214,7 @@ namespace Docking.Views {
             ((Control)target).Dock = value;
         }
         internal static void SetDocument(object target, object value) {
-            ((EditorPanel)target).gjg((MainForm)value);
+            ((EditorPanel)target).Attach((MainForm)value);
         }
         internal static object GetDocumentContent(object value) {
             return (object)((MainForm)value).HostContent();
