@@ -20,8 +20,27 @@ namespace Tests.P12
     /// answered with Cancel, and the window goes on.
     /// </summary>
     [Collection("UI")]
-    public class MainFormTests
+    public class MainFormTests : IDisposable
     {
+        // The window keeps its settings and dock layout in these two files of the per-user data
+        // folder; each test starts and ends without them, so other tests find no settings file.
+        private static readonly string[] StoredFiles =
+        {
+            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(6754)),
+            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(239734)),
+        };
+
+        public MainFormTests()
+        {
+            Dispose();
+        }
+
+        public void Dispose()
+        {
+            foreach (string path in StoredFiles)
+                File.Delete(path);
+        }
+
         private static void Pump(int milliseconds = 300)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
