@@ -25,12 +25,12 @@ namespace App.Docking4
         /// Removal only detaches a delegate equal to one that was added, and removing one that was
         /// never added does nothing. The handler must be a PaintEventHandler, or the cast throws.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void RemovePaintHandler(object control, object handler) { ((Control)control).Paint -= (PaintEventHandler)handler; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void RemovePaintHandler(object control, object handler) { if (control is ToolStripItem item) item.Paint -= (PaintEventHandler)handler; else ((Control)control).Paint -= (PaintEventHandler)handler; }
         /// <summary>
         /// Adding the same handler twice subscribes it twice, so it then paints twice per Paint
         /// event.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void AddPaintHandler(object control, object handler) { ((Control)control).Paint += (PaintEventHandler)handler; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void AddPaintHandler(object control, object handler) { if (control is ToolStripItem item) item.Paint += (PaintEventHandler)handler; else ((Control)control).Paint += (PaintEventHandler)handler; }
         /// <summary>
         /// Graphics.FromImage throws for images with an indexed pixel format. The caller owns the
         /// returned Graphics and must dispose it.
