@@ -947,8 +947,12 @@ namespace App.Docking4
 
             // Menu images are scaled to 24×24 whatever their source size.
             ContentPanel.ImageScalingSize = new Size(24, 24);
+            // The two 66-pixel menus (auto-save and channel extraction) stand between the first
+            // menu and the second, in the order their sections follow below.
             ContentPanel.Items.AddRange(new ToolStripItem[] {
                 cachedSlot32,
+                cachedSlot52,
+                cachedSlot57,
                 cachedSlot33,
                 cachedSlot36,
                 cachedSlot37});
@@ -1354,10 +1358,10 @@ namespace App.Docking4
             // A Filter string must alternate description and pattern separated by '|'. A malformed
             // string throws ArgumentException when it is assigned here, and the form then fails to
             // build.
-            cachedSlot8.Filter = DecodeString(208622);
+            SetDialogFilter(cachedSlot8, DecodeString(208622));
             cachedSlot8.Title = DecodeString(6372);
 
-            ImageWriter.Filter = DecodeString(208884);
+            SetDialogFilter(ImageWriter, DecodeString(208884));
             // FilterIndex is 1-based, so 2 preselects the second description|pattern pair of the
             // filter string. It needs the filter to hold at least two pairs.
             ImageWriter.FilterIndex = 2;
