@@ -103,7 +103,7 @@ namespace PageLoading
 			=> Resources2.ResourceStrings.GetString(id);
 
 		internal static object ConvertValue(object value)
-			=> PixelScope.Serialization.ProfileSerializer.ParseProfileOrNull(value);
+			=> PixelScope.Serialization.ProfileSerializer.ParseProfileOrNull((PixelScope.PixelScopeParameterProfile)value);
 
 		internal static void InitializeRuntime()
 			=> Diagnostics2.Bootstrapper.Run();
