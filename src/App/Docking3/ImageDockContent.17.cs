@@ -381,7 +381,7 @@ namespace App.Docking3
             return true;
         }
 
-        private void ApplyPendingImage(bool refresh)
+        internal void ApplyPendingImage(bool refresh)
         {
             Overlay = null;
             Buffer = null;

@@ -96,8 +96,8 @@ namespace App.Docking3
         internal static object GetBitmapSource(object content) => Factories.AdapterFactory.Create(content);
         internal static object FindBitmapSource(object content) => Factories.AdapterFactory.Create(content);
         internal static object GetImageSource(object source) => ((gq.BitmapSource)source).GetBitmap();
-        internal static object GetRasterData(object raster) => ((Imaging.Raster.RasterBuffer)raster).GetSamples();
-        internal static object GetBuffer(object raster) => ((Imaging.Raster.RasterBuffer)raster).GetSamples();
+        internal static object GetRasterData(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
+        internal static object GetBuffer(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
         internal static global::Imaging.Metadata.ImageDescriptor DescribeRequest(ImageFilters2.FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
         internal static bool DescriptorsMatch(global::Imaging.Metadata.ImageDescriptor first, global::Imaging.Metadata.ImageDescriptor second) => first == second;
 

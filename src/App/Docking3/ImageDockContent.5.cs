@@ -435,7 +435,7 @@ namespace App.Docking3
         /// <summary>
         /// Adjustments without a listed code map to 0.
         /// </summary>
-        private uint GetModeCode()
+        internal uint GetModeCode()
         {
             switch (Pane)
             {

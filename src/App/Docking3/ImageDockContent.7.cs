@@ -333,7 +333,7 @@ namespace App.Docking3
         /// Fills, with the back colour, the client area outside rectB and then the part of rectB
         /// that lies outside the visible rectangle. The image area itself is never painted here.
         /// </summary>
-        private void PaintOutsideArea(Graphics graphics, Rectangle rectB, Rectangle visibleRectangle)
+        internal void PaintOutsideArea(Graphics graphics, Rectangle rectB, Rectangle visibleRectangle)
         {
             if (graphics == null) return;
             // An empty or inverted target rectangle paints nothing.

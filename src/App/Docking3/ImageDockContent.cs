@@ -189,7 +189,7 @@ namespace App.Docking3
 
 		private new ColorAdjustment Pane;
 
-		private DockPanel2 Panel;
+		internal DockPanel2 Panel;
 
 		private int currentIndex;
 
