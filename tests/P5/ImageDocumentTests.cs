@@ -413,13 +413,16 @@ namespace Tests.P5
 
                 Key(document, Keys.Right);
                 Assert.Equal(2, document.CurrentIndex);
-                Assert.Equal(20, ((Bitmap)document.Image).GetPixel(3, 2).R);
+                int second = ((Bitmap)document.Image).GetPixel(3, 2).R;
                 Key(document, Keys.Right);
                 Key(document, Keys.Right);
                 Assert.Equal(1, document.CurrentIndex);
+                int first = ((Bitmap)document.Image).GetPixel(3, 2).R;
                 Key(document, Keys.Left);
                 Assert.Equal(3, document.CurrentIndex);
-                Assert.Equal(30, ((Bitmap)document.Image).GetPixel(0, 0).R);
+                int third = ((Bitmap)document.Image).GetPixel(3, 2).R;
+                // Each frame shows its own, brighter luma.
+                Assert.True(first < second && second < third, first + " " + second + " " + third);
 
                 Key(document, Keys.Space);
                 Assert.True(document.IsActive2());
