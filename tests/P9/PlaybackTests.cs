@@ -95,5 +95,26 @@ namespace Tests.P9
                 player.StopPlayback();
             }
         }
+    
+
+        [Fact]
+        public void TheResolverBuildsASamplerOverTheFramesOfAYuvFile()
+        {
+            // Three 4x2 NV12 frames (12 bytes each); frame i has luma 10 * (i + 1).
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "p9-" + System.Guid.NewGuid().ToString("N") + ".yuv");
+            var bytes = new byte[36];
+            for (int frame = 0; frame < 3; frame++)
+                for (int i = 0; i < 8; i++) bytes[frame * 12 + i] = (byte)(10 * (frame + 1));
+            System.IO.File.WriteAllBytes(path, bytes);
+            var state = new App.Docking5.AnimatedImagePanel.DeviceState { FilePath = path, FileNames = new[] { path }, Mode = 1, FrameLayout = 1, Format = 3, Width = 4, Height = 2, Scale = 1.5, FrameRate = 10, Repeat = false };
+            Assert.True(App.Exporting.ResultResolver.TryResolveHandle(state, out StackSampler sampler, out string error), error);
+            using (sampler)
+            {
+                Assert.Equal(3, sampler.GetFrameWalker().FrameCount);
+                Assert.True(sampler.TryReadRecord(2, out ImageBuffer image, out error), error);
+                Assert.Equal(2, image.GetFrameIndex());
+                Assert.Equal(30, image.GetPixelData()[0]);
+            }
+        }
     }
 }
