@@ -48,6 +48,8 @@ namespace App.Docking5
         // The frame last rendered (RenderFromBytes) and the number of files set up (ApplyLevelWithFilters).
         public Image Image => (Image)currentImage;
         public int FrameCount => frameCount;
+        // The file list the setup is checked against (ApplyLevelWithFilters sets it); null checks the setup's own files.
+        public void SetActiveItem(string[] files) => statusSource = files;
         [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object value) { return (string)GetGlobalValue(value); }
 
         private Container headerLabel;
@@ -135,14 +137,14 @@ namespace App.Docking5
         /// Stores the chosen layout and its bytes per pixel.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void CommitInputs()
+        internal void CommitInputs()
         {
             Device.Format = GetListSelectedIndex(aspectBox);
             Device.Scale = GetScaleFactor(Device.Format);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void SyncSettings()
+        internal void SyncSettings()
         {
             LayoutControls();
         }
