@@ -12,7 +12,7 @@ using gq;
 using hp;
 using Rendering5;
 using hu;
-using hx;
+using PixelDecoding;
 using ImageFilters2;
 using Imaging.Raster;
 using Loading;

@@ -88,11 +88,11 @@ namespace App.Docking4
         internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
         internal static void yma(object panel) => ((FilterPanel)panel).RefreshDisplay2();
         internal static void ysj(object panel) => ((FilterPanel)panel).LoadSettings();
-        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.MainBitmap : ((AnimatedImagePanel)panel).Bitmap;
+        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.MainBitmap : ((AnimatedImagePanel)panel).Image;
         internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
         internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
         internal static object yzi(object panel) => ((FilterPanel)panel).MaskBitmap;
-        internal static object GetPanelHost(object panel) => ((FilterPanel)panel).OutputHost;
+        internal static object GetPanelHost(object panel) => ((FilterPanel)panel).PixelData;
         internal static object GetPanelMetadata(object panel) => ((FilterPanel)panel).ColorTable;
         internal static object yzm(object panel) => ((FilterPanel)panel).ScaledPixels;
         internal static object yzn(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
@@ -178,7 +178,7 @@ namespace App.Docking4
         internal static void SetContentText(object content, object text) => ((DockContent)content).Text = (string)text;
         internal static void AddDockStateChangedHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged += handler;
         internal static void AddSettingsChangedHandler(object content, EventHandler handler) => ((DockContent)content).VisibleChanged += handler;
-        internal static void yxz(object panel, object files) => ((AnimatedImagePanel)panel).Attachments = (string[])files;
+        internal static void yxz(object panel, object files) => ((AnimatedImagePanel)panel).SetActiveItem((string[])files);
 
         // A document's own events, subscribed when it opens and removed when it closes.
         internal static void yyb(object document, EventHandler handler) => ((DockContent)document).DockStateChanged += handler;
@@ -242,9 +242,9 @@ namespace App.Docking4
         internal static object GetPanelPath(object panel) => ((AnimatedImagePanel)panel).Device.FilePath;
         internal static void ResetPanel(object panel) => ((AnimatedImagePanel)panel).ComputeScale();
         internal static void SetPanelAttachments(object panel, int count, string[] attachments) => ((AnimatedImagePanel)panel).ApplyLevelWithFilters(count, attachments);
-        internal static void ApplyPanelSettings(object panel) => ((AnimatedImagePanel)panel).SaveSettings();
-        internal static void PreparePanel(object panel) => ((AnimatedImagePanel)panel).LoadSettings();
-        internal static void PrepareFile(object path) => AnimatedImagePanel.PrepareFile((string)path);
+        internal static void ApplyPanelSettings(object panel) => ((AnimatedImagePanel)panel).LoadSettings();
+        internal static void PreparePanel(object panel) => ((AnimatedImagePanel)panel).ComputeScale();
+        internal static void PrepareFile(object path) => AnimatedImagePanel.RemoveMatching(path);
         internal static int GetDecodedSize(object decoder) => ((Decoding2.ImageDecoder)decoder).GetBufferSize();
 
         internal static string GetSettingsTitle(AnimatedImagePanel.DeviceState state) =>
@@ -750,18 +750,11 @@ namespace App.Docking4
         internal static bool IsPlayable(ImageDockContent element) => new Playback.FramePlayer(element).IsAnimated();
         internal static bool IsBrowsable(object element) => ((ImageDockContent)element).ItemCount > 1;
 
-        internal static void TogglePlayback(Playback.FramePlayer player)
-        {
-            if (player.IsPlaying)
-                player.Pause();
-            else
-                player.Play();
-        }
-
-        internal static void StepBackward(Playback.FramePlayer player) => player.SeekFrame(Math.Max(0, player.CurrentFrame() - 1));
-        internal static void StepForward(Playback.FramePlayer player) => player.SeekFrame(Math.Min(player.FrameCount - 1, player.CurrentFrame() + 1));
-        internal static void GoToFirstFrame(Playback.FramePlayer player) => player.SeekFrame(0);
-        internal static void GoToLastFrame(Playback.FramePlayer player) => player.SeekFrame(player.FrameCount - 1);
+        internal static void TogglePlayback(Playback.FramePlayer player) => player.Pause();
+        internal static void StepBackward(Playback.FramePlayer player) => player.Rewind();
+        internal static void StepForward(Playback.FramePlayer player) => player.Stop();
+        internal static void GoToFirstFrame(Playback.FramePlayer player) => player.Play();
+        internal static void GoToLastFrame(Playback.FramePlayer player) => player.Complete();
         internal static void ActivateImage(ImageDockContent element) => element.RequestActivation();
         internal static void ShowPreviousImage(ImageDockContent element) => element.RequestPrevious();
         internal static void ShowNextImage(ImageDockContent element) => element.RequestNext();
