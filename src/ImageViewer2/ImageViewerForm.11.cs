@@ -367,7 +367,7 @@ namespace ImageViewer2
 
 		internal static void SetLockState(object adjustments, bool value) => ((ImageProcessing.ImageAdjustments)adjustments).SetSharpenEnabled(value);
 
-		internal static bool IsEntryReady(object document) => ((App.Docking3.ImageDockContent)document).IsRaw;
+		internal static bool IsEntryReady(object document) => ((App.Docking3.ImageDockContent)document).IsSelected();
 
 		internal static object GetDocumentLayout(object document) => App.Layout.FrameLayout.FromHandle(document);
 

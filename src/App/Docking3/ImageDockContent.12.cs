@@ -89,7 +89,7 @@ namespace App.Docking3
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private bool CanDisplayContent()
+        internal bool CanDisplayContent()
         {
             if (!IsContentShown(this))
             {

@@ -43,6 +43,24 @@ namespace App.Docking3
         }
 
         /// <summary>
+        /// Where the image lies: the window's bounds, the drawn image inside the client area, the
+        /// scaled image size and the scroll origin. False without an image.
+        /// </summary>
+        public bool TryGetLayout(out Rectangle bounds, out Rectangle clientBounds, out Size minimumSize, out Point location)
+        {
+            bounds = Bounds;
+            clientBounds = CenterWithin(GetScaledBounds());
+            minimumSize = ScaleSize(Scale);
+            location = ComputeOrigin();
+            return SourceImage != null && !IsDisposed;
+        }
+
+        /// <summary>
+        /// For the trace: whether the view scrolls itself with its scroll bars hidden.
+        /// </summary>
+        public bool DescribeNonClient() => isAutoHide;
+
+        /// <summary>
         /// The view as painted, in a new bitmap of the client size that the caller owns.
         /// </summary>
         public bool TryCaptureBitmap(out Bitmap snapshot)

@@ -115,7 +115,7 @@ namespace App.Docking3
 
 		private object Buffer;
 
-		private object Overlay;
+		internal object Overlay;
 
 		private object renderRegion;
 

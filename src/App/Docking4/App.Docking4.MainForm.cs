@@ -271,7 +271,7 @@ namespace App.Docking4
                                 fit = 1.00;
                             }
                         }
-                        ShowMessage(prefix + Resources2.ResourceStrings.agwv(239184) + index + Resources2.ResourceStrings.agwv(239202) + content.Text + Resources2.ResourceStrings.agwv(239220) + fit.ToString(Resources2.ResourceStrings.agwv(239254)) + Resources2.ResourceStrings.agwv(239262) + content.GetScale().ToString(Resources2.ResourceStrings.agwv(239254)) + Resources2.ResourceStrings.agwv(181062) + content.unw());
+                        ShowMessage(prefix + Resources2.ResourceStrings.agwv(239184) + index + Resources2.ResourceStrings.agwv(239202) + content.Text + Resources2.ResourceStrings.agwv(239220) + fit.ToString(Resources2.ResourceStrings.agwv(239254)) + Resources2.ResourceStrings.agwv(239262) + content.GetScale().ToString(Resources2.ResourceStrings.agwv(239254)) + Resources2.ResourceStrings.agwv(181062) + content.GetLabel());
                     }
                 }
         }

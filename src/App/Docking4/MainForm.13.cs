@@ -426,7 +426,7 @@ namespace App.Docking4
             }
             if (document.IsSelected() && document.HasFrame())
             {
-                LogWriter.WriteLogEntry(@"{""a"":""wyc-final-async"",""t"":""30"",""a"":""" + ReferenceEquals(panel.ActiveDocument, document) + @""",""UX"":""" + ((this.StatusItem != null) && ((Control)this.StatusItem).Visible) + @""",""HE"":""" + (document.TabText ?? string.Empty) + @""",""TE"":""" + (document.Text ?? string.Empty) + " IsNCM=" + document.DescribeNonClientState());
+                LogWriter.WriteLogEntry(@"{""a"":""wyc-final-async"",""t"":""30"",""a"":""" + ReferenceEquals(panel.ActiveDocument, document) + @""",""UX"":""" + ((this.StatusItem != null) && ((Control)this.StatusItem).Visible) + @""",""HE"":""" + (document.TabText ?? string.Empty) + @""",""TE"":""" + (document.Text ?? string.Empty) + " IsNCM=" + document.DescribeNonClient());
             }
             if (paneLog && document.IsEngaged())
             {

@@ -40,7 +40,7 @@ namespace App.Docking4
 
             // An entry counts as shown either through its image or through a visible overlay, so
             // both are checked.
-            if (e.HasImage() && e.IsShown)
+            if (e.HasImage() && e.CanDisplayContent())
                 return true;
 
             var overlay = e.Overlay;
@@ -289,7 +289,7 @@ namespace App.Docking4
             if (e == null || cachedSlot126 == null)
                 return;
 
-            BitmapSource source = (BitmapSource)e.Source;
+            BitmapSource source = GetBitmapSource(e);
 
             if (source == null)
                 return;
@@ -380,7 +380,7 @@ namespace App.Docking4
                 return null;
 
             // Zero, negative and NaN maximums all compare false, so they become 0.
-            double highest = e.MaxValue > 0d ? e.MaxValue : 0d;
+            double highest = e.Metrics.FrameRate > 0d ? e.Metrics.FrameRate : 0d;
             int scale;
 
             if (highest > 0d)
@@ -393,7 +393,7 @@ namespace App.Docking4
             // Channel mode 2 takes precedence. Mode 1, or more than one frame, counts as multiple.
             if (e.Metrics.FrameLayout == 2)
                 mode = MatchMode.Paired;
-            else if (e.Metrics.FrameLayout == 1 || e.FrameCount > 1)
+            else if (e.Metrics.FrameLayout == 1 || e.FrameLimit > 1)
                 mode = MatchMode.Multiple;
 
             AnimationClip clip = new AnimationClip();
@@ -401,16 +401,16 @@ namespace App.Docking4
             // Only the file name is shown, never the directory; a missing path gives an empty
             // name.
             clip.SetLabel(!string.IsNullOrEmpty(e.FilePath) ? Path.GetFileName(e.FilePath) : string.Empty);
-            clip.SetStartIndex(e.FrameIndex);
+            clip.SetStartIndex(e.LastIndex());
             // The frame number is one-based for display; the index stays zero-based. Example:
             // index 0 shows as frame 1.
-            clip.SetEndIndex(e.FrameIndex + 1);
-            clip.FrameCount = e.FrameCount;
+            clip.SetEndIndex(e.LastIndex() + 1);
+            clip.FrameCount = e.FrameLimit;
             clip.SetLoopCount(scale);
             clip.SetFrameDuration(highest);
             clip.Repeat = e.Metrics.Repeat;
             clip.SetPaused(e.HasImage());
-            clip.SetReversed(e.IsShown);
+            clip.SetReversed(e.CanDisplayContent());
             clip.SetVisible(false);
             clip.SetSheet(mode);
             return clip;
@@ -432,7 +432,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void UpdateDetails(ImageDockContent e, bool h)
         {
-            ResourceInfo info = e != null ? e.Resource : null;
+            ResourceInfo info = e != null ? e.Strip : null;
             ToolStripItem slot129 = (ToolStripItem)cachedSlot129;
             ToolStripItem slot130 = (ToolStripItem)PublicSlot130;
             ToolStripItem header = (ToolStripItem)HeaderLabel;

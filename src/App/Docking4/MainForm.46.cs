@@ -58,14 +58,14 @@ namespace App.Docking4
             // A cached result is used only when tab index 1 of the histogram header is selected. A
             // selection is scaled only when the histogram pane floats. Every other case builds a
             // thumbnail from the preview bitmap.
-            if (document.HasCachedResult && histogramSelected)
+            if (document.PressedImage() != null && histogramSelected)
             {
                 ColorPanel cached = GetCachedResult(document, region, options);
                 AddDocumentToSink(activeDocument, cached);
                 return;
             }
 
-            if (document.HasSelection && histogramFloating)
+            if (((System.Collections.ArrayList)document.ActiveTool).Count > 0 && histogramFloating)
             {
                 AddLayerToSink(activeDocument, GetScaledBitmap(document, region, options));
                 return;

@@ -56,7 +56,7 @@ namespace App.Docking4
                 // The cached content state is cast to string and used as the save target. Unlike
                 // the compare path, it is not checked for empty here.
                 bool saved = Owner.SaveDocumentImage(activeDoc, (string)Owner.contentStateCache);
-                Owner.TraceLine(string.Concat(GetResource(271278), saved.ToString(), GetResource(181062), (string)activeDoc.unw()));
+                Owner.TraceLine(string.Concat(GetResource(271278), saved.ToString(), GetResource(181062), (string)activeDoc.GetLabel()));
                 // The outcome of the save alone decides the exit code: 0 when saved, 3 otherwise.
                 Owner.ReportShutdown(saved ? GetResource(271412) : GetResource(271356), saved ? 0 : 3);
             }

@@ -103,12 +103,12 @@ namespace App.Docking4
         internal static void yzh(object content, object image) => ((ImageDockContent)content).PressedImage((Bitmap)image);
         /// <summary>the document takes the decoded samples; it describes them itself from its Options</summary>
         internal static void yzo(object content, object pixels, object descriptor) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
-        internal static void SetDocumentFlag(object content, bool value) => ((ImageDockContent)content).IsRaw = value;
-        internal static void SetColorCount(object content, int count) => ((ImageDockContent)content).ColorCount = count;
-        internal static void SetRawWidth(object content, int width) => ((ImageDockContent)content).RawWidth = width;
+        internal static void SetDocumentFlag(object content, bool value) => ((ImageDockContent)content).IsSelected(value);
+        internal static void SetColorCount(object content, int count) => ((ImageDockContent)content).Index(count);
+        internal static void SetRawWidth(object content, int width) => ((ImageDockContent)content).Rows(width);
         internal static void yuk(object content, object path) => ((ImageDockContent)content).SetLabel((string)path);
         internal static string yyg(object content) => ((ImageDockContent)content).GetLabel();
-        internal static bool ymc(object content) => ((ImageDockContent)content).IsRaw;
+        internal static bool ymc(object content) => ((ImageDockContent)content).IsSelected();
         internal static void zbc(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
 
         /// <summary>Shows one of the program's own images (by resource name) as the document's icon.</summary>
@@ -202,13 +202,13 @@ namespace App.Docking4
         internal static void yyx(object document) => ((ImageDockContent)document).ResetDirty();
         internal static void yyy(object document) => ((ImageDockContent)document).ClearPendingFlags();
         internal static bool yjz(object document) => ((ImageDockContent)document).FrameSource != null;
-        internal static bool yyz(object document, bool useCache) => ((ImageDockContent)document).TryReload(useCache);
+        internal static bool yyz(object document, bool useCache) => ((ImageDockContent)document).TryQueueLoad(false, null);
         internal static void yym(object document) => ((ImageDockContent)document).UpdateState();
         internal static void yjv(object document) => ((DockContent)document).Activate();
-        internal static void ApplyRenderer(object document, object renderer) => ((ImageDockContent)document).ActiveTool = renderer;
-        internal static object GetDefaultRenderer(object document) => ((ImageDockContent)document).DefaultRenderer;
-        internal static object GetPrimaryRenderer(object document) => ((ImageDockContent)document).PrimaryRenderer;
-        internal static object GetSecondaryRenderer(object document) => ((ImageDockContent)document).SecondaryRenderer;
+        internal static void ApplyRenderer(object document, object renderer) => ((ImageDockContent)document).ActiveImage((Bitmap)renderer);
+        internal static object GetDefaultRenderer(object document) => ((ImageDockContent)document).NormalImage();
+        internal static object GetPrimaryRenderer(object document) => ((ImageDockContent)document).HoverImage();
+        internal static object GetSecondaryRenderer(object document) => ((ImageDockContent)document).PressedImage();
 
         internal static string LookupString(int id) => ResourceStrings.GetString(id);
         internal static string Translate(object text) => (string)Localization.CultureSettings.ResolveCultureName(text);
@@ -278,8 +278,8 @@ namespace App.Docking4
         // The document of a YUV file.
         internal static void SetContentCaption(object content, object text) => ((DockContent)content).TabText = (string)text;
         internal static void SetContentLoaded(object content, bool value) => ((ImageDockContent)content).IsPinned(value);
-        internal static void SetContentData(object content, byte[] data) => ((ImageDockContent)content).Data = data;
-        internal static void SetContentMultiFrame(object content, bool value) => ((ImageDockContent)content).IsMultiFrame = value;
+        internal static void SetContentData(object content, byte[] data) => ((ImageDockContent)content).SetBuffer(data, 1);
+        internal static void SetContentMultiFrame(object content, bool value) => ((ImageDockContent)content).IsActive(value);
         internal static void ClearContentFrames(object content) => ((ImageDockContent)content).RecycleFrames();
         internal static void AddContentFrame(object content, byte[] data, int index) => ((ImageDockContent)content).SetBuffer(data, index);
         internal static bool ShouldRefreshPreview(object timer) => timer is Timer t && t.Enabled;
@@ -299,7 +299,7 @@ namespace App.Docking4
         internal static void StopPreview(object content) => ((ImageDockContent)content).DetachSource();
         internal static void ResetContent(object content) => ((ImageDockContent)content).ResetState();
         internal static void UpdateContentLayout(object content) => ((ImageDockContent)content).RefreshDockLayout();
-        internal static bool NeedsNewContent(object content) => ((ImageDockContent)content).IsDisposed || !((ImageDockContent)content).IsMultiFrame;
+        internal static bool NeedsNewContent(object content) => ((ImageDockContent)content).IsDisposed || !((ImageDockContent)content).IsActive();
         internal static bool IsContentShown(object content) => ((DockContent)content).DockPanel != null && !((DockContent)content).IsHidden;
         private void ShowContentDocked(object content) => ((DockContent)content).Show((DockPanel)dockPanel, DockState.Document);
         internal static void FocusContent(object content) => ((Control)content).Focus();
@@ -512,16 +512,16 @@ namespace App.Docking4
         internal static bool HasOverlay(object content) => ((ImageDockContent)content).HasMultipleLayers();
         internal static bool IsLayoutReady(object content) => ((ImageDockContent)content).IsReady();
         internal static bool IsPinned(object content) => ((ImageDockContent)content).IsPinned();
-        internal static bool IsDisplaySuspended(object content) => ((ImageDockContent)content).IsSuspended;
-        internal static bool IsSplitMode(object content) => ((ImageDockContent)content).IsSplitView;
-        internal static void SetColorAdjustment(object content, ImageDockContent.ColorAdjustment adjustment) => ((ImageDockContent)content).Adjustment = adjustment;
+        internal static bool IsDisplaySuspended(object content) => ((ImageDockContent)content).IsUpdateSuspended();
+        internal static bool IsSplitMode(object content) => ((ImageDockContent)content).Panel != ImageDockContent.DockPanel2.None;
+        internal static void SetColorAdjustment(object content, ImageDockContent.ColorAdjustment adjustment) => ((ImageDockContent)content).SetView(adjustment, ((ImageDockContent)content).Panel);
         internal static void InvalidateContent(object content) => ((Control)content).Invalidate();
         internal static int GetDockWidth(object content) => ((ImageDockContent)content).Metrics.Width;
         internal static object GetOverlayImage(object content) => ((ImageDockContent)content).HoverImage();
         internal static object GetDifferenceImage(object content) => ((ImageDockContent)content).PressedImage();
         internal static object GetBaseImage(object content) => ((ImageDockContent)content).NormalImage();
         internal static void UpdateCompareImages(object content) => ((ImageDockContent)content).UpdateDisplay();
-        internal static bool HasMetrics(object content) => ((ImageDockContent)content).HasMetrics;
+        internal static bool HasMetrics(object content) => ((ImageDockContent)content).IsEngaged();
 
         /// <summary>The views shown straight from the document's own rendering, with at most a colour adjustment.</summary>
         internal static bool IsDirectKind(BitmapCacheKey kind) =>
@@ -647,10 +647,10 @@ namespace App.Docking4
         internal static object GetDocumentBitmap(object document) => ((ImageDockContent)document).LoadBitmap(true);
         internal static string GetDocumentName(object document) => ((Control)document).Text;
         internal static void ReleaseBitmap(object bitmap) => ((IDisposable)bitmap).Dispose();
-        internal static bool IsRawDocument(object document) => ((ImageDockContent)document).IsRaw;
+        internal static bool IsRawDocument(object document) => ((ImageDockContent)document).IsSelected();
         internal static bool IsFrameDocument(object document) => ((ImageDockContent)document).HasFrame();
         internal static object GetPlainBitmap(object document) => ((ImageDockContent)document).GetBitmap();
-        internal static object GetClip(object document) => ((ImageDockContent)document).Frame;
+        internal static object GetClip(object document) => ((ImageDockContent)document).Frame();
         internal static hp.ImageKind GetImageKind(object clip) => ((Animation.AnimationClip)clip).Kind;
         internal static int GetFrameCount(object clip) => ((Animation.AnimationClip)clip).FrameCount;
         internal static Rendering5.MatchMode GetMatchMode(object clip) => ((Animation.AnimationClip)clip).GetSheet();
@@ -662,7 +662,7 @@ namespace App.Docking4
         internal static string LoadString(int id) => ResourceStrings.GetString(id);
         internal static string ConcatAll(string[] parts) => string.Concat(parts);
         internal static DialogResult ShowModal(object form) => ((Form)form).ShowDialog();
-        internal static gq.BitmapSource GetBitmapSource(object document) => (gq.BitmapSource)((ImageDockContent)document).ActiveSource;
+        internal static gq.BitmapSource GetBitmapSource(object document) => Factories.AdapterFactory.Create(document);
         internal static object GetPixels(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
         internal static int GetWidth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
         internal static int GetHeight(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
@@ -998,12 +998,12 @@ namespace App.Docking4
         internal static void SetLabelLink(object label, bool isLink) => ((ToolStripLabel)label).IsLink = isLink;
         internal static string GetItemText(object item) => ((ToolStripItem)item).Text;
         internal static bool DirectoryExists(object path) => Directory.Exists((string)path);
-        internal static bool UsesRecord(object content) => ((ImageDockContent)content).HasMetrics;
-        internal static object GetAnimation(object content) => ((ImageDockContent)content).Frame;
+        internal static bool UsesRecord(object content) => ((ImageDockContent)content).IsEngaged();
+        internal static object GetAnimation(object content) => ((ImageDockContent)content).Frame();
         internal static bool CanAnimate(object clip) => ((Animation.AnimationClip)clip).Kind == hp.ImageKind.Animated;
         internal static bool IsAnimationPaused(object clip) => ((Animation.AnimationClip)clip).IsPaused();
         internal static object GetViewer(object content) => ((ImageDockContent)content).PreviewOwner;
-        internal static bool HasOptions(object content) => ((ImageDockContent)content).IsRaw;
+        internal static bool HasOptions(object content) => ((ImageDockContent)content).IsSelected();
 
         // Documents named, picked and saved with the window.
         private void SetDocumentName(ImageDockContent document, string name)
@@ -1045,7 +1045,7 @@ namespace App.Docking4
         internal static object yvf(object content) => ((ImageDockContent)content).FrameSource;
         internal static string yua(object content) => ((Control)content).Text;
         internal static object yci(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
-        internal static string yvg(object content) => ((ImageDockContent)content).ErrorText;
+        internal static string yvg(object content) => ((ImageDockContent)content).GetLabel();
         internal static string yav(object name) => Environment.GetEnvironmentVariable((string)name);
         internal static bool yrr(object value) => string.Equals((string)value, "1", StringComparison.Ordinal) || string.Equals((string)value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
         internal static int yvi(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
@@ -1367,11 +1367,11 @@ namespace App.Docking4
         internal static object GetMetadataValue8(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Layout;
         internal static object GetMetadataValue9(object metadata) => ((global::Imaging.Metadata.ImageDescriptor)metadata).Frames;
         internal static bool SaveBitmapSource(gq.BitmapSource source, string path, ImageFormat format) => source.TrySaveBitmap(path, format);
-        internal static bool IsDeviceDocument(object document) => ((ImageDockContent)document).HasMetrics;
+        internal static bool IsDeviceDocument(object document) => ((ImageDockContent)document).IsEngaged();
 
         // The side panes: created on demand, labelled, and given back the settings they had.
-        internal static bool CanApplyOptions(object content) => ((ImageDockContent)content).IsRaw;
-        internal static bool CanApplyMetrics(object content) => ((ImageDockContent)content).HasMetrics;
+        internal static bool CanApplyOptions(object content) => ((ImageDockContent)content).IsSelected();
+        internal static bool CanApplyMetrics(object content) => ((ImageDockContent)content).IsEngaged();
         internal static void RefreshImagePanel(object panel) => ((AnimatedImagePanel)panel).SyncSettings();
         internal static void SetContentName(object control, object name) => ((Control)control).Name = (string)name;
         internal static void AddChangedHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged += handler;
@@ -1502,7 +1502,7 @@ namespace App.Docking4
         internal static bool CanMovePrevious(object content) => ((ImageDockContent)content).CurrentIndex > 0;
         internal static bool IsSlot85Available(object content) => content != null;
         internal static bool IsSlot82Available(object content) => ((ImageDockContent)content).ItemCount > 1;
-        internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).ShowLabels;
+        internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).HasFrame();
         internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers();
         internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage() == null;
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
@@ -1737,7 +1737,7 @@ namespace App.Docking4
         internal static void yfk(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
         internal static void yfl(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
         internal static void yfm(object graphics, object image, Rectangle source, Rectangle target) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
-        internal static void yfo(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOverlay((Graphics)graphics, frame, area);
+        internal static void yfo(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOutsideArea((Graphics)graphics, frame, area);
         /// <summary>fit to screen: every open document is fitted to its window and refreshed</summary>
         private void xec() => TerminateItems(allContents);
 

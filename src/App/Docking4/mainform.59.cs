@@ -307,7 +307,7 @@ namespace App.Docking4
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetDocumentName(object document)
 			{
-				return ((ImageDockContent)document).unw();
+				return ((ImageDockContent)document).GetLabel();
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]

@@ -68,8 +68,8 @@ namespace App.Layout
         internal static void EnsureInitialized() { Diagnostics2.Bootstrapper.agzk(); }
         internal static void equ(object layout) { }
         internal static bool IsHandleValid(object source) { return ((ImageDockContent)source).IsSelected(); }
-        internal static ImageDockContent.DockPanel2 GetFrameInfo(object source) { return ((ImageDockContent)source).get_Panel(); }
-        internal static uint GetSourceWidth(object source) { return ((ImageDockContent)source).RenderWeight(); }
+        internal static ImageDockContent.DockPanel2 GetFrameInfo(object source) { return ((ImageDockContent)source).Panel; }
+        internal static uint GetSourceWidth(object source) { return ((ImageDockContent)source).GetModeCode(); }
         internal static ImageDockContent.DockAlignment GetSourceSizeMode(object source) { return ((ImageDockContent)source).DragState(); }
         internal static bool GetSourceTransparency(object source) { return ((ImageDockContent)source).IsDragging2(); }
         internal static bool GetSourceInterlaced(object source) { return ((ImageDockContent)source).IsResizing(); }
