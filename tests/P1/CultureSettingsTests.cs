@@ -7,6 +7,8 @@ using Xunit;
 
 namespace Tests.P1
 {
+    // The main window writes the same settings file as it closes, so these run apart from the window tests.
+    [Collection("UI")]
     public class CultureSettingsTests
     {
         [Fact]
@@ -21,7 +23,7 @@ namespace Tests.P1
         public void TheChosenLanguageIsStoredAsItsLabelInTheSettingsFile()
         {
             string path = (string)StorageLocator.GetStoragePath(ResourceStrings.agwv(6754));
-            Assert.False(File.Exists(path));
+            File.Delete(path);
             // Only an existing settings file with the language element is updated.
             CultureSettings.PersistCulture(ResourceStrings.agwv(66));
             Assert.False(File.Exists(path));

@@ -23,13 +23,20 @@ namespace Tests.P4
         }
 
         [Fact]
-        public void RgbFrameChecksRunBeforeTheHiddenFormatNames()
+        public void RgbFrameDecodesInItsChannelOrderAfterItsChecks()
         {
-            // The channel orders are named by hidden strings: with their placeholders no format
-            // matches, so a well-formed frame ends in the importer's unsupported-format message.
-            Assert.False(RawImageImporter.TryReadBitmap(RgbFrame("_171408", false, new byte[6], 2, 1), out Bitmap bitmap, out string error));
+            // The channel orders are named by hidden strings; the frame names one by its placeholder
+            // (three channels, read in order as red, green, blue).
+            Assert.True(RawImageImporter.TryReadBitmap(RgbFrame("_171408", false, new byte[] { 10, 20, 30, 40, 50, 60 }, 2, 1), out Bitmap bitmap, out string error));
+            using (bitmap)
+            {
+                Assert.Equal(Color.FromArgb(10, 20, 30).ToArgb(), bitmap.GetPixel(0, 0).ToArgb());
+                Assert.Equal(Color.FromArgb(40, 50, 60).ToArgb(), bitmap.GetPixel(1, 0).ToArgb());
+            }
+            // A format name that is none of them ends in the unsupported-format message.
+            Assert.False(RawImageImporter.TryReadBitmap(RgbFrame("_1", false, new byte[6], 2, 1), out bitmap, out error));
             Assert.Null(bitmap);
-            Assert.Equal(Resources2.ResourceStrings.GetString(258786) + "S171408", error);
+            Assert.Equal(Resources2.ResourceStrings.GetString(258786) + "_1", error);
 
             // A frame of another kind, or without pixels, fails before the format is read.
             ImageBuffer raw = RgbFrame("_171408", false, new byte[6], 2, 1);

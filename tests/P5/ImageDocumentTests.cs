@@ -405,6 +405,10 @@ namespace Tests.P5
                 state.FilePath = path;
                 state.Width = 8;
                 state.Height = 4;
+                state.Format = 3;
+                state.Scale = 1.5;
+                // The colour matrix (scaled by 1024) takes the luma as grey.
+                state.ColorMatrix = new int[,] { { 1024, 0, 0 }, { 1024, 0, 0 }, { 1024, 0, 0 } };
                 state.FrameRate = 50;
                 document.Metrics = state;
                 document.IsActive(true);
