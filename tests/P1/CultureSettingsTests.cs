@@ -7,6 +7,7 @@ using Xunit;
 
 namespace Tests.P1
 {
+    [Collection("UI")]
     public class CultureSettingsTests
     {
         [Fact]
