@@ -22,7 +22,7 @@ namespace Tests.P1
         public void TheChosenLanguageIsStoredAsItsLabelInTheSettingsFile()
         {
             string path = (string)StorageLocator.GetStoragePath(ResourceStrings.agwv(6754));
-            Assert.False(File.Exists(path));
+            File.Delete(path); // the main window's tests write the same settings file
             // Only an existing settings file with the language element is updated.
             CultureSettings.PersistCulture(ResourceStrings.agwv(66));
             Assert.False(File.Exists(path));
