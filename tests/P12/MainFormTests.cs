@@ -264,5 +264,78 @@ namespace Tests.P12
                 third.Dispose();
             }
         }
+
+        [Fact]
+        public void SaveWritesTheActiveImageAsAPngWithItsPixels()
+        {
+            // Save (Ctrl+S) asks the licence first; past that check it copies the active document's
+            // image and writes it in the remembered format, PNG when none is set.
+            var messages = new List<string>();
+            MainForm form = Open(messages);
+            string path = Path.Combine(Path.GetTempPath(), "p12-saved.png");
+            try
+            {
+                ImageDockContent document = OpenDocuments(form, WriteImage("save", Color.FromArgb(200, 10, 20), Color.FromArgb(30, 40, 250)))[0];
+                MethodInfo resolve = typeof(MainForm).GetMethod("ResolveFormatName", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo format = typeof(MainForm).GetMethod("GetImageFormat", BindingFlags.Static | BindingFlags.NonPublic);
+                MethodInfo write = typeof(MainForm).GetMethod("WriteBitmap", BindingFlags.Static | BindingFlags.NonPublic);
+                string name = (string)resolve.Invoke(form, null);
+                Assert.Equal(".png", name);
+                using (Bitmap copy = document.CloneImageProcessed(true))
+                    write.Invoke(null, new object[] { copy, path, format.Invoke(null, new object[] { name }) });
+
+                using (Bitmap saved = new Bitmap(path))
+                {
+                    Assert.Equal(ImageFormat.Png.Guid, saved.RawFormat.Guid);
+                    Assert.Equal(new Size(64, 48), saved.Size);
+                    Assert.Equal(Color.FromArgb(200, 10, 20).ToArgb(), saved.GetPixel(5, 5).ToArgb());
+                    Assert.Equal(Color.FromArgb(30, 40, 250).ToArgb(), saved.GetPixel(40, 30).ToArgb());
+                }
+            }
+            finally
+            {
+                form.Close();
+                form.Dispose();
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void FilesSentByASecondLaunchReachTheWindowsOpenRoutine()
+        {
+            // The start hands the window's OpenFiles to the pipe coordinator, as Main does once the
+            // window loads. A second launch writes its arguments to the shared pipe (a count, then
+            // each one in Base64); the window queues them and opens them in its own turn, where the
+            // file-open feature asks the licence (refused here: one more message).
+            var messages = new List<string>();
+            MainForm form = Open(messages);
+            Type program = typeof(MainForm).Assembly.GetType("Launcher.Program");
+            Type coordinatorType = program.GetNestedType("PipeCoordinator", BindingFlags.NonPublic);
+            string pipe = "p12-" + Guid.NewGuid().ToString("N");
+            IDisposable coordinator = (IDisposable)Activator.CreateInstance(coordinatorType, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { pipe + "-session", pipe }, null);
+            try
+            {
+                Call(coordinator, "StartServers");
+                Call(coordinator, "SetMessageHandler", new Action<string[]>(form.OpenFiles));
+                int before = messages.Count;
+                using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.Out))
+                {
+                    client.Connect(2000);
+                    using (var writer = new StreamWriter(client))
+                    {
+                        program.GetMethod("WriteArgumentArray", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { writer, new[] { WriteImage("sent", Color.Red, Color.Blue) } });
+                        writer.Flush();
+                    }
+                }
+                Pump(1500);
+                Assert.Equal(before + 1, messages.Count);
+            }
+            finally
+            {
+                coordinator.Dispose();
+                form.Close();
+                form.Dispose();
+            }
+        }
     }
 }

@@ -330,15 +330,13 @@ namespace App.Docking3
         }
 
         /// <summary>
-        /// A copy of the image as it is shown, with rotation, flips and channel view applied, or
-        /// null when processed is set and the shown image is the unchanged source.
+        /// A copy of the image as it is shown, with rotation, flips and channel view applied (the
+        /// unchanged source too: saving and the viewers take it), or null when nothing is shown.
         /// </summary>
         public Bitmap CloneImageProcessed(bool processed)
         {
             Bitmap shown = LoadBitmap();
             if (!IsRenderable(shown))
-                return null;
-            if (processed && shown == SourceImage && !HasActiveState() && Pane == ColorAdjustment.None)
                 return null;
             return ApplyColorAdjustment(ApplyRotation(new Bitmap(shown)));
         }
