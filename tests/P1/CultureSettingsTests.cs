@@ -7,10 +7,6 @@ using Xunit;
 
 namespace Tests.P1
 {
-<<<<<<< HEAD
-    // The main window writes the same settings file as it closes, so these run apart from the window tests.
-=======
->>>>>>> main
     [Collection("UI")]
     public class CultureSettingsTests
     {
@@ -26,11 +22,7 @@ namespace Tests.P1
         public void TheChosenLanguageIsStoredAsItsLabelInTheSettingsFile()
         {
             string path = (string)StorageLocator.GetStoragePath(ResourceStrings.agwv(6754));
-<<<<<<< HEAD
-            File.Delete(path);
-=======
             File.Delete(path); // the main window's tests write the same settings file
->>>>>>> main
             // Only an existing settings file with the language element is updated.
             CultureSettings.PersistCulture(ResourceStrings.agwv(66));
             Assert.False(File.Exists(path));
