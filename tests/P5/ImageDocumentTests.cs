@@ -395,14 +395,16 @@ namespace Tests.P5
             string path = Path.GetTempFileName();
             try
             {
-                // Three YUV 4:2:0 frames of 8 x 4 whose luma is 10, 20 and 30.
+                // Three luma-only frames of 8 x 4 whose luma is 10, 100 and 200.
                 using (FileStream file = File.Create(path))
-                    foreach (byte luma in new byte[] { 10, 20, 30 })
-                        for (int i = 0; i < 8 * 4 * 3 / 2; i++)
-                            file.WriteByte(i < 8 * 4 ? luma : (byte)128);
+                    foreach (byte luma in new byte[] { 10, 100, 200 })
+                        for (int i = 0; i < 8 * 4; i++)
+                            file.WriteByte(luma);
                 ImageDockContent document = Open(new Bitmap(8, 4, PixelFormat.Format24bppRgb));
-                App.Docking5.AnimatedImagePanel.DeviceState state = document.Metrics;
+                // The frame setup of the main window's YUV panel, for this file.
+                App.Docking5.AnimatedImagePanel.DeviceState state = main.GetDockTheme().Device;
                 state.FilePath = path;
+                state.Format = 0;
                 state.Width = 8;
                 state.Height = 4;
                 state.FrameRate = 50;
