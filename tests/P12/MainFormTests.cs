@@ -55,6 +55,14 @@ namespace Tests.P12
         private static MainForm Open(List<string> messages)
         {
             MainForm form = new MainForm(new string[0]);
+            AnswerMessages(form, messages);
+            form.Show();
+            Pump();
+            return form;
+        }
+
+        private static void AnswerMessages(MainForm form, List<string> messages)
+        {
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += (s, e) =>
             {
@@ -69,9 +77,6 @@ namespace Tests.P12
             };
             closer.Start();
             form.Disposed += (s, e) => closer.Dispose();
-            form.Show();
-            Pump();
-            return form;
         }
 
         private static T Field<T>(object target, string name)
@@ -303,39 +308,47 @@ namespace Tests.P12
         [Fact]
         public void FilesSentByASecondLaunchReachTheWindowsOpenRoutine()
         {
-            // The start hands the window's OpenFiles to the pipe coordinator, as Main does once the
-            // window loads. A second launch writes its arguments to the shared pipe (a count, then
-            // each one in Base64); the window queues them and opens them in its own turn, where the
-            // file-open feature asks the licence (refused here: one more message).
+            // The window runs as Main runs it after a passed licence check: once it loads, the pipe
+            // coordinator hands the arguments it receives to the window's OpenFiles. A second launch
+            // writes its arguments to the shared pipe (a count, then each one in Base64); the window
+            // opens them in its own turn, where the file-open feature asks the licence (refused
+            // here: one more message).
             var messages = new List<string>();
-            MainForm form = Open(messages);
             Type program = typeof(MainForm).Assembly.GetType("Launcher.Program");
             Type coordinatorType = program.GetNestedType("PipeCoordinator", BindingFlags.NonPublic);
             string pipe = "p12-" + Guid.NewGuid().ToString("N");
             IDisposable coordinator = (IDisposable)Activator.CreateInstance(coordinatorType, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { pipe + "-session", pipe }, null);
+            MainForm form = new MainForm(new string[0]);
+            Timer launch = new Timer { Interval = 500 }, end = new Timer { Interval = 2500 };
+            int before = -1;
             try
             {
                 Call(coordinator, "StartServers");
-                Call(coordinator, "SetMessageHandler", new Action<string[]>(form.OpenFiles));
-                int before = messages.Count;
-                using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.Out))
+                form.Load += (s, e) => Call(coordinator, "SetMessageHandler", new Action<string[]>(form.OpenFiles));
+                AnswerMessages(form, messages);
+                launch.Tick += (s, e) =>
                 {
-                    client.Connect(2000);
-                    using (var writer = new StreamWriter(client))
+                    launch.Stop();
+                    before = messages.Count;
+                    using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.Out))
                     {
-                        program.GetMethod("WriteArgumentArray", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { writer, new[] { WriteImage("sent", Color.Red, Color.Blue) } });
-                        writer.Flush();
+                        client.Connect(2000);
+                        using (var writer = new StreamWriter(client))
+                            program.GetMethod("WriteArgumentArray", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { writer, new[] { WriteImage("sent", Color.Red, Color.Blue) } });
                     }
-                }
-                Pump(1500);
-                Assert.Equal(before + 1, messages.Count);
+                };
+                end.Tick += (s, e) => { end.Stop(); form.Close(); };
+                form.Shown += (s, e) => { launch.Start(); end.Start(); };
+                Application.Run(form);
             }
             finally
             {
+                launch.Dispose();
+                end.Dispose();
                 coordinator.Dispose();
-                form.Close();
                 form.Dispose();
             }
+            Assert.Equal(before + 1, messages.Count);
         }
     }
 }
