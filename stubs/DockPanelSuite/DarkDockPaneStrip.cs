@@ -39,6 +39,13 @@ namespace WeifenLuo.WinFormsUI.Docking
         {
             // Tabs shrink to share the strip, so every tab is always visible.
             Invalidate();
+            // Mono has no focus hook, so the panel learns of a switched document here, where a
+            // pane's shown content changes: resuming focus tracking refreshes its active document.
+            if (IsDocument && DockPane.DockPanel != null && Type.GetType("Mono.Runtime") != null)
+            {
+                DockPane.DockPanel.SuspendLayout(true);
+                DockPane.DockPanel.ResumeLayout(false, true);
+            }
         }
 
         private Rectangle GetTabRectangle(int index)

@@ -251,6 +251,10 @@ namespace App.Docking4
             // Raised on every change of active content, including when the last document closes
             // and the active content becomes null.
             dockPanel.ActiveContentChanged += new EventHandler(SaveLayoutClick);
+            // Under Mono the library tracks no focus and its active content never changes; a
+            // change of the active document stands for it there.
+            if (OnMono)
+                dockPanel.ActiveDocumentChanged += new EventHandler(SaveLayoutClick);
             // Drops here go to a different pair of handlers from the ones on StatusItem. Whichever
             // panel is in front decides which DragEnter/DragDrop pair runs.
             dockPanel.DragDrop += new DragEventHandler(HandleFileDrop);

@@ -252,8 +252,9 @@ namespace App.Docking4
             if (isActive)
                 return;
 
+            // A document leaves the panel (Unknown) as it is disposed, its image already gone.
             ImageDockContent content = sender as ImageDockContent;
-            if (!IsActiveElement(content))
+            if (!IsActiveElement(content) || content.DockState == DockState.Unknown)
                 return;
 
             RenderElement(content);

@@ -599,7 +599,10 @@ namespace App.Docking4
         internal static bool IsObjectDisposed(object control) => ((Control)control).IsDisposed;
         internal static bool IsFormDisposing(object form) => ((Form)form).Disposing;
         internal static void ShowForm(object form) => ((Form)form).Show();
-        internal static object GetActiveContent(object dockPanel) => ((DockPanel)dockPanel).ActiveContent;
+        // Under Mono the docking library tracks no focus, so its active content stays null; the
+        // active document stands for it there.
+        internal static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
+        internal static object GetActiveContent(object dockPanel) => ((DockPanel)dockPanel).ActiveContent ?? (OnMono ? ((DockPanel)dockPanel).ActiveDocument : null);
         internal static string GetTypeName(Type type) => type.Name;
         internal static Type GetExceptionType(object exception) => exception.GetType();
         internal static string GetExceptionMessage(object exception) => ((Exception)exception).Message;
@@ -1787,8 +1790,10 @@ namespace App.Docking4
         }
 
         /// <summary>
-        /// The histogram pane shows the document's statistics: of its crop area when one is set,
-        /// else of the whole image. Nothing happens while isActive is set or without a live pane.
+        /// The histogram pane shows the document's statistics from the source its combo names:
+        /// the decoded frame (of the crop area when one is set) or the raw result where the
+        /// document has them, else the shown image. Nothing happens while isActive is set or
+        /// without a live pane.
         /// </summary>
         public void RenderElement(ImageDockContent document)
         {
@@ -1800,7 +1805,13 @@ namespace App.Docking4
                 return;
             }
             ImageOptions mode = GetCropMode(document);
-            pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
+            int source = GetSelectedIndex(pendingContent.Header);
+            if (source == 2 && document.IsEngaged())
+                pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
+            else if (source == 1 && document.PressedImage() != null)
+                SetDockDocument(pendingContent, GetCachedResult(document, GetCropRectangle(document, mode), mode));
+            else
+                SetDockBitmap(pendingContent, GetPreviewBitmap(document));
         }
 
         /// <summary>the preview pane shows the active document again</summary>

@@ -1,0 +1,80 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking2;
+using App.Docking3;
+using Charting;
+using fa;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace Tests.P14b
+{
+    /// <summary>The side panes as the main window shows them and points them at its documents.</summary>
+    [Collection("UI")]
+    public class PaneTests : MainWindowKit
+    {
+        private readonly ITestOutputHelper output;
+        public PaneTests(ITestOutputHelper output) { this.output = output; }
+
+        private static long[] ChartValues(SparkChart chart)
+        {
+            return (long[])typeof(SparkChart).GetField("values", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(chart);
+        }
+
+        private static void Mouse(Control control, string method, int x, int y)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        [Fact]
+        public void TheHistogramFollowsTheActiveDocumentAndItsNavigatorDragsTheView()
+        {
+            // A 400 x 300 image whose red is 200 on the left half and 30 on the right, and a small
+            // one whose red is 90 throughout.
+            var documents = OpenDocuments(WriteImage("halves", Color.FromArgb(200, 10, 20), Color.FromArgb(30, 40, 250), 400, 300), WriteImage("flat", Color.FromArgb(90, 10, 20), Color.FromArgb(90, 40, 250)));
+            MenuItem(Keys.Control | Keys.H).PerformClick();
+            Pump();
+            HistogramPanel pane = Dock.Contents.OfType<HistogramPanel>().Single();
+            ComboBox channels = Field<ComboBox>(pane, "ItemList");
+            channels.SelectedIndex = channels.Items.Cast<object>().Select(item => item.ToString()).ToList().IndexOf("_149912");
+            SparkChart red = Field<SparkChart>(pane, "ValueSource");
+
+            documents[0].Activate();
+            Pump();
+            Assert.Same(documents[0], ActiveDocument);
+            long[] counts = ChartValues(red);
+            Assert.Equal(200 * 300, counts[200]);
+            Assert.Equal(200 * 300, counts[30]);
+            Assert.Equal(400 * 300, counts.Sum());
+
+            documents[1].Activate();
+            Pump();
+            counts = ChartValues(red);
+            Assert.Equal(64 * 48, counts[90]);
+            Assert.Equal(64 * 48, counts.Sum());
+
+            // The navigator shows the active document, zoomed in twice; dragging its frame by
+            // (10, 5) pans that document by as much at the navigator's fit scale.
+            documents[0].Activate();
+            Pump();
+            documents[0].HandleChange(ActionKind.ArrangeAll);
+            documents[0].HandleChange(ActionKind.ArrangeAll);
+            Pump();
+            Control navigator = Field<Control>(pane, "HeaderPanel");
+            RectangleF before = documents[0].GetVisibleArea();
+            float fit = Math.Min(navigator.Width / 400f, navigator.Height / 300f);
+            Point start = new Point((int)((navigator.Width - 400 * fit) / 2 + (before.X + before.Width / 2) * fit), (int)((navigator.Height - 300 * fit) / 2 + (before.Y + before.Height / 2) * fit));
+            Mouse(navigator, "OnMouseDown", start.X, start.Y);
+            Mouse(navigator, "OnMouseMove", start.X + 10, start.Y + 5);
+            Mouse(navigator, "OnMouseUp", start.X + 10, start.Y + 5);
+            Pump();
+            RectangleF after = documents[0].GetVisibleArea();
+            Assert.Equal(before.X + 10 / fit, after.X, 0);
+            Assert.Equal(before.Y + 5 / fit, after.Y, 0);
+        }
+    }
+}
