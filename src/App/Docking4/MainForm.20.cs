@@ -253,7 +253,7 @@ namespace App.Docking4
             dockPanel.ActiveContentChanged += new EventHandler(SaveLayoutClick);
             // Under Mono the library tracks no focus and its active content never changes; a
             // change of the active document stands for it there.
-            if (OnMono)
+            if (Type.GetType("Mono.Runtime") != null)
                 dockPanel.ActiveDocumentChanged += new EventHandler(SaveLayoutClick);
             // Drops here go to a different pair of handlers from the ones on StatusItem. Whichever
             // panel is in front decides which DragEnter/DragDrop pair runs.

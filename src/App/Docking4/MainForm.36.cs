@@ -185,7 +185,7 @@ namespace App.Docking4
             {
                 // Header and back button are enabled only while the active document holds an
                 // image.
-                if (((ImageDockContent)content).HasImage())
+                if (((ImageDockContent)content).IsEngaged())
                 {
                     panel.Header.Enabled = true;
                     panel.BackButton.Enabled = true;
@@ -273,7 +273,7 @@ namespace App.Docking4
         {
             // Context menus are held back while a hold from SetMinimumExtent is running, the form
             // is locked, or isActive is set.
-            if (CurrentItem == null || CurrentItem.IsDisposed || !CurrentItem.Visible)
+            if (activeContent == null || activeContent.IsDisposed || !activeContent.Visible)
                 return;
 
             if (HasHiddenExtent())

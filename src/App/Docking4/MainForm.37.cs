@@ -40,7 +40,7 @@ namespace App.Docking4
 
             // An entry counts as shown either through its image or through a visible overlay, so
             // both are checked.
-            if (e.HasImage() && e.CanDisplayContent())
+            if (e.IsEngaged() && e.CanDisplayContent())
                 return true;
 
             var overlay = e.Overlay;
@@ -274,7 +274,7 @@ namespace App.Docking4
         private void ApplyEntry(ImageDockContent e, bool h)
         {
             // A null entry goes to UpdateDetails, which clears the labels.
-            if (e != null && e.HasImage())
+            if (e != null && e.IsEngaged())
                 UpdateLabels(e, h);
             else
                 UpdateDetails(e, h);
@@ -376,7 +376,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private AnimationClip BuildRecord(ImageDockContent e)
         {
-            if (e == null || !e.HasImage())
+            if (e == null || !e.IsEngaged())
                 return null;
 
             // Zero, negative and NaN maximums all compare false, so they become 0.
@@ -409,7 +409,7 @@ namespace App.Docking4
             clip.SetLoopCount(scale);
             clip.SetFrameDuration(highest);
             clip.Repeat = e.Metrics.Repeat;
-            clip.SetPaused(e.HasImage());
+            clip.SetPaused(e.IsEngaged());
             clip.SetReversed(e.CanDisplayContent());
             clip.SetVisible(false);
             clip.SetSheet(mode);

@@ -185,10 +185,11 @@ namespace App.Docking4
         internal static void RemoveDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged -= handler;
         internal static void yyc(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
         internal static void RemoveDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).RemoveResized(handler);
-        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
-        internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
-        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
-        internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
+        // The pointer handler follows the drawn selection; the preview's hover (OnContentDragged) the cell under the mouse.
+        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
+        internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
+        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
+        internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
         internal static void yyf(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
         internal static void RemoveDocumentPosition(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveClosing(handler);
 
@@ -415,7 +416,7 @@ namespace App.Docking4
         internal static int zgc(object item) => ((ToolStripItem)item).Height;
         internal static bool zgd(object item) => ((ToolStripItem)item).Pressed;
         internal static bool zgg(object item) => ((ToolStripItem)item).Selected;
-        internal static bool zgh(object button) => ((ToolStripButton)button).Checked;
+        internal static bool zgh(object button) => button is ToolStripMenuItem item ? item.Checked : ((ToolStripButton)button).Checked;
         internal static object yaa(PaintEventArgs args) => args.Graphics;
         internal static void yna(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
         internal static void yfs(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
@@ -599,10 +600,10 @@ namespace App.Docking4
         internal static bool IsObjectDisposed(object control) => ((Control)control).IsDisposed;
         internal static bool IsFormDisposing(object form) => ((Form)form).Disposing;
         internal static void ShowForm(object form) => ((Form)form).Show();
-        // Under Mono the docking library tracks no focus, so its active content stays null; the
-        // active document stands for it there.
-        internal static readonly bool OnMono = Type.GetType("Mono.Runtime") != null;
-        internal static object GetActiveContent(object dockPanel) => ((DockPanel)dockPanel).ActiveContent ?? (OnMono ? ((DockPanel)dockPanel).ActiveDocument : null);
+        // Under Mono the docking library tracks no focus and ActiveContent stays null; the active document stands in there.
+        internal static object GetActiveContent(object dockPanel) =>
+            (object)((DockPanel)dockPanel).ActiveContent ?? (Type.GetType("Mono.Runtime") != null && ((DockPanel)dockPanel).ActiveDocument is DockContent document
+                && !document.Disposing && !document.IsDisposed ? document : null);
         internal static string GetTypeName(Type type) => type.Name;
         internal static Type GetExceptionType(object exception) => exception.GetType();
         internal static string GetExceptionMessage(object exception) => ((Exception)exception).Message;
@@ -1855,7 +1856,7 @@ namespace App.Docking4
         public bool TryResolveColor(ImageDockContent document, Point cell, out Color color)
         {
             color = Color.Empty;
-            Bitmap bitmap = document == null || document.IsDisposed ? null : GetDisplayedImage(document) as Bitmap;
+            Bitmap bitmap = document == null || document.IsDisposed ? null : GetPreviewBitmap(document);
             if (bitmap == null || cell.X < 0 || cell.Y < 0 || cell.X >= bitmap.Width || cell.Y >= bitmap.Height)
                 return false;
             color = bitmap.GetPixel(cell.X, cell.Y);
