@@ -41,7 +41,7 @@ namespace Tests.P12
                 File.Delete(path);
         }
 
-        private static void Pump(int milliseconds = 300)
+        internal static void Pump(int milliseconds = 300)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
             while (DateTime.Now < end)
@@ -52,7 +52,7 @@ namespace Tests.P12
         }
 
         /// <summary>Shows the window; modal messages that open meanwhile are answered with Cancel and their texts kept.</summary>
-        private static MainForm Open(List<string> messages)
+        internal static MainForm Open(List<string> messages)
         {
             MainForm form = new MainForm(new string[0]);
             Timer closer = new Timer { Interval = 100 };
@@ -74,12 +74,12 @@ namespace Tests.P12
             return form;
         }
 
-        private static T Field<T>(object target, string name)
+        internal static T Field<T>(object target, string name)
         {
             return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
         }
 
-        private static void Call(object target, string name, params object[] args)
+        internal static void Call(object target, string name, params object[] args)
         {
             target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
         }

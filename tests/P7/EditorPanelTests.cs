@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using App.Controls2;
@@ -11,54 +11,21 @@ using App.Editing;
 using ImageFilters2;
 using Rendering4;
 using Rendering5;
+using Tests.P12;
 using Xunit;
 
 namespace Tests.P7
 {
-    /// <summary>
-    /// The editor pane of the main window, made as the start makes the window after a passed
-    /// licence check; modal messages that open meanwhile are answered with Cancel.
-    /// </summary>
+    /// <summary>The editor pane of the main window, which is made and shown as in the main window's tests.</summary>
     [Collection("UI")]
     public class EditorPanelTests : IDisposable
     {
-        // The window keeps its settings and dock layout in the per-user data folder; the test
-        // starts and ends without them, so other tests find no settings file.
-        private static readonly string[] StoredFiles =
-        {
-            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(6754)),
-            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(239734)),
-        };
-
-        public EditorPanelTests()
-        {
-            Dispose();
-        }
+        // Starts and ends without the window's settings and layout files.
+        private readonly MainFormTests storedFiles = new MainFormTests();
 
         public void Dispose()
         {
-            foreach (string path in StoredFiles)
-                File.Delete(path);
-        }
-
-        private static void Pump(int milliseconds = 300)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (DateTime.Now < end)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-            }
-        }
-
-        private static object Call(object target, string name, params object[] args)
-        {
-            return target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
+            storedFiles.Dispose();
         }
 
         [Fact]
@@ -70,19 +37,9 @@ namespace Tests.P7
             for (int i = 0; i < data.Length; i++)
                 data[i] = (byte)(i * 7);
             File.WriteAllBytes(path, data);
-            MainForm form = new MainForm(new string[0]);
-            Timer closer = new Timer { Interval = 100 };
-            closer.Tick += (s, e) =>
-            {
-                foreach (Form other in Application.OpenForms.Cast<Form>().ToArray())
-                    if (other != form && other.Modal)
-                        other.DialogResult = DialogResult.Cancel;
-            };
-            closer.Start();
+            MainForm form = MainFormTests.Open(new List<string>());
             try
             {
-                form.Show();
-                Pump();
                 // The raw open: width 32, height 16, 8 bits, drawn as the mosaic.
                 FilterPanel.DecodeRequest request = new FilterPanel.DecodeRequest
                 {
@@ -90,17 +47,17 @@ namespace Tests.P7
                     RawImage = new ushort[4], CurveTable = new ushort[] { 255, 255, 255, 255 }
                 };
                 object[] open = { request, MatchMode.packedFrames, new[] { path }, null, null };
-                Assert.True((bool)Call(form, "TryLoadEntry", open), (string)open[4]);
+                MethodInfo load = typeof(MainForm).GetMethod("TryLoadEntry", BindingFlags.Instance | BindingFlags.NonPublic);
+                Assert.True((bool)load.Invoke(form, open), (string)open[4]);
                 ImageDockContent document = (ImageDockContent)open[3];
-                Pump();
 
                 // The editor pane opens and is handed the document, as on a document switch.
-                Call(form, "UpdateDocumentPane", true);
+                MainFormTests.Call(form, "UpdateDocumentPane", true);
                 form.ActiveContent.UpdateItem(document);
-                Pump();
-                EditorPanel editor = Field<EditorPanel>(form.ActiveContent, "editor");
-                Assert.Same(document, Field<object>(editor, "currentItem"));
-                LabeledNumericField size = Field<LabeledNumericField>(editor, "StatusLabel");
+                MainFormTests.Pump();
+                EditorPanel editor = MainFormTests.Field<EditorPanel>(form.ActiveContent, "editor");
+                Assert.Same(document, MainFormTests.Field<object>(editor, "currentItem"));
+                LabeledNumericField size = MainFormTests.Field<LabeledNumericField>(editor, "StatusLabel");
                 Assert.Equal(32m, size.GetFirstValue());
                 Assert.Equal(16m, size.GetSecondValue());
                 object player = document.Source3;
@@ -109,9 +66,9 @@ namespace Tests.P7
 
                 // The size's swap button: the document is decoded again, 16 wide and 32 high, by a
                 // new player, and the editor follows.
-                Button swap = Field<Button>(size, "nodeMultipyValue");
+                Button swap = MainFormTests.Field<Button>(size, "nodeMultipyValue");
                 typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(swap, new object[] { EventArgs.Empty });
-                Pump();
+                MainFormTests.Pump();
                 Assert.Equal(16, document.Options.RawHeight);
                 Assert.Equal(32, document.Options.TopMargin);
                 Assert.NotSame(player, document.Source3);
@@ -122,7 +79,6 @@ namespace Tests.P7
             }
             finally
             {
-                closer.Dispose();
                 form.Close();
                 form.Dispose();
                 File.Delete(path);
