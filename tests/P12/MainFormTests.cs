@@ -55,6 +55,14 @@ namespace Tests.P12
         internal static MainForm Open(List<string> messages)
         {
             MainForm form = new MainForm(new string[0]);
+            AnswerMessages(form, messages);
+            form.Show();
+            Pump();
+            return form;
+        }
+
+        private static void AnswerMessages(MainForm form, List<string> messages)
+        {
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += (s, e) =>
             {
@@ -69,9 +77,6 @@ namespace Tests.P12
             };
             closer.Start();
             form.Disposed += (s, e) => closer.Dispose();
-            form.Show();
-            Pump();
-            return form;
         }
 
         internal static T Field<T>(object target, string name)
@@ -263,6 +268,87 @@ namespace Tests.P12
                 third.Close();
                 third.Dispose();
             }
+        }
+
+        [Fact]
+        public void SaveWritesTheActiveImageAsAPngWithItsPixels()
+        {
+            // Save (Ctrl+S) asks the licence first; past that check it copies the active document's
+            // image and writes it in the remembered format, PNG when none is set.
+            var messages = new List<string>();
+            MainForm form = Open(messages);
+            string path = Path.Combine(Path.GetTempPath(), "p12-saved.png");
+            try
+            {
+                ImageDockContent document = OpenDocuments(form, WriteImage("save", Color.FromArgb(200, 10, 20), Color.FromArgb(30, 40, 250)))[0];
+                MethodInfo resolve = typeof(MainForm).GetMethod("ResolveFormatName", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo format = typeof(MainForm).GetMethod("GetImageFormat", BindingFlags.Static | BindingFlags.NonPublic);
+                MethodInfo write = typeof(MainForm).GetMethod("WriteBitmap", BindingFlags.Static | BindingFlags.NonPublic);
+                string name = (string)resolve.Invoke(form, null);
+                Assert.Equal(".png", name);
+                using (Bitmap copy = document.CloneImageProcessed(true))
+                    write.Invoke(null, new object[] { copy, path, format.Invoke(null, new object[] { name }) });
+
+                using (Bitmap saved = new Bitmap(path))
+                {
+                    Assert.Equal(ImageFormat.Png.Guid, saved.RawFormat.Guid);
+                    Assert.Equal(new Size(64, 48), saved.Size);
+                    Assert.Equal(Color.FromArgb(200, 10, 20).ToArgb(), saved.GetPixel(5, 5).ToArgb());
+                    Assert.Equal(Color.FromArgb(30, 40, 250).ToArgb(), saved.GetPixel(40, 30).ToArgb());
+                }
+            }
+            finally
+            {
+                form.Close();
+                form.Dispose();
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void FilesSentByASecondLaunchReachTheWindowsOpenRoutine()
+        {
+            // The window runs as Main runs it after a passed licence check: once it loads, the pipe
+            // coordinator hands the arguments it receives to the window's OpenFiles. A second launch
+            // writes its arguments to the shared pipe (a count, then each one in Base64); the window
+            // opens them in its own turn, where the file-open feature asks the licence (refused
+            // here: one more message).
+            var messages = new List<string>();
+            Type program = typeof(MainForm).Assembly.GetType("Launcher.Program");
+            Type coordinatorType = program.GetNestedType("PipeCoordinator", BindingFlags.NonPublic);
+            string pipe = "p12-" + Guid.NewGuid().ToString("N");
+            IDisposable coordinator = (IDisposable)Activator.CreateInstance(coordinatorType, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { pipe + "-session", pipe }, null);
+            MainForm form = new MainForm(new string[0]);
+            Timer launch = new Timer { Interval = 500 }, end = new Timer { Interval = 2500 };
+            int before = -1;
+            try
+            {
+                Call(coordinator, "StartServers");
+                form.Load += (s, e) => Call(coordinator, "SetMessageHandler", new Action<string[]>(form.OpenFiles));
+                AnswerMessages(form, messages);
+                launch.Tick += (s, e) =>
+                {
+                    launch.Stop();
+                    before = messages.Count;
+                    using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.Out))
+                    {
+                        client.Connect(2000);
+                        using (var writer = new StreamWriter(client))
+                            program.GetMethod("WriteArgumentArray", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { writer, new[] { WriteImage("sent", Color.Red, Color.Blue) } });
+                    }
+                };
+                end.Tick += (s, e) => { end.Stop(); form.Close(); };
+                form.Shown += (s, e) => { launch.Start(); end.Start(); };
+                Application.Run(form);
+            }
+            finally
+            {
+                launch.Dispose();
+                end.Dispose();
+                coordinator.Dispose();
+                form.Dispose();
+            }
+            Assert.Equal(before + 1, messages.Count);
         }
     }
 }
