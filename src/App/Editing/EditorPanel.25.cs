@@ -19,8 +19,8 @@ namespace App.Editing
         internal static bool HasRawData(object document) { return ((ImageDockContent)document).IsSelected(); }
         internal static bool HasContent(object document) { return ((ImageDockContent)document).IsSelected(); }
         internal static bool IsImageLoaded(object document) { return ((ImageDockContent)document).IsSelected(); }
-        /// <summary>The document shows a decoded image rather than a frame player.</summary>
-        internal static bool HasDecodedImage(object document) { return !((ImageDockContent)document).HasFrame() && ((ImageDockContent)document).Image != null; }
+        /// <summary>As IsDecodePending: the document's frame player takes the new settings (LoadSettings needs one).</summary>
+        internal static bool HasDecodedImage(object document) { return IsDecodePending(document); }
         /// <summary>The document decodes through a frame player, which takes new settings directly.</summary>
         internal static bool IsDecodePending(object document) { return ((ImageDockContent)document).HasFrame(); }
         internal static bool IsDocumentReady(object document) { return !((Control)document).IsDisposed && ((ImageDockContent)document).IsSelected(); }
