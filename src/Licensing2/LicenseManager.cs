@@ -106,7 +106,8 @@ namespace Licensing2
         /// Checks the current licence against the end of its validity and its offline allowance
         /// (the last online confirmation plus the licence's offline days; none means no limit). A
         /// licence past either is dropped, and the reason is returned; otherwise the result is
-        /// empty. The validity ends at the date the licence dialog's status row turns at.
+        /// empty. The validity ends at the date the licence dialog's status row turns at; the reason
+        /// is the text that row and the dialog's offline row show then.
         /// </summary>
         public static string GetExpirationMessage()
         {
@@ -121,7 +122,7 @@ namespace Licensing2
                 {
                     refreshState = RefreshState.Revoked;
                     currentLicense = null;
-                    return string.Format(CultureInfo.CurrentCulture, "The licence expired on {0}.", expiry.ToLocalTime().ToShortDateString());
+                    return ResourceStrings.agwv(248292);
                 }
 
                 // The same allowance the licence dialog shows: the first count when positive,
@@ -132,7 +133,7 @@ namespace Licensing2
                 {
                     refreshState = RefreshState.Suspended;
                     currentLicense = null;
-                    return "The licence has not been confirmed by the licence server in time.";
+                    return ResourceStrings.agwv(248292);
                 }
                 return string.Empty;
             }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using App.Diagnostics;
 using CrashReporting;
@@ -116,6 +117,39 @@ namespace Tests.P1
         private static void WriteLine()
         {
             LogWriter.WriteLogEntry(AppDomain.CurrentDomain.GetData("line"));
+        }
+
+        [Fact]
+        public void WithTheTraceFlagTheStartWritesItsTraceLog()
+        {
+            // The trace state lives in the start's static fields, so a fresh application domain runs
+            // the start's trace steps as Main calls them.
+            string log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ResourceStrings.agwv(158370));
+            File.Delete(log);
+            AppDomain domain = AppDomain.CreateDomain("trace", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(TraceTheStart);
+                string[] lines = File.ReadAllLines(log);
+                // The entry written before the flag was read is dropped; the header names the
+                // arguments, then the entry follows with its times.
+                Assert.Equal(2, lines.Length);
+                Assert.EndsWith(ResourceStrings.agwv(158514) + ResourceStrings.agwv(158326) + ResourceStrings.agwv(8688) + "frame.yuv" + ResourceStrings.agwv(158534), lines[0]);
+                Assert.EndsWith(ResourceStrings.agwv(158202) + ResourceStrings.agwv(158708), lines[1]);
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                File.Delete(log);
+            }
+        }
+
+        private static void TraceTheStart()
+        {
+            Launcher.Program.WriteLogEntry(ResourceStrings.agwv(158668));
+            typeof(Launcher.Program).GetMethod("InitializeStartupTrace", BindingFlags.Static | BindingFlags.NonPublic)
+                .Invoke(null, new object[] { new[] { ResourceStrings.agwv(158326), "frame.yuv" } });
+            Launcher.Program.WriteLogEntry(ResourceStrings.agwv(158708));
         }
     }
 }

@@ -7,6 +7,7 @@ using Licensing3;
 using LicensingUi;
 using MachineId;
 using Resources2;
+using Session;
 using Xunit;
 
 namespace Tests.P2
@@ -84,6 +85,55 @@ namespace Tests.P2
                 Assert.Null(LicenseManager.GetCurrentLicense());
                 Assert.Equal(ResourceStrings.agwv(248000), StatusText(form));
             }
+        }
+
+        [Fact]
+        public void WithoutALicenceAFeatureAsksFirstThenOffersTheLicenceDialog()
+        {
+            string asked = null;
+            bool licenceShown = false;
+            DialogResult answer = DialogResult.Cancel;
+            Timer driver = new Timer { Interval = 50 };
+            driver.Tick += (sender, args) =>
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray())
+                {
+                    if (open is LicenseForm)
+                    {
+                        licenceShown = true;
+                        open.Close();
+                    }
+                    else if (open.Text == ResourceStrings.agwv(159064) && open.Modal)
+                    {
+                        asked = string.Join("\n", Descendants(open).Select(c => c.Text));
+                        ((Button)(answer == DialogResult.OK ? open.AcceptButton : open.CancelButton)).PerformClick();
+                    }
+                }
+            };
+            driver.Start();
+            try
+            {
+                // Closing the question with Cancel refuses the feature; the licence dialog stays shut.
+                Assert.False(SessionGuard.ShowConfirmation(null, fu.DockState2.Export));
+                Assert.Contains(ResourceStrings.agwv(251004) + ResourceStrings.agwv(251172) + ResourceStrings.agwv(251030), asked);
+                Assert.False(licenceShown);
+
+                // OK opens the licence dialog; once it closes the feature is still refused.
+                answer = DialogResult.OK;
+                asked = null;
+                Assert.False(SessionGuard.ShowConfirmation(null, fu.DockState2.Export));
+                Assert.NotNull(asked);
+                Assert.True(licenceShown);
+            }
+            finally
+            {
+                driver.Dispose();
+            }
+        }
+
+        private static System.Collections.Generic.IEnumerable<Control> Descendants(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
         }
 
         private static Button Button(Form form, int textId)

@@ -9,7 +9,6 @@ using Licensing2;
 using Licensing3;
 using LicenseVerification;
 using MachineId;
-using Session;
 using Xunit;
 
 namespace Tests.P2
@@ -59,12 +58,6 @@ namespace Tests.P2
             Assert.Equal(DemosaicMode.DcbVng, LicenseChecks.NormalizeState(DemosaicMode.DcbVng));
             Assert.False(LicenseChecks.IsValidState(DemosaicMode.HighQuality));
             Assert.True(LicenseChecks.IsValidState(DemosaicMode.Manual));
-        }
-
-        [Fact]
-        public void WithoutALicenceNoFeatureIsOpen()
-        {
-            Assert.False(SessionGuard.CheckSessionAccess(fu.DockState2.Export));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Tests.P3
@@ -45,16 +46,21 @@ namespace Tests.P3
 
         /// <summary>
         /// Presses OK on a dialog shown modeless and asks it to close, as the modal loop would.
-        /// The refusal's message (through MessageDialogs) is closed; the dialog must stay open.
+        /// The refusal's message (through MessageDialogs) is closed and its texts returned; the
+        /// dialog must stay open.
         /// </summary>
-        public static void PressOkAndClose(Form dialog)
+        public static string PressOkAndClose(Form dialog)
         {
-            DismissMessages(dialog);
-            dialog.AcceptButton.PerformClick();
-            if (dialog.DialogResult == DialogResult.OK)
+            StringBuilder shown = new StringBuilder();
+            using (Timer closer = DismissMessages(dialog, shown))
             {
-                Exception ignored = Record(() => dialog.Close());
+                dialog.AcceptButton.PerformClick();
+                if (dialog.DialogResult == DialogResult.OK)
+                {
+                    Exception ignored = Record(() => dialog.Close());
+                }
             }
+            return shown.ToString();
         }
 
         private static Exception Record(Action action)
@@ -70,18 +76,19 @@ namespace Tests.P3
             }
         }
 
-        private static void DismissMessages(Form dialog)
+        private static Timer DismissMessages(Form dialog, StringBuilder shown)
         {
             Timer timer = new Timer { Interval = 100 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f != dialog && f.Visible).ToArray())
                 {
+                    shown.AppendLine(string.Join("\n", All<Control>(other).Select(c => c.Text)));
                     other.Close();
                 }
             };
             timer.Start();
-            dialog.Disposed += (s, e) => timer.Dispose();
+            return timer;
         }
 
         public static T Find<T>(Control parent) where T : Control

@@ -77,7 +77,7 @@ namespace Tests.P3
         }
 
         [Fact]
-        public void ImageOptionsWritesNoValueForAZeroWidth()
+        public void ImageOptionsWritesNoValueForAZeroWidthNorForAHiddenBitDepth()
         {
             using (ImageOptionsDialog dialog = new ImageOptionsDialog(640, 480, "", 8, 0, false, MatchMode.Default, 1, false))
             {
@@ -86,7 +86,13 @@ namespace Tests.P3
                 Assert.Equal("640", width.Text);
                 width.Text = "0";
                 // The size check refuses it with its message, and the dialog stays open.
-                DialogRunner.PressOkAndClose(dialog);
+                Assert.Contains("_171532", DialogRunner.PressOkAndClose(dialog));
+                Assert.True(dialog.Visible);
+
+                // With a valid size the bit-depth check parses the chosen list item, a hidden
+                // string here, and refuses it with its own message.
+                width.Text = "640";
+                Assert.Contains("_171576", DialogRunner.PressOkAndClose(dialog));
                 Assert.True(dialog.Visible);
                 Assert.Equal(0, dialog.GetWidth());
                 Assert.Equal(0, dialog.GetHeight());

@@ -341,42 +341,54 @@ namespace Tests.P6
         }
 
         [Fact]
-        public void ExportLinkAsksForTheBinLayoutThenStopsAtTheHiddenFilePattern()
+        public void ExportLinkAsksForTheBinLayoutThenWritesTheBins()
         {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".txt");
             using (HistogramPanel panel = CreatePanel())
             {
                 panel.SetBitmap(RedRamp());
                 LinkLabel link = Part<LinkLabel>(panel, "errorLabel");
                 Assert.Equal(new LinkArea(0, link.Text.Length), link.LinkArea);
-                App.Options.OptionsDialog asked = null;
                 bool[] offered = null;
                 Timer driver = new Timer { Interval = 100 };
                 driver.Tick += (s, e) =>
                 {
-                    foreach (App.Options.OptionsDialog form in Application.OpenForms.OfType<App.Options.OptionsDialog>().ToArray())
+                    foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Visible).ToArray())
                     {
-                        asked = form;
-                        offered = new[] { ((RadioButton)form.OptionOne).Enabled, ((RadioButton)form.OptionTwo).Enabled, ((RadioButton)form.OptionThree).Checked };
-                        form.DialogResult = DialogResult.OK;
+                        App.Options.OptionsDialog options = form as App.Options.OptionsDialog;
+                        if (options != null)
+                        {
+                            offered = new[] { ((RadioButton)options.OptionOne).Enabled, ((RadioButton)options.OptionTwo).Enabled, ((RadioButton)options.OptionThree).Checked };
+                            options.DialogResult = DialogResult.OK;
+                        }
+                        else if (form.Text == "_179054")
+                        {
+                            // The save dialog, listing all files (its file pattern is a hidden
+                            // string): a file name is typed and saved.
+                            form.Controls.OfType<ComboBox>().Single(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = file;
+                            ((Button)form.AcceptButton).PerformClick();
+                        }
                     }
                 };
                 driver.Start();
                 try
                 {
-                    // The save dialog's file pattern is a hidden string here, which the dialog
-                    // refuses before it opens: the bins are never written under the stand-in.
-                    TargetInvocationException refused = Assert.Throws<TargetInvocationException>(() =>
-                        typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) }));
-                    Assert.IsType<ArgumentException>(refused.InnerException);
-                    Assert.Contains("SetFilter", refused.InnerException.StackTrace);
+                    typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
                 }
                 finally
                 {
                     driver.Stop();
                 }
-                // A still image offers only the 256-bin layout.
-                Assert.NotNull(asked);
+                // A still image offers only the 256-bin layout: a title line, then the red, green
+                // and blue counts of each bin.
                 Assert.Equal(new[] { false, false, true }, offered);
+                string[] lines = File.ReadAllLines(file);
+                File.Delete(file);
+                Assert.Equal(257, lines.Length);
+                Assert.Equal("_179160", lines[0]);
+                long[] red = RedCounts();
+                for (int bin = 0; bin < 256; bin++)
+                    Assert.Equal(red[bin] + "_7648" + (bin == 40 ? 32 : 0) + "_7648" + (bin == 200 ? 32 : 0), lines[bin + 1]);
             }
         }
     }

@@ -36,7 +36,7 @@ namespace App.Docking2
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetEnabled(object control, bool value) { ((Control)control).Enabled = value; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static DialogResult ShowDialogForm(object form) { return ((Form)form).ShowDialog(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsChecked(object button) { return ((RadioButton)button).Checked; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetFilter(object dialog, object value) { ((FileDialog)dialog).Filter = (string)value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetFilter(object dialog, object value) { App.Docking4.MainForm.SetDialogFilter(dialog, value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetTitle(object dialog, object value) { ((FileDialog)dialog).Title = (string)value; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetCurrentDomain() { return AppDomain.CurrentDomain; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetBaseDirectory(object domain) { return ((AppDomain)domain).BaseDirectory; }
