@@ -1,10 +1,17 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking4;
 using App.Reporting;
 using ImageFilters2;
 using Xunit;
 
 namespace Tests.P6
 {
+    [Collection("UI")]
     public class ReportBuilderTests
     {
         [Fact]
@@ -19,6 +26,55 @@ namespace Tests.P6
             Assert.Equal("_157720", rows[6].Value);
             Assert.Equal("2", rows[7].Value);
             Assert.Equal("4000_1156823000_157710_129090_15771012_157684_157710_129688_157710_157702", ReportBuilder.BuildSummary(request));
+        }
+
+        [Fact]
+        public void ARawFileOpenedByTheMainWindowGivesItsFileRows()
+        {
+            // An 8 x 6 mosaic of 16-bit samples: 96 bytes.
+            string folder = Path.Combine(Path.GetTempPath(), "p6-" + Guid.NewGuid().ToString("N"));
+            string path = Path.Combine(folder, "frame.raw");
+            Directory.CreateDirectory(folder);
+            File.WriteAllBytes(path, new byte[96]);
+            MainForm main = new MainForm(new string[0]);
+            // The window's load asks the licence for the file-open feature: that question is
+            // answered with Cancel, and the test starts at the routine that opens a file on a pass,
+            // whose decode dialog is confirmed with the frame size set below.
+            Timer closer = new Timer { Interval = 100 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal).ToArray())
+                {
+                    if (other is FilterPanel)
+                        ((FilterPanel)other).PreviewControl.PerformClick();
+                    else
+                        other.DialogResult = DialogResult.Cancel;
+                }
+            };
+            closer.Start();
+            try
+            {
+                main.Show();
+                FilterPanel decoder = main.GetToolbarRenderer();
+                decoder.State.RawHeight = 8;
+                decoder.State.TopMargin = 6;
+                decoder.State.RawWidth = 16;
+                decoder.State.ColorCount = 0;
+                FilterPanel.InitializeRange(ref decoder.State, 16);
+                object[] args = { null, path, 1, null, null };
+                typeof(MainForm).GetMethods(BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Single(m => m.Name == "OpenDocument" && m.GetParameters().Length == 5).Invoke(main, args);
+
+                ReportBuilder.ReportRow[] rows = ReportBuilder.BuildFileInfoRows((ImageDockContent)args[0]);
+                Assert.Equal(new[] { "frame.raw", folder, "RAW", "_157784_15782496_157806", "8_1578386_157848_157784_157856" }, rows.Select(row => row.Value));
+                Assert.Equal("frame.raw", ReportBuilder.GetFileNameOrEmpty(args[0]));
+            }
+            finally
+            {
+                closer.Dispose();
+                main.Dispose();
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
