@@ -268,6 +268,9 @@ namespace ImageFilters2
             {
                 CommitInput();
             }
+            // The hidden sample-size choice follows the bit depth picked, as it does when a state loads.
+            if (sender == AspectBox && modeCombo != null && AspectBox.SelectedIndex >= 0)
+                modeCombo.SelectedIndex = ModeToIndex(PatternFromWidth(IndexToWidth(AspectBox.SelectedIndex)));
             RefreshDisplay();
         }
 

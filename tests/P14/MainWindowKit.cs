@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking4;
+using WeifenLuo.WinFormsUI.Docking;
+
+namespace Tests.P14
+{
+    /// <summary>
+    /// The main window as the start makes it after a passed licence check, and its open routine
+    /// entered right after its own licence check (ProcessFiles asks the licence first; the test
+    /// takes the steps it takes on a pass).
+    /// </summary>
+    internal static class MainWindowKit
+    {
+        private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public;
+
+        // The window keeps its settings and dock layout in these two files of the per-user data folder.
+        private static readonly string[] StoredFiles =
+        {
+            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(6754)),
+            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(239734)),
+        };
+
+        public static void Pump(int milliseconds = 300)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            }
+        }
+
+        /// <summary>Shows the window; each modal form that opens is handed to answer (a message box when none), its text kept.</summary>
+        public static MainForm Open(List<string> messages, Func<Form, bool> answer = null)
+        {
+            foreach (string path in StoredFiles)
+                File.Delete(path);
+            MainForm form = new MainForm(new string[0]);
+            Timer closer = new Timer { Interval = 100 };
+            closer.Tick += (s, e) =>
+            {
+                foreach (Form other in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (other == form || !other.Modal || !other.Visible)
+                        continue;
+                    if (answer != null && answer(other))
+                        continue;
+                    messages.Add(other.Text + ": " + string.Join(" ", Texts(other)));
+                    other.DialogResult = DialogResult.Cancel;
+                }
+            };
+            closer.Start();
+            form.Disposed += (s, e) => closer.Dispose();
+            form.Show();
+            Pump();
+            return form;
+        }
+
+        private static IEnumerable<string> Texts(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                if (!string.IsNullOrEmpty(child.Text))
+                    yield return child.Text;
+                foreach (string text in Texts(child))
+                    yield return text;
+            }
+        }
+
+        public static void Close(MainForm form)
+        {
+            form.Close();
+            form.Dispose();
+            foreach (string path in StoredFiles)
+                File.Delete(path);
+        }
+
+        public static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, Any).GetValue(target);
+        }
+
+        public static object Call(object target, string name, params object[] args)
+        {
+            MethodInfo method = target.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length);
+            return method.Invoke(target, args);
+        }
+
+        public static List<ImageDockContent> Documents(MainForm form)
+        {
+            return Field<DockPanel>(form, "dockPanel").Documents.OfType<ImageDockContent>().ToList();
+        }
+
+        /// <summary>
+        /// ProcessFiles past its licence check, for files: each opens through OpenDocument with the
+        /// series options, and each document made is shown.
+        /// </summary>
+        public static void OpenFiles(MainForm form, params string[] files)
+        {
+            Type optionsType = typeof(MainForm).GetNestedType("FormOptions", BindingFlags.NonPublic);
+            object options = Activator.CreateInstance(optionsType, true);
+            typeof(MainForm).GetField("cacheInvalid", Any).SetValue(form, true);
+            typeof(MainForm).GetField("isCancelled", Any).SetValue(form, false);
+            MethodInfo open = typeof(MainForm).GetMethods(Any).First(m => m.Name == "OpenDocument" && m.GetParameters().Length == 5);
+            foreach (string path in files)
+            {
+                object[] args = { null, path, files.Length, files, options };
+                open.Invoke(form, args);
+                if (args[0] != null)
+                    Call(form, "ShowDocumentWithCallback", args[0], Delegate.CreateDelegate(typeof(Action<ImageDockContent>), form, "OnDocumentShown"));
+                if ((bool)typeof(MainForm).GetField("isCancelled", Any).GetValue(form))
+                    break;
+            }
+            Pump();
+        }
+    }
+}
