@@ -13,7 +13,7 @@ namespace Tests.P14b
 {
     /// <summary>The side panes as the main window shows them and points them at its documents.</summary>
     [Collection("UI")]
-    public class PaneTests : MainWindowKit
+    public class PaneTests : MainWindowTest
     {
         private static long[] ChartValues(SparkChart chart)
         {
