@@ -1110,10 +1110,16 @@ namespace App.Docking4
             authorLabel.Text = DecodeString(4504);
             authorLabel.Click += new EventHandler(OnClearHistory);
 
+            // The property grid (Ctrl+T), centre image (F9) and file details items stand in the
+            // View menu in the order their sections follow below; outside a menu their shortcut
+            // keys would not work.
             cachedSlot36.DropDownItems.AddRange(new ToolStripItem[] {
                 autoHideToggle,
                 ToolbarHost,
+                cachedSlot49,
                 VisibilityHost,
+                cachedSlot51,
+                cachedSlot65,
                 cachedSlot112,
                 cachedSlot93,
                 cachedSlot113,
