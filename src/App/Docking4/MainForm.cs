@@ -835,11 +835,17 @@ public partial class MainForm : Form, IDockHost {
   private static extern bool SetWindowPosNative(IntPtr p0, IntPtr p1, int p2, int p3, int p4, int p5, uint p6);
   private static bool SetWindowPos(IntPtr p0, IntPtr p1, int p2, int p3, int p4, int p5, uint p6) {
     try {
-      return SetWindowPosNative(p0, p1, p2, p3, p4, p5, p6);
+      bool placed = SetWindowPosNative(p0, p1, p2, p3, p4, p5, p6);
+      if (Type.GetType("Mono.Runtime") == null) return placed;
     } catch (DllNotFoundException) {
     } catch (EntryPointNotFoundException) {
     }
-    return false;
+    // Without user32 (Mono answers the call and does nothing) a window of this process is placed
+    // through its bounds; flag 1 keeps the size (SWP_NOSIZE), flag 2 the position (SWP_NOMOVE).
+    Control control = Control.FromHandle(p0);
+    if (control == null) return false;
+    control.SetBounds(p2, p3, p4, p5, ((p6 & 2u) == 0 ? BoundsSpecified.Location : BoundsSpecified.None) | ((p6 & 1u) == 0 ? BoundsSpecified.Size : BoundsSpecified.None));
+    return true;
   }
 
   [DllImport("USER32.DLL", SetLastError = true, EntryPoint = "GetWindowRect")]
