@@ -455,7 +455,7 @@ namespace App.Docking4
             settings.Contrast = 1;
 
             Bitmap bitmap;
-            if (!this.TryRenderPage(settings, MatchMode.Single, new string[] { path }, out bitmap, out error))
+            if (!this.TryRenderPage(settings, MatchMode.Sequence, new string[] { path }, out bitmap, out error))
             {
                 return false;
             }
@@ -469,7 +469,7 @@ namespace App.Docking4
             SetDocumentFlag(content, true);
 
             StackSampler sampler;
-            if (!ResultResolver.TryDispatchResult(settings, MatchMode.Single, new string[] { path }, yvt(settings), yvu(settings), content, out sampler, out error))
+            if (!ResultResolver.TryDispatchResult(settings, MatchMode.Sequence, new string[] { path }, yvt(settings), yvu(settings), content, out sampler, out error))
             {
                 DisposeObject(content);
                 content = null;

@@ -599,7 +599,10 @@ namespace App.Docking4
         internal static bool IsObjectDisposed(object control) => ((Control)control).IsDisposed;
         internal static bool IsFormDisposing(object form) => ((Form)form).Disposing;
         internal static void ShowForm(object form) => ((Form)form).Show();
-        internal static object GetActiveContent(object dockPanel) => ((DockPanel)dockPanel).ActiveContent;
+        // Under Mono the docking library tracks no focus and ActiveContent stays null; the active document stands in there.
+        internal static object GetActiveContent(object dockPanel) =>
+            (object)((DockPanel)dockPanel).ActiveContent ?? (Type.GetType("Mono.Runtime") != null && ((DockPanel)dockPanel).ActiveDocument is DockContent document
+                && !document.Disposing && !document.IsDisposed ? document : null);
         internal static string GetTypeName(Type type) => type.Name;
         internal static Type GetExceptionType(object exception) => exception.GetType();
         internal static string GetExceptionMessage(object exception) => ((Exception)exception).Message;
@@ -748,17 +751,20 @@ namespace App.Docking4
 
         // The playback keys: a clip plays or steps, a document of several images browses.
         internal static bool IsPlayable(ImageDockContent element) => new Playback.FramePlayer(element).IsAnimated();
-        internal static bool IsBrowsable(object element) => ((ImageDockContent)element).ItemCount > 1;
+        // A document browses the frames of its player (RequestNext, RequestPrevious, Prepare, RequestLast, Refresh);
+        // a navigation record is browsable when it offers the frame buttons.
+        internal static bool IsBrowsable(object element) => element is App.Media2.OptionSet options ? options.IsOptionA()
+            : ((ImageDockContent)element).Frame() is Animation.AnimationClip clip && clip.FrameCount > 1;
 
         internal static void TogglePlayback(Playback.FramePlayer player) => player.Pause();
         internal static void StepBackward(Playback.FramePlayer player) => player.Rewind();
         internal static void StepForward(Playback.FramePlayer player) => player.Stop();
         internal static void GoToFirstFrame(Playback.FramePlayer player) => player.Play();
         internal static void GoToLastFrame(Playback.FramePlayer player) => player.Complete();
-        internal static void ActivateImage(ImageDockContent element) => element.RequestActivation();
+        internal static void ActivateImage(ImageDockContent element) => element.Refresh();
         internal static void ShowPreviousImage(ImageDockContent element) => element.RequestPrevious();
         internal static void ShowNextImage(ImageDockContent element) => element.RequestNext();
-        internal static void ShowFirstImage(ImageDockContent element) => element.ResetPosition();
+        internal static void ShowFirstImage(ImageDockContent element) => element.Prepare();
         internal static void ShowLastImage(ImageDockContent element) => element.RequestLast();
 
         internal static bool IsContentSelected(object content) => ((ImageDockContent)content).IsSelected();
