@@ -251,6 +251,9 @@ namespace App.Docking4
             // Raised on every change of active content, including when the last document closes
             // and the active content becomes null.
             dockPanel.ActiveContentChanged += new EventHandler(SaveLayoutClick);
+            // Under Mono the library tracks no focus and raises ActiveContentChanged never: a document shown in its pane stands in.
+            if (IsRunningOnMono)
+                dockPanel.ContentAdded += (s, e) => { if (e.Content is App.Docking3.ImageDockContent document) document.VisibleChanged += SaveLayoutClick; };
             // Drops here go to a different pair of handlers from the ones on StatusItem. Whichever
             // panel is in front decides which DragEnter/DragDrop pair runs.
             dockPanel.DragDrop += new DragEventHandler(HandleFileDrop);

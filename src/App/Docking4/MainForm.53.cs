@@ -193,7 +193,7 @@ namespace App.Docking4
         /// <summary>
         /// This returns null when no document is active.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetActiveDocument(object dockPanel) { return ((DockPanel)dockPanel).ActiveDocument; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetActiveDocument(object dockPanel) { return MonoActiveDocument(dockPanel) ?? ((DockPanel)dockPanel).ActiveDocument; }
         /// <summary>
         /// AutoScrollPosition is negative once the content is scrolled, so scrolling 120 pixels
         /// right reads back as X = -120.

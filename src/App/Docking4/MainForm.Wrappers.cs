@@ -599,10 +599,14 @@ namespace App.Docking4
         internal static bool IsObjectDisposed(object control) => ((Control)control).IsDisposed;
         internal static bool IsFormDisposing(object form) => ((Form)form).Disposing;
         internal static void ShowForm(object form) => ((Form)form).Show();
-        // Under Mono the docking library tracks no focus and ActiveContent stays null; the active document stands in there.
-        internal static object GetActiveContent(object dockPanel) =>
-            (object)((DockPanel)dockPanel).ActiveContent ?? (Type.GetType("Mono.Runtime") != null && ((DockPanel)dockPanel).ActiveDocument is DockContent document
-                && !document.Disposing && !document.IsDisposed ? document : null);
+        internal static object GetActiveContent(object dockPanel) => (object)((DockPanel)dockPanel).ActiveContent ?? MonoActiveDocument(dockPanel);
+
+        // Under Mono the docking library tracks no focus: ActiveContent stays null and ActiveDocument keeps the first
+        // document, so the content shown in the document pane stands in for both there.
+        internal static readonly bool IsRunningOnMono = Type.GetType("Mono.Runtime") != null;
+        internal static object MonoActiveDocument(object dockPanel) =>
+            IsRunningOnMono && ((DockPanel)dockPanel).ActiveDocumentPane?.ActiveContent is DockContent document
+                && !document.Disposing && !document.IsDisposed ? document : null;
         internal static string GetTypeName(Type type) => type.Name;
         internal static Type GetExceptionType(object exception) => exception.GetType();
         internal static string GetExceptionMessage(object exception) => ((Exception)exception).Message;
