@@ -196,7 +196,14 @@ namespace App.Docking4
         private void HandlePointer(object sender, DockingEvents.PositionEventArgs e) => Activate(sender as ImageDockContent);
 
         // What a document is asked to do as it opens.
-        internal static void RefreshDocument(object document) => ((ImageDockContent)document).RefreshContent();
+        // The compare windows are refreshed by bringing them to the front.
+        internal static void RefreshDocument(object document)
+        {
+            if (document is ImageDockContent content)
+                content.RefreshContent();
+            else
+                ((Form)document).Activate();
+        }
         internal static void yuc(object document) => ((ImageDockContent)document).CenterImage();
         internal static void ygk(object document) => ((Control)document).Invalidate();
         internal static void yyx(object document) => ((ImageDockContent)document).ResetDirty();
