@@ -258,11 +258,13 @@ namespace App.Docking4
             {
                 string cacheKey;
                 // An existing tab keeps its thumbnail source as the cache key. A new or blank one
-                // gets a fresh GUID, formatted with a looked-up format string.
+                // gets a fresh GUID, formatted with a looked-up format string; a format the runtime
+                // refuses (the hidden-string stand-in's placeholder) leaves the GUID's default form.
                 if (imageInfo == null || IsBlank(imageInfo.ThumbnailSource))
                 {
                     Guid id = zau();
-                    cacheKey = id.ToString((string)LookupString(150940));
+                    try { cacheKey = id.ToString((string)LookupString(150940)); }
+                    catch (FormatException) { cacheKey = id.ToString(); }
                 }
                 else
                 {
