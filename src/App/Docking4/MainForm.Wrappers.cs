@@ -185,10 +185,11 @@ namespace App.Docking4
         internal static void RemoveDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged -= handler;
         internal static void yyc(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
         internal static void RemoveDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).RemoveResized(handler);
-        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
-        internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
-        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
-        internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
+        // The pointer handler follows the drawn selection; the preview's hover (OnContentDragged) the cell under the mouse.
+        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
+        internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
+        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
+        internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
         internal static void yyf(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
         internal static void RemoveDocumentPosition(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveClosing(handler);
 
@@ -422,7 +423,7 @@ namespace App.Docking4
         internal static int zgc(object item) => ((ToolStripItem)item).Height;
         internal static bool zgd(object item) => ((ToolStripItem)item).Pressed;
         internal static bool zgg(object item) => ((ToolStripItem)item).Selected;
-        internal static bool zgh(object button) => ((ToolStripButton)button).Checked;
+        internal static bool zgh(object button) => button is ToolStripMenuItem item ? item.Checked : ((ToolStripButton)button).Checked;
         internal static object yaa(PaintEventArgs args) => args.Graphics;
         internal static void yna(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
         internal static void yfs(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
@@ -1804,8 +1805,10 @@ namespace App.Docking4
         }
 
         /// <summary>
-        /// The histogram pane shows the document's statistics: of its crop area when one is set,
-        /// else of the whole image. Nothing happens while isActive is set or without a live pane.
+        /// The histogram pane shows the document's statistics from the source its combo names:
+        /// the decoded frame (of the crop area when one is set) or the raw result where the
+        /// document has them, else the shown image. Nothing happens while isActive is set or
+        /// without a live pane.
         /// </summary>
         public void RenderElement(ImageDockContent document)
         {
@@ -1817,7 +1820,13 @@ namespace App.Docking4
                 return;
             }
             ImageOptions mode = GetCropMode(document);
-            pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
+            int source = GetSelectedIndex(pendingContent.Header);
+            if (source == 2 && document.IsEngaged())
+                pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
+            else if (source == 1 && document.PressedImage() != null)
+                SetDockDocument(pendingContent, GetCachedResult(document, GetCropRectangle(document, mode), mode));
+            else
+                SetDockBitmap(pendingContent, GetPreviewBitmap(document));
         }
 
         /// <summary>the preview pane shows the active document again</summary>
@@ -1861,7 +1870,7 @@ namespace App.Docking4
         public bool TryResolveColor(ImageDockContent document, Point cell, out Color color)
         {
             color = Color.Empty;
-            Bitmap bitmap = document == null || document.IsDisposed ? null : GetDisplayedImage(document) as Bitmap;
+            Bitmap bitmap = document == null || document.IsDisposed ? null : GetPreviewBitmap(document);
             if (bitmap == null || cell.X < 0 || cell.Y < 0 || cell.X >= bitmap.Width || cell.Y >= bitmap.Height)
                 return false;
             color = bitmap.GetPixel(cell.X, cell.Y);
