@@ -1554,9 +1554,11 @@ namespace App.Docking4
         private ImageDockContent ResolvePane(ImageDockContent content) =>
             content != null && !content.IsDisposed && content.DockPanel != null ? content : null;
 
-        private ImageDockContent GetActivePane() => ResolvePane(LastSelected as ImageDockContent);
+        /// <summary>The left of a comparison: the document set as left, else the last selected one.</summary>
+        private ImageDockContent GetActivePane() => ResolvePane(activePane as ImageDockContent) ?? ResolvePane(LastSelected as ImageDockContent);
 
-        private ImageDockContent GetDefaultPane() => ResolvePane(ActiveContent2 as ImageDockContent);
+        /// <summary>The right of a comparison: the document set as right, else the one selected before.</summary>
+        private ImageDockContent GetDefaultPane() => ResolvePane(floatingCache as ImageDockContent) ?? ResolvePane(ActiveContent2 as ImageDockContent);
 
         /// <summary>Starts the comparison of two documents (ImageCompareStateMachine), which opens the compare window that suits them.</summary>
         private void AnimateDocks(ImageDockContent left, ImageDockContent right)

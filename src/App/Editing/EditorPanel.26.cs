@@ -34,15 +34,9 @@ namespace App.Editing
         private void SetMid(ImageAdjustments adjustments, double value) { adjustments.GreenGain = value; }
         private void SetHigh(ImageAdjustments adjustments, double value) { adjustments.BlueGain = value; }
 
-        /// <summary>Writes the gains into the raw request, one word per Bayer cell (1024 is 1.0).</summary>
         private void ApplyCurveValues(ImageDockContent content, double red, double green, double blue, bool enabled)
         {
             ApplyChannelGains(content, red, green, blue, enabled);
-            ImageFilters2.FilterPanel.DecodeRequest request = ImageCodec.CopyState(content.Options, true);
-            request.ColorMatrix = enabled
-                ? new ushort[] { GainWord(red), GainWord(green), GainWord(green), GainWord(blue) }
-                : null;
-            content.Options = request;
         }
 
         private static ushort GainWord(double gain) { return (ushort)System.Math.Max(0d, System.Math.Min(65535d, System.Math.Round(gain * 1024d))); }
@@ -79,7 +73,7 @@ namespace App.Editing
             return ((AnimatedImagePanel)panel).RenderIntoBitmap(pixels, state, bitmap);
         }
 
-        /// <summary>Writes white balance gains into the document's adjustments.</summary>
+        /// <summary>Writes white balance gains into the document's adjustments, and a raw document's into its decode request, one word per Bayer cell (1024 is 1.0).</summary>
         internal static void ApplyChannelGains(object image, double red, double green, double blue, bool enabled)
         {
             ImageAdjustments adjustments = GetOrCreateState(image);
@@ -87,6 +81,13 @@ namespace App.Editing
             adjustments.RedGain = red;
             adjustments.GreenGain = green;
             adjustments.BlueGain = blue;
+            if (!IsReady(image))
+                return;
+            ImageFilters2.FilterPanel.DecodeRequest request = ImageCodec.CopyState(((ImageDockContent)image).Options, true);
+            request.ColorMatrix = enabled
+                ? new ushort[] { GainWord(red), GainWord(green), GainWord(green), GainWord(blue) }
+                : null;
+            ((ImageDockContent)image).Options = request;
         }
 
         /// <summary>Writes raw black and white levels into all four cells of the document's request.</summary>

@@ -92,9 +92,9 @@ namespace App.Editing
             SetLqnValue(state, ScaleLxi(GetGmxValue(request), request.RawWidth));
             hgs(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
             hgt(state, secondFlag);
-            hgv(state, (double) RoundAmount(hgu(request.ColorMatrix, 0)));
-            hgx(state, (double) RoundAmount(hgw(request.ColorMatrix)));
-            hgy(state, (double) RoundAmount(hgu(request.ColorMatrix, 3)));
+            hgv(state, (double) ToScale(hgu(request.ColorMatrix, 0)));
+            hgx(state, (double) ToScale(hgw(request.ColorMatrix)));
+            hgy(state, (double) ToScale(hgu(request.ColorMatrix, 3)));
             hgz(state, thirdFlag);
             hhb(state, GetNormalizedScale(request));
             hhc(state, request.FlashMode);

@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking4;
+using App.Editing;
+using ImageFilters2;
+using ResolutionPicker;
+using Xunit;
+using static Tests.P14.MainWindowKit;
+
+namespace Tests.P16f
+{
+    /// <summary>
+    /// A raw RGGB document opened by the main window through its raw-open dialog (red 160, green 80,
+    /// blue 40 on every site of its colour, two 8x6 frames), with the editor pane shown (Ctrl+J).
+    /// </summary>
+    [Collection("UI")]
+    public class RawDocumentJobTests : IDisposable
+    {
+        private readonly string path = Path.Combine(Path.GetTempPath(), "p16f-" + Guid.NewGuid().ToString("N") + ".raw");
+        private readonly List<string> messages = new List<string>();
+        private readonly MainForm form;
+        private readonly ImageDockContent document;
+        private readonly EditorPanel editor;
+        private Func<Form, bool> nextDialog;
+
+        private static void WriteMosaic(string file, int divisor)
+        {
+            byte[] data = new byte[8 * 6 * 2];
+            for (int i = 0; i < data.Length; i++)
+            {
+                int x = i % 8, y = i / 8 % 6;
+                data[i] = (byte)((y % 2 == 0 ? (x % 2 == 0 ? 160 : 80) : (x % 2 == 0 ? 80 : 40)) / divisor);
+            }
+            File.WriteAllBytes(file, data);
+        }
+
+        public RawDocumentJobTests()
+        {
+            WriteMosaic(path, 1);
+            form = Open(messages, dialog =>
+            {
+                FilterPanel raw = dialog as FilterPanel;
+                if (raw == null)
+                    return nextDialog != null && nextDialog(dialog);
+                Field<TextBox>(raw, "WidthBox").Text = "8";
+                Field<TextBox>(raw, "HeightBox").Text = "6";
+                Field<ComboBox>(raw, "AspectBox").SelectedIndex = 0;
+                raw.PreviewControl.PerformClick();
+                return true;
+            });
+            OpenFiles(form, path);
+            document = Documents(form).Single();
+            object[] key = { Message.Create(form.Handle, 0x100, (IntPtr)(int)(Keys.Control | Keys.J), IntPtr.Zero), Keys.Control | Keys.J };
+            typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, key);
+            Pump();
+            editor = Field<EditorPanel>(form.ActiveContent, "editor");
+            Assert.Same(document, Field<object>(editor, "currentItem"));
+        }
+
+        public void Dispose()
+        {
+            Close(form);
+            File.Delete(path);
+        }
+
+        private static void Click(Control button)
+        {
+            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
+            Pump(600);
+        }
+
+        [Fact]
+        public void TheSizeGuessOffersTheSizesTheFileHoldsAndDecodesThePickedOne()
+        {
+            var offered = new List<string>();
+            nextDialog = dialog =>
+            {
+                ResolutionDialog sizes = dialog as ResolutionDialog;
+                if (sizes == null)
+                    return false;
+                DataGridView grid = Field<DataGridView>(sizes, "modeGrid");
+                foreach (DataGridViewRow row in grid.Rows)
+                    offered.Add(row.Cells[0].Value + "x" + row.Cells[1].Value);
+                // The largest first, then the size the document has now, which is preselected.
+                Assert.Equal(1, grid.CurrentRow.Index);
+                grid.CurrentCell = grid.Rows[0].Cells[0];
+                sizes.AcceptButton.PerformClick();
+                return true;
+            };
+            App.Controls2.LabeledNumericField size = Field<App.Controls2.LabeledNumericField>(editor, "StatusLabel");
+            Click(Field<Button>(size, "nodeUpDownEx"));
+            // 96 bytes hold one 12x8 frame or two of 8x6; the document is decoded again at 12x8.
+            Assert.Equal(new[] { "12x8", "8x6" }, offered);
+            Assert.Equal(12m, size.GetFirstValue());
+            Assert.Equal(8m, size.GetSecondValue());
+            Assert.Equal(new Size(12, 8), document.ImageSnapshot.Size);
+        }
+
+        private Button WhiteBalance(Controls2.CheckToggleButton.OwnerHost kind)
+        {
+            return All(editor).OfType<Controls2.CheckToggleButton>().Single(b => Equals(b.Tag, kind));
+        }
+
+        private static IEnumerable<Control> All(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        }
+
+        [Fact]
+        public void WhiteBalanceAutoTakesTheRawGainsIntoTheDecodeAndResetClearsThem()
+        {
+            // The raw sites give red 0.5 and blue 2 against green; the gains go into the document's
+            // decode request (1024 is 1) and come back into the fields. (The managed decode here
+            // draws levels only; the gains are the native processor's part.)
+            bs.PercentSpinner red = Field<bs.PercentSpinner>(editor, "ItemC"), blue = Field<bs.PercentSpinner>(editor, "ItemE");
+            Click(WhiteBalance(Controls2.CheckToggleButton.OwnerHost.Auto));
+            Assert.Equal(new ushort[] { 512, 1024, 1024, 2048 }, document.Options.ColorMatrix);
+            Assert.Equal(0.5m, red.Value);
+            Assert.Equal(2m, blue.Value);
+            Click(WhiteBalance(Controls2.CheckToggleButton.OwnerHost.Reset));
+            Assert.Equal(new ushort[] { 1024, 1024, 1024, 1024 }, document.Options.ColorMatrix);
+            Assert.Equal(1m, red.Value);
+            Assert.Equal(1m, blue.Value);
+        }
+
+        [Fact]
+        public void TheDocumentsSetAsLeftAndRightAreTheOnesCompared()
+        {
+            // A darker second document, opened last: without the slots it would be the left.
+            string darker = path + ".2.raw";
+            WriteMosaic(darker, 2);
+            try
+            {
+                OpenFiles(form, darker);
+                ImageDockContent second = Documents(form).Single(d => d != document);
+                Click(document, "curveFilter");
+                Click(second, "closeItem");
+                // The menus mark each slot's item and offer the comparison (the titles they show
+                // go through hidden format strings).
+                Call(second, "RefreshTooltips");
+                Assert.NotNull(Field<ToolStripMenuItem>(document, "curveFilter").Image);
+                Assert.Null(Field<ToolStripMenuItem>(document, "closeItem").Image);
+                Assert.NotNull(Field<ToolStripMenuItem>(second, "closeItem").Image);
+                Assert.True(Field<ToolStripMenuItem>(second, "curveMarker").Enabled);
+
+                // Compare (UpdateLayout2) asks the licence first; past it, the two panes it takes go
+                // to the comparison, whose window shows the left slot's document on the left.
+                Call(form, "AnimateDocks", Call(form, "GetActivePane"), Call(form, "GetDefaultPane"));
+                Pump();
+                ImageViewer2.ImageViewerForm viewer = Application.OpenForms.OfType<ImageViewer2.ImageViewerForm>().Single();
+                Assert.Equal(Color.FromArgb(160, 80, 40).ToArgb(), Tests.P10.ViewerTestKit.PaintedCentre(Field<Control>(viewer, "LeftPlaceholder")).ToArgb());
+                Assert.Equal(Color.FromArgb(80, 40, 20).ToArgb(), Tests.P10.ViewerTestKit.PaintedCentre(Field<Control>(viewer, "RightPlaceholder")).ToArgb());
+                viewer.Close();
+            }
+            finally
+            {
+                File.Delete(darker);
+            }
+        }
+
+        /// <summary>Clicks an item of a document's context menu.</summary>
+        private static void Click(ImageDockContent document, string item)
+        {
+            ToolStripMenuItem menuItem = Field<ToolStripMenuItem>(document, item);
+            Assert.Same(Field<ContextMenuStrip>(document, "contextMenu"), menuItem.Owner);
+            menuItem.PerformClick();
+            Pump();
+        }
+    }
+}
