@@ -164,6 +164,39 @@ namespace Tests.P16f
             }
         }
 
+        [Fact]
+        public void SaveNamedInTheProfileStripAsksTheNameAndStoresTheDocumentsSettings()
+        {
+            string name = "p16f " + Guid.NewGuid().ToString("N");
+            nextDialog = dialog =>
+            {
+                if (!(dialog is AutoCompleteDialogs.TextEntryDialog))
+                    return false;
+                All(dialog).OfType<TextBoxControls.StyledTextBox>().Single().Text = " " + name + " ";
+                dialog.AcceptButton.PerformClick();
+                return true;
+            };
+            RawProfileEditor.ProfileEditor strip = Field<RawProfileEditor.ProfileEditor>(form.ActiveContent, "profileEditor");
+            Field<ContextMenuStrip>(strip, "profileMenu").Items[0].PerformClick();
+            Pump();
+
+            // The document now follows the named profile, whose file holds its raw size.
+            PageLoading.PageLoader page = document.previewLayer;
+            try
+            {
+                Assert.Equal(dk.LoadMode.Named, page.GetMode());
+                Assert.Equal(name, page.GetCaption());
+                PixelScope.PixelScopeParameterProfile saved = PixelScope.Serialization.ProfileSerializer.LoadProfile(page.GetTitle());
+                Assert.Equal(name, saved.name);
+                Assert.Equal(8, saved.rawDecode.width);
+                Assert.Equal(6, saved.rawDecode.height);
+            }
+            finally
+            {
+                File.Delete(page.GetTitle());
+            }
+        }
+
         /// <summary>Clicks an item of a document's context menu.</summary>
         private static void Click(ImageDockContent document, string item)
         {
