@@ -197,6 +197,70 @@ namespace Tests.P16f
             }
         }
 
+        [Fact]
+        public void FilesDroppedOnTheDocumentGoToTheWindowsOpenWhichAsksTheLicence()
+        {
+            DragEventArgs text = Drag(DragDropEffects.Copy, DataFormats.Text, "words");
+            Raise(document, "OnDragEnter", text);
+            Assert.Equal(DragDropEffects.None, text.Effect);
+            DragEventArgs files = Drag(DragDropEffects.Copy, DataFormats.FileDrop, new[] { path });
+            Raise(document, "OnDragEnter", files);
+            Assert.Equal(DragDropEffects.All, files.Effect);
+
+            // The drop reaches the open routine (ProcessFiles), whose licence check refuses here:
+            // it asks, and no document opens (past the check the kit's OpenFiles goes on).
+            int before = messages.Count;
+            Raise(document, "OnDragDrop", files);
+            Pump();
+            Assert.Equal(before + 1, messages.Count);
+            Assert.Single(Documents(form));
+        }
+
+        private static DragEventArgs Drag(DragDropEffects allowed, string format, object data)
+        {
+            return new DragEventArgs(new DataObject(format, data), 0, 10, 10, allowed | DragDropEffects.Move, DragDropEffects.None);
+        }
+
+        private static void Raise(Control control, string method, DragEventArgs args)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { args });
+        }
+
+        [Fact]
+        public void APointDraggedOnTheToneCurveReachesTheDocument()
+        {
+            // An interpolation picked in the curve choice leaves the preset for points the user places.
+            Field<Widgets2.ComboBoxPanel>(editor, "ItemG").SetSelectedIndex(3);
+            Pump();
+            CurveControls.ConversionHelper curve = Field<CurveControls.ConversionHelper>(editor, "SelectedItem");
+            Rectangle plot = (Rectangle)Call(curve, "GetPlotBounds");
+            Point start = new Point(plot.Left + plot.Width / 2, plot.Top + plot.Height / 2);
+            Point end = new Point(start.X, plot.Top + plot.Height / 4);
+            Mouse(curve, "OnMouseDown", start);
+            Mouse(curve, "OnMouseMove", end);
+            Mouse(curve, "OnMouseUp", end);
+            Pump(600);
+            // The point taken from the middle of the line to three quarters up: the document's
+            // decode request takes the curve's table (0 and 255 at the ends, about 192 midway),
+            // and its profile the points.
+            ushort[] table = document.Options.WhiteBalance;
+            Assert.Equal(1, document.Options.FlashMode);
+            Assert.Equal(256, table.Length);
+            Assert.Equal(0, table[0]);
+            Assert.Equal(255, table[255]);
+            Assert.InRange(table[128], 185, 200);
+            float[] points = ProfileBridge.ProfileMapper.CreateProfileFromSections(document, null, "now").toneCurve.controlPoints;
+            Assert.Equal(6, points.Length);
+            Assert.Equal(0.5f, points[2]);
+            Assert.InRange(points[3], 0.7f, 0.8f);
+        }
+
+        private static void Mouse(Control control, string method, Point at)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, at.X, at.Y, 0) });
+        }
+
         /// <summary>Clicks an item of a document's context menu.</summary>
         private static void Click(ImageDockContent document, string item)
         {

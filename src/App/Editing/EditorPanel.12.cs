@@ -12,8 +12,8 @@ namespace App.Editing
 
             ImageFilters2.FilterPanel.DecodeRequest request = Common2.ImageCodec.CopyState(document.Options, !rawMode);
 
-            // When the image is ready the curve is always cleared, whatever SelectedItem holds;
-            // the curve branch applies only to a document still waiting on its image.
+            // With no curve kind picked (the gamma amount) the curve is cleared, whatever
+            // SelectedItem holds; the curve branch applies once a curve kind is picked.
             if (IsImageReady())
             {
                 request.Exposure = (float)ToDoubleValue(hip(ItemH));

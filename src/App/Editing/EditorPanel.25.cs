@@ -79,7 +79,7 @@ namespace App.Editing
         internal static bool hhq(object host, object document) { return ((MainForm)host).IsActiveElement((ImageDockContent)document); }
         internal static bool hhp(object preview, object document, bool raw) { return preview != null && ((ImageViewer3.PreviewDockContent)preview).CanAcceptDrop((ImageDockContent)document, raw); }
         internal static bool hho(object document) { return ((Control)document).IsDisposed; }
-        internal static bool hiu(object text) { return !string.IsNullOrEmpty((string)text); }
+        internal static bool hiu(object text) { return string.IsNullOrEmpty((string)text); }
         internal static object gxc(object combo) { return GetItemValue(combo); }
         internal static void hfv(object dialog, bool topMost) { ((Form)dialog).TopMost = topMost; }
         internal static bool hfu(object form) { return ((Form)form).TopMost; }
