@@ -69,10 +69,10 @@ namespace Tests.P16f
             File.Delete(path);
         }
 
-        private static void Click(Control button)
+        private static void Click(Control button, int pump = 600)
         {
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
-            Pump(600);
+            Pump(pump);
         }
 
         [Fact]
@@ -113,16 +113,23 @@ namespace Tests.P16f
         }
 
         [Fact]
-        public void WhiteBalanceAutoTakesTheRawGainsIntoTheDecodeAndResetClearsThem()
+        public void WhiteBalanceAutoTakesTheRawGainsIntoTheDecodeSavedAsTheDocumentsProfileAndResetClearsThem()
         {
             // The raw sites give red 0.5 and blue 2 against green; the gains go into the document's
             // decode request (1024 is 1) and come back into the fields. (The managed decode here
             // draws levels only; the gains are the native processor's part.)
             bs.PercentSpinner red = Field<bs.PercentSpinner>(editor, "ItemC"), blue = Field<bs.PercentSpinner>(editor, "ItemE");
-            Click(WhiteBalance(Controls2.CheckToggleButton.OwnerHost.Auto));
+            Click(WhiteBalance(Controls2.CheckToggleButton.OwnerHost.Auto), 0);
             Assert.Equal(new ushort[] { 512, 1024, 1024, 2048 }, document.Options.ColorMatrix);
             Assert.Equal(0.5m, red.Value);
             Assert.Equal(2m, blue.Value);
+
+            // The edit makes the document's profile its own (Custom), saved 450 ms later.
+            PageLoading.PageLoader page = document.previewLayer;
+            Assert.Equal(dk.LoadMode.Custom, page.GetMode());
+            Assert.False(page.HasProfile());
+            Pump(600);
+            Assert.Equal(0.5, page.GetProfile().whiteBalance.red);
             Click(WhiteBalance(Controls2.CheckToggleButton.OwnerHost.Reset));
             Assert.Equal(new ushort[] { 1024, 1024, 1024, 1024 }, document.Options.ColorMatrix);
             Assert.Equal(1m, red.Value);
