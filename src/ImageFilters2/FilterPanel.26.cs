@@ -137,7 +137,7 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private object psq(object folder, object plane, object name, object extension) { return Path.Combine((string)folder, string.Concat(plane, name, extension)); }
         [MethodImpl(MethodImplOptions.NoInlining)] private object psu(object path) { return File.ReadAllBytes((string)path); }
         [MethodImpl(MethodImplOptions.NoInlining)] private void psv(object path, object bytes) { File.WriteAllBytes((string)path, (byte[])bytes); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private void pic(DecodeRequest request) { ExportImageFiles(request); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private void pic(DecodeRequest request) { RunPipeline(this, request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static object CopyArray(object array) { return ((Array)array).Clone(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static ushort[] CopyPixels(ushort[] pixels) { return (ushort[])pixels.Clone(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void pxj(object array, int index, int length) { Array.Clear((Array)array, index, length); }

@@ -64,18 +64,9 @@ namespace App.Docking4
         internal static void ylz(object form, object owner) => ((Form)form).Owner = (Form)owner;
         internal static void yjh(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
         internal static void zbb(object form) => ((Form)form).Refresh();
-        internal static object yxe() => SystemFonts.DefaultFont;
-
-        /// <summary>Writes a line of text into the top left corner of an image.</summary>
-        internal static void yxx(object image, object text, object font)
-        {
-            if (image == null)
-                return;
-            using (Graphics graphics = Graphics.FromImage((Image)image))
-            {
-                graphics.DrawString((string)text, (Font)font, Brushes.White, 2f, 2f);
-            }
-        }
+        // Each image of a batch of raw files is saved as it is counted.
+        internal static object yxe() => System.Drawing.Imaging.ImageFormat.Png;
+        internal static void yxx(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
 
         /// <summary>The cursor shows the work in progress until EndWork.</summary>
         private void BeginWork() => Cursor.Current = Cursors.WaitCursor;
@@ -87,8 +78,8 @@ namespace App.Docking4
         internal static object zaw(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
         internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
         internal static void yma(object panel) => ((FilterPanel)panel).RefreshDisplay2();
-        internal static void ysj(object panel) => ((FilterPanel)panel).LoadSettings();
-        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.MainBitmap : ((AnimatedImagePanel)panel).Image;
+        internal static int ysj(object panel) => ((FilterPanel)panel).ValidateConfiguration();
+        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.OverlayBitmap : ((AnimatedImagePanel)panel).Image;
         internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
         internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
         internal static object yzi(object panel) => ((FilterPanel)panel).MaskBitmap;
