@@ -152,10 +152,10 @@ namespace App.Docking4
             bool val = e != null && GetImageSource(e) != null;
             if (this.cachedSlot34 != null)
                 SetItemEnabled(this.cachedSlot34, val);
-            UpdateButton(this.FitWidthButton, true, false);
-            UpdateButton(this.ActualSizeButton, true, false);
-            UpdateButton(this.FitPageButton, true, val && CanFitPage(e));
-            UpdateButton(this.RotateLeftButton, true, val && CanRotate(e));
+            SetButtonState(this.FitWidthButton, true, false);
+            SetButtonState(this.ActualSizeButton, true, false);
+            SetButtonState(this.FitPageButton, true, val && CanFitPage(e));
+            SetButtonState(this.RotateLeftButton, true, val && CanRotate(e));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

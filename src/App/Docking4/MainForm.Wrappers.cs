@@ -635,12 +635,6 @@ namespace App.Docking4
         internal static void SetItemImage(object item, object image) => ((ToolStripItem)item).Image = (Image)image;
         internal static bool IsItemEnabled(object item) => ((ToolStripItem)item).Enabled;
 
-        internal static void UpdateButton(object item, bool visible, bool enabled)
-        {
-            ((ToolStripItem)item).Visible = visible;
-            ((ToolStripItem)item).Enabled = enabled;
-        }
-
         // The status pane (ToolDockContent) shows the details of the current image (FileDetailsForm).
         internal static void AttachElement(object form, object content) => ((FileTools.FileDetailsForm)form).UpdateFileDetails((ImageDockContent)content);
         internal static void ClearStatus(object pane) => ((Control)((App.Docking.ToolDockContent)pane).Body).Controls.Clear();
@@ -1509,12 +1503,15 @@ namespace App.Docking4
 
         // The navigation buttons of the bottom strip follow the current document.
         internal static string JoinText(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
-        internal static bool CanMoveNext(object content) => ((ImageDockContent)content).CurrentIndex < ((ImageDockContent)content).ItemCount - 1;
-        internal static bool CanMovePrevious(object content) => ((ImageDockContent)content).CurrentIndex > 0;
-        internal static bool IsSlot85Available(object content) => content != null;
-        internal static bool IsSlot82Available(object content) => ((ImageDockContent)content).ItemCount > 1;
-        internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).HasFrame();
-        internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers();
+        // They read the navigation record of the clip (FrameLabelFormatter.BuildNavigation): G before the last frame,
+        // F past the first, E and D the last and first reachable (or repeating), H repeat, C reversed.
+        internal static bool CanMoveNext(object options) => ((App.Media2.OptionSet)options).IsOptionG();
+        internal static bool CanMovePrevious(object options) => ((App.Media2.OptionSet)options).IsOptionF();
+        internal static bool CanMoveLast(object options) => ((App.Media2.OptionSet)options).IsOptionE();
+        internal static bool IsSlot85Available(object options) => options != null;
+        internal static bool IsSlot82Available(object options) => ((App.Media2.OptionSet)options).IsOptionD();
+        internal static bool GetCaptionFlag(object options) => ((App.Media2.OptionSet)options).IsOptionH();
+        internal static bool GetViewModeFlag(object options) => ((App.Media2.OptionSet)options).IsOptionC();
         internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage() == null;
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
         internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
@@ -1548,7 +1545,34 @@ namespace App.Docking4
         {
         }
 
-        private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e) => WriteLog(e.ClickedItem.Name);
+        /// <summary>
+        /// The strip's items have no Click handlers of their own: the four transform buttons turn or
+        /// mirror the current image (the cached transforms, through ApplyToCurrent), the others hand
+        /// the active document its action (ImageDockContent.HandleChange).
+        /// </summary>
+        private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        {
+            object item = GetClickedItem(e);
+            WriteLog(e.ClickedItem.Name);
+            if (item == FitWidthButton)
+                ApplyToCurrent(CachedCallbacks.FirstTransform ?? (CachedCallbacks.FirstTransform = CachedCallbacks.Instance.RunFirstTransform));
+            else if (item == ActualSizeButton)
+                ApplyToCurrent(CachedCallbacks.SecondTransform ?? (CachedCallbacks.SecondTransform = CachedCallbacks.Instance.RunSecondTransform));
+            else if (item == FitPageButton)
+                ApplyToCurrent(CachedCallbacks.ThirdTransform ?? (CachedCallbacks.ThirdTransform = CachedCallbacks.Instance.RunThirdTransform));
+            else if (item == RotateLeftButton)
+                ApplyToCurrent(CachedCallbacks.FourthTransform ?? (CachedCallbacks.FourthTransform = CachedCallbacks.Instance.RunFourthTransform));
+            ImageDockContent document = FindHostContent();
+            if (document == null)
+                return;
+            // Zoom in one level; crop mode on (74) and off (79), whose checks the document keeps opposite; the frame steps and play.
+            if (item == ZoomInButton) ApplyAction(document, fa.ActionKind.ArrangeAll);
+            else if (item == CachedSlot74) ApplyAction(document, fa.ActionKind.Activate);
+            else if (item == CachedSlot79) ApplyAction(document, fa.ActionKind.ResetLayout);
+            else if (item == NextButton) ApplyAction(document, fa.ActionKind.StepForward);
+            else if (item == PreviousButton) ApplyAction(document, fa.ActionKind.StepBackward);
+            else if (item == CachedSlot85) ApplyAction(document, fa.ActionKind.Advance);
+        }
 
         // Two documents compared (UpdateLayout2 and its picking of the two panes).
         private ImageDockContent ResolvePane(ImageDockContent content) =>

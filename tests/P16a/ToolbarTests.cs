@@ -1,0 +1,76 @@
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using Xunit;
+
+namespace Tests.P16a
+{
+    /// <summary>The main window's tool strip: each button acts on the active document (MainForm.OnToolbarItemClicked).</summary>
+    [Collection("UI")]
+    public class ToolbarTests : Tests.P14b.MainWindowTest
+    {
+        private ToolStripButton Button(string field) => Field<ToolStripButton>(Main, field);
+
+        /// <summary>Clicks the strip's item with the mouse: Mono raises the strip's ItemClicked on the mouse-up over an item, not on PerformClick.</summary>
+        private void Click(string field)
+        {
+            ToolStripItem item = Button(field);
+            Point centre = new Point(item.Bounds.X + item.Bounds.Width / 2, item.Bounds.Y + item.Bounds.Height / 2);
+            MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, centre.X, centre.Y, 0);
+            foreach (string name in new[] { "OnMouseMove", "OnMouseUp" })
+                typeof(ToolStrip).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(item.Owner, new object[] { mouse });
+            Pump(100);
+        }
+
+        private ImageDockContent OpenOne()
+        {
+            ImageDockContent document = OpenDocuments(WriteImage("tool", Color.Red, Color.Blue))[0];
+            Call(Main, "Activate", document);
+            Pump();
+            return document;
+        }
+
+        [Fact]
+        public void TheFourTransformButtonsTurnAndMirrorTheImage()
+        {
+            ImageDockContent document = OpenOne();
+            string rotation = "Rotation";
+            Click("FitWidthButton");
+            Assert.Equal(3, (int)Field<object>(document, rotation));
+            // The buttons stay enabled after the document's state is refreshed (UpdatePanelState).
+            Assert.True(Button("ActualSizeButton").Enabled);
+            Click("ActualSizeButton");
+            Click("ActualSizeButton");
+            Assert.Equal(1, (int)Field<object>(document, rotation));
+            Click("FitPageButton");
+            Assert.True(Field<bool>(document, "FlipHorizontal"));
+            Assert.False(Field<bool>(document, "FlipVertical"));
+            Click("RotateLeftButton");
+            Assert.True(Field<bool>(document, "FlipVertical"));
+        }
+
+        [Fact]
+        public void ZoomInEnlargesTheViewOneLevel()
+        {
+            ImageDockContent document = OpenOne();
+            float before = document.Scale;
+            Click("ZoomInButton");
+            Assert.True(document.Scale > before, before + " -> " + document.Scale);
+        }
+
+        [Fact]
+        public void TheCropModeButtonsSwitchTheDocumentAndStayOpposite()
+        {
+            ImageDockContent document = OpenOne();
+            Click("CachedSlot74");
+            Assert.True(document.CropEnabled);
+            Assert.True(Button("CachedSlot74").Checked);
+            Assert.False(Button("CachedSlot79").Checked);
+            Click("CachedSlot79");
+            Assert.False(document.CropEnabled);
+            Assert.False(Button("CachedSlot74").Checked);
+            Assert.True(Button("CachedSlot79").Checked);
+        }
+    }
+}
