@@ -1553,7 +1553,7 @@ namespace App.Docking4
         private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
             object item = GetClickedItem(e);
-            WriteLog(e.ClickedItem.Name);
+            WriteLog((string)GetToolItemName(item));
             if (item == FitWidthButton)
                 ApplyToCurrent(CachedCallbacks.FirstTransform ?? (CachedCallbacks.FirstTransform = CachedCallbacks.Instance.RunFirstTransform));
             else if (item == ActualSizeButton)
