@@ -72,5 +72,25 @@ namespace Tests.P16a
             Assert.False(Button("CachedSlot74").Checked);
             Assert.True(Button("CachedSlot79").Checked);
         }
+
+        [Fact]
+        public void TheFrameButtonsFollowThePositionInTheSequence()
+        {
+            // A document the decoder path holds as a sequence of three frames (fixed size, FrameLimit); its navigation record sets the buttons.
+            ImageDockContent document = OpenOne();
+            document.IsActive(true);
+            document.FrameLimit = 3;
+            document.CurrentIndex = 1;
+            Call(Main, "PublishRecord", document);
+            Assert.True(Button("NextButton").Visible);
+            Assert.True(Button("NextButton").Enabled);
+            Assert.True(Button("LastButton").Enabled);
+            Assert.False(Button("PreviousButton").Enabled);
+            document.CurrentIndex = 3;
+            Call(Main, "PublishRecord", document);
+            Assert.False(Button("NextButton").Enabled);
+            Assert.False(Button("LastButton").Enabled);
+            Assert.True(Button("PreviousButton").Enabled);
+        }
     }
 }
