@@ -74,7 +74,7 @@ namespace Tests.P16a
         }
 
         [Fact]
-        public void TheFrameButtonsFollowThePositionInTheSequence()
+        public void TheFrameButtonsFollowThePositionInTheSequenceAndStepAndPlayIt()
         {
             // A document the decoder path holds as a sequence of three frames (fixed size, FrameLimit); its navigation record sets the buttons.
             ImageDockContent document = OpenOne();
@@ -91,6 +91,13 @@ namespace Tests.P16a
             Assert.False(Button("NextButton").Enabled);
             Assert.False(Button("LastButton").Enabled);
             Assert.True(Button("PreviousButton").Enabled);
+            // Previous steps the sequence back a frame; the play button starts the frame timer and stops it again.
+            Click("PreviousButton");
+            Assert.Equal(2, document.CurrentIndex);
+            Click("CachedSlot85");
+            Assert.True(document.IsActive2());
+            Click("CachedSlot85");
+            Assert.False(document.IsActive2());
         }
     }
 }
