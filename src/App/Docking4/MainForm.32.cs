@@ -475,6 +475,8 @@ namespace App.Docking4
                         // null, so the frame holds the only reference to the bytes.
                         ClearContentFrames(imageInfo);
                         AddContentFrame(imageInfo, data, 1);
+                        // The file's whole frames are the positions the document's frame keys step through.
+                        imageInfo.FrameLimit = data.Length / size;
                         data = null;
                         ActivateContent(imageInfo);
                         imageInfo.RequestClose(true);

@@ -83,7 +83,7 @@ namespace App.Docking4
 
             SetItemEnabled(NextButton, CanMoveNext(e));
             SetItemEnabled(PreviousButton, CanMovePrevious(e));
-            SetItemEnabled(LastButton, CanMoveNext(e));
+            SetItemEnabled(LastButton, CanMoveLast(e));
             SetItemEnabled(CachedSlot85, IsSlot85Available(e));
             SetItemEnabled(CachedSlot82, IsSlot82Available(e));
             SetItemEnabled(ShowLabelsButton, true);

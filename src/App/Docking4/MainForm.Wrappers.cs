@@ -16,6 +16,7 @@ using Common2;
 using App.Docking2;
 using ImageViewer3;
 using gg;
+using App.Media2;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace App.Docking4
@@ -229,7 +230,7 @@ namespace App.Docking4
 
         internal static void WaitMilliseconds(int milliseconds) => System.Threading.Thread.Sleep(milliseconds);
         internal static bool IsBlank(object value) => value == null || string.IsNullOrEmpty(value as string);
-        internal static void SetText(object control, object text) => ((Control)control).Text = (string)text;
+        internal static void SetText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
         internal static void StopTimer(object timer) => ((Timer)timer).Stop();
 
         /// <summary>The paths sorted by name, or an empty list for none.</summary>
@@ -1507,14 +1508,16 @@ namespace App.Docking4
                 pendingContent.SetTarget(null);
         }
 
-        // The navigation buttons of the bottom strip follow the current document.
+        // The navigation buttons of the bottom strip follow the navigation options built from the
+        // current document's frames (FrameLabelFormatter.BuildNavigation sets them).
         internal static string JoinText(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
-        internal static bool CanMoveNext(object content) => ((ImageDockContent)content).CurrentIndex < ((ImageDockContent)content).ItemCount - 1;
-        internal static bool CanMovePrevious(object content) => ((ImageDockContent)content).CurrentIndex > 0;
-        internal static bool IsSlot85Available(object content) => content != null;
-        internal static bool IsSlot82Available(object content) => ((ImageDockContent)content).ItemCount > 1;
-        internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).HasFrame();
-        internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers();
+        internal static bool CanMoveNext(OptionSet options) => options.IsOptionG();
+        internal static bool CanMovePrevious(OptionSet options) => options.IsOptionF();
+        internal static bool CanMoveLast(OptionSet options) => options.IsOptionE();
+        internal static bool IsSlot85Available(OptionSet options) => options.IsOptionB();
+        internal static bool IsSlot82Available(OptionSet options) => options.IsOptionD();
+        internal static bool GetCaptionFlag(OptionSet options) => options.IsOptionH();
+        internal static bool GetViewModeFlag(OptionSet options) => options.IsOptionC();
         internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage() == null;
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
         internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
