@@ -227,7 +227,7 @@ namespace App.Editing
         /// <summary>An edit of the YUV decode fields: applied to the document at once.</summary>
         private void OnYuvChanged(object sender, EventArgs e)
         {
-            if (isUpdating || ItemBz == null || !isReadOnly)
+            if (isUpdating || ItemBz == null || !IsSorted)
             {
                 return;
             }

@@ -47,7 +47,6 @@ namespace App.Editing
         internal static void hfk(object matrix, int row, int column, int value) { ((int[,])matrix)[row, column] = value; }
         internal static AnimatedImagePanel GetAnimatedPanel(object host) { return (AnimatedImagePanel)GetWnzValue(host); }
         /// <summary>Takes the document out of the host window.</summary>
-        internal static void CloseDocument(object host, object document) { ((ImageDockContent)document).Close(); }
         internal static void EndUpdate(ImageDockContent document) { InvokeUey(document); }
 
         /// <summary>The value a numeric control shows; a pair of strides gives its second value.</summary>

@@ -269,7 +269,7 @@ namespace App.Editing
 			{
 				EndUpdate(e);
 			}
-			// This runs after EndUpdate so that closing happens outside the update bracket, and
+			// This runs after EndUpdate so that the redraw happens outside the update bracket, and
 			// only when loading succeeded and the item is still open.
 			if (result && item != null && !IsControlDisposed(item))
 				SetEntryActive(item);
@@ -295,10 +295,10 @@ namespace App.Editing
 				return;
 			if (IsControlDisposed(e))
 				return;
-			// The close is requested on the content before the host removes it.
+			// The content is redrawn (RequestClose) before the host shows it as the current image.
 			e.RequestClose(true);
 			if (ItemBz != null)
-				CloseDocument(ItemBz, e);
+				hjr(ItemBz, e);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

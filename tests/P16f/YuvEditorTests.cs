@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking4;
+using App.Docking5;
+using App.Editing;
+using Xunit;
+using static Tests.P14.MainWindowKit;
+
+namespace Tests.P16f
+{
+    [Collection("UI")]
+    public class YuvEditorTests
+    {
+        [Fact]
+        public void AYuvSizeEditedInTheEditorDecodesTheDocumentAgain()
+        {
+            // Three 16x8 NV12 frames (192 bytes each) opened through the YUV panel as the main
+            // window's YUV open does, then the editor pane shown (Ctrl+J).
+            string path = Path.Combine(Path.GetTempPath(), "p16f-" + Guid.NewGuid().ToString("N") + ".yuv");
+            File.WriteAllBytes(path, Enumerable.Repeat((byte)128, 3 * 192).ToArray());
+            var messages = new List<string>();
+            MainForm form = Open(messages, dialog =>
+            {
+                AnimatedImagePanel panel = dialog as AnimatedImagePanel;
+                if (panel == null)
+                    return false;
+                Field<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
+                Field<TextBox>(panel, "commandHost").Text = "16";
+                Field<TextBox>(panel, "heightBox").Text = "8";
+                Field<Button>(panel, "buttonPanel").PerformClick();
+                return true;
+            });
+            try
+            {
+                typeof(MainForm).GetField("cacheInvalid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, true);
+                ImageDockContent document = null;
+                Assert.Equal(0, form.ProcessImageAt(ref document, path, new[] { path }, 0));
+                Call(form, "ShowDocumentWithCallback", document, Delegate.CreateDelegate(typeof(Action<ImageDockContent>), form, "OnDocumentShown"));
+                Pump();
+                object[] key = { Message.Create(form.Handle, 0x100, (IntPtr)(int)(Keys.Control | Keys.J), IntPtr.Zero), Keys.Control | Keys.J };
+                typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, key);
+                Pump();
+                EditorPanel editor = Field<EditorPanel>(form.ActiveContent, "editor");
+                App.Controls2.LabeledNumericField size = Field<App.Controls2.LabeledNumericField>(editor, "TitleLabel");
+                Assert.Equal(16m, size.GetFirstValue());
+                Assert.Equal(8m, size.GetSecondValue());
+
+                // 8 wide: the document is decoded again (through the window's ProcessImage) as 8x8 frames.
+                int before = messages.Count;
+                size.SetFirstValue(8m);
+                Pump(600);
+                Assert.Equal(before, messages.Count);
+                Assert.Same(document, Documents(form).Single());
+                Assert.Equal(8, document.Metrics.Width);
+                Assert.Equal(new Size(8, 8), ((Bitmap)document.Image).Size);
+            }
+            finally
+            {
+                Close(form);
+                File.Delete(path);
+            }
+        }
+    }
+}
