@@ -1,0 +1,54 @@
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using Resources2;
+using Xunit;
+
+namespace Tests.P16g
+{
+    /// <summary>Jobs the main window joins that no other test runs through it.</summary>
+    [Collection("UI")]
+    public class MainWindowJobTests : Tests.P14b.MainWindowTest
+    {
+        private static void Mouse(Control control, string method, int x, int y)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)
+                .Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+        }
+
+        [Fact]
+        public void ClickingTheRgbReadoutCyclesItsFormat()
+        {
+            ImageDockContent document = OpenDocuments(WriteImage("colour", Color.FromArgb(204, 51, 0), Color.FromArgb(204, 51, 0)))[0];
+            MenuItem(Keys.Control | Keys.N).PerformClick();
+            document.Activate();
+            Pump();
+            var preview = Dock.Contents.OfType<ImageViewer3.PreviewDockContent>().Single();
+            Control red = Field<Control>(preview, "dockPanel");
+            System.Func<string> readout = () => string.Join(" ", new[] { "dockPanel", "greenControl", "blueControl" }.Select(name => Field<Control>(preview, name).Text));
+            System.Action hover = () =>
+            {
+                Mouse(document, "OnMouseMove", document.ClientSize.Width / 2, document.ClientSize.Height / 2);
+                Pump(100);
+            };
+            hover();
+            Assert.Equal("204 51 0", readout());
+
+            // Bytes, then percent, then fractions of one, then bytes again (the number formats are
+            // hidden strings, so only the percent suffix and the bytes are checked by value).
+            Call(red, "OnClick", System.EventArgs.Empty);
+            hover();
+            string percent = ResourceStrings.agwv(115902);
+            Assert.EndsWith(percent, red.Text);
+            Call(red, "OnClick", System.EventArgs.Empty);
+            hover();
+            Assert.DoesNotContain(percent, readout());
+            Assert.NotEqual("204 51 0", readout());
+            Call(red, "OnClick", System.EventArgs.Empty);
+            hover();
+            Assert.Equal("204 51 0", readout());
+        }
+    }
+}
