@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking4;
+using App.Docking5;
+using Xunit;
+using Kit = Tests.P14.MainWindowKit;
+
+namespace Tests.P16g
+{
+    [Collection("UI")]
+    public class YuvCompareTests
+    {
+        /// <summary>The YUV panel's setup of a file of three 16x8 NV12 frames of one grey level.</summary>
+        private static AnimatedImagePanel.DeviceState Setup(string path, byte luma)
+        {
+            byte[] frame = new byte[192];
+            for (int i = 0; i < frame.Length; i++)
+                frame[i] = i < 128 ? luma : (byte)128;
+            File.WriteAllBytes(path, frame.Concat(frame).Concat(frame).ToArray());
+            using (var panel = new AnimatedImagePanel(null))
+            {
+                panel.Device.FilePath = path;
+                Get<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
+                Get<TextBox>(panel, "commandHost").Text = "16";
+                Get<TextBox>(panel, "heightBox").Text = "8";
+                Assert.True(panel.LoadSettings());
+                return panel.Device;
+            }
+        }
+
+        private static T Get<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        [Fact]
+        public void TwoYuvSetupsCompareSideBySideAndPlayAsksTheLicence()
+        {
+            var messages = new List<string>();
+            MainForm main = Kit.Open(messages);
+            string dark = Path.Combine(Path.GetTempPath(), "p16g-dark-" + Guid.NewGuid().ToString("N") + ".yuv");
+            string light = Path.Combine(Path.GetTempPath(), "p16g-light-" + Guid.NewGuid().ToString("N") + ".yuv");
+            try
+            {
+                // As the main window makes it for two documents of the YUV panel.
+                var viewer = new ImageViewer2.ImageViewerForm(Setup(dark, 60), Setup(light, 200), main, null, null, null, null, null, null);
+                viewer.Show();
+                Kit.Pump();
+                Color left = Tests.P10.ViewerTestKit.PaintedCentre(Get<Control>(viewer, "LeftPlaceholder"));
+                Color right = Tests.P10.ViewerTestKit.PaintedCentre(Get<Control>(viewer, "RightPlaceholder"));
+                // Neutral chroma: each side shows its file's grey.
+                Assert.Equal(Color.FromArgb(60, 60, 60).ToArgb(), left.ToArgb());
+                Assert.Equal(Color.FromArgb(200, 200, 200).ToArgb(), right.ToArgb());
+
+                // Space starts the play, which asks the licence first: refused, the view stays still.
+                int before = messages.Count;
+                Kit.Call(viewer, "ProcessCmdKey", new Message(), Keys.Space);
+                Kit.Pump();
+                Assert.Equal(before + 1, messages.Count);
+                Assert.True(Get<bool>(viewer, "IsLocked"));
+                viewer.Close();
+            }
+            finally
+            {
+                Kit.Close(main);
+                File.Delete(dark);
+                File.Delete(light);
+            }
+        }
+    }
+}
