@@ -50,5 +50,28 @@ namespace Tests.P16g
             hover();
             Assert.Equal("204 51 0", readout());
         }
+
+        [Fact]
+        public void FilesDroppedOnTheDockAreaAreTakenUpToTheLicenceCheck()
+        {
+            string path = WriteImage("dropped", Color.Red, Color.Blue);
+            var data = new DataObject(DataFormats.FileDrop, new[] { path });
+            Control dock = Dock;
+            MethodInfo raise(string name) => typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(DragEventArgs) }, null);
+            var enter = new DragEventArgs(data, 0, 10, 10, DragDropEffects.All, DragDropEffects.None);
+            raise("OnDragEnter").Invoke(dock, new object[] { enter });
+            Assert.Equal(DragDropEffects.All, enter.Effect);
+            var other = new DragEventArgs(new DataObject(DataFormats.Text, "x"), 0, 10, 10, DragDropEffects.All, DragDropEffects.None);
+            raise("OnDragEnter").Invoke(dock, new object[] { other });
+            Assert.Equal(DragDropEffects.None, other.Effect);
+
+            // The drop goes to the window's open routine, which asks the licence first (refused here).
+            int before = Messages.Count;
+            raise("OnDragDrop").Invoke(dock, new object[] { new DragEventArgs(data, 0, 10, 10, DragDropEffects.All, DragDropEffects.All) });
+            Pump();
+            Assert.Equal(before + 1, Messages.Count);
+            Assert.Contains(ResourceStrings.agwv(251004), Messages.Last());
+            Assert.Empty(Tests.P14.MainWindowKit.Documents(Main));
+        }
     }
 }
