@@ -39,7 +39,7 @@ namespace Tests.P16g
         }
 
         [Fact]
-        public void TwoYuvSetupsCompareSideBySideAndPlayAsksTheLicence()
+        public void TwoYuvSetupsCompareSideBySideAndPlayAndScreenshotAskTheLicence()
         {
             var messages = new List<string>();
             MainForm main = Kit.Open(messages);
@@ -63,6 +63,10 @@ namespace Tests.P16g
                 Kit.Pump();
                 Assert.Equal(before + 1, messages.Count);
                 Assert.True(Get<bool>(viewer, "IsLocked"));
+                // So does the screenshot button, before its file dialog.
+                Get<ToolStripItem>(viewer, "buttonHandle").PerformClick();
+                Kit.Pump();
+                Assert.Equal(before + 2, messages.Count);
                 viewer.Close();
             }
             finally
