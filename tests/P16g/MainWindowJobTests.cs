@@ -73,5 +73,14 @@ namespace Tests.P16g
             Assert.Contains(ResourceStrings.agwv(251004), Messages.Last());
             Assert.Empty(Tests.P14.MainWindowKit.Documents(Main));
         }
+
+        [Fact]
+        public void TheExitItemClosesTheWindow()
+        {
+            // Closing saves the settings and the layout (see Tests.P12's pane test).
+            MenuItem(Keys.Alt | Keys.F4).PerformClick();
+            Pump();
+            Assert.True(Main.IsDisposed);
+        }
     }
 }
