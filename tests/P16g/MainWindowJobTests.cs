@@ -82,5 +82,19 @@ namespace Tests.P16g
             Pump();
             Assert.True(Main.IsDisposed);
         }
+
+        [Fact]
+        public void ADoubleClickOnADocumentShowsItFullScreen()
+        {
+            ImageDockContent document = OpenDocuments(WriteImage("full", Color.Lime, Color.Lime))[0];
+            typeof(Control).GetMethod("OnMouseDoubleClick", BindingFlags.Instance | BindingFlags.NonPublic)
+                .Invoke(document, new object[] { new MouseEventArgs(MouseButtons.Left, 2, 10, 10, 0) });
+            Pump();
+            var viewer = Application.OpenForms.OfType<ImageViewer4.ImageViewerForm>().Single();
+            Assert.True(viewer.Visible);
+            Assert.Equal(Color.Lime.ToArgb(), Tests.P10.ViewerTestKit.PaintedCentre(Field<Control>(viewer, "viewPanel")).ToArgb());
+            Tests.P10.ViewerTestKit.Press(viewer, Keys.Escape);
+            Assert.True(viewer.IsDisposed);
+        }
     }
 }
