@@ -429,6 +429,11 @@ namespace App.Docking3
                     WriteDiagnostic(ConcatText(GetString(180322), error));
                 }
 
+                // Without the native processor, a raster not yet shown under these settings is
+                // shown as it was first: its frame read again through the player, whose codec
+                // falls back to the managed demosaic and mosaic/grey render.
+                if (Label2 != null && !(hintTarget == GetBuffer(raster) && TextEquals(hintState, BuildKeyFor(request), StringComparison.Ordinal)))
+                    HasFlagAt(Label2, ((Animation.AnimationClip)GetFrame(Label2)).GetStartIndex());
                 return false;
             }
 

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Docking3;
+using App.Docking4;
+using App.Editing;
+using ImageFilters2;
+using Xunit;
+using static Tests.P14.MainWindowKit;
+
+namespace Tests.P16h
+{
+    [Collection("UI")]
+    public class RenderModeTests
+    {
+        [Fact]
+        public void TheRenderModePickedInTheEditorRedrawsTheRawDocument()
+        {
+            // One 8x6 RGGB frame of red 160, green 80, blue 40, opened through the raw-open dialog.
+            string path = Path.Combine(Path.GetTempPath(), "p16h-" + Guid.NewGuid().ToString("N") + ".raw");
+            File.WriteAllBytes(path, Enumerable.Range(0, 48).Select(i => (byte)(i / 8 % 2 == 0 ? (i % 2 == 0 ? 160 : 80) : (i % 2 == 0 ? 80 : 40))).ToArray());
+            MainForm form = Open(new List<string>(), dialog =>
+            {
+                FilterPanel raw = dialog as FilterPanel;
+                if (raw == null)
+                    return false;
+                Field<TextBox>(raw, "WidthBox").Text = "8";
+                Field<TextBox>(raw, "HeightBox").Text = "6";
+                Field<ComboBox>(raw, "AspectBox").SelectedIndex = 0;
+                raw.PreviewControl.PerformClick();
+                return true;
+            });
+            try
+            {
+                OpenFiles(form, path);
+                ImageDockContent document = Documents(form).Single();
+                object[] key = { Message.Create(form.Handle, 0x100, (IntPtr)(int)(Keys.Control | Keys.J), IntPtr.Zero), Keys.Control | Keys.J };
+                typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, key);
+                Pump();
+                Widgets2.ComboBoxPanel mode = Field<Widgets2.ComboBoxPanel>(Field<EditorPanel>(form.ActiveContent, "editor"), "ExtraA");
+                // A green site: demosaiced it takes its neighbours' red and blue.
+                Func<int> pixel = () => document.ImageSnapshot.GetPixel(3, 2).ToArgb();
+                Assert.Equal(Color.FromArgb(160, 80, 40).ToArgb(), pixel());
+                // The mosaic lights only the site's own colour; grey shows its level; colour again.
+                mode.SetSelectedIndex(1);
+                Pump();
+                Assert.Equal(Color.FromArgb(0, 80, 0).ToArgb(), pixel());
+                mode.SetSelectedIndex(2);
+                Pump();
+                Assert.Equal(Color.FromArgb(80, 80, 80).ToArgb(), pixel());
+                mode.SetSelectedIndex(0);
+                Pump();
+                Assert.Equal(Color.FromArgb(160, 80, 40).ToArgb(), pixel());
+            }
+            finally
+            {
+                Close(form);
+                File.Delete(path);
+            }
+        }
+    }
+}
