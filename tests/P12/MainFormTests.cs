@@ -11,6 +11,7 @@ using App.Docking3;
 using App.Docking4;
 using WeifenLuo.WinFormsUI.Docking;
 using Xunit;
+using static Tests.P14.MainWindowKit;
 
 namespace Tests.P12
 {
@@ -20,75 +21,8 @@ namespace Tests.P12
     /// answered with Cancel, and the window goes on.
     /// </summary>
     [Collection("UI")]
-    public class MainFormTests : IDisposable
+    public class MainFormTests
     {
-        // The window keeps its settings and dock layout in these two files of the per-user data
-        // folder; each test starts and ends without them, so other tests find no settings file.
-        private static readonly string[] StoredFiles =
-        {
-            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(6754)),
-            (string)AppStorage.StorageLocator.GetStoragePath(Resources2.ResourceStrings.agwv(239734)),
-        };
-
-        public MainFormTests()
-        {
-            Dispose();
-        }
-
-        public void Dispose()
-        {
-            foreach (string path in StoredFiles)
-                File.Delete(path);
-        }
-
-        internal static void Pump(int milliseconds = 300)
-        {
-            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
-            while (DateTime.Now < end)
-            {
-                Application.DoEvents();
-                System.Threading.Thread.Sleep(10);
-            }
-        }
-
-        /// <summary>Shows the window; modal messages that open meanwhile are answered with Cancel and their texts kept.</summary>
-        internal static MainForm Open(List<string> messages)
-        {
-            MainForm form = new MainForm(new string[0]);
-            AnswerMessages(form, messages);
-            form.Show();
-            Pump();
-            return form;
-        }
-
-        private static void AnswerMessages(MainForm form, List<string> messages)
-        {
-            Timer closer = new Timer { Interval = 100 };
-            closer.Tick += (s, e) =>
-            {
-                foreach (Form other in Application.OpenForms.Cast<Form>().ToArray())
-                {
-                    if (other != form && other.Modal)
-                    {
-                        messages.Add(other.Text);
-                        other.DialogResult = DialogResult.Cancel;
-                    }
-                }
-            };
-            closer.Start();
-            form.Disposed += (s, e) => closer.Dispose();
-        }
-
-        internal static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(target);
-        }
-
-        internal static void Call(object target, string name, params object[] args)
-        {
-            target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(target, args);
-        }
-
         private static string WriteImage(string name, Color left, Color right)
         {
             string path = Path.Combine(Path.GetTempPath(), "p12-" + name + ".png");
@@ -111,7 +45,7 @@ namespace Tests.P12
                     Assert.True(form.NewClonedDocument(new Bitmap(bitmap), Path.GetFileName(path)));
             }
             Pump();
-            return Field<DockPanel>(form, "dockPanel").Documents.OfType<ImageDockContent>().ToList();
+            return Documents(form);
         }
 
         private static ToolStripMenuItem MenuItem(MainForm form, Keys shortcut)
@@ -149,8 +83,7 @@ namespace Tests.P12
             }
             finally
             {
-                form.Close();
-                form.Dispose();
+                Close(form);
             }
         }
 
@@ -183,8 +116,7 @@ namespace Tests.P12
             }
             finally
             {
-                form.Close();
-                form.Dispose();
+                Close(form);
             }
         }
 
@@ -208,8 +140,7 @@ namespace Tests.P12
             }
             finally
             {
-                form.Close();
-                form.Dispose();
+                Close(form);
             }
         }
 
@@ -244,7 +175,7 @@ namespace Tests.P12
                 form.Dispose();
             }
 
-            MainForm next = Open(messages);
+            MainForm next = Open(messages, keepStoredFiles: true);
             try
             {
                 Assert.Equal(shown, HistogramShown(next));
@@ -258,15 +189,14 @@ namespace Tests.P12
                 next.Dispose();
             }
 
-            MainForm third = Open(messages);
+            MainForm third = Open(messages, keepStoredFiles: true);
             try
             {
                 Assert.Equal(!shown, HistogramShown(third));
             }
             finally
             {
-                third.Close();
-                third.Dispose();
+                Close(third);
             }
         }
 
@@ -299,8 +229,7 @@ namespace Tests.P12
             }
             finally
             {
-                form.Close();
-                form.Dispose();
+                Close(form);
                 File.Delete(path);
             }
         }
@@ -318,6 +247,7 @@ namespace Tests.P12
             Type coordinatorType = program.GetNestedType("PipeCoordinator", BindingFlags.NonPublic);
             string pipe = "p12-" + Guid.NewGuid().ToString("N");
             IDisposable coordinator = (IDisposable)Activator.CreateInstance(coordinatorType, BindingFlags.Instance | BindingFlags.NonPublic, null, new object[] { pipe + "-session", pipe }, null);
+            DeleteStoredFiles();
             MainForm form = new MainForm(new string[0]);
             Timer launch = new Timer { Interval = 500 }, end = new Timer { Interval = 2500 };
             int before = -1;
@@ -325,7 +255,7 @@ namespace Tests.P12
             {
                 Call(coordinator, "StartServers");
                 form.Load += (s, e) => Call(coordinator, "SetMessageHandler", new Action<string[]>(form.OpenFiles));
-                AnswerMessages(form, messages);
+                AnswerModals(form, messages);
                 launch.Tick += (s, e) =>
                 {
                     launch.Stop();
@@ -347,6 +277,7 @@ namespace Tests.P12
                 end.Dispose();
                 coordinator.Dispose();
                 form.Dispose();
+                DeleteStoredFiles();
             }
             Assert.Equal(before + 1, messages.Count);
         }

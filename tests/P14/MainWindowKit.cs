@@ -36,12 +36,21 @@ namespace Tests.P14
             }
         }
 
-        /// <summary>Shows the window; each modal form that opens is handed to answer (a message box when none), its text kept.</summary>
-        public static MainForm Open(List<string> messages, Func<Form, bool> answer = null)
+        /// <summary>Shows the window, without the stored settings and layout unless keepStoredFiles; each modal form that opens is handed to answer (a message box when none), its text kept.</summary>
+        public static MainForm Open(List<string> messages, Func<Form, bool> answer = null, bool keepStoredFiles = false)
         {
-            foreach (string path in StoredFiles)
-                File.Delete(path);
+            if (!keepStoredFiles)
+                DeleteStoredFiles();
             MainForm form = new MainForm(new string[0]);
+            AnswerModals(form, messages, answer);
+            form.Show();
+            Pump();
+            return form;
+        }
+
+        /// <summary>While form lives, each modal form that opens over it is handed to answer, else cancelled with its text kept.</summary>
+        public static void AnswerModals(Form form, List<string> messages, Func<Form, bool> answer = null)
+        {
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += (s, e) =>
             {
@@ -57,9 +66,12 @@ namespace Tests.P14
             };
             closer.Start();
             form.Disposed += (s, e) => closer.Dispose();
-            form.Show();
-            Pump();
-            return form;
+        }
+
+        public static void DeleteStoredFiles()
+        {
+            foreach (string path in StoredFiles)
+                File.Delete(path);
         }
 
         private static IEnumerable<string> Texts(Control control)
@@ -77,8 +89,7 @@ namespace Tests.P14
         {
             form.Close();
             form.Dispose();
-            foreach (string path in StoredFiles)
-                File.Delete(path);
+            DeleteStoredFiles();
         }
 
         public static T Field<T>(object target, string name)

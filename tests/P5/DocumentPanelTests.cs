@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -9,6 +10,7 @@ using Docking.Views;
 using Hosting;
 using RawProfileEditor;
 using WeifenLuo.WinFormsUI.Docking;
+using Tests.P14;
 using Xunit;
 
 namespace Tests.P5
@@ -19,7 +21,7 @@ namespace Tests.P5
         [Fact]
         public void ThePanelHostsTheProfileEditorAboveTheEditorAndHandsThemTheDocument()
         {
-            using (MainForm main = ImageDocumentTests.OpenMainWindow())
+            using (MainForm main = MainWindowKit.Open(new List<string>()))
             {
                 ImageDockContent document = new ImageDockContent(new Bitmap(8, 6), (IDockHost)main, main);
                 document.Show((DockPanel)main.dockPanel, DockState.Document);

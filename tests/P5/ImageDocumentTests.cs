@@ -20,44 +20,9 @@ namespace Tests.P5
     /// and shown in the main window's dock panel.
     /// </summary>
     [Collection("UI")]
-    public class ImageDocumentTests : IDisposable
+    public class ImageDocumentTests : Tests.P14b.MainWindowTest
     {
-        private readonly MainForm main;
-
-        public ImageDocumentTests()
-        {
-            main = OpenMainWindow();
-        }
-
-        /// <summary>
-        /// The main window as the start makes it after a passed licence check; a message shown
-        /// while it loads (the licence asked for a feature) is answered with Cancel.
-        /// </summary>
-        internal static MainForm OpenMainWindow()
-        {
-            MainForm form = new MainForm(new string[0]);
-            using (Timer closer = new Timer { Interval = 100 })
-            {
-                closer.Tick += (sender, e) =>
-                {
-                    foreach (Form other in Application.OpenForms.Cast<Form>().ToArray())
-                        if (other != form && other.Modal)
-                            other.DialogResult = DialogResult.Cancel;
-                };
-                closer.Start();
-                form.Show();
-                DateTime end = DateTime.Now.AddMilliseconds(300);
-                while (DateTime.Now < end)
-                    Application.DoEvents();
-            }
-            return form;
-        }
-
-        public void Dispose()
-        {
-            main.Close();
-            main.Dispose();
-        }
+        private MainForm main => Main;
 
         private ImageDockContent Open(Bitmap bitmap)
         {
@@ -299,45 +264,6 @@ namespace Tests.P5
             }, () => document.HandleChange(ActionKind.FilterDialog));
 
             Assert.Equal(new Size(20, 15), ((DockPanel)main.dockPanel).Documents.OfType<ImageDockContent>().Last().Image.Size);
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-        }
-
-        /// <summary>
-        /// Runs open, which shows a modal dialog of type T, and the steps on that dialog once it
-        /// is on screen.
-        /// </summary>
-        private static void WithDialog<T>(Action<T> steps, Action open) where T : Form
-        {
-            Exception failure = null;
-            bool done = false;
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(form => form.Visible);
-                    if (dialog == null || done)
-                        return;
-                    done = true;
-                    try
-                    {
-                        steps(dialog);
-                    }
-                    catch (Exception ex)
-                    {
-                        failure = ex;
-                        dialog.DialogResult = DialogResult.Abort;
-                    }
-                };
-                timer.Start();
-                open();
-            }
-            Assert.True(done, typeof(T).Name + " was not shown");
-            if (failure != null)
-                throw new Exception("dialog step failed: " + failure.Message, failure);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
+using System.Collections.Generic;
 using System.Windows.Forms;
 using App.Docking;
 using App.Docking4;
 using WeifenLuo.WinFormsUI.Docking;
+using Tests.P14;
 using Xunit;
 
 namespace Tests.P5
@@ -12,7 +14,7 @@ namespace Tests.P5
         [Fact]
         public void TheToolPaneDocksAtTheSideAndClosingOnlyHidesIt()
         {
-            using (MainForm main = ImageDocumentTests.OpenMainWindow())
+            using (MainForm main = MainWindowKit.Open(new List<string>()))
             {
                 ToolDockContent pane = new ToolDockContent(main);
                 Control body = (Control)pane.Body;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -7,6 +8,7 @@ using App.Docking3;
 using App.Docking4;
 using App.Reporting;
 using ImageFilters2;
+using Tests.P14;
 using Xunit;
 
 namespace Tests.P6
@@ -36,25 +38,18 @@ namespace Tests.P6
             string path = Path.Combine(folder, "frame.raw");
             Directory.CreateDirectory(folder);
             File.WriteAllBytes(path, new byte[96]);
-            MainForm main = new MainForm(new string[0]);
             // The window's load asks the licence for the file-open feature: that question is
             // answered with Cancel, and the test starts at the routine that opens a file on a pass,
             // whose decode dialog is confirmed with the frame size set below.
-            Timer closer = new Timer { Interval = 100 };
-            closer.Tick += (s, e) =>
+            MainForm main = MainWindowKit.Open(new List<string>(), other =>
             {
-                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f != main && f.Modal).ToArray())
-                {
-                    if (other is FilterPanel)
-                        ((FilterPanel)other).PreviewControl.PerformClick();
-                    else
-                        other.DialogResult = DialogResult.Cancel;
-                }
-            };
-            closer.Start();
+                if (!(other is FilterPanel))
+                    return false;
+                ((FilterPanel)other).PreviewControl.PerformClick();
+                return true;
+            });
             try
             {
-                main.Show();
                 FilterPanel decoder = main.GetToolbarRenderer();
                 decoder.State.RawHeight = 8;
                 decoder.State.TopMargin = 6;
@@ -71,8 +66,7 @@ namespace Tests.P6
             }
             finally
             {
-                closer.Dispose();
-                main.Dispose();
+                MainWindowKit.Close(main);
                 Directory.Delete(folder, true);
             }
         }

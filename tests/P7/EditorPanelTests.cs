@@ -13,7 +13,7 @@ using PixelScope;
 using ProfileBridge;
 using Rendering4;
 using Rendering5;
-using Tests.P12;
+using Tests.P14;
 using Xunit;
 
 namespace Tests.P7
@@ -22,8 +22,6 @@ namespace Tests.P7
     [Collection("UI")]
     public class EditorPanelTests : IDisposable
     {
-        // Starts and ends without the window's settings and layout files.
-        private readonly MainFormTests storedFiles = new MainFormTests();
         private readonly string path = Path.Combine(Path.GetTempPath(), "p7-" + Guid.NewGuid().ToString("N") + ".raw");
         private readonly byte[] data = new byte[2 * 32 * 16];
         private readonly MainForm form;
@@ -39,7 +37,7 @@ namespace Tests.P7
             for (int i = 0; i < data.Length; i++)
                 data[i] = (byte)(i * 7);
             File.WriteAllBytes(path, data);
-            form = MainFormTests.Open(new List<string>());
+            form = MainWindowKit.Open(new List<string>());
             FilterPanel.DecodeRequest request = new FilterPanel.DecodeRequest
             {
                 RawHeight = 32, TopMargin = 16, RawWidth = 8, Pattern = FilterPanel.BayerPattern.Mono8, Profile = RenderMode.Mosaic,
@@ -49,21 +47,17 @@ namespace Tests.P7
             MethodInfo load = typeof(MainForm).GetMethod("TryLoadEntry", BindingFlags.Instance | BindingFlags.NonPublic);
             Assert.True((bool)load.Invoke(form, open), (string)open[4]);
             document = (ImageDockContent)open[3];
-            MainFormTests.Call(form, "UpdateDocumentPane", true);
+            MainWindowKit.Call(form, "UpdateDocumentPane", true);
             form.ActiveContent.UpdateItem(document);
-            MainFormTests.Pump();
-            editor = MainFormTests.Field<EditorPanel>(form.ActiveContent, "editor");
+            MainWindowKit.Pump();
+            editor = MainWindowKit.Field<EditorPanel>(form.ActiveContent, "editor");
         }
 
         public void Dispose()
         {
             if (form != null)
-            {
-                form.Close();
-                form.Dispose();
-            }
+                MainWindowKit.Close(form);
             File.Delete(path);
-            storedFiles.Dispose();
         }
 
         private void AssertDecoded(int width, int height)
@@ -78,8 +72,8 @@ namespace Tests.P7
         [Fact]
         public void TheEditorShowsTheDocumentAndAChangedSizeDecodesItAgain()
         {
-            Assert.Same(document, MainFormTests.Field<object>(editor, "currentItem"));
-            LabeledNumericField size = MainFormTests.Field<LabeledNumericField>(editor, "StatusLabel");
+            Assert.Same(document, MainWindowKit.Field<object>(editor, "currentItem"));
+            LabeledNumericField size = MainWindowKit.Field<LabeledNumericField>(editor, "StatusLabel");
             Assert.Equal(32m, size.GetFirstValue());
             Assert.Equal(16m, size.GetSecondValue());
             object player = document.Source3;
@@ -87,9 +81,9 @@ namespace Tests.P7
 
             // The size's swap button: the document is decoded again, 16 wide and 32 high, by a
             // new player, and the editor follows.
-            Button swap = MainFormTests.Field<Button>(size, "nodeMultipyValue");
+            Button swap = MainWindowKit.Field<Button>(size, "nodeMultipyValue");
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(swap, new object[] { EventArgs.Empty });
-            MainFormTests.Pump();
+            MainWindowKit.Pump();
             Assert.NotSame(player, document.Source3);
             AssertDecoded(16, 32);
             Assert.Equal(16m, size.GetFirstValue());
@@ -106,7 +100,7 @@ namespace Tests.P7
             profile.whiteBalance.red = 2;
             string error;
             Assert.True(editor.TryApply(profile, null, ImportMode.Apply, out error), error);
-            MainFormTests.Pump();
+            MainWindowKit.Pump();
             AssertDecoded(16, 32);
             Assert.Equal(2, ProfileMapper.CreateProfileFromSections(document, null, "now").whiteBalance.red);
 
@@ -116,7 +110,7 @@ namespace Tests.P7
             profile.rawDecode.height = 5000;
             Assert.False(editor.TryApply(profile, null, ImportMode.Apply, out error));
             Assert.False(string.IsNullOrEmpty(error));
-            MainFormTests.Pump();
+            MainWindowKit.Pump();
             AssertDecoded(16, 32);
         }
     }

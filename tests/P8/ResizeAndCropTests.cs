@@ -6,6 +6,7 @@ using AForge.Imaging.Filters;
 using am;
 using ImageCropper;
 using Xunit;
+using static Tests.P14.MainWindowKit;
 
 namespace Tests.P8
 {
@@ -20,11 +21,6 @@ namespace Tests.P8
                 for (int x = 0; x < width; x++)
                     bitmap.SetPixel(x, y, Color.FromArgb(40 * x, 60 * y, 0));
             return bitmap;
-        }
-
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>Sets the pixel size and the method of the shown dialog and presses OK.</summary>

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using App.Docking5;
 using Xunit;
+using static Tests.P14.MainWindowKit;
 
 namespace Tests.P9
 {
@@ -17,11 +18,6 @@ namespace Tests.P9
             string path = Path.Combine(Path.GetTempPath(), "p9-" + Guid.NewGuid().ToString("N") + ".yuv");
             File.WriteAllBytes(path, new byte[length]);
             return path;
-        }
-
-        private static T Field<T>(AnimatedImagePanel panel, string name)
-        {
-            return (T)typeof(AnimatedImagePanel).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(panel);
         }
 
         private static AnimatedImagePanel SetUp(string path, int width, int height)
