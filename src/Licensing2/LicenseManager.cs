@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Threading;
 using fy;
 using Licensing;
@@ -140,7 +139,7 @@ namespace Licensing2
         }
 
         /// <summary>
-        /// A notice shown at start when the licence ends within the next 30 days, else empty.
+        /// The licence's end date, shown at start when it comes within the next 30 days, else empty.
         /// </summary>
         public static string GetLicenseExpiryText(LicenseInfo license)
         {
@@ -151,7 +150,7 @@ namespace Licensing2
             if (left.TotalDays > 30d)
                 return string.Empty;
 
-            return string.Format(CultureInfo.CurrentCulture, "The licence expires on {0}.", license.GetIssuedDate().ToLocalTime().ToShortDateString());
+            return license.GetIssuedDate().ToLocalTime().ToShortDateString();
         }
 
         /// <summary>

@@ -76,7 +76,8 @@ namespace Tests.P2
                 driver.Dispose();
 
                 Assert.True(confirmed);
-                Assert.Equal("Enter the licence key first.", emptyKeyMessage);
+                // An empty key is not sent: nothing is shown for it.
+                Assert.Equal(string.Empty, emptyKeyMessage);
                 // The licence server's address is hidden, so the activation request fails: its
                 // refusal is shown, nothing is stored and the dialog keeps its no-licence state.
                 Assert.False(string.IsNullOrEmpty(refusal));

@@ -10,7 +10,7 @@ namespace App.Dialogs
     /// <summary>
     /// The licence dialog's Connect step: takes a licence key and has the licence server activate
     /// it for this machine. The dialog closes with OK only once the key was activated and stored;
-    /// an empty key or the server's refusal is shown in the dialog, which stays open.
+    /// an empty key is not sent, and the server's refusal is shown in the dialog, which stays open.
     /// </summary>
     internal sealed class ConnectDialog : Form
     {
@@ -28,7 +28,6 @@ namespace App.Dialogs
             ShowInTaskbar = false;
             ClientSize = new Size(420, 170);
 
-            Label keyLabel = new Label { Text = "Licence key:", Location = new Point(20, 20), Size = new Size(380, 20) };
             keyBox = new TextBox { Location = new Point(20, 44), Size = new Size(380, 24) };
             statusLabel = new Label { Location = new Point(20, 76), Size = new Size(380, 44), AutoEllipsis = true };
 
@@ -36,7 +35,6 @@ namespace App.Dialogs
             connectButton.Click += ConnectButton_Click;
             Button cancelButton = new Button { Text = ResourceStrings.agwv(7620), Location = new Point(314, 128), Size = new Size(88, 30), DialogResult = DialogResult.Cancel };
 
-            Controls.Add(keyLabel);
             Controls.Add(keyBox);
             Controls.Add(statusLabel);
             Controls.Add(connectButton);
@@ -50,7 +48,7 @@ namespace App.Dialogs
             string key = keyBox.Text.Trim();
             if (key.Length == 0)
             {
-                statusLabel.Text = "Enter the licence key first.";
+                keyBox.Focus();
                 return;
             }
 

@@ -57,12 +57,13 @@ namespace App.Docking3
         }
 
         /// <summary>
-        /// The texts of the message shown when GDI+ refuses a filtered image.
+        /// The texts of the message shown when GDI+ refuses a filtered image; their resources are
+        /// not in the build, so each gives its resource name.
         /// </summary>
         private static class ChildResources
         {
-            internal const string exceptionLimitsReached = "The image is too large for this operation.";
-            internal const string exceptionDisplayError = "Display error";
+            internal const string exceptionLimitsReached = nameof(exceptionLimitsReached);
+            internal const string exceptionDisplayError = nameof(exceptionDisplayError);
         }
 
         /// <summary>

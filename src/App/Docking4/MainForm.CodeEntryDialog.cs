@@ -33,8 +33,8 @@ namespace App.Docking4
                     gains[i].Value = decimal.TryParse(values[i], out value) ? Math.Max(0, Math.Min(65535, value)) : 1024;
                     Controls.Add(gains[i]);
                 }
-                Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Bounds = new Rectangle(90, 155, 75, 25) };
-                Button cancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Bounds = new Rectangle(175, 155, 75, 25) };
+                Button ok = new Button { Text = Resources2.ResourceStrings.agwv(7600), DialogResult = DialogResult.OK, Bounds = new Rectangle(90, 155, 75, 25) };
+                Button cancel = new Button { Text = Resources2.ResourceStrings.agwv(7620), DialogResult = DialogResult.Cancel, Bounds = new Rectangle(175, 155, 75, 25) };
                 Controls.Add(ok);
                 Controls.Add(cancel);
                 AcceptButton = ok;
