@@ -131,4 +131,41 @@ namespace Tests.P14
             Pump();
         }
     }
+
+    /// <summary>
+    /// The per-user data folders of this test run, set before any test and before the kit's own
+    /// paths are resolved.
+    /// </summary>
+    internal static class TestDataFolders
+    {
+        /// <summary>
+        /// Runs before any test: the per-user data folders (Mono takes them from XDG_CONFIG_HOME
+        /// and XDG_DATA_HOME) become fresh folders beside the tests. The program names its folder
+        /// after the folder it runs from, the same net48 in every checkout, so test runs of other
+        /// checkouts on the machine would otherwise read, write and delete this run's settings
+        /// and layout files between a window's close and the next window's start.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseOwnDataFolders()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "user-data");
+            string config = Path.Combine(folder, "config");
+            // An application domain that a test starts finds them set already.
+            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == config)
+                return;
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
+        }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>The compiler's mark of a module initializer, which net48 does not hold.</summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
+    }
 }

@@ -51,7 +51,7 @@ namespace Tests.P2
                 Timer driver = new Timer { Interval = 50 };
                 driver.Tick += (sender, args) =>
                 {
-                    Form open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != form);
+                    Form open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && f != form);
                     ConnectDialog connect = open as ConnectDialog;
                     if (connect == null && open != null && !confirmed)
                     {
