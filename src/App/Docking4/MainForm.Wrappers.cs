@@ -16,6 +16,7 @@ using Common2;
 using App.Docking2;
 using ImageViewer3;
 using gg;
+using App.Media2;
 using WeifenLuo.WinFormsUI.Docking;
 
 namespace App.Docking4
@@ -64,18 +65,9 @@ namespace App.Docking4
         internal static void ylz(object form, object owner) => ((Form)form).Owner = (Form)owner;
         internal static void yjh(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
         internal static void zbb(object form) => ((Form)form).Refresh();
-        internal static object yxe() => SystemFonts.DefaultFont;
-
-        /// <summary>Writes a line of text into the top left corner of an image.</summary>
-        internal static void yxx(object image, object text, object font)
-        {
-            if (image == null)
-                return;
-            using (Graphics graphics = Graphics.FromImage((Image)image))
-            {
-                graphics.DrawString((string)text, (Font)font, Brushes.White, 2f, 2f);
-            }
-        }
+        // Each image of a batch of raw files is saved as it is counted.
+        internal static object yxe() => System.Drawing.Imaging.ImageFormat.Png;
+        internal static void yxx(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
 
         /// <summary>The cursor shows the work in progress until EndWork.</summary>
         private void BeginWork() => Cursor.Current = Cursors.WaitCursor;
@@ -87,8 +79,8 @@ namespace App.Docking4
         internal static object zaw(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
         internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
         internal static void yma(object panel) => ((FilterPanel)panel).RefreshDisplay2();
-        internal static void ysj(object panel) => ((FilterPanel)panel).LoadSettings();
-        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.MainBitmap : ((AnimatedImagePanel)panel).Image;
+        internal static int ysj(object panel) => ((FilterPanel)panel).ValidateConfiguration();
+        internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.OverlayBitmap : ((AnimatedImagePanel)panel).Image;
         internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
         internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
         internal static object yzi(object panel) => ((FilterPanel)panel).MaskBitmap;
@@ -229,7 +221,7 @@ namespace App.Docking4
 
         internal static void WaitMilliseconds(int milliseconds) => System.Threading.Thread.Sleep(milliseconds);
         internal static bool IsBlank(object value) => value == null || string.IsNullOrEmpty(value as string);
-        internal static void SetText(object control, object text) => ((Control)control).Text = (string)text;
+        internal static void SetText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
         internal static void StopTimer(object timer) => ((Timer)timer).Stop();
 
         /// <summary>The paths sorted by name, or an empty list for none.</summary>
@@ -634,12 +626,6 @@ namespace App.Docking4
         internal static void InvalidateItem(object item) => ((ToolStripItem)item).Invalidate();
         internal static void SetItemImage(object item, object image) => ((ToolStripItem)item).Image = (Image)image;
         internal static bool IsItemEnabled(object item) => ((ToolStripItem)item).Enabled;
-
-        internal static void UpdateButton(object item, bool visible, bool enabled)
-        {
-            ((ToolStripItem)item).Visible = visible;
-            ((ToolStripItem)item).Enabled = enabled;
-        }
 
         // The status pane (ToolDockContent) shows the details of the current image (FileDetailsForm).
         internal static void AttachElement(object form, object content) => ((FileTools.FileDetailsForm)form).UpdateFileDetails((ImageDockContent)content);
@@ -1507,14 +1493,16 @@ namespace App.Docking4
                 pendingContent.SetTarget(null);
         }
 
-        // The navigation buttons of the bottom strip follow the current document.
+        // The navigation buttons of the bottom strip follow the navigation options built from the
+        // current document's frames (FrameLabelFormatter.BuildNavigation sets them).
         internal static string JoinText(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
-        internal static bool CanMoveNext(object content) => ((ImageDockContent)content).CurrentIndex < ((ImageDockContent)content).ItemCount - 1;
-        internal static bool CanMovePrevious(object content) => ((ImageDockContent)content).CurrentIndex > 0;
-        internal static bool IsSlot85Available(object content) => content != null;
-        internal static bool IsSlot82Available(object content) => ((ImageDockContent)content).ItemCount > 1;
-        internal static bool GetCaptionFlag(object content) => ((ImageDockContent)content).HasFrame();
-        internal static bool GetViewModeFlag(object content) => ((ImageDockContent)content).HasMultipleLayers();
+        internal static bool CanMoveNext(OptionSet options) => options.IsOptionG();
+        internal static bool CanMovePrevious(OptionSet options) => options.IsOptionF();
+        internal static bool CanMoveLast(OptionSet options) => options.IsOptionE();
+        internal static bool IsSlot85Available(OptionSet options) => options.IsOptionB();
+        internal static bool IsSlot82Available(OptionSet options) => options.IsOptionD();
+        internal static bool GetCaptionFlag(OptionSet options) => options.IsOptionH();
+        internal static bool GetViewModeFlag(OptionSet options) => options.IsOptionC();
         internal static bool IsElementEmpty(object content) => ((ImageDockContent)content).ActiveImage() == null;
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
         internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
@@ -1548,7 +1536,34 @@ namespace App.Docking4
         {
         }
 
-        private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e) => WriteLog(e.ClickedItem.Name);
+        /// <summary>
+        /// The strip's items have no Click handlers of their own: the four transform buttons turn or
+        /// mirror the current image (the cached transforms, through ApplyToCurrent), the others hand
+        /// the active document its action (ImageDockContent.HandleChange).
+        /// </summary>
+        private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e)
+        {
+            object item = GetClickedItem(e);
+            WriteLog((string)GetToolItemName(item));
+            if (item == FitWidthButton)
+                ApplyToCurrent(CachedCallbacks.FirstTransform ?? (CachedCallbacks.FirstTransform = CachedCallbacks.Instance.RunFirstTransform));
+            else if (item == ActualSizeButton)
+                ApplyToCurrent(CachedCallbacks.SecondTransform ?? (CachedCallbacks.SecondTransform = CachedCallbacks.Instance.RunSecondTransform));
+            else if (item == FitPageButton)
+                ApplyToCurrent(CachedCallbacks.ThirdTransform ?? (CachedCallbacks.ThirdTransform = CachedCallbacks.Instance.RunThirdTransform));
+            else if (item == RotateLeftButton)
+                ApplyToCurrent(CachedCallbacks.FourthTransform ?? (CachedCallbacks.FourthTransform = CachedCallbacks.Instance.RunFourthTransform));
+            ImageDockContent document = FindHostContent();
+            if (document == null)
+                return;
+            // Zoom in one level; crop mode on (74) and off (79), whose checks the document keeps opposite; the frame steps and play.
+            if (item == ZoomInButton) ApplyAction(document, fa.ActionKind.ArrangeAll);
+            else if (item == CachedSlot74) ApplyAction(document, fa.ActionKind.Activate);
+            else if (item == CachedSlot79) ApplyAction(document, fa.ActionKind.ResetLayout);
+            else if (item == NextButton) ApplyAction(document, fa.ActionKind.StepForward);
+            else if (item == PreviousButton) ApplyAction(document, fa.ActionKind.StepBackward);
+            else if (item == CachedSlot85) ApplyAction(document, fa.ActionKind.Advance);
+        }
 
         // Two documents compared (UpdateLayout2 and its picking of the two panes).
         private ImageDockContent ResolvePane(ImageDockContent content) =>
