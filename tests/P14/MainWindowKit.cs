@@ -103,6 +103,15 @@ namespace Tests.P14
             return method.Invoke(target, args);
         }
 
+        /// <summary>Presses a key on a window or document as the message loop hands it to ProcessCmdKey; whether it was handled.</summary>
+        public static bool Key(Control target, Keys key, int milliseconds = 200)
+        {
+            object[] args = { Message.Create(target.Handle, 0x100, (IntPtr)(int)(key & Keys.KeyCode), IntPtr.Zero), key };
+            bool handled = (bool)target.GetType().GetMethod("ProcessCmdKey", Any).Invoke(target, args);
+            Pump(milliseconds);
+            return handled;
+        }
+
         public static List<ImageDockContent> Documents(MainForm form)
         {
             return Field<DockPanel>(form, "dockPanel").Documents.OfType<ImageDockContent>().ToList();

@@ -94,14 +94,7 @@ namespace Tests.P14b
         protected ToolStripMenuItem MenuItem(string field) => Field<ToolStripMenuItem>(Main, field);
 
         /// <summary>Presses a key on the main window as the message loop hands it to ProcessCmdKey.</summary>
-        protected bool PressKey(Keys keys)
-        {
-            Message message = Message.Create(Main.Handle, 0x100, (IntPtr)(int)(keys & Keys.KeyCode), IntPtr.Zero);
-            object[] args = { message, keys };
-            bool handled = (bool)typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Main, args);
-            Pump(100);
-            return handled;
-        }
+        protected bool PressKey(Keys keys) => Kit.Key(Main, keys, 100);
 
         /// <summary>
         /// Runs open, which shows a modal dialog of type T, and the steps on that dialog once it
