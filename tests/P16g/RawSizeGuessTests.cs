@@ -6,17 +6,13 @@ using System.Windows.Forms;
 using ImageFilters2;
 using ResolutionPicker;
 using Xunit;
+using static Tests.P14.MainWindowKit;
 
 namespace Tests.P16g
 {
     [Collection("UI")]
     public class RawSizeGuessTests
     {
-        private static T Field<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(owner);
-        }
-
         [Fact]
         public void TheStartLabelOffersTheSizesThatFitTheFileAndTakesThePickedOne()
         {

@@ -5,17 +5,13 @@ using System.Reflection;
 using System.Windows.Forms;
 using App.Docking5;
 using Xunit;
+using static Tests.P14.MainWindowKit;
 
 namespace Tests.P16g
 {
     [Collection("UI")]
     public class YuvPanelTests
     {
-        private static T Field<T>(AnimatedImagePanel panel, string name)
-        {
-            return (T)typeof(AnimatedImagePanel).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(panel);
-        }
-
         private static void Click(Control control)
         {
             typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
