@@ -36,12 +36,21 @@ namespace Tests.P14
             }
         }
 
-        /// <summary>Shows the window; each modal form that opens is handed to answer (a message box when none), its text kept.</summary>
-        public static MainForm Open(List<string> messages, Func<Form, bool> answer = null)
+        /// <summary>Shows the window, without the stored settings and layout unless keepStoredFiles; each modal form that opens is handed to answer (a message box when none), its text kept.</summary>
+        public static MainForm Open(List<string> messages, Func<Form, bool> answer = null, bool keepStoredFiles = false)
         {
-            foreach (string path in StoredFiles)
-                File.Delete(path);
+            if (!keepStoredFiles)
+                DeleteStoredFiles();
             MainForm form = new MainForm(new string[0]);
+            AnswerModals(form, messages, answer);
+            form.Show();
+            Pump();
+            return form;
+        }
+
+        /// <summary>While form lives, each modal form that opens over it is handed to answer, else cancelled with its text kept.</summary>
+        public static void AnswerModals(Form form, List<string> messages, Func<Form, bool> answer = null)
+        {
             Timer closer = new Timer { Interval = 100 };
             closer.Tick += (s, e) =>
             {
@@ -57,9 +66,12 @@ namespace Tests.P14
             };
             closer.Start();
             form.Disposed += (s, e) => closer.Dispose();
-            form.Show();
-            Pump();
-            return form;
+        }
+
+        public static void DeleteStoredFiles()
+        {
+            foreach (string path in StoredFiles)
+                File.Delete(path);
         }
 
         private static IEnumerable<string> Texts(Control control)
@@ -77,8 +89,7 @@ namespace Tests.P14
         {
             form.Close();
             form.Dispose();
-            foreach (string path in StoredFiles)
-                File.Delete(path);
+            DeleteStoredFiles();
         }
 
         public static T Field<T>(object target, string name)
@@ -90,6 +101,15 @@ namespace Tests.P14
         {
             MethodInfo method = target.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length);
             return method.Invoke(target, args);
+        }
+
+        /// <summary>Presses a key on a window or document as the message loop hands it to ProcessCmdKey; whether it was handled.</summary>
+        public static bool Key(Control target, Keys key, int milliseconds = 200)
+        {
+            object[] args = { Message.Create(target.Handle, 0x100, (IntPtr)(int)(key & Keys.KeyCode), IntPtr.Zero), key };
+            bool handled = (bool)target.GetType().GetMethod("ProcessCmdKey", Any).Invoke(target, args);
+            Pump(milliseconds);
+            return handled;
         }
 
         public static List<ImageDockContent> Documents(MainForm form)
@@ -119,5 +139,42 @@ namespace Tests.P14
             }
             Pump();
         }
+    }
+
+    /// <summary>
+    /// The per-user data folders of this test run, set before any test and before the kit's own
+    /// paths are resolved.
+    /// </summary>
+    internal static class TestDataFolders
+    {
+        /// <summary>
+        /// Runs before any test: the per-user data folders (Mono takes them from XDG_CONFIG_HOME
+        /// and XDG_DATA_HOME) become fresh folders beside the tests. The program names its folder
+        /// after the folder it runs from, the same net48 in every checkout, so test runs of other
+        /// checkouts on the machine would otherwise read, write and delete this run's settings
+        /// and layout files between a window's close and the next window's start.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void UseOwnDataFolders()
+        {
+            string folder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "user-data");
+            string config = Path.Combine(folder, "config");
+            // An application domain that a test starts finds them set already.
+            if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == config)
+                return;
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(folder, "data"));
+        }
+    }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>The compiler's mark of a module initializer, which net48 does not hold.</summary>
+    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
+    internal sealed class ModuleInitializerAttribute : Attribute
+    {
     }
 }

@@ -51,7 +51,7 @@ namespace Tests.P2
                 Timer driver = new Timer { Interval = 50 };
                 driver.Tick += (sender, args) =>
                 {
-                    Form open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f != form);
+                    Form open = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible && f.Modal && f != form);
                     ConnectDialog connect = open as ConnectDialog;
                     if (connect == null && open != null && !confirmed)
                     {
@@ -76,7 +76,8 @@ namespace Tests.P2
                 driver.Dispose();
 
                 Assert.True(confirmed);
-                Assert.Equal("Enter the licence key first.", emptyKeyMessage);
+                // An empty key is not sent: nothing is shown for it.
+                Assert.Equal(string.Empty, emptyKeyMessage);
                 // The licence server's address is hidden, so the activation request fails: its
                 // refusal is shown, nothing is stored and the dialog keeps its no-licence state.
                 Assert.False(string.IsNullOrEmpty(refusal));
