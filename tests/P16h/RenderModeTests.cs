@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using App.Docking3;
 using App.Docking4;
@@ -38,9 +37,7 @@ namespace Tests.P16h
             {
                 OpenFiles(form, path);
                 ImageDockContent document = Documents(form).Single();
-                object[] key = { Message.Create(form.Handle, 0x100, (IntPtr)(int)(Keys.Control | Keys.J), IntPtr.Zero), Keys.Control | Keys.J };
-                typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, key);
-                Pump();
+                Key(form, Keys.Control | Keys.J, 300);
                 Widgets2.ComboBoxPanel mode = Field<Widgets2.ComboBoxPanel>(Field<EditorPanel>(form.ActiveContent, "editor"), "ExtraA");
                 // A green site: demosaiced it takes its neighbours' red and blue.
                 Func<int> pixel = () => document.ImageSnapshot.GetPixel(3, 2).ToArgb();
