@@ -173,6 +173,7 @@ namespace App.Editing
             TitleLabel = new App.Controls2.LabeledNumericField(Label(143300, 143314), 1m, 65536m, 1280m, 720m);
             SetNodeKeyValue(TitleLabel, Label(143300, 143314), Label(143322, 143338));
             AttachNgChanged(TitleLabel, new EventHandler(OnYuvChanged));
+            AttachNgSelected(TitleLabel, new EventHandler(OnYuvSizeGuess));
             AddNodeControl(FolderNode, TitleLabel);
             SubtitleLabel = AddChoice(FolderNode, Label(143548, 143572), (string[])SelectionKey, OnYuvChanged);
             ToolbarItem = AddChoice(FolderNode, string.Empty, new string[] { "0", "1", "2" }, OnYuvChanged);
@@ -221,6 +222,15 @@ namespace App.Editing
             if (handler != null)
             {
                 handler(this, new LoadEventArgs(kind, section));
+            }
+        }
+
+        /// <summary>The YUV size guess: the sizes the file holds in the document's format, the picked one applied.</summary>
+        private void OnYuvSizeGuess(object sender, EventArgs e)
+        {
+            if (!isUpdating && ItemBz != null && IsSorted)
+            {
+                TryBrowseAndApply((ImageDockContent)currentItem, ((ImageDockContent)currentItem).Metrics.Format, true);
             }
         }
 

@@ -18,7 +18,8 @@ namespace App.Editing
         /// <summary>Applies the sharpen controls to the current document.</summary>
         private void grj(bool notify) { ApplyControlValues(notify); }
 
-        private bool ValidateEdit(bool commit) { return Validate(); }
+        /// <summary>A YUV size picked by the size guess is applied as an edit of the YUV fields.</summary>
+        private bool ValidateEdit(bool commit) { OnYuvChanged(this, System.EventArgs.Empty); return IsSorted; }
 
         /// <summary>Applies the sharpen controls when the sharpen timer fires.</summary>
         private void CommitLayout(bool enabled) { ApplyControlValues(true); }
