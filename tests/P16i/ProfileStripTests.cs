@@ -151,7 +151,7 @@ namespace Tests.P16i
         }
 
         [Fact]
-        public void ExportAndImportEndAtTheirHiddenFileFilter()
+        public void ExportImportAndOpenEndAtTheirHiddenFileFilter()
         {
             // Export with Control offers every section the document has, the raw decode first;
             // then the file dialog refuses its filter (a hidden string, no "|"), before any file.
@@ -164,6 +164,8 @@ namespace Tests.P16i
             Assert.Equal(Localization2.MessageLookup.Describe(S(128196)), offered[0]);
             HoldControl(false);
             Assert.Throws<ArgumentException>(() => menu.Items[5].PerformClick());
+            // Open (a profile file applied to the document) ends at its own hidden filter too.
+            Assert.IsType<ArgumentException>(Assert.Throws<TargetInvocationException>(() => Click(Field<Control>(strip, "openButton"))).InnerException);
         }
 
         [Fact]
