@@ -21,7 +21,9 @@ namespace Tests.P9
             // The main window as the launcher makes it once the licence check passes; a document
             // and the preview pane as it makes them (CreateDocument, EnsureSecondaryView, BindPreview).
             var main = new MainForm(new string[0]);
+            Tests.P14.MainWindowKit.AnswerModals(main, new System.Collections.Generic.List<string>());
             var document = new ImageDockContent(bitmap, main, main);
+            try
             {
                 // A 120x60 view at 1:1, moved 150 across and 60 down.
                 document.ClientSize = new Size(120, 60);
@@ -48,6 +50,11 @@ namespace Tests.P9
                     Assert.NotEqual(accent.ToArgb(), shot.GetPixel(left + 8, top + 8).ToArgb());
                     Assert.NotEqual(accent.ToArgb(), shot.GetPixel(1, 1).ToArgb());
                 }
+            }
+            finally
+            {
+                document.Dispose();
+                main.Dispose();
             }
         }
     }
