@@ -29,7 +29,7 @@ namespace Tests.P16f
         private readonly EditorPanel editor;
         private Func<Form, bool> nextDialog;
 
-        private static void WriteMosaic(string file, int divisor)
+        internal static void WriteMosaic(string file, int divisor)
         {
             byte[] data = new byte[8 * 6 * 2];
             for (int i = 0; i < data.Length; i++)
