@@ -58,8 +58,16 @@ namespace Tests.P14
                 {
                     if (other == form || !other.Modal || !other.Visible)
                         continue;
-                    if (answer != null && answer(other))
-                        continue;
+                    // An answer that throws cancels its form, with the exception kept, so the test fails instead of hanging.
+                    try
+                    {
+                        if (answer != null && answer(other))
+                            continue;
+                    }
+                    catch (Exception ex)
+                    {
+                        messages.Add(ex.ToString());
+                    }
                     messages.Add(other.Text + ": " + string.Join(" ", Texts(other)));
                     other.DialogResult = DialogResult.Cancel;
                 }
