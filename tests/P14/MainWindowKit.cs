@@ -82,6 +82,49 @@ namespace Tests.P14
                 File.Delete(path);
         }
 
+        /// <summary>Fills the raw-open dialog as the user would (size and bit depth) and presses OK.</summary>
+        public static void FillRawDialog(ImageFilters2.FilterPanel panel, int width, int height, int depthIndex = 0)
+        {
+            Field<TextBox>(panel, "WidthBox").Text = width.ToString();
+            Field<TextBox>(panel, "HeightBox").Text = height.ToString();
+            Field<ComboBox>(panel, "AspectBox").SelectedIndex = depthIndex;
+            panel.PreviewControl.PerformClick();
+        }
+
+        /// <summary>Sets the YUV panel to NV12 frames of the given size, as the user would.</summary>
+        public static void FillYuvPanel(App.Docking5.AnimatedImagePanel panel, int width, int height)
+        {
+            Field<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
+            Field<TextBox>(panel, "commandHost").Text = width.ToString();
+            Field<TextBox>(panel, "heightBox").Text = height.ToString();
+        }
+
+        /// <summary>
+        /// The main window's YUV open of path past its licence check (the YUV panel asks the
+        /// format), the document made shown as the window shows a new one.
+        /// </summary>
+        public static ImageDockContent OpenYuv(MainForm form, string path)
+        {
+            typeof(MainForm).GetField("cacheInvalid", Any).SetValue(form, true);
+            ImageDockContent document = null;
+            Xunit.Assert.Equal(0, form.ProcessImageAt(ref document, path, new[] { path }, 0));
+            Call(form, "ShowDocumentWithCallback", document, Delegate.CreateDelegate(typeof(Action<ImageDockContent>), form, "OnDocumentShown"));
+            Pump();
+            return document;
+        }
+
+        /// <summary>8-bit 8x6 RGGB frames of red 160, green 80, blue 40 on every site of its colour, divided by divisor.</summary>
+        public static void WriteMosaic(string file, int divisor, int frames = 2)
+        {
+            byte[] data = new byte[8 * 6 * frames];
+            for (int i = 0; i < data.Length; i++)
+            {
+                int x = i % 8, y = i / 8 % 6;
+                data[i] = (byte)((y % 2 == 0 ? (x % 2 == 0 ? 160 : 80) : (x % 2 == 0 ? 80 : 40)) / divisor);
+            }
+            File.WriteAllBytes(file, data);
+        }
+
         private static IEnumerable<string> Texts(Control control)
         {
             foreach (Control child in control.Controls)

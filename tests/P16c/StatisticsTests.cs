@@ -43,10 +43,7 @@ namespace Tests.P16c
                 FilterPanel panel = dialog as FilterPanel;
                 if (panel == null)
                     return false;
-                Field<TextBox>(panel, "WidthBox").Text = "8";
-                Field<TextBox>(panel, "HeightBox").Text = "6";
-                Field<ComboBox>(panel, "AspectBox").SelectedIndex = 0;
-                panel.PreviewControl.PerformClick();
+                FillRawDialog(panel, 8, 6);
                 return true;
             });
             OpenFiles(main, WriteBayer("bright.raw", 1));
@@ -69,12 +66,8 @@ namespace Tests.P16c
 
         private string WriteBayer(string name, int divisor)
         {
-            byte[] data = new byte[8 * 6];
-            for (int y = 0; y < 6; y++)
-                for (int x = 0; x < 8; x++)
-                    data[y * 8 + x] = (byte)((y % 2 == 0 ? (x % 2 == 0 ? 160 : 80) : (x % 2 == 0 ? 80 : 40)) / divisor);
             string path = Path.Combine(folder, name);
-            File.WriteAllBytes(path, data);
+            WriteMosaic(path, divisor, 1);
             return path;
         }
 

@@ -31,12 +31,9 @@ namespace Tests.P16e
                 if (panel == null)
                     return false;
                 dialogs++;
-                Field<TextBox>(panel, "WidthBox").Text = "8";
-                Field<TextBox>(panel, "HeightBox").Text = "6";
-                Field<ComboBox>(panel, "AspectBox").SelectedIndex = 0;
                 ((CheckBox)Field<Control>(panel, "sourceBox")).Checked = true;
                 Field<TextBox>(panel, "folderTextBox").Text = target;
-                panel.PreviewControl.PerformClick();
+                FillRawDialog(panel, 8, 6);
                 return true;
             });
             try

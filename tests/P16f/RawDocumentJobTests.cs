@@ -29,17 +29,6 @@ namespace Tests.P16f
         private readonly EditorPanel editor;
         private Func<Form, bool> nextDialog;
 
-        internal static void WriteMosaic(string file, int divisor)
-        {
-            byte[] data = new byte[8 * 6 * 2];
-            for (int i = 0; i < data.Length; i++)
-            {
-                int x = i % 8, y = i / 8 % 6;
-                data[i] = (byte)((y % 2 == 0 ? (x % 2 == 0 ? 160 : 80) : (x % 2 == 0 ? 80 : 40)) / divisor);
-            }
-            File.WriteAllBytes(file, data);
-        }
-
         public RawDocumentJobTests()
         {
             WriteMosaic(path, 1);
@@ -48,17 +37,12 @@ namespace Tests.P16f
                 FilterPanel raw = dialog as FilterPanel;
                 if (raw == null)
                     return nextDialog != null && nextDialog(dialog);
-                Field<TextBox>(raw, "WidthBox").Text = "8";
-                Field<TextBox>(raw, "HeightBox").Text = "6";
-                Field<ComboBox>(raw, "AspectBox").SelectedIndex = 0;
-                raw.PreviewControl.PerformClick();
+                FillRawDialog(raw, 8, 6);
                 return true;
             });
             OpenFiles(form, path);
             document = Documents(form).Single();
-            object[] key = { Message.Create(form.Handle, 0x100, (IntPtr)(int)(Keys.Control | Keys.J), IntPtr.Zero), Keys.Control | Keys.J };
-            typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, key);
-            Pump();
+            Key(form, Keys.Control | Keys.J, 300);
             editor = Field<EditorPanel>(form.ActiveContent, "editor");
             Assert.Same(document, Field<object>(editor, "currentItem"));
         }

@@ -30,22 +30,14 @@ namespace Tests.P16f
                 AnimatedImagePanel panel = dialog as AnimatedImagePanel;
                 if (panel == null)
                     return false;
-                Field<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
-                Field<TextBox>(panel, "commandHost").Text = "16";
-                Field<TextBox>(panel, "heightBox").Text = "8";
+                FillYuvPanel(panel, 16, 8);
                 Field<Button>(panel, "buttonPanel").PerformClick();
                 return true;
             });
             try
             {
-                typeof(MainForm).GetField("cacheInvalid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, true);
-                ImageDockContent document = null;
-                Assert.Equal(0, form.ProcessImageAt(ref document, path, new[] { path }, 0));
-                Call(form, "ShowDocumentWithCallback", document, Delegate.CreateDelegate(typeof(Action<ImageDockContent>), form, "OnDocumentShown"));
-                Pump();
-                object[] key = { Message.Create(form.Handle, 0x100, (IntPtr)(int)(Keys.Control | Keys.J), IntPtr.Zero), Keys.Control | Keys.J };
-                typeof(MainForm).GetMethod("ProcessCmdKey", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(form, key);
-                Pump();
+                ImageDockContent document = OpenYuv(form, path);
+                Key(form, Keys.Control | Keys.J, 300);
                 EditorPanel editor = Field<EditorPanel>(form.ActiveContent, "editor");
                 App.Controls2.LabeledNumericField size = Field<App.Controls2.LabeledNumericField>(editor, "TitleLabel");
                 Assert.Equal(16m, size.GetFirstValue());

@@ -25,17 +25,10 @@ namespace Tests.P16g
             using (var panel = new AnimatedImagePanel(null))
             {
                 panel.Device.FilePath = path;
-                Get<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
-                Get<TextBox>(panel, "commandHost").Text = "16";
-                Get<TextBox>(panel, "heightBox").Text = "8";
+                Kit.FillYuvPanel(panel, 16, 8);
                 Assert.True(panel.LoadSettings());
                 return panel.Device;
             }
-        }
-
-        private static T Get<T>(object owner, string name)
-        {
-            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
         }
 
         [Fact]
@@ -51,8 +44,8 @@ namespace Tests.P16g
                 var viewer = new ImageViewer2.ImageViewerForm(Setup(dark, 60), Setup(light, 200), main, null, null, null, null, null, null);
                 viewer.Show();
                 Kit.Pump();
-                Color left = Tests.P10.ViewerTestKit.PaintedCentre(Get<Control>(viewer, "LeftPlaceholder"));
-                Color right = Tests.P10.ViewerTestKit.PaintedCentre(Get<Control>(viewer, "RightPlaceholder"));
+                Color left = Tests.P10.ViewerTestKit.PaintedCentre(Kit.Field<Control>(viewer, "LeftPlaceholder"));
+                Color right = Tests.P10.ViewerTestKit.PaintedCentre(Kit.Field<Control>(viewer, "RightPlaceholder"));
                 // Neutral chroma: each side shows its file's grey.
                 Assert.Equal(Color.FromArgb(60, 60, 60).ToArgb(), left.ToArgb());
                 Assert.Equal(Color.FromArgb(200, 200, 200).ToArgb(), right.ToArgb());
@@ -62,9 +55,9 @@ namespace Tests.P16g
                 Kit.Call(viewer, "ProcessCmdKey", new Message(), Keys.Space);
                 Kit.Pump();
                 Assert.Equal(before + 1, messages.Count);
-                Assert.True(Get<bool>(viewer, "IsLocked"));
+                Assert.True(Kit.Field<bool>(viewer, "IsLocked"));
                 // So does the screenshot button, before its file dialog.
-                Get<ToolStripItem>(viewer, "buttonHandle").PerformClick();
+                Kit.Field<ToolStripItem>(viewer, "buttonHandle").PerformClick();
                 Kit.Pump();
                 Assert.Equal(before + 2, messages.Count);
                 viewer.Close();

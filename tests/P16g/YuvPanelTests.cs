@@ -28,9 +28,7 @@ namespace Tests.P16g
                 using (var panel = new AnimatedImagePanel(null))
                 {
                     panel.Device.FilePath = path;
-                    Field<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
-                    Field<TextBox>(panel, "commandHost").Text = "16";
-                    Field<TextBox>(panel, "heightBox").Text = "8";
+                    FillYuvPanel(panel, 16, 8);
 
                     // Preset mode: the second preset is shown in the grid, which cannot be edited.
                     Field<ComboBox>(panel, "countSource").SelectedIndex = 1;

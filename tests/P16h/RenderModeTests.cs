@@ -21,16 +21,13 @@ namespace Tests.P16h
         {
             // One 8x6 RGGB frame of red 160, green 80, blue 40, opened through the raw-open dialog.
             string path = Path.Combine(Path.GetTempPath(), "p16h-" + Guid.NewGuid().ToString("N") + ".raw");
-            File.WriteAllBytes(path, Enumerable.Range(0, 48).Select(i => (byte)(i / 8 % 2 == 0 ? (i % 2 == 0 ? 160 : 80) : (i % 2 == 0 ? 80 : 40))).ToArray());
+            WriteMosaic(path, 1, 1);
             MainForm form = Open(new List<string>(), dialog =>
             {
                 FilterPanel raw = dialog as FilterPanel;
                 if (raw == null)
                     return false;
-                Field<TextBox>(raw, "WidthBox").Text = "8";
-                Field<TextBox>(raw, "HeightBox").Text = "6";
-                Field<ComboBox>(raw, "AspectBox").SelectedIndex = 0;
-                raw.PreviewControl.PerformClick();
+                FillRawDialog(raw, 8, 6);
                 return true;
             });
             try

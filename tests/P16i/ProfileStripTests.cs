@@ -33,22 +33,13 @@ namespace Tests.P16i
 
         public ProfileStripTests()
         {
-            byte[] data = new byte[8 * 6 * 2];
-            for (int i = 0; i < data.Length; i++)
-            {
-                int x = i % 8, y = i / 8 % 6;
-                data[i] = (byte)(y % 2 == 0 ? (x % 2 == 0 ? 160 : 80) : (x % 2 == 0 ? 80 : 40));
-            }
-            File.WriteAllBytes(path, data);
+            WriteMosaic(path, 1);
             form = Open(messages, dialog =>
             {
                 FilterPanel raw = dialog as FilterPanel;
                 if (raw == null)
                     return nextDialog != null && nextDialog(dialog);
-                Field<TextBox>(raw, "WidthBox").Text = "8";
-                Field<TextBox>(raw, "HeightBox").Text = "6";
-                Field<ComboBox>(raw, "AspectBox").SelectedIndex = 0;
-                raw.PreviewControl.PerformClick();
+                FillRawDialog(raw, 8, 6);
                 return true;
             });
             OpenFiles(form, path);

@@ -44,19 +44,13 @@ namespace Tests.P16i
                 AnimatedImagePanel panel = dialog as AnimatedImagePanel;
                 if (panel == null)
                     return false;
-                Field<ComboBox>(panel, "aspectBox").SelectedIndex = 3;
-                Field<TextBox>(panel, "commandHost").Text = "16";
-                Field<TextBox>(panel, "heightBox").Text = "8";
+                FillYuvPanel(panel, 16, 8);
                 Field<Button>(panel, "buttonPanel").PerformClick();
                 return true;
             });
             try
             {
-                typeof(MainForm).GetField("cacheInvalid", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, true);
-                ImageDockContent document = null;
-                Assert.Equal(0, form.ProcessImageAt(ref document, path, new[] { path }, 0));
-                Call(form, "ShowDocumentWithCallback", document, Delegate.CreateDelegate(typeof(Action<ImageDockContent>), form, "OnDocumentShown"));
-                Pump();
+                ImageDockContent document = OpenYuv(form, path);
                 Key(form, Keys.Control | Keys.J, 300);
                 EditorPanel editor = Field<EditorPanel>(form.ActiveContent, "editor");
                 App.Controls2.LabeledNumericField size = Field<App.Controls2.LabeledNumericField>(editor, "TitleLabel");

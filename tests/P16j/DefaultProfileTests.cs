@@ -41,10 +41,7 @@ namespace Tests.P16j
                 FilterPanel raw = dialog as FilterPanel;
                 if (raw == null)
                     return nextDialog != null && nextDialog(dialog) || AnswerYes(dialog);
-                Field<TextBox>(raw, "WidthBox").Text = "8";
-                Field<TextBox>(raw, "HeightBox").Text = "6";
-                Field<ComboBox>(raw, "AspectBox").SelectedIndex = 0;
-                raw.PreviewControl.PerformClick();
+                FillRawDialog(raw, 8, 6);
                 return true;
             });
             document = OpenMosaic();
@@ -74,7 +71,7 @@ namespace Tests.P16j
         {
             string path = Path.Combine(Path.GetTempPath(), "p16j-" + Guid.NewGuid().ToString("N") + ".raw");
             files.Add(path);
-            Tests.P16f.RawDocumentJobTests.WriteMosaic(path, 1);
+            WriteMosaic(path, 1);
             OpenFiles(form, path);
             return Documents(form).Single(d => !d.Equals(document));
         }
