@@ -72,17 +72,7 @@ namespace Tests.P10
             {
                 Control left = ViewerTestKit.Field<Control>(viewer, "ScrollHost");
                 ToolStripButton swap = ViewerTestKit.Field<ToolStripButton>(viewer, "offsetLabel");
-                Assert.Equal(Color.Red.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-                ViewerTestKit.RaiseItem(swap, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                Assert.Equal(Color.Blue.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-                ViewerTestKit.RaiseItem(swap, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                Assert.Equal(Color.Red.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-
-                // Enter does the same from the keyboard: down swaps, up restores.
-                ViewerTestKit.Press(viewer, Keys.Return);
-                Assert.Equal(Color.Blue.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-                ViewerTestKit.Raise(viewer, "OnKeyUp", new KeyEventArgs(Keys.Return));
-                Assert.Equal(Color.Red.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
+                ViewerTestKit.AssertHoldingShowsTheRightOnTheLeft(viewer, left, swap);
             }
             finally
             {

@@ -100,17 +100,7 @@ namespace Tests.P10
             {
                 Control left = ViewerTestKit.Field<Control>(viewer, "LeftPlaceholder");
                 ToolStripButton flip = ViewerTestKit.Field<ToolStripButton>(viewer, "addressItem");
-                Assert.Equal(Color.Red.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-                ViewerTestKit.RaiseItem(flip, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                Assert.Equal(Color.Blue.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-                ViewerTestKit.RaiseItem(flip, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
-                Assert.Equal(Color.Red.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-
-                // Enter holds it from the keyboard until the key comes up.
-                ViewerTestKit.Press(viewer, Keys.Return);
-                Assert.Equal(Color.Blue.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
-                ViewerTestKit.Raise(viewer, "OnKeyUp", new KeyEventArgs(Keys.Return));
-                Assert.Equal(Color.Red.ToArgb(), ViewerTestKit.PaintedCentre(left).ToArgb());
+                ViewerTestKit.AssertHoldingShowsTheRightOnTheLeft(viewer, left, flip);
             }
             finally
             {

@@ -66,6 +66,23 @@ namespace Tests.P10
             return bitmap;
         }
 
+        /// <summary>
+        /// With red on the left and blue on the right: holding the button, or Enter from the
+        /// keyboard, shows the right side on the left until it comes up.
+        /// </summary>
+        public static void AssertHoldingShowsTheRightOnTheLeft(Form viewer, Control left, ToolStripItem button)
+        {
+            Xunit.Assert.Equal(Color.Red.ToArgb(), PaintedCentre(left).ToArgb());
+            RaiseItem(button, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
+            Xunit.Assert.Equal(Color.Blue.ToArgb(), PaintedCentre(left).ToArgb());
+            RaiseItem(button, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
+            Xunit.Assert.Equal(Color.Red.ToArgb(), PaintedCentre(left).ToArgb());
+            Press(viewer, Keys.Return);
+            Xunit.Assert.Equal(Color.Blue.ToArgb(), PaintedCentre(left).ToArgb());
+            Raise(viewer, "OnKeyUp", new KeyEventArgs(Keys.Return));
+            Xunit.Assert.Equal(Color.Red.ToArgb(), PaintedCentre(left).ToArgb());
+        }
+
         public static void Press(Form form, Keys key)
         {
             MethodInfo method = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
