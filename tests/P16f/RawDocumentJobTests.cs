@@ -15,48 +15,13 @@ using static Tests.P14.MainWindowKit;
 
 namespace Tests.P16f
 {
-    /// <summary>
-    /// A raw RGGB document opened by the main window through its raw-open dialog (red 160, green 80,
-    /// blue 40 on every site of its colour, two 8x6 frames), with the editor pane shown (Ctrl+J).
-    /// </summary>
+    /// <summary>Jobs of the editor pane on a raw document opened by the main window (RawDocumentTest).</summary>
     [Collection("UI")]
-    public class RawDocumentJobTests : IDisposable
+    public class RawDocumentJobTests : Tests.P14.RawDocumentTest
     {
-        private readonly string path = Path.Combine(Path.GetTempPath(), "p16f-" + Guid.NewGuid().ToString("N") + ".raw");
-        private readonly List<string> messages = new List<string>();
-        private readonly MainForm form;
-        private readonly ImageDockContent document;
-        private readonly EditorPanel editor;
-        private Func<Form, bool> nextDialog;
-
         public RawDocumentJobTests()
         {
-            WriteMosaic(path, 1);
-            form = Open(messages, dialog =>
-            {
-                FilterPanel raw = dialog as FilterPanel;
-                if (raw == null)
-                    return nextDialog != null && nextDialog(dialog);
-                FillRawDialog(raw, 8, 6);
-                return true;
-            });
-            OpenFiles(form, path);
-            document = Documents(form).Single();
-            Key(form, Keys.Control | Keys.J, 300);
-            editor = Field<EditorPanel>(form.ActiveContent, "editor");
             Assert.Same(document, Field<object>(editor, "currentItem"));
-        }
-
-        public void Dispose()
-        {
-            Close(form);
-            File.Delete(path);
-        }
-
-        private static void Click(Control button, int pump = 600)
-        {
-            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
-            Pump(pump);
         }
 
         [Fact]

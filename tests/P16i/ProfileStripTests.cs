@@ -21,45 +21,19 @@ namespace Tests.P16i
     /// two 8x6 frames).
     /// </summary>
     [Collection("UI")]
-    public class ProfileStripTests : IDisposable
+    public class ProfileStripTests : Tests.P14.RawDocumentTest
     {
-        private readonly string path = Path.Combine(Path.GetTempPath(), "p16i-" + Guid.NewGuid().ToString("N") + ".raw");
-        private readonly List<string> messages = new List<string>();
-        private readonly MainForm form;
-        private readonly ImageDockContent document;
-        private readonly EditorPanel editor;
         private readonly ProfileEditor strip;
-        private Func<Form, bool> nextDialog;
 
         public ProfileStripTests()
         {
-            WriteMosaic(path, 1);
-            form = Open(messages, dialog =>
-            {
-                FilterPanel raw = dialog as FilterPanel;
-                if (raw == null)
-                    return nextDialog != null && nextDialog(dialog);
-                FillRawDialog(raw, 8, 6);
-                return true;
-            });
-            OpenFiles(form, path);
-            document = Documents(form).Single();
-            Key(form, Keys.Control | Keys.J, 300);
-            editor = Field<EditorPanel>(form.ActiveContent, "editor");
             strip = Field<ProfileEditor>(form.ActiveContent, "profileEditor");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             HoldControl(false);
-            Close(form);
-            File.Delete(path);
-        }
-
-        private static void Click(Control button, int pump = 600)
-        {
-            typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(button, new object[] { EventArgs.Empty });
-            Pump(pump);
+            base.Dispose();
         }
 
         /// <summary>Control held down as Mono's X11 keyboard records it (Control.ModifierKeys reads it).</summary>
