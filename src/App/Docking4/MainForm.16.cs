@@ -120,6 +120,12 @@ namespace App.Docking4
                 BeginInvokeAction(this, new Action(EnsureVisible));
             }
             BeginInvokeAction(this, new Action(ScheduleFlush));
+            // In trace mode the start-up paths are opened and the run the options ask for ends the
+            // program; it is posted so it runs on the shown window.
+            if (traceEnabled)
+            {
+                BeginInvokeAction(this, new Action(RestoreContents));
+            }
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ScheduleFlush()

@@ -421,6 +421,29 @@ namespace App.Docking4
                     TraceLine(string.Concat((string)LoadString(216368), GetCaptionText(content), (string)LoadString(181062), GetContentSource(content)));
                 }
                 FinishLoading();
+                // The command and flash options are steps on the opened document; the compare, page
+                // and export options then take over the run and end the program themselves.
+                ImageDockContent opened = GetActiveContent(dockPanel) as ImageDockContent;
+                if (currentName != null)
+                {
+                    HandleCommand(opened);
+                }
+                FlashTarget(opened);
+                if (isShowingDiff || isDiffAllowed)
+                {
+                    RunCompareSequence();
+                    return;
+                }
+                if (isFloatingResizable)
+                {
+                    RefreshDocuments(opened);
+                    return;
+                }
+                if (dockStateCache != null)
+                {
+                    ExportDocumentImage(opened);
+                    return;
+                }
                 // Layout is applied once before the active document is chosen and again afterwards
                 // on both branches. The trace lines around this step then show the state before
                 // and after that choice.
@@ -460,8 +483,8 @@ namespace App.Docking4
         }
 
         /// <summary>
-        /// This differs from RestoreContents only in using the full layout and in logging pane
-        /// sizes instead of the active document.
+        /// This differs from RestoreContents only in using the full layout, in logging pane sizes
+        /// instead of the active document, and in taking no option steps or runs.
         /// </summary>
         private void RebuildLayout()
         {
