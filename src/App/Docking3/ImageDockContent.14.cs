@@ -280,7 +280,7 @@ namespace App.Docking3
 
       protected override bool ProcessDialogKey(Keys keyData)
       {
-         return ProcessDialogShortcut(this, keyData);
+         return base.ProcessDialogKey(keyData);
       }
 
       private void HandleMouseDown(object sender, MouseEventArgs e)

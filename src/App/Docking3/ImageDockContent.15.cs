@@ -169,7 +169,6 @@ public partial class ImageDockContent : DockContent, IDockContentListImageProvid
     internal static void DequeueContent(object form, object c) => ((MainForm)form).SetRightAutoHide((ImageDockContent)c);
     internal static void ResetLayout(object form) => ((MainForm)form).UpdateLayout2();
     internal static void RefreshPanes(object form) => ((MainForm)form).CaptureToFile();
-    internal static bool ProcessDialogShortcut(object f, Keys e) => ((ImageDockContent)f).ProcessDialogKey(e);
     /// <summary>
     /// When the control spans several monitors, the screen holding the largest part of it is
     /// returned.
