@@ -183,9 +183,9 @@ namespace App.Docking4
             DockContent content = (DockContent)dockPanel.ActiveDocument;
             if (content != null && content is ImageDockContent)
             {
-                // Header and back button are enabled only while the active document holds an
-                // image.
-                if (((ImageDockContent)content).IsEngaged())
+                // Header and back button are enabled only while the active document has a
+                // source besides its image: its raw data or its samples.
+                if (((ImageDockContent)content).IsSelected() || ((ImageDockContent)content).IsEngaged())
                 {
                     panel.Header.Enabled = true;
                     panel.BackButton.Enabled = true;

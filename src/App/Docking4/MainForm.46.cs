@@ -58,7 +58,7 @@ namespace App.Docking4
             // A cached result is used only when tab index 1 of the histogram header is selected. A
             // selection is scaled only when the histogram pane floats. Every other case builds a
             // thumbnail from the preview bitmap.
-            if (document.PressedImage() != null && histogramSelected)
+            if (document.IsSelected() && histogramSelected)
             {
                 ColorPanel cached = GetCachedResult(document, region, options);
                 AddDocumentToSink(activeDocument, cached);

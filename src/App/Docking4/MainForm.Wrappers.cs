@@ -1822,10 +1822,10 @@ namespace App.Docking4
         }
 
         /// <summary>
-        /// The histogram pane shows the document's statistics from the source its combo names:
-        /// the decoded frame (of the crop area when one is set) or the raw result where the
-        /// document has them, else the shown image. Nothing happens while isActive is set or
-        /// without a live pane.
+        /// The histogram pane shows the document's statistics from the source its combo names,
+        /// which offers the sources the document has: the decoded frame (of the crop area when
+        /// one is set), the raw result per Bayer site, else the shown image. Nothing happens
+        /// while isActive is set or without a live pane.
         /// </summary>
         public void RenderElement(ImageDockContent document)
         {
@@ -1837,10 +1837,10 @@ namespace App.Docking4
                 return;
             }
             ImageOptions mode = GetCropMode(document);
-            int source = GetSelectedIndex(pendingContent.Header);
-            if (source == 2 && document.IsEngaged())
+            ApplyDockState(pendingContent, document.IsSelected(), document.IsEngaged());
+            if (IsDockPanelFloating(pendingContent) && document.IsEngaged())
                 pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
-            else if (source == 1 && document.PressedImage() != null)
+            else if (IsDockPanelVisible(pendingContent) && document.IsSelected())
                 SetDockDocument(pendingContent, GetCachedResult(document, GetCropRectangle(document, mode), mode));
             else
                 SetDockBitmap(pendingContent, GetPreviewBitmap(document));
