@@ -88,7 +88,7 @@ namespace App.Docking4
                 ImageOptionsDialog dialog = new ImageOptionsDialog(ywb(header), ywc(header), (string)ywdc(header), ywe(header), ywf(header), ywg(header), mode, frameRate, looping);
                 try
                 {
-                    if (ShowDialogFor(dialog, this) != DialogResult.OK)
+                    if (dialog.ShowDialog(this) != DialogResult.OK)
                     {
                         error = (string)xwr(221766);
                         return false;
