@@ -135,7 +135,8 @@ public partial class FilterPanel : DockContent
 	}
 	/// <summary>
 	/// Returns 0 on success, -5 for an empty folder while suspended, -4 for unparsable numbers, and
-	/// -2 when the source check fails or sizes disagree.
+	/// -2 when the source check fails or sizes disagree. It shows no message: the open that reads
+	/// the dialog with it checks the source next and reports the failure once.
 	/// </summary>
 	public int ValidateConfiguration()
 	{
@@ -190,7 +191,7 @@ public partial class FilterPanel : DockContent
 		State.CropX = ReadCount();
 		State.WhiteLevel = poo(State);
 		UpdateSettingsFromInput();
-		if (!TryValidateSource(true)) {
+		if (!TryValidateSource(false)) {
 			return -2;
 		}
 		System.IO.FileInfo file = new System.IO.FileInfo(State.Make);
