@@ -99,6 +99,23 @@ namespace Tests.P14
             Field<TextBox>(panel, "heightBox").Text = height.ToString();
         }
 
+        /// <summary>Answers the YUV panel, when dialog is one, as the user would: NV12 frames of the given size, OK.</summary>
+        public static bool AnswerYuvPanel(Form dialog, int width, int height)
+        {
+            App.Docking5.AnimatedImagePanel panel = dialog as App.Docking5.AnimatedImagePanel;
+            if (panel == null)
+                return false;
+            FillYuvPanel(panel, width, height);
+            Field<Button>(panel, "buttonPanel").PerformClick();
+            return true;
+        }
+
+        /// <summary>Three 16x8 NV12 frames (192 bytes each), grey, of luma 40, 120 and 200.</summary>
+        public static void WriteGreyFrames(string path)
+        {
+            File.WriteAllBytes(path, new byte[] { 40, 120, 200 }.SelectMany(luma => Enumerable.Repeat(luma, 128).Concat(Enumerable.Repeat((byte)128, 64))).ToArray());
+        }
+
         /// <summary>
         /// The main window's YUV open of path past its licence check (the YUV panel asks the
         /// format), the document made shown as the window shows a new one.
@@ -161,6 +178,16 @@ namespace Tests.P14
             bool handled = (bool)target.GetType().GetMethod("ProcessCmdKey", Any).Invoke(target, args);
             Pump(milliseconds);
             return handled;
+        }
+
+        /// <summary>Clicks the item of the window's tool strip held in field with the mouse: Mono raises the strip's ItemClicked on the mouse-up over an item, not on PerformClick.</summary>
+        public static void ClickStripItem(MainForm form, string field)
+        {
+            ToolStripItem item = Field<ToolStripItem>(form, field);
+            MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, item.Bounds.X + item.Bounds.Width / 2, item.Bounds.Y + item.Bounds.Height / 2, 0);
+            foreach (string name in new[] { "OnMouseMove", "OnMouseUp" })
+                typeof(ToolStrip).GetMethod(name, Any).Invoke(item.Owner, new object[] { mouse });
+            Pump(100);
         }
 
         public static List<ImageDockContent> Documents(MainForm form)

@@ -69,8 +69,9 @@ namespace Tests.P14b
             Mouse(navigator, "OnMouseUp", start.X + 10, start.Y + 5);
             Pump();
             RectangleF after = documents[0].GetVisibleArea();
-            Assert.Equal(before.X + 10 / fit, after.X, 0);
-            Assert.Equal(before.Y + 5 / fit, after.Y, 0);
+            // The view moves by whole screen pixels: half an image pixel at 2:1.
+            Assert.Equal(before.X + 10 / fit, after.X, 0.5f);
+            Assert.Equal(before.Y + 5 / fit, after.Y, 0.5f);
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System.Drawing;
-using System.Reflection;
 using System.Windows.Forms;
 using App.Docking3;
 using Xunit;
@@ -12,16 +11,7 @@ namespace Tests.P16a
     {
         private ToolStripButton Button(string field) => Field<ToolStripButton>(Main, field);
 
-        /// <summary>Clicks the strip's item with the mouse: Mono raises the strip's ItemClicked on the mouse-up over an item, not on PerformClick.</summary>
-        private void Click(string field)
-        {
-            ToolStripItem item = Button(field);
-            Point centre = new Point(item.Bounds.X + item.Bounds.Width / 2, item.Bounds.Y + item.Bounds.Height / 2);
-            MouseEventArgs mouse = new MouseEventArgs(MouseButtons.Left, 1, centre.X, centre.Y, 0);
-            foreach (string name in new[] { "OnMouseMove", "OnMouseUp" })
-                typeof(ToolStrip).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(item.Owner, new object[] { mouse });
-            Pump(100);
-        }
+        private void Click(string field) => Tests.P14.MainWindowKit.ClickStripItem(Main, field);
 
         private ImageDockContent OpenOne()
         {

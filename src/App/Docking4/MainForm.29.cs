@@ -184,8 +184,8 @@ namespace App.Docking4
 
 		private void SaveDocument()
 		{
-			// Re-entry guard: proceeds only when a save was requested and none is already running;
-			// isMenuVisible and isToolbarVisible are both set for the duration of the save.
+			// Re-entry guard: proceeds only when a deferred layout load was requested and none is
+			// already running; isMenuVisible and isToolbarVisible are both set while it loads.
 			if (!isIconVisible || isMenuVisible || isToolbarVisible)
 				return;
 
@@ -202,7 +202,7 @@ namespace App.Docking4
 			try
 			{
 				WriteLog(xwr(228868));
-				ytb(dockPanel, CachedHint, DocumentTag);
+				LoadDockLayout(dockPanel, CachedHint, DocumentTag);
 				RefreshContents();
 				AttachHostEvents();
 				ClearState();

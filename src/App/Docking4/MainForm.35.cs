@@ -87,9 +87,9 @@ namespace App.Docking4
 				ShowContent(EnsureGridView(), dockPanel, DockState.DockLeft);
 				return;
 			}
-			if (activeContent != null && !IsControlDisposed(activeContent))
+			if (CurrentItem != null && !IsControlDisposed(CurrentItem))
 			{
-				HideContent(activeContent);
+				HideContent(CurrentItem);
 			}
 		}
 

@@ -153,9 +153,6 @@ namespace App.Docking4
         /// <summary>The file holds at least the bytes before the image that its settings skip.</summary>
         internal static bool yyw(object path, int offset, object name) => File.Exists((string)path) && new FileInfo((string)path).Length > offset;
 
-        /// <summary>Saves the dock layout as XML in the given file and encoding.</summary>
-        internal static void ytb(object dockPanel, object path, object encoding) => ((DockPanel)dockPanel).SaveAsXml((string)path, (System.Text.Encoding)encoding);
-
         /// <summary>A licensed feature: true when the licence covers it, else the licence message shows.</summary>
         internal static bool EnsureDockState(object owner, fu.DockState2 state) => Session.SessionGuard.ShowConfirmation(owner, state);
 
@@ -1538,8 +1535,9 @@ namespace App.Docking4
 
         /// <summary>
         /// The strip's items have no Click handlers of their own: the four transform buttons turn or
-        /// mirror the current image (the cached transforms, through ApplyToCurrent), the others hand
-        /// the active document its action (ImageDockContent.HandleChange).
+        /// mirror the current image (the cached transforms, through ApplyToCurrent), Save runs the
+        /// Ctrl+S item's export, the first and last frame buttons take the Home and End keys' steps,
+        /// the others hand the active document its action (ImageDockContent.HandleChange).
         /// </summary>
         private void OnToolbarItemClicked(object sender, ToolStripItemClickedEventArgs e)
         {
@@ -1553,6 +1551,12 @@ namespace App.Docking4
                 ApplyToCurrent(CachedCallbacks.ThirdTransform ?? (CachedCallbacks.ThirdTransform = CachedCallbacks.Instance.RunThirdTransform));
             else if (item == RotateLeftButton)
                 ApplyToCurrent(CachedCallbacks.FourthTransform ?? (CachedCallbacks.FourthTransform = CachedCallbacks.Instance.RunFourthTransform));
+            else if (item == SaveButton)
+                RunExportFlow();
+            else if (item == CachedSlot82)
+                HandleNavigationKey(Keys.Home);
+            else if (item == LastButton)
+                HandleNavigationKey(Keys.End);
             ImageDockContent document = FindHostContent();
             if (document == null)
                 return;
@@ -1738,7 +1742,12 @@ namespace App.Docking4
             return result == DialogResult.Yes;
         }
 
-        private void OnDocumentShown(ImageDockContent content) => RefreshDocument(content);
+        /// <summary>A document opened from a file is refreshed and joins the window's document events, as AddPage joins a new one.</summary>
+        private void OnDocumentShown(ImageDockContent content)
+        {
+            RefreshDocument(content);
+            AddPage(content);
+        }
 
         // The self-test trace (MainForm.16).
         internal static string GetHandleState(object control) => ((Control)control).IsHandleCreated.ToString();

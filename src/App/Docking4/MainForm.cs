@@ -60,6 +60,8 @@ public partial class MainForm : Form, IDockHost {
     DocumentTag = new DeserializeDockContent(CreateDockContent);
     cacheInvalid = true;
     commandArgs = args ?? new string[0];
+    // The stored placement is applied on load (ApplyWindowState, ToggleMaximize).
+    AllowRedraw = true;
     InitializeLayout2();
     ParseArguments(args);
     // Keys meant for floating panes and other windows of the application pass this filter too.
