@@ -5,14 +5,16 @@ using System.Windows.Forms;
 namespace bd
 {
     /// <summary>
-    /// The scrolling host of a panel's sections: wheel turns over its children and the panel's
-    /// smooth scrolling move it vertically.
+    /// The scrolling host of a panel's sections, laid out one under the other in the order of its
+    /// children: wheel turns over its children and the panel's smooth scrolling move it vertically.
     /// </summary>
-    public class DataBindingSource : Panel
+    public class DataBindingSource : FlowLayoutPanel
     {
         public DataBindingSource()
         {
             AutoScroll = true;
+            FlowDirection = FlowDirection.TopDown;
+            WrapContents = false;
         }
 
         /// <summary>

@@ -55,7 +55,7 @@ namespace App.Editing
             StatusLabel = new App.Controls2.LabeledNumericField(Label(143300, 143314), 1m, 65536m, 1280m, 720m);
             SetNodeKeyValue(StatusLabel, Label(143300, 143314), Label(143322, 143338));
             AttachNgChanged(StatusLabel, new EventHandler(OnValueChanged));
-            DetachNgChanged(StatusLabel, new EventHandler(OnValidating));
+            DetachNgChanged(StatusLabel, new EventHandler(OnDataChanged));
             AttachNgSelected(StatusLabel, new EventHandler(HandleLoaded));
             DetachNgSelected(StatusLabel, new EventHandler(HandleChanged2));
             HintText = AddChoice(RootNode, Label(143346, 143368), new string[] { "8", "10", "12", "14", "16", "18", "20", "22", "24" }, OnValueChanged);
@@ -65,7 +65,7 @@ namespace App.Editing
             AddNodeControl(RootNode, StatusLabel);
             SummaryText = new App.Controls5.LabeledNumericInput(Label(143504, 143534), 0m, int.MaxValue, 0m, 1m, 0);
             AttachLabelClick(SummaryText, new EventHandler(OnStatusRefresh));
-            ((App.Controls5.LabeledNumericInput)SummaryText).AddLeave(new EventHandler(OnDataChanged));
+            ((App.Controls5.LabeledNumericInput)SummaryText).AddEnter(new EventHandler(OnValidating));
             AddNodeControl(RootNode, SummaryText);
             BufferA = AddToggle(RootNode, true, OnRefresh);
             BufferB = new App.Controls5.LabeledNumericInput(string.Empty, 1m, int.MaxValue, 1m, 1m, 0);
@@ -87,7 +87,7 @@ namespace App.Editing
             AddButton(TextNode, global::Controls2.CheckToggleButton.OwnerHost.Reset);
 
             FileNode = AddSection(128272);
-            ExtraA = AddChoice(FileNode, string.Empty, Enum.GetNames(typeof(Rendering4.RenderMode)), OnFormatChanged);
+            ExtraA = AddChoice(FileNode, string.Empty, new string[] { nameof(Rendering4.RenderMode.Normal), nameof(Rendering4.RenderMode.Mosaic), nameof(Rendering4.RenderMode.Grayscale) }, OnFormatChanged);
             ExtraB = AddChoice(FileNode, string.Empty, GetModeNames(), OnSizeChanged2);
             ExtraC = AddSpinner(FileNode, 0m, 100m, 100m, 1m, 0, OnQualityChanged);
 

@@ -13,7 +13,7 @@ namespace App.Editing
     /// <summary>Helpers over the documents, their players and the main window.</summary>
     public partial class EditorPanel : UserControl
     {
-        internal static string[] GetModeNames() { return Enum.GetNames(typeof(ei.DemosaicMode)); }
+        internal static string[] GetModeNames() { return new string[] { nameof(ei.DemosaicMode.Simple), nameof(ei.DemosaicMode.DcbVng), nameof(ei.DemosaicMode.AdvancedDcbVng), nameof(ei.DemosaicMode.Manual), nameof(ei.DemosaicMode.Direct), nameof(ei.DemosaicMode.Passthrough) }; }
         internal static bool HasImageSet(object document) { return ((ImageDockContent)document).Image != null; }
         internal static ImageDockContent ActiveDocument(object host) { return (ImageDockContent)((MainForm)host).HostContent(); }
         internal static bool HasRawData(object document) { return ((ImageDockContent)document).IsSelected(); }

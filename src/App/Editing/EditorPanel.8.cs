@@ -74,8 +74,8 @@ namespace App.Editing
             // when isReadOnly is false, so programmatic updates never feed back into the decode.
             if (isUpdating || ItemBz == null || !isReadOnly) return;
 
-            // An edit on StatusLabel commits at once: the pending timer is stopped and not
-            // restarted, and the state is captured straight away.
+            // An edit on StatusLabel is applied on Enter or on leaving it (OnDataChanged): the
+            // pending timer is stopped and not restarted, and the state is captured straight away.
             if (sender == StatusLabel)
             {
                 StopTimer(ItemBt);
