@@ -99,6 +99,17 @@ namespace Tests.P14
             Field<TextBox>(panel, "heightBox").Text = height.ToString();
         }
 
+        /// <summary>A modal answer: the YUV panel set to NV12 frames of the given size and OK pressed, as the user would; false for any other form.</summary>
+        public static bool AnswerYuvPanel(Form dialog, int width, int height)
+        {
+            App.Docking5.AnimatedImagePanel panel = dialog as App.Docking5.AnimatedImagePanel;
+            if (panel == null)
+                return false;
+            FillYuvPanel(panel, width, height);
+            Field<Button>(panel, "buttonPanel").PerformClick();
+            return true;
+        }
+
         /// <summary>
         /// The main window's YUV open of path past its licence check (the YUV panel asks the
         /// format), the document made shown as the window shows a new one.

@@ -258,7 +258,7 @@ namespace App.Editing
             {
                 return false;
             }
-            if (!RecordsDiffer(document.Metrics, record))
+            if (!RecordsDiffer(document.Metrics, record) && !HandlesDiffer(document.Metrics, record))
             {
                 return true;
             }

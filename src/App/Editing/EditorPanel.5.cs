@@ -67,6 +67,17 @@ namespace App.Editing
 				record.ChromaRowStride = record.VRowStride = auto ? 0 : ToInt32Value(GetIlcAmount(BufferD));
 			}
 			record.Scale = ToAbxiValue(record.Format);
+			if (ToolbarItem != null)
+			{
+				record.MatrixPreset = Clamp(GetJcxCount(ToolbarItem), 0, 2);
+			}
+			// The manual matrix takes the nine cells; otherwise the chosen standard gives its table.
+			record.ManualMatrix = ToolbarHost != null && GetEnabledState(ToolbarHost);
+			record.PresetMatrix = !record.ManualMatrix;
+			if (record.ManualMatrix)
+				record.ColorMatrix = ReadCellValues();
+			else
+				SetRecordMatrix(ref record, record.MatrixPreset);
 			return record;
 		}
 
