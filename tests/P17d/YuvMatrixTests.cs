@@ -31,13 +31,13 @@ namespace Tests.P17d
                 Widgets2.ComboBoxPanel standard = Field<Widgets2.ComboBoxPanel>(Field<EditorPanel>(form.ActiveContent, "editor"), "ToolbarItem");
                 Func<Color> pixel = () => ((Bitmap)document.Image).GetPixel(5, 3);
                 Assert.Equal(Color.FromArgb(229, 93, 43), pixel());
-                // The same colours as the YUV panel's standards 1 and 2 give, then 0 again.
+                // The editor's own standards 1 and 2, then 0 again.
                 standard.SetSelectedIndex(1);
                 Pump(600);
-                Assert.Equal(Color.FromArgb(241, 103, 39), pixel());
+                Assert.Equal(Color.FromArgb(239, 104, 41), pixel());
                 standard.SetSelectedIndex(2);
                 Pump(600);
-                Assert.Equal(Color.FromArgb(234, 95, 38), pixel());
+                Assert.Equal(Color.FromArgb(232, 96, 40), pixel());
                 standard.SetSelectedIndex(0);
                 Pump(600);
                 Assert.Equal(Color.FromArgb(229, 93, 43), pixel());

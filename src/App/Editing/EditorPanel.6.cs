@@ -2,36 +2,36 @@ namespace App.Editing {
 public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.ILayoutHost {
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private static int[,] BuildTemplate(int mode) {
-  // Coefficients are fixed-point with 1024 = 1.0, the YUV panel's standards (ApplyPattern). Mode 1
-  // and mode 2 have their own tables; any other mode gets the last table.
+  // Coefficients are fixed-point with 1024 = 1.0. Mode 1 and mode 2 have their own tables; any
+  // other mode gets the last table.
   int[,] matrix=new int[3,3];
   if(mode==1) {
    hfk(matrix,0,0,1024);
    hfk(matrix,0,1,0);
-   hfk(matrix,0,2,1613);
+   hfk(matrix,0,2,1582);
    hfk(matrix,1,0,1024);
-   hfk(matrix,1,1,-192);
-   hfk(matrix,1,2,-479);
+   hfk(matrix,1,1,-188);
+   hfk(matrix,1,2,-469);
    hfk(matrix,2,0,1024);
-   hfk(matrix,2,1,1900);
+   hfk(matrix,2,1,1856);
    hfk(matrix,2,2,0);
    return matrix;
   }
   if(mode==2) {
    hfk(matrix,0,0,1024);
    hfk(matrix,0,1,0);
-   hfk(matrix,0,2,1510);
+   hfk(matrix,0,2,1474);
    hfk(matrix,1,0,1024);
-   hfk(matrix,1,1,-169);
-   hfk(matrix,1,2,-585);
+   hfk(matrix,1,1,-165);
+   hfk(matrix,1,2,-571);
    hfk(matrix,2,0,1024);
-   hfk(matrix,2,1,1927);
+   hfk(matrix,2,1,1881);
    hfk(matrix,2,2,0);
    return matrix;
   }
   hfk(matrix,0,0,1024);
   hfk(matrix,0,1,0);
-  hfk(matrix,0,2,1436);
+  hfk(matrix,0,2,1435);
   hfk(matrix,1,0,1024);
   hfk(matrix,1,1,-352);
   hfk(matrix,1,2,-731);
