@@ -321,6 +321,8 @@ namespace App.Docking3
 			ReportStage((string)LookupString(183746));
 		}
 
+		internal void RaiseActivated() => OnActivated(EventArgs.Empty);
+
 		public void BeginSuspend()
 		{
 			failureCount++;

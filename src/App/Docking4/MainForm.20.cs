@@ -251,9 +251,17 @@ namespace App.Docking4
             // Raised on every change of active content, including when the last document closes
             // and the active content becomes null.
             dockPanel.ActiveContentChanged += new EventHandler(SaveLayoutClick);
-            // Under Mono the library tracks no focus and raises ActiveContentChanged never: a document shown in its pane stands in.
+            // Under Mono the library tracks no focus: it raises ActiveContentChanged never, nor a docked document's Activated.
+            // ActiveDocumentChanged, raised once the switched image document (or none) is the active one, stands in for both;
+            // the blank placeholder that a first document joins stays out, as before.
             if (IsRunningOnMono)
-                dockPanel.ContentAdded += (s, e) => { if (e.Content is App.Docking3.ImageDockContent document) document.VisibleChanged += SaveLayoutClick; };
+                dockPanel.ActiveDocumentChanged += (s, e) =>
+                {
+                    if (dockPanel.ActiveDocument != null && !(dockPanel.ActiveDocument is App.Docking3.ImageDockContent))
+                        return;
+                    SaveLayoutClick(s, e);
+                    (dockPanel.ActiveDocument as App.Docking3.ImageDockContent)?.RaiseActivated();
+                };
             // Drops here go to a different pair of handlers from the ones on StatusItem. Whichever
             // panel is in front decides which DragEnter/DragDrop pair runs.
             dockPanel.DragDrop += new DragEventHandler(HandleFileDrop);
