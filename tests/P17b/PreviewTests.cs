@@ -69,5 +69,18 @@ namespace Tests.P17b
             Assert.NotEqual(Color.Lime.ToArgb(), PreviewCentre().ToArgb());
             Assert.Equal(before, Messages.Count);
         }
+
+        [Fact]
+        public void FileExitWithDocumentsThePreviewAndTheHistogramOpenDisposesTheWindow()
+        {
+            OpenDocuments(WriteImage("lime", Color.Lime, Color.Lime), WriteImage("blue", Color.Blue, Color.Blue));
+            // The histogram and the preview share the left dock: the histogram's pane, closed
+            // with the window, lays the preview out again.
+            MenuItem(Keys.Control | Keys.H).PerformClick();
+            MenuItem(Keys.Control | Keys.N).PerformClick();
+            Pump();
+            MenuItem(Keys.Alt | Keys.F4).PerformClick();
+            Assert.True(Main.IsDisposed);
+        }
     }
 }

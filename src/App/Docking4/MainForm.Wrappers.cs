@@ -1846,12 +1846,12 @@ namespace App.Docking4
                 SetDockBitmap(pendingContent, GetPreviewBitmap(document));
         }
 
-        /// <summary>the preview pane shows the active document again</summary>
+        /// <summary>the preview pane shows the active document again; none while the window is torn down and disposes its documents</summary>
         private void ResetSource()
         {
             if (activeContent == null || activeContent.IsDisposed || !activeContent.Visible)
                 return;
-            activeContent.SetActivePane(dockPanel.ActiveDocument as ImageDockContent);
+            activeContent.SetActivePane(Disposing ? null : dockPanel.ActiveDocument as ImageDockContent);
             activeContent.Refresh();
         }
 
