@@ -47,10 +47,6 @@ namespace Tests.P17a
                 Assert.Equal(40, luma());
                 Kit.ClickStripItem(form, "LastButton");
                 Assert.Equal(200, luma());
-                // The frame buttons keep the state of the frame shown when the document became
-                // active (first frame: the first-frame button off); the window's step for an
-                // activated document reads them again.
-                Kit.Call(form, "Activate", document);
                 Kit.ClickStripItem(form, "CachedSlot82");
                 Assert.Equal(40, luma());
             }

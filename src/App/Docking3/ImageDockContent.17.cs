@@ -549,7 +549,10 @@ namespace App.Docking3
             int next = Volatile.Read(ref cellCount) % FrameLimit + 1;
             byte[] frame = EnsureBuffer(ComputeBufferSize(Metrics));
             if (ProcessFrom(next, frame) && TryDecodeImage(frame, next, false))
+            {
                 Volatile.Write(ref cellCount, next);
+                AttachDocument();
+            }
         }
 
         private void BeginTimerResolution()

@@ -31,7 +31,7 @@ namespace App.Docking3
         internal static bool NewClonedDocument2(object host, Bitmap bitmap, string name) => ((IDockHost)host).NewClonedDocument(bitmap, name);
         internal static bool IsCurrentDocument(object host, object content) => ((MainForm)host).IsActiveElement((ImageDockContent)content);
         internal bool ContainsDocument(object host, object content) => ((MainForm)host).IsActiveElement((ImageDockContent)content);
-        internal void SetDocumentActive(object host, object content, bool value) => ((MainForm)host).UpdateLabels((ImageDockContent)content, value);
+        internal void SetDocumentActive(object host, object content, bool value) => ((MainForm)host).ResetControls((ImageDockContent)content);
         internal void SetDocumentVisibility(object host, object content, bool value) => ((MainForm)host).UpdateLabels((ImageDockContent)content, value);
         internal void CompleteLoad(object host, object content) => ((MainForm)host).TrackEntry((ImageDockContent)content);
         internal static void UpdateHost(object host, object content) => ((MainForm)host).UpdateStatus((ImageDockContent)content);

@@ -146,7 +146,7 @@ namespace App.Docking4
         /// Only the target element keeps its labels and record. Any other document, or null, hides
         /// every navigation control and clears its text.
         /// </summary>
-        private void ResetControls(ImageDockContent document)
+        internal void ResetControls(ImageDockContent document)
         {
             if (document != null && document == ResolveTargetElement())
             {
