@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using App.Docking3;
 using App.Docking4;
-using App.Docking5;
 using App.Editing;
 using Xunit;
 using static Tests.P14.MainWindowKit;
@@ -25,15 +24,7 @@ namespace Tests.P16f
             string path = Path.Combine(Path.GetTempPath(), "p16f-" + Guid.NewGuid().ToString("N") + ".yuv");
             File.WriteAllBytes(path, Enumerable.Repeat((byte)128, 3 * 192).ToArray());
             var messages = new List<string>();
-            MainForm form = Open(messages, dialog =>
-            {
-                AnimatedImagePanel panel = dialog as AnimatedImagePanel;
-                if (panel == null)
-                    return false;
-                FillYuvPanel(panel, 16, 8);
-                Field<Button>(panel, "buttonPanel").PerformClick();
-                return true;
-            });
+            MainForm form = Open(messages, dialog => AnswerYuvPanel(dialog, 16, 8));
             try
             {
                 ImageDockContent document = OpenYuv(form, path);

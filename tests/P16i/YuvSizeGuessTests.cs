@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using App.Docking3;
 using App.Docking4;
-using App.Docking5;
 using App.Editing;
 using ResolutionPicker;
 using Xunit;
@@ -41,12 +40,7 @@ namespace Tests.P16i
                     sizes.AcceptButton.PerformClick();
                     return true;
                 }
-                AnimatedImagePanel panel = dialog as AnimatedImagePanel;
-                if (panel == null)
-                    return false;
-                FillYuvPanel(panel, 16, 8);
-                Field<Button>(panel, "buttonPanel").PerformClick();
-                return true;
+                return AnswerYuvPanel(dialog, 16, 8);
             });
             try
             {
