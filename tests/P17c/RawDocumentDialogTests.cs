@@ -43,8 +43,8 @@ namespace Tests.P17c
             File.Delete(path);
         }
 
-        /// <summary>Opens the file with the raw-open dialog filled with this width; the document made, if any.</summary>
-        private ImageDockContent OpenRaw(int width)
+        /// <summary>Opens the file with the raw-open dialog filled with this width, after first on the window; the document made, if any.</summary>
+        private ImageDockContent OpenRaw(int width, Action<MainForm> first = null)
         {
             form = Open(messages, dialog =>
             {
@@ -54,8 +54,9 @@ namespace Tests.P17c
                 FillRawDialog(raw, width, 12);
                 return true;
             });
+            first?.Invoke(form);
             OpenFiles(form, path);
-            return Documents(form).SingleOrDefault();
+            return Documents(form).LastOrDefault();
         }
 
         [Fact]
@@ -100,6 +101,42 @@ namespace Tests.P17c
                 counts.AddRange(Enumerable.Range(0, bins.Length).Where(level => bins[level] != 0).Select(level => level + "x" + bins[level]));
             }
             Assert.Equal(new[] { "200x48", "100x48", "120x48", "40x48" }, counts);
+        }
+
+        [Fact]
+        public void TheHistogramsSourceListFollowsASwitchToARawDocumentAndBackToItsImage()
+        {
+            // The histogram shown (Ctrl+H) on an image document, then the raw document opened over it.
+            ImageDockContent document = OpenRaw(16, window =>
+            {
+                Assert.True(window.NewClonedDocument(new System.Drawing.Bitmap(8, 8), "first"));
+                Key(window, Keys.Control | Keys.H);
+            });
+            HistogramPanel histogram = Field<DockPanel>(form, "dockPanel").Contents.OfType<HistogramPanel>().Single();
+            Assert.Same(document, Field<DockPanel>(form, "dockPanel").ActiveDocument);
+            ComboBox sources = Field<ComboBox>(histogram, "Header");
+            Assert.True(sources.Enabled);
+            // The image's red chart (the last pick of the raw entry is kept between windows);
+            // the raw entry (its site list), then the image entry again.
+            ComboBox channels = Field<ComboBox>(histogram, "ItemList");
+            Func<long[]> red = () =>
+            {
+                sources.SelectedItem = "_175844";
+                Pump();
+                channels.SelectedItem = "_149912";
+                Pump();
+                return Field<long[]>(Field<SparkChart>(histogram, "ValueSource"), "values");
+            };
+            long[] image = red();
+            sources.SelectedItem = "_157534";
+            Pump();
+            Assert.Contains("_177360", channels.Items.Cast<string>());
+            Assert.Equal(image, red());
+            // Its export asks for the bin layout of a colour image (cancelled), no error.
+            messages.Clear();
+            LinkLabel export = Field<LinkLabel>(histogram, "errorLabel");
+            typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(export, new object[] { new LinkLabelLinkClickedEventArgs(export.Links[0]) });
+            Assert.StartsWith("_119980: _178954 ", Assert.Single(messages));
         }
 
         [Fact]

@@ -15,14 +15,17 @@ namespace Tests.P17d
     [Collection("UI")]
     public class YuvMatrixTests
     {
-        [Fact]
-        public void TheMatrixStandardChosenInTheEditorDecodesTheYuvDocumentAgain()
+        // A one-frame document shows the image decoded again, a longer one its frame list's.
+        [Theory]
+        [InlineData(1)]
+        [InlineData(2)]
+        public void TheMatrixStandardChosenInTheEditorDecodesTheYuvDocumentAgain(int frames)
         {
-            // Two 16x8 NV12 frames of Y 128, U 80, V 200, opened through the YUV panel (standard 0),
+            // 16x8 NV12 frames of Y 128, U 80, V 200, opened through the YUV panel (standard 0),
             // then the editor pane shown (Ctrl+J).
             string path = Path.Combine(Path.GetTempPath(), "p17d-" + Guid.NewGuid().ToString("N") + ".yuv");
             byte[] frame = Enumerable.Repeat((byte)128, 128).Concat(Enumerable.Range(0, 64).Select(i => (byte)(i % 2 == 0 ? 80 : 200))).ToArray();
-            File.WriteAllBytes(path, frame.Concat(frame).ToArray());
+            File.WriteAllBytes(path, Enumerable.Repeat(frame, frames).SelectMany(bytes => bytes).ToArray());
             MainForm form = Open(new List<string>(), dialog => AnswerYuvPanel(dialog, 16, 8));
             try
             {

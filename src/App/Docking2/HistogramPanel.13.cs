@@ -135,6 +135,7 @@ namespace App.Docking2
             cachedImage = null;
             addressBox = null;
             detailSeries = null;
+            PendingCount = 0;
             pendingImage = null;
             IsLive = false;
             hasLegend = true;
@@ -316,6 +317,7 @@ namespace App.Docking2
             // 16 or less.
             exportMode = GetBitDepth(GetModel(image)) > 16 ? 16 : GetBitDepth(GetModel(image));
             detailSeries = null;
+            PendingCount = 0;
             nameBox = null;
             emailBox = null;
             phoneBox = null;

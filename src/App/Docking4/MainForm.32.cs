@@ -80,7 +80,7 @@ namespace App.Docking4
                 if (LoadImageData(GetDockTheme(), data, imageInfo.Metrics) < 0)
                     return -1;
 
-                SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
                 SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                 SetContentLoaded(imageInfo, true);
                 SetContentData(imageInfo, data);
@@ -144,7 +144,7 @@ namespace App.Docking4
                 if (LoadImageData(GetDockTheme(), data, imageInfo.Metrics) < 0)
                     return -1;
 
-                SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
                 SetContentText(imageInfo, itemText);
                 SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                 // For file and decoder sources the raw buffer is not kept as content data. The
@@ -217,7 +217,7 @@ namespace App.Docking4
             if (LoadImageData(GetDockTheme(), decoded, imageInfo.Metrics) < 0)
                 return -1;
 
-            SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+            SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
             SetContentText(imageInfo, itemText);
             SetContentCaption(imageInfo, GetSettingsTitle(imageInfo.Metrics));
             SetContentMultiFrame(imageInfo, true);
@@ -393,7 +393,7 @@ namespace App.Docking4
                                 return -1;
 
                             GetDockTheme().CopySettings(GetDockTheme().Device, ref imageInfo.Metrics);
-                            SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                            SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
                             SetContentText(imageInfo, itemText);
                             SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                             SetContentLoaded(imageInfo, true);
@@ -462,7 +462,7 @@ namespace App.Docking4
                             if (LoadImageData(GetDockTheme(), data, GetDockTheme().Device) < 0)
                                 return -1;
 
-                            SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                            SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
                             SetContentText(imageInfo, itemText);
                             SetContentCaption(imageInfo, GetFileName(GetDockTheme().Device.FilePath));
                             SetContentData(imageInfo, null);
@@ -537,7 +537,7 @@ namespace App.Docking4
                                     if (LoadImageData(GetDockTheme(), decoded, GetDockTheme().Device) < 0)
                                         return -1;
 
-                                    SetDocumentImage(imageInfo, GetPanelImage(GetDockTheme()));
+                                    SetContentImage(imageInfo, GetPanelImage(GetDockTheme()));
                                     SetContentText(imageInfo, itemText);
                                     SetContentCaption(imageInfo, GetSettingsTitle(GetDockTheme().Device));
                                     SetContentData(imageInfo, null);

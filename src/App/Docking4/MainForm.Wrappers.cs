@@ -89,6 +89,7 @@ namespace App.Docking4
         internal static object yzm(object panel) => ((FilterPanel)panel).ScaledPixels;
         internal static object yzn(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
         internal static void SetDocumentImage(object content, object image) => ((ImageDockContent)content).NormalImage((Bitmap)image);
+        internal static void SetContentImage(object content, object image) => ((ImageDockContent)content).Image = (Image)image;
         internal static void SetDocumentOriginal(object content, object image) => ((ImageDockContent)content).SourceImage = image;
         internal static void yzf(object content, object image) => ((ImageDockContent)content).HoverImage((Bitmap)image);
         internal static void yzj(object content, object image) => ((ImageDockContent)content).DisabledImage((Bitmap)image);
@@ -1847,6 +1848,7 @@ namespace App.Docking4
             }
             ImageOptions mode = GetCropMode(document);
             ApplyDockState(pendingContent, document.IsSelected(), document.IsEngaged());
+            pendingContent.Header.Enabled = pendingContent.BackButton.Enabled = document.IsSelected() || document.IsEngaged();
             if (IsDockPanelFloating(pendingContent) && document.IsEngaged())
                 pendingContent.LoadDocument(document, GetCropRectangle(document, mode), mode);
             else if (IsDockPanelVisible(pendingContent) && document.IsSelected())
