@@ -1036,7 +1036,7 @@ namespace App.Docking4
         private string ReadFooterText(object pane) => ((ImageViewer3.PreviewDockContent)pane).PrimaryState;
         private string ReadPrefixText(object pane) => ((ImageViewer3.PreviewDockContent)pane).SecondaryState;
 
-        // Documents opened from a stack of files (MainForm.25).
+        // Documents opened from a stack of files (MainForm.FileStackOpening).
         internal static object yvf(object content) => ((ImageDockContent)content).FrameSource;
         internal static string yua(object content) => ((Control)content).Text;
         internal static object yci(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
@@ -1469,7 +1469,7 @@ namespace App.Docking4
         private void ApplyDocumentSize(ImageDockContent content, Size size) => content.ClientSize = size;
         private void CompleteCapture(ImageDockContent content) => content.Invalidate(true);
 
-        // The layouts of the documents (MainForm.50) and the side panes shown beside them.
+        // The layouts of the documents (MainForm.FullScreenAndArrange) and the side panes shown beside them.
         internal static int yel<T>(List<T> list) => list.Count;
         internal static void znn(int[,] grid, int row, int column, int value) => grid[row, column] = value;
         internal static int zno(int[,] grid, int row, int column) => grid[row, column];
@@ -1603,7 +1603,7 @@ namespace App.Docking4
         internal static void zcp(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetDenoise(value);
         internal static void zcq(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetSharpenEnabled(value);
 
-        // Reading a raw document again from its source (MainForm.43).
+        // Reading a raw document again from its source (MainForm.RawDecoding).
         internal static long GetSourceOffset(object content) => ((ImageDockContent)content).Options.CropX;
         internal static void UpdateStatusItem(object control) => ((Control)control).Invalidate();
         internal static void ChangePaneState(object content) => ((ImageDockContent)content).UpdateState();
@@ -1689,7 +1689,7 @@ namespace App.Docking4
         private bool ShouldToggleFirst(object args) => IsCoveringScreen();
         private bool IsVerboseOpen(object args) => traceEnabled;
 
-        // Closing: what the window let go of (MainForm.19).
+        // Closing: what the window let go of (MainForm.EdgeResizeAndDispose).
         internal static void DetachTick(object timer, EventHandler handler) => ((Timer)timer).Tick -= handler;
         internal static void DetachHostResize(object control, EventHandler handler) => ((Control)control).Resize -= handler;
         internal static void DetachHostLocation(object control, EventHandler handler) => ((Control)control).LocationChanged -= handler;
@@ -1750,12 +1750,12 @@ namespace App.Docking4
             AddPage(content);
         }
 
-        // The self-test trace (MainForm.16).
+        // The self-test trace (MainForm.FormOverridesAndTrace).
         internal static string GetHandleState(object control) => ((Control)control).IsHandleCreated.ToString();
         internal static string GetFocusState(object control) => ((Control)control).ContainsFocus.ToString();
         internal static TimeSpan GetElapsed(object clock) => ((Stopwatch)clock).Elapsed;
 
-        // Start-up arguments and the logs of a layout run (MainForm.23).
+        // Start-up arguments and the logs of a layout run (MainForm.ArgumentParsing).
         internal static string DescribePath(object path) => (string)path;
         internal static ei.DemosaicMode ResolveDemosaicMode(ei.DemosaicMode mode) =>
             Environment.ProcessorCount > 1 ? mode : ei.DemosaicMode.Bilinear;
@@ -1770,7 +1770,7 @@ namespace App.Docking4
         internal static object xxq(object enumerator) => ((System.Collections.IEnumerator)enumerator).Current;
         internal static void yeq(List<ImageDockContent> list) => list.Clear();
 
-        // Drawing the window's picture in parts (MainForm.6).
+        // Drawing the window's picture in parts (MainForm.WindowPictureDrawing).
         internal static Rectangle IntersectBounds(Rectangle a, Rectangle b) => Rectangle.Intersect(a, b);
         internal static void yfk(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
         internal static void yfl(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
