@@ -44,7 +44,7 @@ namespace ImageFilters2
             int size = worker.width * worker.height * 4;
             pxj(worker.image, 0, size);
 
-            bool result = pwy(worker.width, worker.height);
+            bool result = ShouldParallelize(worker.width, worker.height);
 
             // spread the raw samples into their colour slots
             if (result)
@@ -159,7 +159,7 @@ namespace ImageFilters2
                         // tab++ after the loop steps past it.
                         while (code[tab] != int.MaxValue)
                         {
-                            float diff = ptc(worker.image[pixel + code[tab]] - worker.image[pixel + code[tab + 1]]) * code[tab + 2];
+                            float diff = AbsFloat(worker.image[pixel + code[tab]] - worker.image[pixel + code[tab + 1]]) * code[tab + 2];
                             gradients[code[tab + 3]] += diff;
                             tab += 5;
 
@@ -223,10 +223,10 @@ namespace ImageFilters2
                             sameSum *= 0.5f;
                         }
 
-                        // When no direction passes the threshold, green is left as it was. pxl is
+                        // When no direction passes the threshold, green is left as it was. MaxFloat is
                         // given 0 as its first argument together with the result.
                         if (count > 0)
-                            worker.green[offset + col] = pxl(0f, current + (otherSum - sameSum) / (2f * count));
+                            worker.green[offset + col] = MaxFloat(0f, current + (otherSum - sameSum) / (2f * count));
                     }
                 }
             }

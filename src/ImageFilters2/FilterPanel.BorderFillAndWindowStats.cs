@@ -112,7 +112,7 @@ namespace ImageFilters2
             // Maps value 0 to x = -16 and value = range to x = 0, so value = range gives 0.5 and 2
             // * range gives x = 16, near the top.
             float x = -16 + 16 / range * value;
-            return 0.5f * (1 + x / (float)pvx(1 + x * x));
+            return 0.5f * (1 + x / (float)SquareRootOf(1 + x * x));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -173,17 +173,17 @@ namespace ImageFilters2
                 int offset = (i - x - 2) * inner;
                 for (int j = y + 2; j < y + size - 2; ++j)
                 {
-                    magnitudes[offset + (j - y - 2)] = (float)pvx(
-                        pyh(data[i * nImgWidth + j + 1] - data[i * nImgWidth + j - 1]) +
-                        pyh(data[(i + 1) * nImgWidth + j] - data[(i - 1) * nImgWidth + j]) +
-                        pyh(data[i * nImgWidth + j + 2] - data[i * nImgWidth + j - 2]) +
-                        pyh(data[(i + 2) * nImgWidth + j] - data[(i - 2) * nImgWidth + j])) * scale;
+                    magnitudes[offset + (j - y - 2)] = (float)SquareRootOf(
+                        SquareFloat(data[i * nImgWidth + j + 1] - data[i * nImgWidth + j - 1]) +
+                        SquareFloat(data[(i + 1) * nImgWidth + j] - data[(i - 1) * nImgWidth + j]) +
+                        SquareFloat(data[i * nImgWidth + j + 2] - data[i * nImgWidth + j - 2]) +
+                        SquareFloat(data[(i + 2) * nImgWidth + j] - data[(i - 2) * nImgWidth + j])) * scale;
                 }
             }
 
             float limit = inner * inner / 100f;
             int step = 1;
-            // Try thresholds 0.01 to 0.99 and stop at the first whose total from pyi is at most 1%
+            // Try thresholds 0.01 to 0.99 and stop at the first whose total from CountIfAbove is at most 1%
             // of the magnitudes, e.g. 4 of 400 when inner is 20.
             for (; step < 100; ++step)
             {
@@ -191,7 +191,7 @@ namespace ImageFilters2
                 float count = 0;
                 for (int k = 0; k < magnitudes.Length; ++k)
                 {
-                    count += pyi(magnitudes[k], threshold);
+                    count += CountIfAbove(magnitudes[k], threshold);
                 }
                 if (count <= limit)
                     break;

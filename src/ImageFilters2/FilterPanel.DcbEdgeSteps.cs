@@ -154,9 +154,9 @@ namespace ImageFilters2
                     // 16, so dividing by 48 gives a weighted mean of six ratios. Where green and
                     // this channel agree, each ratio is near 1 and colour barely changes.
                     colour *= (weight * verticalSum + (16f - weight) * horizontalSum) / 48f;
-                    float low = pxk(image[(index - 1) * 3 + 1], pxk(image[(index + 1) * 3 + 1], pxk(image[(index - stride) * 3 + 1], image[(index + stride) * 3 + 1])));
-                    float high = pxl(image[(index - 1) * 3 + 1], pxl(image[(index + 1) * 3 + 1], pxl(image[(index - stride) * 3 + 1], image[(index + stride) * 3 + 1])));
-                    image[index * 3 + 1] = pxa(colour, low, high);
+                    float low = MinFloat(image[(index - 1) * 3 + 1], MinFloat(image[(index + 1) * 3 + 1], MinFloat(image[(index - stride) * 3 + 1], image[(index + stride) * 3 + 1])));
+                    float high = MaxFloat(image[(index - 1) * 3 + 1], MaxFloat(image[(index + 1) * 3 + 1], MaxFloat(image[(index - stride) * 3 + 1], image[(index + stride) * 3 + 1])));
+                    image[index * 3 + 1] = ClampFloat(colour, low, high);
                 }
             }
         }

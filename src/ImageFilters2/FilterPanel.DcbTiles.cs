@@ -98,9 +98,9 @@ namespace ImageFilters2
 
                     int source3 = (paddedRow + col) * 3;
                     int target = rowOffset + left + col;
-                    redPlane[target] = pxl(0f, values[source3]);
-                    greenPlane[target] = pxl(0f, values[source3 + 1]);
-                    bluePlane[target] = pxl(0f, values[source3 + 2]);
+                    redPlane[target] = MaxFloat(0f, values[source3]);
+                    greenPlane[target] = MaxFloat(0f, values[source3 + 1]);
+                    bluePlane[target] = MaxFloat(0f, values[source3 + 2]);
                 }
             }
         }
@@ -131,15 +131,15 @@ namespace ImageFilters2
                 // average four diagonal neighbours with weight 0.25.
                 if (pyc(row, col, pattern))
                 {
-                    horizontal[index] = pxl(0f, valueData[index] + (refData[index - 1] - valueData[rowStart + col - 1] + refData[index + 1] - valueData[rowStart + col + 1]) * 0.5f);
-                    vertical[index] = pxl(0f, valueData[index] + (refData[prevRow + col] - valueData[prevRow + col] + refData[nextRow + col] - valueData[nextRow + col]) * 0.5f);
+                    horizontal[index] = MaxFloat(0f, valueData[index] + (refData[index - 1] - valueData[rowStart + col - 1] + refData[index + 1] - valueData[rowStart + col + 1]) * 0.5f);
+                    vertical[index] = MaxFloat(0f, valueData[index] + (refData[prevRow + col] - valueData[prevRow + col] + refData[nextRow + col] - valueData[nextRow + col]) * 0.5f);
                 }
                 else
                 {
                     horizontal[index] = refData[index];
                     float sum = refData[prevRow + col - 1] - valueData[prevRow + col - 1] + refData[nextRow + col - 1] - valueData[nextRow + col - 1];
                     sum += refData[prevRow + col + 1] - valueData[prevRow + col + 1] + refData[nextRow + col + 1] - valueData[nextRow + col + 1];
-                    vertical[index] = pxl(0f, valueData[index] + sum * 0.25f);
+                    vertical[index] = MaxFloat(0f, valueData[index] + sum * 0.25f);
                 }
             }
         }

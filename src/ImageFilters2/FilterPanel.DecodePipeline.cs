@@ -74,7 +74,7 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static bool HasMatchingCacheEntry(object name, int level, object variant)
         {
-            if (ptx(name))
+            if (IsNullOrEmptyText(name))
             {
                 return true;
             }
@@ -228,7 +228,7 @@ namespace ImageFilters2
                 long started = pup();
                 // Exposure counts as adjusted only when it differs from 1 by at least 0.001. This
                 // keeps rounding noise from triggering the extra 16-bit load.
-                bool adjusted = request.FlashMode == 1 || ptc(request.Exposure - 1f) >= 0.001f;
+                bool adjusted = request.FlashMode == 1 || AbsFloat(request.Exposure - 1f) >= 0.001f;
                 long stepStarted = pup();
                 bool succeeded;
 
@@ -242,7 +242,7 @@ namespace ImageFilters2
                     {
                         LoadImage(request, 16);
                         backup = (ushort[])DecodedBuffer;
-                        pur(prh(pnz(166454), puq(stepStarted)));
+                        TraceLine(FormatOneArg(pnz(166454), puq(stepStarted)));
                         // The step timer restarts after each logged step, so each log line times
                         // only its own stage. The started value still times the whole call.
                         stepStarted = pup();
@@ -253,7 +253,7 @@ namespace ImageFilters2
                 else if (source != null && adjusted)
                 {
                     LoadImage(request, 16);
-                    pur(prh(pnz(166454), puq(stepStarted)));
+                    TraceLine(FormatOneArg(pnz(166454), puq(stepStarted)));
                     stepStarted = pup();
                     succeeded = BitmapConverter.RunAdjustedBitmapProcess(request, source, DecodedBuffer, out bitmap, out descriptor, out result, out error);
                 }
@@ -268,11 +268,11 @@ namespace ImageFilters2
 
                 if (!succeeded)
                 {
-                    pur(prb(pnz(166556), puq(stepStarted), error));
+                    TraceLine(FormatTwoArgs(pnz(166556), puq(stepStarted), error));
                     return false;
                 }
 
-                pur(prg(pnz(166690), puq(stepStarted), source != null, source != null && adjusted));
+                TraceLine(FormatThreeArgs(pnz(166690), puq(stepStarted), source != null, source != null && adjusted));
 
                 // Without a source frame, the pixels from the raw read still need processing and a
                 // bitmap built from them. That bitmap build is timed on its own into
@@ -281,7 +281,7 @@ namespace ImageFilters2
                 {
                     stepStarted = pup();
                     ProcessPixels(request, pixels);
-                    pur(prh(pnz(166832), puq(stepStarted)));
+                    TraceLine(FormatOneArg(pnz(166832), puq(stepStarted)));
 
                     Stopwatch watch = (Stopwatch)pus();
                     bitmap = (Bitmap)pui(pixels, request.RawHeight, request.TopMargin);
@@ -289,14 +289,14 @@ namespace ImageFilters2
                     result.Maximum = puu(watch).TotalMilliseconds;
                 }
 
-                pur(prb(pnz(166944), result.Maximum, puq(started)));
+                TraceLine(FormatTwoArgs(pnz(166944), result.Maximum, puq(started)));
                 return true;
             }
             catch (Exception ex)
             {
                 // On an exception, the bitmap, pixels and descriptor are cleared, but result keeps
                 // whatever was assigned before the throw.
-                error = (string)prd(ex);
+                error = (string)GetExceptionText(ex);
                 bitmap = null;
                 pixels = null;
                 descriptor = null;

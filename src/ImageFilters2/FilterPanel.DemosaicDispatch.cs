@@ -195,10 +195,10 @@ namespace ImageFilters2
             }
             catch (Exception ex)
             {
-                // Any failure here, allocation included, is reported through pst and not thrown
+                // Any failure here, allocation included, is reported through ShowErrorMessage and not thrown
                 // again. Buffers that were already allocated are not released on this path, and
                 // currentBitmap and bitmapCache may have been left unset.
-                pst(prd(ex));
+                ShowErrorMessage(GetExceptionText(ex));
             }
         }
 
@@ -208,9 +208,9 @@ namespace ImageFilters2
             ChunkContext context = new ChunkContext();
             context.width = width;
             context.height = height;
-            // Rows are shared out by the value from puz, and poq keeps chunk_size from going below
-            // 1. For example, 3000 rows with puz() = 8 gives chunks of 375 rows.
-            context.chunk_size = poq(1, context.height / puz());
+            // Rows are shared out by the value from GetProcessorCount, and MaxInt keeps chunk_size from going below
+            // 1. For example, 3000 rows with GetProcessorCount() = 8 gives chunks of 375 rows.
+            context.chunk_size = MaxInt(1, context.height / GetProcessorCount());
             context.raw_p = rawPtr;
             context.red_p = redPtr;
             context.green_p = greenPtr;

@@ -116,7 +116,7 @@ namespace ImageFilters2
 			}
 			catch (Exception ex)
 			{
-				MessageDialogs.ShowMessage(prh(poa(pnz(167210)), prd(ex)), poa(pnz(167254)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+				MessageDialogs.ShowMessage(FormatOneArg(TranslateText(pnz(167210)), GetExceptionText(ex)), TranslateText(pnz(167254)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 			}
 		}
 
@@ -182,7 +182,7 @@ namespace ImageFilters2
 			// The typed size is always offered first, before the scaled sheet sizes and the
 			// standard aspects.
 			bool singleFrame = CheckFrameCoverage();
-			AddResolutionEntry(candidates, width, height, dataLength, poa(pnz(137552)), singleFrame);
+			AddResolutionEntry(candidates, width, height, dataLength, TranslateText(pnz(137552)), singleFrame);
 			int sizeCount = pvg(this.SheetSize, 0);
 			for (int index = 0; index < sizeCount; index++)
 			{
@@ -204,7 +204,7 @@ namespace ImageFilters2
 				}
 				return true;
 			}
-			ResolutionDialog dialog = new ResolutionDialog((string)poa(pnz(137622)), candidates, width, height);
+			ResolutionDialog dialog = new ResolutionDialog((string)TranslateText(pnz(137622)), candidates, width, height);
 			try
 			{
 				// The dialog is disposed in finally, so it is released whether the user confirms,
@@ -246,7 +246,7 @@ namespace ImageFilters2
 			long remaining = dataLength - skipped;
 			List<FrameInfo> candidates = new List<FrameInfo>();
 			bool singleFrame = CheckFrameCoverage();
-			AddFrameCandidate(candidates, width, height, remaining, (string)poa(pnz(137552)), singleFrame);
+			AddFrameCandidate(candidates, width, height, remaining, (string)TranslateText(pnz(137552)), singleFrame);
 			for (int index = 0; index < pvg(this.SheetSize, 0); index++)
 			{
 				for (int divisorIndex = 0; divisorIndex < ((int[])Divisors).Length; divisorIndex++)
@@ -263,11 +263,11 @@ namespace ImageFilters2
 					// divisor.
 					if (divisor == 1)
 					{
-						title = (string)poa(pnz(137758));
+						title = (string)TranslateText(pnz(137758));
 					}
 					else
 					{
-						title = (string)prh(poa(pnz(137676)), divisor);
+						title = (string)FormatOneArg(TranslateText(pnz(137676)), divisor);
 					}
 					AddFrameCandidate(candidates, pvh(this.SheetSize, index, 0) / divisor, pvh(this.SheetSize, index, 1) / divisor, remaining, title, singleFrame);
 				}
@@ -285,7 +285,7 @@ namespace ImageFilters2
 				}
 				return true;
 			}
-			ResolutionDialog dialog = new ResolutionDialog((string)poa(pnz(137622)), candidates, width, height);
+			ResolutionDialog dialog = new ResolutionDialog((string)TranslateText(pnz(137622)), candidates, width, height);
 			try
 			{
 				pvm(dialog, pvj(this) || (pvk(this) != null && pvl(pvk(this))));
@@ -436,7 +436,7 @@ namespace ImageFilters2
 		private static void UpdateBestError(ref double bestError, double ratio, int aspectWidth, int aspectHeight)
 		{
 			double target = (double)aspectWidth / (double)aspectHeight;
-			double error = pvu(pvt(ratio / target));
+			double error = AbsDouble(NaturalLog(ratio / target));
 			if (error < bestError)
 			{
 				bestError = error;

@@ -24,7 +24,7 @@ namespace ImageFilters2
             ChannelBuffers2 buffers = new ChannelBuffers2();
             byte* sourcePixels = (byte*)source.ToPointer();
             int pixelCount = width * height;
-            bool parallel = pwy(width, height);
+            bool parallel = ShouldParallelize(width, height);
 
             // The channel buffers are created once and reused for every later frame. pwz is then
             // given the pixel count before any buffer is read.
@@ -41,7 +41,7 @@ namespace ImageFilters2
             // The raw 16-bit output is used only when it covers every pixel. A shorter array would
             // be indexed past its end by the conversion loops.
             bool hasOutput = output != null && output.Length >= pixelCount && State.RawWidth > 0;
-            int bitDepth = poq(1, pop(16, State.RawWidth));
+            int bitDepth = MaxInt(1, MinInt(16, State.RawWidth));
             // Depths of 16 or more give 65535 directly, so 1 << 16 is never used; a depth of 12
             // gives (1 << 12) - 1 = 4095.
             buffers.sourceMax = bitDepth >= 16 ? 65535 : (1 << bitDepth) - 1;
@@ -57,7 +57,7 @@ namespace ImageFilters2
             {
                 for (int index = 0; index < pixelCount; index++)
                 {
-                    buffers.rawData[index] = pto(output[index], buffers.sourceMax);
+                    buffers.rawData[index] = ToWorkingRange(output[index], buffers.sourceMax);
                 }
             }
             else if (parallel)
@@ -77,9 +77,9 @@ namespace ImageFilters2
                 }
             }
 
-            float saturation = pxa(State.Saturation / 100f, 0f, 1f);
+            float saturation = ClampFloat(State.Saturation / 100f, 0f, 1f);
             ushort[] decoded = null;
-            bool needsDecode = State.FlashMode == 1 || ptc(State.Exposure - 1f) >= 0.001f;
+            bool needsDecode = State.FlashMode == 1 || AbsFloat(State.Exposure - 1f) >= 0.001f;
             if (needsDecode)
             {
                 LoadImage(State, 16);
@@ -128,7 +128,7 @@ namespace ImageFilters2
             }
 
             float blendStrength = State.Saturation / 100f;
-            blendStrength = pxa(blendStrength, 0f, 1f);
+            blendStrength = ClampFloat(blendStrength, 0f, 1f);
             buffers.blend = (float[])channels.BufferF;
             pno(buffers.luminance, buffers.blend, width, height, ref blendStrength, false, channels.BufferM);
 
@@ -149,7 +149,7 @@ namespace ImageFilters2
             }
 
             ushort[] renderDecoded = null;
-            if (State.FlashMode == 1 || ptc(State.Exposure - 1f) >= 0.001f)
+            if (State.FlashMode == 1 || AbsFloat(State.Exposure - 1f) >= 0.001f)
             {
                 LoadImage(State, 16);
                 renderDecoded = (ushort[])DecodedBuffer;
@@ -186,9 +186,9 @@ namespace ImageFilters2
                     for (int index = 0; index < pixelCount; index++)
                     {
                         float weight = buffers.blend[index];
-                        buffers.red[index] = pxg(weight, buffers.red[index], buffers.redTarget[index]);
-                        buffers.green[index] = pxg(weight, buffers.green[index], buffers.green2[index]);
-                        buffers.blue[index] = pxg(weight, buffers.blue[index], buffers.blue2[index]);
+                        buffers.red[index] = Lerp(weight, buffers.red[index], buffers.redTarget[index]);
+                        buffers.green[index] = Lerp(weight, buffers.green[index], buffers.green2[index]);
+                        buffers.blue[index] = Lerp(weight, buffers.blue[index], buffers.blue2[index]);
                     }
                 }
 
@@ -216,9 +216,9 @@ namespace ImageFilters2
                         // Pixel n occupies entries 3n, 3n + 1 and 3n + 2, so pixel 5 uses entries
                         // 15 to 17.
                         int offset = index * 3;
-                        ((ushort[])packedBuffer)[offset] = pxh(buffers.red[index]);
-                        ((ushort[])packedBuffer)[offset + 1] = pxh(buffers.green[index]);
-                        ((ushort[])packedBuffer)[offset + 2] = pxh(buffers.blue[index]);
+                        ((ushort[])packedBuffer)[offset] = ToUShortSample(buffers.red[index]);
+                        ((ushort[])packedBuffer)[offset + 1] = ToUShortSample(buffers.green[index]);
+                        ((ushort[])packedBuffer)[offset + 2] = ToUShortSample(buffers.blue[index]);
                     }
                 }
 

@@ -25,12 +25,12 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static object ResolveString(int id) { return ir.ResourceStrings.agwv(id); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static object GetText(int id) { return ir.ResourceStrings.agwv(id); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string Localize(object text) { return Localization.CultureSettings.ResolveCultureName(text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object poa(object text) { return Localize(text); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object TranslateText(object text) { return Localize(text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string ToText(object text) { return Localize(text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string ReadString(string text) { return Localize(text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object prh(object format, object argument) { return string.Format((string)format, argument); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object prb(object format, object first, object second) { return string.Format((string)format, first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object prg(object format, object first, object second, object third) { return string.Format((string)format, first, second, third); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object FormatOneArg(object format, object argument) { return string.Format((string)format, argument); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object FormatTwoArgs(object format, object first, object second) { return string.Format((string)format, first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object FormatThreeArgs(object format, object first, object second, object third) { return string.Format((string)format, first, second, third); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static object FormatText(object format, object argument) { return string.Format((string)format, argument); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string FormatOne(object format, object argument) { return string.Format((string)format, argument); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string FormatTwo(object format, object first, object second) { return string.Format((string)format, first, second); }
@@ -48,51 +48,51 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsEmpty(object text) { return string.IsNullOrEmpty((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsBlank(object text) { return string.IsNullOrWhiteSpace((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsNullOrEmpty(object text) { return string.IsNullOrEmpty((string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool ptx(object text) { return string.IsNullOrEmpty((string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool psf(object first, object second) { return string.Equals((string)first, (string)second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pse(object text) { return int.Parse((string)text); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsNullOrEmptyText(object text) { return string.IsNullOrEmpty((string)text); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool TextEquals(object first, object second) { return string.Equals((string)first, (string)second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int ParseInt(object text) { return int.Parse((string)text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int ToInt(object text) { return int.Parse((string)text); }
 
         // Exceptions and messages.
-        [MethodImpl(MethodImplOptions.NoInlining)] private object prd(Exception e) { return e.Message; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private object GetExceptionText(Exception e) { return e.Message; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string GetMessage(Exception e) { return e.Message; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string GetErrorMessage(Exception e) { return e.Message; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string GetExceptionMessage(Exception e) { return e.Message; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static Type GetExceptionType(Exception e) { return e.GetType(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string GetTypeName(Type type) { return type.Name; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private void pst(object message) { Common.MessageDialogs.ShowMessage((string)message, Text, MessageBoxButtons.OK, MessageBoxIcon.Hand, true); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pur(object message) { Trace.WriteLine(message); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private void ShowErrorMessage(object message) { Common.MessageDialogs.ShowMessage((string)message, Text, MessageBoxButtons.OK, MessageBoxIcon.Hand, true); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void TraceLine(object message) { Trace.WriteLine(message); }
 
         // Numbers.
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int poq(int first, int second) { return Math.Max(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pop(int first, int second) { return Math.Min(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int MaxInt(int first, int second) { return Math.Max(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int MinInt(int first, int second) { return Math.Min(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int Max(int first, int second) { return Math.Max(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static double Sqrt(double value) { return Math.Sqrt(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double pvx(double value) { return Math.Sqrt(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double pvt(double value) { return Math.Log(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double pvu(double value) { return Math.Abs(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float ptc(float value) { return Math.Abs(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int puy(int value) { return Math.Abs(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pyh(float value) { return Square(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pxk(float first, float second) { return Math.Min(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pxl(float first, float second) { return Math.Max(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pxa(float value, float low, float high) { return Math.Max(low, Math.Min(high, value)); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double SquareRootOf(double value) { return Math.Sqrt(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double NaturalLog(double value) { return Math.Log(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double AbsDouble(double value) { return Math.Abs(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float AbsFloat(float value) { return Math.Abs(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int AbsInt(int value) { return Math.Abs(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float SquareFloat(float value) { return Square(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float MinFloat(float first, float second) { return Math.Min(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float MaxFloat(float first, float second) { return Math.Max(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float ClampFloat(float value, float low, float high) { return Math.Max(low, Math.Min(high, value)); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int RoundToInt(double value) { return (int)Math.Round(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsNaNValue(double value) { return double.IsNaN(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsInfiniteValue(double value) { return double.IsInfinity(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pyi(float magnitude, float threshold) { return magnitude > threshold ? 1 : 0; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double pys(object matrix, int row, int column) { return ((double[,])matrix)[row, column]; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int puz() { return Environment.ProcessorCount; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int CountIfAbove(float magnitude, float threshold) { return magnitude > threshold ? 1 : 0; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double GetMatrixValue(object matrix, int row, int column) { return ((double[,])matrix)[row, column]; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetProcessorCount() { return Environment.ProcessorCount; }
         /// <summary>Work is spread over threads from 64K pixels on, when there is more than one processor.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pwy(int width, int height) { return (long)width * height >= 65536 && Environment.ProcessorCount > 1; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool ShouldParallelize(int width, int height) { return (long)width * height >= 65536 && Environment.ProcessorCount > 1; }
         /// <summary>A float sample blended from a toward b by weight (0 keeps a, 1 gives b).</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pxg(float weight, float a, float b) { return a + (b - a) * weight; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float Lerp(float weight, float a, float b) { return a + (b - a) * weight; }
         /// <summary>A float sample of the 0..65535 working range as a 16-bit value.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static ushort pxh(float value) { return (ushort)Math.Max(0, Math.Min(65535, (int)Math.Round(value))); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static ushort ToUShortSample(float value) { return (ushort)Math.Max(0, Math.Min(65535, (int)Math.Round(value))); }
         /// <summary>A raw sample of the given maximum on the 0..65535 working range.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pto(ushort value, int sourceMax) { return value * 65535f / Math.Max(1, sourceMax); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static ushort psi(double value, int bits) { return ImageProcessing.ImageAdjustments.ToUShortChannel(value, bits); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double psj(ushort value, int bits) { return ImageProcessing.ImageAdjustments.NormalizeToBits(value, bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float ToWorkingRange(ushort value, int sourceMax) { return value * 65535f / Math.Max(1, sourceMax); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static ushort ToUShortChannel(double value, int bits) { return ImageProcessing.ImageAdjustments.ToUShortChannel(value, bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double NormalizeToBits(ushort value, int bits) { return ImageProcessing.ImageAdjustments.NormalizeToBits(value, bits); }
 
         // Sizes and depths.
         [MethodImpl(MethodImplOptions.NoInlining)] private static BayerPattern pom(int bits) { return ToDepthClass(bits); }

@@ -168,7 +168,7 @@ namespace ImageFilters2
 			{
 				// Any failure, whether I/O, an index out of range or an allocation, is reported
 				// and turned into a null result instead of being thrown.
-				this.pst(this.prd(ex));
+				this.ShowErrorMessage(this.GetExceptionText(ex));
 				result = null;
 			}
 			return result;

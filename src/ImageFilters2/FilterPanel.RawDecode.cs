@@ -130,7 +130,7 @@ namespace ImageFilters2
 
         private static bool IsToneAdjusted(DecodeRequest request)
         {
-            return request.FlashMode == 1 || ptc(request.Exposure - 1f) >= 0.001f;
+            return request.FlashMode == 1 || AbsFloat(request.Exposure - 1f) >= 0.001f;
         }
 
         /// <summary>The raw frame scaled by the black and white levels, gains and tone curve.</summary>
@@ -539,7 +539,7 @@ namespace ImageFilters2
                     int index = row * TileStride + col;
                     float greens = values[(index - 2) * 3 + 1] + values[(index + 2) * 3 + 1] + values[(index - 2 * TileStride) * 3 + 1] + values[(index + 2 * TileStride) * 3 + 1];
                     float colours = values[(index - 2) * 3 + channel] + values[(index + 2) * 3 + channel] + values[(index - 2 * TileStride) * 3 + channel] + values[(index + 2 * TileStride) * 3 + channel];
-                    values[index * 3 + 1] = pxl(0f, 0.25f * greens + 0.5f * (values[index * 3 + channel] - 0.25f * colours));
+                    values[index * 3 + 1] = MaxFloat(0f, 0.25f * greens + 0.5f * (values[index * 3 + channel] - 0.25f * colours));
                 }
             }
         }
@@ -585,7 +585,7 @@ namespace ImageFilters2
                     float difference = 0f;
                     foreach (int neighbour in new[] { index - TileStride - 1, index - TileStride + 1, index + TileStride - 1, index + TileStride + 1 })
                         difference += values[neighbour * 3 + other] - values[neighbour * 3 + 1];
-                    values[index * 3 + other] = pxl(0f, values[index * 3 + 1] + 0.25f * difference);
+                    values[index * 3 + other] = MaxFloat(0f, values[index * 3 + 1] + 0.25f * difference);
                 }
             }
             for (int row = rowStart; row < rowEnd; row++)
@@ -599,7 +599,7 @@ namespace ImageFilters2
                     {
                         float difference = values[(index - 1) * 3 + channel] - values[(index - 1) * 3 + 1] + values[(index + 1) * 3 + channel] - values[(index + 1) * 3 + 1]
                             + values[(index - TileStride) * 3 + channel] - values[(index - TileStride) * 3 + 1] + values[(index + TileStride) * 3 + channel] - values[(index + TileStride) * 3 + 1];
-                        values[index * 3 + channel] = pxl(0f, values[index * 3 + 1] + 0.25f * difference);
+                        values[index * 3 + channel] = MaxFloat(0f, values[index * 3 + 1] + 0.25f * difference);
                     }
                 }
             }
@@ -650,8 +650,8 @@ namespace ImageFilters2
                         for (int other = 0; other < 2; other++)
                             differences[index * 2 + other] = 0.25f * (differences[(index - 1) * 2 + other] + differences[(index + 1) * 2 + other] + differences[(index - TileStride) * 2 + other] + differences[(index + TileStride) * 2 + other]);
                     }
-                    values[index * 3] = pxl(0f, values[index * 3 + 1] + differences[index * 2]);
-                    values[index * 3 + 2] = pxl(0f, values[index * 3 + 1] + differences[index * 2 + 1]);
+                    values[index * 3] = MaxFloat(0f, values[index * 3 + 1] + differences[index * 2]);
+                    values[index * 3 + 2] = MaxFloat(0f, values[index * 3 + 1] + differences[index * 2 + 1]);
                 }
             }
         }
@@ -801,9 +801,9 @@ namespace ImageFilters2
             internal void BlendChannels(int index)
             {
                 float weight = blend[index];
-                red[index] = pxg(weight, red[index], redTarget[index]);
-                green[index] = pxg(weight, green[index], green2[index]);
-                blue[index] = pxg(weight, blue[index], blue2[index]);
+                red[index] = Lerp(weight, red[index], redTarget[index]);
+                green[index] = Lerp(weight, green[index], green2[index]);
+                blue[index] = Lerp(weight, blue[index], blue2[index]);
             }
         }
 
@@ -815,7 +815,7 @@ namespace ImageFilters2
 
             internal void ConvertSample(int index)
             {
-                floatBuffers.rawData[index] = pto(rawLocal[index], floatBuffers.sourceMax);
+                floatBuffers.rawData[index] = ToWorkingRange(rawLocal[index], floatBuffers.sourceMax);
             }
         }
 
@@ -839,9 +839,9 @@ namespace ImageFilters2
 
             internal void PackRgb16(int index)
             {
-                rgb16Local[index * 3] = pxh(floatBuffers.red[index]);
-                rgb16Local[index * 3 + 1] = pxh(floatBuffers.green[index]);
-                rgb16Local[index * 3 + 2] = pxh(floatBuffers.blue[index]);
+                rgb16Local[index * 3] = ToUShortSample(floatBuffers.red[index]);
+                rgb16Local[index * 3 + 1] = ToUShortSample(floatBuffers.green[index]);
+                rgb16Local[index * 3 + 2] = ToUShortSample(floatBuffers.blue[index]);
             }
         }
 

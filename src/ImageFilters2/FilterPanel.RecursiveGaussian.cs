@@ -72,30 +72,30 @@ namespace ImageFilters2
                               + b3 * line[k - 3];
                 //  Right boundary conditions.
                 next1 = ((float[])input)[start + width - 1] +
-                        pys(boundary, 0,
+                        GetMatrixValue(boundary, 0,
                             0) * (line[width - 1] - ((float[])input)[start + width - 1]) +
-                        pys(boundary, 0, 1) * (line[width - 2] - ((float[])input)[start + width - 1]) +
-                        pys(boundary,
+                        GetMatrixValue(boundary, 0, 1) * (line[width - 2] - ((float[])input)[start + width - 1]) +
+                        GetMatrixValue(boundary,
                             0,
                             2) * (line[width - 3] - ((float[])input)[start + width - 1]);
                 // next1 to next3 are all computed from the forward results before line[width - 1]
                 // is overwritten. Moving the assignment above them would corrupt next2 and next3.
                 next2 = ((float[])input)[start + width - 1] +
-                        pys(boundary, 1,
+                        GetMatrixValue(boundary, 1,
                             0) * (line[width - 1] - ((float[])input)[start + width - 1]) +
-                        pys(boundary,
+                        GetMatrixValue(boundary,
                             1,
                             1) * (line[width - 2] - ((float[])input)[start + width - 1]) +
-                        pys(boundary,
+                        GetMatrixValue(boundary,
                             1,
                             2) * (line[width - 3] - ((float[])input)[start + width - 1]);
                 next3 = ((float[])input)[start + width - 1] +
-                        pys(boundary, 2,
+                        GetMatrixValue(boundary, 2,
                             0) * (line[width - 1] - ((float[])input)[start + width - 1]) +
-                        pys(boundary,
+                        GetMatrixValue(boundary,
                             2,
                             1) * (line[width - 2] - ((float[])input)[start + width - 1]) +
-                        pys(boundary,
+                        GetMatrixValue(boundary,
                             2,
                             2) * (line[width - 3] - ((float[])input)[start + width - 1]);
                 //   Backward pass.
@@ -175,7 +175,7 @@ namespace ImageFilters2
             // The block loop and the remainder loop must together cover every column exactly once.
             // With width 20 the blocks start at 0 and 8, and the remainder loop takes columns 16
             // to 19.
-            blockEnd = poq(0, width - 8 + 1);
+            blockEnd = MaxInt(0, width - 8 + 1);
             for (col = 0;      //    first column of block
                  col < blockEnd; col += 8)
             {
@@ -223,25 +223,25 @@ namespace ImageFilters2
                 for (k = 0; k < 8; k++)
                 {
                     edge = ((float[])input)[start + k];
-                    next1[k] = edge + pys(boundary, 0,
+                    next1[k] = edge + GetMatrixValue(boundary, 0,
                                    0) *
                                (lines[last1 + k] - edge) +
-                               pys(boundary, 0,
+                               GetMatrixValue(boundary, 0,
                                    1) *
                                (lines[last2 + k] - edge) +
-                               pys(boundary, 0,
+                               GetMatrixValue(boundary, 0,
                                    2) * (lines[last3 + k] - edge);
-                    next2[k] = edge + pys(boundary, 1,
+                    next2[k] = edge + GetMatrixValue(boundary, 1,
                                    0) * (lines[last1 + k] - edge) +
-                               pys(boundary, 1,
+                               GetMatrixValue(boundary, 1,
                                    1) * (lines[last2 + k] - edge) +
-                               pys(boundary, 1,
+                               GetMatrixValue(boundary, 1,
                                    2) * (lines[last3 + k] - edge);
-                    next3[k] = edge + pys(boundary, 2,
+                    next3[k] = edge + GetMatrixValue(boundary, 2,
                                    0) * (lines[last1 + k] - edge) +
-                               pys(boundary, 2,
+                               GetMatrixValue(boundary, 2,
                                    1) * (lines[last2 + k] - edge) +
-                               pys(boundary, 2,
+                               GetMatrixValue(boundary, 2,
                                    2) * (lines[last3 + k] - edge);
                 }
 
@@ -300,17 +300,17 @@ namespace ImageFilters2
                 edge = ((float[])input)[(height - 1) * width + col];
                 // tail1 to tail3 play the same part as next1 to next3 in the block path. They must
                 // all be read before column[height - 1] is replaced.
-                tail1 = edge + pys(boundary, 0,
-                                   0) * (column[height - 1] - edge) + pys(boundary, 0, 1) * (column[height - 2] - edge) +
-                        pys(boundary, 0,
+                tail1 = edge + GetMatrixValue(boundary, 0,
+                                   0) * (column[height - 1] - edge) + GetMatrixValue(boundary, 0, 1) * (column[height - 2] - edge) +
+                        GetMatrixValue(boundary, 0,
                             2) * (column[height - 3] - edge);
-                tail2 = edge + pys(boundary, 1,
-                                   0) * (column[height - 1] - edge) + pys(boundary, 1, 1) * (column[height - 2] - edge) +
-                        pys(boundary, 1,
+                tail2 = edge + GetMatrixValue(boundary, 1,
+                                   0) * (column[height - 1] - edge) + GetMatrixValue(boundary, 1, 1) * (column[height - 2] - edge) +
+                        GetMatrixValue(boundary, 1,
                             2) * (column[height - 3] - edge);
-                tail3 = edge + pys(boundary, 2,
-                                   0) * (column[height - 1] - edge) + pys(boundary, 2, 1) * (column[height - 2] - edge) +
-                        pys(boundary, 2,
+                tail3 = edge + GetMatrixValue(boundary, 2,
+                                   0) * (column[height - 1] - edge) + GetMatrixValue(boundary, 2, 1) * (column[height - 2] - edge) +
+                        GetMatrixValue(boundary, 2,
                             2) * (column[height - 3] - edge);
                 ((float[])output)[(height - 1) * width + col] = (float)(column[height - 1] = tail1);
                 ((float[])output)[(height - 2) * width + col] =

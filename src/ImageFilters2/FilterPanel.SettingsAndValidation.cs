@@ -53,11 +53,11 @@ public partial class FilterPanel : DockContent
 			poj(modeCombo, pqr(pattern));
 		}
 		if (firstTextBox != null) {
-			pob(firstTextBox, poq(0, State.CropX).ToString());
+			pob(firstTextBox, MaxInt(0, State.CropX).ToString());
 		}
 		if (disableToggle != null && heightTarget != null) {
 			pqk(disableToggle, State.LeftMargin <= 0);
-			pob(heightTarget, poq(0, State.LeftMargin).ToString());
+			pob(heightTarget, MaxInt(0, State.LeftMargin).ToString());
 			CommitInput();
 		}
 		UpdateSelectedIndex();
@@ -68,19 +68,19 @@ public partial class FilterPanel : DockContent
 	{
 		State.ColorCount = poe(extraIndex);
 		try {
-			State.RawHeight = pse(pot(WidthBox));
+			State.RawHeight = ParseInt(pot(WidthBox));
 		} catch (System.Exception) {
 			State.RawHeight = 1920;
 		}
 		try {
-			State.TopMargin = pse(pot(HeightBox));
+			State.TopMargin = ParseInt(pot(HeightBox));
 		} catch (System.Exception) {
 			State.TopMargin = 1080;
 		}
 		// Fallbacks cover unparsable text only; a parsed zero or negative size stops loading
 		// before the remaining settings are read.
 		if (State.RawHeight <= 0 || State.TopMargin <= 0) {
-			Common.MessageDialogs.ShowMessage(poa(pnz(165190)), poa(pnz(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+			Common.MessageDialogs.ShowMessage(TranslateText(pnz(165190)), TranslateText(pnz(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 			return;
 		}
 		State.BlackLevel = poe(channelKey);
@@ -141,7 +141,7 @@ public partial class FilterPanel : DockContent
 	public int ValidateConfiguration()
 	{
 		if (IsSuspended) {
-			if (pot(folderTextBox) == null || psf(pot(folderTextBox), "")) {
+			if (pot(folderTextBox) == null || TextEquals(pot(folderTextBox), "")) {
 				return -5;
 			}
 			LastError = pot(folderTextBox);
@@ -151,8 +151,8 @@ public partial class FilterPanel : DockContent
 		State.RawHeight = 1920;
 		State.ColorCount = poe(extraIndex);
 		try {
-			State.RawHeight = pse(pot(WidthBox));
-			State.TopMargin = pse(pot(HeightBox));
+			State.RawHeight = ParseInt(pot(WidthBox));
+			State.TopMargin = ParseInt(pot(HeightBox));
 			State.BlackLevel = poe(channelKey);
 		} catch (System.Exception) {
 			return -4;
@@ -205,12 +205,12 @@ public partial class FilterPanel : DockContent
 		}
 		if (State.Orientation > 1) {
 			try {
-				State.RawHeight = pse(pot(formatKey));
-				State.TopMargin = pse(pot(fpsKey));
-				State.IsoSpeed = pse(pot(depthKey));
-				State.FocalLength = pse(pot(codecKey));
+				State.RawHeight = ParseInt(pot(formatKey));
+				State.TopMargin = ParseInt(pot(fpsKey));
+				State.IsoSpeed = ParseInt(pot(depthKey));
+				State.FocalLength = ParseInt(pot(codecKey));
 				if (State.Orientation == 3) {
-					State.ApertureCode = pse(pot(bitrateKey));
+					State.ApertureCode = ParseInt(pot(bitrateKey));
 				}
 			} catch (System.Exception) {
 				return -4;
@@ -231,7 +231,7 @@ public partial class FilterPanel : DockContent
 	private static void ResampleBuffers(ref DecodeRequest e, int h)
 	{
 		int depth = e.RawWidth;
-		ushort maximum = psi(1d, depth);
+		ushort maximum = ToUShortChannel(1d, depth);
 		if (e.RawImage == null || e.RawImage.Length < 4) {
 			e.RawImage = new ushort[4];
 		}
@@ -244,10 +244,10 @@ public partial class FilterPanel : DockContent
 			return;
 		}
 		for (int channel = 0; channel < 4; channel++) {
-			double low = psj(e.RawImage[channel], h);
-			double high = psj(e.CurveTable[channel], h);
-			ushort newLow = psi(low, depth);
-			ushort newHigh = psi(high, depth);
+			double low = NormalizeToBits(e.RawImage[channel], h);
+			double high = NormalizeToBits(e.CurveTable[channel], h);
+			ushort newLow = ToUShortChannel(low, depth);
+			ushort newHigh = ToUShortChannel(high, depth);
 			// Rescaling can make high equal to or below low; high then goes to the maximum, and if
 			// low is still not below it, low drops to one under the maximum so high stays above
 			// low.

@@ -53,14 +53,14 @@ namespace ImageFilters2
                         }
                     }
 
-                    gradients[0] = puy(window[0][2] - window[2][2]) + puy(window[0][1] - window[2][1]) / 2 + puy(window[0][3] - window[2][3]) / 2 + puy(window[1][2] - window[3][2]) + puy(window[1][1] - window[3][1]) / 2 + puy(window[1][3] - window[3][3]) / 2;
-                    gradients[1] = puy(window[4][2] - window[2][2]) + puy(window[4][1] - window[2][1]) / 2 + puy(window[4][3] - window[2][3]) / 2 + puy(window[1][2] - window[3][2]) + puy(window[1][1] - window[3][1]) / 2 + puy(window[1][3] - window[3][3]) / 2;
-                    gradients[2] = puy(window[2][4] - window[2][2]) + puy(window[1][4] - window[1][2]) / 2 + puy(window[3][4] - window[3][2]) / 2 + puy(window[2][1] - window[2][3]) + puy(window[1][1] - window[1][3]) / 2 + puy(window[3][1] - window[3][3]) / 2;
-                    gradients[3] = puy(window[2][0] - window[2][2]) + puy(window[1][0] - window[1][2]) / 2 + puy(window[3][0] - window[3][2]) / 2 + puy(window[2][1] - window[2][3]) + puy(window[1][1] - window[1][3]) / 2 + puy(window[3][1] - window[3][3]) / 2;
-                    gradients[4] = puy(window[0][4] - window[2][2]) + puy(window[0][3] - window[2][1]) / 2 + puy(window[2][3] - window[4][1]) / 2 + puy(window[1][3] - window[3][1]) + puy(window[1][2] - window[3][0]) / 2 + puy(window[1][4] - window[3][2]) / 2;
-                    gradients[5] = puy(window[0][0] - window[2][2]) + puy(window[0][1] - window[2][3]) / 2 + puy(window[2][1] - window[4][3]) / 2 + puy(window[1][1] - window[3][3]) + puy(window[1][0] - window[3][2]) / 2 + puy(window[1][2] - window[3][4]) / 2;
-                    gradients[6] = puy(window[4][4] - window[2][2]) + puy(window[0][1] - window[2][3]) / 2 + puy(window[2][1] - window[4][3]) / 2 + puy(window[1][1] - window[3][3]) + puy(window[1][0] - window[3][2]) / 2 + puy(window[1][2] - window[3][4]) / 2;
-                    gradients[7] = puy(window[4][0] - window[2][2]) + puy(window[0][3] - window[2][1]) / 2 + puy(window[2][3] - window[4][1]) / 2 + puy(window[1][3] - window[3][1]) + puy(window[1][2] - window[3][0]) / 2 + puy(window[1][4] - window[3][2]) / 2;
+                    gradients[0] = AbsInt(window[0][2] - window[2][2]) + AbsInt(window[0][1] - window[2][1]) / 2 + AbsInt(window[0][3] - window[2][3]) / 2 + AbsInt(window[1][2] - window[3][2]) + AbsInt(window[1][1] - window[3][1]) / 2 + AbsInt(window[1][3] - window[3][3]) / 2;
+                    gradients[1] = AbsInt(window[4][2] - window[2][2]) + AbsInt(window[4][1] - window[2][1]) / 2 + AbsInt(window[4][3] - window[2][3]) / 2 + AbsInt(window[1][2] - window[3][2]) + AbsInt(window[1][1] - window[3][1]) / 2 + AbsInt(window[1][3] - window[3][3]) / 2;
+                    gradients[2] = AbsInt(window[2][4] - window[2][2]) + AbsInt(window[1][4] - window[1][2]) / 2 + AbsInt(window[3][4] - window[3][2]) / 2 + AbsInt(window[2][1] - window[2][3]) + AbsInt(window[1][1] - window[1][3]) / 2 + AbsInt(window[3][1] - window[3][3]) / 2;
+                    gradients[3] = AbsInt(window[2][0] - window[2][2]) + AbsInt(window[1][0] - window[1][2]) / 2 + AbsInt(window[3][0] - window[3][2]) / 2 + AbsInt(window[2][1] - window[2][3]) + AbsInt(window[1][1] - window[1][3]) / 2 + AbsInt(window[3][1] - window[3][3]) / 2;
+                    gradients[4] = AbsInt(window[0][4] - window[2][2]) + AbsInt(window[0][3] - window[2][1]) / 2 + AbsInt(window[2][3] - window[4][1]) / 2 + AbsInt(window[1][3] - window[3][1]) + AbsInt(window[1][2] - window[3][0]) / 2 + AbsInt(window[1][4] - window[3][2]) / 2;
+                    gradients[5] = AbsInt(window[0][0] - window[2][2]) + AbsInt(window[0][1] - window[2][3]) / 2 + AbsInt(window[2][1] - window[4][3]) / 2 + AbsInt(window[1][1] - window[3][3]) + AbsInt(window[1][0] - window[3][2]) / 2 + AbsInt(window[1][2] - window[3][4]) / 2;
+                    gradients[6] = AbsInt(window[4][4] - window[2][2]) + AbsInt(window[0][1] - window[2][3]) / 2 + AbsInt(window[2][1] - window[4][3]) / 2 + AbsInt(window[1][1] - window[3][3]) + AbsInt(window[1][0] - window[3][2]) / 2 + AbsInt(window[1][2] - window[3][4]) / 2;
+                    gradients[7] = AbsInt(window[4][0] - window[2][2]) + AbsInt(window[0][3] - window[2][1]) / 2 + AbsInt(window[2][3] - window[4][1]) / 2 + AbsInt(window[1][3] - window[3][1]) + AbsInt(window[1][2] - window[3][0]) / 2 + AbsInt(window[1][4] - window[3][2]) / 2;
 
                     int gradMin = gradients[0];
                     for (int k = 1; k < 8; k++)
