@@ -23,12 +23,12 @@ namespace ImageFilters2
             worker.height = height;
 
             // Scans the 2x2 pattern cell and returns with no output if any position maps to code 3
-            // from pxi. The colour planes are then left exactly as they were passed in.
+            // from GetMosaicColor. The colour planes are then left exactly as they were passed in.
             for (int y = 0; y < 2; y++)
             {
                 for (int x = 0; x < 2; x++)
                 {
-                    if (pxi(y, x, worker.pattern) == 3)
+                    if (GetMosaicColor(y, x, worker.pattern) == 3)
                         return;
                 }
             }
@@ -42,7 +42,7 @@ namespace ImageFilters2
             // Four float slots per pixel, e.g. a 100x50 image clears 20000 floats. Clearing first
             // matters because the mapping pass below writes only one slot per pixel.
             int size = worker.width * worker.height * 4;
-            pxj(worker.image, 0, size);
+            ClearArray(worker.image, 0, size);
 
             bool result = ShouldParallelize(worker.width, worker.height);
 
@@ -62,7 +62,7 @@ namespace ImageFilters2
                     for (int col = 0; col < worker.width; col++)
                     {
                         int index = offset + col;
-                        int channel = ptn(row, col, worker.pattern);
+                        int channel = GetMosaicColorOfFour(row, col, worker.pattern);
                         worker.image[index * 4 + channel] = worker.rawData[index];
                     }
                 }
@@ -102,9 +102,9 @@ namespace ImageFilters2
                         // which is why index moves by 2.
                         for (int k = 0; k < 8; k++)
                         {
-                            int source = pye(worker.lcode, lutRow, lutCol, index);
-                            int channel = pye(worker.lcode, lutRow, lutCol, index + 1);
-                            sums[channel] += worker.image[pixel + source] * pyf(worker.mul, lutRow, lutCol, k);
+                            int source = GetCodeEntry(worker.lcode, lutRow, lutCol, index);
+                            int channel = GetCodeEntry(worker.lcode, lutRow, lutCol, index + 1);
+                            sums[channel] += worker.image[pixel + source] * GetWeightEntry(worker.mul, lutRow, lutCol, k);
                             index += 2;
                         }
 
@@ -112,8 +112,8 @@ namespace ImageFilters2
                         // their csum factor.
                         for (int k = 0; k < 3; k++)
                         {
-                            int channel = pye(worker.lcode, lutRow, lutCol, index++);
-                            worker.image[pixel + channel] = sums[channel] * pyf(worker.csum, lutRow, lutCol, k);
+                            int channel = GetCodeEntry(worker.lcode, lutRow, lutCol, index++);
+                            worker.image[pixel + channel] = sums[channel] * GetWeightEntry(worker.csum, lutRow, lutCol, k);
                         }
                     }
                 }
@@ -149,7 +149,7 @@ namespace ImageFilters2
                             gradients[k] = 0f;
 
                         int pixel = (offset + col) * 4;
-                        int color = ptn(row, col, worker.pattern);
+                        int color = GetMosaicColorOfFour(row, col, worker.pattern);
                         int[] code = worker.code[codeRow][col & worker.pcol];
                         int tab = 0;
 
@@ -241,11 +241,11 @@ namespace ImageFilters2
             {
                 for (int row = 3; row < worker.height - 3; row++)
                 {
-                    pyg(worker.rawData, worker.green, worker.red, worker.blue, worker.width, worker.height, worker.pattern, row);
+                    RunFilterScanline(worker.rawData, worker.green, worker.red, worker.blue, worker.width, worker.height, worker.pattern, row);
                 }
             }
 
-            pxn(worker.width, worker.height, 3, worker.rawData, worker.red, worker.green, worker.blue, worker.pattern);
+            RunTransformTiles(worker.width, worker.height, 3, worker.rawData, worker.red, worker.green, worker.blue, worker.pattern);
         }
     }
 }

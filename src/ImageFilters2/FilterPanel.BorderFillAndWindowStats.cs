@@ -22,7 +22,7 @@ namespace ImageFilters2
             // sums[0..2] hold the channel sums of the 3x3 neighbourhood, sums[3..5] the matching counts
             void Accumulate(int row, int col, float[] sums)
             {
-                pxj(sums, 0, sums.Length);
+                ClearArray(sums, 0, sums.Length);
                 for (int r = row - 1; r < row + 2; ++r)
                 {
                     for (int c = col - 1; c < col + 2; ++c)
@@ -31,7 +31,7 @@ namespace ImageFilters2
                         // samples.
                         if (r <= -1 || r >= height || c <= -1 || c >= width)
                             continue;
-                        int channel = pxi(r, c, pattern);
+                        int channel = GetMosaicColor(r, c, pattern);
                         sums[channel] += src[r * width + c];
                         sums[channel + 3]++;
                     }
@@ -40,7 +40,7 @@ namespace ImageFilters2
 
             void Store(int row, int col, float[] sums)
             {
-                int channel = pxi(row, col, pattern);
+                int channel = GetMosaicColor(row, col, pattern);
                 int idx = row * width + col;
                 // The pixel's own channel keeps its raw value, and the other two take the
                 // neighbour averages.

@@ -19,9 +19,9 @@ namespace ImageFilters2
             ComputeRegionBounds(height, width, left, top, 2, out colStart, out rowStart, out colEnd, out rowEnd);
             for (int row = rowStart; row < rowEnd; row++)
             {
-                // Only every second column is processed, and the parity from pxi picks which one
+                // Only every second column is processed, and the parity from GetMosaicColor picks which one
                 // starts each row.
-                int firstCol = colStart + (pxi(top - 10 + row, left - 10 + colStart, filters) & 1);
+                int firstCol = colStart + (GetMosaicColor(top - 10 + row, left - 10 + colStart, filters) & 1);
                 int index = row * stride + firstCol;
                 for (int col = firstCol; col < colEnd; col += 2, index += 2)
                 {
@@ -99,11 +99,11 @@ namespace ImageFilters2
             ComputeRegionBounds(height, width, left, top, 4, out colStart, out rowStart, out colEnd, out rowEnd);
             for (int row = rowStart; row < rowEnd; row++)
             {
-                int firstCol = colStart + (pxi(top - 10 + row, left - 10 + colStart, filters) & 1);
+                int firstCol = colStart + (GetMosaicColor(top - 10 + row, left - 10 + colStart, filters) & 1);
                 int index = row * stride + firstCol;
                 // The channel is read once per row, because stepping by two columns keeps the same
                 // colour-filter position.
-                int channel = pxi(top - 10 + row, left - 10 + firstCol, filters);
+                int channel = GetMosaicColor(top - 10 + row, left - 10 + firstCol, filters);
                 for (int col = firstCol; col < colEnd; col += 2, index += 2)
                 {
                     float weight = 4 * mask[index] + 2 * (mask[index + stride] + mask[index - stride] + mask[index + 1] + mask[index - 1]) + mask[index + 2 * stride] + mask[index - 2 * stride] + mask[index + 2] + mask[index - 2];
@@ -133,9 +133,9 @@ namespace ImageFilters2
             ComputeRegionBounds(height, width, left, top, 4, out colStart, out rowStart, out colEnd, out rowEnd);
             for (int row = rowStart; row < rowEnd; row++)
             {
-                int firstCol = colStart + (pxi(top - 10 + row, left - 10 + colStart, filters) & 1);
+                int firstCol = colStart + (GetMosaicColor(top - 10 + row, left - 10 + colStart, filters) & 1);
                 int index = row * stride + firstCol;
-                int channel = pxi(top - 10 + row, left - 10 + firstCol, filters);
+                int channel = GetMosaicColor(top - 10 + row, left - 10 + firstCol, filters);
                 for (int col = firstCol; col < colEnd; col += 2, index += 2)
                 {
                     float weight = 4 * mask[index] + 2 * (mask[index + stride] + mask[index - stride] + mask[index + 1] + mask[index - 1]) + mask[index + 2 * stride] + mask[index - 2 * stride] + mask[index - 2] + mask[index + 2];

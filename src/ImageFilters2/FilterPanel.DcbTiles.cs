@@ -16,8 +16,8 @@ namespace ImageFilters2
 
             // Both buffers are passed over their full length before the source is loaded, because
             // the same arrays are reused from one tile to the next.
-            pxj(tile, 0, ((Array)tile).Length);
-            pxj(temp, 0, ((Array)temp).Length);
+            ClearArray(tile, 0, ((Array)tile).Length);
+            ClearArray(temp, 0, ((Array)temp).Length);
             pxo(tile, source, width, height, pattern, left, top);
 
             // Only tiles touching an image border take this extra step with margin 6. Inner tiles
@@ -59,7 +59,7 @@ namespace ImageFilters2
             // is set.
             if (extraPass)
             {
-                pxj(extra, 0, ((Array)extra).Length);
+                ClearArray(extra, 0, ((Array)extra).Length);
                 ReweightDirectionalEdges(tile, temp, width, height, pattern, left, top);
                 pya(tile, width, height, pattern, left, top, extra);
             }
@@ -118,7 +118,7 @@ namespace ImageFilters2
             int nextRow = (row + 1) * width;
 
             // The target arrays trade places on rows where the pattern matches at column 0 or 1.
-            bool swap = pyb(row, 0, pattern) || pyb(row, 1, pattern);
+            bool swap = IsGreenOnRedRow(row, 0, pattern) || IsGreenOnRedRow(row, 1, pattern);
             float[] horizontal = (float[])(swap ? second : first);
             float[] vertical = (float[])(swap ? first : second);
 
@@ -129,7 +129,7 @@ namespace ImageFilters2
 
                 // Matching sites average two straight neighbours with weight 0.5. The others
                 // average four diagonal neighbours with weight 0.25.
-                if (pyc(row, col, pattern))
+                if (IsRedOrBlueSite(row, col, pattern))
                 {
                     horizontal[index] = MaxFloat(0f, valueData[index] + (refData[index - 1] - valueData[rowStart + col - 1] + refData[index + 1] - valueData[rowStart + col + 1]) * 0.5f);
                     vertical[index] = MaxFloat(0f, valueData[index] + (refData[prevRow + col] - valueData[prevRow + col] + refData[nextRow + col] - valueData[nextRow + col]) * 0.5f);

@@ -24,7 +24,7 @@ namespace ImageFilters2
 
             // A buffer shorter than the size the source header needs is rejected with the same
             // message as a null buffer.
-            if (source == null || ((Array)source).Length < prf(sourceHeader))
+            if (source == null || ((Array)source).Length < GetHeaderByteCount(sourceHeader))
             {
                 error = "Raw input buffer is null.";
                 return false;
@@ -41,12 +41,12 @@ namespace ImageFilters2
                 return false;
             }
 
-            data = new byte[prf(targetHeader)];
+            data = new byte[GetHeaderByteCount(targetHeader)];
             // The row count comes from the source header, so both headers must describe the same
             // number of rows.
-            for (int row = 0; row < puc(sourceHeader); row++)
+            for (int row = 0; row < GetHeaderHeight(sourceHeader); row++)
             {
-                pub(source, row * pqo(sourceHeader), data, row * pqo(targetHeader), pqo(targetHeader));
+                BlockCopy(source, row * GetHeaderStride(sourceHeader), data, row * GetHeaderStride(targetHeader), GetHeaderStride(targetHeader));
             }
 
             return true;
@@ -64,7 +64,7 @@ namespace ImageFilters2
                 return false;
             }
 
-            int extra = ptu(level);
+            int extra = NonNegative(level);
             // The reported length is the loaded data length plus the amount derived from the
             // level.
             length = data.Length + extra;
@@ -84,7 +84,7 @@ namespace ImageFilters2
                 return false;
             }
 
-            int expected = ptu(level);
+            int expected = NonNegative(level);
             string key = (string)ptw(name, variant);
             object sync = cacheLock;
             bool lockTaken = false;

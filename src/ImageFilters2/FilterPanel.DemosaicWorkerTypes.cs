@@ -70,9 +70,9 @@ namespace ImageFilters2
                     // a target channel, so index moves forward by two per tap.
                     for (int tap = 0; tap < 8; tap++)
                     {
-                        int source = pye(lcode, rowPhase, colPhase, index);
-                        int target = pye(lcode, rowPhase, colPhase, index + 1);
-                        sum[target] += image[pixel + source] * pyf(mul, rowPhase, colPhase, tap);
+                        int source = GetCodeEntry(lcode, rowPhase, colPhase, index);
+                        int target = GetCodeEntry(lcode, rowPhase, colPhase, index + 1);
+                        sum[target] += image[pixel + source] * GetWeightEntry(mul, rowPhase, colPhase, tap);
                         index += 2;
                     }
 
@@ -80,8 +80,8 @@ namespace ImageFilters2
                     // carries on from where the tap loop stopped.
                     for (int channel = 0; channel < 3; channel++)
                     {
-                        int color = pye(lcode, rowPhase, colPhase, index++);
-                        image[pixel + color] = sum[color] * pyf(csum, rowPhase, colPhase, channel);
+                        int color = GetCodeEntry(lcode, rowPhase, colPhase, index++);
+                        image[pixel + color] = sum[color] * GetWeightEntry(csum, rowPhase, colPhase, channel);
                     }
                 }
 

@@ -183,13 +183,13 @@ namespace ImageFilters2
 			// standard aspects.
 			bool singleFrame = CheckFrameCoverage();
 			AddResolutionEntry(candidates, width, height, dataLength, TranslateText(pnz(137552)), singleFrame);
-			int sizeCount = pvg(this.SheetSize, 0);
+			int sizeCount = GetArrayLength(this.SheetSize, 0);
 			for (int index = 0; index < sizeCount; index++)
 			{
-				AddScaledResolutions(candidates, pvh(this.SheetSize, index, 0), pvh(this.SheetSize, index, 1), dataLength, singleFrame);
+				AddScaledResolutions(candidates, GetTableValue(this.SheetSize, index, 0), GetTableValue(this.SheetSize, index, 1), dataLength, singleFrame);
 			}
 			AddStandardAspects(candidates, dataLength, singleFrame);
-			if (pvi(candidates) == 0)
+			if (GetCollectionCount(candidates) == 0)
 			{
 				return false;
 			}
@@ -200,7 +200,7 @@ namespace ImageFilters2
 				FrameInfo best = PickBestFrame(candidates);
 				if (best != null)
 				{
-					SetDimensions(pvp(best), pvq(best));
+					SetDimensions(GetFrameWidth(best), GetFrameHeight(best));
 				}
 				return true;
 			}
@@ -212,7 +212,7 @@ namespace ImageFilters2
 				pvm(dialog, pvj(this) || (pvk(this) != null && pvl(pvk(this))));
 				if (pvn(dialog, GetDialogOwner()) == DialogResult.OK && pvo(dialog) != null)
 				{
-					SetDimensions(pvp(pvo(dialog)), pvq(pvo(dialog)));
+					SetDimensions(GetFrameWidth(pvo(dialog)), GetFrameHeight(pvo(dialog)));
 				}
 			}
 			finally
@@ -247,14 +247,14 @@ namespace ImageFilters2
 			List<FrameInfo> candidates = new List<FrameInfo>();
 			bool singleFrame = CheckFrameCoverage();
 			AddFrameCandidate(candidates, width, height, remaining, (string)TranslateText(pnz(137552)), singleFrame);
-			for (int index = 0; index < pvg(this.SheetSize, 0); index++)
+			for (int index = 0; index < GetArrayLength(this.SheetSize, 0); index++)
 			{
 				for (int divisorIndex = 0; divisorIndex < ((int[])Divisors).Length; divisorIndex++)
 				{
 					int divisor = ((int[])Divisors)[divisorIndex];
 					// Only divisors that split both sheet dimensions evenly are tried, e.g. a
 					// 1920x1080 sheet with divisor 4 gives 480x270, while divisor 7 is skipped.
-					if (pvh(this.SheetSize, index, 0) % divisor != 0 || pvh(this.SheetSize, index, 1) % divisor != 0)
+					if (GetTableValue(this.SheetSize, index, 0) % divisor != 0 || GetTableValue(this.SheetSize, index, 1) % divisor != 0)
 					{
 						continue;
 					}
@@ -269,10 +269,10 @@ namespace ImageFilters2
 					{
 						title = (string)FormatOneArg(TranslateText(pnz(137676)), divisor);
 					}
-					AddFrameCandidate(candidates, pvh(this.SheetSize, index, 0) / divisor, pvh(this.SheetSize, index, 1) / divisor, remaining, title, singleFrame);
+					AddFrameCandidate(candidates, GetTableValue(this.SheetSize, index, 0) / divisor, GetTableValue(this.SheetSize, index, 1) / divisor, remaining, title, singleFrame);
 				}
 			}
-			if (pvi(candidates) == 0)
+			if (GetCollectionCount(candidates) == 0)
 			{
 				return false;
 			}
@@ -281,7 +281,7 @@ namespace ImageFilters2
 				FrameInfo best = PickBestFrame(candidates);
 				if (best != null)
 				{
-					SetDimensions(pvp(best), pvq(best));
+					SetDimensions(GetFrameWidth(best), GetFrameHeight(best));
 				}
 				return true;
 			}
@@ -291,7 +291,7 @@ namespace ImageFilters2
 				pvm(dialog, pvj(this) || (pvk(this) != null && pvl(pvk(this))));
 				if (pvn(dialog, GetDialogOwner()) == DialogResult.OK && pvo(dialog) != null)
 				{
-					SetDimensions(pvp(pvo(dialog)), pvq(pvo(dialog)));
+					SetDimensions(GetFrameWidth(pvo(dialog)), GetFrameHeight(pvo(dialog)));
 				}
 			}
 			finally
@@ -410,11 +410,11 @@ namespace ImageFilters2
 		private static double ScoreFrame(object frame)
 		{
 			// An invalid size scores double.MaxValue, so it never beats a real candidate.
-			if (frame == null || pvp(frame) <= 0 || pvq(frame) <= 0)
+			if (frame == null || GetFrameWidth(frame) <= 0 || GetFrameHeight(frame) <= 0)
 			{
 				return double.MaxValue;
 			}
-			return pvr(pvp(frame), pvq(frame)) + pvs(pvp(frame), pvq(frame));
+			return GetClosestAspect(GetFrameWidth(frame), GetFrameHeight(frame)) + GetAspectTolerance(GetFrameWidth(frame), GetFrameHeight(frame));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

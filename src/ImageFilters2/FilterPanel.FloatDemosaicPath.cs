@@ -20,13 +20,13 @@ namespace ImageFilters2
                 return;
             }
 
-            uint seed = pwx(mode);
+            uint seed = GetSeed(mode);
             ChannelBuffers2 buffers = new ChannelBuffers2();
             byte* sourcePixels = (byte*)source.ToPointer();
             int pixelCount = width * height;
             bool parallel = ShouldParallelize(width, height);
 
-            // The channel buffers are created once and reused for every later frame. pwz is then
+            // The channel buffers are created once and reused for every later frame. AllocateChannelBuffers is then
             // given the pixel count before any buffer is read.
             object frame = frameData;
             if (frame == null)
@@ -34,7 +34,7 @@ namespace ImageFilters2
                 frame = frameData = new ChannelBuffers();
             }
             ChannelBuffers channels = (ChannelBuffers)frame;
-            pwz(channels, pixelCount);
+            AllocateChannelBuffers(channels, pixelCount);
 
             buffers.rawData = (float[])channels.BufferA;
             ushort[] output = (ushort[])Output;
@@ -109,7 +109,7 @@ namespace ImageFilters2
             {
                 pxb(buffers.rawData, width, height, mode, 2, true, buffers.red, buffers.green, buffers.blue);
                 planeWeights = (float[])channels.BufferJ;
-                pxc(buffers.red, buffers.green, buffers.blue, planeWeights, pixelCount, parallel);
+                InterleavePlanes(buffers.red, buffers.green, buffers.blue, planeWeights, pixelCount, parallel);
             }
 
             buffers.luminance = (float[])channels.BufferE;
@@ -143,9 +143,9 @@ namespace ImageFilters2
             bool merged = MergeRgbPlanes(buffers.rawData, width, height, mode, buffers.redTarget, buffers.green2, buffers.blue2, parallel, !useGpu, out mergedWeights);
             if (!merged)
             {
-                pxe(buffers.rawData, width, height, mode, buffers.redTarget, buffers.green2, buffers.blue2, channels.BufferL);
+                RunDecodeImageLayers(buffers.rawData, width, height, mode, buffers.redTarget, buffers.green2, buffers.blue2, channels.BufferL);
                 mergedWeights = (float[])channels.BufferK;
-                pxc(buffers.redTarget, buffers.green2, buffers.blue2, mergedWeights, pixelCount, parallel);
+                InterleavePlanes(buffers.redTarget, buffers.green2, buffers.blue2, mergedWeights, pixelCount, parallel);
             }
 
             ushort[] renderDecoded = null;
@@ -171,8 +171,8 @@ namespace ImageFilters2
                 if (merged)
                 {
                     // This step applies only to merge results. The fallback merge already applied
-                    // its weights through pxc above.
-                    pxf(mergedWeights, buffers.redTarget, buffers.green2, buffers.blue2, pixelCount, parallel);
+                    // its weights through InterleavePlanes above.
+                    DeinterleavePlanes(mergedWeights, buffers.redTarget, buffers.green2, buffers.blue2, pixelCount, parallel);
                 }
 
                 if (parallel)

@@ -95,74 +95,74 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static double NormalizeToBits(ushort value, int bits) { return ImageProcessing.ImageAdjustments.NormalizeToBits(value, bits); }
 
         // Sizes and depths.
-        [MethodImpl(MethodImplOptions.NoInlining)] private static BayerPattern pom(int bits) { return ToDepthClass(bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static BayerPattern GetDepthClass(int bits) { return ToDepthClass(bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static BayerPattern PatternFromWidth(int bits) { return ToDepthClass(bits); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pqr(BayerPattern pattern) { return ModeToIndex(pattern); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetModeIndex(BayerPattern pattern) { return ModeToIndex(pattern); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int IndexToWidth(int index) { return GetRowHeight(index); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int poo(DecodeRequest request) { return GetBitCount(request); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetRequestBitCount(DecodeRequest request) { return GetBitCount(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int ComputeWhiteLevel(DecodeRequest request) { return GetBitCount(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static BayerPattern GetSampleFormat(DecodeRequest request) { return GetEffectiveDepth(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetBytesPerSample(BayerPattern format, int bits) { return GetBitsPerPixel(format, bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetSampleSize(BayerPattern format, int bits) { return GetBitsPerPixel(format, bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int BitLength(int bits) { return ScaleFrom16Bit(bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetShift(int bits) { return ScaleDownFrom16(bits); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int prs(DecodeRequest request) { return GetClampedDuration(request); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetRequestDuration(DecodeRequest request) { return GetClampedDuration(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int ResolveDuration(DecodeRequest request) { return GetClampedDuration(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int ParseDuration(object text) { return ParseClampedDuration(text); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static bool ConfirmValue(object items, int mode) { return ConfirmValueRange(items, mode); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int CountItems(object items) { return CountMatchingItems(items); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static uint pwx(int mode) { return SelectSeed(mode); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int ptu(int offset) { return Math.Max(0, offset); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static uint GetSeed(int mode) { return SelectSeed(mode); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int NonNegative(int offset) { return Math.Max(0, offset); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static long GetFrameSize(ImageHeader header) { return header.GetByteCount(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static long GetHeaderSize(ImageHeader header) { return header.GetPaletteSize(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static long GetDataOffset(ImageHeader header) { return header.GetPaletteSize(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int prf(ImageHeader header) { return header.GetByteCount(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int puc(ImageHeader header) { return header.Height; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pqo(ImageHeader header) { return header.Stride; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pvg(object table, int dimension) { return ((Array)table).GetLength(dimension); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pvh(object table, int row, int column) { return ((int[,])table)[row, column]; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pvi(object list) { return ((System.Collections.ICollection)list).Count; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pvp(object frame) { return ((Rendering.FrameInfo)frame).Width; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pvq(object frame) { return ((Rendering.FrameInfo)frame).Height; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double pvr(int width, int height) { return FindClosestAspect(width, height); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double pvs(int width, int height) { return GetTolerance(width, height); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetHeaderByteCount(ImageHeader header) { return header.GetByteCount(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetHeaderHeight(ImageHeader header) { return header.Height; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetHeaderStride(ImageHeader header) { return header.Stride; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetArrayLength(object table, int dimension) { return ((Array)table).GetLength(dimension); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetTableValue(object table, int row, int column) { return ((int[,])table)[row, column]; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetCollectionCount(object list) { return ((System.Collections.ICollection)list).Count; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetFrameWidth(object frame) { return ((Rendering.FrameInfo)frame).Width; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetFrameHeight(object frame) { return ((Rendering.FrameInfo)frame).Height; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double GetClosestAspect(int width, int height) { return FindClosestAspect(width, height); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double GetAspectTolerance(int width, int height) { return GetTolerance(width, height); }
 
         // Files and arrays.
         [MethodImpl(MethodImplOptions.NoInlining)] private static long GetLength(FileInfo file) { return file.Length; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static long GetFileLength(FileInfo file) { return file.Length; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static long psg(FileInfo file) { return file.Length; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private object pso(object path) { return Path.GetDirectoryName((string)path); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private object psp(object path) { return Path.GetFileNameWithoutExtension((string)path); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static long GetFileSize(FileInfo file) { return file.Length; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private object GetDirectoryName(object path) { return Path.GetDirectoryName((string)path); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private object GetFileNameWithoutExtension(object path) { return Path.GetFileNameWithoutExtension((string)path); }
         /// <summary>The export path: the folder, then the plane's name before the file's own name and the extension.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private object psq(object folder, object plane, object name, object extension) { return Path.Combine((string)folder, string.Concat(plane, name, extension)); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private object psu(object path) { return File.ReadAllBytes((string)path); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private void psv(object path, object bytes) { File.WriteAllBytes((string)path, (byte[])bytes); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private void pic(DecodeRequest request) { RunPipeline(this, request); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private object BuildExportPath(object folder, object plane, object name, object extension) { return Path.Combine((string)folder, string.Concat(plane, name, extension)); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private object ReadAllBytes(object path) { return File.ReadAllBytes((string)path); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private void WriteAllBytes(object path, object bytes) { File.WriteAllBytes((string)path, (byte[])bytes); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private void RunOwnPipeline(DecodeRequest request) { RunPipeline(this, request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static object CopyArray(object array) { return ((Array)array).Clone(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static ushort[] CopyPixels(ushort[] pixels) { return (ushort[])pixels.Clone(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pxj(object array, int index, int length) { Array.Clear((Array)array, index, length); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pub(object source, int sourceOffset, object target, int targetOffset, int count) { Buffer.BlockCopy((Array)source, sourceOffset, (Array)target, targetOffset, count); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void ClearArray(object array, int index, int length) { Array.Clear((Array)array, index, length); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void BlockCopy(object source, int sourceOffset, object target, int targetOffset, int count) { Buffer.BlockCopy((Array)source, sourceOffset, (Array)target, targetOffset, count); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static ushort ReadUInt16Value(object bytes, int offset, bool bigEndian) { return ReadUInt16At(bytes, offset, bigEndian); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static uint ReadUInt32Value(object bytes, int offset, bool bigEndian) { return ReadUInt32At(bytes, offset, bigEndian); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void CopyWords(byte[] bytes, short[] samples, bool bigEndian) { ReadShortsInto(bytes, samples, bigEndian); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void CopyDWords(byte[] bytes, short[] samples, bool bigEndian, int shift) { WriteSamples(bytes, samples, bigEndian, shift); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pxn(int width, int height, int border, object source, object red, object green, object blue, int pattern) { TransformTiles(width, height, border, source, red, green, blue, pattern); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pyg(object raw, object green, object red, object blue, int width, int height, int pattern, int row) { FilterScanline(raw, green, red, blue, width, height, pattern, row); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pxe(object raw, int width, int height, int pattern, object red, object green, object blue, object image) { DecodeImageLayers(raw, width, height, pattern, red, green, blue, image); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pxc(object red, object green, object blue, object rgb, int count, bool parallel) { InterleaveChannels(red, green, blue, rgb, count, parallel); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pxf(object rgb, object red, object green, object blue, int count, bool parallel) { DeinterleaveChannels(rgb, red, green, blue, count, parallel); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pwz(ChannelBuffers buffers, int count) { buffers.AllocateBuffers(count); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void RunTransformTiles(int width, int height, int border, object source, object red, object green, object blue, int pattern) { TransformTiles(width, height, border, source, red, green, blue, pattern); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void RunFilterScanline(object raw, object green, object red, object blue, int width, int height, int pattern, int row) { FilterScanline(raw, green, red, blue, width, height, pattern, row); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void RunDecodeImageLayers(object raw, int width, int height, int pattern, object red, object green, object blue, object image) { DecodeImageLayers(raw, width, height, pattern, red, green, blue, image); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void InterleavePlanes(object red, object green, object blue, object rgb, int count, bool parallel) { InterleaveChannels(red, green, blue, rgb, count, parallel); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void DeinterleavePlanes(object rgb, object red, object green, object blue, int count, bool parallel) { DeinterleaveChannels(rgb, red, green, blue, count, parallel); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void AllocateChannelBuffers(ChannelBuffers buffers, int count) { buffers.AllocateBuffers(count); }
 
         // Mosaic colours: 0 red, 1 green, 2 blue (and 3 the second green in the four-colour form),
         // for patterns 0 RGGB, 1 BGGR, 2 GRBG and 3 GBRG, taking the row first.
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pxi(int row, int column, int pattern) { return ResolveMode(row, column, pattern); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int ptn(int row, int column, int pattern) { return ResolveAlignment(row, column, pattern); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetMosaicColor(int row, int column, int pattern) { return ResolveMode(row, column, pattern); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetMosaicColorOfFour(int row, int column, int pattern) { return ResolveAlignment(row, column, pattern); }
         /// <summary>The row holds green at the given column parity.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pyb(int row, int column, int pattern) { return ResolveMode(row, column, pattern) == 1 && ResolveMode(row, column + 1, pattern) == 0; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsGreenOnRedRow(int row, int column, int pattern) { return ResolveMode(row, column, pattern) == 1 && ResolveMode(row, column + 1, pattern) == 0; }
         /// <summary>The site holds red or blue.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pyc(int row, int column, int pattern) { return ResolveMode(row, column, pattern) != 1; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int pye(object codes, int row, int column, int index) { return ((int[,,])codes)[row, column, index]; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static float pyf(object weights, int row, int column, int index) { return ((float[,,])weights)[row, column, index]; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsRedOrBlueSite(int row, int column, int pattern) { return ResolveMode(row, column, pattern) != 1; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetCodeEntry(object codes, int row, int column, int index) { return ((int[,,])codes)[row, column, index]; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static float GetWeightEntry(object weights, int row, int column, int index) { return ((float[,,])weights)[row, column, index]; }
 
         // Unmanaged memory and images.
         [MethodImpl(MethodImplOptions.NoInlining)] private static IntPtr pov(int size) { return Marshal.AllocHGlobal(size); }

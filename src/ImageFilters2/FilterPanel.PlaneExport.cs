@@ -68,8 +68,8 @@ namespace ImageFilters2
 						}
 						// Both paths are built from the current State.Make rather than
 						// request.Make, so the outputs are named after the panel's current file.
-						string firstPath = (string)this.psq(this.pso(this.State.Make), "Flip_X_Portrait", this.psp(this.State.Make), ".pgm");
-						string secondPath = (string)this.psq(this.pso(this.State.Make), "Flip_Y_Portrait", this.psp(this.State.Make), ".pgm");
+						string firstPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Flip_X_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
+						string secondPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Flip_Y_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
 						// FileMode.Create overwrites any earlier export of the same name. If the
 						// second write fails, the first file is left behind.
 						using (FileStream output = new FileStream(firstPath, FileMode.Create, FileAccess.Write))
@@ -134,9 +134,9 @@ namespace ImageFilters2
 							secondBytes[k * 2] = (byte)((ushort)secondPlane[k] & 255);
 							secondBytes[k * 2 + 1] = (byte)(((ushort)secondPlane[k] >> 8) & 255);
 						}
-						string firstPath = (string)this.psq(this.pso(this.State.Make), "Contrast_Portrait", this.psp(this.State.Make), ".pgm");
-						string thirdPath = (string)this.psq(this.pso(this.State.Make), "Texture_Portrait", this.psp(this.State.Make), ".pgm");
-						string secondPath = (string)this.psq(this.pso(this.State.Make), "Colour_Portrait", this.psp(this.State.Make), ".pgm");
+						string firstPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Contrast_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
+						string thirdPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Texture_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
+						string secondPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Colour_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
 						using (FileStream output = new FileStream(firstPath, FileMode.Create, FileAccess.Write))
 						{
 							output.Write(firstBytes, 0, firstBytes.Length);
@@ -177,7 +177,7 @@ namespace ImageFilters2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void ConvertSamples(FilterPanel.DecodeRequest request, int blockWidth, int blockHeight)
 		{
-			byte[] rawBytes = (byte[])this.psu(request.Make);
+			byte[] rawBytes = (byte[])this.ReadAllBytes(request.Make);
 			short[] samples = new short[rawBytes.Length / 2];
 			Buffer.BlockCopy(rawBytes, 0, samples, 0, samples.Length * 2);
 			// Each source row holds two blocks side by side, so a row is twice blockWidth samples
@@ -217,16 +217,16 @@ namespace ImageFilters2
 				rightBytes[k * 2] = (byte)((ushort)rightBlock[k] & 255);
 				rightBytes[k * 2 + 1] = (byte)(((ushort)rightBlock[k] >> 8) & 255);
 			}
-			string leftPath = (string)this.psq(this.pso(this.State.Make), "Flip_X_Portrait", this.psp(this.State.Make), ".pgm");
-			string rightPath = (string)this.psq(this.pso(this.State.Make), "Flip_Y_Portrait", this.psp(this.State.Make), ".pgm");
-			this.psv(leftPath, leftBytes);
-			this.psv(rightPath, rightBytes);
+			string leftPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Flip_X_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
+			string rightPath = (string)this.BuildExportPath(this.GetDirectoryName(this.State.Make), "Flip_Y_Portrait", this.GetFileNameWithoutExtension(this.State.Make), ".pgm");
+			this.WriteAllBytes(leftPath, leftBytes);
+			this.WriteAllBytes(rightPath, rightBytes);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RunExport(FilterPanel.DecodeRequest request)
 		{
-			this.pic(request);
+			this.RunOwnPipeline(request);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

@@ -32,7 +32,7 @@ namespace ImageFilters2
             lock (cacheLock)
             {
                 CacheEntry cached;
-                if (!ptv() && cacheEntries.TryGetValue(key, out cached) && cached.Counter == ptu(offset)
+                if (!ptv() && cacheEntries.TryGetValue(key, out cached) && cached.Counter == NonNegative(offset)
                     && cached.Timestamp == File.GetLastWriteTimeUtc((string)name))
                 {
                     data = (byte[])cached.Payload;
@@ -42,7 +42,7 @@ namespace ImageFilters2
             try
             {
                 byte[] file = File.ReadAllBytes((string)name);
-                int start = Math.Min(file.Length, ptu(offset));
+                int start = Math.Min(file.Length, NonNegative(offset));
                 data = new byte[file.Length - start];
                 Buffer.BlockCopy(file, start, data, 0, data.Length);
             }
@@ -55,7 +55,7 @@ namespace ImageFilters2
             {
                 lock (cacheLock)
                 {
-                    cacheEntries[key] = new CacheEntry { Payload = data, Counter = ptu(offset), Timestamp = File.GetLastWriteTimeUtc((string)name) };
+                    cacheEntries[key] = new CacheEntry { Payload = data, Counter = NonNegative(offset), Timestamp = File.GetLastWriteTimeUtc((string)name) };
                 }
             }
             return true;
@@ -434,7 +434,7 @@ namespace ImageFilters2
                 {
                     int x = left - TileBorder + col;
                     if (x >= 0 && x < width)
-                        values[(row * TileStride + col) * 3 + pxi(y, x, pattern)] = samples[y * width + x];
+                        values[(row * TileStride + col) * 3 + GetMosaicColor(y, x, pattern)] = samples[y * width + x];
                 }
             }
         }
@@ -463,12 +463,12 @@ namespace ImageFilters2
                         {
                             if (y + dy < 0 || y + dy >= height || x + dx < 0 || x + dx >= width)
                                 continue;
-                            int channel = pxi(y + dy, x + dx, pattern);
+                            int channel = GetMosaicColor(y + dy, x + dx, pattern);
                             sums[channel] += values[((row + dy) * TileStride + col + dx) * 3 + channel];
                             sums[channel + 3]++;
                         }
                     }
-                    int own = pxi(y, x, pattern);
+                    int own = GetMosaicColor(y, x, pattern);
                     for (int channel = 0; channel < 3; channel++)
                     {
                         if (channel != own && sums[channel + 3] > 0)
@@ -512,7 +512,7 @@ namespace ImageFilters2
             {
                 for (int col = colStart; col < colEnd; col++)
                 {
-                    if (pxi(top - TileBorder + row, left - TileBorder + col, pattern) == 1)
+                    if (GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern) == 1)
                         continue;
                     int index = row * TileStride + col;
                     values[index * 3 + 1] = 0.25f * (values[(index - 1) * 3 + 1] + values[(index + 1) * 3 + 1] + values[(index - TileStride) * 3 + 1] + values[(index + TileStride) * 3 + 1]);
@@ -533,7 +533,7 @@ namespace ImageFilters2
             {
                 for (int col = colStart; col < colEnd; col++)
                 {
-                    int channel = pxi(top - TileBorder + row, left - TileBorder + col, pattern);
+                    int channel = GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern);
                     if (channel == 1)
                         continue;
                     int index = row * TileStride + col;
@@ -577,7 +577,7 @@ namespace ImageFilters2
             {
                 for (int col = colStart; col < colEnd; col++)
                 {
-                    int channel = pxi(top - TileBorder + row, left - TileBorder + col, pattern);
+                    int channel = GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern);
                     if (channel == 1)
                         continue;
                     int index = row * TileStride + col;
@@ -592,7 +592,7 @@ namespace ImageFilters2
             {
                 for (int col = colStart; col < colEnd; col++)
                 {
-                    if (pxi(top - TileBorder + row, left - TileBorder + col, pattern) != 1)
+                    if (GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern) != 1)
                         continue;
                     int index = row * TileStride + col;
                     for (int channel = 0; channel <= 2; channel += 2)
@@ -620,7 +620,7 @@ namespace ImageFilters2
             {
                 for (int col = colStart - 2; col < colEnd + 2; col++)
                 {
-                    int channel = pxi(top - TileBorder + row, left - TileBorder + col, pattern);
+                    int channel = GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern);
                     if (channel != 1)
                     {
                         int index = row * TileStride + col;
@@ -632,7 +632,7 @@ namespace ImageFilters2
             {
                 for (int col = colStart - 1; col < colEnd + 1; col++)
                 {
-                    int channel = pxi(top - TileBorder + row, left - TileBorder + col, pattern);
+                    int channel = GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern);
                     if (channel == 1)
                         continue;
                     int index = row * TileStride + col;
@@ -645,7 +645,7 @@ namespace ImageFilters2
                 for (int col = colStart; col < colEnd; col++)
                 {
                     int index = row * TileStride + col;
-                    if (pxi(top - TileBorder + row, left - TileBorder + col, pattern) == 1)
+                    if (GetMosaicColor(top - TileBorder + row, left - TileBorder + col, pattern) == 1)
                     {
                         for (int other = 0; other < 2; other++)
                             differences[index * 2 + other] = 0.25f * (differences[(index - 1) * 2 + other] + differences[(index + 1) * 2 + other] + differences[(index - TileStride) * 2 + other] + differences[(index + TileStride) * 2 + other]);
@@ -664,7 +664,7 @@ namespace ImageFilters2
         private static readonly int[] VngColumns = { -1, 0, 1, 1, 1, 0, -1, -1 };
 
         /// <summary>
-        /// The tables of DecodeImageLayers for a row width and pattern (four colours, ptn):
+        /// The tables of DecodeImageLayers for a row width and pattern (four colours, GetMosaicColorOfFour):
         /// Source and Target the bilinear taps (per 16x16 phase: eight pairs of sample offset and
         /// colour, then the three colours to fill) and their weights, Scratch one over each
         /// colour's weight sum, Output the VNG codes per row phase (of 8) and column phase (of 2):
@@ -681,7 +681,7 @@ namespace ImageFilters2
             {
                 for (int col = 0; col < 16; col++)
                 {
-                    int centre = ptn(row, col, pattern);
+                    int centre = GetMosaicColorOfFour(row, col, pattern);
                     float[] sums = new float[4];
                     int tap = 0;
                     for (int y = -1; y <= 1; y++)
@@ -690,7 +690,7 @@ namespace ImageFilters2
                         {
                             if (y == 0 && x == 0)
                                 continue;
-                            int colour = ptn(row + y, col + x, pattern);
+                            int colour = GetMosaicColorOfFour(row + y, col + x, pattern);
                             float weight = y == 0 || x == 0 ? 2f : 1f;
                             taps[row, col, tap * 2] = (y * width + x) * 4 + colour;
                             taps[row, col, tap * 2 + 1] = colour;
@@ -718,7 +718,7 @@ namespace ImageFilters2
                 for (int col = 0; col < 2; col++)
                 {
                     System.Collections.Generic.List<int> code = new System.Collections.Generic.List<int>();
-                    Func<int, int, int> sample = (y, x) => (y * width + x) * 4 + ptn(row + y, col + x, pattern);
+                    Func<int, int, int> sample = (y, x) => (y * width + x) * 4 + GetMosaicColorOfFour(row + y, col + x, pattern);
                     for (int direction = 0; direction < 8; direction++)
                     {
                         int dy = VngRows[direction], dx = VngColumns[direction];
@@ -729,12 +729,12 @@ namespace ImageFilters2
                         code.AddRange(new[] { sample(dy - ny, dx - nx), sample(-dy - ny, -dx - nx), 1, direction, -1 });
                     }
                     code.Add(int.MaxValue);
-                    int centre = ptn(row, col, pattern);
+                    int centre = GetMosaicColorOfFour(row, col, pattern);
                     for (int direction = 0; direction < 8; direction++)
                     {
                         int dy = VngRows[direction], dx = VngColumns[direction];
                         code.Add((dy * width + dx) * 4);
-                        bool across = ptn(row + dy, col + dx, pattern) != centre && ptn(row + 2 * dy, col + 2 * dx, pattern) == centre;
+                        bool across = GetMosaicColorOfFour(row + dy, col + dx, pattern) != centre && GetMosaicColorOfFour(row + 2 * dy, col + 2 * dx, pattern) == centre;
                         code.Add(across ? (2 * dy * width + 2 * dx) * 4 + centre : 0);
                     }
                     codes[row][col] = code.ToArray();
@@ -897,7 +897,7 @@ namespace ImageFilters2
             {
                 int offset = row * width;
                 for (int col = 0; col < width; col++)
-                    image[(offset + col) * 4 + ptn(row, col, pattern)] = rawData[offset + col];
+                    image[(offset + col) * 4 + GetMosaicColorOfFour(row, col, pattern)] = rawData[offset + col];
             }
         }
 

@@ -49,8 +49,8 @@ public partial class FilterPanel : DockContent
 		}
 		poj(AspectBox, index);
 		if (modeCombo != null) {
-			BayerPattern pattern = State.Pattern == 0 ? pom(State.RawWidth) : State.Pattern;
-			poj(modeCombo, pqr(pattern));
+			BayerPattern pattern = State.Pattern == 0 ? GetDepthClass(State.RawWidth) : State.Pattern;
+			poj(modeCombo, GetModeIndex(pattern));
 		}
 		if (firstTextBox != null) {
 			pob(firstTextBox, MaxInt(0, State.CropX).ToString());
@@ -130,7 +130,7 @@ public partial class FilterPanel : DockContent
 		if (TryReadValue(out value, out text)) {
 			State.LeftMargin = value;
 		}
-		State.WhiteLevel = poo(State);
+		State.WhiteLevel = GetRequestBitCount(State);
 		TryValidateSource(false);
 	}
 	/// <summary>
@@ -189,13 +189,13 @@ public partial class FilterPanel : DockContent
 		ResampleBuffers(ref State, previous);
 		State.Pattern = ReadMode();
 		State.CropX = ReadCount();
-		State.WhiteLevel = poo(State);
+		State.WhiteLevel = GetRequestBitCount(State);
 		UpdateSettingsFromInput();
 		if (!TryValidateSource(false)) {
 			return -2;
 		}
 		System.IO.FileInfo file = new System.IO.FileInfo(State.Make);
-		State.CropY = (int)psg(file);
+		State.CropY = (int)GetFileSize(file);
 		if (psh(startCondition)) {
 			State.Orientation = 1;
 		} else if (psh(pauseCondition)) {
@@ -264,7 +264,7 @@ public partial class FilterPanel : DockContent
 	public void CloneState(DecodeRequest e, ref DecodeRequest h)
 	{
 		h = Common2.ImageCodec.CopyState(e, true);
-		h.NoiseLevel = prs(e);
+		h.NoiseLevel = GetRequestDuration(e);
 	}
 }
 }
