@@ -79,7 +79,7 @@ namespace ImageFilters2
                 return true;
             }
 
-            if (ptv())
+            if (NoActiveInstances())
             {
                 return false;
             }
@@ -114,19 +114,19 @@ namespace ImageFilters2
         {
             if (previewBitmap != null)
             {
-                pud(previewBitmap);
+                DisposeBitmap(previewBitmap);
             }
             if (mainBitmap != null)
             {
-                pud(mainBitmap);
+                DisposeBitmap(mainBitmap);
             }
             if (bitmapCache != null)
             {
-                pud(bitmapCache);
+                DisposeBitmap(bitmapCache);
             }
             if (currentBitmap != null)
             {
-                pud(currentBitmap);
+                DisposeBitmap(currentBitmap);
             }
 
             packedBuffer = null;
@@ -141,7 +141,7 @@ namespace ImageFilters2
             needsRefresh = 0;
             currentLevel = 0;
 
-            pue();
+            CollectGarbage();
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -225,11 +225,11 @@ namespace ImageFilters2
 
             try
             {
-                long started = pup();
+                long started = GetTimestamp();
                 // Exposure counts as adjusted only when it differs from 1 by at least 0.001. This
                 // keeps rounding noise from triggering the extra 16-bit load.
                 bool adjusted = request.FlashMode == 1 || AbsFloat(request.Exposure - 1f) >= 0.001f;
-                long stepStarted = pup();
+                long stepStarted = GetTimestamp();
                 bool succeeded;
 
                 // The branch order matters: the default demosaic mode takes the simple path
@@ -242,10 +242,10 @@ namespace ImageFilters2
                     {
                         LoadImage(request, 16);
                         backup = (ushort[])DecodedBuffer;
-                        TraceLine(FormatOneArg(pnz(166454), puq(stepStarted)));
+                        TraceLine(FormatOneArg(pnz(166454), ElapsedMilliseconds(stepStarted)));
                         // The step timer restarts after each logged step, so each log line times
                         // only its own stage. The started value still times the whole call.
-                        stepStarted = pup();
+                        stepStarted = GetTimestamp();
                     }
 
                     succeeded = BitmapConverter.RunSimpleAdjustedBitmapProcess(request, source, backup, out bitmap, out descriptor, out result, out error);
@@ -253,8 +253,8 @@ namespace ImageFilters2
                 else if (source != null && adjusted)
                 {
                     LoadImage(request, 16);
-                    TraceLine(FormatOneArg(pnz(166454), puq(stepStarted)));
-                    stepStarted = pup();
+                    TraceLine(FormatOneArg(pnz(166454), ElapsedMilliseconds(stepStarted)));
+                    stepStarted = GetTimestamp();
                     succeeded = BitmapConverter.RunAdjustedBitmapProcess(request, source, DecodedBuffer, out bitmap, out descriptor, out result, out error);
                 }
                 else if (source != null)
@@ -268,28 +268,28 @@ namespace ImageFilters2
 
                 if (!succeeded)
                 {
-                    TraceLine(FormatTwoArgs(pnz(166556), puq(stepStarted), error));
+                    TraceLine(FormatTwoArgs(pnz(166556), ElapsedMilliseconds(stepStarted), error));
                     return false;
                 }
 
-                TraceLine(FormatThreeArgs(pnz(166690), puq(stepStarted), source != null, source != null && adjusted));
+                TraceLine(FormatThreeArgs(pnz(166690), ElapsedMilliseconds(stepStarted), source != null, source != null && adjusted));
 
                 // Without a source frame, the pixels from the raw read still need processing and a
                 // bitmap built from them. That bitmap build is timed on its own into
                 // result.Maximum.
                 if (source == null)
                 {
-                    stepStarted = pup();
+                    stepStarted = GetTimestamp();
                     ProcessPixels(request, pixels);
-                    TraceLine(FormatOneArg(pnz(166832), puq(stepStarted)));
+                    TraceLine(FormatOneArg(pnz(166832), ElapsedMilliseconds(stepStarted)));
 
-                    Stopwatch watch = (Stopwatch)pus();
-                    bitmap = (Bitmap)pui(pixels, request.RawHeight, request.TopMargin);
-                    put(watch);
-                    result.Maximum = puu(watch).TotalMilliseconds;
+                    Stopwatch watch = (Stopwatch)StartStopwatch();
+                    bitmap = (Bitmap)CreateBitmapFromRgb16(pixels, request.RawHeight, request.TopMargin);
+                    StopStopwatch(watch);
+                    result.Maximum = GetElapsed(watch).TotalMilliseconds;
                 }
 
-                TraceLine(FormatTwoArgs(pnz(166944), result.Maximum, puq(started)));
+                TraceLine(FormatTwoArgs(pnz(166944), result.Maximum, ElapsedMilliseconds(started)));
                 return true;
             }
             catch (Exception ex)
@@ -363,7 +363,7 @@ namespace ImageFilters2
             // Otherwise the bitmap about to be stored would be disposed.
             if (currentBitmap != null && currentBitmap != (object)bitmap)
             {
-                pud(currentBitmap);
+                DisposeBitmap(currentBitmap);
             }
 
             currentBitmap = bitmap;

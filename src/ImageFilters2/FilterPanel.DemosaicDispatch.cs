@@ -49,9 +49,9 @@ namespace ImageFilters2
 
             // Each colour plane holds one byte per pixel, so a 4000 x 3000 frame needs 12,000,000
             // bytes per plane.
-            IntPtr greenPlane = pov(frame.width * frame.height);
-            IntPtr redPlane = pov(frame.width * frame.height);
-            IntPtr bluePlane = pov(frame.width * frame.height);
+            IntPtr greenPlane = AllocateMemory(frame.width * frame.height);
+            IntPtr redPlane = AllocateMemory(frame.width * frame.height);
+            IntPtr bluePlane = AllocateMemory(frame.width * frame.height);
 
             // The raw buffer is read as one byte per pixel, laid out row by row with a stride
             // equal to width.
@@ -72,31 +72,31 @@ namespace ImageFilters2
             int pixelCount = frame.width * frame.height;
             // The outputs are packed 24bpp with no row padding: stride is width * 3, so a 640 x
             // 480 frame needs 921,600 bytes each.
-            IntPtr firstOutput = pov(pixelCount * 3);
-            IntPtr secondOutput = pov(pixelCount * 3);
+            IntPtr firstOutput = AllocateMemory(pixelCount * 3);
+            IntPtr secondOutput = AllocateMemory(pixelCount * 3);
             byte* firstOutputPtr = (byte*)firstOutput.ToPointer();
             byte* secondOutputPtr = (byte*)secondOutput.ToPointer();
 
             DecodeTileBlock(frame.width, frame.height, frame.raw_p, frame.red_p, frame.green_p, frame.blue_p, firstOutputPtr, secondOutputPtr, frame.filters);
 
-            // The bitmap from puk is stored before pul releases the wrapper, and the buffers are
+            // The bitmap from ToManagedImage is stored before DisposeImage releases the wrapper, and the buffers are
             // released only after both conversions, so neither bitmap is built from a buffer that
             // has already been released.
             UnmanagedImage image = new UnmanagedImage(firstOutput, frame.width, frame.height, frame.width * 3, PixelFormat.Format24bppRgb);
-            currentBitmap = puk(image);
-            pul(image);
+            currentBitmap = ToManagedImage(image);
+            DisposeImage(image);
 
             image = new UnmanagedImage(secondOutput, frame.width, frame.height, frame.width * 3, PixelFormat.Format24bppRgb);
-            bitmapCache = puk(image);
-            pul(image);
+            bitmapCache = ToManagedImage(image);
+            DisposeImage(image);
 
             // These buffers are released only on the normal path; an exception earlier in this
             // method skips all of these calls.
-            poy(secondOutput);
-            poy(firstOutput);
-            poy(greenPlane);
-            poy(redPlane);
-            poy(bluePlane);
+            FreeMemory(secondOutput);
+            FreeMemory(firstOutput);
+            FreeMemory(greenPlane);
+            FreeMemory(redPlane);
+            FreeMemory(bluePlane);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -138,9 +138,9 @@ namespace ImageFilters2
                 // overflow before the size thresholds are tested.
                 int pixelCount = width * height;
 
-                IntPtr greenPlane = pov(pixelCount);
-                IntPtr redPlane = pov(pixelCount);
-                IntPtr bluePlane = pov(pixelCount);
+                IntPtr greenPlane = AllocateMemory(pixelCount);
+                IntPtr redPlane = AllocateMemory(pixelCount);
+                IntPtr bluePlane = AllocateMemory(pixelCount);
 
                 byte* greenPtr = (byte*)greenPlane.ToPointer();
                 byte* redPtr = (byte*)redPlane.ToPointer();
@@ -161,15 +161,15 @@ namespace ImageFilters2
                 else
                     ApplyFilterMode(mode, width, height, rawPtr, redPtr, greenPtr, bluePtr, widthMinusOne, heightMinusOne);
 
-                IntPtr firstOutput = pov(pixelCount * 3);
-                IntPtr secondOutput = pov(pixelCount * 3);
+                IntPtr firstOutput = AllocateMemory(pixelCount * 3);
+                IntPtr secondOutput = AllocateMemory(pixelCount * 3);
                 byte* firstOutputPtr = (byte*)firstOutput.ToPointer();
                 byte* secondOutputPtr = (byte*)secondOutput.ToPointer();
 
                 DecodeTileBlock(width, height, rawPtr, redPtr, greenPtr, bluePtr, firstOutputPtr, secondOutputPtr, filters);
 
                 image = new UnmanagedImage(firstOutput, width, height, width * 3, PixelFormat.Format24bppRgb);
-                currentBitmap = puk(image);
+                currentBitmap = ToManagedImage(image);
 
                 // Mode 4 has only one image, so both fields refer to the same bitmap and
                 // secondOutput is never wrapped.
@@ -180,18 +180,18 @@ namespace ImageFilters2
                 else
                 {
                     image = new UnmanagedImage(secondOutput, width, height, width * 3, PixelFormat.Format24bppRgb);
-                    bitmapCache = puk(image);
+                    bitmapCache = ToManagedImage(image);
                 }
 
-                // The output buffers are released before pul(image) runs, and pul then receives
+                // The output buffers are released before DisposeImage(image) runs, and DisposeImage then receives
                 // only the most recent wrapper. In mode 4 that is the wrapper for firstOutput.
-                poy(secondOutput);
-                poy(firstOutput);
-                poy(greenPlane);
-                poy(redPlane);
-                poy(bluePlane);
+                FreeMemory(secondOutput);
+                FreeMemory(firstOutput);
+                FreeMemory(greenPlane);
+                FreeMemory(redPlane);
+                FreeMemory(bluePlane);
 
-                pul(image);
+                DisposeImage(image);
             }
             catch (Exception ex)
             {

@@ -232,9 +232,9 @@ namespace ImageFilters2
             [MethodImpl(MethodImplOptions.NoInlining)]
             public EdgeDetector()
             {
-                // The tables are reset before qjn is called on this instance.
+                // The tables are reset before InitializeMembers is called on this instance.
                 ResetCache();
-                qjn(this);
+                InitializeMembers(this);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]

@@ -17,26 +17,26 @@ namespace ImageFilters2
 		private void OnBrowseClicked(object sender, EventArgs e)
 		{
 			FolderBrowserDialog dialog = new FolderBrowserDialog();
-			if (pvb(dialog) == DialogResult.OK)
+			if (ShowCommonDialog(dialog) == DialogResult.OK)
 			{
-				pob(this.folderTextBox, pvc(dialog));
+				WriteControlText(this.folderTextBox, GetSelectedPath(dialog));
 			}
-			pvd(dialog);
+			DisposeDialog(dialog);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnToggleClicked(object sender, EventArgs e)
 		{
-			if (pve(this.sourceBox))
+			if (IsBoxChecked(this.sourceBox))
 			{
 				this.IsSuspended = true;
-				ppu(this.browseButton, true);
-				ppu(this.folderTextBox, true);
+				SetControlEnabled(this.browseButton, true);
+				SetControlEnabled(this.folderTextBox, true);
 			}
 			else
 			{
-				ppu(this.browseButton, false);
-				ppu(this.folderTextBox, false);
+				SetControlEnabled(this.browseButton, false);
+				SetControlEnabled(this.folderTextBox, false);
 				this.IsSuspended = false;
 			}
 		}
@@ -46,40 +46,40 @@ namespace ImageFilters2
 		{
 			// Mode layouts differ in height and button position: 445 and 370 here, 367 and 285 in
 			// the compact layout, 492 and 417 in the selection layout.
-			pvf(this, 445);
-			ppw(this.okButton, new Point(87, 370));
-			ppu(this.countLabel2, true);
-			ppu(this.sizeLabel, true);
-			ppu(this.padCheck, true);
-			ppu(this.scaleCheck, true);
-			ppu(this.widthLabel, true);
-			ppu(this.fpsKey, true);
-			ppu(this.formatKey, true);
-			ppu(this.depthKey, true);
-			ppu(this.bitrateKey, true);
-			ppu(this.codecKey, true);
-			prq(this.bitrateKey, false);
-			prq(this.exportCheck, false);
-			prq(this.trimCheck, false);
+			SetHeight(this, 445);
+			SetControlPosition(this.okButton, new Point(87, 370));
+			SetControlEnabled(this.countLabel2, true);
+			SetControlEnabled(this.sizeLabel, true);
+			SetControlEnabled(this.padCheck, true);
+			SetControlEnabled(this.scaleCheck, true);
+			SetControlEnabled(this.widthLabel, true);
+			SetControlEnabled(this.fpsKey, true);
+			SetControlEnabled(this.formatKey, true);
+			SetControlEnabled(this.depthKey, true);
+			SetControlEnabled(this.bitrateKey, true);
+			SetControlEnabled(this.codecKey, true);
+			SetControlVisible(this.bitrateKey, false);
+			SetControlVisible(this.exportCheck, false);
+			SetControlVisible(this.trimCheck, false);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnLayoutRefresh(object sender, EventArgs e)
 		{
-			pvf(this, 367);
-			ppw(this.okButton, new Point(87, 285));
-			ppu(this.countLabel2, false);
-			ppu(this.sizeLabel, false);
-			ppu(this.padCheck, false);
-			ppu(this.scaleCheck, false);
-			ppu(this.widthLabel, false);
-			ppu(this.fpsKey, false);
-			ppu(this.formatKey, false);
-			ppu(this.depthKey, false);
-			ppu(this.bitrateKey, false);
-			ppu(this.codecKey, false);
-			prq(this.exportCheck, true);
-			prq(this.trimCheck, true);
+			SetHeight(this, 367);
+			SetControlPosition(this.okButton, new Point(87, 285));
+			SetControlEnabled(this.countLabel2, false);
+			SetControlEnabled(this.sizeLabel, false);
+			SetControlEnabled(this.padCheck, false);
+			SetControlEnabled(this.scaleCheck, false);
+			SetControlEnabled(this.widthLabel, false);
+			SetControlEnabled(this.fpsKey, false);
+			SetControlEnabled(this.formatKey, false);
+			SetControlEnabled(this.depthKey, false);
+			SetControlEnabled(this.bitrateKey, false);
+			SetControlEnabled(this.codecKey, false);
+			SetControlVisible(this.exportCheck, true);
+			SetControlVisible(this.trimCheck, true);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -90,21 +90,21 @@ namespace ImageFilters2
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void OnSelectionChanged(object sender, EventArgs e)
 		{
-			pvf(this, 492);
-			ppw(this.okButton, new Point(87, 417));
-			ppu(this.countLabel2, true);
-			ppu(this.sizeLabel, true);
-			ppu(this.padCheck, true);
-			ppu(this.scaleCheck, true);
-			ppu(this.widthLabel, true);
-			ppu(this.fpsKey, true);
-			ppu(this.formatKey, true);
-			ppu(this.depthKey, true);
-			ppu(this.bitrateKey, true);
-			ppu(this.codecKey, true);
-			prq(this.bitrateKey, true);
-			prq(this.exportCheck, false);
-			prq(this.trimCheck, false);
+			SetHeight(this, 492);
+			SetControlPosition(this.okButton, new Point(87, 417));
+			SetControlEnabled(this.countLabel2, true);
+			SetControlEnabled(this.sizeLabel, true);
+			SetControlEnabled(this.padCheck, true);
+			SetControlEnabled(this.scaleCheck, true);
+			SetControlEnabled(this.widthLabel, true);
+			SetControlEnabled(this.fpsKey, true);
+			SetControlEnabled(this.formatKey, true);
+			SetControlEnabled(this.depthKey, true);
+			SetControlEnabled(this.bitrateKey, true);
+			SetControlEnabled(this.codecKey, true);
+			SetControlVisible(this.bitrateKey, true);
+			SetControlVisible(this.exportCheck, false);
+			SetControlVisible(this.trimCheck, false);
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -140,7 +140,7 @@ namespace ImageFilters2
 				int value;
 				// Only whole numbers from 1 to 65536 are accepted; any other text leaves State as
 				// it is.
-				if (int.TryParse((string)pot(this.WidthBox), out value) && value > 0 && value <= 65536)
+				if (int.TryParse((string)ReadControlText(this.WidthBox), out value) && value > 0 && value <= 65536)
 				{
 					this.State.RawHeight = value;
 					CommitInput();
@@ -164,7 +164,7 @@ namespace ImageFilters2
 					return;
 				}
 				int value;
-				if (int.TryParse((string)pot(this.HeightBox), out value) && value > 0 && value <= 65536)
+				if (int.TryParse((string)ReadControlText(this.HeightBox), out value) && value > 0 && value <= 65536)
 				{
 					this.State.TopMargin = value;
 					RefreshDisplay();
@@ -209,17 +209,17 @@ namespace ImageFilters2
 			{
 				// The dialog is disposed in finally, so it is released whether the user confirms,
 				// cancels or an exception is thrown.
-				pvm(dialog, pvj(this) || (pvk(this) != null && pvl(pvk(this))));
-				if (pvn(dialog, GetDialogOwner()) == DialogResult.OK && pvo(dialog) != null)
+				SetTopMost(dialog, IsTopMost(this) || (GetParentForm(this) != null && GetTopMost(GetParentForm(this))));
+				if (ShowDialogWithOwner(dialog, GetDialogOwner()) == DialogResult.OK && GetSelectedFrame(dialog) != null)
 				{
-					SetDimensions(GetFrameWidth(pvo(dialog)), GetFrameHeight(pvo(dialog)));
+					SetDimensions(GetFrameWidth(GetSelectedFrame(dialog)), GetFrameHeight(GetSelectedFrame(dialog)));
 				}
 			}
 			finally
 			{
 				if (dialog != null)
 				{
-					ptz(dialog);
+					DisposeResource(dialog);
 				}
 			}
 			return true;
@@ -288,17 +288,17 @@ namespace ImageFilters2
 			ResolutionDialog dialog = new ResolutionDialog((string)TranslateText(pnz(137622)), candidates, width, height);
 			try
 			{
-				pvm(dialog, pvj(this) || (pvk(this) != null && pvl(pvk(this))));
-				if (pvn(dialog, GetDialogOwner()) == DialogResult.OK && pvo(dialog) != null)
+				SetTopMost(dialog, IsTopMost(this) || (GetParentForm(this) != null && GetTopMost(GetParentForm(this))));
+				if (ShowDialogWithOwner(dialog, GetDialogOwner()) == DialogResult.OK && GetSelectedFrame(dialog) != null)
 				{
-					SetDimensions(GetFrameWidth(pvo(dialog)), GetFrameHeight(pvo(dialog)));
+					SetDimensions(GetFrameWidth(GetSelectedFrame(dialog)), GetFrameHeight(GetSelectedFrame(dialog)));
 				}
 			}
 			finally
 			{
 				if (dialog != null)
 				{
-					ptz(dialog);
+					DisposeResource(dialog);
 				}
 			}
 			return true;
@@ -366,11 +366,11 @@ namespace ImageFilters2
 		{
 			// When the combo or its value table cannot give a valid entry, the mode comes from
 			// State.Contrast; in both branches the value 2 means single frame.
-			if (!this.hasFrames || this.filterCombo == null || this.choiceValues == null || poe(this.filterCombo) < 0 || poe(this.filterCombo) >= ((int[])this.choiceValues).Length)
+			if (!this.hasFrames || this.filterCombo == null || this.choiceValues == null || GetComboSelectedIndex(this.filterCombo) < 0 || GetComboSelectedIndex(this.filterCombo) >= ((int[])this.choiceValues).Length)
 			{
 				return this.State.Contrast == 2;
 			}
-			return ((int[])this.choiceValues)[poe(this.filterCombo)] == 2;
+			return ((int[])this.choiceValues)[GetComboSelectedIndex(this.filterCombo)] == 2;
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -464,17 +464,17 @@ namespace ImageFilters2
 		{
 			// The owner is this panel if it is shown, then a visible parent control, then a
 			// visible parent form, and this panel otherwise.
-			if (pvj(this) && prw(this))
+			if (IsTopMost(this) && IsVisible(this))
 			{
 				return this;
 			}
-			Control control = (Control)pvv(this);
-			if (control != null && pvw(control))
+			Control control = (Control)GetParent(this);
+			if (control != null && GetVisible(control))
 			{
 				return control;
 			}
-			Form form = (Form)pvk(this);
-			if (form != null && pvw(form))
+			Form form = (Form)GetParentForm(this);
+			if (form != null && GetVisible(form))
 			{
 				return form;
 			}

@@ -227,7 +227,7 @@ namespace ImageFilters2
 
             // The target holds width * height * 3 bytes. It is released at the end, only after the
             // cache has been built from it.
-            IntPtr target = pov(pixelCount * 3);
+            IntPtr target = AllocateMemory(pixelCount * 3);
             byte* targetPixels = (byte*)target.ToPointer();
             DecodeTileBlock(width, height, sourcePixels, null, null, null, null, targetPixels, seed);
 
@@ -237,16 +237,16 @@ namespace ImageFilters2
             }
             else
             {
-                currentBitmap = pui(packedBuffer, width, height);
+                currentBitmap = CreateBitmapFromRgb16(packedBuffer, width, height);
             }
 
             // The stride is width * 3, so rows are assumed to be tightly packed 24-bit RGB with no
             // padding.
             UnmanagedImage image = new UnmanagedImage(target, width, height, width * 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            bitmapCache = puk(image);
-            // The image over the target is handed to pul before poy releases the memory it wraps.
-            pul(image);
-            poy(target);
+            bitmapCache = ToManagedImage(image);
+            // The image over the target is handed to DisposeImage before FreeMemory releases the memory it wraps.
+            DisposeImage(image);
+            FreeMemory(target);
         }
 
         /// <summary>

@@ -165,41 +165,41 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static float GetWeightEntry(object weights, int row, int column, int index) { return ((float[,,])weights)[row, column, index]; }
 
         // Unmanaged memory and images.
-        [MethodImpl(MethodImplOptions.NoInlining)] private static IntPtr pov(int size) { return Marshal.AllocHGlobal(size); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void poy(IntPtr memory) { Marshal.FreeHGlobal(memory); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static Bitmap puk(UnmanagedImage image) { return image.ToManagedImage(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pul(UnmanagedImage image) { image.Dispose(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pud(object resource) { ((IDisposable)resource).Dispose(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void ptz(object resource) { ((IDisposable)resource).Dispose(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pvd(object resource) { ((IDisposable)resource).Dispose(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static IntPtr AllocateMemory(int size) { return Marshal.AllocHGlobal(size); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void FreeMemory(IntPtr memory) { Marshal.FreeHGlobal(memory); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static Bitmap ToManagedImage(UnmanagedImage image) { return image.ToManagedImage(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void DisposeImage(UnmanagedImage image) { image.Dispose(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void DisposeBitmap(object resource) { ((IDisposable)resource).Dispose(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void DisposeResource(object resource) { ((IDisposable)resource).Dispose(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void DisposeDialog(object resource) { ((IDisposable)resource).Dispose(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void DisposePanel(FilterPanel panel) { panel.Dispose(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pue() { GC.Collect(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void CollectGarbage() { GC.Collect(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void Initialize() { Diagnostics2.Bootstrapper.Initialize(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void qjn(object instance) { }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static Bitmap pui(object samples, int width, int height) { return Imaging3.BitmapConverter.CreateBitmapFromRgb16(samples, width, height); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void InitializeMembers(object instance) { }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static Bitmap CreateBitmapFromRgb16(object samples, int width, int height) { return Imaging3.BitmapConverter.CreateBitmapFromRgb16(samples, width, height); }
 
         // Timing and locks.
-        [MethodImpl(MethodImplOptions.NoInlining)] private static long pup() { return Stopwatch.GetTimestamp(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static double puq(long started) { return (Stopwatch.GetTimestamp() - started) * 1000d / Stopwatch.Frequency; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object pus() { return Stopwatch.StartNew(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void put(Stopwatch watch) { watch.Stop(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static TimeSpan puu(Stopwatch watch) { return watch.Elapsed; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool ptv() { return !HasActiveInstances(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static long GetTimestamp() { return Stopwatch.GetTimestamp(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static double ElapsedMilliseconds(long started) { return (Stopwatch.GetTimestamp() - started) * 1000d / Stopwatch.Frequency; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object StartStopwatch() { return Stopwatch.StartNew(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void StopStopwatch(Stopwatch watch) { watch.Stop(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static TimeSpan GetElapsed(Stopwatch watch) { return watch.Elapsed; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool NoActiveInstances() { return !HasActiveInstances(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetInterval(System.Windows.Forms.Timer timer, int interval) { timer.Interval = interval; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void AddTickHandler(System.Windows.Forms.Timer timer, EventHandler handler) { timer.Tick += handler; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void StartTimer(System.Windows.Forms.Timer timer) { timer.Start(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void StopTimer(System.Windows.Forms.Timer timer) { timer.Stop(); }
 
         // Controls.
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object pot(object control) { return ((Control)control).Text; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object ReadControlText(object control) { return ((Control)control).Text; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static object GetText(object control) { return ((Control)control).Text; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static string GetControlText(object control) { return ((Control)control).Text; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pob(object control, object text) { ((Control)control).Text = (string)text; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void WriteControlText(object control, object text) { ((Control)control).Text = (string)text; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetText(object control, object text) { ((Control)control).Text = (string)text; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlText(object control, object text) { ((Control)control).Text = (string)text; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int poe(object list) { return ((ComboBox)list).SelectedIndex; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetComboSelectedIndex(object list) { return ((ComboBox)list).SelectedIndex; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetSelectedIndex(object list) { return ((ComboBox)list).SelectedIndex; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void poj(object list, int index) { ((ComboBox)list).SelectedIndex = index; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetComboSelectedIndex(object list, int index) { ((ComboBox)list).SelectedIndex = index; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetSelectedIndex(object list, int index) { ((ComboBox)list).SelectedIndex = index; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static object GetItems(object list) { return ((ComboBox)list).Items; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void ClearItems(object items) { ((ComboBox.ObjectCollection)items).Clear(); }
@@ -213,26 +213,26 @@ namespace ImageFilters2
         /// <summary>A list with several frames to pick from is edited; a single file has nothing to choose.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetFrameMode(object list, bool multiFrame) { ((Control)list).TabStop = multiFrame; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetBorderColor(object list, Color color) { ((Control)list).Tag = color; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool psh(object button) { return ((RadioButton)button).Checked; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pve(object box) { return ((CheckBox)box).Checked; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pqk(object box, bool value) { ((CheckBox)box).Checked = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void ppu(object control, bool value) { ((Control)control).Enabled = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsRadioChecked(object button) { return ((RadioButton)button).Checked; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsBoxChecked(object box) { return ((CheckBox)box).Checked; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetBoxChecked(object box, bool value) { ((CheckBox)box).Checked = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlEnabled(object control, bool value) { ((Control)control).Enabled = value; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetEnabled(object control, bool value) { ((Control)control).Enabled = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void prq(object control, bool value) { ((Control)control).Visible = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlVisible(object control, bool value) { ((Control)control).Visible = value; }
         /// <summary>Shows or hides a control; for the help tooltip this switches it on or off.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetVisible(object target, bool value) { if (target is ToolTip tip) tip.Active = value; else ((Control)target).Visible = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pva(object control) { ((Control)control).Focus(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void FocusControl(object control) { ((Control)control).Focus(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void PerformClick(Button button) { button.PerformClick(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void ShowHelp(ToolTip tip, Control control, object text) { tip.Show((string)text, control); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static Keys GetKeyCode(KeyEventArgs e) { return e.KeyCode; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlLocation(object control, Point location) { ((Control)control).Location = location; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetLocation(object control, Point location) { ((Control)control).Location = location; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void ppw(object control, Point location) { ((Control)control).Location = location; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlPosition(object control, Point location) { ((Control)control).Location = location; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlSize(object control, Size size) { ((Control)control).Size = size; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetSize(object control, Size size) { ((Control)control).Size = size; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetControlBounds(object control, int x, int y, int width, int height) { ((Control)control).SetBounds(x, y, width, height); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetClientSize(object form, Size size) { ((Control)form).ClientSize = size; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pvf(object form, int height) { ((Control)form).Height = height; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetHeight(object form, int height) { ((Control)form).Height = height; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetAccessibleName(object control, object name) { ((Control)control).AccessibleName = (string)name; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetAutoSize(object control, bool value) { ((Control)control).AutoSize = value; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static Font GetControlFont(object control) { return ((Control)control).Font; }
@@ -253,16 +253,16 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static void SetDialogResult(object form, DialogResult result) { ((Form)form).DialogResult = result; }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void CloseForm(object form) { ((Form)form).Close(); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static void ApplyTheme(object form) { ControlTheming.ThemeApplier.ThemeChildTree(form); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pvj(object form) { return ((Form)form).TopMost; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pvl(object form) { return ((Form)form).TopMost; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static void pvm(object form, bool value) { ((Form)form).TopMost = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object pvk(object form) { return ((Form)form).ParentForm; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object pvv(object control) { return ((Control)control).Parent; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool prw(object control) { return ((Control)control).Visible; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static bool pvw(object control) { return ((Control)control).Visible; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static DialogResult pvb(CommonDialog dialog) { return dialog.ShowDialog(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object pvc(FolderBrowserDialog dialog) { return dialog.SelectedPath; }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static DialogResult pvn(Form dialog, IWin32Window owner) { return dialog.ShowDialog(owner); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static object pvo(ResolutionPicker.ResolutionDialog dialog) { return dialog.SelectedFrame; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsTopMost(object form) { return ((Form)form).TopMost; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool GetTopMost(object form) { return ((Form)form).TopMost; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static void SetTopMost(object form, bool value) { ((Form)form).TopMost = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object GetParentForm(object form) { return ((Form)form).ParentForm; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object GetParent(object control) { return ((Control)control).Parent; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool IsVisible(object control) { return ((Control)control).Visible; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static bool GetVisible(object control) { return ((Control)control).Visible; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static DialogResult ShowCommonDialog(CommonDialog dialog) { return dialog.ShowDialog(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object GetSelectedPath(FolderBrowserDialog dialog) { return dialog.SelectedPath; }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static DialogResult ShowDialogWithOwner(Form dialog, IWin32Window owner) { return dialog.ShowDialog(owner); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static object GetSelectedFrame(ResolutionPicker.ResolutionDialog dialog) { return dialog.SelectedFrame; }
     }
 }

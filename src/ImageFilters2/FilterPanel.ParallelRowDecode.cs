@@ -214,14 +214,14 @@ namespace ImageFilters2
         {
             // The trim option is enabled only while the export choice reads 5. In any other state
             // it is switched off and the method returns early.
-            if (poe(exportCheck) != 5)
+            if (GetComboSelectedIndex(exportCheck) != 5)
             {
-                ppu(trimCheck, false);
+                SetControlEnabled(trimCheck, false);
                 return;
             }
-            // The trim option is re-enabled before pva acts on it.
-            ppu(trimCheck, true);
-            pva(trimCheck);
+            // The trim option is re-enabled before FocusControl acts on it.
+            SetControlEnabled(trimCheck, true);
+            FocusControl(trimCheck);
         }
             /// <summary>
         /// Bilinear RGGB interpolation of one row of 8-bit mosaic into the three planes; edge

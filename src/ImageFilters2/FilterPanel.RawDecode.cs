@@ -32,7 +32,7 @@ namespace ImageFilters2
             lock (cacheLock)
             {
                 CacheEntry cached;
-                if (!ptv() && cacheEntries.TryGetValue(key, out cached) && cached.Counter == NonNegative(offset)
+                if (!NoActiveInstances() && cacheEntries.TryGetValue(key, out cached) && cached.Counter == NonNegative(offset)
                     && cached.Timestamp == File.GetLastWriteTimeUtc((string)name))
                 {
                     data = (byte[])cached.Payload;
@@ -51,7 +51,7 @@ namespace ImageFilters2
                 error = ex.Message;
                 return false;
             }
-            if (!ptv())
+            if (!NoActiveInstances())
             {
                 lock (cacheLock)
                 {

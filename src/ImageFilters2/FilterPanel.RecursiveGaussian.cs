@@ -339,10 +339,10 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)]
         protected override void Dispose(bool disposing)
         {
-            // The buffer is handed to ptz only on an explicit dispose, never from the finaliser
+            // The buffer is handed to DisposeResource only on an explicit dispose, never from the finaliser
             // path.
             if (disposing && bufferHandle != null)
-                ptz(bufferHandle);
+                DisposeResource(bufferHandle);
             if (disposing)
                 UnregisterInstance();
             // The base dispose runs whether or not a buffer was held.

@@ -9,12 +9,12 @@ public partial class FilterPanel : DockContent
 	public void RefreshDisplay2()
 	{
 		IsRunning = false;
-		poj(extraIndex, State.ColorCount);
+		SetComboSelectedIndex(extraIndex, State.ColorCount);
 		IsDirty = true;
-		pob(WidthBox, State.RawHeight.ToString());
-		pob(HeightBox, State.TopMargin.ToString());
+		WriteControlText(WidthBox, State.RawHeight.ToString());
+		WriteControlText(HeightBox, State.TopMargin.ToString());
 		IsDirty = false;
-		poj(channelKey, State.BlackLevel);
+		SetComboSelectedIndex(channelKey, State.BlackLevel);
 		int index = 0;
 		// Bit depths 8 to 24 in steps of two map to list indexes 0 to 8; any other depth shows
 		// index 0.
@@ -47,17 +47,17 @@ public partial class FilterPanel : DockContent
 				index = 8;
 				break;
 		}
-		poj(AspectBox, index);
+		SetComboSelectedIndex(AspectBox, index);
 		if (modeCombo != null) {
 			BayerPattern pattern = State.Pattern == 0 ? GetDepthClass(State.RawWidth) : State.Pattern;
-			poj(modeCombo, GetModeIndex(pattern));
+			SetComboSelectedIndex(modeCombo, GetModeIndex(pattern));
 		}
 		if (firstTextBox != null) {
-			pob(firstTextBox, MaxInt(0, State.CropX).ToString());
+			WriteControlText(firstTextBox, MaxInt(0, State.CropX).ToString());
 		}
 		if (disableToggle != null && heightTarget != null) {
-			pqk(disableToggle, State.LeftMargin <= 0);
-			pob(heightTarget, MaxInt(0, State.LeftMargin).ToString());
+			SetBoxChecked(disableToggle, State.LeftMargin <= 0);
+			WriteControlText(heightTarget, MaxInt(0, State.LeftMargin).ToString());
 			CommitInput();
 		}
 		UpdateSelectedIndex();
@@ -66,14 +66,14 @@ public partial class FilterPanel : DockContent
 	}
 	public void LoadSettings()
 	{
-		State.ColorCount = poe(extraIndex);
+		State.ColorCount = GetComboSelectedIndex(extraIndex);
 		try {
-			State.RawHeight = ParseInt(pot(WidthBox));
+			State.RawHeight = ParseInt(ReadControlText(WidthBox));
 		} catch (System.Exception) {
 			State.RawHeight = 1920;
 		}
 		try {
-			State.TopMargin = ParseInt(pot(HeightBox));
+			State.TopMargin = ParseInt(ReadControlText(HeightBox));
 		} catch (System.Exception) {
 			State.TopMargin = 1080;
 		}
@@ -83,9 +83,9 @@ public partial class FilterPanel : DockContent
 			Common.MessageDialogs.ShowMessage(TranslateText(pnz(165190)), TranslateText(pnz(164850)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
 			return;
 		}
-		State.BlackLevel = poe(channelKey);
+		State.BlackLevel = GetComboSelectedIndex(channelKey);
 		int previous = State.RawWidth;
-		switch (poe(AspectBox)) {
+		switch (GetComboSelectedIndex(AspectBox)) {
 			case 0:
 				State.RawWidth = 8;
 				break;
@@ -141,23 +141,23 @@ public partial class FilterPanel : DockContent
 	public int ValidateConfiguration()
 	{
 		if (IsSuspended) {
-			if (pot(folderTextBox) == null || TextEquals(pot(folderTextBox), "")) {
+			if (ReadControlText(folderTextBox) == null || TextEquals(ReadControlText(folderTextBox), "")) {
 				return -5;
 			}
-			LastError = pot(folderTextBox);
+			LastError = ReadControlText(folderTextBox);
 		}
 		int previous = State.RawWidth;
 		State.ColorCount = 1;
 		State.RawHeight = 1920;
-		State.ColorCount = poe(extraIndex);
+		State.ColorCount = GetComboSelectedIndex(extraIndex);
 		try {
-			State.RawHeight = ParseInt(pot(WidthBox));
-			State.TopMargin = ParseInt(pot(HeightBox));
-			State.BlackLevel = poe(channelKey);
+			State.RawHeight = ParseInt(ReadControlText(WidthBox));
+			State.TopMargin = ParseInt(ReadControlText(HeightBox));
+			State.BlackLevel = GetComboSelectedIndex(channelKey);
 		} catch (System.Exception) {
 			return -4;
 		}
-		switch (poe(AspectBox)) {
+		switch (GetComboSelectedIndex(AspectBox)) {
 			case 0:
 				State.RawWidth = 8;
 				break;
@@ -196,21 +196,21 @@ public partial class FilterPanel : DockContent
 		}
 		System.IO.FileInfo file = new System.IO.FileInfo(State.Make);
 		State.CropY = (int)GetFileSize(file);
-		if (psh(startCondition)) {
+		if (IsRadioChecked(startCondition)) {
 			State.Orientation = 1;
-		} else if (psh(pauseCondition)) {
+		} else if (IsRadioChecked(pauseCondition)) {
 			State.Orientation = 2;
-		} else if (psh(stopCondition)) {
+		} else if (IsRadioChecked(stopCondition)) {
 			State.Orientation = 3;
 		}
 		if (State.Orientation > 1) {
 			try {
-				State.RawHeight = ParseInt(pot(formatKey));
-				State.TopMargin = ParseInt(pot(fpsKey));
-				State.IsoSpeed = ParseInt(pot(depthKey));
-				State.FocalLength = ParseInt(pot(codecKey));
+				State.RawHeight = ParseInt(ReadControlText(formatKey));
+				State.TopMargin = ParseInt(ReadControlText(fpsKey));
+				State.IsoSpeed = ParseInt(ReadControlText(depthKey));
+				State.FocalLength = ParseInt(ReadControlText(codecKey));
 				if (State.Orientation == 3) {
-					State.ApertureCode = ParseInt(pot(bitrateKey));
+					State.ApertureCode = ParseInt(ReadControlText(bitrateKey));
 				}
 			} catch (System.Exception) {
 				return -4;

@@ -24,9 +24,9 @@ namespace ImageFilters2
                     break;
             }
 
-            IntPtr greenBuffer = pov(width * height);
-            IntPtr redBuffer = pov(width * height);
-            IntPtr blueBuffer = pov(width * height);
+            IntPtr greenBuffer = AllocateMemory(width * height);
+            IntPtr redBuffer = AllocateMemory(width * height);
+            IntPtr blueBuffer = AllocateMemory(width * height);
             byte* src = (byte*)source.ToPointer();
             byte* green = (byte*)greenBuffer.ToPointer();
             byte* red = (byte*)redBuffer.ToPointer();
@@ -190,7 +190,7 @@ namespace ImageFilters2
                 }
             }
 
-            IntPtr outputBuffer = pov(width * height * 3);
+            IntPtr outputBuffer = AllocateMemory(width * height * 3);
             byte* dst = (byte*)outputBuffer.ToPointer();
             int dstIndex = 0;
             for (int row = 0; row < height; row++)
@@ -205,11 +205,11 @@ namespace ImageFilters2
             }
 
             AForge.Imaging.UnmanagedImage image = new AForge.Imaging.UnmanagedImage(outputBuffer, width, height, width * 3, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            currentBitmap = puk(image);
-            poy(outputBuffer);
-            poy(greenBuffer);
-            poy(redBuffer);
-            poy(blueBuffer);
+            currentBitmap = ToManagedImage(image);
+            FreeMemory(outputBuffer);
+            FreeMemory(greenBuffer);
+            FreeMemory(redBuffer);
+            FreeMemory(blueBuffer);
         }
     }
 
