@@ -33,7 +33,7 @@ namespace ImageFilters2
                 }
             }
 
-            CacheNode node = (CacheNode)pyd(worker.width, worker.pattern);
+            CacheNode node = (CacheNode)BuildVngTables(worker.width, worker.pattern);
             worker.lcode = (int[,,])node.Source;
             worker.mul = (float[,,])node.Target;
             worker.csum = (float[,,])node.Scratch;

@@ -18,42 +18,42 @@ namespace ImageFilters2
             // the same arrays are reused from one tile to the next.
             ClearArray(tile, 0, ((Array)tile).Length);
             ClearArray(temp, 0, ((Array)temp).Length);
-            pxo(tile, source, width, height, pattern, left, top);
+            FillTileSamples(tile, source, width, height, pattern, left, top);
 
             // Only tiles touching an image border take this extra step with margin 6. Inner tiles
             // can take their margin from real neighbouring pixels.
             if (tileX == 0 || tileY == 0 || tileX == tilesX - 1 || tileY == tilesY - 1)
             {
-                pxp(tile, width, height, pattern, 6, left, top);
+                FillEdgeMeans(tile, width, height, pattern, 6, left, top);
             }
 
-            pxq(work, tile);
-            pxr(tile, width, height, pattern, left, top);
+            SaveRedBlue(work, tile);
+            InterpolateGreenMean(tile, width, height, pattern, left, top);
 
             // A passes value of zero or less skips the repeated chain, and the fixed sequence
             // below still runs.
             for (int remaining = passes; remaining > 0; remaining--)
             {
-                pxs(tile, width, height, pattern, left, top);
-                pxs(tile, width, height, pattern, left, top);
-                pxs(tile, width, height, pattern, left, top);
-                pxt(tile, temp, width, height, pattern, left, top);
+                InterpolateGreenCorrected(tile, width, height, pattern, left, top);
+                InterpolateGreenCorrected(tile, width, height, pattern, left, top);
+                InterpolateGreenCorrected(tile, width, height, pattern, left, top);
+                BuildDirectionMap(tile, temp, width, height, pattern, left, top);
                 SmoothLumaPass(tile, temp, width, height, pattern, left, top);
             }
 
-            pxv(tile, width, height, pattern, left, top);
+            InterpolateRedBlue(tile, width, height, pattern, left, top);
             BlendEdgeChannels(tile, width, height, pattern, left, top);
-            pxt(tile, temp, width, height, pattern, left, top);
+            BuildDirectionMap(tile, temp, width, height, pattern, left, top);
             FilterLumaNeighbours(tile, temp, width, height, pattern, left, top);
-            pxt(tile, temp, width, height, pattern, left, top);
+            BuildDirectionMap(tile, temp, width, height, pattern, left, top);
             SmoothLumaPass(tile, temp, width, height, pattern, left, top);
-            pxv(tile, width, height, pattern, left, top);
-            pxt(tile, temp, width, height, pattern, left, top);
+            InterpolateRedBlue(tile, width, height, pattern, left, top);
+            BuildDirectionMap(tile, temp, width, height, pattern, left, top);
             SmoothLumaPass(tile, temp, width, height, pattern, left, top);
-            pxt(tile, temp, width, height, pattern, left, top);
+            BuildDirectionMap(tile, temp, width, height, pattern, left, top);
             SmoothLumaPass(tile, temp, width, height, pattern, left, top);
-            pxt(tile, temp, width, height, pattern, left, top);
-            pxy(tile, work);
+            BuildDirectionMap(tile, temp, width, height, pattern, left, top);
+            RestoreRedBlue(tile, work);
 
             // The extra buffer is only touched on this branch, so it is only needed when extraPass
             // is set.
@@ -61,11 +61,11 @@ namespace ImageFilters2
             {
                 ClearArray(extra, 0, ((Array)extra).Length);
                 ReweightDirectionalEdges(tile, temp, width, height, pattern, left, top);
-                pya(tile, width, height, pattern, left, top, extra);
+                ReconstructFromDifferences(tile, width, height, pattern, left, top, extra);
             }
             else
             {
-                pxv(tile, width, height, pattern, left, top);
+                InterpolateRedBlue(tile, width, height, pattern, left, top);
             }
 
             float[] values = (float[])tile;

@@ -107,7 +107,7 @@ namespace ImageFilters2
             bool split = SplitRgbPlanes(buffers.rawData, width, height, mode, buffers.red, buffers.green, buffers.blue, out planeWeights);
             if (!split)
             {
-                pxb(buffers.rawData, width, height, mode, 2, true, buffers.red, buffers.green, buffers.blue);
+                DemosaicDcbTiles(buffers.rawData, width, height, mode, 2, true, buffers.red, buffers.green, buffers.blue);
                 planeWeights = (float[])channels.BufferJ;
                 InterleavePlanes(buffers.red, buffers.green, buffers.blue, planeWeights, pixelCount, parallel);
             }
@@ -130,14 +130,14 @@ namespace ImageFilters2
             float blendStrength = State.Saturation / 100f;
             blendStrength = ClampFloat(blendStrength, 0f, 1f);
             buffers.blend = (float[])channels.BufferF;
-            pno(buffers.luminance, buffers.blend, width, height, ref blendStrength, false, channels.BufferM);
+            ComputeEdgeWeights(buffers.luminance, buffers.blend, width, height, ref blendStrength, false, channels.BufferM);
 
             buffers.redTarget = (float[])channels.BufferG;
             buffers.green2 = (float[])channels.BufferH;
             buffers.blue2 = (float[])channels.BufferI;
             // The faster render is tried only when the plane split succeeded. Otherwise
             // planeWeights come from the fallback buffer instead.
-            bool useGpu = split && pxd(pnz(169570));
+            bool useGpu = split && IsEnvironmentSwitchSet(pnz(169570));
             float[] mergedWeights;
             // The flag passed as !useGpu depends on whether the faster render will be attempted.
             bool merged = MergeRgbPlanes(buffers.rawData, width, height, mode, buffers.redTarget, buffers.green2, buffers.blue2, parallel, !useGpu, out mergedWeights);

@@ -354,7 +354,7 @@ namespace ImageFilters2
         }
 
         /// <summary>A switch read from the environment: set and not "0".</summary>
-        private static bool pxd(object name)
+        private static bool IsEnvironmentSwitchSet(object name)
         {
             string value = Environment.GetEnvironmentVariable((string)name);
             return !string.IsNullOrEmpty(value) && value != "0";
@@ -365,7 +365,7 @@ namespace ImageFilters2
         /// recursive Gaussian (rows, then columns) unless kept sharp, and EdgeDetector maps its
         /// gradient to 0..1, centred on a threshold that falls as the strength rises.
         /// </summary>
-        private static void pno(object luminance, object blend, int width, int height, ref float strength, bool keepSharp, object scratch)
+        private static void ComputeEdgeWeights(object luminance, object blend, int width, int height, ref float strength, bool keepSharp, object scratch)
         {
             float[] weights = (float[])blend;
             float[] smoothed = (float[])scratch;
@@ -393,7 +393,7 @@ namespace ImageFilters2
         /// The DCB demosaic of a float mosaic in tiles of 192 pixels with a border of 10, each tile
         /// on its own buffers (ProcessRows).
         /// </summary>
-        private static void pxb(object raw, int width, int height, int pattern, int passes, bool extraPass, object red, object green, object blue)
+        private static void DemosaicDcbTiles(object raw, int width, int height, int pattern, int passes, bool extraPass, object red, object green, object blue)
         {
             int tilesX = (width + TileSize - 1) / TileSize;
             int tilesY = (height + TileSize - 1) / TileSize;
@@ -421,7 +421,7 @@ namespace ImageFilters2
         }
 
         /// <summary>Fills the tile with the mosaic samples, each in its own colour.</summary>
-        private static void pxo(object tile, object source, int width, int height, int pattern, int left, int top)
+        private static void FillTileSamples(object tile, object source, int width, int height, int pattern, int left, int top)
         {
             float[] values = (float[])tile;
             float[] samples = (float[])source;
@@ -440,7 +440,7 @@ namespace ImageFilters2
         }
 
         /// <summary>Near the image edge the missing colours are the means of that colour in the 3x3 neighbourhood.</summary>
-        private static void pxp(object tile, int width, int height, int pattern, int border, int left, int top)
+        private static void FillEdgeMeans(object tile, int width, int height, int pattern, int border, int left, int top)
         {
             float[] values = (float[])tile;
             float[] sums = new float[6];
@@ -479,7 +479,7 @@ namespace ImageFilters2
         }
 
         /// <summary>Keeps the red and blue planes of the tile.</summary>
-        private static void pxq(object work, object tile)
+        private static void SaveRedBlue(object work, object tile)
         {
             float[] kept = (float[])work;
             float[] values = (float[])tile;
@@ -491,7 +491,7 @@ namespace ImageFilters2
         }
 
         /// <summary>Puts the kept red and blue planes back.</summary>
-        private static void pxy(object tile, object work)
+        private static void RestoreRedBlue(object tile, object work)
         {
             float[] kept = (float[])work;
             float[] values = (float[])tile;
@@ -503,7 +503,7 @@ namespace ImageFilters2
         }
 
         /// <summary>First green at red and blue sites: the mean of the four green neighbours.</summary>
-        private static void pxr(object tile, int width, int height, int pattern, int left, int top)
+        private static void InterpolateGreenMean(object tile, int width, int height, int pattern, int left, int top)
         {
             float[] values = (float[])tile;
             int colStart, rowStart, colEnd, rowEnd;
@@ -524,7 +524,7 @@ namespace ImageFilters2
         /// Green at red and blue sites from the greens two pixels away, corrected by how the site's
         /// own colour differs from that colour two pixels away.
         /// </summary>
-        private static void pxs(object tile, int width, int height, int pattern, int left, int top)
+        private static void InterpolateGreenCorrected(object tile, int width, int height, int pattern, int left, int top)
         {
             float[] values = (float[])tile;
             int colStart, rowStart, colEnd, rowEnd;
@@ -545,7 +545,7 @@ namespace ImageFilters2
         }
 
         /// <summary>The direction map: 1 where green varies more across the row than down the column.</summary>
-        private static void pxt(object tile, object map, int width, int height, int pattern, int left, int top)
+        private static void BuildDirectionMap(object tile, object map, int width, int height, int pattern, int left, int top)
         {
             float[] values = (float[])tile;
             byte[] mask = (byte[])map;
@@ -568,7 +568,7 @@ namespace ImageFilters2
         /// colour from the four diagonals, at green sites both from the neighbours along the row
         /// and the column.
         /// </summary>
-        private static void pxv(object tile, int width, int height, int pattern, int left, int top)
+        private static void InterpolateRedBlue(object tile, int width, int height, int pattern, int left, int top)
         {
             float[] values = (float[])tile;
             int colStart, rowStart, colEnd, rowEnd;
@@ -610,7 +610,7 @@ namespace ImageFilters2
         /// the samples are spread to the other sites, diagonals first, then along the row and
         /// column, and added to green.
         /// </summary>
-        private static void pya(object tile, int width, int height, int pattern, int left, int top, object extra)
+        private static void ReconstructFromDifferences(object tile, int width, int height, int pattern, int left, int top, object extra)
         {
             float[] values = (float[])tile;
             float[] differences = (float[])extra;
@@ -672,7 +672,7 @@ namespace ImageFilters2
         /// direction the neighbour's offset and, where that neighbour is another colour and the
         /// pixel two steps on is the centre's colour, that pixel's offset (else 0).
         /// </summary>
-        private static object pyd(int width, int pattern)
+        private static object BuildVngTables(int width, int pattern)
         {
             int[,,] taps = new int[16, 16, 19];
             float[,,] weights = new float[16, 16, 8];
@@ -756,7 +756,7 @@ namespace ImageFilters2
         /// feedback weights, the input gain, and the matrix (Triggs and Sdika) that continues the
         /// forward pass past the right edge, before its normalisation by the caller.
         /// </summary>
-        private static void pnq(double sigma, out double b1, out double b2, out double b3, out double b0, object matrix)
+        private static void ComputeGaussianCoefficients(double sigma, out double b1, out double b2, out double b3, out double b0, object matrix)
         {
             double q = sigma >= 2.5 ? 0.98711 * sigma - 0.96330 : 3.97156 - 4.14554 * Math.Sqrt(1.0 - 0.26891 * sigma);
             double q2 = q * q, q3 = q2 * q;

@@ -31,7 +31,7 @@ namespace ImageFilters2
             boundary = new Double[3, 3];
             // The coefficients and the 3x3 boundary matrix are filled in together, so the matrix
             // must be normalised below before any use.
-            pnq(scale, out b1, out b2, out b3, out b0, boundary);
+            ComputeGaussianCoefficients(scale, out b1, out b2, out b3, out b0, boundary);
             // This divisor is shared by all nine boundary entries. For example, b1 = 0.5 and b2 =
             // b3 = 0 give (1.5) * (1 + 0) = 1.5.
             norm = (1d + b1 - b2 + b3) * (1d + b2 + (b1 - b3) * b3);
@@ -156,7 +156,7 @@ namespace ImageFilters2
             //  Filter coefficients and boundary matrix.
 
             boundary = new Double[3, 3];
-            pnq(scale, out b1, out b2, out b3, out b0, boundary);
+            ComputeGaussianCoefficients(scale, out b1, out b2, out b3, out b0, boundary);
             norm = (1d + b1 - b2 + b3) * (1d + b2 + (b1 - b3) * b3);
             for (r = 0; r < 3; r++)
             {
