@@ -85,7 +85,7 @@ namespace ImageFilters2
             }
 
             int expected = NonNegative(level);
-            string key = (string)ptw(name, variant);
+            string key = (string)BuildCacheKey(name, variant);
             object sync = cacheLock;
             bool lockTaken = false;
             try
@@ -104,7 +104,7 @@ namespace ImageFilters2
             {
                 if (lockTaken)
                 {
-                    pua(sync);
+                    ExitLock(sync);
                 }
             }
         }

@@ -281,7 +281,7 @@ public partial class FilterPanel : DockContent
 
 	/// <summary>Normalizes the state the dialog confirmed: profiles that reset do so (ResetStatus).</summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	internal static void pgk(ref DecodeRequest request)
+	internal static void NormalizeConfirmedRequest(ref DecodeRequest request)
 	{
 		ResetStatus(ref request);
 	}
@@ -297,7 +297,7 @@ public partial class FilterPanel : DockContent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static void RemoveCacheEntry(object name, object variant)
 	{
-		if (pok(name))
+		if (IsNameEmpty(name))
 		{
 			return;
 		}
@@ -309,14 +309,14 @@ public partial class FilterPanel : DockContent
 			// Monitor.Enter with lockTaken ensures the finally releases the lock only if it
 			// was actually acquired.
 			Monitor.Enter(sync, ref lockTaken);
-			string key = (string)ptw(name, variant);
+			string key = (string)BuildCacheKey(name, variant);
 			cacheEntries.Remove(key);
 		}
 		finally
 		{
 			if (lockTaken)
 			{
-				pua(sync);
+				ExitLock(sync);
 			}
 		}
 	}
@@ -352,8 +352,8 @@ public partial class FilterPanel : DockContent
 		}
 	}
 
-	[MethodImpl(MethodImplOptions.NoInlining)] private static bool pok(object text) { return string.IsNullOrEmpty((string)text); }
-	[MethodImpl(MethodImplOptions.NoInlining)] private static object ptw(object name, object variant) { return string.Concat(name, "|", variant); }
-	[MethodImpl(MethodImplOptions.NoInlining)] private static void pua(object sync) { Monitor.Exit(sync); }
+	[MethodImpl(MethodImplOptions.NoInlining)] private static bool IsNameEmpty(object text) { return string.IsNullOrEmpty((string)text); }
+	[MethodImpl(MethodImplOptions.NoInlining)] private static object BuildCacheKey(object name, object variant) { return string.Concat(name, "|", variant); }
+	[MethodImpl(MethodImplOptions.NoInlining)] private static void ExitLock(object sync) { Monitor.Exit(sync); }
 	[MethodImpl(MethodImplOptions.NoInlining)] private static void InitializeFields(object instance) { }
 }

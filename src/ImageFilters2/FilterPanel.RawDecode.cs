@@ -28,7 +28,7 @@ namespace ImageFilters2
         {
             data = null;
             error = null;
-            string key = (string)ptw(name, variant);
+            string key = (string)BuildCacheKey(name, variant);
             lock (cacheLock)
             {
                 CacheEntry cached;

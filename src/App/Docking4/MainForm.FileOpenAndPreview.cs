@@ -181,7 +181,7 @@ namespace App.Docking4
                     if (ShowDialogCore(GetToolbarRenderer()) == DialogResult.OK)
                     {
                         ysj(GetToolbarRenderer());
-                        FilterPanel.pgk(ref GetToolbarRenderer().State);
+                        FilterPanel.NormalizeConfirmedRequest(ref GetToolbarRenderer().State);
                         applied = true;
                         ApplyFileSettings(path);
                         if (!zav(GetToolbarRenderer(), true))

@@ -319,7 +319,7 @@ namespace App.Docking4
                 request = ImageCodec.CopyState(this.GetToolbarRenderer().State, true);
                 request.Make = files[0];
             }
-            FilterPanel.pgk(ref request);
+            FilterPanel.NormalizeConfirmedRequest(ref request);
             // Contrast is set after the xcl step so that the step cannot overwrite it. Stacks use
             // 2 and single files use 1.
             request.Contrast = 2;
@@ -450,7 +450,7 @@ namespace App.Docking4
 
             FilterPanel.DecodeRequest settings = ImageCodec.CopyState(request, true);
             settings.Make = path;
-            FilterPanel.pgk(ref settings);
+            FilterPanel.NormalizeConfirmedRequest(ref settings);
             // This is the single-file counterpart of the stack setting in TryCreateEntry.
             settings.Contrast = 1;
 
