@@ -186,9 +186,9 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         static float GetNormalizedScale(DecodeRequest request)
         {
-            // NaN, the values caught by hhm, zero and negative exposures all fall back to a scale
+            // NaN, the values caught by IsInfinity, zero and negative exposures all fall back to a scale
             // of 1.
-            if (hhl(request.Exposure) || hhm(request.Exposure) || request.Exposure <= 0f)
+            if (IsNaN(request.Exposure) || IsInfinity(request.Exposure) || request.Exposure <= 0f)
                 return 1;
 
             return request.Exposure;

@@ -16,54 +16,54 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetAdjustments(object document) { return GetOrCreateState(document); }
         /// <summary>A document can carry adjustments once it has a raw source, a frame source or an image.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool HasAdjustments(object document) { return document != null && (((ImageDockContent)document).IsSelected() || ((ImageDockContent)document).IsEngaged() || ((ImageDockContent)document).Image != null); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal hip(object spinner) { return ((bs.PercentSpinner)spinner).Value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal GetSpinnerValue(object spinner) { return ((bs.PercentSpinner)spinner).Value; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal int GetItemIndex(object strip) { return ((Controls.OptionStrip)strip).GetSelectedIndex(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int him(int first, int second) { return Math.Min(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static float hlf(float first, float second) { return Math.Max(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int MinOf(int first, int second) { return Math.Min(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static float MaxFloat(float first, float second) { return Math.Max(first, second); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal Clamp(decimal value, decimal min, decimal max) { return ClampDecimal(value, min, max); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool hhl(float value) { return float.IsNaN(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool hhm(float value) { return float.IsInfinity(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsNaN(float value) { return float.IsNaN(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsInfinity(float value) { return float.IsInfinity(value); }
 
         // Sharpen settings, written in the order of the controls.
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hks(object target, float value) { ((ImageAdjustments)target).SetSharpenAmount(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hkt(object target, float value) { ((ImageAdjustments)target).SetSharpenThreshold(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hku(object target, bool value) { ((ImageAdjustments)target).SharpenRadiusLimit5x5 = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hkv(object target, float value) { ((ImageAdjustments)target).SetEdgeStrength(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hkw(object target, bool value) { ((ImageAdjustments)target).SetEdgeEnabled(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hkx(object target, int value) { ((ImageAdjustments)target).SetEdgeRadius(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hky(object target, float value) { ((ImageAdjustments)target).SetSaturation(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hkz(object target, float value) { ((ImageAdjustments)target).SetHueShift(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hla(object target, float value) { ((ImageAdjustments)target).SetContrast(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlb(object target, da.AnchorSide value) { ((ImageAdjustments)target).SetVignetteMask(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlc(object target, float value) { ((ImageAdjustments)target).SetVignetteStrength(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hld(object target, float value) { ((ImageAdjustments)target).SetVignetteRadius(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hle(object target, float value) { ((ImageAdjustments)target).SetBrightness(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlg(object target, float value) { ((ImageAdjustments)target).SetExposure(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlh(object target, db.ChannelMap value) { ((ImageAdjustments)target).SetOutputFormat(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hli(object target, bool value) { ((ImageAdjustments)target).SetVignetteEnabled(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlj(object target, bool value) { ((ImageAdjustments)target).SetDither(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlk(object target, bool value) { ((ImageAdjustments)target).SetInvert(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hll(object target, float value) { ((ImageAdjustments)target).SetTint(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlm(object target, bool value) { ((ImageAdjustments)target).SetGrayscale(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hln(object target, float value) { ((ImageAdjustments)target).SetJpegQuality(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlo(object target, int value) { ((ImageAdjustments)target).SetBlurRadius(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlp(object target, int value) { ((ImageAdjustments)target).SetBlurPasses(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlq(object target, de.BoundsBox value) { ((ImageAdjustments)target).SetLutPalette(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlr(object target, int value) { ((ImageAdjustments)target).SetLutSize(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hls(object target, int value) { ((ImageAdjustments)target).SetLutOffset(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlt(object target, float value) { ((ImageAdjustments)target).SetLutScale(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlu(object target, int value) { ((ImageAdjustments)target).SetBorderWidth(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlv(object target, int value) { ((ImageAdjustments)target).SetBorderStyle(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlw(object target, dd.ColorSpace value) { ((ImageAdjustments)target).SetMetadataBlock(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlx(object target, int value) { ((ImageAdjustments)target).SetTileWidth(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hly(object target, int value) { ((ImageAdjustments)target).SetTileHeight(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hlz(object target, float value) { ((ImageAdjustments)target).SetScaleX(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hma(object target, float value) { ((ImageAdjustments)target).SetScaleY(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hmb(object target, int value) { ((ImageAdjustments)target).SetRotation(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hmc(object target, int value) { ((ImageAdjustments)target).SetCropLeft(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hmd(object target, int value) { ((ImageAdjustments)target).SetCropTop(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hme(object target, int value) { ((ImageAdjustments)target).SetPngLevel(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hmf(object target, int value) { ((ImageAdjustments)target).SetThreadCount(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetSharpenAmount(object target, float value) { ((ImageAdjustments)target).SetSharpenAmount(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetSharpenThreshold(object target, float value) { ((ImageAdjustments)target).SetSharpenThreshold(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetSharpenRadiusLimit5x5(object target, bool value) { ((ImageAdjustments)target).SharpenRadiusLimit5x5 = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetEdgeStrength(object target, float value) { ((ImageAdjustments)target).SetEdgeStrength(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetEdgeEnabled(object target, bool value) { ((ImageAdjustments)target).SetEdgeEnabled(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetEdgeRadius(object target, int value) { ((ImageAdjustments)target).SetEdgeRadius(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetSaturation(object target, float value) { ((ImageAdjustments)target).SetSaturation(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetHueShift(object target, float value) { ((ImageAdjustments)target).SetHueShift(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetContrast(object target, float value) { ((ImageAdjustments)target).SetContrast(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetVignetteMask(object target, da.AnchorSide value) { ((ImageAdjustments)target).SetVignetteMask(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetVignetteStrength(object target, float value) { ((ImageAdjustments)target).SetVignetteStrength(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetVignetteRadius(object target, float value) { ((ImageAdjustments)target).SetVignetteRadius(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetBrightness(object target, float value) { ((ImageAdjustments)target).SetBrightness(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetExposure(object target, float value) { ((ImageAdjustments)target).SetExposure(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetOutputFormat(object target, db.ChannelMap value) { ((ImageAdjustments)target).SetOutputFormat(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetVignetteEnabled(object target, bool value) { ((ImageAdjustments)target).SetVignetteEnabled(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetDither(object target, bool value) { ((ImageAdjustments)target).SetDither(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetInvert(object target, bool value) { ((ImageAdjustments)target).SetInvert(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetTint(object target, float value) { ((ImageAdjustments)target).SetTint(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetGrayscale(object target, bool value) { ((ImageAdjustments)target).SetGrayscale(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetJpegQuality(object target, float value) { ((ImageAdjustments)target).SetJpegQuality(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetBlurRadius(object target, int value) { ((ImageAdjustments)target).SetBlurRadius(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetBlurPasses(object target, int value) { ((ImageAdjustments)target).SetBlurPasses(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetLutPalette(object target, de.BoundsBox value) { ((ImageAdjustments)target).SetLutPalette(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetLutSize(object target, int value) { ((ImageAdjustments)target).SetLutSize(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetLutOffset(object target, int value) { ((ImageAdjustments)target).SetLutOffset(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetLutScale(object target, float value) { ((ImageAdjustments)target).SetLutScale(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetBorderWidth(object target, int value) { ((ImageAdjustments)target).SetBorderWidth(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetBorderStyle(object target, int value) { ((ImageAdjustments)target).SetBorderStyle(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetMetadataBlock(object target, dd.ColorSpace value) { ((ImageAdjustments)target).SetMetadataBlock(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetTileWidth(object target, int value) { ((ImageAdjustments)target).SetTileWidth(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetTileHeight(object target, int value) { ((ImageAdjustments)target).SetTileHeight(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetScaleX(object target, float value) { ((ImageAdjustments)target).SetScaleX(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetScaleY(object target, float value) { ((ImageAdjustments)target).SetScaleY(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetRotation(object target, int value) { ((ImageAdjustments)target).SetRotation(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetCropLeft(object target, int value) { ((ImageAdjustments)target).SetCropLeft(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetCropTop(object target, int value) { ((ImageAdjustments)target).SetCropTop(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetPngLevel(object target, int value) { ((ImageAdjustments)target).SetPngLevel(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetThreadCount(object target, int value) { ((ImageAdjustments)target).SetThreadCount(value); }
 
         // Levels, white balance and tone curve.
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgs(object target, double value) { ((ImageAdjustments)target).SetLumaGreen(value); }

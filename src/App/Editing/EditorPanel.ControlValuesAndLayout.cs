@@ -29,84 +29,84 @@ namespace App.Editing
             }
 
             SetSmoothing(adjustments, IsLayoutValid);
-            hks(adjustments, (float) ToDoubleValue(hip(ItemI)));
-            hkt(adjustments, (float) ToDoubleValue(hip(ItemJ)));
-            hku(adjustments, IsJfuSet(ItemK));
-            hkv(adjustments, (float) ToDoubleValue(hip(ItemL)));
-            hkw(adjustments, IsJfuSet(ItemM));
-            hkx(adjustments, ToInt32Value(hip(ItemN)));
-            hky(adjustments, (float) ToDoubleValue(hip(ItemO)));
-            hkz(adjustments, (float) ToDoubleValue(hip(ItemP)));
-            hla(adjustments, (float) ToDoubleValue(hip(ItemQ)));
+            SetSharpenAmount(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemI)));
+            SetSharpenThreshold(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemJ)));
+            SetSharpenRadiusLimit5x5(adjustments, IsJfuSet(ItemK));
+            SetEdgeStrength(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemL)));
+            SetEdgeEnabled(adjustments, IsJfuSet(ItemM));
+            SetEdgeRadius(adjustments, ToInt32Value(GetSpinnerValue(ItemN)));
+            SetSaturation(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemO)));
+            SetHueShift(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemP)));
+            SetContrast(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemQ)));
             // Combo indexes 1 to 3 give Top, Right and Bottom. Any other index, including 0 or -1,
             // falls back to Left.
-            hlb(adjustments, GetItemIndex(ItemR) == 1 ? da.AnchorSide.Top
+            SetVignetteMask(adjustments, GetItemIndex(ItemR) == 1 ? da.AnchorSide.Top
                 : GetItemIndex(ItemR) == 2 ? da.AnchorSide.Right
                 : GetItemIndex(ItemR) == 3 ? da.AnchorSide.Bottom
                 : da.AnchorSide.Left);
-            hlc(adjustments, (float) ToDoubleValue(hip(ItemS)));
-            hld(adjustments, (float) ToDoubleValue(hip(ItemT)));
-            hle(adjustments, (float) ToDoubleValue(DivideAmount(hip(ItemU), new decimal(1000))));
+            SetVignetteStrength(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemS)));
+            SetVignetteRadius(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemT)));
+            SetBrightness(adjustments, (float) ToDoubleValue(DivideAmount(GetSpinnerValue(ItemU), new decimal(1000))));
             // This value is kept at least 0.001 above the value set on the line before, read back
             // through gze, so the pair never becomes equal or reversed. The order of these two
             // lines matters. Both controls are shown in thousandths and divided by 1000 here.
-            hlg(adjustments, hlf(GetScaleY(adjustments) + 0.001f, (float) ToDoubleValue(DivideAmount(hip(ItemV), new decimal(1000)))));
+            SetExposure(adjustments, MaxFloat(GetScaleY(adjustments) + 0.001f, (float) ToDoubleValue(DivideAmount(GetSpinnerValue(ItemV), new decimal(1000)))));
             // Index 3 and any index outside 0 to 2 give Green.
-            hlh(adjustments, GetItemIndex(ItemW) == 0 ? db.ChannelMap.None
+            SetOutputFormat(adjustments, GetItemIndex(ItemW) == 0 ? db.ChannelMap.None
                 : GetItemIndex(ItemW) == 1 ? db.ChannelMap.Blue
                 : GetItemIndex(ItemW) == 2 ? db.ChannelMap.Red
                 : db.ChannelMap.Green);
             // This flag is read back from the channel map just stored on the line before, so it
-            // has to stay after hlh.
-            hli(adjustments, GetBlendMode(adjustments) == db.ChannelMap.Red);
-            hlj(adjustments, IsJfuSet(ItemX));
-            hlk(adjustments, IsJfuSet(ItemY));
-            hll(adjustments, (float) ToDoubleValue(hip(ItemZ)));
-            hlm(adjustments, IsJfuSet(ItemAa));
-            hln(adjustments, (float) ToDoubleValue(hip(ItemAb)));
-            hlo(adjustments, ToInt32Value(hip(ItemAc)));
-            hlp(adjustments, ToInt32Value(hip(ItemAd)));
-            hlq(adjustments, GetItemIndex(ItemAe) == 1 ? de.BoundsBox.Inner
+            // has to stay after SetOutputFormat.
+            SetVignetteEnabled(adjustments, GetBlendMode(adjustments) == db.ChannelMap.Red);
+            SetDither(adjustments, IsJfuSet(ItemX));
+            SetInvert(adjustments, IsJfuSet(ItemY));
+            SetTint(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemZ)));
+            SetGrayscale(adjustments, IsJfuSet(ItemAa));
+            SetJpegQuality(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemAb)));
+            SetBlurRadius(adjustments, ToInt32Value(GetSpinnerValue(ItemAc)));
+            SetBlurPasses(adjustments, ToInt32Value(GetSpinnerValue(ItemAd)));
+            SetLutPalette(adjustments, GetItemIndex(ItemAe) == 1 ? de.BoundsBox.Inner
                 : GetItemIndex(ItemAe) == 2 ? de.BoundsBox.Outer
                 : de.BoundsBox.None);
-            hlr(adjustments, ToInt32Value(hip(ItemAf)));
-            hls(adjustments, ToInt32Value(hip(ItemAg)));
-            hlt(adjustments, (float) ToDoubleValue(hip(ItemAh)));
-            hlu(adjustments, ToInt32Value(hip(ItemAi)));
-            hlv(adjustments, ToInt32Value(hip(ItemAj)));
-            hlw(adjustments, GetItemIndex(ItemAk) == 1 ? dd.ColorSpace.Hsv
+            SetLutSize(adjustments, ToInt32Value(GetSpinnerValue(ItemAf)));
+            SetLutOffset(adjustments, ToInt32Value(GetSpinnerValue(ItemAg)));
+            SetLutScale(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemAh)));
+            SetBorderWidth(adjustments, ToInt32Value(GetSpinnerValue(ItemAi)));
+            SetBorderStyle(adjustments, ToInt32Value(GetSpinnerValue(ItemAj)));
+            SetMetadataBlock(adjustments, GetItemIndex(ItemAk) == 1 ? dd.ColorSpace.Hsv
                 : GetItemIndex(ItemAk) == 2 ? dd.ColorSpace.Lab
                 : dd.ColorSpace.Rgb);
-            hlx(adjustments, ToInt32Value(hip(ItemAl)));
-            hly(adjustments, ToInt32Value(hip(ItemAm)));
-            hlz(adjustments, (float) ToDoubleValue(hip(ItemAn)));
-            hma(adjustments, (float) ToDoubleValue(hip(ItemAo)));
-            hmb(adjustments, ToInt32Value(hip(ItemAp)));
-            hmc(adjustments, ToInt32Value(hip(ItemAq)));
+            SetTileWidth(adjustments, ToInt32Value(GetSpinnerValue(ItemAl)));
+            SetTileHeight(adjustments, ToInt32Value(GetSpinnerValue(ItemAm)));
+            SetScaleX(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemAn)));
+            SetScaleY(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemAo)));
+            SetRotation(adjustments, ToInt32Value(GetSpinnerValue(ItemAp)));
+            SetCropLeft(adjustments, ToInt32Value(GetSpinnerValue(ItemAq)));
             // The lower limit is the value set on the line before plus one, so this setting always
-            // stays strictly above it. The same pattern is used with hmf, PmIntSetterC,
+            // stays strictly above it. The same pattern is used with SetThreadCount, PmIntSetterC,
             // PmIntSetterF and PmIntSetterK, so each of those setters has to keep running after
             // its partner.
-            hmd(adjustments, MaxOf(GetEdgeHeight(adjustments) + 1, ToInt32Value(hip(ItemAr))));
-            hme(adjustments, ToInt32Value(hip(ItemAs)));
-            hmf(adjustments, MaxOf(GetOverlap(adjustments) + 1, ToInt32Value(hip(ItemAt))));
-            PmIntSetterA(adjustments, ToInt32Value(hip(ItemAu)));
-            PmIntSetterB(adjustments, ToInt32Value(hip(ItemAv)));
-            PmIntSetterC(adjustments, MaxOf(GetLaneCount(adjustments) + 1, ToInt32Value(hip(ItemAw))));
-            PmIntSetterD(adjustments, ToInt32Value(hip(ItemAx)));
-            PmIntSetterE(adjustments, ToInt32Value(hip(ItemAy)));
-            PmIntSetterF(adjustments, MaxOf(GetColumnCount(adjustments) + 1, ToInt32Value(hip(ItemAz))));
-            PmIntSetterG(adjustments, ToInt32Value(hip(ItemBa)));
-            PmIntSetterH(adjustments, ToInt32Value(hip(ItemBb)));
-            PmIntSetterI(adjustments, ToInt32Value(hip(ItemBc)));
-            PmIntSetterJ(adjustments, ToInt32Value(hip(ItemBd)));
-            PmIntSetterK(adjustments, MaxOf(GetRetryCount(adjustments) + 1, ToInt32Value(hip(ItemBe))));
+            SetCropTop(adjustments, MaxOf(GetEdgeHeight(adjustments) + 1, ToInt32Value(GetSpinnerValue(ItemAr))));
+            SetPngLevel(adjustments, ToInt32Value(GetSpinnerValue(ItemAs)));
+            SetThreadCount(adjustments, MaxOf(GetOverlap(adjustments) + 1, ToInt32Value(GetSpinnerValue(ItemAt))));
+            PmIntSetterA(adjustments, ToInt32Value(GetSpinnerValue(ItemAu)));
+            PmIntSetterB(adjustments, ToInt32Value(GetSpinnerValue(ItemAv)));
+            PmIntSetterC(adjustments, MaxOf(GetLaneCount(adjustments) + 1, ToInt32Value(GetSpinnerValue(ItemAw))));
+            PmIntSetterD(adjustments, ToInt32Value(GetSpinnerValue(ItemAx)));
+            PmIntSetterE(adjustments, ToInt32Value(GetSpinnerValue(ItemAy)));
+            PmIntSetterF(adjustments, MaxOf(GetColumnCount(adjustments) + 1, ToInt32Value(GetSpinnerValue(ItemAz))));
+            PmIntSetterG(adjustments, ToInt32Value(GetSpinnerValue(ItemBa)));
+            PmIntSetterH(adjustments, ToInt32Value(GetSpinnerValue(ItemBb)));
+            PmIntSetterI(adjustments, ToInt32Value(GetSpinnerValue(ItemBc)));
+            PmIntSetterJ(adjustments, ToInt32Value(GetSpinnerValue(ItemBd)));
+            PmIntSetterK(adjustments, MaxOf(GetRetryCount(adjustments) + 1, ToInt32Value(GetSpinnerValue(ItemBe))));
             ForwardPmChannelValue(adjustments, GetItemIndex(ItemBf) == 1 ? cz.ChannelValue.Logarithmic : cz.ChannelValue.Linear);
             ForwardPmFlagA(adjustments, IsJfuSet(ItemBg));
             ForwardPmBlendMode(adjustments, GetItemIndex(ItemBh) == 1 ? dc.BlendMode.Additive : dc.BlendMode.Normal);
-            ForwardPmFloatA(adjustments, (float) ToDoubleValue(hip(ItemBi)));
-            ForwardPmFloatB(adjustments, (float) ToDoubleValue(hip(ItemBj)));
-            ForwardPmFloatC(adjustments, (float) ToDoubleValue(hip(ItemBk)));
+            ForwardPmFloatA(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBi)));
+            ForwardPmFloatB(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBj)));
+            ForwardPmFloatC(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBk)));
             ForwardPmFlagB(adjustments, IsJfuSet(ItemBl));
             // This flag can be set only while the ItemBl flag is off, which makes the two options
             // mutually exclusive.
@@ -119,11 +119,11 @@ namespace App.Editing
             ForwardPmFlagH(adjustments, QueryPmEnabled(ItemBn, 4));
             ForwardPmFlagI(adjustments, QueryPmEnabled(ItemBn, 5));
             ForwardPmFlagJ(adjustments, QueryPmEnabled(ItemBn, 6));
-            ForwardPmFloatD(adjustments, (float) ToDoubleValue(hip(ItemBo)));
+            ForwardPmFloatD(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBo)));
             ForwardPmFlagK(adjustments, IsJfuSet(ItemBp));
-            ForwardPmFloatE(adjustments, (float) ToDoubleValue(hip(ItemBq)));
-            ForwardPmFloatF(adjustments, (float) ToDoubleValue(hip(ItemBr)));
-            ForwardPmFloatG(adjustments, (float) ToDoubleValue(hip(ItemBs)));
+            ForwardPmFloatE(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBq)));
+            ForwardPmFloatF(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBr)));
+            ForwardPmFloatG(adjustments, (float) ToDoubleValue(GetSpinnerValue(ItemBs)));
             // This runs only after every field has been written, so a binding refresh sees the
             // finished set of adjustments.
             UpdateBinding(notify, true);
@@ -303,7 +303,7 @@ namespace App.Editing
             int effectiveBits;
             // The bit count is clamped into 1..24 so the shift stays well inside a long. Example:
             // 12 bits gives 4095, and 30 bits is treated as 24 bits, giving 16777215.
-            effectiveBits = MaxOf(1, him(24, bits));
+            effectiveBits = MaxOf(1, MinOf(24, bits));
             return ConvertLongToDecimal((1L << effectiveBits) - 1L);
         }
 
@@ -316,7 +316,7 @@ namespace App.Editing
                 return 14;
             }
 
-            return MaxOf(1, him(24, bits));
+            return MaxOf(1, MinOf(24, bits));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(

@@ -16,7 +16,7 @@ namespace App.Editing
             // SelectedItem holds; the curve branch applies once a curve kind is picked.
             if (IsImageReady())
             {
-                request.Exposure = (float)ToDoubleValue(hip(ItemH));
+                request.Exposure = (float)ToDoubleValue(GetSpinnerValue(ItemH));
                 request.FlashMode = 0;
                 request.WhiteBalance = null;
                 request.Sharpness = 0;
@@ -39,7 +39,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    request.Exposure = (float)ToDoubleValue(hip(ItemH));
+                    request.Exposure = (float)ToDoubleValue(GetSpinnerValue(ItemH));
                     request.FlashMode = 1;
                     request.Sharpness = mask;
                     request.WhiteBalance = curve;
@@ -200,7 +200,7 @@ namespace App.Editing
             hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
             hgz(adjustments, IsRefreshPending);
             // With no ItemH the exposure defaults to 1.
-            hhb(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(hip(ItemH)));
+            hhb(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(GetSpinnerValue(ItemH)));
 
             // When hjf is zero, flash mode, curve and curve length are all reset and the method
             // stops before SelectedItem is consulted.
@@ -307,9 +307,9 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int ComputeMask(int bits)
         {
-            // gyb and him are applied to 1, 16 and bits; the result is the value ApplyDocument
+            // gyb and MinOf are applied to 1, 16 and bits; the result is the value ApplyDocument
             // passes to hji and hjj.
-            return MaxOf(1, him(16, bits));
+            return MaxOf(1, MinOf(16, bits));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -416,8 +416,8 @@ namespace App.Editing
 
             // Margins are clamped to [0, GetScaleLimit()]; with the panel not read-only that limit
             // is 255.
-            MarginLeft = ClampDecimal(hip(ItemA), decimal.Zero, limit);
-            MarginTop = ClampDecimal(hip(ItemB), decimal.Zero, limit);
+            MarginLeft = ClampDecimal(GetSpinnerValue(ItemA), decimal.Zero, limit);
+            MarginTop = ClampDecimal(GetSpinnerValue(ItemB), decimal.Zero, limit);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

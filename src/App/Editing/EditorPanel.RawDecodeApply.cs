@@ -365,9 +365,9 @@ namespace App.Editing
 
             // A bit depth of zero or less is taken as 14, and every depth is clamped to 1..16 so
             // the shift stays within a ushort range.
-            int sourceBits = MaxOf(1, him(16, fromBits <=
+            int sourceBits = MaxOf(1, MinOf(16, fromBits <=
                 0 ? 14 : fromBits));
-            int targetBits = MaxOf(1, him(16, toBits <= 0
+            int targetBits = MaxOf(1, MinOf(16, toBits <= 0
                 ? sourceBits
                 : toBits));
             int shift = targetBits - sourceBits;

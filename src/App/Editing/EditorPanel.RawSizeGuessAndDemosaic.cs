@@ -304,7 +304,7 @@ namespace App.Editing
             StopTimer(ItemBu);
             if (isUpdating || !isReadOnly)
                 return;
-            float value = (float)ToDoubleValue(hip(ExtraC));
+            float value = (float)ToDoubleValue(GetSpinnerValue(ExtraC));
             ApplyPreset(null, null, new float?(value), true);
         }
 

@@ -65,7 +65,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Reading reverses the scale: the cell value is multiplied by 1024 and rounded half away from
    // zero, so 1.545 becomes 1582. Missing cells read as 0.
-   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(RoundAmountMode(MultiplyDecimal(hip(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
+   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(RoundAmountMode(MultiplyDecimal(GetSpinnerValue(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
   }
   return matrix;
  }
