@@ -90,21 +90,21 @@ namespace App.Editing
 
             SetLqlFlag(state, firstFlag);
             SetLqnValue(state, ScaleLxi(GetGmxValue(request), request.RawWidth));
-            hgs(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
-            hgt(state, secondFlag);
-            hgv(state, (double) ToScale(hgu(request.ColorMatrix, 0)));
-            hgx(state, (double) ToScale(hgw(request.ColorMatrix)));
-            hgy(state, (double) ToScale(hgu(request.ColorMatrix, 3)));
-            hgz(state, thirdFlag);
-            hhb(state, GetNormalizedScale(request));
-            hhc(state, request.FlashMode);
+            SetLumaGreen(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
+            SetClipHighlights(state, secondFlag);
+            SetRedGain(state, (double) ToScale(GetGainAt(request.ColorMatrix, 0)));
+            SetGreenGain(state, (double) ToScale(GetMeanGreenGain(request.ColorMatrix)));
+            SetBlueGain(state, (double) ToScale(GetGainAt(request.ColorMatrix, 3)));
+            SetDenoise(state, thirdFlag);
+            SetGamma(state, GetNormalizedScale(request));
+            SetNoiseLevel(state, request.FlashMode);
             // When the balance array is null, or copyBalance is false, the request's own array
             // reference is stored as is. Only a non-null array with copyBalance set goes through
-            // hhd first.
-            hhe(state, request.WhiteBalance == null || !copyBalance
+            // CloneValues first.
+            SetCurveTable(state, request.WhiteBalance == null || !copyBalance
                 ? request.WhiteBalance
-                : (ushort[]) hhd(request.WhiteBalance));
-            hhf(state, request.Sharpness);
+                : (ushort[]) CloneValues(request.WhiteBalance));
+            SetCurveSize(state, request.Sharpness);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -121,10 +121,10 @@ namespace App.Editing
             if (state == null)
                 return true;
 
-            if (IsLqkSet(state) || IsLqqSet(state) || IsLqySet(state) || IsSmoothing(state) || hhh(state))
+            if (IsLqkSet(state) || IsLqqSet(state) || IsLqySet(state) || IsSmoothing(state) || HasCurveData(state))
                 return false;
 
-            return !hhi(state);
+            return !HasImageChanges(state);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

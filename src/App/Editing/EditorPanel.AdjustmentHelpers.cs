@@ -66,23 +66,23 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetThreadCount(object target, int value) { ((ImageAdjustments)target).SetThreadCount(value); }
 
         // Levels, white balance and tone curve.
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgs(object target, double value) { ((ImageAdjustments)target).SetLumaGreen(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgt(object target, bool value) { ((ImageAdjustments)target).SetClipHighlights(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgv(object target, double value) { ((ImageAdjustments)target).RedGain = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgx(object target, double value) { ((ImageAdjustments)target).GreenGain = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgy(object target, double value) { ((ImageAdjustments)target).BlueGain = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hgz(object target, bool value) { ((ImageAdjustments)target).SetDenoise(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hhb(object target, float value) { ((ImageAdjustments)target).Gamma = value; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hhc(object target, int value) { ((ImageAdjustments)target).SetNoiseLevel(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hhe(object target, ushort[] value) { ((ImageAdjustments)target).SetCurveTable(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hhf(object target, int value) { ((ImageAdjustments)target).SetCurveSize(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hjm(object target, int value) { ((ImageAdjustments)target).SetNoiseRadius(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void hjo(object target, float[] value) { ((ImageAdjustments)target).SetKernelWeights(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int hjf(object target) { return ((ImageAdjustments)target).GetNoiseRadius(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetLumaGreen(object target, double value) { ((ImageAdjustments)target).SetLumaGreen(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetClipHighlights(object target, bool value) { ((ImageAdjustments)target).SetClipHighlights(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetRedGain(object target, double value) { ((ImageAdjustments)target).RedGain = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetGreenGain(object target, double value) { ((ImageAdjustments)target).GreenGain = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetBlueGain(object target, double value) { ((ImageAdjustments)target).BlueGain = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetDenoise(object target, bool value) { ((ImageAdjustments)target).SetDenoise(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetGamma(object target, float value) { ((ImageAdjustments)target).Gamma = value; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetNoiseLevel(object target, int value) { ((ImageAdjustments)target).SetNoiseLevel(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetCurveTable(object target, ushort[] value) { ((ImageAdjustments)target).SetCurveTable(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetCurveSize(object target, int value) { ((ImageAdjustments)target).SetCurveSize(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetNoiseRadius(object target, int value) { ((ImageAdjustments)target).SetNoiseRadius(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetKernelWeights(object target, float[] value) { ((ImageAdjustments)target).SetKernelWeights(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetNoiseRadius(object target) { return ((ImageAdjustments)target).GetNoiseRadius(); }
         /// <summary>The tone curve carries an effect: a gamma other than 1 or a table.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool hhh(object target) { return ImageAdjustments.HasCurveData(target); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool HasCurveData(object target) { return ImageAdjustments.HasCurveData(target); }
         /// <summary>Some setting changes the image at all.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool hhi(object target) { return ImageFilters.GuidedFilter.IsSupportedValue(target); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool HasImageChanges(object target) { return ImageFilters.GuidedFilter.IsSupportedValue(target); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double GetMarginLeft(object target) { return ((ImageAdjustments)target).GetLumaRed(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double GetMarginTop(object target) { return ((ImageAdjustments)target).GetLumaGreen(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static double GetMarginRight(object target) { return ((ImageAdjustments)target).RedGain; }
@@ -98,15 +98,15 @@ namespace App.Editing
         /// <summary>A 0..1 level as a sample at the bit depth.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal ScaleLevel(double value, int bits) { return ComputeDisplayValue(value, bits); }
         /// <summary>A white balance gain word (1024 is 1.0) at the index; a missing entry is 1.0.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal hgu(ushort[] gains, int index) { return gains == null || gains.Length <= index ? 1m : gains[index] / 1024m; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal GetGainAt(ushort[] gains, int index) { return gains == null || gains.Length <= index ? 1m : gains[index] / 1024m; }
         /// <summary>The green gain: the mean of the two green cells.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal hgw(ushort[] gains) { return (hgu(gains, 1) + hgu(gains, 2)) / 2m; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object hhd(ushort[] values) { return values.Clone(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static decimal GetMeanGreenGain(ushort[] gains) { return (GetGainAt(gains, 1) + GetGainAt(gains, 2)) / 2m; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object CloneValues(ushort[] values) { return values.Clone(); }
 
         // The curve editor.
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object hji(object curve, int bits) { return ((ConversionHelper)curve).BuildLookupTable(bits); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool hjj(object table, int bits) { return ConversionHelper.IsIdentityTable(table, bits); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static float[] hjn(object curve) { return ((ConversionHelper)curve).GetPointCoordinates(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object BuildLookupTable(object curve, int bits) { return ((ConversionHelper)curve).BuildLookupTable(bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsIdentityTable(object table, int bits) { return ConversionHelper.IsIdentityTable(table, bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static float[] GetPointCoordinates(object curve) { return ((ConversionHelper)curve).GetPointCoordinates(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void ClearValue(object curve) { ((ConversionHelper)curve).EndInteraction(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void ResetItem(object curve) { ((ConversionHelper)curve).EnsureEndpoints(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void ApplyPreset(object curve, object points) { ((ConversionHelper)curve).SetPointCoordinates((float[])points); }

@@ -69,7 +69,7 @@ namespace App.Editing
         internal static ushort GetLowerLevel(ImageFilters2.FilterPanel.DecodeRequest request) { return GetFirstCode(request); }
         internal static ushort GetUpperLevel(ImageFilters2.FilterPanel.DecodeRequest request) { return GetMaskValue(request); }
         internal static void SetLowerBound(object adjustments, double value) { SetLqnValue(adjustments, value); }
-        internal static void SetUpperBound(object adjustments, double value) { hgs(adjustments, value); }
+        internal static void SetUpperBound(object adjustments, double value) { SetLumaGreen(adjustments, value); }
         /// <summary>The second stride is offered only for formats that have one.</summary>
         internal void RefreshDisplay(int mode) { SetIlfFlag(BufferD, IsAnyMode(mode)); }
         internal static object hem(object host) { return ((MainForm)host).HostContent(); }

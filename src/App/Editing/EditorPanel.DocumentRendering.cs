@@ -26,11 +26,11 @@ namespace App.Editing
                 // The mask is derived from the document's RawWidth, so documents with different
                 // bit widths get different curve lengths.
                 int mask = ComputeMask(request.RawWidth);
-                ushort[] curve = (ushort[])hji(SelectedItem, mask);
+                ushort[] curve = (ushort[])BuildLookupTable(SelectedItem, mask);
 
-                // When hjj accepts the curve, the neutral settings are used (exposure 1, no flash,
+                // When IsIdentityTable accepts the curve, the neutral settings are used (exposure 1, no flash,
                 // no curve); otherwise the curve is applied with the mask as its sharpness value.
-                if (hjj(curve, mask))
+                if (IsIdentityTable(curve, mask))
                 {
                     request.Exposure = 1f;
                     request.FlashMode = 0;
@@ -194,21 +194,21 @@ namespace App.Editing
 
             ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
-            hjm(adjustments, ClampInt(GetJcxCount(ItemG), 0, 4));
-            // A curve is attached only when hjf is at least 2 and an item is selected; otherwise
+            SetNoiseRadius(adjustments, ClampInt(GetJcxCount(ItemG), 0, 4));
+            // A curve is attached only when GetNoiseRadius is at least 2 and an item is selected; otherwise
             // null is passed.
-            hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
-            hgz(adjustments, IsRefreshPending);
+            SetKernelWeights(adjustments, (GetNoiseRadius(adjustments) >= 2) && (SelectedItem != null) ? GetPointCoordinates(SelectedItem) : null);
+            SetDenoise(adjustments, IsRefreshPending);
             // With no ItemH the exposure defaults to 1.
-            hhb(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(GetSpinnerValue(ItemH)));
+            SetGamma(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(GetSpinnerValue(ItemH)));
 
-            // When hjf is zero, flash mode, curve and curve length are all reset and the method
+            // When GetNoiseRadius is zero, flash mode, curve and curve length are all reset and the method
             // stops before SelectedItem is consulted.
-            if (hjf(adjustments) == 0)
+            if (GetNoiseRadius(adjustments) == 0)
             {
-                hhc(adjustments, 0);
-                hhe(adjustments, null);
-                hhf(adjustments, 0);
+                SetNoiseLevel(adjustments, 0);
+                SetCurveTable(adjustments, null);
+                SetCurveSize(adjustments, 0);
                 return;
             }
 
@@ -219,20 +219,20 @@ namespace App.Editing
 
             // The curve is fetched only when useCurve is set; otherwise a null curve and zero
             // length are stored with flash mode 1.
-            ushort[] curve = useCurve ? (ushort[])hji(SelectedItem, 16) : null;
+            ushort[] curve = useCurve ? (ushort[])BuildLookupTable(SelectedItem, 16) : null;
 
-            if (useCurve && hjj(curve, 16))
+            if (useCurve && IsIdentityTable(curve, 16))
             {
-                hhb(adjustments, 1f);
-                hhc(adjustments, 0);
-                hhf(adjustments, 0);
-                hhe(adjustments, null);
+                SetGamma(adjustments, 1f);
+                SetNoiseLevel(adjustments, 0);
+                SetCurveSize(adjustments, 0);
+                SetCurveTable(adjustments, null);
                 return;
             }
 
-            hhc(adjustments, 1);
-            hhf(adjustments, useCurve ? 16 : 0);
-            hhe(adjustments, curve);
+            SetNoiseLevel(adjustments, 1);
+            SetCurveSize(adjustments, useCurve ? 16 : 0);
+            SetCurveTable(adjustments, curve);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -308,7 +308,7 @@ namespace App.Editing
         private static int ComputeMask(int bits)
         {
             // gyb and MinOf are applied to 1, 16 and bits; the result is the value ApplyDocument
-            // passes to hji and hjj.
+            // passes to BuildLookupTable and IsIdentityTable.
             return MaxOf(1, MinOf(16, bits));
         }
 
@@ -511,7 +511,7 @@ namespace App.Editing
 
             SetLqlFlag(adjustments, collapsed);
             SetLqnValue(adjustments, ScaleLxi((double)RoundAmount(left), 8));
-            hgs(adjustments, ScaleLxi((double)RoundAmount(top), 8));
+            SetLumaGreen(adjustments, ScaleLxi((double)RoundAmount(top), 8));
 
             UpdateBinding(notify, true);
         }
