@@ -48,9 +48,9 @@ namespace App.Editing
         {
             if (target == null)
                 return false;
-            if (IsReady(target) || gyd(target) || gye(target))
+            if (IsReady(target) || IsEngaged(target) || HasImage(target))
                 return true;
-            return hch(target) != null;
+            return GetFrame(target) != null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -261,13 +261,13 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         void RefreshPending(bool refreshed)
         {
-            if (currentItem != null && hho(currentItem))
+            if (currentItem != null && IsItemDisposed(currentItem))
                 return;
 
             if (ItemBz == null || GetWntValue(ItemBz) == null || HasBeenDisposed(GetWntValue(ItemBz)))
                 return;
 
-            var handled = refreshed && hhp(GetWntValue(ItemBz), currentItem, IsReady(currentItem));
+            var handled = refreshed && CanAcceptDrop(GetWntValue(ItemBz), currentItem, IsReady(currentItem));
             if (!handled)
                 InvokeSwb(GetWntValue(ItemBz));
         }
@@ -280,7 +280,7 @@ namespace App.Editing
 
             // If ItemBz already accepts the node, the deferred refresh is dropped and no timer is
             // started.
-            if (ItemBz != null && hhq(ItemBz, node))
+            if (ItemBz != null && IsActiveElement(ItemBz, node))
             {
                 StopTimer(AutoRefreshTimer);
                 ItemCb = null;
@@ -310,14 +310,14 @@ namespace App.Editing
             // The refresh is applied only if the node is still the current item when the timer
             // fires.
             if ((object) node == currentItem)
-                hhs(ItemBz, node);
+                SetSelectedNode(ItemBz, node);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ApplyChanges(bool pending)
         {
             if (pending && ItemBz != null && currentItem != null)
-                hht(ItemBz, currentItem);
+                TrackEntry(ItemBz, currentItem);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

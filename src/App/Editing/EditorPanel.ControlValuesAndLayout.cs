@@ -539,8 +539,8 @@ namespace App.Editing
             // The current scroll offset is captured as a non-negative value before layout changes,
             // so it can be restored afterwards.
             scrollOffset = MaxOf(0, -GetScrollOffset(scrollHost).Y);
-            gvu(this);
-            gvv(scrollHost);
+            SuspendControlLayout(this);
+            SuspendControlLayoutAgain(scrollHost);
             try
             {
                 ResizeChildren();
@@ -548,7 +548,7 @@ namespace App.Editing
             }
             finally
             {
-                hcz(scrollHost, true);
+                SetVisible(scrollHost, true);
                 ResumeControlLayout(this, true);
                 PerformControlLayout(this);
                 PerformControlLayoutAgain(scrollHost);

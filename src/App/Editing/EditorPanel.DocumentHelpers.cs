@@ -72,22 +72,22 @@ namespace App.Editing
         internal static void SetUpperBound(object adjustments, double value) { SetLumaGreen(adjustments, value); }
         /// <summary>The second stride is offered only for formats that have one.</summary>
         internal void RefreshDisplay(int mode) { SetIlfFlag(BufferD, IsAnyMode(mode)); }
-        internal static object hem(object host) { return ((MainForm)host).HostContent(); }
-        internal static void hjr(object host, object document) { ((MainForm)host).ShowCurrentImage((ImageDockContent)document); }
-        internal static void hht(object host, object document) { ((MainForm)host).TrackEntry((ImageDockContent)document); }
-        internal static void hhs(object host, object document) { ((MainForm)host).SetSelectedNode((ImageDockContent)document); }
-        internal static bool hhq(object host, object document) { return ((MainForm)host).IsActiveElement((ImageDockContent)document); }
-        internal static bool hhp(object preview, object document, bool raw) { return preview != null && ((ImageViewer3.PreviewDockContent)preview).CanAcceptDrop((ImageDockContent)document, raw); }
-        internal static bool hho(object document) { return ((Control)document).IsDisposed; }
-        internal static bool hiu(object text) { return string.IsNullOrEmpty((string)text); }
-        internal static object gxc(object combo) { return GetItemValue(combo); }
-        internal static void hfv(object dialog, bool topMost) { ((Form)dialog).TopMost = topMost; }
-        internal static bool hfu(object form) { return ((Form)form).TopMost; }
-        internal static void hcz(object host, bool value) { ((Control)host).Visible = value; }
-        internal static void gvu(object control) { ((Control)control).SuspendLayout(); }
-        internal static void gvv(object control) { ((Control)control).SuspendLayout(); }
-        internal static bool gyd(object document) { return ((ImageDockContent)document).IsEngaged(); }
-        internal static bool gye(object document) { return ((ImageDockContent)document).Image != null; }
-        internal static object hch(object document) { return ((ImageDockContent)document).Frame(); }
+        internal static object GetHostContent(object host) { return ((MainForm)host).HostContent(); }
+        internal static void ShowCurrentImage(object host, object document) { ((MainForm)host).ShowCurrentImage((ImageDockContent)document); }
+        internal static void TrackEntry(object host, object document) { ((MainForm)host).TrackEntry((ImageDockContent)document); }
+        internal static void SetSelectedNode(object host, object document) { ((MainForm)host).SetSelectedNode((ImageDockContent)document); }
+        internal static bool IsActiveElement(object host, object document) { return ((MainForm)host).IsActiveElement((ImageDockContent)document); }
+        internal static bool CanAcceptDrop(object preview, object document, bool raw) { return preview != null && ((ImageViewer3.PreviewDockContent)preview).CanAcceptDrop((ImageDockContent)document, raw); }
+        internal static bool IsItemDisposed(object document) { return ((Control)document).IsDisposed; }
+        internal static bool IsTextNullOrEmpty(object text) { return string.IsNullOrEmpty((string)text); }
+        internal static object GetComboValue(object combo) { return GetItemValue(combo); }
+        internal static void SetFormTopMost(object dialog, bool topMost) { ((Form)dialog).TopMost = topMost; }
+        internal static bool IsFormTopMost(object form) { return ((Form)form).TopMost; }
+        internal static void SetVisible(object host, bool value) { ((Control)host).Visible = value; }
+        internal static void SuspendControlLayout(object control) { ((Control)control).SuspendLayout(); }
+        internal static void SuspendControlLayoutAgain(object control) { ((Control)control).SuspendLayout(); }
+        internal static bool IsEngaged(object document) { return ((ImageDockContent)document).IsEngaged(); }
+        internal static bool HasImage(object document) { return ((ImageDockContent)document).Image != null; }
+        internal static object GetFrame(object document) { return ((ImageDockContent)document).Frame(); }
     }
 }

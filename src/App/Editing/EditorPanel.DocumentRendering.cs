@@ -240,7 +240,7 @@ namespace App.Editing
         {
             // A missing ItemG counts as ready, so callers skip the curve path when there is no
             // such control.
-            return (ItemG == null) || hiu(gxc(ItemG));
+            return (ItemG == null) || IsTextNullOrEmpty(GetComboValue(ItemG));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -453,7 +453,7 @@ namespace App.Editing
 
             if (IsReady(document))
             {
-                hjr(ItemBz, document);
+                ShowCurrentImage(ItemBz, document);
             }
         }
 
@@ -552,7 +552,7 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int GetCurrentPageIndex()
         {
-            App.Docking3.ImageDockContent document = (App.Docking3.ImageDockContent)hem(ItemBz);
+            App.Docking3.ImageDockContent document = (App.Docking3.ImageDockContent)GetHostContent(ItemBz);
 
             // Documents for which gxl holds report their RawWidth; otherwise the hint control
             // decides, and 14 is used when there is none.

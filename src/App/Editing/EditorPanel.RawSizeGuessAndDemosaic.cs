@@ -79,7 +79,7 @@ namespace App.Editing
             try
             {
                 Form parentForm = (Form)FindParentForm(this);
-                hfv(dialog, parentForm != null && hfu(parentForm));
+                SetFormTopMost(dialog, parentForm != null && IsFormTopMost(parentForm));
                 // Cancelling or confirming with nothing selected leaves the fields unchanged and
                 // returns false.
                 if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)

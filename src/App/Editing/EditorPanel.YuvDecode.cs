@@ -309,7 +309,7 @@ namespace App.Editing
 			// The content is redrawn (RequestClose) before the host shows it as the current image.
 			e.RequestClose(true);
 			if (ItemBz != null)
-				hjr(ItemBz, e);
+				ShowCurrentImage(ItemBz, e);
 		}
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -148,7 +148,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   try {
    System.Windows.Forms.Form ownerForm=(System.Windows.Forms.Form)FindParentForm(this);
    // The dialog follows the top-level form's setting, and gets false when there is no form.
-   hfv(dialog,((ownerForm!=null)&&hfu(ownerForm)));
+   SetFormTopMost(dialog,((ownerForm!=null)&&IsFormTopMost(ownerForm)));
    if(ShowFormDialog(dialog,GetDialogOwner())!=System.Windows.Forms.DialogResult.OK) { return false; }
    if(GetOsbValue(dialog)==null) { return false; }
    return ApplyDimensions(hfy(GetOsbValue(dialog)),GetItemHeight(GetOsbValue(dialog)));
