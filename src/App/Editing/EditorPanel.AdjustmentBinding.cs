@@ -132,7 +132,7 @@ namespace App.Editing
         {
             // The expected value is derived from the raw bit width. A non-positive result means
             // there is nothing to compare against, so the check fails.
-            var limit = (int) RoundValue(hhj(request.RawWidth));
+            var limit = (int) RoundValue(MaxValueForBits(request.RawWidth));
             if (limit <= 0)
                 return false;
 

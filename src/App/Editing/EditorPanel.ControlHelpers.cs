@@ -31,12 +31,12 @@ namespace App.Editing
         }
 
         internal static void StartTimer(object timer) { ((Timer)timer).Start(); }
-        internal static bool hjq(object timer) { return ((Timer)timer).Enabled; }
-        internal static int hfy(object frame) { return ((global::Rendering.FrameInfo)frame).Width; }
+        internal static bool IsTimerEnabled(object timer) { return ((Timer)timer).Enabled; }
+        internal static int GetFrameWidth(object frame) { return ((global::Rendering.FrameInfo)frame).Width; }
         internal static void SetTagValue(object control, object tag) { ((Control)control).Tag = tag; }
         internal static void SetToolbarState(object panel, bool value) { ((Control)panel).Enabled = value; }
         internal static bool TextEquals(object first, object second) { return string.Equals((string)first, (string)second, StringComparison.Ordinal); }
-        internal static bool hjp(object first, object second, StringComparison comparison) { return string.Equals((string)first, (string)second, comparison); }
+        internal static bool TextEqualsUsing(object first, object second, StringComparison comparison) { return string.Equals((string)first, (string)second, comparison); }
         internal static string ToText(object value) { return (string)WrapObject(value); }
         internal static int ToInt32(object value) { return Convert.ToInt32(value, System.Globalization.CultureInfo.InvariantCulture); }
         internal static decimal ToScaledAmount(double value, int digits) { return (decimal)Math.Round(value, digits); }
@@ -44,7 +44,7 @@ namespace App.Editing
         internal static bool GetEnabledState(object control) { return ((Control)control).Enabled; }
         internal static bool VisibilityDiffers(object section, bool visible) { return section != null && GetVisible(section) != visible; }
         internal static int GetArrayItem(object matrix, int row, int column) { return ((int[,])matrix)[row, column]; }
-        internal static void hfk(object matrix, int row, int column, int value) { ((int[,])matrix)[row, column] = value; }
+        internal static void SetArrayItem(object matrix, int row, int column, int value) { ((int[,])matrix)[row, column] = value; }
         internal static AnimatedImagePanel GetAnimatedPanel(object host) { return (AnimatedImagePanel)GetWnzValue(host); }
         /// <summary>Takes the document out of the host window.</summary>
         internal static void EndUpdate(ImageDockContent document) { InvokeUey(document); }
@@ -84,13 +84,13 @@ namespace App.Editing
         }
 
         /// <summary>The range of a level spinner; the maximum is kept in its tag.</summary>
-        internal static void hjt(object spinner, decimal minimum, decimal maximum)
+        internal static void SetSpinnerRange(object spinner, decimal minimum, decimal maximum)
         {
             ((bs.PercentSpinner)spinner).SetRange(minimum, maximum);
             SetTagValue(spinner, maximum);
         }
 
-        internal static void SetMaximum(object spinner, decimal maximum) { hjt(spinner, 0m, maximum); }
+        internal static void SetMaximum(object spinner, decimal maximum) { SetSpinnerRange(spinner, 0m, maximum); }
         internal static decimal GetMaximum(object spinner) { return ((Control)spinner).Tag is decimal ? (decimal)((Control)spinner).Tag : ((bs.PercentSpinner)spinner).Value; }
 
         internal static AnimationClipAlias GetClip(object document) { return (AnimationClipAlias)GetDefaultValue(document); }
@@ -98,7 +98,7 @@ namespace App.Editing
         internal static string GetDocumentSource(object document) { return (string)GetCurrentValue(document); }
         internal static Array GetClipFrames(object clip) { return (Array)GetContext(clip); }
         internal static int[,] CreateMatrix(int mode) { return (int[,])ToGlsObject(mode); }
-        internal static double hhj(int bits) { return (double)GetMaxValueForBits(bits); }
+        internal static double MaxValueForBits(int bits) { return (double)GetMaxValueForBits(bits); }
         internal static double ToDoubleValue(double value) { return value; }
         internal static int ClampInt(object value, int min, int max) { return ClampInt(ToInt32(value), min, max); }
         internal static ImageFilters2.FilterPanel.BayerPattern IndexToPattern(decimal index) { return IndexToPattern((int)index); }

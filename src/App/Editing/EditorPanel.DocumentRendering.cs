@@ -246,15 +246,15 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsPrimaryFormat(object format)
         {
-            return hjp(format, GetResource(138090), System.StringComparison.OrdinalIgnoreCase) ||
-                hjp(format, GetResource(131250), System.StringComparison.OrdinalIgnoreCase);
+            return TextEqualsUsing(format, GetResource(138090), System.StringComparison.OrdinalIgnoreCase) ||
+                TextEqualsUsing(format, GetResource(131250), System.StringComparison.OrdinalIgnoreCase);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsSecondaryFormat(object format)
         {
-            return hjp(format, GetResource(138116), System.StringComparison.OrdinalIgnoreCase) ||
-                hjp(format, GetResource(131264), System.StringComparison.OrdinalIgnoreCase);
+            return TextEqualsUsing(format, GetResource(138116), System.StringComparison.OrdinalIgnoreCase) ||
+                TextEqualsUsing(format, GetResource(131264), System.StringComparison.OrdinalIgnoreCase);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -278,7 +278,7 @@ namespace App.Editing
         private void ResetScrollBar()
         {
             // Runs only while not updating and while busy; the timer is started with a 16 ms
-            // interval only if hjq reports it is not already running.
+            // interval only if IsTimerEnabled reports it is not already running.
             if (isUpdating)
             {
                 return;
@@ -297,7 +297,7 @@ namespace App.Editing
             // The view is pinned even if the timer is already running.
             IsPinned = true;
 
-            if (!hjq(ItemBx))
+            if (!IsTimerEnabled(ItemBx))
             {
                 SetTimerInterval(ItemBx, 16);
                 StartTimer(ItemBx);
@@ -528,8 +528,8 @@ namespace App.Editing
             // non-empty range.
             limit = ClampDecimal(limit, decimal.One, GetMaxValueForBits(24));
 
-            hjt(ItemA, decimal.Zero, limit);
-            hjt(ItemB, decimal.Zero, limit);
+            SetSpinnerRange(ItemA, decimal.Zero, limit);
+            SetSpinnerRange(ItemB, decimal.Zero, limit);
             SetMaximum(ItemB, limit);
 
             // Existing margins are re-clamped so they never exceed the new range of the controls.

@@ -71,7 +71,7 @@ namespace App.Editing
             {
                 FrameInfo best = PickBestFrame(candidates);
                 if (best != null)
-                    SetSize(hfy(best), GetItemHeight(best));
+                    SetSize(GetFrameWidth(best), GetItemHeight(best));
                 return true;
             }
 
@@ -84,7 +84,7 @@ namespace App.Editing
                 // returns false.
                 if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)
                     return false;
-                SetSize(hfy(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
+                SetSize(GetFrameWidth(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
                 return true;
             }
             finally

@@ -6,38 +6,38 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   // other mode gets the last table.
   int[,] matrix=new int[3,3];
   if(mode==1) {
-   hfk(matrix,0,0,1024);
-   hfk(matrix,0,1,0);
-   hfk(matrix,0,2,1582);
-   hfk(matrix,1,0,1024);
-   hfk(matrix,1,1,-188);
-   hfk(matrix,1,2,-469);
-   hfk(matrix,2,0,1024);
-   hfk(matrix,2,1,1856);
-   hfk(matrix,2,2,0);
+   SetArrayItem(matrix,0,0,1024);
+   SetArrayItem(matrix,0,1,0);
+   SetArrayItem(matrix,0,2,1582);
+   SetArrayItem(matrix,1,0,1024);
+   SetArrayItem(matrix,1,1,-188);
+   SetArrayItem(matrix,1,2,-469);
+   SetArrayItem(matrix,2,0,1024);
+   SetArrayItem(matrix,2,1,1856);
+   SetArrayItem(matrix,2,2,0);
    return matrix;
   }
   if(mode==2) {
-   hfk(matrix,0,0,1024);
-   hfk(matrix,0,1,0);
-   hfk(matrix,0,2,1474);
-   hfk(matrix,1,0,1024);
-   hfk(matrix,1,1,-165);
-   hfk(matrix,1,2,-571);
-   hfk(matrix,2,0,1024);
-   hfk(matrix,2,1,1881);
-   hfk(matrix,2,2,0);
+   SetArrayItem(matrix,0,0,1024);
+   SetArrayItem(matrix,0,1,0);
+   SetArrayItem(matrix,0,2,1474);
+   SetArrayItem(matrix,1,0,1024);
+   SetArrayItem(matrix,1,1,-165);
+   SetArrayItem(matrix,1,2,-571);
+   SetArrayItem(matrix,2,0,1024);
+   SetArrayItem(matrix,2,1,1881);
+   SetArrayItem(matrix,2,2,0);
    return matrix;
   }
-  hfk(matrix,0,0,1024);
-  hfk(matrix,0,1,0);
-  hfk(matrix,0,2,1435);
-  hfk(matrix,1,0,1024);
-  hfk(matrix,1,1,-352);
-  hfk(matrix,1,2,-731);
-  hfk(matrix,2,0,1024);
-  hfk(matrix,2,1,1815);
-  hfk(matrix,2,2,0);
+  SetArrayItem(matrix,0,0,1024);
+  SetArrayItem(matrix,0,1,0);
+  SetArrayItem(matrix,0,2,1435);
+  SetArrayItem(matrix,1,0,1024);
+  SetArrayItem(matrix,1,1,-352);
+  SetArrayItem(matrix,1,2,-731);
+  SetArrayItem(matrix,2,0,1024);
+  SetArrayItem(matrix,2,1,1815);
+  SetArrayItem(matrix,2,2,0);
   return matrix;
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -65,7 +65,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    int column=index%3;
    // Reading reverses the scale: the cell value is multiplied by 1024 and rounded half away from
    // zero, so 1.545 becomes 1582. Missing cells read as 0.
-   hfk(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(RoundAmountMode(MultiplyDecimal(GetSpinnerValue(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
+   SetArrayItem(matrix,row,column,(((CaptionText==null||((object[])CaptionText)[index]==null)?0:ToInt32Value(RoundAmountMode(MultiplyDecimal(GetSpinnerValue(((object[])CaptionText)[index]),new decimal(1024)),0,System.MidpointRounding.AwayFromZero)))));
   }
   return matrix;
  }
@@ -142,7 +142,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(!showDialog) {
    global::Rendering.FrameInfo best=PickBestFrame(candidates);
    if(best==null) { return false; }
-   return ApplyDimensions(hfy(best),GetItemHeight(best));
+   return ApplyDimensions(GetFrameWidth(best),GetItemHeight(best));
   }
   ResolutionPicker.ResolutionDialog dialog=new ResolutionPicker.ResolutionDialog((string)CastValue(GetResource(135978)),candidates,width,height);
   try {
@@ -151,7 +151,7 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
    SetFormTopMost(dialog,((ownerForm!=null)&&IsFormTopMost(ownerForm)));
    if(ShowFormDialog(dialog,GetDialogOwner())!=System.Windows.Forms.DialogResult.OK) { return false; }
    if(GetOsbValue(dialog)==null) { return false; }
-   return ApplyDimensions(hfy(GetOsbValue(dialog)),GetItemHeight(GetOsbValue(dialog)));
+   return ApplyDimensions(GetFrameWidth(GetOsbValue(dialog)),GetItemHeight(GetOsbValue(dialog)));
   } finally {
    // The dialog is disposed on every path, including cancel and exceptions.
    if(dialog!=null) { ReleaseResource(dialog); }
@@ -193,8 +193,8 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private static double ComputeFrameScore(object frame) {
-  if(frame==null||hfy(frame)<=0||GetItemHeight(frame)<=0) { return double.MaxValue; }
-  return ComputeGmc(hfy(frame),GetItemHeight(frame))+ComputeGme(hfy(frame),GetItemHeight(frame));
+  if(frame==null||GetFrameWidth(frame)<=0||GetItemHeight(frame)<=0) { return double.MaxValue; }
+  return ComputeGmc(GetFrameWidth(frame),GetItemHeight(frame))+ComputeGme(GetFrameWidth(frame),GetItemHeight(frame));
  }
  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
  private static double FindClosestRatio(int width,int height) {
