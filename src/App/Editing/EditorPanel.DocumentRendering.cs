@@ -383,11 +383,11 @@ namespace App.Editing
                 IsLayoutValid = GetAhazFlag(section);
 
                 // If not busy or not supported, the section is forced back to invalid and
-                // collapsed, but grj still runs in both cases.
+                // collapsed, but ApplySharpenControls still runs in both cases.
                 if (isBusy && CheckSupport())
                 {
                     StopTimer(ItemBy);
-                    grj(true);
+                    ApplySharpenControls(true);
                 }
                 else
                 {
@@ -395,7 +395,7 @@ namespace App.Editing
                     // a section that could not be applied.
                     IsLayoutValid = false;
                     SetNodeFlag(section, false);
-                    grj(true);
+                    ApplySharpenControls(true);
                 }
             }
             else if (!isReadOnly)
@@ -489,7 +489,7 @@ namespace App.Editing
             // margins instead.
             if (IsReady(document))
             {
-                hjs(document, leftValue, topValue, collapsed);
+                ApplyRawLevels(document, leftValue, topValue, collapsed);
 
                 // With notify false the values are stored but nothing is re-rendered or raised.
                 if (!notify)

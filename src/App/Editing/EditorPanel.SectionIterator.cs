@@ -43,7 +43,7 @@ namespace App.Editing
                 // FlushPending runs before any state is set, so this work happens for every
                 // iterator created, including the fresh ones made by GetEnumerator.
                 FlushPending();
-                hrj(this);
+                OnItemIteratorCreated(this);
                 state = initialState;
                 // The creating thread's id is stored here and compared in GetEnumerator to decide
                 // whether this instance can be reused.

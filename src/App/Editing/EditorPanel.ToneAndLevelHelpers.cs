@@ -13,10 +13,10 @@ namespace App.Editing
     public partial class EditorPanel : UserControl
     {
         /// <summary>Instance hook of the section iterator; nothing implements it.</summary>
-        static partial void hrj(object instance);
+        static partial void OnItemIteratorCreated(object instance);
 
         /// <summary>Applies the sharpen controls to the current document.</summary>
-        private void grj(bool notify) { ApplyControlValues(notify); }
+        private void ApplySharpenControls(bool notify) { ApplyControlValues(notify); }
 
         /// <summary>A YUV size picked by the size guess is applied as an edit of the YUV fields.</summary>
         private bool ValidateEdit(bool commit) { OnYuvChanged(this, System.EventArgs.Empty); return IsSorted; }
@@ -92,7 +92,7 @@ namespace App.Editing
         }
 
         /// <summary>Writes raw black and white levels into all four cells of the document's request.</summary>
-        internal static void hjs(object document, ushort black, ushort white, bool enabled)
+        internal static void ApplyRawLevels(object document, ushort black, ushort white, bool enabled)
         {
             ImageDockContent page = (ImageDockContent)document;
             ImageFilters2.FilterPanel.DecodeRequest request = ImageCodec.CopyState(page.Options, true);
