@@ -48,9 +48,9 @@ namespace App.Editing
         {
             if (target == null)
                 return false;
-            if (IsReady(target) || gyd(target) || gye(target))
+            if (IsReady(target) || IsEngaged(target) || HasImage(target))
                 return true;
-            return hch(target) != null;
+            return GetFrame(target) != null;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -90,21 +90,21 @@ namespace App.Editing
 
             SetLqlFlag(state, firstFlag);
             SetLqnValue(state, ScaleLxi(GetGmxValue(request), request.RawWidth));
-            hgs(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
-            hgt(state, secondFlag);
-            hgv(state, (double) ToScale(hgu(request.ColorMatrix, 0)));
-            hgx(state, (double) ToScale(hgw(request.ColorMatrix)));
-            hgy(state, (double) ToScale(hgu(request.ColorMatrix, 3)));
-            hgz(state, thirdFlag);
-            hhb(state, GetNormalizedScale(request));
-            hhc(state, request.FlashMode);
+            SetLumaGreen(state, ScaleLxi(GetGmyValue(request), request.RawWidth));
+            SetClipHighlights(state, secondFlag);
+            SetRedGain(state, (double) ToScale(GetGainAt(request.ColorMatrix, 0)));
+            SetGreenGain(state, (double) ToScale(GetMeanGreenGain(request.ColorMatrix)));
+            SetBlueGain(state, (double) ToScale(GetGainAt(request.ColorMatrix, 3)));
+            SetDenoise(state, thirdFlag);
+            SetGamma(state, GetNormalizedScale(request));
+            SetNoiseLevel(state, request.FlashMode);
             // When the balance array is null, or copyBalance is false, the request's own array
             // reference is stored as is. Only a non-null array with copyBalance set goes through
-            // hhd first.
-            hhe(state, request.WhiteBalance == null || !copyBalance
+            // CloneValues first.
+            SetCurveTable(state, request.WhiteBalance == null || !copyBalance
                 ? request.WhiteBalance
-                : (ushort[]) hhd(request.WhiteBalance));
-            hhf(state, request.Sharpness);
+                : (ushort[]) CloneValues(request.WhiteBalance));
+            SetCurveSize(state, request.Sharpness);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -121,10 +121,10 @@ namespace App.Editing
             if (state == null)
                 return true;
 
-            if (IsLqkSet(state) || IsLqqSet(state) || IsLqySet(state) || IsSmoothing(state) || hhh(state))
+            if (IsLqkSet(state) || IsLqqSet(state) || IsLqySet(state) || IsSmoothing(state) || HasCurveData(state))
                 return false;
 
-            return !hhi(state);
+            return !HasImageChanges(state);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -132,7 +132,7 @@ namespace App.Editing
         {
             // The expected value is derived from the raw bit width. A non-positive result means
             // there is nothing to compare against, so the check fails.
-            var limit = (int) RoundValue(hhj(request.RawWidth));
+            var limit = (int) RoundValue(MaxValueForBits(request.RawWidth));
             if (limit <= 0)
                 return false;
 
@@ -186,9 +186,9 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         static float GetNormalizedScale(DecodeRequest request)
         {
-            // NaN, the values caught by hhm, zero and negative exposures all fall back to a scale
+            // NaN, the values caught by IsInfinity, zero and negative exposures all fall back to a scale
             // of 1.
-            if (hhl(request.Exposure) || hhm(request.Exposure) || request.Exposure <= 0f)
+            if (IsNaN(request.Exposure) || IsInfinity(request.Exposure) || request.Exposure <= 0f)
                 return 1;
 
             return request.Exposure;
@@ -261,13 +261,13 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)]
         void RefreshPending(bool refreshed)
         {
-            if (currentItem != null && hho(currentItem))
+            if (currentItem != null && IsItemDisposed(currentItem))
                 return;
 
             if (ItemBz == null || GetWntValue(ItemBz) == null || HasBeenDisposed(GetWntValue(ItemBz)))
                 return;
 
-            var handled = refreshed && hhp(GetWntValue(ItemBz), currentItem, IsReady(currentItem));
+            var handled = refreshed && CanAcceptDrop(GetWntValue(ItemBz), currentItem, IsReady(currentItem));
             if (!handled)
                 InvokeSwb(GetWntValue(ItemBz));
         }
@@ -280,7 +280,7 @@ namespace App.Editing
 
             // If ItemBz already accepts the node, the deferred refresh is dropped and no timer is
             // started.
-            if (ItemBz != null && hhq(ItemBz, node))
+            if (ItemBz != null && IsActiveElement(ItemBz, node))
             {
                 StopTimer(AutoRefreshTimer);
                 ItemCb = null;
@@ -310,14 +310,14 @@ namespace App.Editing
             // The refresh is applied only if the node is still the current item when the timer
             // fires.
             if ((object) node == currentItem)
-                hhs(ItemBz, node);
+                SetSelectedNode(ItemBz, node);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         void ApplyChanges(bool pending)
         {
             if (pending && ItemBz != null && currentItem != null)
-                hht(ItemBz, currentItem);
+                TrackEntry(ItemBz, currentItem);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -16,7 +16,7 @@ namespace App.Editing
             // SelectedItem holds; the curve branch applies once a curve kind is picked.
             if (IsImageReady())
             {
-                request.Exposure = (float)ToDoubleValue(hip(ItemH));
+                request.Exposure = (float)ToDoubleValue(GetSpinnerValue(ItemH));
                 request.FlashMode = 0;
                 request.WhiteBalance = null;
                 request.Sharpness = 0;
@@ -26,11 +26,11 @@ namespace App.Editing
                 // The mask is derived from the document's RawWidth, so documents with different
                 // bit widths get different curve lengths.
                 int mask = ComputeMask(request.RawWidth);
-                ushort[] curve = (ushort[])hji(SelectedItem, mask);
+                ushort[] curve = (ushort[])BuildLookupTable(SelectedItem, mask);
 
-                // When hjj accepts the curve, the neutral settings are used (exposure 1, no flash,
+                // When IsIdentityTable accepts the curve, the neutral settings are used (exposure 1, no flash,
                 // no curve); otherwise the curve is applied with the mask as its sharpness value.
-                if (hjj(curve, mask))
+                if (IsIdentityTable(curve, mask))
                 {
                     request.Exposure = 1f;
                     request.FlashMode = 0;
@@ -39,7 +39,7 @@ namespace App.Editing
                 }
                 else
                 {
-                    request.Exposure = (float)ToDoubleValue(hip(ItemH));
+                    request.Exposure = (float)ToDoubleValue(GetSpinnerValue(ItemH));
                     request.FlashMode = 1;
                     request.Sharpness = mask;
                     request.WhiteBalance = curve;
@@ -194,21 +194,21 @@ namespace App.Editing
 
             ImageProcessing.ImageAdjustments adjustments = (ImageProcessing.ImageAdjustments)GetState(document);
 
-            hjm(adjustments, ClampInt(GetJcxCount(ItemG), 0, 4));
-            // A curve is attached only when hjf is at least 2 and an item is selected; otherwise
+            SetNoiseRadius(adjustments, ClampInt(GetJcxCount(ItemG), 0, 4));
+            // A curve is attached only when GetNoiseRadius is at least 2 and an item is selected; otherwise
             // null is passed.
-            hjo(adjustments, (hjf(adjustments) >= 2) && (SelectedItem != null) ? hjn(SelectedItem) : null);
-            hgz(adjustments, IsRefreshPending);
+            SetKernelWeights(adjustments, (GetNoiseRadius(adjustments) >= 2) && (SelectedItem != null) ? GetPointCoordinates(SelectedItem) : null);
+            SetDenoise(adjustments, IsRefreshPending);
             // With no ItemH the exposure defaults to 1.
-            hhb(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(hip(ItemH)));
+            SetGamma(adjustments, (ItemH == null) ? 1f : (float)ToDoubleValue(GetSpinnerValue(ItemH)));
 
-            // When hjf is zero, flash mode, curve and curve length are all reset and the method
+            // When GetNoiseRadius is zero, flash mode, curve and curve length are all reset and the method
             // stops before SelectedItem is consulted.
-            if (hjf(adjustments) == 0)
+            if (GetNoiseRadius(adjustments) == 0)
             {
-                hhc(adjustments, 0);
-                hhe(adjustments, null);
-                hhf(adjustments, 0);
+                SetNoiseLevel(adjustments, 0);
+                SetCurveTable(adjustments, null);
+                SetCurveSize(adjustments, 0);
                 return;
             }
 
@@ -219,20 +219,20 @@ namespace App.Editing
 
             // The curve is fetched only when useCurve is set; otherwise a null curve and zero
             // length are stored with flash mode 1.
-            ushort[] curve = useCurve ? (ushort[])hji(SelectedItem, 16) : null;
+            ushort[] curve = useCurve ? (ushort[])BuildLookupTable(SelectedItem, 16) : null;
 
-            if (useCurve && hjj(curve, 16))
+            if (useCurve && IsIdentityTable(curve, 16))
             {
-                hhb(adjustments, 1f);
-                hhc(adjustments, 0);
-                hhf(adjustments, 0);
-                hhe(adjustments, null);
+                SetGamma(adjustments, 1f);
+                SetNoiseLevel(adjustments, 0);
+                SetCurveSize(adjustments, 0);
+                SetCurveTable(adjustments, null);
                 return;
             }
 
-            hhc(adjustments, 1);
-            hhf(adjustments, useCurve ? 16 : 0);
-            hhe(adjustments, curve);
+            SetNoiseLevel(adjustments, 1);
+            SetCurveSize(adjustments, useCurve ? 16 : 0);
+            SetCurveTable(adjustments, curve);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -240,21 +240,21 @@ namespace App.Editing
         {
             // A missing ItemG counts as ready, so callers skip the curve path when there is no
             // such control.
-            return (ItemG == null) || hiu(gxc(ItemG));
+            return (ItemG == null) || IsTextNullOrEmpty(GetComboValue(ItemG));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsPrimaryFormat(object format)
         {
-            return hjp(format, GetResource(138090), System.StringComparison.OrdinalIgnoreCase) ||
-                hjp(format, GetResource(131250), System.StringComparison.OrdinalIgnoreCase);
+            return TextEqualsUsing(format, GetResource(138090), System.StringComparison.OrdinalIgnoreCase) ||
+                TextEqualsUsing(format, GetResource(131250), System.StringComparison.OrdinalIgnoreCase);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static bool IsSecondaryFormat(object format)
         {
-            return hjp(format, GetResource(138116), System.StringComparison.OrdinalIgnoreCase) ||
-                hjp(format, GetResource(131264), System.StringComparison.OrdinalIgnoreCase);
+            return TextEqualsUsing(format, GetResource(138116), System.StringComparison.OrdinalIgnoreCase) ||
+                TextEqualsUsing(format, GetResource(131264), System.StringComparison.OrdinalIgnoreCase);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -278,7 +278,7 @@ namespace App.Editing
         private void ResetScrollBar()
         {
             // Runs only while not updating and while busy; the timer is started with a 16 ms
-            // interval only if hjq reports it is not already running.
+            // interval only if IsTimerEnabled reports it is not already running.
             if (isUpdating)
             {
                 return;
@@ -297,7 +297,7 @@ namespace App.Editing
             // The view is pinned even if the timer is already running.
             IsPinned = true;
 
-            if (!hjq(ItemBx))
+            if (!IsTimerEnabled(ItemBx))
             {
                 SetTimerInterval(ItemBx, 16);
                 StartTimer(ItemBx);
@@ -307,9 +307,9 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static int ComputeMask(int bits)
         {
-            // gyb and him are applied to 1, 16 and bits; the result is the value ApplyDocument
-            // passes to hji and hjj.
-            return MaxOf(1, him(16, bits));
+            // gyb and MinOf are applied to 1, 16 and bits; the result is the value ApplyDocument
+            // passes to BuildLookupTable and IsIdentityTable.
+            return MaxOf(1, MinOf(16, bits));
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -383,11 +383,11 @@ namespace App.Editing
                 IsLayoutValid = GetAhazFlag(section);
 
                 // If not busy or not supported, the section is forced back to invalid and
-                // collapsed, but grj still runs in both cases.
+                // collapsed, but ApplySharpenControls still runs in both cases.
                 if (isBusy && CheckSupport())
                 {
                     StopTimer(ItemBy);
-                    grj(true);
+                    ApplySharpenControls(true);
                 }
                 else
                 {
@@ -395,7 +395,7 @@ namespace App.Editing
                     // a section that could not be applied.
                     IsLayoutValid = false;
                     SetNodeFlag(section, false);
-                    grj(true);
+                    ApplySharpenControls(true);
                 }
             }
             else if (!isReadOnly)
@@ -416,8 +416,8 @@ namespace App.Editing
 
             // Margins are clamped to [0, GetScaleLimit()]; with the panel not read-only that limit
             // is 255.
-            MarginLeft = ClampDecimal(hip(ItemA), decimal.Zero, limit);
-            MarginTop = ClampDecimal(hip(ItemB), decimal.Zero, limit);
+            MarginLeft = ClampDecimal(GetSpinnerValue(ItemA), decimal.Zero, limit);
+            MarginTop = ClampDecimal(GetSpinnerValue(ItemB), decimal.Zero, limit);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -453,7 +453,7 @@ namespace App.Editing
 
             if (IsReady(document))
             {
-                hjr(ItemBz, document);
+                ShowCurrentImage(ItemBz, document);
             }
         }
 
@@ -489,7 +489,7 @@ namespace App.Editing
             // margins instead.
             if (IsReady(document))
             {
-                hjs(document, leftValue, topValue, collapsed);
+                ApplyRawLevels(document, leftValue, topValue, collapsed);
 
                 // With notify false the values are stored but nothing is re-rendered or raised.
                 if (!notify)
@@ -511,7 +511,7 @@ namespace App.Editing
 
             SetLqlFlag(adjustments, collapsed);
             SetLqnValue(adjustments, ScaleLxi((double)RoundAmount(left), 8));
-            hgs(adjustments, ScaleLxi((double)RoundAmount(top), 8));
+            SetLumaGreen(adjustments, ScaleLxi((double)RoundAmount(top), 8));
 
             UpdateBinding(notify, true);
         }
@@ -528,8 +528,8 @@ namespace App.Editing
             // non-empty range.
             limit = ClampDecimal(limit, decimal.One, GetMaxValueForBits(24));
 
-            hjt(ItemA, decimal.Zero, limit);
-            hjt(ItemB, decimal.Zero, limit);
+            SetSpinnerRange(ItemA, decimal.Zero, limit);
+            SetSpinnerRange(ItemB, decimal.Zero, limit);
             SetMaximum(ItemB, limit);
 
             // Existing margins are re-clamped so they never exceed the new range of the controls.
@@ -552,7 +552,7 @@ namespace App.Editing
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private int GetCurrentPageIndex()
         {
-            App.Docking3.ImageDockContent document = (App.Docking3.ImageDockContent)hem(ItemBz);
+            App.Docking3.ImageDockContent document = (App.Docking3.ImageDockContent)GetHostContent(ItemBz);
 
             // Documents for which gxl holds report their RawWidth; otherwise the hint control
             // decides, and 14 is used when there is none.

@@ -71,7 +71,7 @@ namespace App.Editing
             {
                 FrameInfo best = PickBestFrame(candidates);
                 if (best != null)
-                    SetSize(hfy(best), GetItemHeight(best));
+                    SetSize(GetFrameWidth(best), GetItemHeight(best));
                 return true;
             }
 
@@ -79,12 +79,12 @@ namespace App.Editing
             try
             {
                 Form parentForm = (Form)FindParentForm(this);
-                hfv(dialog, parentForm != null && hfu(parentForm));
+                SetFormTopMost(dialog, parentForm != null && IsFormTopMost(parentForm));
                 // Cancelling or confirming with nothing selected leaves the fields unchanged and
                 // returns false.
                 if (ShowFormDialog(dialog, GetDialogOwner()) != DialogResult.OK || GetOsbValue(dialog) == null)
                     return false;
-                SetSize(hfy(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
+                SetSize(GetFrameWidth(GetOsbValue(dialog)), GetItemHeight(GetOsbValue(dialog)));
                 return true;
             }
             finally
@@ -304,7 +304,7 @@ namespace App.Editing
             StopTimer(ItemBu);
             if (isUpdating || !isReadOnly)
                 return;
-            float value = (float)ToDoubleValue(hip(ExtraC));
+            float value = (float)ToDoubleValue(GetSpinnerValue(ExtraC));
             ApplyPreset(null, null, new float?(value), true);
         }
 
