@@ -43,60 +43,60 @@ namespace App.Imaging
             tipLabel = new ToolStripSeparator();
             contentHost = new ToolStripContainer();
             StartInitialization(previousButton);
-            PauseLayout(ehm(previousButton));
-            PauseLayout(eho(previousButton));
+            PauseLayout(GetPanel1(previousButton));
+            PauseLayout(GetPanel2(previousButton));
             PauseLayout(previousButton);
             PauseLayout(footerStrip);
             PauseLayout(helpButton);
-            PauseLayout(eik(contentHost));
+            PauseLayout(GetContentPanel(contentHost));
             PauseLayout(contentHost);
             PauseLayout(this);
 
-            eia(messageLabel, new Point(0, 0));
+            SetControlLocation(messageLabel, new Point(0, 0));
             SetControlName2(messageLabel, eha(115908));
             SetPanelOrientation(messageLabel, Orientation.Horizontal);
             SetPanelRowMargin(messageLabel, new Padding(3, 0, 0, 0));
-            eib(messageLabel, new Size(0, 0));
+            SetControlSize(messageLabel, new Size(0, 0));
 
-            eia(modeLabel, new Point(0, 0));
+            SetControlLocation(modeLabel, new Point(0, 0));
             SetControlName2(modeLabel, eha(115952));
             SetPanelOrientation(modeLabel, Orientation.Horizontal);
             SetPanelRowMargin(modeLabel, new Padding(3, 0, 0, 0));
-            eib(modeLabel, new Size(0, 0));
+            SetControlSize(modeLabel, new Size(0, 0));
 
-            eia(themeLabel, new Point(0, 0));
+            SetControlLocation(themeLabel, new Point(0, 0));
             SetControlName2(themeLabel, eha(115990));
             SetPanelOrientation(themeLabel, Orientation.Horizontal);
             SetPanelRowMargin(themeLabel, new Padding(3, 0, 0, 0));
-            eib(themeLabel, new Size(0, 0));
+            SetControlSize(themeLabel, new Size(0, 0));
 
-            eia(zoomLabel, new Point(0, 0));
+            SetControlLocation(zoomLabel, new Point(0, 0));
             SetControlName2(zoomLabel, eha(116032));
             SetPanelOrientation(zoomLabel, Orientation.Horizontal);
             SetPanelRowMargin(zoomLabel, new Padding(3, 0, 0, 0));
-            eib(zoomLabel, new Size(0, 0));
+            SetControlSize(zoomLabel, new Size(0, 0));
 
-            ehn(pathLabel, true);
-            eib(pathLabel, new Size(813, 603));
+            SetAutoScroll(pathLabel, true);
+            SetControlSize(pathLabel, new Size(813, 603));
 
-            eiv(previousButton, DockStyle.Fill);
-            eia(previousButton, new Point(0, 0));
+            SetDock(previousButton, DockStyle.Fill);
+            SetControlLocation(previousButton, new Point(0, 0));
             SetControlName2(previousButton, eha(116072));
-            ehx(eim(ehm(previousButton)), footerStrip);
-            ehx(eim(ehm(previousButton)), ScrollHost);
-            AddMouseWheelHandler(ehm(previousButton), new MouseEventHandler(OnMouseWheel));
-            ehx(eim(eho(previousButton)), helpButton);
-            ehx(eim(eho(previousButton)), ViewportControl);
-            AddMouseWheelHandler(eho(previousButton), new MouseEventHandler(OnMouseWheel));
-            eib(previousButton, new Size(831, 578));
+            AddControl(GetControls(GetPanel1(previousButton)), footerStrip);
+            AddControl(GetControls(GetPanel1(previousButton)), ScrollHost);
+            AddMouseWheelHandler(GetPanel1(previousButton), new MouseEventHandler(OnMouseWheel));
+            AddControl(GetControls(GetPanel2(previousButton)), helpButton);
+            AddControl(GetControls(GetPanel2(previousButton)), ViewportControl);
+            AddMouseWheelHandler(GetPanel2(previousButton), new MouseEventHandler(OnMouseWheel));
+            SetControlSize(previousButton, new Size(831, 578));
             SetSplitterDistance(previousButton, 415);
             SetSplitterWidth(previousButton, 1);
             SetTabIndex(previousButton, 0);
 
-            eiv(ScrollHost, DockStyle.Fill);
-            eia(ScrollHost, new Point(0, 0));
+            SetDock(ScrollHost, DockStyle.Fill);
+            SetControlLocation(ScrollHost, new Point(0, 0));
             SetControlName2(ScrollHost, eha(119788));
-            eib(ScrollHost, new Size(415, 578));
+            SetControlSize(ScrollHost, new Size(415, 578));
             SetTabIndex(ScrollHost, 0);
             AddScrollHandler(ScrollHost, new ScrollEventHandler(HandlePanelScroll));
             AddPaintHandler(ScrollHost, new PaintEventHandler(PaintImage));
@@ -105,14 +105,14 @@ namespace App.Imaging
             AddMouseMoveHandler(ScrollHost, new MouseEventHandler(OnViewportMouseMove));
             AddMouseUpHandler(ScrollHost, new MouseEventHandler(OnViewportMouseUp));
 
-            ejy(footerStrip, ToolStripGripStyle.Hidden);
-            eke(footerStrip, new Size(20, 20));
-            ejd(ejb(footerStrip), new ToolStripItem[] {
+            SetGripStyle(footerStrip, ToolStripGripStyle.Hidden);
+            SetImageScalingSize(footerStrip, new Size(20, 20));
+            AddItemRange(GetStripItems(footerStrip), new ToolStripItem[] {
                 widthLabel, sizeLabel, countLabel, depthLabel, rateLabel, noteLabel, dimensionLabel, centerLabel, offsetLabel, captionLabel});
-            eia(footerStrip, new Point(0, 0));
+            SetControlLocation(footerStrip, new Point(0, 0));
             SetControlName2(footerStrip, eha(121206));
-            ejz(footerStrip, ToolStripRenderMode.System);
-            eib(footerStrip, new Size(415, 27));
+            SetRenderMode(footerStrip, ToolStripRenderMode.System);
+            SetControlSize(footerStrip, new Size(415, 27));
             SetTabIndex(footerStrip, 1);
 
             SetItemDisplayStyle(widthLabel, ToolStripItemDisplayStyle.Image);
@@ -120,8 +120,8 @@ namespace App.Imaging
             SetItemTransparentColor(widthLabel, GetMagentaColor());
             SetItemName(widthLabel, eha(121278));
             SetItemSize(widthLabel, new Size(24, 24));
-            ehc(widthLabel, eha(121278));
-            eij(widthLabel, eha(5422));
+            SetItemText(widthLabel, eha(121278));
+            SetItemToolTipText(widthLabel, eha(5422));
             AddItemClickHandler(widthLabel, new System.EventHandler(ArrangeImageLayout));
 
             SetItemDisplayStyle(sizeLabel, ToolStripItemDisplayStyle.Image);
@@ -129,8 +129,8 @@ namespace App.Imaging
             SetItemTransparentColor(sizeLabel, GetMagentaColor());
             SetItemName(sizeLabel, eha(121362));
             SetItemSize(sizeLabel, new Size(24, 24));
-            ehc(sizeLabel, eha(121362));
-            eij(sizeLabel, eha(5440));
+            SetItemText(sizeLabel, eha(121362));
+            SetItemToolTipText(sizeLabel, eha(5440));
             AddItemClickHandler(sizeLabel, new System.EventHandler(ZoomOut));
 
             SetItemDisplayStyle(countLabel, ToolStripItemDisplayStyle.Image);
@@ -138,8 +138,8 @@ namespace App.Imaging
             SetItemTransparentColor(countLabel, GetMagentaColor());
             SetItemName(countLabel, eha(116212));
             SetItemSize(countLabel, new Size(24, 24));
-            ehc(countLabel, eha(121398));
-            eij(countLabel, eha(116270));
+            SetItemText(countLabel, eha(121398));
+            SetItemToolTipText(countLabel, eha(116270));
             AddItemClickHandler(countLabel, new System.EventHandler(FitToWindow));
 
             SetItemDisplayStyle(depthLabel, ToolStripItemDisplayStyle.Image);
@@ -147,36 +147,36 @@ namespace App.Imaging
             SetItemTransparentColor(depthLabel, GetMagentaColor());
             SetItemName(depthLabel, eha(121398));
             SetItemSize(depthLabel, new Size(24, 24));
-            ehc(depthLabel, eha(121398));
-            eij(depthLabel, eha(5460));
+            SetItemText(depthLabel, eha(121398));
+            SetItemToolTipText(depthLabel, eha(5460));
             AddItemClickHandler(depthLabel, new System.EventHandler(UpdateCanvasLayout));
 
             SetItemName(rateLabel, eha(121482));
             SetItemSize(rateLabel, new Size(40, 24));
-            ehc(rateLabel, eha(116834));
-            eij(rateLabel, eha(121506));
+            SetItemText(rateLabel, eha(116834));
+            SetItemToolTipText(rateLabel, eha(121506));
 
             SetItemName(noteLabel, eha(116322));
             SetItemSize(noteLabel, new Size(6, 27));
 
             SetItemName(dimensionLabel, eha(121530));
             SetItemSize(dimensionLabel, new Size(84, 24));
-            ehc(dimensionLabel, eha(121530));
-            eij(dimensionLabel, eha(121554));
+            SetItemText(dimensionLabel, eha(121530));
+            SetItemToolTipText(dimensionLabel, eha(121554));
 
             SetItemName(centerLabel, eha(116154));
             SetItemSize(centerLabel, new Size(75, 24));
-            ehc(centerLabel, eha(116154));
-            eij(centerLabel, eha(121596));
+            SetItemText(centerLabel, eha(116154));
+            SetItemToolTipText(centerLabel, eha(121596));
 
-            eje(offsetLabel, ToolStripItemAlignment.Right);
+            SetItemAlignment(offsetLabel, ToolStripItemAlignment.Right);
             SetItemDisplayStyle(offsetLabel, ToolStripItemDisplayStyle.Image);
             SetItemImage(offsetLabel, (Image)GetResourceObject(resources, eha(116364)));
             SetItemTransparentColor(offsetLabel, GetMagentaColor());
             SetItemName(offsetLabel, eha(116408));
             SetItemSize(offsetLabel, new Size(24, 24));
-            ehc(offsetLabel, eha(121642));
-            eij(offsetLabel, eha(116440));
+            SetItemText(offsetLabel, eha(121642));
+            SetItemToolTipText(offsetLabel, eha(116440));
             AddItemMouseDownHandler(offsetLabel, new MouseEventHandler(HandleMouseDown2));
             AddItemMouseLeaveHandler(offsetLabel, new System.EventHandler(HandleFocusChange));
             AddItemMouseUpHandler(offsetLabel, new MouseEventHandler(HandleMouseUp2));
@@ -184,10 +184,10 @@ namespace App.Imaging
             SetItemName(captionLabel, eha(119850));
             SetItemSize(captionLabel, new Size(6, 27));
 
-            eiv(ViewportControl, DockStyle.Fill);
-            eia(ViewportControl, new Point(0, 0));
+            SetDock(ViewportControl, DockStyle.Fill);
+            SetControlLocation(ViewportControl, new Point(0, 0));
             SetControlName2(ViewportControl, eha(121678));
-            eib(ViewportControl, new Size(415, 578));
+            SetControlSize(ViewportControl, new Size(415, 578));
             SetTabIndex(ViewportControl, 0);
             AddScrollHandler(ViewportControl, new ScrollEventHandler(HandlePictureScroll));
             AddPaintHandler(ViewportControl, new PaintEventHandler(PaintImage2));
@@ -196,14 +196,14 @@ namespace App.Imaging
             AddMouseMoveHandler(ViewportControl, new MouseEventHandler(HandleMouseMove));
             AddMouseUpHandler(ViewportControl, new MouseEventHandler(HandleMouseUp));
 
-            ejy(helpButton, ToolStripGripStyle.Hidden);
-            eke(helpButton, new Size(20, 20));
-            ejd(ejb(helpButton), new ToolStripItem[] {
+            SetGripStyle(helpButton, ToolStripGripStyle.Hidden);
+            SetImageScalingSize(helpButton, new Size(20, 20));
+            AddItemRange(GetStripItems(helpButton), new ToolStripItem[] {
                 newButton, nameLabel, hintLabel, saveButton, lengthLabel, authorLabel, headerLabel, footerLabel, exitButton, helpButton2, tipLabel});
-            eia(helpButton, new Point(0, 0));
+            SetControlLocation(helpButton, new Point(0, 0));
             SetControlName2(helpButton, eha(116106));
-            ejz(helpButton, ToolStripRenderMode.System);
-            eib(helpButton, new Size(415, 27));
+            SetRenderMode(helpButton, ToolStripRenderMode.System);
+            SetControlSize(helpButton, new Size(415, 27));
             SetTabIndex(helpButton, 0);
 
             SetItemDisplayStyle(newButton, ToolStripItemDisplayStyle.Image);
@@ -211,8 +211,8 @@ namespace App.Imaging
             SetItemTransparentColor(newButton, GetMagentaColor());
             SetItemName(newButton, eha(116684));
             SetItemSize(newButton, new Size(24, 24));
-            ehc(newButton, eha(116234));
-            eij(newButton, eha(5422));
+            SetItemText(newButton, eha(116234));
+            SetItemToolTipText(newButton, eha(5422));
             AddItemClickHandler(newButton, new System.EventHandler(ArrangeImageLayout));
 
             SetItemDisplayStyle(nameLabel, ToolStripItemDisplayStyle.Image);
@@ -220,8 +220,8 @@ namespace App.Imaging
             SetItemTransparentColor(nameLabel, GetMagentaColor());
             SetItemName(nameLabel, eha(116730));
             SetItemSize(nameLabel, new Size(24, 24));
-            ehc(nameLabel, eha(116234));
-            eij(nameLabel, eha(5440));
+            SetItemText(nameLabel, eha(116234));
+            SetItemToolTipText(nameLabel, eha(5440));
             AddItemClickHandler(nameLabel, new System.EventHandler(ZoomOut));
 
             SetItemDisplayStyle(hintLabel, ToolStripItemDisplayStyle.Image);
@@ -229,8 +229,8 @@ namespace App.Imaging
             SetItemTransparentColor(hintLabel, GetMagentaColor());
             SetItemName(hintLabel, eha(117062));
             SetItemSize(hintLabel, new Size(24, 24));
-            ehc(hintLabel, eha(116234));
-            eij(hintLabel, eha(117086));
+            SetItemText(hintLabel, eha(116234));
+            SetItemToolTipText(hintLabel, eha(117086));
             AddItemClickHandler(hintLabel, new System.EventHandler(HandleLayout));
 
             SetItemDisplayStyle(saveButton, ToolStripItemDisplayStyle.Image);
@@ -238,94 +238,94 @@ namespace App.Imaging
             SetItemTransparentColor(saveButton, GetMagentaColor());
             SetItemName(saveButton, eha(116786));
             SetItemSize(saveButton, new Size(24, 24));
-            ehc(saveButton, eha(116234));
-            eij(saveButton, eha(5460));
+            SetItemText(saveButton, eha(116234));
+            SetItemToolTipText(saveButton, eha(5460));
             AddItemClickHandler(saveButton, new System.EventHandler(UpdateCanvasLayout));
 
             SetItemName(lengthLabel, eha(116812));
             SetItemSize(lengthLabel, new Size(40, 24));
-            ehc(lengthLabel, eha(116834));
-            eij(lengthLabel, eha(121506));
+            SetItemText(lengthLabel, eha(116834));
+            SetItemToolTipText(lengthLabel, eha(121506));
 
             SetItemName(authorLabel, eha(121698));
             SetItemSize(authorLabel, new Size(6, 27));
 
             SetItemName(headerLabel, eha(116978));
             SetItemSize(headerLabel, new Size(84, 24));
-            ehc(headerLabel, eha(116978));
-            eij(headerLabel, eha(121740));
+            SetItemText(headerLabel, eha(116978));
+            SetItemToolTipText(headerLabel, eha(121740));
 
             SetItemName(footerLabel, eha(117002));
             SetItemRightToLeft(footerLabel, RightToLeft.Yes);
             SetItemMirrorImage(footerLabel, true);
             SetItemSize(footerLabel, new Size(75, 24));
-            ehc(footerLabel, eha(117002));
-            eij(footerLabel, eha(121784));
+            SetItemText(footerLabel, eha(117002));
+            SetItemToolTipText(footerLabel, eha(121784));
 
-            eje(exitButton, ToolStripItemAlignment.Right);
+            SetItemAlignment(exitButton, ToolStripItemAlignment.Right);
             SetItemDisplayStyle(exitButton, ToolStripItemDisplayStyle.Image);
             SetItemImage(exitButton, (Image)GetResourceObject(resources, eha(116846)));
             SetItemTransparentColor(exitButton, GetMagentaColor());
             SetItemName(exitButton, eha(116234));
             SetItemSize(exitButton, new Size(24, 24));
-            ehc(exitButton, eha(116234));
-            eij(exitButton, eha(116894));
+            SetItemText(exitButton, eha(116234));
+            SetItemToolTipText(exitButton, eha(116894));
             AddItemClickHandler(exitButton, new System.EventHandler(HandleExitRequest));
 
-            eje(helpButton2, ToolStripItemAlignment.Right);
+            SetItemAlignment(helpButton2, ToolStripItemAlignment.Right);
             SetItemDisplayStyle(helpButton2, ToolStripItemDisplayStyle.Image);
             SetItemImage(helpButton2, (Image)GetResourceObject(resources, eha(121832)));
             SetItemTransparentColor(helpButton2, GetMagentaColor());
             SetItemName(helpButton2, eha(121874));
             SetItemSize(helpButton2, new Size(24, 24));
-            ehc(helpButton2, eha(121642));
-            eij(helpButton2, eha(4504));
+            SetItemText(helpButton2, eha(121642));
+            SetItemToolTipText(helpButton2, eha(4504));
             AddItemClickHandler(helpButton2, new System.EventHandler(SaveImageAs));
 
-            eje(edgeLabel, ToolStripItemAlignment.Right);
+            SetItemAlignment(edgeLabel, ToolStripItemAlignment.Right);
             SetItemDisplayStyle(edgeLabel, ToolStripItemDisplayStyle.Image);
             SetItemImage(edgeLabel, (Image)GetResourceObject(resources, eha(121904)));
             SetItemTransparentColor(edgeLabel, GetMagentaColor());
             SetItemName(edgeLabel, eha(121928));
             SetItemSize(edgeLabel, new Size(24, 24));
-            ehc(edgeLabel, eha(121928));
+            SetItemText(edgeLabel, eha(121928));
 
             SetItemName(tipLabel, eha(116936));
             SetItemSize(tipLabel, new Size(6, 27));
 
-            ehn(eik(contentHost), true);
-            ehx(eim(eik(contentHost)), previousButton);
-            eib(eik(contentHost), new Size(831, 578));
-            eiv(contentHost, DockStyle.Fill);
-            eia(contentHost, new Point(0, 0));
+            SetAutoScroll(GetContentPanel(contentHost), true);
+            AddControl(GetControls(GetContentPanel(contentHost)), previousButton);
+            SetControlSize(GetContentPanel(contentHost), new Size(831, 578));
+            SetDock(contentHost, DockStyle.Fill);
+            SetControlLocation(contentHost, new Point(0, 0));
             SetControlName2(contentHost, eha(117140));
-            eib(contentHost, new Size(831, 603));
+            SetControlSize(contentHost, new Size(831, 603));
             SetTabIndex(contentHost, 2);
-            eie(contentHost, eha(117140));
+            SetControlText(contentHost, eha(117140));
 
             SetAutoScaleDimensions(this, new SizeF(6f, 12f));
             SetAutoScaleMode(this, AutoScaleMode.Font);
             SetClientSize(this, new Size(831, 603));
             SetControlBox(this, false);
-            ehx(eim(this), contentHost);
+            AddControl(GetControls(this), contentHost);
             SetFormBorderStyle(this, FormBorderStyle.None);
-            ehk(this, true);
+            SetKeyPreview(this, true);
             SetControlName2(this, eha(121940));
             AddShownHandler(this, new System.EventHandler(OnCommandClicked));
             AddKeyDownHandler(this, new KeyEventHandler(HandleEscapeKey));
             AddKeyUpHandler(this, new KeyEventHandler(HandleEnterKey));
 
-            ResumeControlLayout2(ehm(previousButton), false);
-            ApplyLayout(ehm(previousButton));
-            ResumeControlLayout2(eho(previousButton), false);
-            ApplyLayout(eho(previousButton));
+            ResumeControlLayout2(GetPanel1(previousButton), false);
+            ApplyLayout(GetPanel1(previousButton));
+            ResumeControlLayout2(GetPanel2(previousButton), false);
+            ApplyLayout(GetPanel2(previousButton));
             FinishInitialization(previousButton);
             ResumeControlLayout2(previousButton, false);
             ResumeControlLayout2(footerStrip, false);
             ApplyLayout(footerStrip);
             ResumeControlLayout2(helpButton, false);
             ApplyLayout(helpButton);
-            ResumeControlLayout2(eik(contentHost), false);
+            ResumeControlLayout2(GetContentPanel(contentHost), false);
             ResumeControlLayout2(contentHost, false);
             ApplyLayout(contentHost);
             ResumeControlLayout2(this, false);

@@ -103,8 +103,8 @@ namespace App.Imaging
 			Point scrollPosition = GetAutoScrollPosition(useHost ? ScrollHost : ViewportControl);
 			// Drawn size is at least 1 px, so a tiny scale never passes an empty rectangle to the
 			// renderer.
-			int width = egz(1, (int)(sourceWidth * scale));
-			int height = egz(1, (int)(sourceHeight * scale));
+			int width = Max(1, (int)(sourceWidth * scale));
+			int height = Max(1, (int)(sourceHeight * scale));
 			size = GetClientSize(control);
 			int left;
 			if (size.Width < width)
@@ -152,7 +152,7 @@ namespace App.Imaging
 
 		/// <summary>
 		/// With the native renderer each requested control is presented directly; otherwise they
-		/// are handed to ekl and the form to elp.
+		/// are handed to InvalidateControl and the form to elp.
 		/// </summary>
 		private void UpdateScrollState(bool updateHost, bool updateViewport)
 		{
@@ -170,11 +170,11 @@ namespace App.Imaging
 			}
 			if (updateHost)
 			{
-				ekl(ScrollHost);
+				InvalidateControl(ScrollHost);
 			}
 			if (updateViewport)
 			{
-				ekl(ViewportControl);
+				InvalidateControl(ViewportControl);
 			}
 			ForceControlUpdate(this);
 		}
@@ -228,8 +228,8 @@ namespace App.Imaging
 			{
 				top = (rectangle.Height - height) / 2;
 			}
-			int x = ekx(egz(left, location.X), left + width - 1);
-			int y = ekx(egz(top, location.Y), top + height - 1);
+			int x = Min(Max(left, location.X), left + width - 1);
+			int y = Min(Max(top, location.Y), top + height - 1);
 			// E.g. left 50, MinScale 0.5, point x 150 gives picture pixel 200; 200 * 0.5 + 50 maps
 			// back to 150.
 			x = (int)((x - left) / MinScale);
@@ -264,8 +264,8 @@ namespace App.Imaging
 			{
 				top = (rectangle.Height - height) / 2;
 			}
-			int x = ekx(egz(left, location.X), left + width - 1);
-			int y = ekx(egz(top, location.Y), top + height - 1);
+			int x = Min(Max(left, location.X), left + width - 1);
+			int y = Min(Max(top, location.Y), top + height - 1);
 			x = (int)((x - left) / ZoomScale);
 			y = (int)((y - top) / ZoomScale);
 			imagePoint = new Point(x, y);
@@ -300,7 +300,7 @@ namespace App.Imaging
 				int viewY = -scrollPosition.Y;
 				ScrollOrigin = new Point(hostX, hostY);
 				ScrollOffset = new Point(viewX, viewY);
-				ehj(ViewportControl, ClickHandle);
+				SetCursor(ViewportControl, ClickHandle);
 				return;
 			}
 			if (e.Button != MouseButtons.Right)
@@ -315,7 +315,7 @@ namespace App.Imaging
 			scrollPosition = GetAutoScrollPosition(ViewportControl);
 			int offsetY = -scrollPosition.Y;
 			ScrollOffset = new Point(offsetX, offsetY);
-			ehj(ViewportControl, ClickHandle);
+			SetCursor(ViewportControl, ClickHandle);
 		}
 
 		private void HandleMouseMove(object sender, MouseEventArgs e)
@@ -333,15 +333,15 @@ namespace App.Imaging
 				int deltaX = clientPoint.X - PointerAnchor.X;
 				int deltaY = clientPoint.Y - PointerAnchor.Y;
 				// Each scroll value is clamped between 0 and the picture's excess over the
-				// control; egz runs first, so when the picture is smaller the upper bound wins and
+				// control; Max runs first, so when the picture is smaller the upper bound wins and
 				// can go negative.
-				int hostX = ekx(hostWidth - hostRect.Width, egz(-deltaX + ScrollOrigin.X, 0));
-				int hostY = ekx(hostHeight - hostRect.Height, egz(-deltaY + ScrollOrigin.Y, 0));
+				int hostX = Min(hostWidth - hostRect.Width, Max(-deltaX + ScrollOrigin.X, 0));
+				int hostY = Min(hostHeight - hostRect.Height, Max(-deltaY + ScrollOrigin.Y, 0));
 				Rectangle viewRect = new Rectangle(new Point(0, 0), GetClientSize(ViewportControl));
 				int viewWidth = (int)(NaturalWidth * ZoomScale);
 				int viewHeight = (int)(NaturalHeight * ZoomScale);
-				int viewX = ekx(viewWidth - viewRect.Width, egz(-deltaX + ScrollOffset.X, 0));
-				int viewY = ekx(viewHeight - viewRect.Height, egz(-deltaY + ScrollOffset.Y, 0));
+				int viewX = Min(viewWidth - viewRect.Width, Max(-deltaX + ScrollOffset.X, 0));
+				int viewY = Min(viewHeight - viewRect.Height, Max(-deltaY + ScrollOffset.Y, 0));
 				SetAutoScrollPosition(ScrollHost, new Point(hostX, hostY));
 				SetAutoScrollPosition(ViewportControl, new Point(viewX, viewY));
 				UpdateScrollState(true, true);
@@ -357,8 +357,8 @@ namespace App.Imaging
 			Point point;
 			Point pointer;
 			ComputeFitOffset(new Point(e.X, e.Y), out point, out pointer);
-			int x = ekx(width - rectangle.Width, egz(-(pointer.X - PointerAnchor.X) + ScrollOffset.X, 0));
-			int y = ekx(height - rectangle.Height, egz(-(pointer.Y - PointerAnchor.Y) + ScrollOffset.Y, 0));
+			int x = Min(width - rectangle.Width, Max(-(pointer.X - PointerAnchor.X) + ScrollOffset.X, 0));
+			int y = Min(height - rectangle.Height, Max(-(pointer.Y - PointerAnchor.Y) + ScrollOffset.Y, 0));
 			SetAutoScrollPosition(ViewportControl, new Point(x, y));
 			UpdateScrollState(false, true);
 		}
@@ -369,12 +369,12 @@ namespace App.Imaging
 			// until the next press.
 			if (IsPanning && ClickPending)
 			{
-				ehj(ScrollHost, PaintHandle);
+				SetCursor(ScrollHost, PaintHandle);
 				IsPanning = false;
 			}
 			if (IsDragging && IsZoomEnabled)
 			{
-				ehj(ViewportControl, PaintHandle);
+				SetCursor(ViewportControl, PaintHandle);
 				IsDragging = false;
 			}
 		}

@@ -54,8 +54,8 @@ namespace App.Imaging
             // The fit is computed on the extent both views can show, so one scale suits both of
             // them.
             Size viewSize = new Size(
-                ekx(GetClientSize(ScrollHost).Width, GetClientSize(ViewportControl).Width),
-                ekx(GetClientSize(ScrollHost).Height, GetClientSize(ViewportControl).Height));
+                Min(GetClientSize(ScrollHost).Width, GetClientSize(ViewportControl).Width),
+                Min(GetClientSize(ScrollHost).Height, GetClientSize(ViewportControl).Height));
             Rectangle area = new Rectangle(new Point(0, 0), viewSize);
             // The candidates are each axis's view-to-image ratio. For example, an 800x600 view and
             // a 1600x900 image give 0.5 and about 0.667.

@@ -711,97 +711,97 @@ namespace App.Imaging {
             ((Control)control).ResumeLayout(performLayout);
         }
 
-        internal static void eia(object control, Point value) {
+        internal static void SetControlLocation(object control, Point value) {
             ((Control)control).Location = value;
         }
 
-        internal static void eib(object control, Size value) {
+        internal static void SetControlSize(object control, Size value) {
             ((Control)control).Size = value;
         }
 
-        internal static object ehm(object container) {
+        internal static object GetPanel1(object container) {
             return ((SplitContainer)container).Panel1;
         }
 
-        internal static object eho(object container) {
+        internal static object GetPanel2(object container) {
             return ((SplitContainer)container).Panel2;
         }
 
-        internal static object eik(object container) {
+        internal static object GetContentPanel(object container) {
             return ((ToolStripContainer)container).ContentPanel;
         }
 
-        internal static object eim(object control) {
+        internal static object GetControls(object control) {
             return ((Control)control).Controls;
         }
 
 
-        internal static void ehx(object controls, object control) {
+        internal static void AddControl(object controls, object control) {
             ((Control.ControlCollection)controls).Add((Control)control);
         }
 
-        internal static void ehn(object control, bool value) {
+        internal static void SetAutoScroll(object control, bool value) {
             ((ScrollableControl)control).AutoScroll = value;
         }
 
 
-        internal static void eiv(object control, DockStyle value) {
+        internal static void SetDock(object control, DockStyle value) {
             ((Control)control).Dock = value;
         }
 
-        internal static void ejy(object strip, ToolStripGripStyle value) {
+        internal static void SetGripStyle(object strip, ToolStripGripStyle value) {
             ((ToolStrip)strip).GripStyle = value;
         }
 
-        internal static void eke(object strip, Size value) {
+        internal static void SetImageScalingSize(object strip, Size value) {
             ((ToolStrip)strip).ImageScalingSize = value;
         }
 
-        internal static object ejb(object strip) {
+        internal static object GetStripItems(object strip) {
             return ((ToolStrip)strip).Items;
         }
 
-        internal static void ejd(object items, ToolStripItem[] value) {
+        internal static void AddItemRange(object items, ToolStripItem[] value) {
             ((ToolStripItemCollection)items).AddRange(value);
         }
 
-        internal static void ejz(object strip, ToolStripRenderMode value) {
+        internal static void SetRenderMode(object strip, ToolStripRenderMode value) {
             ((ToolStrip)strip).RenderMode = value;
         }
 
-        internal static void eje(object item, ToolStripItemAlignment value) {
+        internal static void SetItemAlignment(object item, ToolStripItemAlignment value) {
             ((ToolStripItem)item).Alignment = value;
         }
 
-        internal static void ehc(object item, object text) {
+        internal static void SetItemText(object item, object text) {
             ((ToolStripItem)item).Text = (string)text;
         }
 
-        internal static void eij(object item, object text) {
+        internal static void SetItemToolTipText(object item, object text) {
             ((ToolStripItem)item).ToolTipText = (string)text;
         }
 
-        internal static void eie(object control, object text) {
+        internal static void SetControlText(object control, object text) {
             ((Control)control).Text = (string)text;
         }
 
-        internal static void ehk(object form, bool value) {
+        internal static void SetKeyPreview(object form, bool value) {
             ((Form)form).KeyPreview = value;
         }
 
-        internal static void ehj(object control, object cursor) {
+        internal static void SetCursor(object control, object cursor) {
             ((Control)control).Cursor = (Cursor)cursor;
         }
 
-        internal static void ekl(object control) {
+        internal static void InvalidateControl(object control) {
             ((Control)control).Invalidate();
         }
 
-        internal static int ekx(int first, int second) {
+        internal static int Min(int first, int second) {
             return Math.Min(first, second);
         }
 
-        internal static int egz(int first, int second) {
+        internal static int Max(int first, int second) {
             return Math.Max(first, second);
         }
 

@@ -317,7 +317,7 @@ namespace App.Imaging
 		/// </summary>
 		private void FitToWindow(object sender, EventArgs e)
 		{
-			Size viewSize = new Size(ekx(GetClientSize(this.ScrollHost).Width, GetClientSize(this.ViewportControl).Width), ekx(GetClientSize(this.ScrollHost).Height, GetClientSize(this.ViewportControl).Height));
+			Size viewSize = new Size(Min(GetClientSize(this.ScrollHost).Width, GetClientSize(this.ViewportControl).Width), Min(GetClientSize(this.ScrollHost).Height, GetClientSize(this.ViewportControl).Height));
 			this.MinScale = MinOfFloats((float)viewSize.Width / (float)this.imageWidth, (float)viewSize.Height / (float)this.imageHeight);
 			this.ZoomScale = this.MinScale;
 			this.FindNearestZoomIndex();
