@@ -92,7 +92,7 @@ namespace ImageViewer2
                     // This uses the same host captured above, so on and off always target one
                     // window.
                     SendMessage(GetControlWindowHandle(host), 11, new System.IntPtr(1), System.IntPtr.Zero);
-                    ftm(host, true);
+                    InvalidateWithChildren(host, true);
                 }
             }
         }
@@ -106,20 +106,20 @@ namespace ImageViewer2
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ConfigureRefreshTimer(int interval)
         {
-            // The previous timer is passed through ftn and fto before it is replaced, so only one
+            // The previous timer is passed through StopTimer and DisposeTimer before it is replaced, so only one
             // timer calls ProcessPendingItems.
             if (RefreshTimer != null)
             {
-                ftn(RefreshTimer);
-                fto(RefreshTimer);
+                StopTimer(RefreshTimer);
+                DisposeTimer(RefreshTimer);
             }
 
             RefreshTimer = new System.Windows.Forms.Timer();
             // The interval is clamped to at least 1, so zero or negative input still gives a
             // running timer.
-            ftp(RefreshTimer, MaxInt(1, interval));
-            ftq(RefreshTimer, new EventHandler(ProcessPendingItems));
-            ftr(RefreshTimer);
+            SetTimerInterval(RefreshTimer, MaxInt(1, interval));
+            AddTimerTickHandler(RefreshTimer, new EventHandler(ProcessPendingItems));
+            StartTimer(RefreshTimer);
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -325,12 +325,12 @@ namespace ImageViewer2
                 visible = new System.Drawing.Rectangle(0, 0, 1, 1);
             }
 
-            System.Drawing.Rectangle bounds = new System.Drawing.Rectangle(ftc(panel) + visible.X, fte(panel) + visible.Y, visible.Width, visible.Height);
-            // The target is only moved when ftv reports a difference, which avoids repeated layout
+            System.Drawing.Rectangle bounds = new System.Drawing.Rectangle(GetControlLeft(panel) + visible.X, GetControlTop(panel) + visible.Y, visible.Width, visible.Height);
+            // The target is only moved when RectanglesDiffer reports a difference, which avoids repeated layout
             // work for identical bounds.
-            if (ftv(ftu(target), bounds))
+            if (RectanglesDiffer(GetControlBounds(target), bounds))
             {
-                ftw(target, bounds);
+                SetControlBounds(target, bounds);
             }
 
             // The result is in target-local coordinates. It is the image position minus the
@@ -368,7 +368,7 @@ namespace ImageViewer2
             string error;
             // The surface size is clamped to at least 1x1. The last flag before pitch is true only
             // when the image is shrunk (zoom < 1).
-            if (PixelScope2.PixelScopeInterop.ProcessYuvToSurfaceWithOptions(data, state, GetControlWindowHandle(target), MaxInt(1, GetClientSize(target).Width), MaxInt(1, GetClientSize(target).Height), destination, out error, zoom < 1f, pitch, filter, fty(layout), adjustments, null, ftz(layout), fua(layout), fub(layout), 0u))
+            if (PixelScope2.PixelScopeInterop.ProcessYuvToSurfaceWithOptions(data, state, GetControlWindowHandle(target), MaxInt(1, GetClientSize(target).Width), MaxInt(1, GetClientSize(target).Height), destination, out error, zoom < 1f, pitch, filter, GetPrimaryExtent(layout), adjustments, null, GetOrientation(layout), GetHasTransparency(layout), GetIsInterlaced(layout), 0u))
             {
                 LogMessage(mode);
                 return true;

@@ -26,8 +26,8 @@ namespace ImageViewer2
             {
                 // The split is detached before it is disposed and the field cleared, so no later
                 // call reaches a disposed split.
-                ftn(RefreshTimer);
-                fto(RefreshTimer);
+                StopTimer(RefreshTimer);
+                DisposeTimer(RefreshTimer);
                 RefreshTimer = null;
             }
             isLoading = false;

@@ -371,13 +371,13 @@ namespace ImageViewer2
 
 		internal static object GetDocumentLayout(object document) => App.Layout.FrameLayout.FromHandle(document);
 
-		internal static uint fty(object layout) => ((App.Layout.FrameLayout)layout).GetPrimaryExtent();
+		internal static uint GetPrimaryExtent(object layout) => ((App.Layout.FrameLayout)layout).GetPrimaryExtent();
 
-		internal static uint ftz(object layout) => ((App.Layout.FrameLayout)layout).GetOrientation();
+		internal static uint GetOrientation(object layout) => ((App.Layout.FrameLayout)layout).GetOrientation();
 
-		internal static bool fua(object layout) => ((App.Layout.FrameLayout)layout).GetHasTransparency();
+		internal static bool GetHasTransparency(object layout) => ((App.Layout.FrameLayout)layout).GetHasTransparency();
 
-		internal static bool fub(object layout) => ((App.Layout.FrameLayout)layout).GetIsInterlaced();
+		internal static bool GetIsInterlaced(object layout) => ((App.Layout.FrameLayout)layout).GetIsInterlaced();
 
 		internal static bool IsMarkedReady(object source) => ((at.FrameSourceBase)source).IsSpecialKind();
 
@@ -436,27 +436,27 @@ namespace ImageViewer2
 
 		internal static void SetPanelTabStop(object panel, bool value) => ((Panel)panel).TabStop = value;
 
-		internal static int ftc(object control) => ((Control)control).Left;
+		internal static int GetControlLeft(object control) => ((Control)control).Left;
 
-		internal static int fte(object control) => ((Control)control).Top;
+		internal static int GetControlTop(object control) => ((Control)control).Top;
 
-		internal static Rectangle ftu(object control) => ((Control)control).Bounds;
+		internal static Rectangle GetControlBounds(object control) => ((Control)control).Bounds;
 
-		internal static bool ftv(Rectangle first, Rectangle second) => first != second;
+		internal static bool RectanglesDiffer(Rectangle first, Rectangle second) => first != second;
 
-		internal static void ftw(object control, Rectangle value) => ((Control)control).Bounds = value;
+		internal static void SetControlBounds(object control, Rectangle value) => ((Control)control).Bounds = value;
 
-		internal static void ftm(object control, bool invalidateChildren) => ((Control)control).Invalidate(invalidateChildren);
+		internal static void InvalidateWithChildren(object control, bool invalidateChildren) => ((Control)control).Invalidate(invalidateChildren);
 
-		internal static void ftn(object timer) => ((System.Windows.Forms.Timer)timer).Stop();
+		internal static void StopTimer(object timer) => ((System.Windows.Forms.Timer)timer).Stop();
 
-		internal static void fto(object timer) => ((System.Windows.Forms.Timer)timer).Dispose();
+		internal static void DisposeTimer(object timer) => ((System.Windows.Forms.Timer)timer).Dispose();
 
-		internal static void ftp(object timer, int interval) => ((System.Windows.Forms.Timer)timer).Interval = interval;
+		internal static void SetTimerInterval(object timer, int interval) => ((System.Windows.Forms.Timer)timer).Interval = interval;
 
-		internal static void ftq(object timer, object handler) => ((System.Windows.Forms.Timer)timer).Tick += (EventHandler)handler;
+		internal static void AddTimerTickHandler(object timer, object handler) => ((System.Windows.Forms.Timer)timer).Tick += (EventHandler)handler;
 
-		internal static void ftr(object timer) => ((System.Windows.Forms.Timer)timer).Start();
+		internal static void StartTimer(object timer) => ((System.Windows.Forms.Timer)timer).Start();
 
 		internal static void SetItemText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
 

@@ -761,7 +761,7 @@ namespace ImageViewer2
         /// <summary>One tick after the window is shown: the native surfaces are tried once.</summary>
         private void ProcessPendingItems(object sender, EventArgs e)
         {
-            ftn(RefreshTimer);
+            StopTimer(RefreshTimer);
             TryPrepareImages();
         }
 
