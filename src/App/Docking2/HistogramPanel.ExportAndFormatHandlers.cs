@@ -202,11 +202,11 @@ namespace App.Docking2
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		private void UpdateButtonStates(object sender, EventArgs e)
 		{
-			DefaultLeftMargin = rxi(PrimaryButton);
+			DefaultLeftMargin = GetComboSelectedIndex(PrimaryButton);
 			RefreshButtons((Panel)DetailsPanel, (ComboBox)PrimaryButton);
 			// Mode 0 hides both grid and legend, 1 shows only the legend, and 2 shows only the
 			// grid. Any other index leaves the current flags unchanged.
-			if (rxi(PrimaryButton) == 0)
+			if (GetComboSelectedIndex(PrimaryButton) == 0)
 			{
 				SetShowGrid(ValueSource, false);
 				SetShowGrid(autoHideCheckBox, false);
@@ -215,7 +215,7 @@ namespace App.Docking2
 				SetShowLegend(autoHideCheckBox, false);
 				SetShowLegend(channelSwatch, false);
 			}
-			else if (rxi(PrimaryButton) == 1)
+			else if (GetComboSelectedIndex(PrimaryButton) == 1)
 			{
 				SetShowGrid(ValueSource, false);
 				SetShowGrid(autoHideCheckBox, false);
@@ -224,7 +224,7 @@ namespace App.Docking2
 				SetShowLegend(autoHideCheckBox, true);
 				SetShowLegend(channelSwatch, true);
 			}
-			else if (rxi(PrimaryButton) == 2)
+			else if (GetComboSelectedIndex(PrimaryButton) == 2)
 			{
 				SetShowGrid(ValueSource, true);
 				SetShowGrid(autoHideCheckBox, true);
@@ -237,8 +237,8 @@ namespace App.Docking2
 			// selected flag for 2. It is skipped while the panel does not exist.
 			if (SeriesPanel != null)
 			{
-				ApplyHighlighted(SeriesPanel, rxi(PrimaryButton) == 1);
-				ApplySelected(SeriesPanel, rxi(PrimaryButton) == 2);
+				ApplyHighlighted(SeriesPanel, GetComboSelectedIndex(PrimaryButton) == 1);
+				ApplySelected(SeriesPanel, GetComboSelectedIndex(PrimaryButton) == 2);
 			}
 		}
 
@@ -252,7 +252,7 @@ namespace App.Docking2
 		private void SyncActiveContent(object sender, EventArgs e)
 		{
 			// A combo index of -1, meaning no selection, is clamped to 0 before being stored.
-			DefaultTopMargin = MaxOf(0, rxi(Header));
+			DefaultTopMargin = MaxOf(0, GetComboSelectedIndex(Header));
 			FillFormatCombo();
 			RefreshButtons((Panel)ToolbarPanel, (ComboBox)Header);
 			// The margin, format list and buttons are refreshed first, so they update even when
@@ -265,7 +265,7 @@ namespace App.Docking2
 			{
 				return;
 			}
-			DockContent content = (DockContent)rzz(((MainForm)OwnerDocument).dockPanel);
+			DockContent content = (DockContent)GetActiveDockDocument(((MainForm)OwnerDocument).dockPanel);
 			ImageDockContent document = content as ImageDockContent;
 			if (document == null)
 			{
@@ -274,19 +274,19 @@ namespace App.Docking2
 			string format = GetSelectedText();
 			// A format that the active document cannot supply resets the selector to index 0 and
 			// stops. That index change may raise this handler again.
-			if (rxo(format, LookupString(157534)) && !IsAvailable(document))
+			if (StringsEqual(format, LookupString(157534)) && !IsAvailable(document))
 			{
 				SetSelectedIndex(Header, 0);
 				return;
 			}
-			if (rxo(format, LookupString(175860)) && !IsLoaded(document))
+			if (StringsEqual(format, LookupString(175860)) && !IsLoaded(document))
 			{
 				SetSelectedIndex(Header, 0);
 				return;
 			}
 			// HasData holds only when the document is available and the first format is selected.
 			// The export method relies on it to choose its data source.
-			HasData = IsAvailable(document) && rxo(format, LookupString(157534));
+			HasData = IsAvailable(document) && StringsEqual(format, LookupString(157534));
 			RefreshData(document);
 			AddItem(OwnerDocument, document);
 			RemoveItem(OwnerDocument, document);
@@ -300,19 +300,19 @@ namespace App.Docking2
 			{
 				return;
 			}
-			int index = MaxOf(0, rxi(Header));
+			int index = MaxOf(0, GetComboSelectedIndex(Header));
 			// Only the second combo item decides which setting receives the clamped index. With
 			// one item or fewer nothing is stored.
 			if (GetItemCount(GetComboItems(Header)) <= 1)
 			{
 				return;
 			}
-			string text = rxj(GetComboItems(Header), 1).ToString();
-			if (rxo(text, LookupString(157534)))
+			string text = GetComboItemAt(GetComboItems(Header), 1).ToString();
+			if (StringsEqual(text, LookupString(157534)))
 			{
 				MaxPageSize = index;
 			}
-			else if (rxo(text, LookupString(175860)))
+			else if (StringsEqual(text, LookupString(175860)))
 			{
 				PageIndex = index;
 			}
@@ -326,10 +326,10 @@ namespace App.Docking2
 			// reduced intensity.
 			ChannelColors = new System.Drawing.Color[4]
 			{
-				rvx(192, 0, 0),
-				rvx(0, 192, 0),
-				rvx(0, 0, 192),
-				rvx(128, 128, 128)
+				ColorFromArgb(192, 0, 0),
+				ColorFromArgb(0, 192, 0),
+				ColorFromArgb(0, 0, 192),
+				ColorFromArgb(128, 128, 128)
 			};
 			// 0.5625 is 9/16.
 			AspectRatio = 0.5625;
@@ -350,7 +350,7 @@ namespace App.Docking2
 			isDragging = false;
 			// The drag flag is cleared before the early return, so an ended drag never stays
 			// flagged even when the owner check skips the hit-point update.
-			if (OwnerDocument != null && saa(OwnerDocument))
+			if (OwnerDocument != null && IsFormActivating(OwnerDocument))
 			{
 				return;
 			}

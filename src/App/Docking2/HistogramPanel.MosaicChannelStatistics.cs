@@ -38,9 +38,9 @@ namespace App.Docking2
                 {
                     for (int column = 0; column < GetImageWidth(image); ++column)
                     {
-                        sfl(redMask, row, column, 1);
-                        sfl(greenMask, row, column, 1);
-                        sfl(blueMask, row, column, 1);
+                        SetMaskCell(redMask, row, column, 1);
+                        SetMaskCell(greenMask, row, column, 1);
+                        SetMaskCell(blueMask, row, column, 1);
                     }
                 }
             }
@@ -62,15 +62,15 @@ namespace App.Docking2
 
                         if (onRowPhase == redOnRowPhase && onColumnPhase == redOnColumnPhase)
                         {
-                            sfl(redMask, row, column, 1);
+                            SetMaskCell(redMask, row, column, 1);
                         }
                         else if (onRowPhase != redOnRowPhase && onColumnPhase != redOnColumnPhase)
                         {
-                            sfl(blueMask, row, column, 1);
+                            SetMaskCell(blueMask, row, column, 1);
                         }
                         else
                         {
-                            sfl(greenMask, row, column, 1);
+                            SetMaskCell(greenMask, row, column, 1);
                         }
                     }
                 }

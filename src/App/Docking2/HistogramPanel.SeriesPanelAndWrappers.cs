@@ -174,13 +174,13 @@ namespace App.Docking2
 
         internal static int GetSelectedIndex(object comboBox) { return ((ComboBox)comboBox).SelectedIndex; }
 
-        internal static int rxi(object comboBox) { return GetSelectedIndex(comboBox); }
+        internal static int GetComboSelectedIndex(object comboBox) { return GetSelectedIndex(comboBox); }
 
         internal static object GetSelectedItem(object comboBox) { return ((ComboBox)comboBox).SelectedItem; }
 
         internal static object GetItemAt(object items, int index) { return ((ComboBox.ObjectCollection)items)[index]; }
 
-        internal static object rxj(object items, int index) { return GetItemAt(items, index); }
+        internal static object GetComboItemAt(object items, int index) { return GetItemAt(items, index); }
 
         internal static bool TextEquals(object first, object second) { return string.Equals((string)first, (string)second); }
 
@@ -188,7 +188,7 @@ namespace App.Docking2
 
         internal static bool MatchesKey(object first, object second) { return TextEquals(first, second); }
 
-        internal static bool rxo(object first, object second) { return TextEquals(first, second); }
+        internal static bool StringsEqual(object first, object second) { return TextEquals(first, second); }
 
         internal static object ReplaceText(object text, object oldValue, object newValue) { return ((string)text).Replace((string)oldValue, (string)newValue); }
 
@@ -202,7 +202,7 @@ namespace App.Docking2
 
         internal static Color ColorFromRgb(int red, int green, int blue) { return Color.FromArgb(red, green, blue); }
 
-        internal static Color rvx(int red, int green, int blue) { return Color.FromArgb(red, green, blue); }
+        internal static Color ColorFromArgb(int red, int green, int blue) { return Color.FromArgb(red, green, blue); }
 
         internal static int MaxOfInt(int first, int second) { return Math.Max(first, second); }
 
@@ -224,11 +224,11 @@ namespace App.Docking2
 
         internal static object GetActiveDocument(object dockPanel) { return ((DockPanel)dockPanel).ActiveDocument; }
 
-        internal static object rzz(object dockPanel) { return GetActiveDocument(dockPanel); }
+        internal static object GetActiveDockDocument(object dockPanel) { return GetActiveDocument(dockPanel); }
 
         internal static bool ShouldIgnoreTarget(object form) { return ((MainForm)form).IsActivating(); }
 
-        internal static bool saa(object form) { return ShouldIgnoreTarget(form); }
+        internal static bool IsFormActivating(object form) { return ShouldIgnoreTarget(form); }
 
         internal static void AddChangeHandler(object document, object handler) { ((ImageDockContent)document).AddStateChanged((ImageDockContent.ChangeHandler)handler); }
 
@@ -248,7 +248,7 @@ namespace App.Docking2
 
         internal static void RefreshHeader(object overlay) { ((Control)overlay).Invalidate(); }
 
-        internal static void sfl(object mask, int row, int column, byte value) { ((byte[,])mask)[row, column] = value; }
+        internal static void SetMaskCell(object mask, int row, int column, byte value) { ((byte[,])mask)[row, column] = value; }
 
         internal static void SetMaskPixel(object mask, int row, int column, byte value) { ((byte[,])mask)[row, column] = value; }
 
