@@ -132,7 +132,7 @@ namespace Imaging3
         }
 
         /// <summary>Drops this class's hold on the processor.</summary>
-        internal static void qoz()
+        internal static void ReleaseProcessor()
         {
             lock (lockObject)
             {
@@ -252,10 +252,10 @@ namespace Imaging3
         private static IntPtr AddIntPtr(IntPtr pointer, int offset) => pointer + offset;
         private static void CopyBytesToUnmanaged(object source, int index, IntPtr destination, int length) => Marshal.Copy((byte[])source, index, destination, length);
 
-        private static void rge(object result) { }
-        private static void rgl(object holder) { }
-        private static void rgt(object decoder) { }
-        private static void rha(object buffer) { }
-        private static void rhh(object buffer) { }
+        private static void OnResultCreated(object result) { }
+        private static void OnCallbackHolderCreated(object holder) { }
+        private static void OnRawDecoderCreated(object decoder) { }
+        private static void OnRgb8BufferCreated(object buffer) { }
+        private static void OnRgb16BufferCreated(object buffer) { }
     }
 }

@@ -141,7 +141,7 @@ namespace Imaging3
                 // construction.
                 ResetState();
                 Header = ResolveText(172224);
-                rge(this);
+                OnResultCreated(this);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -214,7 +214,7 @@ namespace Imaging3
             public CallbackHolder()
             {
                 InitializeCore();
-                rgl(this);
+                OnCallbackHolderCreated(this);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -242,7 +242,7 @@ namespace Imaging3
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void RunCore()
             {
-                BitmapConverter.qoz();
+                BitmapConverter.ReleaseProcessor();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -284,7 +284,7 @@ namespace Imaging3
             public RawDecoder()
             {
                 InitializeCore();
-                rgt(this);
+                OnRawDecoderCreated(this);
             }
             
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -327,7 +327,7 @@ namespace Imaging3
             public Rgb8Buffer()
             {
                 InitializeCore();
-                rha(this);
+                OnRgb8BufferCreated(this);
             }
             
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -370,7 +370,7 @@ namespace Imaging3
             public Rgb16Buffer()
             {
                 InitializeCore();
-                rhh(this);
+                OnRgb16BufferCreated(this);
             }
             
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
