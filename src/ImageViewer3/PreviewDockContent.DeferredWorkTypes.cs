@@ -74,13 +74,13 @@ namespace ImageViewer3
                 public Bitmap preview;
                 public ImageCanvas Host;
                 /// <summary>Instance hook; nothing implements it.</summary>
-                static partial void tnn(PreviewState instance);
+                static partial void OnPreviewStateCreated(PreviewState instance);
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 public PreviewState()
                 {
-                    // Runtime setup runs before tnn, so tnn sees an initialised runtime.
+                    // Runtime setup runs before OnPreviewStateCreated, so that hook sees an initialised runtime.
                     InitializeRuntime();
-                    tnn(this);
+                    OnPreviewStateCreated(this);
                 }
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 internal void ApplyPreview()
@@ -155,13 +155,13 @@ namespace ImageViewer3
             public bool trace;
             public PreviewDockContent Owner;
             /// <summary>Instance hook; nothing implements it.</summary>
-            static partial void tny(DeferredUpdate instance);
+            static partial void OnDeferredUpdateCreated(DeferredUpdate instance);
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public DeferredUpdate()
             {
-                // Runtime setup runs before tny, so tny sees an initialised runtime.
+                // Runtime setup runs before OnDeferredUpdateCreated, so that hook sees an initialised runtime.
                 InitializeRuntime();
-                tny(this);
+                OnDeferredUpdateCreated(this);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal void RefreshStatus()
@@ -241,13 +241,13 @@ namespace ImageViewer3
             public PreviewDockContent Owner;
             public bool trace;
             /// <summary>Instance hook; nothing implements it.</summary>
-            static partial void ton(HoverState instance);
+            static partial void OnHoverStateCreated(HoverState instance);
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public HoverState()
             {
-                // Runtime setup runs before ton, so ton sees an initialised runtime.
+                // Runtime setup runs before OnHoverStateCreated, so that hook sees an initialised runtime.
                 InitializeRuntime();
-                ton(this);
+                OnHoverStateCreated(this);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal void ApplyLayout()
