@@ -519,17 +519,17 @@ namespace ImageViewer3
                 ((ImageBuffer)buffer).BitDepth = bitDepth;
             }
 
-            internal static object GetImageLabel(object buffer)
+            internal static object GetImageName(object buffer)
             {
                 return ((ImageBuffer)buffer).GetName();
             }
 
-            internal static void SetImageLabel(object buffer, object label)
+            internal static void SetImageName(object buffer, object label)
             {
                 ((ImageBuffer)buffer).SetName((string)label);
             }
 
-            internal static object GetImageTag(object buffer)
+            internal static object GetPixelData(object buffer)
             {
                 return ((ImageBuffer)buffer).GetPixelData();
             }
@@ -541,27 +541,27 @@ namespace ImageViewer3
                 return ((Array)array).Clone();
             }
 
-            internal static void SetImageBytes(object buffer, object data)
+            internal static void SetPixelData(object buffer, object data)
             {
                 ((ImageBuffer)buffer).SetPixelData((byte[])data);
             }
 
-            internal static object GetImageBytes(object buffer)
+            internal static object GetPalette(object buffer)
             {
                 return ((ImageBuffer)buffer).GetPalette();
             }
 
-            internal static void SetImageShorts(object buffer, object palette)
+            internal static void SetPalette(object buffer, object palette)
             {
                 ((ImageBuffer)buffer).SetPalette((ushort[])palette);
             }
 
-            internal static object GetImageShorts(object buffer)
+            internal static object GetCompression(object buffer)
             {
                 return ((ImageBuffer)buffer).GetCompression();
             }
 
-            internal static void SetStorageName(object buffer, object compression)
+            internal static void SetCompression(object buffer, object compression)
             {
                 ((ImageBuffer)buffer).SetCompression((string)compression);
             }
@@ -586,32 +586,32 @@ namespace ImageViewer3
                 ((ImageBuffer)buffer).StorageFormat = (string)format;
             }
 
-            internal static int GetImageTypeCode(object buffer)
+            internal static int GetChannels(object buffer)
             {
                 return ((ImageBuffer)buffer).GetChannels();
             }
 
-            internal static void SetImageTypeCode(object buffer, int channels)
+            internal static void SetChannels(object buffer, int channels)
             {
                 ((ImageBuffer)buffer).SetChannels(channels);
             }
 
-            internal static int GetImageFlags(object buffer)
+            internal static int GetPlanes(object buffer)
             {
                 return ((ImageBuffer)buffer).GetPlanes();
             }
 
-            internal static void SetImageFlags(object buffer, int planes)
+            internal static void SetPlanes(object buffer, int planes)
             {
                 ((ImageBuffer)buffer).SetPlanes(planes);
             }
 
-            internal static object GetImageTitle(object buffer)
+            internal static object GetComment(object buffer)
             {
                 return ((ImageBuffer)buffer).GetComment();
             }
 
-            internal static void SetImageTitle(object buffer, object comment)
+            internal static void SetComment(object buffer, object comment)
             {
                 ((ImageBuffer)buffer).SetComment((string)comment);
             }

@@ -192,17 +192,17 @@ namespace ImageViewer3
                 ImageCanvas.SetImageWidth(buffer, ImageCanvas.GetImageWidth(source));
                 ImageCanvas.SetImageHeight(buffer, ImageCanvas.GetImageHeight(source));
                 ImageCanvas.SetBitDepth(buffer, ImageCanvas.GetBitDepth(source));
-                ImageCanvas.SetImageLabel(buffer, ImageCanvas.GetImageLabel(source));
+                ImageCanvas.SetImageName(buffer, ImageCanvas.GetImageName(source));
                 // Array contents are cloned so the new buffer shares no mutable pixel data with
                 // the source.
-                ImageCanvas.SetImageBytes(buffer, (ImageCanvas.GetImageTag(source) != null) ? ((byte[])ImageCanvas.CloneArray(ImageCanvas.GetImageTag(source))) : null);
-                ImageCanvas.SetImageShorts(buffer, (ImageCanvas.GetImageBytes(source) != null) ? ((ushort[])ImageCanvas.CloneArray(ImageCanvas.GetImageBytes(source))) : null);
-                ImageCanvas.SetStorageName(buffer, ImageCanvas.GetImageShorts(source));
+                ImageCanvas.SetPixelData(buffer, (ImageCanvas.GetPixelData(source) != null) ? ((byte[])ImageCanvas.CloneArray(ImageCanvas.GetPixelData(source))) : null);
+                ImageCanvas.SetPalette(buffer, (ImageCanvas.GetPalette(source) != null) ? ((ushort[])ImageCanvas.CloneArray(ImageCanvas.GetPalette(source))) : null);
+                ImageCanvas.SetCompression(buffer, ImageCanvas.GetCompression(source));
                 ImageCanvas.SetStride(buffer, ImageCanvas.GetStride(source));
                 ImageCanvas.SetStorageFormat(buffer, ImageCanvas.GetStorageFormat(source));
-                ImageCanvas.SetImageTypeCode(buffer, ImageCanvas.GetImageTypeCode(source));
-                ImageCanvas.SetImageFlags(buffer, ImageCanvas.GetImageFlags(source));
-                ImageCanvas.SetImageTitle(buffer, ImageCanvas.GetImageTitle(source));
+                ImageCanvas.SetChannels(buffer, ImageCanvas.GetChannels(source));
+                ImageCanvas.SetPlanes(buffer, ImageCanvas.GetPlanes(source));
+                ImageCanvas.SetComment(buffer, ImageCanvas.GetComment(source));
                 ImageCanvas.SetPlanar(buffer, ImageCanvas.IsPlanar(source));
                 return buffer;
             }
