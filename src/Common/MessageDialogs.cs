@@ -392,7 +392,7 @@ namespace Common
             PanelHost host = new PanelHost(form, true, false);
             ErrorProvider err = new ErrorProvider(); //错误提示
             ImageGallery gallery = new ImageGallery();
-            ColorScheme palette = (ColorScheme)host.azq();
+            ColorScheme palette = (ColorScheme)host.GetColorScheme();
             #endregion
 
             #region 按钮区与图标
@@ -661,7 +661,7 @@ namespace Common
                         ForeColor = palette.GetControlTextColor(),
                         SelectedValue = entry.Value,
                         DropDownStyle = ComboBoxStyle.DropDownList,
-                        FlatStyle = host.azi() ? FlatStyle.Flat : FlatStyle.Standard
+                        FlatStyle = host.IsDarkScheme() ? FlatStyle.Flat : FlatStyle.Standard
                     };
                     input = choiceBox;
                     choiceBox.SelectedValueChanged += (sender, args) =>

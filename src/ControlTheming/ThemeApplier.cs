@@ -616,7 +616,7 @@ namespace ControlTheming
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         internal static void ApplyCustomTheme(object choiceBox)
         {
-            ((z.ChoiceBox)choiceBox).boi();
+            ((z.ChoiceBox)choiceBox).ApplySchemeButtonColor();
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

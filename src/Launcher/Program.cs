@@ -334,9 +334,9 @@ namespace Launcher
                 WriteLogEntry(ir.ResourceStrings.agwv(158668));
 
                 // 处理只需执行命令后退出的启动方式
-                if (ep.StartupCommands.ony(args))
+                if (ep.StartupCommands.TryRunCommand(args))
                 {
-                    Environment.ExitCode = ep.StartupCommands.onz();
+                    Environment.ExitCode = ep.StartupCommands.GetExitCode();
                     return;
                 }
 

@@ -456,7 +456,7 @@ namespace Items
 
 		internal static object TintImage(object e, Color h)
 		{
-			return t.PanelHost.baa(e, h);
+			return t.PanelHost.TintImage(e, h);
 		}
 
 		internal static void SetInterpolationMode(object e, InterpolationMode h)

@@ -9,11 +9,11 @@ public abstract partial class ValidatorBase : ComponentBase
 {
     protected ValidatorBase()
     {
-        aemv(this);
+        OnValidatorCreated(this);
     }
 
     /// <summary>Instance hook; nothing implements it.</summary>
-    static partial void aemv(ValidatorBase instance);
+    static partial void OnValidatorCreated(ValidatorBase instance);
 
     public abstract ImageKind Kind { get; }
 

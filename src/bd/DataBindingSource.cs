@@ -20,7 +20,7 @@ namespace bd
         /// <summary>
         /// A wheel turn routed up from a child; scrolls as a turn over the host itself would.
         /// </summary>
-        public void hrx(int delta)
+        public void ScrollByWheelDelta(int delta)
         {
             OnMouseWheel(new MouseEventArgs(MouseButtons.None, 0, 0, 0, delta));
         }

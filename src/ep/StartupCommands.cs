@@ -19,7 +19,7 @@ namespace ep
         /// Runs the command named by the first argument. False when the arguments hold no command,
         /// so the start goes on.
         /// </summary>
-        internal static bool ony(string[] args)
+        internal static bool TryRunCommand(string[] args)
         {
             if (args == null || args.Length == 0 || !string.Equals(args[0], CreateManifestCommand, StringComparison.OrdinalIgnoreCase))
                 return false;
@@ -41,9 +41,9 @@ namespace ep
         }
 
         /// <summary>
-        /// The exit code of the command that ony ran: 0 on success, 1 on failure.
+        /// The exit code of the command that TryRunCommand ran: 0 on success, 1 on failure.
         /// </summary>
-        internal static int onz()
+        internal static int GetExitCode()
         {
             return exitCode;
         }

@@ -25,7 +25,7 @@ namespace t
         /// <summary>
         /// The scheme of this host's form.
         /// </summary>
-        public object azq()
+        public object GetColorScheme()
         {
             return scheme;
         }
@@ -33,7 +33,7 @@ namespace t
         /// <summary>
         /// True when the scheme is a dark one, which calls for flat-styled controls.
         /// </summary>
-        public bool azi()
+        public bool IsDarkScheme()
         {
             return scheme.GetControlColor().GetBrightness() < 0.5f;
         }
@@ -51,7 +51,7 @@ namespace t
         /// A new image of the same size where every pixel takes the colour and keeps its own
         /// alpha; the caller disposes it.
         /// </summary>
-        public static object baa(object image, Color color)
+        public static object TintImage(object image, Color color)
         {
             Image source = (Image)image;
             Bitmap result = new Bitmap(source.Width, source.Height, PixelFormat.Format32bppArgb);

@@ -26,7 +26,7 @@ namespace z
         /// The theme step ThemeApplier runs after the common combo colours: the button takes the
         /// scheme's colour.
         /// </summary>
-        public void boi()
+        public void ApplySchemeButtonColor()
         {
             ButtonColor = t.PanelHost.GetScheme(FindForm()).GetControlLightLightColor();
         }

@@ -17,8 +17,8 @@ namespace Tests.P1
         [Fact]
         public void AStartupCommandEndsTheStartWithItsExitCode()
         {
-            Assert.False(StartupCommands.ony(new[] { "frame.yuv" }));
-            Assert.False(StartupCommands.ony(new string[0]));
+            Assert.False(StartupCommands.TryRunCommand(new[] { "frame.yuv" }));
+            Assert.False(StartupCommands.TryRunCommand(new string[0]));
 
             TextWriter error = Console.Error;
             StringWriter captured = new StringWriter();
@@ -26,8 +26,8 @@ namespace Tests.P1
             try
             {
                 // No paths: the manifest cannot be made, the command fails with code 1 and says why.
-                Assert.True(StartupCommands.ony(new[] { StartupCommands.CreateManifestCommand }));
-                Assert.Equal(1, StartupCommands.onz());
+                Assert.True(StartupCommands.TryRunCommand(new[] { StartupCommands.CreateManifestCommand }));
+                Assert.Equal(1, StartupCommands.GetExitCode());
                 Assert.Equal(ResourceStrings.agwv(161186), captured.ToString().Trim());
             }
             finally

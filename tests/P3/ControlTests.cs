@@ -107,9 +107,9 @@ namespace Tests.P3
                 form.Controls.Add(text);
                 form.Controls.Add(choice);
                 PanelHost host = ThemeApplier.WrapAsThemedForm(form);
-                ColorScheme scheme = (ColorScheme)host.azq();
+                ColorScheme scheme = (ColorScheme)host.GetColorScheme();
 
-                Assert.True(host.azi());
+                Assert.True(host.IsDarkScheme());
                 Assert.Equal(ThemeApplier.DarkestShade, form.BackColor);
                 Assert.Equal(ThemeApplier.MidShade, text.BackColor);
                 Assert.Equal(FlatStyle.Flat, choice.FlatStyle);
@@ -135,7 +135,7 @@ namespace Tests.P3
             {
                 icon.SetPixel(0, 0, Color.FromArgb(255, 10, 200, 30));
                 icon.SetPixel(1, 0, Color.FromArgb(0, 0, 0, 0));
-                using (Bitmap tinted = (Bitmap)PanelHost.baa(icon, Color.FromArgb(210, 210, 210)))
+                using (Bitmap tinted = (Bitmap)PanelHost.TintImage(icon, Color.FromArgb(210, 210, 210)))
                 {
                     Assert.Equal(Color.FromArgb(255, 210, 210, 210).ToArgb(), tinted.GetPixel(0, 0).ToArgb());
                     Assert.Equal(0, tinted.GetPixel(1, 0).A);

@@ -55,7 +55,7 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetPaintGraphics(object args) { return ((PaintEventArgs)args).Graphics; }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void DrawImageAt(object graphics, object image, int x, int y) { ((Graphics)graphics).DrawImageUnscaled((Image)image, x, y); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetToolStripForeColor(object toolStrip, Color color) { ((ToolStrip)toolStrip).ForeColor = color; }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetWrappedValue(object host) { return ((t.PanelHost)host).azq(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetWrappedValue(object host) { return ((t.PanelHost)host).GetColorScheme(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetMonoPlatform() { return global::Ui.Fonts.AppFonts.Mono; }
         /// <summary>
         /// Suspend calls nest, so layout only resumes once every suspend has a matching resume.

@@ -13,7 +13,7 @@ namespace Ui.Input
             // dropped.
             if (parentForm != null)
             {
-                parentForm.hrx(h);
+                parentForm.ScrollByWheelDelta(h);
             }
         }
 
@@ -40,7 +40,7 @@ namespace Ui.Input
         /// <summary>
         /// Throws InvalidCastException if the target is not a DataBindingSource.
         /// </summary>
-        internal static void ScrollTarget(System.Object t, int i) => ((bd.DataBindingSource)t).hrx(i);
+        internal static void ScrollTarget(System.Object t, int i) => ((bd.DataBindingSource)t).ScrollByWheelDelta(i);
         internal static System.Object GetParentControl(System.Object c) => ((System.Windows.Forms.Control)c).Parent;
     }
 }
