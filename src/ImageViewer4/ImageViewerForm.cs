@@ -904,11 +904,11 @@ namespace ImageViewer4 {
             }
             
             public ViewerToolStripRenderer() {
-                dyz(this);
+                OnRendererCreated(this);
             }
             
             /// <summary>The base renderer's constructor, which C# has already run.</summary>
-            private static void dyz(object renderer) {
+            private static void OnRendererCreated(object renderer) {
             }
         }
     }

@@ -205,7 +205,7 @@ namespace MatrixIO
             Diagnostics2.Bootstrapper.agzk();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void abdp(object file)
+        internal static void OnMatrixFileCreated(object file)
         {
         }
         #endregion
@@ -213,7 +213,7 @@ namespace MatrixIO
         public MatrixFile()
         {
             InitializeDependencies();
-            abdp(this);
+            OnMatrixFileCreated(this);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace Reading2
         public FrameReader(Decoding2.ImageDecoder decoder, App.Docking5.AnimatedImagePanel.DeviceState state)
         {
             FlushTracing();
-            afpk(this);
+            OnReaderCreated(this);
             // A null decoder fails here, before any descriptor work or property read on it.
             source = (decoder != null ? decoder : throw new System.ArgumentNullException((string)LoadString(261888)));
             Imaging6.ImageDescriptor descriptor = new Imaging6.ImageDescriptor();
@@ -126,7 +126,7 @@ namespace Reading2
         {
             Diagnostics2.Bootstrapper.agzk();
         }
-        internal static void afpk(object reader)
+        internal static void OnReaderCreated(object reader)
         {
         }
         internal static object LoadString(int id)

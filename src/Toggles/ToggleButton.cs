@@ -16,7 +16,7 @@ namespace Toggles
 			// Starts switched on, so a new control paints the check mark without any caller
 			// setting IsOn.
 			isOn = true;
-			hwh(this);
+			EnsureRuntimeLoaded(this);
 			SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
 			Height = 32;
 			BackColor = ThemeColors.DarkGray42;
@@ -77,7 +77,7 @@ namespace Toggles
 			}
 		}
 
-		internal static void hwh(object control)
+		internal static void EnsureRuntimeLoaded(object control)
 		{
 			Diagnostics2.Bootstrapper.agzk();
 		}

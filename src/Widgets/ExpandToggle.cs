@@ -18,7 +18,7 @@ namespace Widgets
 		{
 			ResetHost();
 			active = true;
-			ifw(this);
+			EnsureRuntimeLoaded(this);
 			// Double buffering with all painting in WM_PAINT avoids flicker; ResizeRedraw repaints
 			// the chevron so it stays centered after a resize.
 			SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, value: true);
@@ -113,7 +113,7 @@ namespace Widgets
 			Diagnostics2.Bootstrapper.agzk();
 		}
 
-		internal static void ifw(object control)
+		internal static void EnsureRuntimeLoaded(object control)
 		{
 			Diagnostics2.Bootstrapper.agzk();
 		}

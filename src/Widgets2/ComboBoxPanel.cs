@@ -57,7 +57,7 @@ namespace Widgets2 {
             // Set before any colours are applied so the first SetAdjustmentVisualState(true) is a
             // no-op and the colours below stay as the active state.
             adjustmentActive = true;
-            jdl(this);
+            EnsureRuntimeLoaded(this);
             SetHeight(this, 26);
             SetBackColor(this, ThemeColors.Gray48);
             SetForeColor(this, ThemeColors.Gray162);
@@ -590,7 +590,7 @@ namespace Widgets2 {
             ((EventHandler)p1).Invoke(p2, (EventArgs)p3);
         }
 
-        internal static void jdl(object control)
+        internal static void EnsureRuntimeLoaded(object control)
         {
             Diagnostics2.Bootstrapper.agzk();
         }

@@ -17,7 +17,7 @@ namespace be
 
         public LayoutPanel(int e)
         {
-            hux(this);
+            EnsureRuntimeLoaded(this);
             // Any non-negative value points the arrow down (+1), any negative value points it up
             // (-1).
             this.direction = ((e >= 0) ? 1 : -1);
@@ -167,7 +167,7 @@ namespace be
             }
         }
 
-        internal static void hux(object control)
+        internal static void EnsureRuntimeLoaded(object control)
         {
             Diagnostics2.Bootstrapper.agzk();
         }

@@ -49,7 +49,7 @@ namespace Video.Pipeline
         int nextFrame;
         string lastError;
         /// <summary>Instance hook; nothing implements it.</summary>
-        static partial void afwk(FramePipeline instance);
+        static partial void OnPipelineCreated(FramePipeline instance);
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public FramePipeline(
             FrameSource source,
@@ -60,7 +60,7 @@ namespace Video.Pipeline
             this.queue = new Queue<QueuedFrame>();
             this.bytePool = new Stack<byte[]>();
             this.ushortPool = new Stack<ushort[]>();
-            afwk(this);
+            OnPipelineCreated(this);
             // These checks run after the collections are built, so a null argument throws before
             // source or decodeLock is assigned.
             if (source == null)
@@ -899,13 +899,13 @@ namespace Video.Pipeline
         {
             ImageBuffer frame;
             /// <summary>Instance hook; nothing implements it.</summary>
-            static partial void afxv(QueuedFrame instance);
+            static partial void OnQueuedFrameCreated(QueuedFrame instance);
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public QueuedFrame(
                 ImageBuffer frame)
             {
                 Fail();
-                afxv(this);
+                OnQueuedFrameCreated(this);
                 this.SetFrame(frame);
             }
             [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
