@@ -309,7 +309,7 @@ namespace App.Docking4
                         var content = batch.list[index];
                         if (index == 0)
                         {
-                            yla(content, this.dockPanel, DockState.Document);
+                            ShowDocked(content, this.dockPanel, DockState.Document);
                         }
                         else if (index == 1)
                         {
@@ -373,7 +373,7 @@ namespace App.Docking4
                         var content = batch.list[index];
                         if (index == 0)
                         {
-                            yla(content, this.dockPanel, DockState.Document);
+                            ShowDocked(content, this.dockPanel, DockState.Document);
                         }
                         else if (index == 1)
                         {
@@ -423,7 +423,7 @@ namespace App.Docking4
                         var content = batch.list[index];
                         if (index == 0)
                         {
-                            yla(content, this.dockPanel, DockState.Document);
+                            ShowDocked(content, this.dockPanel, DockState.Document);
                         }
                         else if (index == 1)
                         {
@@ -472,7 +472,7 @@ namespace App.Docking4
                 ToggleRedraw();
                 try
                 {
-                    yla(batch.list[0], this.dockPanel, DockState.Document);
+                    ShowDocked(batch.list[0], this.dockPanel, DockState.Document);
                     for (var index = 1; index < count; index++)
                     {
                         ShowDockContentInPane(batch.list[index], yeo(batch.list[0]), null);

@@ -56,11 +56,11 @@ namespace App.Docking4
             // If the strict multi-file check fails, the method falls back to building a header
             // from the first file alone. It uses its parsed size, or 3840 by 2160 when the name
             // gives none, along with its offset. The fallback is skipped, and the original load
-            // error is kept, when xyd accepts the extension.
+            // error is kept, when IsNullOrEmptyString accepts the extension.
             if (!TryLoadImageFile(files, mode, out header, out loadError))
             {
                 string extension = (string)yvz(files[0]);
-                if (xyd(extension))
+                if (IsNullOrEmptyString(extension))
                 {
                     error = loadError;
                     return false;
@@ -173,7 +173,7 @@ namespace App.Docking4
                 // frameCount is left at zero in that case.
                 for (int index = 0; index < files.Length; index++)
                 {
-                    long length = yvv(new FileInfo(files[index]));
+                    long length = GetFileLength(new FileInfo(files[index]));
                     if (length != ywq(header))
                     {
                         error = (string)ybt(new string[] { (string)xwr(222004), (string)GetFileName(files[index]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), length.ToString() });
@@ -191,7 +191,7 @@ namespace App.Docking4
                 return false;
             }
 
-            long fileLength = yvv(new FileInfo(files[0]));
+            long fileLength = GetFileLength(new FileInfo(files[0]));
             if (mode == Rendering5.MatchMode.SingleFrame)
             {
                 if (fileLength == ywq(header))
@@ -244,7 +244,7 @@ namespace App.Docking4
             }
 
             string extension = (string)yvz(files[0]);
-            if (xyd(extension))
+            if (IsNullOrEmptyString(extension))
             {
                 error = (string)xwr(222804);
                 return false;
@@ -390,12 +390,12 @@ namespace App.Docking4
             // when it holds more than one frame.
             if (mode == Rendering5.MatchMode.FrameSequence && files != null)
             {
-                return (string)ycz(text, xwr(223736), ((Array)files).Length.ToString(), xwr(124074));
+                return (string)ConcatTexts(text, xwr(223736), ((Array)files).Length.ToString(), xwr(124074));
             }
 
             if (mode == Rendering5.MatchMode.MultiFrame && frameCount > 1)
             {
-                return (string)ycz(text, xwr(137094), frameCount.ToString(), xwr(124074));
+                return (string)ConcatTexts(text, xwr(137094), frameCount.ToString(), xwr(124074));
             }
 
             return text;

@@ -143,13 +143,13 @@ namespace App.Docking4
 
             if (h == null)
             {
-                ShowMessageBox(ymh(xwr(233662)));
+                ShowMessageBox(TranslateText(xwr(233662)));
                 return;
             }
 
             if (i == null)
             {
-                ShowMessageBox(ymh(xwr(233662)));
+                ShowMessageBox(TranslateText(xwr(233662)));
                 return;
             }
 
@@ -157,7 +157,7 @@ namespace App.Docking4
             // missing-pane case.
             if (h == i)
             {
-                ShowMessageBox(ymh(xwr(233450)));
+                ShowMessageBox(TranslateText(xwr(233450)));
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace App.Docking4
             if (IsControlDisposed(e))
                 return false;
 
-            if (!yea(e) || !ydh(e))
+            if (!GetControlVisible(e) || !ydh(e))
                 return false;
 
             // Contents whose size is 1 pixel or less in either dimension are rejected as float
@@ -276,7 +276,7 @@ namespace App.Docking4
             if (this.cachedSlot124 == null)
                 return true;
 
-            SetLabelText(this.cachedSlot124, ycz(xwr(233736), GetFileName(yyg(j) ?? string.Empty), xwr(233764), GetFileName(yyg(i) ?? string.Empty)));
+            SetLabelText(this.cachedSlot124, ConcatTexts(xwr(233736), GetFileName(yyg(j) ?? string.Empty), xwr(233764), GetFileName(yyg(i) ?? string.Empty)));
             this.ApplyDocumentTitle(null);
 
             return true;
@@ -312,7 +312,7 @@ namespace App.Docking4
             e.Location = GetScreenBounds(screen).Location;
             e.WindowState = FormWindowState.Maximized;
             RefreshDocument(e);
-            yxp(e);
+            ShowFormWindow(e);
             yjj(e, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -323,7 +323,7 @@ namespace App.Docking4
             e.Location = GetScreenBounds(screen).Location;
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;
-            yxp(e);
+            ShowFormWindow(e);
             yjj(e, true);
             RefreshDocument(e);
         }

@@ -66,7 +66,7 @@ namespace App.Docking4
 			try
 			{
 				string text = (string)xwi(yax(yaw()), xwr(190316));
-				ycd(text, ycz(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz()));
+				ycd(text, ConcatTexts(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz()));
 			}
 			catch
 			{
@@ -174,7 +174,7 @@ namespace App.Docking4
 			// also empty, nothing is read.
 			if (paths == null || paths.Length == 0)
 			{
-				if (xyd(content.Options.Make))
+				if (IsNullOrEmptyString(content.Options.Make))
 				{
 					return false;
 				}
@@ -218,11 +218,11 @@ namespace App.Docking4
 				content.Options.BlackLevel = GetFrameRowBytes(frame);
 				// The storage format is applied as a Bayer pattern only when it parses as one,
 				// ignoring case. Any other text leaves the current pattern unchanged.
-				if (!xyd(GetFrameStorageFormat(frame)) && Enum.TryParse<FilterPanel.BayerPattern>((string)GetFrameStorageFormat(frame), ignoreCase: true, out FilterPanel.BayerPattern result))
+				if (!IsNullOrEmptyString(GetFrameStorageFormat(frame)) && Enum.TryParse<FilterPanel.BayerPattern>((string)GetFrameStorageFormat(frame), ignoreCase: true, out FilterPanel.BayerPattern result))
 				{
 					content.Options.Pattern = result;
 				}
-				if (!xyd(GetFrameCompression(frame)))
+				if (!IsNullOrEmptyString(GetFrameCompression(frame)))
 				{
 					content.Options.Make = (string)GetFrameCompression(frame);
 				}

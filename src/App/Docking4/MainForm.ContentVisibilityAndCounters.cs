@@ -65,10 +65,10 @@ namespace App.Docking4
             if (!HasMetrics(e))
                 return;
 
-            // The content is added to the panel again when zas gives null or its dock state is
+            // The content is added to the panel again when GetDockPanel gives null or its dock state is
             // Hidden, so yty never runs on content outside the panel.
-            if (zas(e) == null || yev(e) == DockState.Hidden)
-                ytx(e, dockPanel);
+            if (GetDockPanel(e) == null || GetContentDockState(e) == DockState.Hidden)
+                ShowInDockPanel(e, dockPanel);
 
             RefreshDocument(e);
         }
@@ -128,7 +128,7 @@ namespace App.Docking4
                     continue;
 
                 panes++;
-                if (yea(o) && yev(o) != DockState.Hidden)
+                if (GetControlVisible(o) && GetContentDockState(o) != DockState.Hidden)
                     shown++;
                 if (zeu(o))
                     closable++;
@@ -147,8 +147,8 @@ namespace App.Docking4
             // a non-null e.
             long activeTotal = e != null ? GetEngineTotalBytes(e) : 0L;
             long activeUsed = e != null ? GetEngineUsedBytes(e) : 0L;
-            bool pendingShown = pendingContent != null && !IsControlDisposed(pendingContent) && yea(pendingContent);
-            bool activeShown = activeDocument != null && !IsControlDisposed(activeDocument) && yea(activeDocument);
+            bool pendingShown = pendingContent != null && !IsControlDisposed(pendingContent) && GetControlVisible(pendingContent);
+            bool activeShown = activeDocument != null && !IsControlDisposed(activeDocument) && GetControlVisible(activeDocument);
             bool hasImage = xoo(e);
 
             // The process object is passed to xxy in the finally block, so it is released even
@@ -163,7 +163,7 @@ namespace App.Docking4
 
                 // The values in the array are matched to the placeholders by position; reordering
                 // one without the other gives wrong labels in the output.
-                exportPath = yzs("Panes:{0}|DockAll:{1}|AllExcepLast:{2}|AllExcfep:{3}|ExcepTabPane:{4}|ExcepTabAll:{5}|AllTabsInExcpPane:{6}|SumTabSMB:{7}|SumTabsAEP-MB:{8}|SumActiveTabSMB:{9}|SumTabsAEP-MB:{10}|Workingset:{11}|GUI:{12}|WM_PAINT:{13}|WM_PAINT_PANE:{14}|WM_PAINT_WINDOW:{15}|WM_PAINT_TAB:{16}|WM_LAYOUT_WINDOW:{17}|WM_LAYOUT_PANE:{18}|WM_PERFORM_LAYOUT:{19}|WM_INVALIDATE:{20}|WM_SETFOCUS:{21}|WM_KILLFOCUS:{22}|WM_SETFOCUS-Pane:{23}|WM_KILLFOCUS-Pane:{24}|WM_WINDOWPOS:{25}|isDebug?:{26}|hasValueE?:{27}|PaneActive?:{28}",
+                exportPath = FormatWithArgs("Panes:{0}|DockAll:{1}|AllExcepLast:{2}|AllExcfep:{3}|ExcepTabPane:{4}|ExcepTabAll:{5}|AllTabsInExcpPane:{6}|SumTabSMB:{7}|SumTabsAEP-MB:{8}|SumActiveTabSMB:{9}|SumTabsAEP-MB:{10}|Workingset:{11}|GUI:{12}|WM_PAINT:{13}|WM_PAINT_PANE:{14}|WM_PAINT_WINDOW:{15}|WM_PAINT_TAB:{16}|WM_LAYOUT_WINDOW:{17}|WM_LAYOUT_PANE:{18}|WM_PERFORM_LAYOUT:{19}|WM_INVALIDATE:{20}|WM_SETFOCUS:{21}|WM_KILLFOCUS:{22}|WM_SETFOCUS-Pane:{23}|WM_KILLFOCUS-Pane:{24}|WM_WINDOWPOS:{25}|isDebug?:{26}|hasValueE?:{27}|PaneActive?:{28}",
                     new object[]
                     {
                         panes, shown, closable, busy, activeBatch, totalBatch, cacheCount,

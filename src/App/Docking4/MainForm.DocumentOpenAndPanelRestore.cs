@@ -108,7 +108,7 @@ namespace App.Docking4
 
 			ImageDockContent document = new ImageDockContent(bitmap, this, this);
 			SetControlText(document, name);
-			ytx(document, dockPanel);
+			ShowInDockPanel(document, dockPanel);
 			RefreshDocument(document);
 			SubscribeDocumentEvents(document);
 			// A fixed starting scale is set after the document is docked and its events are wired.
@@ -178,7 +178,7 @@ namespace App.Docking4
 			}
 			finally
 			{
-				WriteLog(ycz(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
+				WriteLog(ConcatTexts(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
 			}
 		}
 
@@ -328,7 +328,7 @@ namespace App.Docking4
 				return false;
 			}
 
-			if (xyd(yyg(document)))
+			if (IsNullOrEmptyString(yyg(document)))
 			{
 				error = (string)xwr(229822);
 				return false;
@@ -354,7 +354,7 @@ namespace App.Docking4
 				// original values while the document gets its own options object.
 				FilterPanel.DecodeRequest options = ImageCodec.CopyState(request, true);
 				options.Make = (string)yyg(document);
-				if (xyd(options.Model))
+				if (IsNullOrEmptyString(options.Model))
 					options.Model = (string)document.ThumbnailSource;
 				// Contrast outside 0..2 is reset to 0, and 0 is also the value that allows
 				// LoadContent below.

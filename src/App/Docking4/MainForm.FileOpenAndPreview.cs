@@ -40,7 +40,7 @@ namespace App.Docking4
             string name = (string)GetFileName(path);
             // An empty or null name is replaced by "" so the concatenation below always has a
             // string to work with.
-            if (xyd(name))
+            if (IsNullOrEmptyString(name))
             {
                 name = "";
             }
@@ -48,7 +48,7 @@ namespace App.Docking4
             {
                 count = 1;
             }
-            return (string)ycz(name, " (", count.ToString(), ")");
+            return (string)ConcatTexts(name, " (", count.ToString(), ")");
         }
         private static int CompareEntries(object left, object right)
         {
@@ -56,43 +56,43 @@ namespace App.Docking4
             int rightIndex = 0;
             // Both indices can advance by different amounts inside digit runs. Each string is
             // therefore bounds-checked on its own.
-            while (leftIndex < zao(left) && rightIndex < zao(right))
+            while (leftIndex < GetLengthOfText(left) && rightIndex < GetLengthOfText(right))
             {
-                char leftChar = zam(left, leftIndex);
-                char rightChar = zam(right, rightIndex);
-                if (zan(leftChar) && zan(rightChar))
+                char leftChar = CharAt(left, leftIndex);
+                char rightChar = CharAt(right, rightIndex);
+                if (IsDigit(leftChar) && IsDigit(rightChar))
                 {
                     int leftStart = leftIndex;
                     int rightStart = rightIndex;
-                    while (leftIndex < zao(left) && zan(zam(left, leftIndex)))
+                    while (leftIndex < GetLengthOfText(left) && IsDigit(CharAt(left, leftIndex)))
                     {
                         leftIndex++;
                     }
-                    while (rightIndex < zao(right) && zan(zam(right, rightIndex)))
+                    while (rightIndex < GetLengthOfText(right) && IsDigit(CharAt(right, rightIndex)))
                     {
                         rightIndex++;
                     }
-                    string leftNumber = (string)zaq(zap(left, leftStart, leftIndex - leftStart), new char[] { '0' });
-                    string rightNumber = (string)zaq(zap(right, rightStart, rightIndex - rightStart), new char[] { '0' });
+                    string leftNumber = (string)TrimStartChars(GetSubstring(left, leftStart, leftIndex - leftStart), new char[] { '0' });
+                    string rightNumber = (string)TrimStartChars(GetSubstring(right, rightStart, rightIndex - rightStart), new char[] { '0' });
                     // A run made only of zeros strips down to an empty string. Putting "0" back
                     // lets "000" compare equal in value to "0".
-                    if (zao(leftNumber) == 0)
+                    if (GetLengthOfText(leftNumber) == 0)
                     {
                         leftNumber = "0";
                     }
-                    if (zao(rightNumber) == 0)
+                    if (GetLengthOfText(rightNumber) == 0)
                     {
                         rightNumber = "0";
                     }
                     // A longer digit string after the leading zeros are stripped sorts later, so
                     // "9" comes before "10" without parsing the value. The string length also
                     // cannot overflow the way a parsed number could.
-                    int lengthResult = zao(leftNumber).CompareTo(zao(rightNumber));
+                    int lengthResult = GetLengthOfText(leftNumber).CompareTo(GetLengthOfText(rightNumber));
                     if (lengthResult != 0)
                     {
                         return lengthResult;
                     }
-                    int textResult = zal(leftNumber, rightNumber, StringComparison.Ordinal);
+                    int textResult = CompareStrings(leftNumber, rightNumber, StringComparison.Ordinal);
                     if (textResult != 0)
                     {
                         return textResult;
@@ -110,8 +110,8 @@ namespace App.Docking4
                 {
                     // Outside digit runs, both characters go through the same conversion before
                     // comparing, so the two sides are always compared on equal terms.
-                    char lowerLeft = zar(leftChar);
-                    int charResult = lowerLeft.CompareTo(zar(rightChar));
+                    char lowerLeft = ToLowerChar(leftChar);
+                    int charResult = lowerLeft.CompareTo(ToLowerChar(rightChar));
                     if (charResult != 0)
                     {
                         return charResult;
@@ -122,8 +122,8 @@ namespace App.Docking4
             }
             // When one side runs out, whichever has fewer characters left sorts first. Two equal
             // strings return 0.
-            int remaining = zao(left) - leftIndex;
-            return remaining.CompareTo(zao(right) - rightIndex);
+            int remaining = GetLengthOfText(left) - leftIndex;
+            return remaining.CompareTo(GetLengthOfText(right) - rightIndex);
         }
         private void OpenDocument(ref ImageDockContent content, string path, int total, string[] files = null, FormOptions options = null)
         {
@@ -140,15 +140,15 @@ namespace App.Docking4
                     // The original panel is swapped for a copy here. Settings made during this
                     // load then go to the copy, and the copy's state reaches the original only
                     // through the finally block.
-                    if (zas(original) != null || !zat(original))
+                    if (GetDockPanel(original) != null || !IsContentHidden(original))
                     {
-                        wasVisible = yea(original);
-                        previousState = yev(original);
+                        wasVisible = GetControlVisible(original);
+                        previousState = GetContentDockState(original);
                         // A visible original is hidden first, then shown again in the finally
                         // block, so two panels never appear at once.
                         if (wasVisible)
                         {
-                            ylb(original);
+                            HideDockContent(original);
                         }
                         replacement = new FilterPanel(this);
                         replacement.State = ImageCodec.CopyState(original.State, true);
@@ -164,7 +164,7 @@ namespace App.Docking4
                 string id;
                 ImageDockContent opened;
                 bool handled;
-                id = zau().ToString("D");
+                id = NewGuid().ToString("D");
                 GetToolbarRenderer().State.Make = path;
                 GetToolbarRenderer().State.Model = id;
                 string error;
@@ -196,7 +196,7 @@ namespace App.Docking4
                         {
                             if (!TryCreateEntry(files, out content, out error))
                             {
-                                MessageDialogs.ShowMessage(error, ymh("Kann Cursor-Animation nicht laden"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                                MessageDialogs.ShowMessage(error, TranslateText("Kann Cursor-Animation nicht laden"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                                 return;
                             }
                             else
@@ -276,7 +276,7 @@ namespace App.Docking4
                     // A new progress window is created when none exists, the previous one was
                     // disposed, or its bar has already reached its maximum. The current count
                     // equals the maximum once a batch is finished.
-                    if (actionOwner == null || IsControlDisposed(actionOwner) || zax(((SetupForm)actionOwner).progressBar) == zay(((SetupForm)actionOwner).progressBar))
+                    if (actionOwner == null || IsControlDisposed(actionOwner) || GetProgressValue(((SetupForm)actionOwner).progressBar) == GetProgressMaximum(((SetupForm)actionOwner).progressBar))
                     {
                         if (actionOwner != null)
                         {
@@ -284,31 +284,31 @@ namespace App.Docking4
                         }
                         actionOwner = new SetupForm();
                         ((SetupForm)actionOwner).HelpTarget = GetToolbarRenderer().LastError;
-                        ylz(actionOwner, this);
-                        yjh(actionOwner, FormStartPosition.CenterScreen);
+                        SetFormOwner(actionOwner, this);
+                        SetStartPosition(actionOwner, FormStartPosition.CenterScreen);
                         // Both buttons stay disabled until the count reaches total, so a batch
                         // cannot be started or cancelled partway through.
-                        zaz(((SetupForm)actionOwner).progressBar, 0);
-                        zba(((SetupForm)actionOwner).progressBar, total);
-                        ygs(((SetupForm)actionOwner).launchButton, false);
-                        ygs(((SetupForm)actionOwner).cancelButton, false);
-                        yxp(actionOwner);
+                        SetProgressValue(((SetupForm)actionOwner).progressBar, 0);
+                        SetProgressMaximum(((SetupForm)actionOwner).progressBar, total);
+                        SetEnabled(((SetupForm)actionOwner).launchButton, false);
+                        SetEnabled(((SetupForm)actionOwner).cancelButton, false);
+                        ShowFormWindow(actionOwner);
                     }
-                    message = (string)ycz(GetToolbarRenderer().LastError, " - ", GetFileName(GetToolbarRenderer().State.Make), ")");
-                    yxx(GetPanelImage(GetToolbarRenderer()), message, yxe());
+                    message = (string)ConcatTexts(GetToolbarRenderer().LastError, " - ", GetFileName(GetToolbarRenderer().State.Make), ")");
+                    yxx(GetPanelImage(GetToolbarRenderer()), message, GetPngFormat());
                     object progress = ((SetupForm)actionOwner).progressBar;
-                    zaz(progress, zax(progress) + 1);
+                    SetProgressValue(progress, GetProgressValue(progress) + 1);
                     object status = ((SetupForm)actionOwner).statusLabel;
-                    position = zax(((SetupForm)actionOwner).progressBar);
-                    SetControlText(status, yru(position.ToString(), "/", total.ToString()));
+                    position = GetProgressValue(((SetupForm)actionOwner).progressBar);
+                    SetControlText(status, ConcatTexts(position.ToString(), "/", total.ToString()));
                     // The buttons are enabled only on the last file of the batch, when the count
                     // equals total.
-                    if (zax(((SetupForm)actionOwner).progressBar) == total)
+                    if (GetProgressValue(((SetupForm)actionOwner).progressBar) == total)
                     {
-                        ygs(((SetupForm)actionOwner).cancelButton, true);
-                        ygs(((SetupForm)actionOwner).launchButton, true);
+                        SetEnabled(((SetupForm)actionOwner).cancelButton, true);
+                        SetEnabled(((SetupForm)actionOwner).launchButton, true);
                     }
-                    zbb(actionOwner);
+                    RefreshForm(actionOwner);
                     cacheInvalid = false;
                     return;
                 }
@@ -344,12 +344,12 @@ namespace App.Docking4
                     {
                         // The file size only adds detail to the error text, so a failure to read
                         // it leaves the size at 0 instead of hiding the real error.
-                        fileSize = yvv(new System.IO.FileInfo(GetToolbarRenderer().State.Make));
+                        fileSize = GetFileLength(new System.IO.FileInfo(GetToolbarRenderer().State.Make));
                     }
                     catch
                     {
                     }
-                    throw new System.ApplicationException((string)yzs("Bild: {0} - {1}x{2}px, {3}bit/px, {4}, {5} / {6}, {7} Byte", new[] { (object)GetToolbarRenderer().State.RawHeight, (object)GetToolbarRenderer().State.TopMargin, (object)GetToolbarRenderer().State.RawWidth, (object)GetToolbarRenderer().State.Pattern, (object)GetToolbarRenderer().State.WhiteLevel, (object)GetToolbarRenderer().State.Profile, (object)GetToolbarRenderer().State.Exif, (object)fileSize }));
+                    throw new System.ApplicationException((string)FormatWithArgs("Bild: {0} - {1}x{2}px, {3}bit/px, {4}, {5} / {6}, {7} Byte", new[] { (object)GetToolbarRenderer().State.RawHeight, (object)GetToolbarRenderer().State.TopMargin, (object)GetToolbarRenderer().State.RawWidth, (object)GetToolbarRenderer().State.Pattern, (object)GetToolbarRenderer().State.WhiteLevel, (object)GetToolbarRenderer().State.Profile, (object)GetToolbarRenderer().State.Exif, (object)fileSize }));
                 }
                 content = new ImageDockContent(bitmap, this, this);
                 content.ThumbnailSource = id;
@@ -396,11 +396,11 @@ namespace App.Docking4
                         // a plain show on the dock panel is used instead.
                         if (previousState == DockState.Unknown)
                         {
-                            ytx(original, dockPanel);
+                            ShowInDockPanel(original, dockPanel);
                         }
                         else
                         {
-                            yla(original, dockPanel, previousState);
+                            ShowDocked(original, dockPanel, previousState);
                         }
                     }
                 }
@@ -422,7 +422,7 @@ namespace App.Docking4
             {
                 return;
             }
-            if (xyd(yyg(content)))
+            if (IsNullOrEmptyString(yyg(content)))
             {
                 return;
             }
@@ -587,17 +587,17 @@ namespace App.Docking4
             string error;
             if (!ImageHeader.TryCreate(GetToolbarRenderer().State, Rendering5.MatchMode.None, out header, out error))
             {
-                MessageDialogs.ShowMessage(error, ymh("Datei geändert"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(error, TranslateText("Datei geändert"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
             }
             long size;
             try
             {
-                size = yvv(new System.IO.FileInfo(path));
+                size = GetFileLength(new System.IO.FileInfo(path));
             }
             catch (System.Exception ex)
             {
-                MessageDialogs.ShowMessage(GetErrorMessage(ex), ymh("Kann Zieldatei nicht lesen"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(GetErrorMessage(ex), TranslateText("Kann Zieldatei nicht lesen"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
             }
             // With a size of 1000 and a header value of 200, the difference is 800, and the file
@@ -605,14 +605,14 @@ namespace App.Docking4
             long difference = size - yvw(header);
             if (difference != yvx(header))
             {
-                MessageDialogs.ShowMessage(yzs("Sowohl die Zieldatei als auch die zuletzt angezeigte Datei wurden am {0} zwischen {1} und {2} verändert. Die Zieldatei wurde am {3} zuletzt geändert. Größenänderung der Zieldatei: {4} beziehungsweise {5} = {6}.{0}{0}Trotzdem speichern?", new object[] { GetToolbarRenderer().State.RawHeight, GetToolbarRenderer().State.TopMargin, GetToolbarRenderer().State.RawWidth, GetToolbarRenderer().State.Pattern, yvw(header), yvx(header), difference, size }), ymh("Datei geändert"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(FormatWithArgs("Sowohl die Zieldatei als auch die zuletzt angezeigte Datei wurden am {0} zwischen {1} und {2} verändert. Die Zieldatei wurde am {3} zuletzt geändert. Größenänderung der Zieldatei: {4} beziehungsweise {5} = {6}.{0}{0}Trotzdem speichern?", new object[] { GetToolbarRenderer().State.RawHeight, GetToolbarRenderer().State.TopMargin, GetToolbarRenderer().State.RawWidth, GetToolbarRenderer().State.Pattern, yvw(header), yvx(header), difference, size }), TranslateText("Datei geändert"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
             }
             return true;
         }
         private static string FormatTitle(AnimatedImagePanel.DeviceState state, long currentSize, long totalSize)
         {
-            return (string)yzs("{0} - {1}px² ({2}), {3} Byte / {4} Byte", new object[] { state.Width, state.Height, zbg(state.Format), currentSize, totalSize });
+            return (string)FormatWithArgs("{0} - {1}px² ({2}), {3} Byte / {4} Byte", new object[] { state.Width, state.Height, zbg(state.Format), currentSize, totalSize });
         }
         /// <summary>
         /// Values 0 to 11 map to fixed German labels. Any other value is shown as its number, so

@@ -57,13 +57,13 @@ namespace App.Docking4
             {
                 hasDetails = false;
             }
-            else if (this.StatusItem != null && yea(this.StatusItem))
+            else if (this.StatusItem != null && GetControlVisible(this.StatusItem))
             {
                 hasDetails = false;
             }
             else
             {
-                hasDetails = !xyd(yvg(content));
+                hasDetails = !IsNullOrEmptyString(yvg(content));
             }
 
             bool accepted;
@@ -92,7 +92,7 @@ namespace App.Docking4
                 (string)xwr(220608),
                 (yci(this.dockPanel) == (object)content).ToString(),
                 (string)xwr(198618),
-                (this.StatusItem != null && yea(this.StatusItem)).ToString(),
+                (this.StatusItem != null && GetControlVisible(this.StatusItem)).ToString(),
                 (string)xwr(198660),
                 (string)(yvg(content) ?? string.Empty),
                 (string)xwr(220078),
@@ -374,7 +374,7 @@ namespace App.Docking4
 
             // Only a file that passed the frame-count check but then failed to load gets a dialog;
             // handled is set so the caller does not report the same failure again.
-            MessageDialogs.ShowMessage(error, ymh(xwr(137054)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+            MessageDialogs.ShowMessage(error, TranslateText(xwr(137054)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
             handled = true;
             return false;
         }
@@ -384,7 +384,7 @@ namespace App.Docking4
         {
             pageCount = 0;
             error = null;
-            if (xyd(path) || !xwf(path))
+            if (IsNullOrEmptyString(path) || !xwf(path))
             {
                 error = (string)xwr(221436);
                 return false;

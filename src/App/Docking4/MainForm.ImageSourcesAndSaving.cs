@@ -200,7 +200,7 @@ namespace App.Docking4
             // ColorMatrix entries are passed in the order 0, 1, 2, 3, even though they are read as
             // 0, 3, 1, 2.
             CodeEntryDialog li = new CodeEntryDialog(raw, matrix0, matrix1, matrix2, matrix3);
-            yjh(li, FormStartPosition.CenterParent);
+            SetStartPosition(li, FormStartPosition.CenterParent);
             if (ShowModal(li) != DialogResult.OK)
                 return;
 

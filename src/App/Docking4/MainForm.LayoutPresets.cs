@@ -31,7 +31,7 @@ namespace App.Docking4
 					ImageDockContent content = batch.list[index];
 					if (index == 0)
 					{
-						ytx(content, dockPanel, DockState.Document);
+						ShowInDockPanel(content, dockPanel, DockState.Document);
 					}
 					else if (index == 1)
 					{
@@ -91,7 +91,7 @@ namespace App.Docking4
 					ImageDockContent content = batch.list[index];
 					if (index == 0)
 					{
-						ytx(content, dockPanel, DockState.Document);
+						ShowInDockPanel(content, dockPanel, DockState.Document);
 					}
 					else if (index == 1)
 					{
@@ -142,7 +142,7 @@ namespace App.Docking4
 					ImageDockContent content = batch.list[index];
 					if (index == 0)
 					{
-						ytx(content, dockPanel, DockState.Document);
+						ShowInDockPanel(content, dockPanel, DockState.Document);
 					}
 					else if (index == 1)
 					{

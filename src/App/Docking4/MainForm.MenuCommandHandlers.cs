@@ -146,7 +146,7 @@ namespace App.Docking4
                 // around the full path; otherwise the parent folder is tried.
                 if (xwf(w0))
                 {
-                    System.Diagnostics.ProcessStartInfo f0 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)yru(LookupString(238986), w0, LookupString(158534)));
+                    System.Diagnostics.ProcessStartInfo f0 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)ConcatTexts(LookupString(238986), w0, LookupString(158534)));
                     // Shell execution lets the command be resolved the way the shell resolves it,
                     // rather than as a path to an executable.
                     SetUseShellExecute(f0, true);
@@ -157,7 +157,7 @@ namespace App.Docking4
                 // Stops quietly when the path has no parent folder or that folder does not exist,
                 // so a deleted document shows no error.
                 if (IsNullOrEmptyText(w1) || !DirectoryExists(w1)) { return; }
-                System.Diagnostics.ProcessStartInfo f1 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)yru(LookupString(158534), w1, LookupString(158534)));
+                System.Diagnostics.ProcessStartInfo f1 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)ConcatTexts(LookupString(158534), w1, LookupString(158534)));
                 SetUseShellExecute(f1, true);
                 StartProcess(f1);
             }

@@ -17,7 +17,7 @@ namespace App.Docking4
 			}
 
 			try {
-				string h = (string)ycz(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz());
+				string h = (string)ConcatTexts(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz());
 				if (allowDrag)
 				{
 					ycd(xwi(yax(yaw()), xwr(194878)), h);
@@ -357,7 +357,7 @@ namespace App.Docking4
 			}
 
 			SetCapture(xwl(this));
-			WriteLog((string)ycz(xwr(195596), DescribeWindow(e), xwr(195638), DescribeWindow(GetCapture())));
+			WriteLog((string)ConcatTexts(xwr(195596), DescribeWindow(e), xwr(195638), DescribeWindow(GetCapture())));
 		}
 
 		/// <summary>

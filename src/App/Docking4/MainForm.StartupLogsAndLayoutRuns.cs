@@ -414,7 +414,7 @@ namespace App.Docking4
                     TraceLine(string.Concat((string)LoadString(216330), path));
                     ImageDockContent content = new ImageDockContent(path, (IDockHost)this, this);
                     SetControlText(content, GetFileName(path));
-                    ytx(content, dockPanel);
+                    ShowInDockPanel(content, dockPanel);
                     ConfigureContent(content);
                     SubscribeDocumentEvents(content);
                     OpenTrace(content);
@@ -496,7 +496,7 @@ namespace App.Docking4
                     TraceLine(string.Concat((string)LoadString(216330), path));
                     ImageDockContent content = new ImageDockContent(path, (IDockHost)this, this);
                     SetControlText(content, GetFileName(path));
-                    ytx(content, dockPanel);
+                    ShowInDockPanel(content, dockPanel);
                     ConfigureContent(content);
                     SubscribeDocumentEvents(content);
                     OpenTrace(content);

@@ -262,7 +262,7 @@ namespace App.Docking4
                 // refuses (the hidden-string stand-in's placeholder) leaves the GUID's default form.
                 if (imageInfo == null || IsBlank(imageInfo.ThumbnailSource))
                 {
-                    Guid id = zau();
+                    Guid id = NewGuid();
                     try { cacheKey = id.ToString((string)LookupString(150940)); }
                     catch (FormatException) { cacheKey = id.ToString(); }
                 }

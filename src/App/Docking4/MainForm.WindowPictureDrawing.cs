@@ -26,7 +26,7 @@ namespace App.Docking4
             ImageDockContent document = ResolveActiveDocument();
             Rectangle documentBounds = GetControlBounds(document);
             // Locking only applies when there is no active document.
-            layout.IsLocked = document == null && StatusItem != null && yea(StatusItem);
+            layout.IsLocked = document == null && StatusItem != null && GetControlVisible(StatusItem);
             if (!documentBounds.IsEmpty && documentBounds.Width > 0 && documentBounds.Height > 0)
             {
                 layout.OffsetX = xyl(0, documentBounds.Left);

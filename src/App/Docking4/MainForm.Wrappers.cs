@@ -27,46 +27,46 @@ namespace App.Docking4
     /// </summary>
     public partial class MainForm
     {
-        internal static bool xyd(object text) => string.IsNullOrEmpty((string)text);
-        internal static object ycz(object a, object b, object c, object d) => string.Concat((string)a, (string)b, (string)c, (string)d);
-        internal static object yru(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
-        internal static int zao(object text) => ((string)text).Length;
-        internal static char zam(object text, int index) => ((string)text)[index];
-        internal static bool zan(char c) => char.IsDigit(c);
-        internal static object zap(object text, int start, int length) => ((string)text).Substring(start, length);
-        internal static object zaq(object text, char[] chars) => ((string)text).TrimStart(chars);
-        internal static int zal(object a, object b, StringComparison comparison) => string.Compare((string)a, (string)b, comparison);
-        internal static char zar(char c) => char.ToLowerInvariant(c);
-        internal static Guid zau() => Guid.NewGuid();
-        internal static object yzs(object format, object[] args) => string.Format((string)format, args);
-        internal static long yvv(object file) => ((FileInfo)file).Length;
+        internal static bool IsNullOrEmptyString(object text) => string.IsNullOrEmpty((string)text);
+        internal static object ConcatTexts(object a, object b, object c, object d) => string.Concat((string)a, (string)b, (string)c, (string)d);
+        internal static object ConcatTexts(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
+        internal static int GetLengthOfText(object text) => ((string)text).Length;
+        internal static char CharAt(object text, int index) => ((string)text)[index];
+        internal static bool IsDigit(char c) => char.IsDigit(c);
+        internal static object GetSubstring(object text, int start, int length) => ((string)text).Substring(start, length);
+        internal static object TrimStartChars(object text, char[] chars) => ((string)text).TrimStart(chars);
+        internal static int CompareStrings(object a, object b, StringComparison comparison) => string.Compare((string)a, (string)b, comparison);
+        internal static char ToLowerChar(char c) => char.ToLowerInvariant(c);
+        internal static Guid NewGuid() => Guid.NewGuid();
+        internal static object FormatWithArgs(object format, object[] args) => string.Format((string)format, args);
+        internal static long GetFileLength(object file) => ((FileInfo)file).Length;
         internal static object GetFileName(object path) => Path.GetFileName((string)path);
         internal static object GetErrorMessage(object exception) => ((Exception)exception).Message;
-        internal static object ymh(object text) => Localization.CultureSettings.ResolveCultureName(text);
+        internal static object TranslateText(object text) => Localization.CultureSettings.ResolveCultureName(text);
 
         internal static void DisposeObject(object target) => ((IDisposable)target).Dispose();
         internal static void SetControlText(object control, object text) => ((Control)control).Text = (string)text;
-        internal static bool yea(object control) => ((Control)control).Visible;
-        internal static void ylb(object content) => ((DockContent)content).Hide();
-        internal static object zas(object content) => ((DockContent)content).DockPanel;
-        internal static bool zat(object content) => ((DockContent)content).IsHidden;
-        internal static DockState yev(object content) => ((DockContent)content).DockState;
-        internal static void ytx(object content, object dockPanel) => ((DockContent)content).Show((DockPanel)dockPanel);
-        internal static void ytx(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
-        internal static void yla(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
+        internal static bool GetControlVisible(object control) => ((Control)control).Visible;
+        internal static void HideDockContent(object content) => ((DockContent)content).Hide();
+        internal static object GetDockPanel(object content) => ((DockContent)content).DockPanel;
+        internal static bool IsContentHidden(object content) => ((DockContent)content).IsHidden;
+        internal static DockState GetContentDockState(object content) => ((DockContent)content).DockState;
+        internal static void ShowInDockPanel(object content, object dockPanel) => ((DockContent)content).Show((DockPanel)dockPanel);
+        internal static void ShowInDockPanel(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
+        internal static void ShowDocked(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
 
         // The progress window of a batch of raw files (Installer.SetupForm).
-        internal static int zax(object bar) => ((ProgressBar)bar).Value;
-        internal static int zay(object bar) => ((ProgressBar)bar).Maximum;
-        internal static void zaz(object bar, int value) => ((ProgressBar)bar).Value = value;
-        internal static void zba(object bar, int maximum) => ((ProgressBar)bar).Maximum = maximum;
-        internal static void ygs(object control, bool enabled) => ((Control)control).Enabled = enabled;
-        internal static void yxp(object form) => ((Form)form).Show();
-        internal static void ylz(object form, object owner) => ((Form)form).Owner = (Form)owner;
-        internal static void yjh(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
-        internal static void zbb(object form) => ((Form)form).Refresh();
+        internal static int GetProgressValue(object bar) => ((ProgressBar)bar).Value;
+        internal static int GetProgressMaximum(object bar) => ((ProgressBar)bar).Maximum;
+        internal static void SetProgressValue(object bar, int value) => ((ProgressBar)bar).Value = value;
+        internal static void SetProgressMaximum(object bar, int maximum) => ((ProgressBar)bar).Maximum = maximum;
+        internal static void SetEnabled(object control, bool enabled) => ((Control)control).Enabled = enabled;
+        internal static void ShowFormWindow(object form) => ((Form)form).Show();
+        internal static void SetFormOwner(object form, object owner) => ((Form)form).Owner = (Form)owner;
+        internal static void SetStartPosition(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
+        internal static void RefreshForm(object form) => ((Form)form).Refresh();
         // Each image of a batch of raw files is saved as it is counted.
-        internal static object yxe() => System.Drawing.Imaging.ImageFormat.Png;
+        internal static object GetPngFormat() => System.Drawing.Imaging.ImageFormat.Png;
         internal static void yxx(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
 
         /// <summary>The cursor shows the work in progress until EndWork.</summary>

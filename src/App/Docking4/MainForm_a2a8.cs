@@ -452,7 +452,7 @@ namespace App.Docking4
                             // main form. It is shown before TopMost is set, so it covers the main
                             // window on that monitor.
                             SetBorderStyle(fullScreenViewer, FormBorderStyle.None);
-                            yjh(fullScreenViewer, FormStartPosition.CenterScreen);
+                            SetStartPosition(fullScreenViewer, FormStartPosition.CenterScreen);
                             Screen screen = (Screen)ycqc(mainForm);
                             SetDesktopBounds(fullScreenViewer, GetScreenBounds(screen));
                             SetFormWindowState(fullScreenViewer, FormWindowState.Maximized);
