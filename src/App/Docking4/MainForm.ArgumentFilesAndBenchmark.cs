@@ -129,7 +129,7 @@ namespace App.Docking4
             }
 
             content = new ImageDockContent(preview, this, this);
-            yuk(content, files[0]);
+            SetDocumentLabel(content, files[0]);
             SetControlText(content, yun(files, mode, frameCount));
 
             StackSampler sampler;
@@ -219,7 +219,7 @@ namespace App.Docking4
             // a file has to be opened in SingleFrame mode.
             if (frames <= 1L || frames > int.MaxValue)
             {
-                error = (string)yba(xwr(222498), GetFileName(files[0]));
+                error = (string)ConcatTexts(xwr(222498), GetFileName(files[0]));
                 return false;
             }
 
@@ -259,14 +259,14 @@ namespace App.Docking4
                 int otherHeight;
                 if (!TryParseDimensions(files[index], out otherWidth, out otherHeight) || otherWidth != width || otherHeight != height)
                 {
-                    error = (string)yba(xwr(222980), GetFileName(files[index]));
+                    error = (string)ConcatTexts(xwr(222980), GetFileName(files[index]));
                     return false;
                 }
 
                 string otherExtension = (string)yvz(files[index]);
-                if (!xwj(extension, otherExtension, StringComparison.OrdinalIgnoreCase))
+                if (!StringsEqual(extension, otherExtension, StringComparison.OrdinalIgnoreCase))
                 {
-                    error = (string)yba(xwr(223154), GetFileName(files[index]));
+                    error = (string)ConcatTexts(xwr(223154), GetFileName(files[index]));
                     return false;
                 }
 
@@ -276,7 +276,7 @@ namespace App.Docking4
                 // offset must be identical across all files.
                 if ((firstOffset > 0 || offset > 0) && firstOffset != offset)
                 {
-                    error = (string)yba(xwr(223282), GetFileName(files[index]));
+                    error = (string)ConcatTexts(xwr(223282), GetFileName(files[index]));
                     return false;
                 }
             }
@@ -343,28 +343,28 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private static string GetKindLabel(object path)
         {
-            string extension = (string)ytk(path);
-            if (xwj(extension, xwr(223642), StringComparison.OrdinalIgnoreCase))
+            string extension = (string)GetPathExtension(path);
+            if (StringsEqual(extension, xwr(223642), StringComparison.OrdinalIgnoreCase))
             {
                 return (string)xwr(171408);
             }
 
-            if (xwj(extension, xwr(223654), StringComparison.OrdinalIgnoreCase))
+            if (StringsEqual(extension, xwr(223654), StringComparison.OrdinalIgnoreCase))
             {
                 return (string)xwr(171418);
             }
 
-            if (xwj(extension, xwr(223666), StringComparison.OrdinalIgnoreCase))
+            if (StringsEqual(extension, xwr(223666), StringComparison.OrdinalIgnoreCase))
             {
                 return (string)xwr(171428);
             }
 
-            if (xwj(extension, xwr(223680), StringComparison.OrdinalIgnoreCase))
+            if (StringsEqual(extension, xwr(223680), StringComparison.OrdinalIgnoreCase))
             {
                 return (string)xwr(171440);
             }
 
-            if (xwj(extension, xwr(223694), StringComparison.OrdinalIgnoreCase))
+            if (StringsEqual(extension, xwr(223694), StringComparison.OrdinalIgnoreCase))
             {
                 return (string)xwr(171452);
             }

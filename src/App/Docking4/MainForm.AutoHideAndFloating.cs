@@ -276,7 +276,7 @@ namespace App.Docking4
             if (this.cachedSlot124 == null)
                 return true;
 
-            SetLabelText(this.cachedSlot124, ConcatTexts(xwr(233736), GetFileName(yyg(j) ?? string.Empty), xwr(233764), GetFileName(yyg(i) ?? string.Empty)));
+            SetLabelText(this.cachedSlot124, ConcatTexts(xwr(233736), GetFileName(GetDocumentLabel(j) ?? string.Empty), xwr(233764), GetFileName(GetDocumentLabel(i) ?? string.Empty)));
             this.ApplyDocumentTitle(null);
 
             return true;
@@ -344,8 +344,8 @@ namespace App.Docking4
             if (e == null)
                 return h;
 
-            // The three settings are switched off only when ymc holds for the content.
-            if (!ymc(e))
+            // The three settings are switched off only when IsDocumentSelected holds for the content.
+            if (!IsDocumentSelected(e))
                 return h;
 
             if (h == null)
@@ -369,12 +369,12 @@ namespace App.Docking4
                 return false;
             }
 
-            // Content types are tried in order: document, then image view for ymc contents, with
+            // Content types are tried in order: document, then image view for IsDocumentSelected contents, with
             // the bitmap entry as the last fallback.
             if (HasMetrics(e))
                 return this.TryOpenDocument(e, out j, out i);
 
-            if (ymc(e))
+            if (IsDocumentSelected(e))
             {
                 if (this.TryCreateImageView(e, out j, out i))
                     return true;

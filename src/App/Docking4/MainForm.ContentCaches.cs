@@ -33,9 +33,9 @@ namespace App.Docking4
 			{
 				return;
 			}
-			// The view is refreshed only when the active content passes the ymc check, the same
+			// The view is refreshed only when the active content passes the IsDocumentSelected check, the same
 			// check that TryReadEntry requires before reading.
-			if (ymc(content))
+			if (IsDocumentSelected(content))
 			{
 				UpdateActiveContent(visible: true);
 			}
@@ -57,7 +57,7 @@ namespace App.Docking4
 		{
 			// Logging runs only when one of the two settings compares equal to the enabling value,
 			// ignoring case.
-			if (!xwj(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !xwj(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
+			if (!StringsEqual(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !StringsEqual(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
 			{
 				return;
 			}
@@ -153,7 +153,7 @@ namespace App.Docking4
 			pixels = null;
 			width = 0;
 			height = 0;
-			if (content == null || !ymc(content))
+			if (content == null || !IsDocumentSelected(content))
 			{
 				return false;
 			}
@@ -226,7 +226,7 @@ namespace App.Docking4
 				{
 					content.Options.Make = (string)GetFrameCompression(frame);
 				}
-				yzo(content, pixels, DecodeFrame(frame, content.Options));
+				SetSourceData(content, pixels, DecodeFrame(frame, content.Options));
 				return true;
 			}
 			finally
@@ -318,20 +318,20 @@ namespace App.Docking4
 			// edited in place therefore keeps its cached thumbnail.
 			int hash = bitmap.GetHashCode();
 			int tabIndex = GetTabIndex(content);
-			string text = (string)yyg(content);
+			string text = (string)GetDocumentLabel(content);
 			// With default options, stored metadata whose size matches the bitmap is returned
 			// directly, and the thumbnail cache is left untouched.
 			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap) && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
 			{
-				SetLayerName(content.CurrentMetadata, yyg(content));
+				SetLayerName(content.CurrentMetadata, GetDocumentLabel(content));
 				return (ImageDescriptor)content.CurrentMetadata;
 			}
-			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && ynf(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
+			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && StringsEqual(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
 			{
 				return (ImageDescriptor)autoHidePane;
 			}
 			autoHidePane = ResizeImageRegion(bitmap, region, options);
-			SetLayerName(autoHidePane, yyg(content));
+			SetLayerName(autoHidePane, GetDocumentLabel(content));
 			documentPane = content;
 			lastHandle = bitmap;
 			lastRegion = region;

@@ -391,8 +391,8 @@ namespace App.Docking4
                     continue;
                 if (zev(yvf(o)) == false)
                     continue;
-                // Contents for which ymc is true keep their zoom.
-                if (ymc(o))
+                // Contents for which IsDocumentSelected is true keep their zoom.
+                if (IsDocumentSelected(o))
                     continue;
 
                 ResetZoom(yvf(o));

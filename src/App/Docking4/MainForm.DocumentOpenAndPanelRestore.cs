@@ -25,10 +25,10 @@ namespace App.Docking4
 
 		private ImageDockContent OpenDocument(string path, string[] paths, AnimatedImagePanel.DeviceState deviceState)
 		{
-			TraceLine((string)yba(xwr(228410), path));
-			if (!xwf(path))
+			TraceLine((string)ConcatTexts(xwr(228410), path));
+			if (!FileExists(path))
 			{
-				TraceLine((string)yba(xwr(228436), path));
+				TraceLine((string)ConcatTexts(xwr(228436), path));
 				RequestClose((string)xwr(228456));
 				return null;
 			}
@@ -43,16 +43,16 @@ namespace App.Docking4
 			// negative return or a null document both count as failure.
 			if (ProcessImageAt(ref document, path, paths ?? new string[] { path }, 0) < 0 || document == null)
 			{
-				TraceLine((string)yba(xwr(228484), path));
+				TraceLine((string)ConcatTexts(xwr(228484), path));
 				ReportShutdown((string)xwr(228518), 2);
 				return null;
 			}
 
-			TraceLine((string)yba(xwr(228552), path));
+			TraceLine((string)ConcatTexts(xwr(228552), path));
 			ShowDocumentWithCallback(document, new Action<ImageDockContent>(AddPage));
 			ToggleItemSelection(document);
-			yvr(document, xwr(228596));
-			TraceLine((string)yba(xwr(228654), path));
+			SetIconFromResource(document, xwr(228596));
+			TraceLine((string)ConcatTexts(xwr(228654), path));
 			return document;
 		}
 
@@ -115,7 +115,7 @@ namespace App.Docking4
 			document.Scale = 0.1769f;
 			yuc(document);
 			ygk(document);
-			TraceLine((string)yba(xwr(228688), name));
+			TraceLine((string)ConcatTexts(xwr(228688), name));
 		}
 
 		/// <summary>
@@ -125,51 +125,51 @@ namespace App.Docking4
 		/// </summary>
 		private DockContent CreateDockContent(string persistString)
 		{
-			WriteLog(yba(xwr(228736), persistString ?? xwr(180264)));
+			WriteLog(ConcatTexts(xwr(228736), persistString ?? xwr(180264)));
 			DockContent content = null;
 			try
 			{
-				if (ynf(persistString, typeof(HistogramPanel).ToString()))
+				if (StringsEqual(persistString, typeof(HistogramPanel).ToString()))
 				{
 					if (((WindowSettings)Binder).ShowBorder)
 						content = EnsurePrimaryView();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(PreviewDockContent).ToString()))
+				else if (StringsEqual(persistString, typeof(PreviewDockContent).ToString()))
 				{
 					if (((WindowSettings)Binder).ShowGrid)
 						content = EnsureSecondaryView();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(PropertyGridPanel).ToString()))
+				else if (StringsEqual(persistString, typeof(PropertyGridPanel).ToString()))
 				{
 					if (((WindowSettings)Binder).IsLocked)
 						content = EnsureTextEditor();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(DocumentPanel).ToString()))
+				else if (StringsEqual(persistString, typeof(DocumentPanel).ToString()))
 				{
 					if (((WindowSettings)Binder).ShowStatus)
 						content = GetOrCreateWatcher();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(ToolDockContent).ToString()))
+				else if (StringsEqual(persistString, typeof(ToolDockContent).ToString()))
 				{
 					if (((WindowSettings)Binder).abab)
 						content = EnsureGridView();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(FilterPanel).ToString()))
+				else if (StringsEqual(persistString, typeof(FilterPanel).ToString()))
 				{
 					// These two persisted types are never restored.
 					content = null;
 				}
-				else if (ynf(persistString, typeof(AnimatedImagePanel).ToString()))
+				else if (StringsEqual(persistString, typeof(AnimatedImagePanel).ToString()))
 				{
 					content = null;
 				}
@@ -178,7 +178,7 @@ namespace App.Docking4
 			}
 			finally
 			{
-				WriteLog(ConcatTexts(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
+				WriteLog(ConcatTexts(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : TypeToString(content.GetType())));
 			}
 		}
 
@@ -189,9 +189,9 @@ namespace App.Docking4
 			if (!isIconVisible || isMenuVisible || isToolbarVisible)
 				return;
 
-			// A missing or disposed dock panel, or a target that fails the xwf check, cancels the
+			// A missing or disposed dock panel, or a target that fails the FileExists check, cancels the
 			// pending request instead of leaving it set.
-			if (dockPanel == null || IsControlDisposed(dockPanel) || !xwf(CachedHint))
+			if (dockPanel == null || IsControlDisposed(dockPanel) || !FileExists(CachedHint))
 			{
 				isIconVisible = false;
 				return;
@@ -316,7 +316,7 @@ namespace App.Docking4
 		public bool TryOpenDocumentCore(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, bool reload, out string error)
 		{
 			error = null;
-			if (document == null || !ymc(document))
+			if (document == null || !IsDocumentSelected(document))
 			{
 				error = (string)xwr(229696);
 				return false;
@@ -328,22 +328,22 @@ namespace App.Docking4
 				return false;
 			}
 
-			if (IsNullOrEmptyString(yyg(document)))
+			if (IsNullOrEmptyString(GetDocumentLabel(document)))
 			{
 				error = (string)xwr(229822);
 				return false;
 			}
 
-			if (!xwj(ytk(yyg(document)), xwr(117392), StringComparison.OrdinalIgnoreCase))
+			if (!StringsEqual(GetPathExtension(GetDocumentLabel(document)), xwr(117392), StringComparison.OrdinalIgnoreCase))
 			{
 				error = (string)xwr(229872);
 				return false;
 			}
 
-			request.Make = (string)yyg(document);
+			request.Make = (string)GetDocumentLabel(document);
 			if (!yyw(request.Make, request.CropX, request.Model))
 			{
-				error = (string)yba(request.Make, xwr(229952));
+				error = (string)ConcatTexts(request.Make, xwr(229952));
 				return false;
 			}
 
@@ -353,7 +353,7 @@ namespace App.Docking4
 				// The decode settings are applied to a copy, so the caller's request keeps its
 				// original values while the document gets its own options object.
 				FilterPanel.DecodeRequest options = ImageCodec.CopyState(request, true);
-				options.Make = (string)yyg(document);
+				options.Make = (string)GetDocumentLabel(document);
 				if (IsNullOrEmptyString(options.Model))
 					options.Model = (string)document.ThumbnailSource;
 				// Contrast outside 0..2 is reset to 0, and 0 is also the value that allows
@@ -378,20 +378,20 @@ namespace App.Docking4
 				if (!yyz(document, !reload))
 				{
 					GetToolbarRenderer().CloneState(request, ref GetToolbarRenderer().State);
-					yma(GetToolbarRenderer());
-					yza(GetToolbarRenderer(), GetToolbarRenderer().State);
+					RefreshPanelDisplay(GetToolbarRenderer());
+					RunExport(GetToolbarRenderer(), GetToolbarRenderer().State);
 					GetToolbarRenderer().CloneState(GetToolbarRenderer().State, ref document.Options);
 					SetControlText(document, GetFileName(GetToolbarRenderer().State.Make));
 					SetDocumentFlag(document, true);
 					SetDocumentImage(document, GetPanelImage(GetToolbarRenderer()));
 					SetDocumentOriginal(document, GetPanelImage(GetToolbarRenderer()));
-					yzf(document, yze(GetToolbarRenderer()));
-					yzh(document, yzg(GetToolbarRenderer()));
-					yzj(document, yzi(GetToolbarRenderer()));
+					SetHoverImage(document, GetPanelPreviewBitmap(GetToolbarRenderer()));
+					SetPressedImage(document, GetPanelOverlayBitmap(GetToolbarRenderer()));
+					SetDisabledImage(document, GetPanelMaskBitmap(GetToolbarRenderer()));
 					document.PreviewOwner = GetToolbarRenderer().Output;
 					document.PreviewHost = GetPanelHost(GetToolbarRenderer());
 					document.CurrentMetadata = GetPanelMetadata(GetToolbarRenderer());
-					yzo(document, yzm(GetToolbarRenderer()), yzn(document.Options));
+					SetSourceData(document, GetPanelScaledPixels(GetToolbarRenderer()), ParseSource(document.Options));
 					SetColorCount(document, GetToolbarRenderer().State.ColorCount);
 					SetRawWidth(document, GetToolbarRenderer().State.RawWidth);
 					ApplyRenderer(document, null);

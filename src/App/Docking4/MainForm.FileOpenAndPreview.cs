@@ -176,15 +176,15 @@ namespace App.Docking4
                     GetToolbarRenderer().State.Orientation = 1;
                     GetToolbarRenderer().State.ShutterCount = 1;
                     ParseCommand(path);
-                    yma(GetToolbarRenderer());
+                    RefreshPanelDisplay(GetToolbarRenderer());
                     GetToolbarRenderer().Load(multiple, files);
                     if (ShowDialogCore(GetToolbarRenderer()) == DialogResult.OK)
                     {
-                        ysj(GetToolbarRenderer());
+                        ValidateConfiguration(GetToolbarRenderer());
                         FilterPanel.pgk(ref GetToolbarRenderer().State);
                         applied = true;
                         ApplyFileSettings(path);
-                        if (!zav(GetToolbarRenderer(), true))
+                        if (!TryValidateSource(GetToolbarRenderer(), true))
                         {
                             isCancelled = true;
                             return;
@@ -217,7 +217,7 @@ namespace App.Docking4
                     applied = true;
                     GetToolbarRenderer().State.Make = path;
                     GetToolbarRenderer().State.Model = id;
-                    if (!zav(GetToolbarRenderer(), true))
+                    if (!TryValidateSource(GetToolbarRenderer(), true))
                     {
                         isCancelled = true;
                         return;
@@ -230,7 +230,7 @@ namespace App.Docking4
                 if (GetToolbarRenderer().State.Orientation > 1)
                 {
                     GetToolbarRenderer().State.RawHeight = GetToolbarRenderer().State.RawHeight * GetToolbarRenderer().State.ShutterCount;
-                    pendingFiles = (string[])zaw(GetToolbarRenderer(), GetToolbarRenderer().State);
+                    pendingFiles = (string[])ExportImageFiles(GetToolbarRenderer(), GetToolbarRenderer().State);
                     ProcessFiles(pendingFiles);
                     // A null result forces the dialog on and reopens the same path without files
                     // or options. Only the dialog can break this repeat, by being cancelled or by
@@ -268,7 +268,7 @@ namespace App.Docking4
                     cacheInvalid = false;
                     return;
                 }
-                yza(GetToolbarRenderer(), GetToolbarRenderer().State);
+                RunExport(GetToolbarRenderer(), GetToolbarRenderer().State);
                 if (GetToolbarRenderer().IsSuspended)
                 {
                     string message;
@@ -295,7 +295,7 @@ namespace App.Docking4
                         ShowFormWindow(actionOwner);
                     }
                     message = (string)ConcatTexts(GetToolbarRenderer().LastError, " - ", GetFileName(GetToolbarRenderer().State.Make), ")");
-                    yxx(GetPanelImage(GetToolbarRenderer()), message, GetPngFormat());
+                    SaveImageAs(GetPanelImage(GetToolbarRenderer()), message, GetPngFormat());
                     object progress = ((SetupForm)actionOwner).progressBar;
                     SetProgressValue(progress, GetProgressValue(progress) + 1);
                     object status = ((SetupForm)actionOwner).statusLabel;
@@ -325,17 +325,17 @@ namespace App.Docking4
                 }
                 else if (mode == Rendering4.RenderMode.rotate180)
                 {
-                    bitmap = (System.Drawing.Bitmap)yze(GetToolbarRenderer());
+                    bitmap = (System.Drawing.Bitmap)GetPanelPreviewBitmap(GetToolbarRenderer());
                 }
                 else if (mode == Rendering4.RenderMode.rotate90)
                 {
-                    bitmap = (System.Drawing.Bitmap)yzg(GetToolbarRenderer());
+                    bitmap = (System.Drawing.Bitmap)GetPanelOverlayBitmap(GetToolbarRenderer());
                 }
                 // If the chosen mode gives no bitmap, the first non-null of the three is used. The
                 // exception below is thrown only when all three are null.
                 if (bitmap == null)
                 {
-                    bitmap = (System.Drawing.Bitmap)(GetPanelImage(GetToolbarRenderer()) ?? yze(GetToolbarRenderer()) ?? yzg(GetToolbarRenderer()));
+                    bitmap = (System.Drawing.Bitmap)(GetPanelImage(GetToolbarRenderer()) ?? GetPanelPreviewBitmap(GetToolbarRenderer()) ?? GetPanelOverlayBitmap(GetToolbarRenderer()));
                 }
                 if (bitmap == null)
                 {
@@ -357,22 +357,22 @@ namespace App.Docking4
                 SetDocumentFlag(content, true);
                 SetDocumentImage(content, GetPanelImage(GetToolbarRenderer()));
                 SetDocumentOriginal(content, GetPanelImage(GetToolbarRenderer()));
-                yzf(content, yze(GetToolbarRenderer()));
-                yzj(content, yzi(GetToolbarRenderer()));
-                yzh(content, yzg(GetToolbarRenderer()));
+                SetHoverImage(content, GetPanelPreviewBitmap(GetToolbarRenderer()));
+                SetDisabledImage(content, GetPanelMaskBitmap(GetToolbarRenderer()));
+                SetPressedImage(content, GetPanelOverlayBitmap(GetToolbarRenderer()));
                 content.PreviewOwner = GetToolbarRenderer().Output;
                 content.PreviewHost = GetPanelHost(GetToolbarRenderer());
                 content.CurrentMetadata = GetPanelMetadata(GetToolbarRenderer());
                 // Output is cleared after being handed to the content. This keeps one owner for
                 // it, and the next load does not reuse it.
                 GetToolbarRenderer().Output = null;
-                yuk(content, path);
+                SetDocumentLabel(content, path);
                 SetColorCount(content, GetToolbarRenderer().State.ColorCount);
                 SetRawWidth(content, GetToolbarRenderer().State.RawWidth);
                 // content.Options receives a copy of the state and is passed by ref. LoadContent
                 // later builds its own request from it.
                 GetToolbarRenderer().CloneState(GetToolbarRenderer().State, ref content.Options);
-                yzo(content, yzm(GetToolbarRenderer()), yzn(content.Options));
+                SetSourceData(content, GetPanelScaledPixels(GetToolbarRenderer()), ParseSource(content.Options));
                 LoadContent(content);
                 UpdateRecentInfo(content);
                 cacheInvalid = false;
@@ -387,7 +387,7 @@ namespace App.Docking4
                     if (applied)
                     {
                         replacement.CloneState(replacement.State, ref original.State);
-                        yma(original);
+                        RefreshPanelDisplay(original);
                     }
                     SetToolbarRenderer(original);
                     if (wasVisible && dockPanel != null && !IsControlDisposed(dockPanel))
@@ -418,26 +418,26 @@ namespace App.Docking4
             {
                 return;
             }
-            if (!ymc(content))
+            if (!IsDocumentSelected(content))
             {
                 return;
             }
-            if (IsNullOrEmptyString(yyg(content)))
+            if (IsNullOrEmptyString(GetDocumentLabel(content)))
             {
                 return;
             }
             request = ImageCodec.CopyState(content.Options, true);
-            request.Make = (string)yyg(content);
+            request.Make = (string)GetDocumentLabel(content);
             // Contrast is set to 0 so this single-path request never takes the series route that
             // Contrast 2 triggers when opening a document.
             request.Contrast = 0;
             StackSampler sampler; string error;
-            if (!ResultResolver.TryDispatchResult(request, Rendering5.MatchMode.None, new string[] { (string)yyg(content) }, 1, false, content, out sampler, out error))
+            if (!ResultResolver.TryDispatchResult(request, Rendering5.MatchMode.None, new string[] { (string)GetDocumentLabel(content) }, 1, false, content, out sampler, out error))
             {
                 return;
             }
             AnimationPlayer player = new AnimationPlayer(sampler, 5);
-            zbc(content, player, false);
+            AttachSource(content, player, false);
         }
         /// <summary>
         /// Builds the document on a 1×1 placeholder bitmap, then checks that the first frame reads
@@ -474,7 +474,7 @@ namespace App.Docking4
                 content.ThumbnailSource = id;
                 SetControlText(content, GetFileName(path));
                 SetDocumentFlag(content, true);
-                yuk(content, path);
+                SetDocumentLabel(content, path);
                 SetColorCount(content, request.ColorCount);
                 SetRawWidth(content, request.RawWidth);
                 content.Options = request;
@@ -493,7 +493,7 @@ namespace App.Docking4
                 // The player now owns the sampler. Clearing the local keeps the finally block from
                 // disposing it.
                 sampler = null;
-                zbc(content, player, false);
+                AttachSource(content, player, false);
                 preview = content;
                 return true;
             }
@@ -529,7 +529,7 @@ namespace App.Docking4
             {
                 return;
             }
-            if (!ymc(content))
+            if (!IsDocumentSelected(content))
             {
                 return;
             }
@@ -539,7 +539,7 @@ namespace App.Docking4
                 {
                     return;
                 }
-                if (zbe(source) != hp.ImageKind.Video || zbf(source) != 1)
+                if (GetSourceKind(source) != hp.ImageKind.Video || GetSourceFrameCount(source) != 1)
                 {
                     return;
                 }
@@ -555,7 +555,7 @@ namespace App.Docking4
                 }
                 if (codec.TryValidate(buffer, content, out error))
                 {
-                    yvr(content, "film_2.png");
+                    SetIconFromResource(content, "film_2.png");
                 }
                 return;
             }
@@ -602,17 +602,17 @@ namespace App.Docking4
             }
             // With a size of 1000 and a header value of 200, the difference is 800, and the file
             // passes only if the header's second value is also 800.
-            long difference = size - yvw(header);
-            if (difference != yvx(header))
+            long difference = size - GetPaletteSize(header);
+            if (difference != GetByteCount(header))
             {
-                MessageDialogs.ShowMessage(FormatWithArgs("Sowohl die Zieldatei als auch die zuletzt angezeigte Datei wurden am {0} zwischen {1} und {2} verändert. Die Zieldatei wurde am {3} zuletzt geändert. Größenänderung der Zieldatei: {4} beziehungsweise {5} = {6}.{0}{0}Trotzdem speichern?", new object[] { GetToolbarRenderer().State.RawHeight, GetToolbarRenderer().State.TopMargin, GetToolbarRenderer().State.RawWidth, GetToolbarRenderer().State.Pattern, yvw(header), yvx(header), difference, size }), TranslateText("Datei geändert"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+                MessageDialogs.ShowMessage(FormatWithArgs("Sowohl die Zieldatei als auch die zuletzt angezeigte Datei wurden am {0} zwischen {1} und {2} verändert. Die Zieldatei wurde am {3} zuletzt geändert. Größenänderung der Zieldatei: {4} beziehungsweise {5} = {6}.{0}{0}Trotzdem speichern?", new object[] { GetToolbarRenderer().State.RawHeight, GetToolbarRenderer().State.TopMargin, GetToolbarRenderer().State.RawWidth, GetToolbarRenderer().State.Pattern, GetPaletteSize(header), GetByteCount(header), difference, size }), TranslateText("Datei geändert"), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
                 return false;
             }
             return true;
         }
         private static string FormatTitle(AnimatedImagePanel.DeviceState state, long currentSize, long totalSize)
         {
-            return (string)FormatWithArgs("{0} - {1}px² ({2}), {3} Byte / {4} Byte", new object[] { state.Width, state.Height, zbg(state.Format), currentSize, totalSize });
+            return (string)FormatWithArgs("{0} - {1}px² ({2}), {3} Byte / {4} Byte", new object[] { state.Width, state.Height, ConvertToString(state.Format), currentSize, totalSize });
         }
         /// <summary>
         /// Values 0 to 11 map to fixed German labels. Any other value is shown as its number, so

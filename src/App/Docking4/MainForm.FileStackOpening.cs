@@ -174,7 +174,7 @@ namespace App.Docking4
                 content.Options = ImageCodec.CopyState(request, true);
                 SetColorCount(content, request.ColorCount);
                 SetRawWidth(content, request.RawWidth);
-                yuk(content, files[0]);
+                SetDocumentLabel(content, files[0]);
                 SetControlText(content, yvpn(files, mode));
                 SetDocumentFlag(content, true);
 
@@ -203,7 +203,7 @@ namespace App.Docking4
                     this.ResetState();
                 }
 
-                yvr(content, xwr(221202));
+                SetIconFromResource(content, xwr(221202));
                 ygk(content);
                 this.Activate(content);
                 return true;
@@ -334,7 +334,7 @@ namespace App.Docking4
             content.Options = ImageCodec.CopyState(request, true);
             SetColorCount(content, request.ColorCount);
             SetRawWidth(content, request.RawWidth);
-            yuk(content, files[0]);
+            SetDocumentLabel(content, files[0]);
             SetControlText(content, yvpn(files, MatchMode.Multiple));
             SetDocumentFlag(content, true);
 
@@ -384,7 +384,7 @@ namespace App.Docking4
         {
             pageCount = 0;
             error = null;
-            if (IsNullOrEmptyString(path) || !xwf(path))
+            if (IsNullOrEmptyString(path) || !FileExists(path))
             {
                 error = (string)xwr(221436);
                 return false;
@@ -410,21 +410,21 @@ namespace App.Docking4
             // The header length is removed first, so only the frame data after it is divided into
             // frames. Example: a 1,000,000-byte file with a 1,000-byte header and 99,900-byte
             // frames leaves 999,000 bytes, which is exactly 10 frames.
-            long dataLength = fileLength - yvw(header);
+            long dataLength = fileLength - GetPaletteSize(header);
             // A file holding no more than one frame's worth of data is refused here, with no error
             // text, so the caller falls back instead of showing a message.
-            if (dataLength <= yvx(header))
+            if (dataLength <= GetByteCount(header))
             {
                 return false;
             }
             // A remainder means the file is not a whole number of frames, and it is refused
             // quietly in the same way.
-            if (dataLength % yvx(header) != 0L)
+            if (dataLength % GetByteCount(header) != 0L)
             {
                 return false;
             }
 
-            long pages = dataLength / yvx(header);
+            long pages = dataLength / GetByteCount(header);
             // A single frame is not treated as a multi-page file, so this check and the size check
             // above must both pass before a page count is produced.
             if (pages <= 1L)
@@ -464,7 +464,7 @@ namespace App.Docking4
             content.Options = ImageCodec.CopyState(settings, true);
             SetColorCount(content, settings.ColorCount);
             SetRawWidth(content, settings.RawWidth);
-            yuk(content, path);
+            SetDocumentLabel(content, path);
             SetControlText(content, string.Concat(GetFileName(path), xwr(137094), pageCount.ToString(), xwr(124074)));
             SetDocumentFlag(content, true);
 

@@ -69,9 +69,9 @@ namespace App.Docking4
             if (_va == null) { return; }
             // A document without a file path has no location on disk to show, so nothing is
             // opened.
-            if (!IsNullOrEmptyText(yyg(_va)))
+            if (!IsNullOrEmptyText(GetDocumentLabel(_va)))
             {
-                OpenPath((System.String)yyg(_va));
+                OpenPath((System.String)GetDocumentLabel(_va));
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -95,7 +95,7 @@ namespace App.Docking4
             ImageDockContent? _va = dockPanel == null ? null : GetActiveDocument(dockPanel) as ImageDockContent;
             // Counts as readable only when the active content is an image document with a
             // non-empty file path.
-            return (_va != null) && !IsNullOrEmptyText(yyg(_va));
+            return (_va != null) && !IsNullOrEmptyText(GetDocumentLabel(_va));
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ApplyDocumentTitle(ImageDockContent e)
@@ -105,7 +105,7 @@ namespace App.Docking4
             if (cachedSlot124 == null) { return; }
             // The label acts as a link only when a document with a file path is given; a null
             // document turns the link off.
-            System.Boolean b = (e != null && !IsNullOrEmptyText(yyg(e)));
+            System.Boolean b = (e != null && !IsNullOrEmptyText(GetDocumentLabel(e)));
             // Each property is written only when it differs, so repeated calls with the same
             // document do not cause needless repaints.
             if (IsLabelLink(cachedSlot124) != b) { SetLabelLink(cachedSlot124, b); }
@@ -144,7 +144,7 @@ namespace App.Docking4
                 System.String w0 = (System.String)ResolveFullPath(w);
                 // When the path names an existing file, the shell is started with arguments built
                 // around the full path; otherwise the parent folder is tried.
-                if (xwf(w0))
+                if (FileExists(w0))
                 {
                     System.Diagnostics.ProcessStartInfo f0 = new System.Diagnostics.ProcessStartInfo((System.String)LookupString(238958), (System.String)ConcatTexts(LookupString(238986), w0, LookupString(158534)));
                     // Shell execution lets the command be resolved the way the shell resolves it,
@@ -165,7 +165,7 @@ namespace App.Docking4
             {
                 // Any failure in resolving the path or starting the process is shown as a warning
                 // message instead of propagating out of the handler.
-                MessageDialogs.ShowMessage(yba(ToDisplayString(LookupString(239008)), GetErrorMessage(e)), ToDisplayString(LookupString(239070)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, true);
+                MessageDialogs.ShowMessage(ConcatTexts(ToDisplayString(LookupString(239008)), GetErrorMessage(e)), ToDisplayString(LookupString(239070)), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, true);
             }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

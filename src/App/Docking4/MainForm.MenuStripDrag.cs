@@ -24,7 +24,7 @@ namespace App.Docking4
 				}
 				
 				if (traceEnabled) {
-					TraceLine((string)yba(xwr(194918), e));
+					TraceLine((string)ConcatTexts(xwr(194918), e));
 				}
 			} catch {
 			}

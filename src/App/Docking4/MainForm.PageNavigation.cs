@@ -34,21 +34,21 @@ namespace App.Docking4
 
             if (document == null ||
                 !IsContentSelected(document) ||
-                IsNullOrEmptyText(yyg(document)) ||
+                IsNullOrEmptyText(GetDocumentLabel(document)) ||
                 GetToolbarRenderer() == null)
             {
                 WriteLog(FormatArray(LookupString(230092), new object[]
                 {
                     document == null,
                     document != null && IsContentSelected(document),
-                    document == null || IsNullOrEmptyText(yyg(document)),
+                    document == null || IsNullOrEmptyText(GetDocumentLabel(document)),
                     GetToolbarRenderer() == null
                 }));
 
                 return false;
             }
 
-            var extension = (string)ytk(yyg(document));
+            var extension = (string)GetPathExtension(GetDocumentLabel(document));
 
             if (!TextEquals(extension, LookupString(117392), StringComparison.OrdinalIgnoreCase))
             {
@@ -64,7 +64,7 @@ namespace App.Docking4
 
             // The document path is stored in Make, so IsEquivalentItem compares paths by Make,
             // ignoring case.
-            request.Make = (string)yyg(document);
+            request.Make = (string)GetDocumentLabel(document);
 
             // Options are replaced before the decoded check, so an already decoded document still
             // takes the current toolbar settings.

@@ -64,7 +64,7 @@ namespace App.Docking4
                     ((FilterPanel)activeSession).State = panelState;
                     // The panel has to be refreshed after its state is assigned, or it keeps
                     // showing the old values.
-                    yma(activeSession);
+                    RefreshPanelDisplay(activeSession);
                 }
             }
 

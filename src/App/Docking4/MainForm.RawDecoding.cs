@@ -84,7 +84,7 @@ namespace App.Docking4
         /// </summary>
         private static Bitmap LoadImageBitmap(object content, BitmapCacheKey channel)
         {
-            if (content == null || !ymc(content))
+            if (content == null || !IsDocumentSelected(content))
                 return null;
 
             var document = (ImageDockContent)content;
@@ -279,7 +279,7 @@ namespace App.Docking4
                 parts[2] = ResolveString(183658);
                 parts[3] = (content != null && IsLayoutReady(content)).ToString();
                 parts[4] = ResolveString(181062);
-                parts[5] = content == null ? string.Empty : yyg(content);
+                parts[5] = content == null ? string.Empty : GetDocumentLabel(content);
                 WriteLog(string.Concat(parts));
             }
 

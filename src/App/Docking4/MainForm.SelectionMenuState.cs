@@ -23,7 +23,7 @@ namespace App.Docking4
             string key = BuildSelectionKey(element);
             // An ordinal key match means the same content is still shown, so only the checked
             // states are refreshed and the buttons are not rebuilt.
-            if (xwj(cachedSlot104, key, StringComparison.Ordinal))
+            if (StringsEqual(cachedSlot104, key, StringComparison.Ordinal))
             {
                 SyncCheckedStates();
                 return;

@@ -60,7 +60,7 @@ namespace App.Docking4
 			{
 				kind = kinds[index];
 				button = new ToolStripButton();
-				ypn(button, yba(xwr(235402), kind.ToString()));
+				ypn(button, ConcatTexts(xwr(235402), kind.ToString()));
 				ypx(button, ToolStripItemDisplayStyle.None);
 				yqj(button, false);
 				ypq(button, zip(kind));
@@ -174,8 +174,8 @@ namespace App.Docking4
 			// The key starts with one of two prefixes, then may add an options value and a metrics
 			// value, and ends with the comma-separated kinds in their original order. A null
 			// content gives an empty key.
-			ybh(builder, ymc(content) ? xwr(235478) : xwr(235458));
-			if (ymc(content))
+			ybh(builder, IsDocumentSelected(content) ? xwr(235478) : xwr(235458));
+			if (IsDocumentSelected(content))
 			{
 				ybf(ybh(builder, ((int)content.Options.Profile).ToString()), ':');
 			}

@@ -48,7 +48,7 @@ namespace App.Docking4
             bottomAutoHidePane = RenderTileRegion(content, region, mode);
             if (bottomAutoHidePane != null)
             {
-                SetLayerName(bottomAutoHidePane, yyg(content));
+                SetLayerName(bottomAutoHidePane, GetDocumentLabel(content));
             }
             // These fields and bottomAutoHidePane form one cache entry and must always be written
             // together, or a later hit would return a tile for a different key.
@@ -153,7 +153,7 @@ namespace App.Docking4
             {
                 // The layer name is refreshed on every hit so the returned descriptor carries the
                 // content's current name.
-                SetLayerName(content.CurrentMetadata, yyg(content));
+                SetLayerName(content.CurrentMetadata, GetDocumentLabel(content));
                 descriptor = (ImageDescriptor)content.CurrentMetadata;
                 return true;
             }
@@ -178,9 +178,9 @@ namespace App.Docking4
         private static bool TryGetMetadataDescriptor(object content, ImageOptions mode, out ImageDescriptor descriptor)
         {
             descriptor = null;
-            // ymc gates the casts to ImageDockContent below; content that fails it returns false
+            // IsDocumentSelected gates the casts to ImageDockContent below; content that fails it returns false
             // rather than throwing.
-            if (content == null || !ymc(content))
+            if (content == null || !IsDocumentSelected(content))
             {
                 return false;
             }
@@ -200,7 +200,7 @@ namespace App.Docking4
             {
                 return false;
             }
-            SetLayerName(((ImageDockContent)content).CurrentMetadata, yyg(content));
+            SetLayerName(((ImageDockContent)content).CurrentMetadata, GetDocumentLabel(content));
             descriptor = (ImageDescriptor)((ImageDockContent)content).CurrentMetadata;
             return true;
         }
@@ -275,7 +275,7 @@ namespace App.Docking4
                     {
                         return false;
                     }
-                    return ynf(first.Label, second.Label);
+                    return StringsEqual(first.Label, second.Label);
                 case EntryKind.eHistogramData:
                     // Histogram data is compared by sample contents and offsets through
                     // ProcessInputEvent, not by array reference.
@@ -293,11 +293,11 @@ namespace App.Docking4
                         || first.Metrics.Rows != second.Metrics.Rows
                         || first.Metrics.BitDepth != second.Metrics.BitDepth
                         || first.Metrics.Channels != second.Metrics.Channels
-                        || !ynf(first.Metrics.FormatName, second.Metrics.FormatName))
+                        || !StringsEqual(first.Metrics.FormatName, second.Metrics.FormatName))
                     {
                         return false;
                     }
-                    return ynf(first.Metrics.SourceName, second.Metrics.SourceName);
+                    return StringsEqual(first.Metrics.SourceName, second.Metrics.SourceName);
                 default:
                     return false;
             }

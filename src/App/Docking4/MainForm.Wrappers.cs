@@ -67,7 +67,7 @@ namespace App.Docking4
         internal static void RefreshForm(object form) => ((Form)form).Refresh();
         // Each image of a batch of raw files is saved as it is counted.
         internal static object GetPngFormat() => System.Drawing.Imaging.ImageFormat.Png;
-        internal static void yxx(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
+        internal static void SaveImageAs(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
 
         /// <summary>The cursor shows the work in progress until EndWork.</summary>
         private void BeginWork() => Cursor.Current = Cursors.WaitCursor;
@@ -75,37 +75,37 @@ namespace App.Docking4
         private void EndWork() => Cursor.Current = Cursors.Default;
 
         // The raw-open dialog (FilterPanel) and what a document takes over from it.
-        internal static bool zav(object panel, bool showErrors) => ((FilterPanel)panel).TryValidateSource(showErrors);
-        internal static object zaw(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
-        internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
-        internal static void yma(object panel) => ((FilterPanel)panel).RefreshDisplay2();
-        internal static int ysj(object panel) => ((FilterPanel)panel).ValidateConfiguration();
+        internal static bool TryValidateSource(object panel, bool showErrors) => ((FilterPanel)panel).TryValidateSource(showErrors);
+        internal static object ExportImageFiles(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
+        internal static void RunExport(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
+        internal static void RefreshPanelDisplay(object panel) => ((FilterPanel)panel).RefreshDisplay2();
+        internal static int ValidateConfiguration(object panel) => ((FilterPanel)panel).ValidateConfiguration();
         internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.OverlayBitmap : ((AnimatedImagePanel)panel).Image;
-        internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
-        internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
-        internal static object yzi(object panel) => ((FilterPanel)panel).MaskBitmap;
+        internal static object GetPanelPreviewBitmap(object panel) => ((FilterPanel)panel).PreviewBitmap;
+        internal static object GetPanelOverlayBitmap(object panel) => ((FilterPanel)panel).OverlayBitmap;
+        internal static object GetPanelMaskBitmap(object panel) => ((FilterPanel)panel).MaskBitmap;
         internal static object GetPanelHost(object panel) => ((FilterPanel)panel).PixelData;
         internal static object GetPanelMetadata(object panel) => ((FilterPanel)panel).ColorTable;
-        internal static object yzm(object panel) => ((FilterPanel)panel).ScaledPixels;
-        internal static object yzn(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
+        internal static object GetPanelScaledPixels(object panel) => ((FilterPanel)panel).ScaledPixels;
+        internal static object ParseSource(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
         internal static void SetDocumentImage(object content, object image) => ((ImageDockContent)content).NormalImage((Bitmap)image);
         internal static void SetContentImage(object content, object image) => ((ImageDockContent)content).Image = (Image)image;
         internal static void SetDocumentOriginal(object content, object image) => ((ImageDockContent)content).SourceImage = image;
-        internal static void yzf(object content, object image) => ((ImageDockContent)content).HoverImage((Bitmap)image);
-        internal static void yzj(object content, object image) => ((ImageDockContent)content).DisabledImage((Bitmap)image);
-        internal static void yzh(object content, object image) => ((ImageDockContent)content).PressedImage((Bitmap)image);
+        internal static void SetHoverImage(object content, object image) => ((ImageDockContent)content).HoverImage((Bitmap)image);
+        internal static void SetDisabledImage(object content, object image) => ((ImageDockContent)content).DisabledImage((Bitmap)image);
+        internal static void SetPressedImage(object content, object image) => ((ImageDockContent)content).PressedImage((Bitmap)image);
         /// <summary>the document takes the decoded samples; it describes them itself from its Options</summary>
-        internal static void yzo(object content, object pixels, object descriptor) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
+        internal static void SetSourceData(object content, object pixels, object descriptor) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
         internal static void SetDocumentFlag(object content, bool value) => ((ImageDockContent)content).IsSelected(value);
         internal static void SetColorCount(object content, int count) => ((ImageDockContent)content).Index(count);
         internal static void SetRawWidth(object content, int width) => ((ImageDockContent)content).Rows(width);
-        internal static void yuk(object content, object path) => ((ImageDockContent)content).SetLabel((string)path);
-        internal static string yyg(object content) => ((ImageDockContent)content).GetLabel();
-        internal static bool ymc(object content) => ((ImageDockContent)content).IsSelected();
-        internal static void zbc(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
+        internal static void SetDocumentLabel(object content, object path) => ((ImageDockContent)content).SetLabel((string)path);
+        internal static string GetDocumentLabel(object content) => ((ImageDockContent)content).GetLabel();
+        internal static bool IsDocumentSelected(object content) => ((ImageDockContent)content).IsSelected();
+        internal static void AttachSource(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
 
         /// <summary>Shows one of the program's own images (by resource name) as the document's icon.</summary>
-        internal static void yvr(object content, object name)
+        internal static void SetIconFromResource(object content, object name)
         {
             Bitmap image = PixelScope.Properties.Resources.ResourceManager.GetObject((string)name) as Bitmap;
             if (image != null)
@@ -114,11 +114,11 @@ namespace App.Docking4
             }
         }
 
-        internal static hp.ImageKind zbe(object source) => ((hu.FrameSource)source).Kind;
-        internal static int zbf(object source) => ((hu.FrameSource)source).FrameCount;
-        internal static int yvw(object header) => ((Imaging7.ImageHeader)header).GetPaletteSize();
-        internal static int yvx(object header) => ((Imaging7.ImageHeader)header).GetByteCount();
-        internal static object zbg(object value) => Convert.ToString(value);
+        internal static hp.ImageKind GetSourceKind(object source) => ((hu.FrameSource)source).Kind;
+        internal static int GetSourceFrameCount(object source) => ((hu.FrameSource)source).FrameCount;
+        internal static int GetPaletteSize(object header) => ((Imaging7.ImageHeader)header).GetPaletteSize();
+        internal static int GetByteCount(object header) => ((Imaging7.ImageHeader)header).GetByteCount();
+        internal static object ConvertToString(object value) => Convert.ToString(value);
 
         /// <summary>Applies the settings a series of files shares, once its first file was accepted.</summary>
         private void LoadOptions(FormOptions options)
@@ -140,12 +140,12 @@ namespace App.Docking4
         }
 
         internal static string xwr(int id) => ResourceStrings.GetString(id);
-        internal static string yba(object a, object b) => string.Concat((string)a, (string)b);
-        internal static bool xwf(object path) => File.Exists((string)path);
-        internal static bool ynf(object a, object b) => string.Equals((string)a, (string)b);
-        internal static bool xwj(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
-        internal static string ygh(Type type) => type.ToString();
-        internal static string ytk(object path) => Path.GetExtension((string)path);
+        internal static string ConcatTexts(object a, object b) => string.Concat((string)a, (string)b);
+        internal static bool FileExists(object path) => File.Exists((string)path);
+        internal static bool StringsEqual(object a, object b) => string.Equals((string)a, (string)b);
+        internal static bool StringsEqual(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
+        internal static string TypeToString(Type type) => type.ToString();
+        internal static string GetPathExtension(object path) => Path.GetExtension((string)path);
         internal static Color yya() => SystemColors.AppWorkspace;
         internal static long yyt(long start) => (Stopwatch.GetTimestamp() - start) * 1000 / Stopwatch.Frequency;
         internal static string yyu(object format, object value) => string.Format((string)format, value);
@@ -467,7 +467,7 @@ namespace App.Docking4
                 return new BitmapCacheKey[0];
             if (HasOverlay(content))
                 return new[] { BitmapCacheKey.SplitLeft, BitmapCacheKey.SplitTop, BitmapCacheKey.SplitRight, BitmapCacheKey.SplitBottom, BitmapCacheKey.Difference, BitmapCacheKey.Blend };
-            if (ymc(content))
+            if (IsDocumentSelected(content))
                 return new[] { BitmapCacheKey.Bayer, BitmapCacheKey.Plane0, BitmapCacheKey.Plane1, BitmapCacheKey.Plane2, BitmapCacheKey.Plane3 };
             Image image = GetDisplayedImage(content) as Image;
             if (image != null && (image.PixelFormat == PixelFormat.Format8bppIndexed || image.PixelFormat == PixelFormat.Format16bppGrayScale))
