@@ -324,7 +324,7 @@ namespace App.Docking4
                 this.ActivateContents(batch.list);
                 // The last content in the list, the most recent one, is given the final
                 // activation.
-                yjv(batch.list[count - 1]);
+                ActivateDockContent(batch.list[count - 1]);
                 for (var index = 0; index < count; index++)
                     {
                         SetEngineAutoRefresh(batch.list[index], engineStates[index]);
@@ -390,7 +390,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yjv(batch.list[count - 1]);
+                ActivateDockContent(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally
@@ -447,7 +447,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yjv(batch.list[count - 1]);
+                ActivateDockContent(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally

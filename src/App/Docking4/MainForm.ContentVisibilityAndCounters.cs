@@ -35,9 +35,9 @@ namespace App.Docking4
                     continue;
                 }
 
-                // Only contents flagged by yjz with a yvf value that passes zev get their zoom
+                // Only contents flagged by HasFrameSource with a yvf value that passes zev get their zoom
                 // reset; e is never reset, and a null e means every qualifying content is reset.
-                if (yjz(o) == false)
+                if (HasFrameSource(o) == false)
                     continue;
                 if (o == e)
                     continue;
@@ -317,7 +317,7 @@ namespace App.Docking4
                     continue;
                 }
 
-                if (yjz(o) == false)
+                if (HasFrameSource(o) == false)
                     continue;
                 if (o == e)
                     continue;
@@ -349,7 +349,7 @@ namespace App.Docking4
                     continue;
                 }
 
-                if (yjz(o) == false)
+                if (HasFrameSource(o) == false)
                     continue;
                 if (yvf(o) == null)
                     continue;
@@ -385,7 +385,7 @@ namespace App.Docking4
                     continue;
                 }
 
-                if (yjz(o) == false)
+                if (HasFrameSource(o) == false)
                     continue;
                 if (yvf(o) == null)
                     continue;

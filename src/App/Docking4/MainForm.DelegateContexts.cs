@@ -123,7 +123,7 @@ namespace App.Docking4
                 }
                 else
                 {
-                    xek();
+                    DoApplicationEvents();
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace App.Docking4
 			// The device state goes on the dock theme before any image is processed, so the new
 			// document picks it up.
 			GetDockTheme().Device = deviceState;
-			yxz(GetDockTheme(), null);
+			SetActiveItem(GetDockTheme(), null);
 
 			ImageDockContent document = null;
 			// When no path list is given, the single path is wrapped in a one-element array; a
@@ -98,7 +98,7 @@ namespace App.Docking4
 			Graphics graphics = (Graphics)CreateGraphicsFromImage(bitmap);
 			try
 			{
-				ClearGraphics(graphics, yya());
+				ClearGraphics(graphics, GetAppWorkspaceColor());
 			}
 			finally
 			{
@@ -113,8 +113,8 @@ namespace App.Docking4
 			SubscribeDocumentEvents(document);
 			// A fixed starting scale is set after the document is docked and its events are wired.
 			document.Scale = 0.1769f;
-			yuc(document);
-			ygk(document);
+			CenterImage(document);
+			InvalidateDocument(document);
 			TraceLine((string)ConcatTexts(xwr(228688), name));
 		}
 
@@ -237,11 +237,11 @@ namespace App.Docking4
 
 		private void SubscribeDocumentEvents(ImageDockContent document)
 		{
-			yyb(document, new EventHandler(OnContentDocked));
-			yyc(document, new EventHandler(OnContentClosed));
-			yyd(document, new ImageDockContent.ChangeHandler(HandlePointer));
-			yye(document, new ImageDockContent.ChangeHandler(OnContentDragged));
-			yyf(document, new ImageDockContent.ChangeHandler(SetBoundsText));
+			AddDocumentDocked(document, new EventHandler(OnContentDocked));
+			AddDocumentResized(document, new EventHandler(OnContentClosed));
+			AddDocumentActivated(document, new ImageDockContent.ChangeHandler(HandlePointer));
+			AddDocumentStateChanged(document, new ImageDockContent.ChangeHandler(OnContentDragged));
+			AddDocumentClosing(document, new ImageDockContent.ChangeHandler(SetBoundsText));
 		}
 
 		private void UnsubscribeDocumentEvents(ImageDockContent document)
@@ -273,7 +273,7 @@ namespace App.Docking4
 		private void RunWithBusyState(Action action)
 		{
 			BeginWork();
-			yyp();
+			SuspendDockLayout();
 			try
 			{
 				action();
@@ -281,7 +281,7 @@ namespace App.Docking4
 			finally
 			{
 				EndWork();
-				yyr();
+				ResumeDockLayout();
 			}
 		}
 
@@ -289,23 +289,23 @@ namespace App.Docking4
 		{
 			long start = GetTimestamp();
 			bool pending;
-			// Three outcomes are logged with elapsed time; only the pending case runs xek and logs
+			// Three outcomes are logged with elapsed time; only the pending case runs DoApplicationEvents and logs
 			// a second timing after it.
 			if (ProcessPageState(out pending))
 			{
-				WriteLog(yyu(xwr(229588), (object)yyt(start)));
+				WriteLog(FormatWithValue(xwr(229588), (object)ElapsedMilliseconds(start)));
 				return;
 			}
 
 			if (!pending)
 			{
-				WriteLog(yyu(xwr(229214), (object)yyt(start)));
+				WriteLog(FormatWithValue(xwr(229214), (object)ElapsedMilliseconds(start)));
 				return;
 			}
 
-			WriteLog(yyu(xwr(229334), (object)yyt(start)));
-			xek();
-			WriteLog(yyu(xwr(229468), (object)yyt(start)));
+			WriteLog(FormatWithValue(xwr(229334), (object)ElapsedMilliseconds(start)));
+			DoApplicationEvents();
+			WriteLog(FormatWithValue(xwr(229468), (object)ElapsedMilliseconds(start)));
 		}
 
 		public bool TryOpenDocument(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, out string error)
@@ -341,7 +341,7 @@ namespace App.Docking4
 			}
 
 			request.Make = (string)GetDocumentLabel(document);
-			if (!yyw(request.Make, request.CropX, request.Model))
+			if (!IsFileLongerThan(request.Make, request.CropX, request.Model))
 			{
 				error = (string)ConcatTexts(request.Make, xwr(229952));
 				return false;
@@ -366,16 +366,16 @@ namespace App.Docking4
 				SetDocumentFlag(document, true);
 				SetColorCount(document, options.ColorCount);
 				SetRawWidth(document, options.RawWidth);
-				yyx(document);
-				yyy(document);
+				ResetDirty(document);
+				ClearPendingFlags(document);
 
-				if (!yjz(document) && options.Contrast == 0)
+				if (!HasFrameSource(document) && options.Contrast == 0)
 					LoadContent(document);
 
-				// When yyz returns false, the toolbar renderer state is rebuilt from the request
+				// When TryQueueLoad returns false, the toolbar renderer state is rebuilt from the request
 				// and then copied back into the document options, so after this block
 				// document.Options reflects the renderer rather than the copy made above.
-				if (!yyz(document, !reload))
+				if (!TryQueueLoad(document, !reload))
 				{
 					GetToolbarRenderer().CloneState(request, ref GetToolbarRenderer().State);
 					RefreshPanelDisplay(GetToolbarRenderer());
@@ -407,9 +407,9 @@ namespace App.Docking4
 				}
 
 				RefreshDocument(document);
-				yym(document);
+				UpdateDocumentState(document);
 				if (activate)
-					yjv(document);
+					ActivateDockContent(document);
 				result = true;
 			}
 			catch (ApplicationException ex)

@@ -204,7 +204,7 @@ namespace App.Docking4
                 }
 
                 SetIconFromResource(content, xwr(221202));
-                ygk(content);
+                InvalidateDocument(content);
                 this.Activate(content);
                 return true;
             }
@@ -240,7 +240,7 @@ namespace App.Docking4
             {
                 // The step runs before each read of the log so that the log text can move on
                 // between polls.
-                xek();
+                DoApplicationEvents();
                 string log = (string)yua(content);
                 // A log line is written only when the rendering log text changes, which keeps
                 // repeated polls out of the warning log.

@@ -278,7 +278,7 @@ namespace App.Docking4
                         ration = rc * ration;
                     }
 
-                    yjv((ImageDockContent)documents[zno(width, 0, cols - 1)]);
+                    ActivateDockContent((ImageDockContent)documents[zno(width, 0, cols - 1)]);
                     // The last column holds fewer documents than there are rows, so its splits
                     // divide by last instead of rows.
                     var last = len - rows * (cols - 1);
@@ -330,7 +330,7 @@ namespace App.Docking4
 
                 ShowContentsAround(dh.list, dh.list[0]);
                 ActivateContents(dh.list);
-                yjv(dh.list[count - 1]);
+                ActivateDockContent(dh.list[count - 1]);
                 ResolveContents(dh.list);
             }
             finally

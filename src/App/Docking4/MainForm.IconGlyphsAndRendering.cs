@@ -268,16 +268,16 @@ namespace App.Docking4
             SetControlVisible(Selection, false);
             // The separator goes just after the export button; without that button it is placed at
             // position 6, capped by the item count.
-            int index = ExportButton != null ? zik(xxo(BottomToolStrip), ExportButton) : -1;
+            int index = ExportButton != null ? IndexOfItem(GetStripItems(BottomToolStrip), ExportButton) : -1;
             if (index >= 0)
             {
                 index++;
             }
             else
             {
-                index = xyn(yet(xxo(BottomToolStrip)), 6);
+                index = xyn(yet(GetStripItems(BottomToolStrip)), 6);
             }
-            zil(xxo(BottomToolStrip), index, Selection);
+            InsertItem(GetStripItems(BottomToolStrip), index, Selection);
             // The new separator is inserted hidden, and the state update keeps it hidden as well,
             // so adding it never makes it appear.
             UpdateMenuState();

@@ -76,7 +76,7 @@ namespace App.Docking4
                 RefreshDocument(document);
                 InvalidateContent(document);
 
-                WriteLog(FormatValue(LookupString(230370), yyt(started)));
+                WriteLog(FormatValue(LookupString(230370), ElapsedMilliseconds(started)));
                 return true;
             }
 
@@ -97,7 +97,7 @@ namespace App.Docking4
             {
                 WriteLog(FormatArray(LookupString(230616), new object[]
                 {
-                    yyt(stepStart),
+                    ElapsedMilliseconds(stepStart),
                     request.Profile,
                     request.Exif,
                     request.RawHeight,
@@ -107,7 +107,7 @@ namespace App.Docking4
                 return false;
             }
 
-            WriteLog(FormatValue(LookupString(230834), yyt(stepStart)));
+            WriteLog(FormatValue(LookupString(230834), ElapsedMilliseconds(stepStart)));
 
             stepStart = GetTimestamp();
 
@@ -119,13 +119,13 @@ namespace App.Docking4
 
             if (!GetToolbarRenderer().TryDecodeFrame(request, (ushort[])GetPixelData(buffer), out result, out error))
             {
-                WriteLog(FormatValues(LookupString(230926), yyt(stepStart), error));
+                WriteLog(FormatValues(LookupString(230926), ElapsedMilliseconds(stepStart), error));
                 return false;
             }
 
             WriteLog(FormatValues(
                 LookupString(231050),
-                yyt(stepStart),
+                ElapsedMilliseconds(stepStart),
                 result == null ? string.Empty : ToDisplayText(GetResultReport(result))));
 
             stepStart = GetTimestamp();
@@ -135,11 +135,11 @@ namespace App.Docking4
 
             if (!GetToolbarRenderer().TryExtractPreview(request, (ushort[])GetPixelData(buffer), out preview, out previewError))
             {
-                WriteLog(FormatValues(LookupString(231146), yyt(stepStart), previewError));
+                WriteLog(FormatValues(LookupString(231146), ElapsedMilliseconds(stepStart), previewError));
                 return false;
             }
 
-            WriteLog(FormatValue(LookupString(231290), yyt(stepStart)));
+            WriteLog(FormatValue(LookupString(231290), ElapsedMilliseconds(stepStart)));
 
             stepStart = GetTimestamp();
 
@@ -162,13 +162,13 @@ namespace App.Docking4
             ApplyLayout(document, ComputeLayout(document));
             RefreshDocument(document);
 
-            WriteLog(FormatValue(LookupString(231384), yyt(stepStart)));
+            WriteLog(FormatValue(LookupString(231384), ElapsedMilliseconds(stepStart)));
 
             stepStart = GetTimestamp();
 
             InvalidateContent(document);
 
-            WriteLog(FormatValues(LookupString(231484), yyt(stepStart), yyt(started)));
+            WriteLog(FormatValues(LookupString(231484), ElapsedMilliseconds(stepStart), ElapsedMilliseconds(started)));
             return true;
         }
 

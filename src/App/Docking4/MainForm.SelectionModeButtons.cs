@@ -19,16 +19,16 @@ namespace App.Docking4
 			
 			// Each button is detached from whatever strip currently owns it before it is disposed,
 			// so the strip keeps no disposed items.
-			for (index = 0; index < zin(buttons); index++)
+			for (index = 0; index < GetButtonCount(buttons); index++)
 			{
 				button = buttons[index];
-				if (zef(button) != null)
+				if (GetItemOwner(button) != null)
 				{
-					zim(xxo(zef(button)), button);
+					RemoveItem(GetStripItems(GetItemOwner(button)), button);
 				}
 				DisposeObject(button);
 			}
-			zio(buttons);
+			ClearButtonList(buttons);
 			// Reset the cached value so it cannot outlive the buttons it was built for.
 			cachedSlot104 = null;
 		}
@@ -45,7 +45,7 @@ namespace App.Docking4
 			ClearButtons();
 			// The mode buttons are placed directly after the Selection item. If Selection is not
 			// on the strip, no buttons are built, and the list stays empty after ClearButtons.
-			insertAt = zik(xxo(BottomToolStrip), Selection);
+			insertAt = IndexOfItem(GetStripItems(BottomToolStrip), Selection);
 			if (insertAt < 0)
 			{
 				return;
@@ -60,9 +60,9 @@ namespace App.Docking4
 			{
 				kind = kinds[index];
 				button = new ToolStripButton();
-				ypn(button, ConcatTexts(xwr(235402), kind.ToString()));
-				ypx(button, ToolStripItemDisplayStyle.None);
-				yqj(button, false);
+				SetItemName(button, ConcatTexts(xwr(235402), kind.ToString()));
+				SetDisplayStyle(button, ToolStripItemDisplayStyle.None);
+				SetItemAutoSize(button, false);
 				ypq(button, zip(kind));
 				ypo(button, new Padding(2, 0, 0, 0));
 				ypp(button, new Padding(0));
@@ -76,7 +76,7 @@ namespace App.Docking4
 				ypt(button, new EventHandler(OnButtonClick));
 				yql(button, new PaintEventHandler(PaintButton));
 				buttons.Add(button);
-				zil(xxo(BottomToolStrip), insertAt, button);
+				InsertItem(GetStripItems(BottomToolStrip), insertAt, button);
 				insertAt++;
 			}
 		}
@@ -90,7 +90,7 @@ namespace App.Docking4
 			
 			content = FindHostContent();
 			activeSlot = ResolveKind(content);
-			for (index = 0; index < zin(buttons); index++)
+			for (index = 0; index < GetButtonCount(buttons); index++)
 			{
 				button = buttons[index];
 				if (ymk(button) is BitmapCacheKey)
@@ -108,7 +108,7 @@ namespace App.Docking4
 			ToolStripButton button;
 			
 			content = FindHostContent();
-			for (index = 0; index < zin(buttons); index++)
+			for (index = 0; index < GetButtonCount(buttons); index++)
 			{
 				button = buttons[index];
 				if (ymk(button) is BitmapCacheKey)

@@ -203,8 +203,8 @@ namespace App.Docking4
         {
             if (e == null)
                 return;
-            yqj(e, false);
-            ypx(e, ToolStripItemDisplayStyle.None);
+            SetItemAutoSize(e, false);
+            SetDisplayStyle(e, ToolStripItemDisplayStyle.None);
             SetItemImage(e, null);
             ypp(e, new Padding(0));
             ypq(e, new Size(24, 24));
@@ -220,8 +220,8 @@ namespace App.Docking4
         {
             if (e == null)
                 return;
-            yqj(e, false);
-            ypx(e, ToolStripItemDisplayStyle.None);
+            SetItemAutoSize(e, false);
+            SetDisplayStyle(e, ToolStripItemDisplayStyle.None);
             SetItemImage(e, null);
             ypo(e, Padding.Empty);
             ypp(e, new Padding(0));

@@ -146,13 +146,13 @@ namespace App.Docking4
         internal static bool StringsEqual(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
         internal static string TypeToString(Type type) => type.ToString();
         internal static string GetPathExtension(object path) => Path.GetExtension((string)path);
-        internal static Color yya() => SystemColors.AppWorkspace;
-        internal static long yyt(long start) => (Stopwatch.GetTimestamp() - start) * 1000 / Stopwatch.Frequency;
-        internal static string yyu(object format, object value) => string.Format((string)format, value);
-        internal static void xek() => Application.DoEvents();
+        internal static Color GetAppWorkspaceColor() => SystemColors.AppWorkspace;
+        internal static long ElapsedMilliseconds(long start) => (Stopwatch.GetTimestamp() - start) * 1000 / Stopwatch.Frequency;
+        internal static string FormatWithValue(object format, object value) => string.Format((string)format, value);
+        internal static void DoApplicationEvents() => Application.DoEvents();
 
         /// <summary>The file holds at least the bytes before the image that its settings skip.</summary>
-        internal static bool yyw(object path, int offset, object name) => File.Exists((string)path) && new FileInfo((string)path).Length > offset;
+        internal static bool IsFileLongerThan(object path, int offset, object name) => File.Exists((string)path) && new FileInfo((string)path).Length > offset;
 
         /// <summary>A licensed feature: true when the licence covers it, else the licence message shows.</summary>
         internal static bool EnsureDockState(object owner, fu.DockState2 state) => Session.SessionGuard.ShowConfirmation(owner, state);
@@ -161,26 +161,26 @@ namespace App.Docking4
 
         private bool IsInDockState(fu.DockState2 state) => EnsureDockState(this, state);
 
-        private void yyp() => ((DockPanel)dockPanel).SuspendLayout(true);
+        private void SuspendDockLayout() => ((DockPanel)dockPanel).SuspendLayout(true);
 
-        private void yyr() => ((DockPanel)dockPanel).ResumeLayout(true, true);
+        private void ResumeDockLayout() => ((DockPanel)dockPanel).ResumeLayout(true, true);
 
         internal static void SetContentText(object content, object text) => ((DockContent)content).Text = (string)text;
         internal static void AddDockStateChangedHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged += handler;
         internal static void AddSettingsChangedHandler(object content, EventHandler handler) => ((DockContent)content).VisibleChanged += handler;
-        internal static void yxz(object panel, object files) => ((AnimatedImagePanel)panel).SetActiveItem((string[])files);
+        internal static void SetActiveItem(object panel, object files) => ((AnimatedImagePanel)panel).SetActiveItem((string[])files);
 
         // A document's own events, subscribed when it opens and removed when it closes.
-        internal static void yyb(object document, EventHandler handler) => ((DockContent)document).DockStateChanged += handler;
+        internal static void AddDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged += handler;
         internal static void RemoveDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged -= handler;
-        internal static void yyc(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
+        internal static void AddDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
         internal static void RemoveDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).RemoveResized(handler);
         // The pointer handler follows the drawn selection; the preview's hover (OnContentDragged) the cell under the mouse.
-        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
+        internal static void AddDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
         internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
-        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
+        internal static void AddDocumentStateChanged(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
         internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
-        internal static void yyf(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
+        internal static void AddDocumentClosing(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
         internal static void RemoveDocumentPosition(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveClosing(handler);
 
         /// <summary>A document with several layers was activated: menus and toolbar follow it.</summary>
@@ -195,14 +195,14 @@ namespace App.Docking4
             else
                 ((Form)document).Activate();
         }
-        internal static void yuc(object document) => ((ImageDockContent)document).CenterImage();
-        internal static void ygk(object document) => ((Control)document).Invalidate();
-        internal static void yyx(object document) => ((ImageDockContent)document).ResetDirty();
-        internal static void yyy(object document) => ((ImageDockContent)document).ClearPendingFlags();
-        internal static bool yjz(object document) => ((ImageDockContent)document).FrameSource != null;
-        internal static bool yyz(object document, bool useCache) => ((ImageDockContent)document).TryQueueLoad(false, null);
-        internal static void yym(object document) => ((ImageDockContent)document).UpdateState();
-        internal static void yjv(object document) => ((DockContent)document).Activate();
+        internal static void CenterImage(object document) => ((ImageDockContent)document).CenterImage();
+        internal static void InvalidateDocument(object document) => ((Control)document).Invalidate();
+        internal static void ResetDirty(object document) => ((ImageDockContent)document).ResetDirty();
+        internal static void ClearPendingFlags(object document) => ((ImageDockContent)document).ClearPendingFlags();
+        internal static bool HasFrameSource(object document) => ((ImageDockContent)document).FrameSource != null;
+        internal static bool TryQueueLoad(object document, bool useCache) => ((ImageDockContent)document).TryQueueLoad(false, null);
+        internal static void UpdateDocumentState(object document) => ((ImageDockContent)document).UpdateState();
+        internal static void ActivateDockContent(object document) => ((DockContent)document).Activate();
         internal static void ApplyRenderer(object document, object renderer) => ((ImageDockContent)document).ActiveImage((Bitmap)renderer);
         internal static object GetDefaultRenderer(object document) => ((ImageDockContent)document).NormalImage();
         internal static object GetPrimaryRenderer(object document) => ((ImageDockContent)document).HoverImage();
@@ -386,16 +386,16 @@ namespace App.Docking4
         internal static void BeginInvokeAction(object control, Action action) => ((Control)control).BeginInvoke(action);
 
         // The view buttons of the bottom tool strip (one a BitmapCacheKey).
-        internal static int zin(List<ToolStripButton> list) => list.Count;
-        internal static void zio(List<ToolStripButton> list) => list.Clear();
-        internal static object zef(object item) => ((ToolStripItem)item).Owner;
-        internal static ToolStripItemCollection xxo(object strip) => ((ToolStrip)strip).Items;
-        internal static void zim(ToolStripItemCollection items, object item) => items.Remove((ToolStripItem)item);
-        internal static int zik(ToolStripItemCollection items, object item) => items.IndexOf((ToolStripItem)item);
-        internal static void zil(ToolStripItemCollection items, int index, object item) => items.Insert(index, (ToolStripItem)item);
-        internal static void ypn(object item, object name) => ((ToolStripItem)item).Name = (string)name;
-        internal static void ypx(object item, ToolStripItemDisplayStyle style) => ((ToolStripItem)item).DisplayStyle = style;
-        internal static void yqj(object item, bool autoSize) => ((ToolStripItem)item).AutoSize = autoSize;
+        internal static int GetButtonCount(List<ToolStripButton> list) => list.Count;
+        internal static void ClearButtonList(List<ToolStripButton> list) => list.Clear();
+        internal static object GetItemOwner(object item) => ((ToolStripItem)item).Owner;
+        internal static ToolStripItemCollection GetStripItems(object strip) => ((ToolStrip)strip).Items;
+        internal static void RemoveItem(ToolStripItemCollection items, object item) => items.Remove((ToolStripItem)item);
+        internal static int IndexOfItem(ToolStripItemCollection items, object item) => items.IndexOf((ToolStripItem)item);
+        internal static void InsertItem(ToolStripItemCollection items, int index, object item) => items.Insert(index, (ToolStripItem)item);
+        internal static void SetItemName(object item, object name) => ((ToolStripItem)item).Name = (string)name;
+        internal static void SetDisplayStyle(object item, ToolStripItemDisplayStyle style) => ((ToolStripItem)item).DisplayStyle = style;
+        internal static void SetItemAutoSize(object item, bool autoSize) => ((ToolStripItem)item).AutoSize = autoSize;
         internal static void ypq(object item, Size size) => ((ToolStripItem)item).Size = size;
         internal static void ypo(object item, Padding margin) => ((ToolStripItem)item).Margin = margin;
         internal static void ypp(object item, Padding padding) => ((ToolStripItem)item).Padding = padding;
