@@ -161,14 +161,14 @@ namespace App.Docking4
 			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
-			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.Contrast));
+			int modeValue = isSequence ? (int)yxb(clip) : Max(0, xyn(2, content.Options.Contrast));
 			MatchMode mode = (MatchMode)modeValue;
 			string[] paths = null;
 			int frameIndex = 0;
 			if (isSequence)
 			{
 				paths = (string[])zcy(clip);
-				frameIndex = xyl(0, GetPageIndex(clip));
+				frameIndex = Max(0, GetPageIndex(clip));
 			}
 			// If the sequence gives no paths, the single path from the options is used. If that is
 			// also empty, nothing is read.

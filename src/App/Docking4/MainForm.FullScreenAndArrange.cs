@@ -140,7 +140,7 @@ namespace App.Docking4
             if (cachedSlot132 == null)
                 return;
             SetItemImage(cachedSlot132, allowResize ? DefaultLayout : DefaultIcon);
-            ymj(cachedSlot132, allowResize ? Translate(xwr(1812)) : Translate(xwr(2058)));
+            SetToolTipText(cachedSlot132, allowResize ? Translate(xwr(1812)) : Translate(xwr(2058)));
         }
         private void ToggleFullScreen(object sender, EventArgs e)
         {

@@ -169,7 +169,7 @@ namespace App.Docking4
             Bitmap bitmap = new Bitmap(24, 24, PixelFormat.Format32bppArgb);
             using (Graphics canvas = (Graphics)CreateGraphicsFromImage(bitmap))
             {
-                yna(canvas, SmoothingMode.AntiAlias);
+                ApplySmoothingMode(canvas, SmoothingMode.AntiAlias);
                 // Half-pixel offset puts fractional grid coordinates on pixel centers and keeps
                 // thin strokes sharp.
                 canvas.PixelOffsetMode = PixelOffsetMode.Half;
@@ -264,7 +264,7 @@ namespace App.Docking4
             if (BottomToolStrip == null) { return; }
             if (Selection != null) { return; }
             Selection = new ToolStripSeparator();
-            ypv(Selection, ToolStripItemAlignment.Right);
+            SetItemAlignment(Selection, ToolStripItemAlignment.Right);
             SetControlVisible(Selection, false);
             // The separator goes just after the export button; without that button it is placed at
             // position 6, capped by the item count.

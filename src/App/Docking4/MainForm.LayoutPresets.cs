@@ -209,7 +209,7 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void ToggleVisibility(object sender, EventArgs e)
 		{
-			SetLayoutVisible(!zgh(cachedSlot119));
+			SetLayoutVisible(!IsItemChecked(cachedSlot119));
 		}
 
 		[MethodImpl(MethodImplOptions.NoInlining)]

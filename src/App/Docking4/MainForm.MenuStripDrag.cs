@@ -377,8 +377,8 @@ namespace App.Docking4
 
 			// The threshold is half the size from ybs in each axis, never below 1; for example a
 			// 4x4 size gives 2 pixels horizontally and vertically.
-			int num3 = xyl(1, size.Width / 2);
-			int num4 = xyl(1, size.Height / 2);
+			int num3 = Max(1, size.Width / 2);
+			int num4 = Max(1, size.Height / 2);
 
 			if (num >= num3)
 			{

@@ -287,7 +287,7 @@ namespace App.Docking4
             SetItemText(LastButton, Translate(GetString(2394)));
             // The caption depends on whether the show-labels button's tag is the full-screen icon.
             // A missing or non-IconKind tag counts as false.
-            UpdateCaption(ymk(ShowLabelsButton) is IconKind && (IconKind)ymk(ShowLabelsButton) == IconKind.FullScreen);
+            UpdateCaption(GetItemTag(ShowLabelsButton) is IconKind && (IconKind)GetItemTag(ShowLabelsButton) == IconKind.FullScreen);
             SetItemText(CommentButton, Translate(GetString(2474)));
             UpdateFullScreenButton();
             ApplyRoleChanges();

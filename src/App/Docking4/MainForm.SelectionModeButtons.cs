@@ -63,18 +63,18 @@ namespace App.Docking4
 				SetItemName(button, ConcatTexts(xwr(235402), kind.ToString()));
 				SetDisplayStyle(button, ToolStripItemDisplayStyle.None);
 				SetItemAutoSize(button, false);
-				ypq(button, zip(kind));
-				ypo(button, new Padding(2, 0, 0, 0));
-				ypp(button, new Padding(0));
-				ymi(button, ziq(kind));
-				ypu(button, ziq(kind));
-				ymj(button, GetTooltipText(content, kind));
-				yqk(button, kind);
-				yqf(button, false);
-				ypv(button, ToolStripItemAlignment.Right);
-				zdm(button, kind == ResolveKind(content));
-				ypt(button, new EventHandler(OnButtonClick));
-				yql(button, new PaintEventHandler(PaintButton));
+				SetItemSize(button, GetViewButtonSize(kind));
+				SetItemMargin(button, new Padding(2, 0, 0, 0));
+				SetItemPadding(button, new Padding(0));
+				SetButtonText(button, GetViewKindName(kind));
+				SetAccessibleName(button, GetViewKindName(kind));
+				SetToolTipText(button, GetTooltipText(content, kind));
+				SetItemTag(button, kind);
+				SetCheckOnClick(button, false);
+				SetItemAlignment(button, ToolStripItemAlignment.Right);
+				SetButtonChecked(button, kind == ResolveKind(content));
+				AddClickHandler(button, new EventHandler(OnButtonClick));
+				AddItemPaintHandler(button, new PaintEventHandler(PaintButton));
 				buttons.Add(button);
 				InsertItem(GetStripItems(BottomToolStrip), insertAt, button);
 				insertAt++;
@@ -93,9 +93,9 @@ namespace App.Docking4
 			for (index = 0; index < GetButtonCount(buttons); index++)
 			{
 				button = buttons[index];
-				if (ymk(button) is BitmapCacheKey)
+				if (GetItemTag(button) is BitmapCacheKey)
 				{
-					zdm(button, (BitmapCacheKey)ymk(button) == activeSlot);
+					SetButtonChecked(button, (BitmapCacheKey)GetItemTag(button) == activeSlot);
 				}
 			}
 		}
@@ -111,9 +111,9 @@ namespace App.Docking4
 			for (index = 0; index < GetButtonCount(buttons); index++)
 			{
 				button = buttons[index];
-				if (ymk(button) is BitmapCacheKey)
+				if (GetItemTag(button) is BitmapCacheKey)
 				{
-					ymj(button, GetTooltipText(content, (BitmapCacheKey)ymk(button)));
+					SetToolTipText(button, GetTooltipText(content, (BitmapCacheKey)GetItemTag(button)));
 				}
 			}
 		}
@@ -131,7 +131,7 @@ namespace App.Docking4
 			{
 				return;
 			}
-			if (!(ymk(button) is BitmapCacheKey))
+			if (!(GetItemTag(button) is BitmapCacheKey))
 			{
 				return;
 			}
@@ -142,7 +142,7 @@ namespace App.Docking4
 				return;
 			}
 			
-			selected = (BitmapCacheKey)ymk(button);
+			selected = (BitmapCacheKey)GetItemTag(button);
 			current = ResolveKind(content);
 			// Clicking the mode that is already active does nothing, which avoids a needless
 			// refresh.
@@ -174,14 +174,14 @@ namespace App.Docking4
 			// The key starts with one of two prefixes, then may add an options value and a metrics
 			// value, and ends with the comma-separated kinds in their original order. A null
 			// content gives an empty key.
-			ybh(builder, IsDocumentSelected(content) ? xwr(235478) : xwr(235458));
+			AppendText(builder, IsDocumentSelected(content) ? xwr(235478) : xwr(235458));
 			if (IsDocumentSelected(content))
 			{
-				ybf(ybh(builder, ((int)content.Options.Profile).ToString()), ':');
+				AppendCharacter(AppendText(builder, ((int)content.Options.Profile).ToString()), ':');
 			}
 			if (HasMetrics(content))
 			{
-				ybf(ybh(ybh(builder, xwr(235490)), content.Metrics.Format.ToString()), ':');
+				AppendCharacter(AppendText(AppendText(builder, xwr(235490)), content.Metrics.Format.ToString()), ':');
 			}
 			
 			kinds = xno(content);
@@ -189,9 +189,9 @@ namespace App.Docking4
 			{
 				if (index > 0)
 				{
-					ybf(builder, ',');
+					AppendCharacter(builder, ',');
 				}
-				ybh(builder, kinds[index].ToString());
+				AppendText(builder, kinds[index].ToString());
 			}
 			return builder.ToString();
 		}
@@ -214,30 +214,30 @@ namespace App.Docking4
 			{
 				return;
 			}
-			if (!(ymk(button) is BitmapCacheKey))
+			if (!(GetItemTag(button) is BitmapCacheKey))
 			{
 				return;
 			}
 			
-			kind = (BitmapCacheKey)ymk(button);
-			graphics = (Graphics)yaa(args);
-			yna(graphics, SmoothingMode.None);
-			yfs(graphics, PixelOffsetMode.Default);
-			bounds = new Rectangle(0, 0, zgb(button), zgc(button));
+			kind = (BitmapCacheKey)GetItemTag(button);
+			graphics = (Graphics)GetGraphics(args);
+			ApplySmoothingMode(graphics, SmoothingMode.None);
+			ApplyPixelOffsetMode(graphics, PixelOffsetMode.Default);
+			bounds = new Rectangle(0, 0, GetToolItemWidth(button), GetToolItemHeight(button));
 			
 			// Pressed state is checked before selected and checked, so the strongest feedback wins
 			// when several states are true together.
-			if (zgd(button))
+			if (IsItemPressed(button))
 			{
-				backColor = xzd(68, 78, 90);
+				backColor = RgbColor(68, 78, 90);
 			}
-			else if (zgg(button))
+			else if (IsItemSelected(button))
 			{
-				backColor = xzd(78, 88, 100);
+				backColor = RgbColor(78, 88, 100);
 			}
-			else if (zgh(button))
+			else if (IsItemChecked(button))
 			{
-				backColor = xzd(58, 64, 72);
+				backColor = RgbColor(58, 64, 72);
 			}
 			else
 			{
@@ -247,7 +247,7 @@ namespace App.Docking4
 			brush = new SolidBrush(backColor);
 			try
 			{
-				yfy(graphics, brush, bounds);
+				FillRectangle(graphics, brush, bounds);
 			}
 			finally
 			{
@@ -255,17 +255,17 @@ namespace App.Docking4
 			}
 			
 			// Inset by one pixel so the icon stays inside the one-pixel border drawn afterwards.
-			inner = zge(bounds, -1, -1);
+			inner = InflateRectangle(bounds, -1, -1);
 			DrawRoleSegments(graphics, inner, kind);
 			
 			// The width and height are reduced by one because DrawRectangle covers Width+1 by
 			// Height+1 pixels. Without this the right and bottom edges would be clipped. The max
 			// with 1 keeps a zero-size button from producing a negative size.
-			border = new Rectangle(bounds.Left, bounds.Top, xyl(1, bounds.Width - 1), xyl(1, bounds.Height - 1));
-			pen = new Pen(zgd(button) ? xzd(210, 210, 210) : xzd(70, 70, 70));
+			border = new Rectangle(bounds.Left, bounds.Top, Max(1, bounds.Width - 1), Max(1, bounds.Height - 1));
+			pen = new Pen(IsItemPressed(button) ? RgbColor(210, 210, 210) : RgbColor(70, 70, 70));
 			try
 			{
-				zis(graphics, pen, border);
+				DrawRectangle(graphics, pen, border);
 			}
 			finally
 			{
@@ -298,14 +298,14 @@ namespace App.Docking4
 				// RGB icon split into three bands. For example, width 14 gives third 4 and
 				// remainder 2; the first band gets 5, the second 4 and the last 5. The last band
 				// takes whatever is left, so the three together always span the full width.
-				third = xyl(1, bounds.Width / 3);
-				remainder = xyl(0, bounds.Width - third * 3);
+				third = Max(1, bounds.Width / 3);
+				remainder = Max(0, bounds.Width - third * 3);
 				firstWidth = third + (remainder > 0 ? 1 : 0);
 				secondWidth = third;
-				thirdWidth = xyl(1, bounds.Width - firstWidth - secondWidth);
-				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y, firstWidth, bounds.Height), xzd(220, 70, 70));
-				FillRectangle2(graphics, new Rectangle(bounds.X + firstWidth, bounds.Y, secondWidth, bounds.Height), xzd(70, 205, 80));
-				FillRectangle2(graphics, new Rectangle(bounds.X + firstWidth + secondWidth, bounds.Y, thirdWidth, bounds.Height), xzd(90, 130, 235));
+				thirdWidth = Max(1, bounds.Width - firstWidth - secondWidth);
+				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y, firstWidth, bounds.Height), RgbColor(220, 70, 70));
+				FillRectangle2(graphics, new Rectangle(bounds.X + firstWidth, bounds.Y, secondWidth, bounds.Height), RgbColor(70, 205, 80));
+				FillRectangle2(graphics, new Rectangle(bounds.X + firstWidth + secondWidth, bounds.Y, thirdWidth, bounds.Height), RgbColor(90, 130, 235));
 				return;
 			}
 			
@@ -314,12 +314,12 @@ namespace App.Docking4
 				// Bayer icon drawn as a 2x2 grid. The right and bottom cells are measured to
 				// bounds.Right and bounds.Bottom, so an odd width or height gives its extra pixel
 				// to those cells and no gap is left.
-				halfWidth = xyl(1, bounds.Width / 2);
-				halfHeight = xyl(1, bounds.Height / 2);
-				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y, halfWidth, halfHeight), xzd(220, 70, 70));
-				FillRectangle2(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y, bounds.Right - (bounds.X + halfWidth), halfHeight), xzd(155, 220, 115));
-				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y + halfHeight, halfWidth, bounds.Bottom - (bounds.Y + halfHeight)), xzd(95, 210, 185));
-				FillRectangle2(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y + halfHeight, bounds.Right - (bounds.X + halfWidth), bounds.Bottom - (bounds.Y + halfHeight)), xzd(90, 130, 235));
+				halfWidth = Max(1, bounds.Width / 2);
+				halfHeight = Max(1, bounds.Height / 2);
+				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y, halfWidth, halfHeight), RgbColor(220, 70, 70));
+				FillRectangle2(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y, bounds.Right - (bounds.X + halfWidth), halfHeight), RgbColor(155, 220, 115));
+				FillRectangle2(graphics, new Rectangle(bounds.X, bounds.Y + halfHeight, halfWidth, bounds.Bottom - (bounds.Y + halfHeight)), RgbColor(95, 210, 185));
+				FillRectangle2(graphics, new Rectangle(bounds.X + halfWidth, bounds.Y + halfHeight, bounds.Right - (bounds.X + halfWidth), bounds.Bottom - (bounds.Y + halfHeight)), RgbColor(90, 130, 235));
 				return;
 			}
 			
@@ -332,13 +332,13 @@ namespace App.Docking4
 			}
 			
 			// Any other kind is drawn as a single flat colour chosen for that kind.
-			FillRectangle2(graphics, bounds, ziv(kind));
+			FillRectangle2(graphics, bounds, GetViewButtonColor(kind));
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private static void DrawRoleBackground(object graphics, Rectangle bounds, BitmapCacheKey kind)
 		{
-			FillRectangle2(graphics, bounds, ziv(kind));
+			FillRectangle2(graphics, bounds, GetViewButtonColor(kind));
 		}
 		
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -357,7 +357,7 @@ namespace App.Docking4
 				brush = new SolidBrush(color);
 				try
 				{
-					yfy(graphics, brush, bounds);
+					FillRectangle(graphics, brush, bounds);
 				}
 				finally
 				{

@@ -206,9 +206,9 @@ namespace App.Docking4
             SetItemAutoSize(e, false);
             SetDisplayStyle(e, ToolStripItemDisplayStyle.None);
             SetItemImage(e, null);
-            ypp(e, new Padding(0));
-            ypq(e, new Size(24, 24));
-            yqk(e, (object)h);
+            SetItemPadding(e, new Padding(0));
+            SetItemSize(e, new Size(24, 24));
+            SetItemTag(e, (object)h);
             // Removing before adding keeps a single handler when a button is configured more than
             // once.
             RemovePaintHandler(e, new PaintEventHandler(this.PaintButtonFrame));
@@ -223,10 +223,10 @@ namespace App.Docking4
             SetItemAutoSize(e, false);
             SetDisplayStyle(e, ToolStripItemDisplayStyle.None);
             SetItemImage(e, null);
-            ypo(e, Padding.Empty);
-            ypp(e, new Padding(0));
-            ypq(e, new Size(22, 22));
-            yqk(e, (object)h);
+            SetItemMargin(e, Padding.Empty);
+            SetItemPadding(e, new Padding(0));
+            SetItemSize(e, new Size(22, 22));
+            SetItemTag(e, (object)h);
             RemovePaintHandler(e, new PaintEventHandler(DrawToolStripButton));
             AddPaintHandler(e, new PaintEventHandler(DrawToolStripButton));
         }
@@ -238,7 +238,7 @@ namespace App.Docking4
                 return;
             // The active or inactive look is carried only by the icon tag. The checked state is
             // not used.
-            yqk(this.CachedSlot85, (object)(e ? IconKind.ViewModeActive : IconKind.ViewMode));
+            SetItemTag(this.CachedSlot85, (object)(e ? IconKind.ViewModeActive : IconKind.ViewMode));
             InvalidateItem(this.CachedSlot85);
         }
 
@@ -250,8 +250,8 @@ namespace App.Docking4
             // Checked is always cleared, so the label state shows only through the icon tag and
             // tooltip.
             SetItemChecked(this.ShowLabelsButton, false);
-            yqk(this.ShowLabelsButton, (object)(e ? IconKind.ShowLabelsActive : IconKind.ShowLabels));
-            ymj(this.ShowLabelsButton, Translate(e ? LookupString(1674) : LookupString(2606)));
+            SetItemTag(this.ShowLabelsButton, (object)(e ? IconKind.ShowLabelsActive : IconKind.ShowLabels));
+            SetToolTipText(this.ShowLabelsButton, Translate(e ? LookupString(1674) : LookupString(2606)));
             InvalidateItem(this.ShowLabelsButton);
         }
 
@@ -262,20 +262,20 @@ namespace App.Docking4
             if (toolStripButton == null)
                 return;
             // Items without an IconKind tag are left to default painting.
-            if (!(ymk(toolStripButton) is IconKind))
+            if (!(GetItemTag(toolStripButton) is IconKind))
                 return;
-            Graphics graphics1 = (Graphics)yaa(h);
+            Graphics graphics1 = (Graphics)GetGraphics(h);
             SetSmoothingMode(graphics1, SmoothingMode.AntiAlias);
             SetPixelOffsetMode(graphics1, PixelOffsetMode.Half);
             // Width and height minus one keep the frame inside the item bounds. For a 24×24 button
             // this gives a 23×23 rectangle at (0,0).
-            Rectangle rectangle1 = new Rectangle(0, 0, zgb(toolStripButton) - 1, zgc(toolStripButton) - 1);
-            if (zgg(toolStripButton))
+            Rectangle rectangle1 = new Rectangle(0, 0, GetToolItemWidth(toolStripButton) - 1, GetToolItemHeight(toolStripButton) - 1);
+            if (IsItemSelected(toolStripButton))
             {
                 SolidBrush sb = new SolidBrush(ColorFromRgb(68, 78, 90));
                 try
                 {
-                    yfy(graphics1, sb, rectangle1);
+                    FillRectangle(graphics1, sb, rectangle1);
                 }
                 finally
                 {
@@ -285,10 +285,10 @@ namespace App.Docking4
             }
             // The icon is inset by 3 px on each side. For the 23×23 frame this is a 17×17 area at
             // (3,3).
-            Rectangle re = zge(rectangle1, -3, -3);
+            Rectangle re = InflateRectangle(rectangle1, -3, -3);
             // The enabled flag is passed on, so disabled buttons are drawn differently by DrawIcon
             // and not by the frame.
-            DrawIconByKind(graphics1, re, (IconKind)ymk(toolStripButton), IsItemEnabled(toolStripButton));
+            DrawIconByKind(graphics1, re, (IconKind)GetItemTag(toolStripButton), IsItemEnabled(toolStripButton));
         }
     }
 }

@@ -17,11 +17,11 @@ namespace App.Docking4
             Rectangle hostBounds = GetControlBounds((Control)ContentHost);
             Rectangle panelBounds = GetControlBounds((Control)ContentPanel);
             Rectangle toolStripBounds = GetControlBounds((Control)BottomToolStrip);
-            int bottom = xyl(panelBounds.Bottom, toolStripBounds.Bottom);
+            int bottom = Max(panelBounds.Bottom, toolStripBounds.Bottom);
             // The top margin comes from the dock panel's top when it is present. Otherwise it
             // comes from the lower bottom edge of the content panel and the toolbar.
-            layout.Margin = dockBounds.IsEmpty ? xyl(0, bottom) : xyl(0, dockBounds.Top);
-            layout.Padding = !dockBounds.IsEmpty ? xyl(0, size.Height - dockBounds.Bottom) : hostBounds.IsEmpty ? 0 : xyl(0, size.Height - hostBounds.Top);
+            layout.Margin = dockBounds.IsEmpty ? Max(0, bottom) : Max(0, dockBounds.Top);
+            layout.Padding = !dockBounds.IsEmpty ? Max(0, size.Height - dockBounds.Bottom) : hostBounds.IsEmpty ? 0 : Max(0, size.Height - hostBounds.Top);
 
             ImageDockContent document = ResolveActiveDocument();
             Rectangle documentBounds = GetControlBounds(document);
@@ -29,9 +29,9 @@ namespace App.Docking4
             layout.IsLocked = document == null && StatusItem != null && GetControlVisible(StatusItem);
             if (!documentBounds.IsEmpty && documentBounds.Width > 0 && documentBounds.Height > 0)
             {
-                layout.OffsetX = xyl(0, documentBounds.Left);
-                layout.OffsetY = xyl(0, size.Width - documentBounds.Right);
-                layout.Scale = xyl(0, documentBounds.Top - layout.Margin);
+                layout.OffsetX = Max(0, documentBounds.Left);
+                layout.OffsetY = Max(0, size.Width - documentBounds.Right);
+                layout.Scale = Max(0, documentBounds.Top - layout.Margin);
                 Rectangle bounds;
                 Rectangle clientBounds;
                 Size minimumSize;
@@ -47,10 +47,10 @@ namespace App.Docking4
                 }
             }
 
-            int leftWidth = xyl(MeasureLeftItems((ToolStrip)ContentPanel), MeasureLeftItems((ToolStrip)BottomToolStrip));
+            int leftWidth = Max(MeasureLeftItems((ToolStrip)ContentPanel), MeasureLeftItems((ToolStrip)BottomToolStrip));
             // The eight pixels are a gap beyond the widest left-hand toolbar items.
-            layout.Width = xyl(layout.OffsetX, leftWidth + 8);
-            int rightWidth = xyl(GetRightOffset((ToolStrip)ContentPanel, size.Width), GetRightOffset((ToolStrip)BottomToolStrip, size.Width));
+            layout.Width = Max(layout.OffsetX, leftWidth + 8);
+            int rightWidth = Max(GetRightOffset((ToolStrip)ContentPanel, size.Width), GetRightOffset((ToolStrip)BottomToolStrip, size.Width));
 
             Rectangle badges = Rectangle.Empty;
             Rectangle[] badgeBounds = new Rectangle[]
@@ -72,25 +72,25 @@ namespace App.Docking4
             {
                 // Badges and side controls are merged into one rectangle, so the right inset
                 // reaches at least to its left edge.
-                rightWidth = xyl(rightWidth, size.Width - badges.Left);
+                rightWidth = Max(rightWidth, size.Width - badges.Left);
             }
 
-            layout.Height = xyl(layout.OffsetY, rightWidth + 8);
+            layout.Height = Max(layout.OffsetY, rightWidth + 8);
             // Each inset is limited by what the previous one left, so OffsetX + OffsetY and Width
             // + Height stay within size.Width - 1. Likewise, Margin + Padding + Scale stay within
             // size.Height.
-            int maxWidth = xyl(0, size.Width - 1);
+            int maxWidth = Max(0, size.Width - 1);
             layout.Width = xyn(layout.Width, maxWidth);
-            layout.Height = xyn(layout.Height, xyl(0, maxWidth - layout.Width));
+            layout.Height = xyn(layout.Height, Max(0, maxWidth - layout.Width));
             layout.OffsetX = xyn(layout.OffsetX, maxWidth);
-            layout.OffsetY = xyn(layout.OffsetY, xyl(0, maxWidth - layout.OffsetX));
+            layout.OffsetY = xyn(layout.OffsetY, Max(0, maxWidth - layout.OffsetX));
             layout.Margin = xyn(layout.Margin, size.Height);
-            layout.Padding = xyn(layout.Padding, xyl(0, size.Height - layout.Margin));
-            layout.Scale = xyn(layout.Scale, xyl(0, size.Height - layout.Margin - layout.Padding));
-            int freeWidth = xyl(0, size.Width - layout.OffsetX - layout.OffsetY);
+            layout.Padding = xyn(layout.Padding, Max(0, size.Height - layout.Margin));
+            layout.Scale = xyn(layout.Scale, Max(0, size.Height - layout.Margin - layout.Padding));
+            int freeWidth = Max(0, size.Width - layout.OffsetX - layout.OffsetY);
             // Dpi is derived from the free width, bounded by three times Scale with a floor of 36.
             // For example, Scale 20 gives a bound of 60.
-            layout.Dpi = xyn(freeWidth, xyl(36, layout.Scale * 3));
+            layout.Dpi = xyn(freeWidth, Max(36, layout.Scale * 3));
             return layout;
         }
 
@@ -114,9 +114,9 @@ namespace App.Docking4
         {
             // The span is the smaller of the two sizes. start takes up to the whole span and end
             // only what start leaves, so start + end never exceeds span.
-            int span = xyl(0, xyn(available, limit));
-            start = xyl(0, xyn(start, span));
-            end = xyl(0, xyn(end, span - start));
+            int span = Max(0, xyn(available, limit));
+            start = Max(0, xyn(start, span));
+            end = Max(0, xyn(end, span - start));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -151,7 +151,7 @@ namespace App.Docking4
             // edge is kept.
             if (destination.Height > source.Height)
             {
-                int topHeight = xyl(0, source.Height - 1);
+                int topHeight = Max(0, source.Height - 1);
                 yfl(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
                 // The minus one reserves the target's last row for the bottom edge drawn after the
                 // if/else.
@@ -166,7 +166,7 @@ namespace App.Docking4
             }
             else
             {
-                int topHeight = xyl(0, destination.Height - 1);
+                int topHeight = Max(0, destination.Height - 1);
                 yfl(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
             }
             // The bottom edge row is drawn in both branches, so it always lands on the
@@ -185,8 +185,8 @@ namespace App.Docking4
             // The cap is limited so that it never exceeds either width. The body then takes what
             // remains of the narrower of the two, so the right cap stays pinned to
             // destination.Right.
-            int cap = xyl(0, xyn(capWidth, xyn(source.Width, destination.Width)));
-            int bodyWidth = xyn(xyl(0, source.Width - cap), xyl(0, destination.Width - cap));
+            int cap = Max(0, xyn(capWidth, xyn(source.Width, destination.Width)));
+            int bodyWidth = xyn(Max(0, source.Width - cap), Max(0, destination.Width - cap));
             yfl(graphics, image, new Rectangle(destination.X, destination.Y, bodyWidth, height), new Rectangle(source.X, source.Y, bodyWidth, height));
             yfl(graphics, image, new Rectangle(destination.Right - cap, destination.Y, cap, height), new Rectangle(source.Right - cap, source.Y, cap, height));
         }
@@ -241,8 +241,8 @@ namespace App.Docking4
             // The scroll offset is only taken from the document's location when the content is
             // wider than the target. When the content fits, the offset is unused and the content
             // is centred instead.
-            int scrollX = xyn(xyl(0, layout.Location.X), xyl(0, contentWidth - targetArea.Width));
-            int scrollY = xyn(xyl(0, layout.Location.Y), xyl(0, contentHeight - targetArea.Height));
+            int scrollX = xyn(Max(0, layout.Location.X), Max(0, contentWidth - targetArea.Width));
+            int scrollY = xyn(Max(0, layout.Location.Y), Max(0, contentHeight - targetArea.Height));
             // Content larger than the target is shifted back by the scroll offset. Smaller content
             // is centred. For example, a target 300 wide with content 200 wide gives X = 50.
             Rectangle contentRect = new Rectangle(
@@ -282,8 +282,8 @@ namespace App.Docking4
                 yfo(layout.Tag, graphics, frame, content);
             }
 
-            int left = xyl(clientLeft, contentLeft);
-            int top = xyl(clientTop, contentTop);
+            int left = Max(clientLeft, contentLeft);
+            int top = Max(clientTop, contentTop);
             int right = xyn(clientRight, contentRight);
             int bottom = xyn(clientBottom, contentBottom);
             // There is no overlap between the client and content spans, so nothing is drawn.

@@ -396,45 +396,45 @@ namespace App.Docking4
         internal static void SetItemName(object item, object name) => ((ToolStripItem)item).Name = (string)name;
         internal static void SetDisplayStyle(object item, ToolStripItemDisplayStyle style) => ((ToolStripItem)item).DisplayStyle = style;
         internal static void SetItemAutoSize(object item, bool autoSize) => ((ToolStripItem)item).AutoSize = autoSize;
-        internal static void ypq(object item, Size size) => ((ToolStripItem)item).Size = size;
-        internal static void ypo(object item, Padding margin) => ((ToolStripItem)item).Margin = margin;
-        internal static void ypp(object item, Padding padding) => ((ToolStripItem)item).Padding = padding;
-        internal static void ymi(object item, object text) => ((ToolStripItem)item).Text = (string)text;
-        internal static void ypu(object item, object text) => ((ToolStripItem)item).AccessibleName = (string)text;
-        internal static void ymj(object item, object text) => ((ToolStripItem)item).ToolTipText = (string)text;
-        internal static void yqk(object item, object tag) => ((ToolStripItem)item).Tag = tag;
-        internal static object ymk(object item) => ((ToolStripItem)item).Tag;
-        internal static void yqf(object button, bool checkOnClick) => ((ToolStripButton)button).CheckOnClick = checkOnClick;
-        internal static void ypv(object item, ToolStripItemAlignment alignment) => ((ToolStripItem)item).Alignment = alignment;
-        internal static void zdm(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
-        internal static void ypt(object item, EventHandler handler) => ((ToolStripItem)item).Click += handler;
-        internal static void yql(object item, PaintEventHandler handler) => ((ToolStripItem)item).Paint += handler;
-        internal static int zgb(object item) => ((ToolStripItem)item).Width;
-        internal static int zgc(object item) => ((ToolStripItem)item).Height;
-        internal static bool zgd(object item) => ((ToolStripItem)item).Pressed;
-        internal static bool zgg(object item) => ((ToolStripItem)item).Selected;
-        internal static bool zgh(object button) => button is ToolStripMenuItem item ? item.Checked : ((ToolStripButton)button).Checked;
-        internal static object yaa(PaintEventArgs args) => args.Graphics;
-        internal static void yna(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
-        internal static void yfs(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
-        internal static Color xzd(int red, int green, int blue) => Color.FromArgb(red, green, blue);
-        internal static void yfy(object graphics, object brush, Rectangle bounds) => ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
-        internal static void zis(object graphics, object pen, Rectangle bounds) => ((Graphics)graphics).DrawRectangle((Pen)pen, bounds);
-        internal static Rectangle zge(Rectangle bounds, int dx, int dy) => Rectangle.Inflate(bounds, dx, dy);
-        internal static int xyl(int a, int b) => Math.Max(a, b);
-        internal static object ybh(object builder, object text) => ((System.Text.StringBuilder)builder).Append((string)text);
-        internal static object ybf(object builder, char c) => ((System.Text.StringBuilder)builder).Append(c);
+        internal static void SetItemSize(object item, Size size) => ((ToolStripItem)item).Size = size;
+        internal static void SetItemMargin(object item, Padding margin) => ((ToolStripItem)item).Margin = margin;
+        internal static void SetItemPadding(object item, Padding padding) => ((ToolStripItem)item).Padding = padding;
+        internal static void SetButtonText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
+        internal static void SetAccessibleName(object item, object text) => ((ToolStripItem)item).AccessibleName = (string)text;
+        internal static void SetToolTipText(object item, object text) => ((ToolStripItem)item).ToolTipText = (string)text;
+        internal static void SetItemTag(object item, object tag) => ((ToolStripItem)item).Tag = tag;
+        internal static object GetItemTag(object item) => ((ToolStripItem)item).Tag;
+        internal static void SetCheckOnClick(object button, bool checkOnClick) => ((ToolStripButton)button).CheckOnClick = checkOnClick;
+        internal static void SetItemAlignment(object item, ToolStripItemAlignment alignment) => ((ToolStripItem)item).Alignment = alignment;
+        internal static void SetButtonChecked(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
+        internal static void AddClickHandler(object item, EventHandler handler) => ((ToolStripItem)item).Click += handler;
+        internal static void AddItemPaintHandler(object item, PaintEventHandler handler) => ((ToolStripItem)item).Paint += handler;
+        internal static int GetToolItemWidth(object item) => ((ToolStripItem)item).Width;
+        internal static int GetToolItemHeight(object item) => ((ToolStripItem)item).Height;
+        internal static bool IsItemPressed(object item) => ((ToolStripItem)item).Pressed;
+        internal static bool IsItemSelected(object item) => ((ToolStripItem)item).Selected;
+        internal static bool IsItemChecked(object button) => button is ToolStripMenuItem item ? item.Checked : ((ToolStripButton)button).Checked;
+        internal static object GetGraphics(PaintEventArgs args) => args.Graphics;
+        internal static void ApplySmoothingMode(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
+        internal static void ApplyPixelOffsetMode(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
+        internal static Color RgbColor(int red, int green, int blue) => Color.FromArgb(red, green, blue);
+        internal static void FillRectangle(object graphics, object brush, Rectangle bounds) => ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
+        internal static void DrawRectangle(object graphics, object pen, Rectangle bounds) => ((Graphics)graphics).DrawRectangle((Pen)pen, bounds);
+        internal static Rectangle InflateRectangle(Rectangle bounds, int dx, int dy) => Rectangle.Inflate(bounds, dx, dy);
+        internal static int Max(int a, int b) => Math.Max(a, b);
+        internal static object AppendText(object builder, object text) => ((System.Text.StringBuilder)builder).Append((string)text);
+        internal static object AppendCharacter(object builder, char c) => ((System.Text.StringBuilder)builder).Append(c);
 
         /// <summary>Width of a view button: the colour strips of the three-channel views are wider.</summary>
-        internal static Size zip(BitmapCacheKey kind) => kind == BitmapCacheKey.Rgb || kind == BitmapCacheKey.Bayer ? new Size(30, 20) : new Size(20, 20);
+        internal static Size GetViewButtonSize(BitmapCacheKey kind) => kind == BitmapCacheKey.Rgb || kind == BitmapCacheKey.Bayer ? new Size(30, 20) : new Size(20, 20);
 
-        internal static string ziq(BitmapCacheKey kind) => kind.ToString();
+        internal static string GetViewKindName(BitmapCacheKey kind) => kind.ToString();
 
         private string GetTooltipText(ImageDockContent content, BitmapCacheKey kind) =>
             content == null ? kind.ToString() : string.Concat(kind.ToString(), " - ", content.Text);
 
         /// <summary>The colour a single-colour view button is filled with.</summary>
-        internal static Color ziv(BitmapCacheKey kind)
+        internal static Color GetViewButtonColor(BitmapCacheKey kind)
         {
             switch (kind)
             {
