@@ -176,7 +176,7 @@ namespace App.Docking4
                     long length = GetFileLength(new FileInfo(files[index]));
                     if (length != ywq(header))
                     {
-                        error = (string)ybt(new string[] { (string)xwr(222004), (string)GetFileName(files[index]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), length.ToString() });
+                        error = (string)ConcatParts(new string[] { (string)xwr(222004), (string)GetFileName(files[index]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), length.ToString() });
                         return false;
                     }
                 }
@@ -200,7 +200,7 @@ namespace App.Docking4
                     return true;
                 }
 
-                error = (string)ybt(new string[] { (string)xwr(222262), (string)GetFileName(files[0]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
+                error = (string)ConcatParts(new string[] { (string)xwr(222262), (string)GetFileName(files[0]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
                 return false;
             }
 
@@ -209,7 +209,7 @@ namespace App.Docking4
             // length of 3000 gives three frames, while 2500 or 800 is rejected.
             if (fileLength < ywq(header) || fileLength % ywq(header) != 0L)
             {
-                error = (string)ybt(new string[] { (string)xwr(222352), (string)GetFileName(files[0]), (string)xwr(222470), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
+                error = (string)ConcatParts(new string[] { (string)xwr(222352), (string)GetFileName(files[0]), (string)xwr(222470), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
                 return false;
             }
 

@@ -174,7 +174,7 @@ namespace App.Docking4
             if (IsControlDisposed(e))
                 return false;
 
-            if (!GetControlVisible(e) || !ydh(e))
+            if (!GetControlVisible(e) || !IsControlShown(e))
                 return false;
 
             // Contents whose size is 1 pixel or less in either dimension are rejected as float

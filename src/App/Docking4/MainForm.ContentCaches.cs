@@ -65,8 +65,8 @@ namespace App.Docking4
 			// another one.
 			try
 			{
-				string text = (string)xwi(yax(yaw()), xwr(190316));
-				ycd(text, ConcatTexts(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz()));
+				string text = (string)CombinePaths(GetParentDirectory(GetApplicationPath()), xwr(190316));
+				AppendAllText(text, ConcatTexts(CurrentTime().ToString((string)xwr(125708)), xwr(8688), e, NewLineText()));
 			}
 			catch
 			{

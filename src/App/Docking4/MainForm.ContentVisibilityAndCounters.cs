@@ -365,10 +365,10 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void ClearLayoutState()
         {
-            // The auto-hide target goes through xye before the loop, ahead of any content being
+            // The auto-hide target goes through StopTicking before the loop, ahead of any content being
             // removed.
             if (autoHideTarget != null)
-                xye(autoHideTarget);
+                StopTicking(autoHideTarget);
 
             for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {

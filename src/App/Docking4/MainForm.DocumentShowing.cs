@@ -26,7 +26,7 @@ namespace App.Docking4
             // The flag is cleared before any work so a repeat call with the same token does
             // nothing.
             this.deferredQueued = false;
-            if ((this.dockPanel != null) && !IsObjectDisposed(this.dockPanel) && ybw(this.dockPanel))
+            if ((this.dockPanel != null) && !IsObjectDisposed(this.dockPanel) && HasHandle(this.dockPanel))
             {
                 // Message 11 with wParam 1 turns panel redraw back on before the panel is laid out
                 // and repainted.

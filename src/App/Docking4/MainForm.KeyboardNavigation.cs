@@ -390,7 +390,7 @@ namespace App.Docking4
         {
             ActiveDocumentTracker tracker = new ActiveDocumentTracker();
             tracker.owner = this;
-            if (dockPanel == null || IsObjectDisposed(dockPanel) || !ybw(dockPanel))
+            if (dockPanel == null || IsObjectDisposed(dockPanel) || !HasHandle(dockPanel))
             {
                 return;
             }

@@ -17,10 +17,10 @@ namespace App.Docking4
 			}
 
 			try {
-				string h = (string)ConcatTexts(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz());
+				string h = (string)ConcatTexts(CurrentTime().ToString((string)xwr(125708)), xwr(8688), e, NewLineText());
 				if (allowDrag)
 				{
-					ycd(xwi(yax(yaw()), xwr(194878)), h);
+					AppendAllText(CombinePaths(GetParentDirectory(GetApplicationPath()), xwr(194878)), h);
 				}
 				
 				if (traceEnabled) {
@@ -33,14 +33,14 @@ namespace App.Docking4
 		private void MenuMouseDown(object e, MouseEventArgs h)
 		{
 			MenuStrip ms = e as MenuStrip;
-			bool state = IsHitFree(ms, xxz(h));
+			bool state = IsHitFree(ms, GetEventLocation(h));
 			
-			WriteLog((string)ybt(new string[]
+			WriteLog((string)ConcatParts(new string[]
 			{
-				(string)xwr(194938), ydb(h).ToString(), 
-				(string)xwr(194986), ydc(h).ToString(), 
-				(string)xwr(195006), ydd(h).ToString(), 
-				(string)xwr(7648), yde(h).ToString(), 
+				(string)xwr(194938), GetEventButton(h).ToString(), 
+				(string)xwr(194986), GetClickCount(h).ToString(), 
+				(string)xwr(195006), GetEventX(h).ToString(), 
+				(string)xwr(7648), GetEventY(h).ToString(), 
 				(string)xwr(195024), state.ToString()
 			}));
 			
@@ -50,18 +50,18 @@ namespace App.Docking4
 		private void ToolStripMouseDown(object e, MouseEventArgs h)
 		{
 			ToolStrip ts = e as ToolStrip;
-			bool state = IsHitFree(ts, xxz(h));
+			bool state = IsHitFree(ts, GetEventLocation(h));
 			
-			WriteLog((string)ybt(new string[]
+			WriteLog((string)ConcatParts(new string[]
 			{
 				(string)xwr(195042), 
-				ydb(h).ToString(), 
+				GetEventButton(h).ToString(), 
 				(string)xwr(194986), 
-				ydc(h).ToString(), 
+				GetClickCount(h).ToString(), 
 				(string)xwr(195006), 
-				ydd(h).ToString(), 
+				GetEventX(h).ToString(), 
 				(string)xwr(7648), 
-				yde(h).ToString(), 
+				GetEventY(h).ToString(), 
 				(string)xwr(195024), 
 				state.ToString()
 			}));
@@ -76,35 +76,35 @@ namespace App.Docking4
 				e = this;
 			}
 
-			if (ydb(h) != MouseButtons.Left)
+			if (GetEventButton(h) != MouseButtons.Left)
 			{
 				return;
 			}
 			
-			WriteLog((string)ybt(new string[]
+			WriteLog((string)ConcatParts(new string[]
 			{
 				(string)xwr(195096), 
-				(string)ydf(e), 
+				(string)ReadControlName(e), 
 				(string)xwr(194986), 
-				ydc(h).ToString(), 
+				GetClickCount(h).ToString(), 
 				(string)xwr(195162), 
 				i.ToString() 
 			}));
 
-			// ydg in the finally block must always pair with this call, including on every early
+			// UpdateControlNow in the finally block must always pair with this call, including on every early
 			// return below.
-			yaf(this);
+			ActivateForm(this);
 
 			try
 			{
-				bool left = i && ydc(h) == 2; 
+				bool left = i && GetClickCount(h) == 2; 
 				
 				// Single clicks always qualify; a double click qualifies only when the caller
 				// passed true, which the menu path does and the toolbar path does not.
-				if (ydc(h) == 1 | left)
+				if (GetClickCount(h) == 1 | left)
 				{
 					Point pt = GetCursorPosition();
-					Point val = xyi(this, pt);
+					Point val = ScreenToClientPoint(this, pt);
 					captureSource = e;
 					isDragging2 = left;
 
@@ -137,26 +137,26 @@ namespace App.Docking4
 			}
 			finally
 			{
-				ydg(this);
+				UpdateControlNow(this);
 			}
 		}
 
 		private static bool IsHitFree(object e, Point h)
 		{
 			if (e == null) { return false; }
-			return xya(e, h) == null; 
+			return GetStripItemAt(e, h) == null; 
 		}
 
 		private bool IsPointInMenu(MenuStrip e)
 		{
 			if (e == null) { return false; }
 			if (IsControlDisposed(e)) { return false; }
-			if (!ydh(e)) { return false; }
+			if (!IsControlShown(e)) { return false; }
 			if (allowResize) { return false; }
 			if (!IsCoveringScreen()) { return false; }
 
 			Point h = GetCursorPosition();
-			Screen screen = (Screen)ycq(h);
+			Screen screen = (Screen)ScreenFromPoint(h);
 			Rectangle zero = GetScreenBounds(screen);
 
 			if (h.Y < zero.Top) { return false; }
@@ -164,8 +164,8 @@ namespace App.Docking4
 			// when the cursor is pushed against the top edge.
 			if (h.Y > zero.Top + 1) { return false; }
 			
-			Point point = ydi(e, h);
-			Rectangle bounds = xyr(e);
+			Point point = ToClientPoint(e, h);
+			Rectangle bounds = GetClientArea(e);
 			if (!bounds.Contains(point)) { return false; }
 			
 			return IsHitFree(e, point);
@@ -179,9 +179,9 @@ namespace App.Docking4
 			if (!IsCoveringScreen()) { return false; }
 
 			Point cursor = GetCursorPosition();
-			Point point = ydi(e, cursor);
+			Point point = ToClientPoint(e, cursor);
 			
-			WriteLog((string)ybt(new string[]
+			WriteLog((string)ConcatParts(new string[]
 			{
 				(string)xwr(195386),
 				(string)(h ? xwr(195466) : xwr(124864)),
@@ -226,7 +226,7 @@ namespace App.Docking4
 				return false;
 			}
 
-			if (!ycx())
+			if (!IsLeftMouseButtonDown())
 			{
 				return false;
 			}
@@ -255,24 +255,24 @@ namespace App.Docking4
 			if (contextMenu == null)
 			{
 				contextMenu = new Timer();
-				xxm(contextMenu, 10);
-				xxn(contextMenu, new EventHandler(OnPollTick));
+				SetInterval(contextMenu, 10);
+				AddTickHandler(contextMenu, new EventHandler(OnPollTick));
 			}
 
-			xyf(contextMenu);
+			StartTicking(contextMenu);
 		}
 
 		private void StopPollTimer()
 		{
 			if (contextMenu != null)
 			{
-				xye(contextMenu);
+				StopTicking(contextMenu);
 			}
 		}
 
 		private void OnPollTick(object e, EventArgs h)
 		{
-			if (ydj(this) || !ybw(this))
+			if (HasBeenDisposed(this) || !HasHandle(this))
 			{
 				StopPollTimer();
 				return;
@@ -284,9 +284,9 @@ namespace App.Docking4
 				return;
 			}
 
-			// If the condition checked by ycx no longer holds mid-drag, polling stops and the
+			// If the condition checked by IsLeftMouseButtonDown no longer holds mid-drag, polling stops and the
 			// borderless state is toggled back.
-			if (!ycx())
+			if (!IsLeftMouseButtonDown())
 			{
 				StopPollTimer();
 				ToggleBorderlessMode();
@@ -313,7 +313,7 @@ namespace App.Docking4
 				return;
 			}
 
-			if (ydj(this) || !ybw(this))
+			if (HasBeenDisposed(this) || !HasHandle(this))
 			{
 				return;
 			}
@@ -340,12 +340,12 @@ namespace App.Docking4
 				return new Point(e.X, e.Y);
 			}
 			
-			return xyt(); 
+			return GetMousePosition(); 
 		}
 
 		private void CaptureMouse()
 		{
-			if (!ybw(this) || ydj(this))
+			if (!HasHandle(this) || HasBeenDisposed(this))
 			{
 				return;
 			}

@@ -155,7 +155,7 @@ namespace App.Docking4 {
       if (dockPanel is null || IsObjectDisposed(dockPanel)) {
         return;
       }
-      if (!ybw(this) || IsShuttingDown(this)) {
+      if (!HasHandle(this) || IsShuttingDown(this)) {
         return;
       }
       // The flag is set before posting and cleared only if posting throws. Otherwise it stays set
@@ -264,7 +264,7 @@ namespace App.Docking4 {
         AttachDeactivateHandler(form, OnFormClosed);
         AttachReleaseHandler(form, OnFormClosing);
       }
-      if (ybw(form)) {
+      if (HasHandle(form)) {
         RefreshNativeFrame(xwl(form));
       }
     }
@@ -272,7 +272,7 @@ namespace App.Docking4 {
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnFormActivated(object? sender, EventArgs e) {
       Form? form = sender as Form;
-      if (form is null || !ybw(form)) {
+      if (form is null || !HasHandle(form)) {
         return;
       }
       RefreshNativeFrame(xwl(form));
@@ -281,7 +281,7 @@ namespace App.Docking4 {
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnFormClosed(object? sender, EventArgs e) {
       Form? form = sender as Form;
-      if (form is null || !ybw(form)) {
+      if (form is null || !HasHandle(form)) {
         return;
       }
       RefreshNativeFrame(xwl(form));

@@ -240,7 +240,7 @@ namespace App.Docking4
 				return;
 			}
 			// RedrawWindow needs a native handle; without one there is nothing to repaint.
-			if (ybw(dockPanel))
+			if (HasHandle(dockPanel))
 			{
 				RedrawWindow(xwl(dockPanel), IntPtr.Zero, IntPtr.Zero, 1441u);
 			}

@@ -52,7 +52,7 @@ namespace App.Docking4
 			}
 			insertAt++;
 			
-			kinds = xno(content);
+			kinds = GetAvailableViews(content);
 			// Looping from the last kind to the first while advancing insertAt still leaves the
 			// buttons in the same order as kinds, left to right after Selection. Because they are
 			// right-aligned, reversing either the loop or the increment would flip that order.
@@ -184,7 +184,7 @@ namespace App.Docking4
 				AppendCharacter(AppendText(AppendText(builder, xwr(235490)), content.Metrics.Format.ToString()), ':');
 			}
 			
-			kinds = xno(content);
+			kinds = GetAvailableViews(content);
 			for (index = 0; index < kinds.Length; index++)
 			{
 				if (index > 0)
@@ -327,7 +327,7 @@ namespace App.Docking4
 			// a flat fill.
 			if (kind == BitmapCacheKey.Grayscale || kind == BitmapCacheKey.Alpha || kind == BitmapCacheKey.Heatmap)
 			{
-				ziu(graphics, bounds, kind);
+				FillViewButtonGradient(graphics, bounds, kind);
 				return;
 			}
 			

@@ -197,7 +197,7 @@ namespace App.Docking4
             {
                 return;
             }
-            AppendLogText(ReadStartupPath(), string.Concat(ycr().ToString((string)LoadString(125708)), (string)LoadString(8688), message, yaz()));
+            AppendLogText(ReadStartupPath(), string.Concat(CurrentTime().ToString((string)LoadString(125708)), (string)LoadString(8688), message, NewLineText()));
         }
 
         /// <summary>
@@ -211,7 +211,7 @@ namespace App.Docking4
             {
                 return;
             }
-            AppendLogText(ReadDataPath(), string.Concat(ycr().ToString((string)LoadString(125708)), (string)LoadString(8688), message, yaz()));
+            AppendLogText(ReadDataPath(), string.Concat(CurrentTime().ToString((string)LoadString(125708)), (string)LoadString(8688), message, NewLineText()));
         }
 
         private void LogWarning(string message)
@@ -220,7 +220,7 @@ namespace App.Docking4
             {
                 return;
             }
-            AppendLogText(ReadLogPath(), string.Concat(ycr().ToString((string)LoadString(125708)), (string)LoadString(8688), message, yaz()));
+            AppendLogText(ReadLogPath(), string.Concat(CurrentTime().ToString((string)LoadString(125708)), (string)LoadString(8688), message, NewLineText()));
         }
 
         private void LogMessage(string message)

@@ -340,8 +340,8 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void QueueWork(CacheEntry entry)
         {
-            // Nothing is queued for a null entry or while ydj or yjm is true for this form.
-            if (entry == null || ydj(this) || yjm(this))
+            // Nothing is queued for a null entry or while HasBeenDisposed or yjm is true for this form.
+            if (entry == null || HasBeenDisposed(this) || yjm(this))
             {
                 return;
             }

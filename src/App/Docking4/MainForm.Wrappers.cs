@@ -450,7 +450,7 @@ namespace App.Docking4
         }
 
         /// <summary>The gradient of a grey, alpha or heat map view button.</summary>
-        internal static void ziu(object graphics, Rectangle bounds, BitmapCacheKey kind)
+        internal static void FillViewButtonGradient(object graphics, Rectangle bounds, BitmapCacheKey kind)
         {
             Color start = kind == BitmapCacheKey.Heatmap ? Color.FromArgb(40, 60, 200) : Color.Black;
             Color end = kind == BitmapCacheKey.Heatmap ? Color.FromArgb(230, 60, 40) : Color.White;
@@ -461,7 +461,7 @@ namespace App.Docking4
         }
 
         /// <summary>The views a document offers: the channels of a colour image, the filter planes of a raw one, the comparisons of an overlay.</summary>
-        private BitmapCacheKey[] xno(ImageDockContent content)
+        private BitmapCacheKey[] GetAvailableViews(ImageDockContent content)
         {
             if (content == null)
                 return new BitmapCacheKey[0];
@@ -488,7 +488,7 @@ namespace App.Docking4
                 return kind;
             if (contentToolMap.TryGetValue(content, out kind))
                 return kind;
-            BitmapCacheKey[] kinds = xno(content);
+            BitmapCacheKey[] kinds = GetAvailableViews(content);
             return kinds.Length == 0 ? BitmapCacheKey.Rgb : kinds[0];
         }
 
@@ -556,35 +556,35 @@ namespace App.Docking4
         }
 
         // Moving the borderless window by its menu strip, and the trace of it.
-        internal static DateTime ycr() => DateTime.Now;
-        internal static string yaz() => Environment.NewLine;
-        internal static string yaw() => Application.ExecutablePath;
-        internal static string yax(object path) => Path.GetDirectoryName((string)path);
-        internal static string xwi(object directory, object name) => Path.Combine((string)directory, (string)name);
-        internal static void ycd(object path, object text) => File.AppendAllText((string)path, (string)text);
-        internal static string ybt(string[] parts) => string.Concat(parts);
-        internal static Point xxz(MouseEventArgs args) => args.Location;
-        internal static MouseButtons ydb(MouseEventArgs args) => args.Button;
-        internal static int ydc(MouseEventArgs args) => args.Clicks;
-        internal static int ydd(MouseEventArgs args) => args.X;
-        internal static int yde(MouseEventArgs args) => args.Y;
-        internal static string ydf(object control) => ((Control)control).Name;
-        internal static void yaf(object form) => ((Form)form).Activate();
-        internal static Point xyi(object control, Point point) => ((Control)control).PointToClient(point);
-        internal static Point ydi(object control, Point point) => ((Control)control).PointToClient(point);
-        internal static void ydg(object control) => ((Control)control).Update();
-        internal static object xya(object strip, Point point) => ((ToolStrip)strip).GetItemAt(point);
-        internal static bool ydh(object control) => ((Control)control).Visible;
-        internal static object ycq(Point point) => Screen.FromPoint(point);
-        internal static Rectangle xyr(object control) => ((Control)control).ClientRectangle;
-        internal static bool ycx() => (Control.MouseButtons & MouseButtons.Left) == MouseButtons.Left;
-        internal static void xxm(object timer, int interval) => ((Timer)timer).Interval = interval;
-        internal static void xxn(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
-        internal static void xyf(object timer) => ((Timer)timer).Start();
-        internal static void xye(object timer) => ((Timer)timer).Stop();
-        internal static bool ydj(object control) => ((Control)control).IsDisposed;
-        internal static bool ybw(object control) => ((Control)control).IsHandleCreated;
-        internal static Point xyt() => Control.MousePosition;
+        internal static DateTime CurrentTime() => DateTime.Now;
+        internal static string NewLineText() => Environment.NewLine;
+        internal static string GetApplicationPath() => Application.ExecutablePath;
+        internal static string GetParentDirectory(object path) => Path.GetDirectoryName((string)path);
+        internal static string CombinePaths(object directory, object name) => Path.Combine((string)directory, (string)name);
+        internal static void AppendAllText(object path, object text) => File.AppendAllText((string)path, (string)text);
+        internal static string ConcatParts(string[] parts) => string.Concat(parts);
+        internal static Point GetEventLocation(MouseEventArgs args) => args.Location;
+        internal static MouseButtons GetEventButton(MouseEventArgs args) => args.Button;
+        internal static int GetClickCount(MouseEventArgs args) => args.Clicks;
+        internal static int GetEventX(MouseEventArgs args) => args.X;
+        internal static int GetEventY(MouseEventArgs args) => args.Y;
+        internal static string ReadControlName(object control) => ((Control)control).Name;
+        internal static void ActivateForm(object form) => ((Form)form).Activate();
+        internal static Point ScreenToClientPoint(object control, Point point) => ((Control)control).PointToClient(point);
+        internal static Point ToClientPoint(object control, Point point) => ((Control)control).PointToClient(point);
+        internal static void UpdateControlNow(object control) => ((Control)control).Update();
+        internal static object GetStripItemAt(object strip, Point point) => ((ToolStrip)strip).GetItemAt(point);
+        internal static bool IsControlShown(object control) => ((Control)control).Visible;
+        internal static object ScreenFromPoint(Point point) => Screen.FromPoint(point);
+        internal static Rectangle GetClientArea(object control) => ((Control)control).ClientRectangle;
+        internal static bool IsLeftMouseButtonDown() => (Control.MouseButtons & MouseButtons.Left) == MouseButtons.Left;
+        internal static void SetInterval(object timer, int interval) => ((Timer)timer).Interval = interval;
+        internal static void AddTickHandler(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
+        internal static void StartTicking(object timer) => ((Timer)timer).Start();
+        internal static void StopTicking(object timer) => ((Timer)timer).Stop();
+        internal static bool HasBeenDisposed(object control) => ((Control)control).IsDisposed;
+        internal static bool HasHandle(object control) => ((Control)control).IsHandleCreated;
+        internal static Point GetMousePosition() => Control.MousePosition;
         internal static IntPtr xwl(object control) => ((Control)control).Handle;
         internal static string DescribeWindow(IntPtr handle) => "0x" + handle.ToInt64().ToString("X");
 
