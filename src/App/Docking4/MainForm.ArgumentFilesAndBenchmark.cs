@@ -30,7 +30,7 @@ namespace App.Docking4
                 return false;
             }
 
-            string[] files = (string[])yvs(arguments);
+            string[] files = (string[])CopyArray(arguments);
             if (mode == Rendering5.MatchMode.FrameSequence)
             {
                 // A sequence needs at least two files. A single name has to be opened in another
@@ -59,7 +59,7 @@ namespace App.Docking4
             // error is kept, when IsNullOrEmptyString accepts the extension.
             if (!TryLoadImageFile(files, mode, out header, out loadError))
             {
-                string extension = (string)yvz(files[0]);
+                string extension = (string)GetFileExtension(files[0]);
                 if (IsNullOrEmptyString(extension))
                 {
                     error = loadError;
@@ -85,7 +85,7 @@ namespace App.Docking4
             bool looping = false;
             if (showOptions)
             {
-                ImageOptionsDialog dialog = new ImageOptionsDialog(ywb(header), ywc(header), (string)ywdc(header), ywe(header), ywf(header), ywg(header), mode, frameRate, looping);
+                ImageOptionsDialog dialog = new ImageOptionsDialog(GetHeaderWidth(header), GetHeaderHeight(header), (string)GetHeaderCompression(header), GetHeaderBitDepth(header), GetHeaderStride(header), IsHeaderPlanar(header), mode, frameRate, looping);
                 try
                 {
                     if (dialog.ShowDialog(this) != DialogResult.OK)
@@ -97,10 +97,10 @@ namespace App.Docking4
                     // Values chosen in the dialog replace the mode, rate, looping flag and header.
                     // Everything after this point, including frame counting, uses the user's
                     // choices rather than the ones parsed from the name.
-                    mode = ywh(dialog);
-                    frameRate = ywi(dialog);
-                    looping = ywj(dialog);
-                    if (!ImageHeader.TryCreate(ywk(dialog), ywl(dialog), ywm(dialog), ywn(dialog), ywo(dialog), ywp(dialog), mode, out header, out error))
+                    mode = GetDialogPalette(dialog);
+                    frameRate = GetDialogScale(dialog);
+                    looping = GetDialogRepeat(dialog);
+                    if (!ImageHeader.TryCreate(GetDialogWidth(dialog), GetDialogHeight(dialog), GetDialogBitDepth(dialog), GetDialogFormat(dialog), GetDialogStride(dialog), IsDialogPlanar(dialog), mode, out header, out error))
                     {
                         return false;
                     }
@@ -130,7 +130,7 @@ namespace App.Docking4
 
             content = new ImageDockContent(preview, this, this);
             SetDocumentLabel(content, files[0]);
-            SetControlText(content, yun(files, mode, frameCount));
+            SetControlText(content, GetSequenceTitle(files, mode, frameCount));
 
             StackSampler sampler;
             // If validation fails, the content that was already built is released and the out
@@ -142,10 +142,10 @@ namespace App.Docking4
                 return false;
             }
 
-            // The player is attached to the content before yuh is called on it.
+            // The player is attached to the content before SeekToNow is called on it.
             AnimationPlayer player = new AnimationPlayer(sampler, 5);
-            yuo(content, player);
-            yuh(player);
+            AttachPlayer(content, player);
+            SeekToNow(player);
             return true;
         }
 
@@ -168,15 +168,15 @@ namespace App.Docking4
                     return false;
                 }
 
-                // In a sequence, every file must have a length of exactly ywq(header). The first
+                // In a sequence, every file must have a length of exactly GetHeaderDataSize(header). The first
                 // mismatch stops the check and is reported with the expected and actual lengths.
                 // frameCount is left at zero in that case.
                 for (int index = 0; index < files.Length; index++)
                 {
                     long length = GetFileLength(new FileInfo(files[index]));
-                    if (length != ywq(header))
+                    if (length != GetHeaderDataSize(header))
                     {
-                        error = (string)ConcatParts(new string[] { (string)xwr(222004), (string)GetFileName(files[index]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), length.ToString() });
+                        error = (string)ConcatParts(new string[] { (string)xwr(222004), (string)GetFileName(files[index]), (string)xwr(222086), GetHeaderDataSize(header).ToString(), (string)xwr(222130), length.ToString() });
                         return false;
                     }
                 }
@@ -194,26 +194,26 @@ namespace App.Docking4
             long fileLength = GetFileLength(new FileInfo(files[0]));
             if (mode == Rendering5.MatchMode.SingleFrame)
             {
-                if (fileLength == ywq(header))
+                if (fileLength == GetHeaderDataSize(header))
                 {
                     frameCount = 1;
                     return true;
                 }
 
-                error = (string)ConcatParts(new string[] { (string)xwr(222262), (string)GetFileName(files[0]), (string)xwr(222086), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
+                error = (string)ConcatParts(new string[] { (string)xwr(222262), (string)GetFileName(files[0]), (string)xwr(222086), GetHeaderDataSize(header).ToString(), (string)xwr(222130), fileLength.ToString() });
                 return false;
             }
 
             // A multi-frame file must hold a whole number of frames: its length has to be at least
-            // ywq(header) and an exact multiple of it. For example, with ywq(header) at 1000, a
+            // GetHeaderDataSize(header) and an exact multiple of it. For example, with GetHeaderDataSize(header) at 1000, a
             // length of 3000 gives three frames, while 2500 or 800 is rejected.
-            if (fileLength < ywq(header) || fileLength % ywq(header) != 0L)
+            if (fileLength < GetHeaderDataSize(header) || fileLength % GetHeaderDataSize(header) != 0L)
             {
-                error = (string)ConcatParts(new string[] { (string)xwr(222352), (string)GetFileName(files[0]), (string)xwr(222470), ywq(header).ToString(), (string)xwr(222130), fileLength.ToString() });
+                error = (string)ConcatParts(new string[] { (string)xwr(222352), (string)GetFileName(files[0]), (string)xwr(222470), GetHeaderDataSize(header).ToString(), (string)xwr(222130), fileLength.ToString() });
                 return false;
             }
 
-            long frames = fileLength / ywq(header);
+            long frames = fileLength / GetHeaderDataSize(header);
             // A multi-frame file must yield more than one frame, and the count must fit the int
             // out parameter. A single-frame result here is refused rather than downgraded, so such
             // a file has to be opened in SingleFrame mode.
@@ -243,7 +243,7 @@ namespace App.Docking4
                 return false;
             }
 
-            string extension = (string)yvz(files[0]);
+            string extension = (string)GetFileExtension(files[0]);
             if (IsNullOrEmptyString(extension))
             {
                 error = (string)xwr(222804);
@@ -263,7 +263,7 @@ namespace App.Docking4
                     return false;
                 }
 
-                string otherExtension = (string)yvz(files[index]);
+                string otherExtension = (string)GetFileExtension(files[index]);
                 if (!StringsEqual(extension, otherExtension, StringComparison.OrdinalIgnoreCase))
                 {
                     error = (string)ConcatTexts(xwr(223154), GetFileName(files[index]));
@@ -292,8 +292,8 @@ namespace App.Docking4
             width = 0;
             height = 0;
             string name = (string)GetFileName(path) ?? string.Empty;
-            Match match = (Match)yws(name, xwr(223446));
-            if (!yrw(match))
+            Match match = (Match)MatchRegex(name, xwr(223446));
+            if (!IsMatchSuccess(match))
             {
                 return false;
             }
@@ -301,12 +301,12 @@ namespace App.Docking4
             // Groups 1 and 2 of the match are width and height. A non-number, zero or a negative
             // value in either makes the whole parse fail, with both outputs left at zero except
             // for the one already parsed.
-            if (!int.TryParse((string)yrz(yry(yrx(match), 1)), out width))
+            if (!int.TryParse((string)GetGroupValue(GetGroup(GetMatchGroups(match), 1)), out width))
             {
                 return false;
             }
 
-            if (!int.TryParse((string)yrz(yry(yrx(match), 2)), out height))
+            if (!int.TryParse((string)GetGroupValue(GetGroup(GetMatchGroups(match), 2)), out height))
             {
                 return false;
             }
@@ -323,14 +323,14 @@ namespace App.Docking4
         private static int ParseFrameNumber(object path)
         {
             string name = (string)GetFileName(path) ?? string.Empty;
-            Match match = (Match)yws(name, xwr(223520));
-            if (!yrw(match))
+            Match match = (Match)MatchRegex(name, xwr(223520));
+            if (!IsMatchSuccess(match))
             {
                 return 0;
             }
 
             int number;
-            if (!int.TryParse((string)yrz(yry(yrx(match), 1)), out number))
+            if (!int.TryParse((string)GetGroupValue(GetGroup(GetMatchGroups(match), 1)), out number))
             {
                 return 0;
             }

@@ -308,7 +308,7 @@ namespace App.Docking4
             e.StartPosition = FormStartPosition.CenterScreen;
             // Both viewer window setups place the window on the screen given by yix for this form
             // before maximising, so the maximised bounds come from that screen.
-            var screen = (Screen)ycqc(this);
+            var screen = (Screen)ScreenFromControl(this);
             e.Location = GetScreenBounds(screen).Location;
             e.WindowState = FormWindowState.Maximized;
             RefreshDocument(e);
@@ -319,7 +319,7 @@ namespace App.Docking4
         private void ConfigureContentWindow(App.Imaging.ImageViewer4 e)
         {
             e.StartPosition = FormStartPosition.CenterScreen;
-            var screen = (Screen)ycqc(this);
+            var screen = (Screen)ScreenFromControl(this);
             e.Location = GetScreenBounds(screen).Location;
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;

@@ -30,7 +30,7 @@ namespace App.Docking4
             {
                 // Message 11 with wParam 1 turns panel redraw back on before the panel is laid out
                 // and repainted.
-                MainForm.SendMessage(xwl(this.dockPanel), 11, 1, 0);
+                MainForm.SendMessage(GetHandle(this.dockPanel), 11, 1, 0);
                 RelayoutControl(this.dockPanel);
                 InvalidateControl(this.dockPanel, true);
                 UpdateControl(this.dockPanel);
@@ -127,7 +127,7 @@ namespace App.Docking4
                 }
                 else
                 {
-                    screenSource = ycqc(this);
+                    screenSource = ScreenFromControl(this);
                 }
                 Screen screen = (Screen)screenSource;
                 Rectangle area = (screen != null) ? GetWorkingArea(screen) : Rectangle.Empty;

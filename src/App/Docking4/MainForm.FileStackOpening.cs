@@ -189,7 +189,7 @@ namespace App.Docking4
                 }
 
                 AnimationPlayer player = new AnimationPlayer(sampler, 5);
-                yuo(content, player);
+                AttachPlayer(content, player);
                 this.ApplyPendingState(files.Length);
                 // ResetState runs in finally, so the pending state set above is cleared even if
                 // showing the document throws.
@@ -347,7 +347,7 @@ namespace App.Docking4
             }
 
             AnimationPlayer player = new AnimationPlayer(sampler, 5);
-            yuo(content, player);
+            AttachPlayer(content, player);
             return true;
         }
 
@@ -477,7 +477,7 @@ namespace App.Docking4
             }
 
             AnimationPlayer player = new AnimationPlayer(sampler, 5);
-            yuo(content, player);
+            AttachPlayer(content, player);
             return true;
         }
 

@@ -54,7 +54,7 @@ namespace App.Docking4
             HandleStateChange(-1);
             // The new handle is removed from handleSet in case an earlier window left that same
             // handle value in the set.
-            handleSet.Remove(xwl(this));
+            handleSet.Remove(GetHandle(this));
             UpdateLayoutState();
             UpdateWindowRegion();
             Interlocked.Exchange(ref actionIndex, 0);

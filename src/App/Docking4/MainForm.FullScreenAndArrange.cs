@@ -17,7 +17,7 @@ namespace App.Docking4
             {
                 if (ycv(this) != FormBorderStyle.None)
                     return false;
-                var screenBounds = GetScreenBounds(ycqc(this));
+                var screenBounds = GetScreenBounds(ScreenFromControl(this));
                 return ycw(this).Equals(screenBounds);
             }
 
@@ -29,7 +29,7 @@ namespace App.Docking4
             // read by ToggleFullScreen and the button.
             if (allowResize)
                 return;
-            var screen = (Screen)ycqc(this);
+            var screen = (Screen)ScreenFromControl(this);
             var restoreBounds = GetScreenBounds(screen);
             var simulatedMaximized = TryUpdateOverlay(restoreBounds);
             var foundMaximizedApp = false;
@@ -84,7 +84,7 @@ namespace App.Docking4
             if (!allowResize)
                 return;
             restoringToScreenMaximized = previousWindowState == FormWindowState.Maximized;
-            screen = (Screen)ycqc(this);
+            screen = (Screen)ScreenFromControl(this);
             // Target bounds are computed before any state changes. A maximized restore uses the
             // screen rectangle from ybk.
             restoreToBounds = restoringToScreenMaximized ? GetScreenBounds(screen) : ComputeStartBounds();

@@ -406,7 +406,7 @@ namespace App.Docking4
             tracker.generation = ++this.dockIndex2;
             // The message goes to the dock panel before the callback is posted. The posted
             // callback then runs after the current input has been processed.
-            SendMessage(xwl(dockPanel), 11, 0, 0);
+            SendMessage(GetHandle(dockPanel), 11, 0, 0);
             try
             {
                 BeginInvokeAction(this, new Action(tracker.ApplyActiveDocument));

@@ -351,12 +351,12 @@ namespace App.Docking4
 			}
 
 			IntPtr e = GetCapture();
-			if (!AreHandlesEqual(e, xwl(this)))
+			if (!AreHandlesEqual(e, GetHandle(this)))
 			{
 				return;
 			}
 
-			SetCapture(xwl(this));
+			SetCapture(GetHandle(this));
 			WriteLog((string)ConcatTexts(xwr(195596), DescribeWindow(e), xwr(195638), DescribeWindow(GetCapture())));
 		}
 
@@ -395,7 +395,7 @@ namespace App.Docking4
 			ReleaseCapture();
 			// 161 is WM_NCLBUTTONDOWN and 2 is HTCAPTION, so after releasing capture this hands
 			// the press to Windows as a title-bar drag of the window.
-			SendMessage(xwl(this), 161, 2, 0);
+			SendMessage(GetHandle(this), 161, 2, 0);
 			SetMaximizedBounds(this, GetScreenBounds(GetPrimaryScreen()));
 			ApplyBorderStyle(FormBorderStyle.None, false);
 			SetMenuItemChecked(cachedSlot94, false);
@@ -405,7 +405,7 @@ namespace App.Docking4
 
 		private void CheckCaptureOwner()
 		{
-			if (!AreHandlesEqual(GetCapture(), xwl(this)))
+			if (!AreHandlesEqual(GetCapture(), GetHandle(this)))
 			{
 				return;
 			}

@@ -32,7 +32,7 @@ namespace App.Docking4 {
       Control? control = sender as Control;
       bool expanded = control is not null
         && IsControlVisible(control)
-        && zgbc(control) > 1
+        && GetControlWidth(control) > 1
         && GetControlHeight(control) > 1;
       if (!expanded) {
         // A collapse ends the tracking only when it was armed and no auto-hide content is showing.
@@ -205,7 +205,7 @@ namespace App.Docking4 {
       }
       // A control counts as docked only when it is visible and larger than 1 pixel in both width
       // and height.
-      return IsControlVisible(control) && zgbc(control) > 1 && GetControlHeight(control) > 1;
+      return IsControlVisible(control) && GetControlWidth(control) > 1 && GetControlHeight(control) > 1;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -265,7 +265,7 @@ namespace App.Docking4 {
         AttachReleaseHandler(form, OnFormClosing);
       }
       if (HasHandle(form)) {
-        RefreshNativeFrame(xwl(form));
+        RefreshNativeFrame(GetHandle(form));
       }
     }
 
@@ -275,7 +275,7 @@ namespace App.Docking4 {
       if (form is null || !HasHandle(form)) {
         return;
       }
-      RefreshNativeFrame(xwl(form));
+      RefreshNativeFrame(GetHandle(form));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -284,7 +284,7 @@ namespace App.Docking4 {
       if (form is null || !HasHandle(form)) {
         return;
       }
-      RefreshNativeFrame(xwl(form));
+      RefreshNativeFrame(GetHandle(form));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -342,7 +342,7 @@ namespace App.Docking4 {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ApplyMaximizedLayout() {
-      Rectangle bounds = GetScreenBounds(ycqc(this));
+      Rectangle bounds = GetScreenBounds(ScreenFromControl(this));
       bool overlayUpdated = TryUpdateOverlay(bounds);
       bool laidOut = false;
       try {

@@ -242,7 +242,7 @@ namespace App.Docking4
 			// RedrawWindow needs a native handle; without one there is nothing to repaint.
 			if (HasHandle(dockPanel))
 			{
-				RedrawWindow(xwl(dockPanel), IntPtr.Zero, IntPtr.Zero, 1441u);
+				RedrawWindow(GetHandle(dockPanel), IntPtr.Zero, IntPtr.Zero, 1441u);
 			}
 		}
 

@@ -230,11 +230,11 @@ namespace App.Docking4
             AnimatedImagePanel.DeviceState copy = state;
             if (state.FileNames != null)
             {
-                copy.FileNames = (string[])yvs(state.FileNames);
+                copy.FileNames = (string[])CopyArray(state.FileNames);
             }
             if (state.ColorMatrix != null)
             {
-                copy.ColorMatrix = (int[,])yvs(state.ColorMatrix);
+                copy.ColorMatrix = (int[,])CopyArray(state.ColorMatrix);
             }
             return copy;
         }

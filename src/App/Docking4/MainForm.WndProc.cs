@@ -152,7 +152,7 @@ namespace App.Docking4 {
             if (e.Msg == 0x0112 /*WM_SYSCOMMAND*/ && command == 0xF120 /*SC_RESTORE*/ && this.IsHidden && this.dragMode2 == DragMode.FullScreen) {
                 System.Drawing.Rectangle bounds = this.anchorBounds;
                 if (bounds.IsEmpty) {
-                    bounds = GetWorkingArea(ycqc(this));
+                    bounds = GetWorkingArea(ScreenFromControl(this));
                 }
                 bool overlay = TryUpdateOverlay(bounds);
                 bool layoutStarted = false;

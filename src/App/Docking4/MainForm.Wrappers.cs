@@ -585,7 +585,7 @@ namespace App.Docking4
         internal static bool HasBeenDisposed(object control) => ((Control)control).IsDisposed;
         internal static bool HasHandle(object control) => ((Control)control).IsHandleCreated;
         internal static Point GetMousePosition() => Control.MousePosition;
-        internal static IntPtr xwl(object control) => ((Control)control).Handle;
+        internal static IntPtr GetHandle(object control) => ((Control)control).Handle;
         internal static string DescribeWindow(IntPtr handle) => "0x" + handle.ToInt64().ToString("X");
 
         private void SetStripToolTip(Control control, string text)
@@ -890,38 +890,38 @@ namespace App.Docking4
         }
 
         // Opening a sequence of raw frames through the image options dialog (App.Imaging5.ImageHeader).
-        internal static object yvs(object array) => ((Array)array).Clone();
-        internal static string yvz(object path) => Path.GetExtension((string)path);
-        internal static int ywb(object header) => ((App.Imaging5.ImageHeader)header).Width;
-        internal static int ywc(object header) => ((App.Imaging5.ImageHeader)header).Height;
-        internal static string ywdc(object header) => ((App.Imaging5.ImageHeader)header).GetCompression();
-        internal static int ywe(object header) => ((App.Imaging5.ImageHeader)header).BitDepth;
-        internal static int ywf(object header) => ((App.Imaging5.ImageHeader)header).Stride;
-        internal static bool ywg(object header) => ((App.Imaging5.ImageHeader)header).Planar;
-        internal static long ywq(object header) => ((App.Imaging5.ImageHeader)header).GetDataSize();
-        internal static Rendering5.MatchMode ywh(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetPalette();
-        internal static int ywi(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetScale();
-        internal static bool ywj(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Repeat;
-        internal static int ywk(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetWidth();
-        internal static int ywl(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetHeight();
-        internal static int ywm(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).BitDepth;
-        internal static string ywn(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetFormat();
-        internal static int ywo(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Stride;
-        internal static bool ywp(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Planar;
-        internal static string yun(string[] files, Rendering5.MatchMode mode, int frameCount) =>
+        internal static object CopyArray(object array) => ((Array)array).Clone();
+        internal static string GetFileExtension(object path) => Path.GetExtension((string)path);
+        internal static int GetHeaderWidth(object header) => ((App.Imaging5.ImageHeader)header).Width;
+        internal static int GetHeaderHeight(object header) => ((App.Imaging5.ImageHeader)header).Height;
+        internal static string GetHeaderCompression(object header) => ((App.Imaging5.ImageHeader)header).GetCompression();
+        internal static int GetHeaderBitDepth(object header) => ((App.Imaging5.ImageHeader)header).BitDepth;
+        internal static int GetHeaderStride(object header) => ((App.Imaging5.ImageHeader)header).Stride;
+        internal static bool IsHeaderPlanar(object header) => ((App.Imaging5.ImageHeader)header).Planar;
+        internal static long GetHeaderDataSize(object header) => ((App.Imaging5.ImageHeader)header).GetDataSize();
+        internal static Rendering5.MatchMode GetDialogPalette(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetPalette();
+        internal static int GetDialogScale(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetScale();
+        internal static bool GetDialogRepeat(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Repeat;
+        internal static int GetDialogWidth(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetWidth();
+        internal static int GetDialogHeight(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetHeight();
+        internal static int GetDialogBitDepth(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).BitDepth;
+        internal static string GetDialogFormat(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetFormat();
+        internal static int GetDialogStride(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Stride;
+        internal static bool IsDialogPlanar(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Planar;
+        internal static string GetSequenceTitle(string[] files, Rendering5.MatchMode mode, int frameCount) =>
             string.Concat(Path.GetFileName(files[0]), " (", frameCount.ToString(), ")");
-        internal static void yuo(object content, object player) => ((ImageDockContent)content).Attach((Rendering2.AnimationPlayer)player);
-        internal static void yuh(object player) => ((Rendering2.AnimationPlayer)player).SeekToNow();
-        internal static object yws(object text, object pattern) => System.Text.RegularExpressions.Regex.Match((string)text, (string)pattern);
-        internal static bool yrw(object match) => ((System.Text.RegularExpressions.Match)match).Success;
-        internal static object yrx(object match) => ((System.Text.RegularExpressions.Match)match).Groups;
-        internal static object yry(object groups, int index) => ((System.Text.RegularExpressions.GroupCollection)groups)[index];
-        internal static object yrz(object group) => ((System.Text.RegularExpressions.Group)group).Value;
+        internal static void AttachPlayer(object content, object player) => ((ImageDockContent)content).Attach((Rendering2.AnimationPlayer)player);
+        internal static void SeekToNow(object player) => ((Rendering2.AnimationPlayer)player).SeekToNow();
+        internal static object MatchRegex(object text, object pattern) => System.Text.RegularExpressions.Regex.Match((string)text, (string)pattern);
+        internal static bool IsMatchSuccess(object match) => ((System.Text.RegularExpressions.Match)match).Success;
+        internal static object GetMatchGroups(object match) => ((System.Text.RegularExpressions.Match)match).Groups;
+        internal static object GetGroup(object groups, int index) => ((System.Text.RegularExpressions.GroupCollection)groups)[index];
+        internal static object GetGroupValue(object group) => ((System.Text.RegularExpressions.Group)group).Value;
 
         // Following the panes and floating windows of the dock panel.
 
         internal static bool IsControlVisible(object control) => ((Control)control).Visible;
-        internal static int zgbc(object control) => ((Control)control).Width;
+        internal static int GetControlWidth(object control) => ((Control)control).Width;
         internal static object GetActiveAutoHideContent(object dockPanel) => ((DockPanel)dockPanel).ActiveAutoHideContent;
         internal static Rectangle GetClientBounds(object control) => ((Control)control).ClientRectangle;
         internal static Rectangle ToScreenBounds(object control, Rectangle bounds) => ((Control)control).RectangleToScreen(bounds);
@@ -951,7 +951,7 @@ namespace App.Docking4
             else
                 ((Control)item).Visible = visible;
         }
-        internal static object ycqc(object control) => Screen.FromControl((Control)control);
+        internal static object ScreenFromControl(object control) => Screen.FromControl((Control)control);
         internal static Size GetFrameBorderSize() => SystemInformation.FrameBorderSize;
         internal static void ResizePane(object content, int size) => ((DockContent)content).AutoHidePortion = size;
 

@@ -453,7 +453,7 @@ namespace App.Docking4
                             // window on that monitor.
                             SetBorderStyle(fullScreenViewer, FormBorderStyle.None);
                             SetStartPosition(fullScreenViewer, FormStartPosition.CenterScreen);
-                            Screen screen = (Screen)ycqc(mainForm);
+                            Screen screen = (Screen)ScreenFromControl(mainForm);
                             SetDesktopBounds(fullScreenViewer, GetScreenBounds(screen));
                             SetFormWindowState(fullScreenViewer, FormWindowState.Maximized);
                             FocusControl(fullScreenViewer);
