@@ -309,7 +309,7 @@ namespace App.Docking4
                         var content = batch.list[index];
                         if (index == 0)
                         {
-                            yla(content, this.dockPanel, DockState.Document);
+                            ShowDocked(content, this.dockPanel, DockState.Document);
                         }
                         else if (index == 1)
                         {
@@ -324,7 +324,7 @@ namespace App.Docking4
                 this.ActivateContents(batch.list);
                 // The last content in the list, the most recent one, is given the final
                 // activation.
-                yjv(batch.list[count - 1]);
+                ActivateDockContent(batch.list[count - 1]);
                 for (var index = 0; index < count; index++)
                     {
                         SetEngineAutoRefresh(batch.list[index], engineStates[index]);
@@ -373,7 +373,7 @@ namespace App.Docking4
                         var content = batch.list[index];
                         if (index == 0)
                         {
-                            yla(content, this.dockPanel, DockState.Document);
+                            ShowDocked(content, this.dockPanel, DockState.Document);
                         }
                         else if (index == 1)
                         {
@@ -390,7 +390,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yjv(batch.list[count - 1]);
+                ActivateDockContent(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally
@@ -423,7 +423,7 @@ namespace App.Docking4
                         var content = batch.list[index];
                         if (index == 0)
                         {
-                            yla(content, this.dockPanel, DockState.Document);
+                            ShowDocked(content, this.dockPanel, DockState.Document);
                         }
                         else if (index == 1)
                         {
@@ -447,7 +447,7 @@ namespace App.Docking4
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
                 this.ActivateContents(batch.list);
-                yjv(batch.list[count - 1]);
+                ActivateDockContent(batch.list[count - 1]);
                 this.ResolveContents(batch.list);
             }
             finally
@@ -472,7 +472,7 @@ namespace App.Docking4
                 ToggleRedraw();
                 try
                 {
-                    yla(batch.list[0], this.dockPanel, DockState.Document);
+                    ShowDocked(batch.list[0], this.dockPanel, DockState.Document);
                     for (var index = 1; index < count; index++)
                     {
                         ShowDockContentInPane(batch.list[index], yeo(batch.list[0]), null);

@@ -143,13 +143,13 @@ namespace App.Docking4
 
             if (h == null)
             {
-                ShowMessageBox(ymh(xwr(233662)));
+                ShowMessageBox(TranslateText(xwr(233662)));
                 return;
             }
 
             if (i == null)
             {
-                ShowMessageBox(ymh(xwr(233662)));
+                ShowMessageBox(TranslateText(xwr(233662)));
                 return;
             }
 
@@ -157,7 +157,7 @@ namespace App.Docking4
             // missing-pane case.
             if (h == i)
             {
-                ShowMessageBox(ymh(xwr(233450)));
+                ShowMessageBox(TranslateText(xwr(233450)));
                 return;
             }
 
@@ -174,7 +174,7 @@ namespace App.Docking4
             if (IsControlDisposed(e))
                 return false;
 
-            if (!yea(e) || !ydh(e))
+            if (!GetControlVisible(e) || !IsControlShown(e))
                 return false;
 
             // Contents whose size is 1 pixel or less in either dimension are rejected as float
@@ -276,7 +276,7 @@ namespace App.Docking4
             if (this.cachedSlot124 == null)
                 return true;
 
-            SetLabelText(this.cachedSlot124, ycz(xwr(233736), GetFileName(yyg(j) ?? string.Empty), xwr(233764), GetFileName(yyg(i) ?? string.Empty)));
+            SetLabelText(this.cachedSlot124, ConcatTexts(xwr(233736), GetFileName(GetDocumentLabel(j) ?? string.Empty), xwr(233764), GetFileName(GetDocumentLabel(i) ?? string.Empty)));
             this.ApplyDocumentTitle(null);
 
             return true;
@@ -308,22 +308,22 @@ namespace App.Docking4
             e.StartPosition = FormStartPosition.CenterScreen;
             // Both viewer window setups place the window on the screen given by yix for this form
             // before maximising, so the maximised bounds come from that screen.
-            var screen = (Screen)ycqc(this);
+            var screen = (Screen)ScreenFromControl(this);
             e.Location = GetScreenBounds(screen).Location;
             e.WindowState = FormWindowState.Maximized;
             RefreshDocument(e);
-            yxp(e);
+            ShowFormWindow(e);
             yjj(e, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConfigureContentWindow(App.Imaging.ImageViewer4 e)
         {
             e.StartPosition = FormStartPosition.CenterScreen;
-            var screen = (Screen)ycqc(this);
+            var screen = (Screen)ScreenFromControl(this);
             e.Location = GetScreenBounds(screen).Location;
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;
-            yxp(e);
+            ShowFormWindow(e);
             yjj(e, true);
             RefreshDocument(e);
         }
@@ -344,8 +344,8 @@ namespace App.Docking4
             if (e == null)
                 return h;
 
-            // The three settings are switched off only when ymc holds for the content.
-            if (!ymc(e))
+            // The three settings are switched off only when IsDocumentSelected holds for the content.
+            if (!IsDocumentSelected(e))
                 return h;
 
             if (h == null)
@@ -369,12 +369,12 @@ namespace App.Docking4
                 return false;
             }
 
-            // Content types are tried in order: document, then image view for ymc contents, with
+            // Content types are tried in order: document, then image view for IsDocumentSelected contents, with
             // the bitmap entry as the last fallback.
             if (HasMetrics(e))
                 return this.TryOpenDocument(e, out j, out i);
 
-            if (ymc(e))
+            if (IsDocumentSelected(e))
             {
                 if (this.TryCreateImageView(e, out j, out i))
                     return true;

@@ -33,9 +33,9 @@ namespace App.Docking4
 			{
 				return;
 			}
-			// The view is refreshed only when the active content passes the ymc check, the same
+			// The view is refreshed only when the active content passes the IsDocumentSelected check, the same
 			// check that TryReadEntry requires before reading.
-			if (ymc(content))
+			if (IsDocumentSelected(content))
 			{
 				UpdateActiveContent(visible: true);
 			}
@@ -57,7 +57,7 @@ namespace App.Docking4
 		{
 			// Logging runs only when one of the two settings compares equal to the enabling value,
 			// ignoring case.
-			if (!xwj(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !xwj(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
+			if (!StringsEqual(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !StringsEqual(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
 			{
 				return;
 			}
@@ -65,8 +65,8 @@ namespace App.Docking4
 			// another one.
 			try
 			{
-				string text = (string)xwi(yax(yaw()), xwr(190316));
-				ycd(text, ycz(ycr().ToString((string)xwr(125708)), xwr(8688), e, yaz()));
+				string text = (string)CombinePaths(GetParentDirectory(GetApplicationPath()), xwr(190316));
+				AppendAllText(text, ConcatTexts(CurrentTime().ToString((string)xwr(125708)), xwr(8688), e, NewLineText()));
 			}
 			catch
 			{
@@ -153,7 +153,7 @@ namespace App.Docking4
 			pixels = null;
 			width = 0;
 			height = 0;
-			if (content == null || !ymc(content))
+			if (content == null || !IsDocumentSelected(content))
 			{
 				return false;
 			}
@@ -161,20 +161,20 @@ namespace App.Docking4
 			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
-			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.Contrast));
+			int modeValue = isSequence ? (int)yxb(clip) : Max(0, xyn(2, content.Options.Contrast));
 			MatchMode mode = (MatchMode)modeValue;
 			string[] paths = null;
 			int frameIndex = 0;
 			if (isSequence)
 			{
 				paths = (string[])zcy(clip);
-				frameIndex = xyl(0, GetPageIndex(clip));
+				frameIndex = Max(0, GetPageIndex(clip));
 			}
 			// If the sequence gives no paths, the single path from the options is used. If that is
 			// also empty, nothing is read.
 			if (paths == null || paths.Length == 0)
 			{
-				if (xyd(content.Options.Make))
+				if (IsNullOrEmptyString(content.Options.Make))
 				{
 					return false;
 				}
@@ -218,15 +218,15 @@ namespace App.Docking4
 				content.Options.BlackLevel = GetFrameRowBytes(frame);
 				// The storage format is applied as a Bayer pattern only when it parses as one,
 				// ignoring case. Any other text leaves the current pattern unchanged.
-				if (!xyd(GetFrameStorageFormat(frame)) && Enum.TryParse<FilterPanel.BayerPattern>((string)GetFrameStorageFormat(frame), ignoreCase: true, out FilterPanel.BayerPattern result))
+				if (!IsNullOrEmptyString(GetFrameStorageFormat(frame)) && Enum.TryParse<FilterPanel.BayerPattern>((string)GetFrameStorageFormat(frame), ignoreCase: true, out FilterPanel.BayerPattern result))
 				{
 					content.Options.Pattern = result;
 				}
-				if (!xyd(GetFrameCompression(frame)))
+				if (!IsNullOrEmptyString(GetFrameCompression(frame)))
 				{
 					content.Options.Make = (string)GetFrameCompression(frame);
 				}
-				yzo(content, pixels, DecodeFrame(frame, content.Options));
+				SetSourceData(content, pixels, DecodeFrame(frame, content.Options));
 				return true;
 			}
 			finally
@@ -318,20 +318,20 @@ namespace App.Docking4
 			// edited in place therefore keeps its cached thumbnail.
 			int hash = bitmap.GetHashCode();
 			int tabIndex = GetTabIndex(content);
-			string text = (string)yyg(content);
+			string text = (string)GetDocumentLabel(content);
 			// With default options, stored metadata whose size matches the bitmap is returned
 			// directly, and the thumbnail cache is left untouched.
 			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap) && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
 			{
-				SetLayerName(content.CurrentMetadata, yyg(content));
+				SetLayerName(content.CurrentMetadata, GetDocumentLabel(content));
 				return (ImageDescriptor)content.CurrentMetadata;
 			}
-			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && ynf(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
+			if (autoHidePane != null && documentPane == content && lastHandle == bitmap && hashValue == hash && lastClickX == tabIndex && StringsEqual(pendingLabel, text) && AreRectanglesEqual(lastRegion, region) && lastStatus == options)
 			{
 				return (ImageDescriptor)autoHidePane;
 			}
 			autoHidePane = ResizeImageRegion(bitmap, region, options);
-			SetLayerName(autoHidePane, yyg(content));
+			SetLayerName(autoHidePane, GetDocumentLabel(content));
 			documentPane = content;
 			lastHandle = bitmap;
 			lastRegion = region;

@@ -25,10 +25,10 @@ namespace App.Docking4
 
 		private ImageDockContent OpenDocument(string path, string[] paths, AnimatedImagePanel.DeviceState deviceState)
 		{
-			TraceLine((string)yba(xwr(228410), path));
-			if (!xwf(path))
+			TraceLine((string)ConcatTexts(xwr(228410), path));
+			if (!FileExists(path))
 			{
-				TraceLine((string)yba(xwr(228436), path));
+				TraceLine((string)ConcatTexts(xwr(228436), path));
 				RequestClose((string)xwr(228456));
 				return null;
 			}
@@ -36,23 +36,23 @@ namespace App.Docking4
 			// The device state goes on the dock theme before any image is processed, so the new
 			// document picks it up.
 			GetDockTheme().Device = deviceState;
-			yxz(GetDockTheme(), null);
+			SetActiveItem(GetDockTheme(), null);
 
 			ImageDockContent document = null;
 			// When no path list is given, the single path is wrapped in a one-element array; a
 			// negative return or a null document both count as failure.
 			if (ProcessImageAt(ref document, path, paths ?? new string[] { path }, 0) < 0 || document == null)
 			{
-				TraceLine((string)yba(xwr(228484), path));
+				TraceLine((string)ConcatTexts(xwr(228484), path));
 				ReportShutdown((string)xwr(228518), 2);
 				return null;
 			}
 
-			TraceLine((string)yba(xwr(228552), path));
+			TraceLine((string)ConcatTexts(xwr(228552), path));
 			ShowDocumentWithCallback(document, new Action<ImageDockContent>(AddPage));
 			ToggleItemSelection(document);
-			yvr(document, xwr(228596));
-			TraceLine((string)yba(xwr(228654), path));
+			SetIconFromResource(document, xwr(228596));
+			TraceLine((string)ConcatTexts(xwr(228654), path));
 			return document;
 		}
 
@@ -98,7 +98,7 @@ namespace App.Docking4
 			Graphics graphics = (Graphics)CreateGraphicsFromImage(bitmap);
 			try
 			{
-				ClearGraphics(graphics, yya());
+				ClearGraphics(graphics, GetAppWorkspaceColor());
 			}
 			finally
 			{
@@ -108,14 +108,14 @@ namespace App.Docking4
 
 			ImageDockContent document = new ImageDockContent(bitmap, this, this);
 			SetControlText(document, name);
-			ytx(document, dockPanel);
+			ShowInDockPanel(document, dockPanel);
 			RefreshDocument(document);
 			SubscribeDocumentEvents(document);
 			// A fixed starting scale is set after the document is docked and its events are wired.
 			document.Scale = 0.1769f;
-			yuc(document);
-			ygk(document);
-			TraceLine((string)yba(xwr(228688), name));
+			CenterImage(document);
+			InvalidateDocument(document);
+			TraceLine((string)ConcatTexts(xwr(228688), name));
 		}
 
 		/// <summary>
@@ -125,51 +125,51 @@ namespace App.Docking4
 		/// </summary>
 		private DockContent CreateDockContent(string persistString)
 		{
-			WriteLog(yba(xwr(228736), persistString ?? xwr(180264)));
+			WriteLog(ConcatTexts(xwr(228736), persistString ?? xwr(180264)));
 			DockContent content = null;
 			try
 			{
-				if (ynf(persistString, typeof(HistogramPanel).ToString()))
+				if (StringsEqual(persistString, typeof(HistogramPanel).ToString()))
 				{
 					if (((WindowSettings)Binder).ShowBorder)
 						content = EnsurePrimaryView();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(PreviewDockContent).ToString()))
+				else if (StringsEqual(persistString, typeof(PreviewDockContent).ToString()))
 				{
 					if (((WindowSettings)Binder).ShowGrid)
 						content = EnsureSecondaryView();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(PropertyGridPanel).ToString()))
+				else if (StringsEqual(persistString, typeof(PropertyGridPanel).ToString()))
 				{
 					if (((WindowSettings)Binder).IsLocked)
 						content = EnsureTextEditor();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(DocumentPanel).ToString()))
+				else if (StringsEqual(persistString, typeof(DocumentPanel).ToString()))
 				{
 					if (((WindowSettings)Binder).ShowStatus)
 						content = GetOrCreateWatcher();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(ToolDockContent).ToString()))
+				else if (StringsEqual(persistString, typeof(ToolDockContent).ToString()))
 				{
 					if (((WindowSettings)Binder).abab)
 						content = EnsureGridView();
 					else
 						content = null;
 				}
-				else if (ynf(persistString, typeof(FilterPanel).ToString()))
+				else if (StringsEqual(persistString, typeof(FilterPanel).ToString()))
 				{
 					// These two persisted types are never restored.
 					content = null;
 				}
-				else if (ynf(persistString, typeof(AnimatedImagePanel).ToString()))
+				else if (StringsEqual(persistString, typeof(AnimatedImagePanel).ToString()))
 				{
 					content = null;
 				}
@@ -178,7 +178,7 @@ namespace App.Docking4
 			}
 			finally
 			{
-				WriteLog(ycz(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : ygh(content.GetType())));
+				WriteLog(ConcatTexts(xwr(228798), persistString ?? xwr(180264), xwr(228856), content == null ? xwr(180264) : TypeToString(content.GetType())));
 			}
 		}
 
@@ -189,9 +189,9 @@ namespace App.Docking4
 			if (!isIconVisible || isMenuVisible || isToolbarVisible)
 				return;
 
-			// A missing or disposed dock panel, or a target that fails the xwf check, cancels the
+			// A missing or disposed dock panel, or a target that fails the FileExists check, cancels the
 			// pending request instead of leaving it set.
-			if (dockPanel == null || IsControlDisposed(dockPanel) || !xwf(CachedHint))
+			if (dockPanel == null || IsControlDisposed(dockPanel) || !FileExists(CachedHint))
 			{
 				isIconVisible = false;
 				return;
@@ -237,11 +237,11 @@ namespace App.Docking4
 
 		private void SubscribeDocumentEvents(ImageDockContent document)
 		{
-			yyb(document, new EventHandler(OnContentDocked));
-			yyc(document, new EventHandler(OnContentClosed));
-			yyd(document, new ImageDockContent.ChangeHandler(HandlePointer));
-			yye(document, new ImageDockContent.ChangeHandler(OnContentDragged));
-			yyf(document, new ImageDockContent.ChangeHandler(SetBoundsText));
+			AddDocumentDocked(document, new EventHandler(OnContentDocked));
+			AddDocumentResized(document, new EventHandler(OnContentClosed));
+			AddDocumentActivated(document, new ImageDockContent.ChangeHandler(HandlePointer));
+			AddDocumentStateChanged(document, new ImageDockContent.ChangeHandler(OnContentDragged));
+			AddDocumentClosing(document, new ImageDockContent.ChangeHandler(SetBoundsText));
 		}
 
 		private void UnsubscribeDocumentEvents(ImageDockContent document)
@@ -273,7 +273,7 @@ namespace App.Docking4
 		private void RunWithBusyState(Action action)
 		{
 			BeginWork();
-			yyp();
+			SuspendDockLayout();
 			try
 			{
 				action();
@@ -281,7 +281,7 @@ namespace App.Docking4
 			finally
 			{
 				EndWork();
-				yyr();
+				ResumeDockLayout();
 			}
 		}
 
@@ -289,23 +289,23 @@ namespace App.Docking4
 		{
 			long start = GetTimestamp();
 			bool pending;
-			// Three outcomes are logged with elapsed time; only the pending case runs xek and logs
+			// Three outcomes are logged with elapsed time; only the pending case runs DoApplicationEvents and logs
 			// a second timing after it.
 			if (ProcessPageState(out pending))
 			{
-				WriteLog(yyu(xwr(229588), (object)yyt(start)));
+				WriteLog(FormatWithValue(xwr(229588), (object)ElapsedMilliseconds(start)));
 				return;
 			}
 
 			if (!pending)
 			{
-				WriteLog(yyu(xwr(229214), (object)yyt(start)));
+				WriteLog(FormatWithValue(xwr(229214), (object)ElapsedMilliseconds(start)));
 				return;
 			}
 
-			WriteLog(yyu(xwr(229334), (object)yyt(start)));
-			xek();
-			WriteLog(yyu(xwr(229468), (object)yyt(start)));
+			WriteLog(FormatWithValue(xwr(229334), (object)ElapsedMilliseconds(start)));
+			DoApplicationEvents();
+			WriteLog(FormatWithValue(xwr(229468), (object)ElapsedMilliseconds(start)));
 		}
 
 		public bool TryOpenDocument(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, out string error)
@@ -316,7 +316,7 @@ namespace App.Docking4
 		public bool TryOpenDocumentCore(ImageDockContent document, FilterPanel.DecodeRequest request, bool activate, bool reload, out string error)
 		{
 			error = null;
-			if (document == null || !ymc(document))
+			if (document == null || !IsDocumentSelected(document))
 			{
 				error = (string)xwr(229696);
 				return false;
@@ -328,22 +328,22 @@ namespace App.Docking4
 				return false;
 			}
 
-			if (xyd(yyg(document)))
+			if (IsNullOrEmptyString(GetDocumentLabel(document)))
 			{
 				error = (string)xwr(229822);
 				return false;
 			}
 
-			if (!xwj(ytk(yyg(document)), xwr(117392), StringComparison.OrdinalIgnoreCase))
+			if (!StringsEqual(GetPathExtension(GetDocumentLabel(document)), xwr(117392), StringComparison.OrdinalIgnoreCase))
 			{
 				error = (string)xwr(229872);
 				return false;
 			}
 
-			request.Make = (string)yyg(document);
-			if (!yyw(request.Make, request.CropX, request.Model))
+			request.Make = (string)GetDocumentLabel(document);
+			if (!IsFileLongerThan(request.Make, request.CropX, request.Model))
 			{
-				error = (string)yba(request.Make, xwr(229952));
+				error = (string)ConcatTexts(request.Make, xwr(229952));
 				return false;
 			}
 
@@ -353,8 +353,8 @@ namespace App.Docking4
 				// The decode settings are applied to a copy, so the caller's request keeps its
 				// original values while the document gets its own options object.
 				FilterPanel.DecodeRequest options = ImageCodec.CopyState(request, true);
-				options.Make = (string)yyg(document);
-				if (xyd(options.Model))
+				options.Make = (string)GetDocumentLabel(document);
+				if (IsNullOrEmptyString(options.Model))
 					options.Model = (string)document.ThumbnailSource;
 				// Contrast outside 0..2 is reset to 0, and 0 is also the value that allows
 				// LoadContent below.
@@ -366,32 +366,32 @@ namespace App.Docking4
 				SetDocumentFlag(document, true);
 				SetColorCount(document, options.ColorCount);
 				SetRawWidth(document, options.RawWidth);
-				yyx(document);
-				yyy(document);
+				ResetDirty(document);
+				ClearPendingFlags(document);
 
-				if (!yjz(document) && options.Contrast == 0)
+				if (!HasFrameSource(document) && options.Contrast == 0)
 					LoadContent(document);
 
-				// When yyz returns false, the toolbar renderer state is rebuilt from the request
+				// When TryQueueLoad returns false, the toolbar renderer state is rebuilt from the request
 				// and then copied back into the document options, so after this block
 				// document.Options reflects the renderer rather than the copy made above.
-				if (!yyz(document, !reload))
+				if (!TryQueueLoad(document, !reload))
 				{
 					GetToolbarRenderer().CloneState(request, ref GetToolbarRenderer().State);
-					yma(GetToolbarRenderer());
-					yza(GetToolbarRenderer(), GetToolbarRenderer().State);
+					RefreshPanelDisplay(GetToolbarRenderer());
+					RunExport(GetToolbarRenderer(), GetToolbarRenderer().State);
 					GetToolbarRenderer().CloneState(GetToolbarRenderer().State, ref document.Options);
 					SetControlText(document, GetFileName(GetToolbarRenderer().State.Make));
 					SetDocumentFlag(document, true);
 					SetDocumentImage(document, GetPanelImage(GetToolbarRenderer()));
 					SetDocumentOriginal(document, GetPanelImage(GetToolbarRenderer()));
-					yzf(document, yze(GetToolbarRenderer()));
-					yzh(document, yzg(GetToolbarRenderer()));
-					yzj(document, yzi(GetToolbarRenderer()));
+					SetHoverImage(document, GetPanelPreviewBitmap(GetToolbarRenderer()));
+					SetPressedImage(document, GetPanelOverlayBitmap(GetToolbarRenderer()));
+					SetDisabledImage(document, GetPanelMaskBitmap(GetToolbarRenderer()));
 					document.PreviewOwner = GetToolbarRenderer().Output;
 					document.PreviewHost = GetPanelHost(GetToolbarRenderer());
 					document.CurrentMetadata = GetPanelMetadata(GetToolbarRenderer());
-					yzo(document, yzm(GetToolbarRenderer()), yzn(document.Options));
+					SetSourceData(document, GetPanelScaledPixels(GetToolbarRenderer()), ParseSource(document.Options));
 					SetColorCount(document, GetToolbarRenderer().State.ColorCount);
 					SetRawWidth(document, GetToolbarRenderer().State.RawWidth);
 					ApplyRenderer(document, null);
@@ -407,9 +407,9 @@ namespace App.Docking4
 				}
 
 				RefreshDocument(document);
-				yym(document);
+				UpdateDocumentState(document);
 				if (activate)
-					yjv(document);
+					ActivateDockContent(document);
 				result = true;
 			}
 			catch (ApplicationException ex)

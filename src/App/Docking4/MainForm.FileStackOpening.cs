@@ -57,13 +57,13 @@ namespace App.Docking4
             {
                 hasDetails = false;
             }
-            else if (this.StatusItem != null && yea(this.StatusItem))
+            else if (this.StatusItem != null && GetControlVisible(this.StatusItem))
             {
                 hasDetails = false;
             }
             else
             {
-                hasDetails = !xyd(yvg(content));
+                hasDetails = !IsNullOrEmptyString(yvg(content));
             }
 
             bool accepted;
@@ -92,7 +92,7 @@ namespace App.Docking4
                 (string)xwr(220608),
                 (yci(this.dockPanel) == (object)content).ToString(),
                 (string)xwr(198618),
-                (this.StatusItem != null && yea(this.StatusItem)).ToString(),
+                (this.StatusItem != null && GetControlVisible(this.StatusItem)).ToString(),
                 (string)xwr(198660),
                 (string)(yvg(content) ?? string.Empty),
                 (string)xwr(220078),
@@ -174,7 +174,7 @@ namespace App.Docking4
                 content.Options = ImageCodec.CopyState(request, true);
                 SetColorCount(content, request.ColorCount);
                 SetRawWidth(content, request.RawWidth);
-                yuk(content, files[0]);
+                SetDocumentLabel(content, files[0]);
                 SetControlText(content, yvpn(files, mode));
                 SetDocumentFlag(content, true);
 
@@ -189,7 +189,7 @@ namespace App.Docking4
                 }
 
                 AnimationPlayer player = new AnimationPlayer(sampler, 5);
-                yuo(content, player);
+                AttachPlayer(content, player);
                 this.ApplyPendingState(files.Length);
                 // ResetState runs in finally, so the pending state set above is cleared even if
                 // showing the document throws.
@@ -203,8 +203,8 @@ namespace App.Docking4
                     this.ResetState();
                 }
 
-                yvr(content, xwr(221202));
-                ygk(content);
+                SetIconFromResource(content, xwr(221202));
+                InvalidateDocument(content);
                 this.Activate(content);
                 return true;
             }
@@ -240,7 +240,7 @@ namespace App.Docking4
             {
                 // The step runs before each read of the log so that the log text can move on
                 // between polls.
-                xek();
+                DoApplicationEvents();
                 string log = (string)yua(content);
                 // A log line is written only when the rendering log text changes, which keeps
                 // repeated polls out of the warning log.
@@ -334,7 +334,7 @@ namespace App.Docking4
             content.Options = ImageCodec.CopyState(request, true);
             SetColorCount(content, request.ColorCount);
             SetRawWidth(content, request.RawWidth);
-            yuk(content, files[0]);
+            SetDocumentLabel(content, files[0]);
             SetControlText(content, yvpn(files, MatchMode.Multiple));
             SetDocumentFlag(content, true);
 
@@ -347,7 +347,7 @@ namespace App.Docking4
             }
 
             AnimationPlayer player = new AnimationPlayer(sampler, 5);
-            yuo(content, player);
+            AttachPlayer(content, player);
             return true;
         }
 
@@ -374,7 +374,7 @@ namespace App.Docking4
 
             // Only a file that passed the frame-count check but then failed to load gets a dialog;
             // handled is set so the caller does not report the same failure again.
-            MessageDialogs.ShowMessage(error, ymh(xwr(137054)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
+            MessageDialogs.ShowMessage(error, TranslateText(xwr(137054)), MessageBoxButtons.OK, MessageBoxIcon.Hand, true);
             handled = true;
             return false;
         }
@@ -384,7 +384,7 @@ namespace App.Docking4
         {
             pageCount = 0;
             error = null;
-            if (xyd(path) || !xwf(path))
+            if (IsNullOrEmptyString(path) || !FileExists(path))
             {
                 error = (string)xwr(221436);
                 return false;
@@ -410,21 +410,21 @@ namespace App.Docking4
             // The header length is removed first, so only the frame data after it is divided into
             // frames. Example: a 1,000,000-byte file with a 1,000-byte header and 99,900-byte
             // frames leaves 999,000 bytes, which is exactly 10 frames.
-            long dataLength = fileLength - yvw(header);
+            long dataLength = fileLength - GetPaletteSize(header);
             // A file holding no more than one frame's worth of data is refused here, with no error
             // text, so the caller falls back instead of showing a message.
-            if (dataLength <= yvx(header))
+            if (dataLength <= GetByteCount(header))
             {
                 return false;
             }
             // A remainder means the file is not a whole number of frames, and it is refused
             // quietly in the same way.
-            if (dataLength % yvx(header) != 0L)
+            if (dataLength % GetByteCount(header) != 0L)
             {
                 return false;
             }
 
-            long pages = dataLength / yvx(header);
+            long pages = dataLength / GetByteCount(header);
             // A single frame is not treated as a multi-page file, so this check and the size check
             // above must both pass before a page count is produced.
             if (pages <= 1L)
@@ -464,7 +464,7 @@ namespace App.Docking4
             content.Options = ImageCodec.CopyState(settings, true);
             SetColorCount(content, settings.ColorCount);
             SetRawWidth(content, settings.RawWidth);
-            yuk(content, path);
+            SetDocumentLabel(content, path);
             SetControlText(content, string.Concat(GetFileName(path), xwr(137094), pageCount.ToString(), xwr(124074)));
             SetDocumentFlag(content, true);
 
@@ -477,7 +477,7 @@ namespace App.Docking4
             }
 
             AnimationPlayer player = new AnimationPlayer(sampler, 5);
-            yuo(content, player);
+            AttachPlayer(content, player);
             return true;
         }
 

@@ -29,7 +29,7 @@ namespace App.Docking4
                 string text4 = ((StatusItem != null) ? ((string)GetTypeName(GetExceptionType(StatusItem))) : ((string)LoadString(180264)));
                 string text5 = ((activeContent3 != null) ? ((string)GetTypeName(GetExceptionType(GetInnerControl(activeContent3)))) : ((string)LoadString(180264)));
                 string text6 = ((dockPanel != null && GetActiveContent(dockPanel) != null) ? ((string)GetTypeName(GetActiveContent(dockPanel).GetType())) : ((string)LoadString(180264)));
-                AppendLogText(ReadLabelText(), ConcatAll(new string[] { GetElapsed(clock).TotalMilliseconds.ToString((string)LoadString(158038)), (string)LoadString(158202), message, (string)LoadString(187246), GetHandleState(this).ToString(), (string)LoadString(183658), GetFocusState(this).ToString(), (string)LoadString(201394), (string)GetTypeName(GetExceptionType(this)), (string)LoadString(201420), text2, (string)LoadString(201448), text3, (string)LoadString(201478), text4, (string)LoadString(201508), text5, (string)LoadString(201540), text, (string)LoadString(201566), text6, (string)yaz() }));
+                AppendLogText(ReadLabelText(), ConcatAll(new string[] { GetElapsed(clock).TotalMilliseconds.ToString((string)LoadString(158038)), (string)LoadString(158202), message, (string)LoadString(187246), GetHandleState(this).ToString(), (string)LoadString(183658), GetFocusState(this).ToString(), (string)LoadString(201394), (string)GetTypeName(GetExceptionType(this)), (string)LoadString(201420), text2, (string)LoadString(201448), text3, (string)LoadString(201478), text4, (string)LoadString(201508), text5, (string)LoadString(201540), text, (string)LoadString(201566), text6, (string)NewLineText() }));
             }
             catch
             {
@@ -54,7 +54,7 @@ namespace App.Docking4
             HandleStateChange(-1);
             // The new handle is removed from handleSet in case an earlier window left that same
             // handle value in the set.
-            handleSet.Remove(xwl(this));
+            handleSet.Remove(GetHandle(this));
             UpdateLayoutState();
             UpdateWindowRegion();
             Interlocked.Exchange(ref actionIndex, 0);

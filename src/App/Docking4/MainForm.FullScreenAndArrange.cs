@@ -17,7 +17,7 @@ namespace App.Docking4
             {
                 if (ycv(this) != FormBorderStyle.None)
                     return false;
-                var screenBounds = GetScreenBounds(ycqc(this));
+                var screenBounds = GetScreenBounds(ScreenFromControl(this));
                 return ycw(this).Equals(screenBounds);
             }
 
@@ -29,7 +29,7 @@ namespace App.Docking4
             // read by ToggleFullScreen and the button.
             if (allowResize)
                 return;
-            var screen = (Screen)ycqc(this);
+            var screen = (Screen)ScreenFromControl(this);
             var restoreBounds = GetScreenBounds(screen);
             var simulatedMaximized = TryUpdateOverlay(restoreBounds);
             var foundMaximizedApp = false;
@@ -84,7 +84,7 @@ namespace App.Docking4
             if (!allowResize)
                 return;
             restoringToScreenMaximized = previousWindowState == FormWindowState.Maximized;
-            screen = (Screen)ycqc(this);
+            screen = (Screen)ScreenFromControl(this);
             // Target bounds are computed before any state changes. A maximized restore uses the
             // screen rectangle from ybk.
             restoreToBounds = restoringToScreenMaximized ? GetScreenBounds(screen) : ComputeStartBounds();
@@ -140,7 +140,7 @@ namespace App.Docking4
             if (cachedSlot132 == null)
                 return;
             SetItemImage(cachedSlot132, allowResize ? DefaultLayout : DefaultIcon);
-            ymj(cachedSlot132, allowResize ? Translate(xwr(1812)) : Translate(xwr(2058)));
+            SetToolTipText(cachedSlot132, allowResize ? Translate(xwr(1812)) : Translate(xwr(2058)));
         }
         private void ToggleFullScreen(object sender, EventArgs e)
         {
@@ -278,7 +278,7 @@ namespace App.Docking4
                         ration = rc * ration;
                     }
 
-                    yjv((ImageDockContent)documents[zno(width, 0, cols - 1)]);
+                    ActivateDockContent((ImageDockContent)documents[zno(width, 0, cols - 1)]);
                     // The last column holds fewer documents than there are rows, so its splits
                     // divide by last instead of rows.
                     var last = len - rows * (cols - 1);
@@ -330,7 +330,7 @@ namespace App.Docking4
 
                 ShowContentsAround(dh.list, dh.list[0]);
                 ActivateContents(dh.list);
-                yjv(dh.list[count - 1]);
+                ActivateDockContent(dh.list[count - 1]);
                 ResolveContents(dh.list);
             }
             finally

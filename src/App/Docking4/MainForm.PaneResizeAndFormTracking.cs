@@ -32,7 +32,7 @@ namespace App.Docking4 {
       Control? control = sender as Control;
       bool expanded = control is not null
         && IsControlVisible(control)
-        && zgbc(control) > 1
+        && GetControlWidth(control) > 1
         && GetControlHeight(control) > 1;
       if (!expanded) {
         // A collapse ends the tracking only when it was armed and no auto-hide content is showing.
@@ -155,7 +155,7 @@ namespace App.Docking4 {
       if (dockPanel is null || IsObjectDisposed(dockPanel)) {
         return;
       }
-      if (!ybw(this) || IsShuttingDown(this)) {
+      if (!HasHandle(this) || IsShuttingDown(this)) {
         return;
       }
       // The flag is set before posting and cleared only if posting throws. Otherwise it stays set
@@ -205,7 +205,7 @@ namespace App.Docking4 {
       }
       // A control counts as docked only when it is visible and larger than 1 pixel in both width
       // and height.
-      return IsControlVisible(control) && zgbc(control) > 1 && GetControlHeight(control) > 1;
+      return IsControlVisible(control) && GetControlWidth(control) > 1 && GetControlHeight(control) > 1;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -264,27 +264,27 @@ namespace App.Docking4 {
         AttachDeactivateHandler(form, OnFormClosed);
         AttachReleaseHandler(form, OnFormClosing);
       }
-      if (ybw(form)) {
-        RefreshNativeFrame(xwl(form));
+      if (HasHandle(form)) {
+        RefreshNativeFrame(GetHandle(form));
       }
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnFormActivated(object? sender, EventArgs e) {
       Form? form = sender as Form;
-      if (form is null || !ybw(form)) {
+      if (form is null || !HasHandle(form)) {
         return;
       }
-      RefreshNativeFrame(xwl(form));
+      RefreshNativeFrame(GetHandle(form));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnFormClosed(object? sender, EventArgs e) {
       Form? form = sender as Form;
-      if (form is null || !ybw(form)) {
+      if (form is null || !HasHandle(form)) {
         return;
       }
-      RefreshNativeFrame(xwl(form));
+      RefreshNativeFrame(GetHandle(form));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -342,7 +342,7 @@ namespace App.Docking4 {
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ApplyMaximizedLayout() {
-      Rectangle bounds = GetScreenBounds(ycqc(this));
+      Rectangle bounds = GetScreenBounds(ScreenFromControl(this));
       bool overlayUpdated = TryUpdateOverlay(bounds);
       bool laidOut = false;
       try {

@@ -27,47 +27,47 @@ namespace App.Docking4
     /// </summary>
     public partial class MainForm
     {
-        internal static bool xyd(object text) => string.IsNullOrEmpty((string)text);
-        internal static object ycz(object a, object b, object c, object d) => string.Concat((string)a, (string)b, (string)c, (string)d);
-        internal static object yru(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
-        internal static int zao(object text) => ((string)text).Length;
-        internal static char zam(object text, int index) => ((string)text)[index];
-        internal static bool zan(char c) => char.IsDigit(c);
-        internal static object zap(object text, int start, int length) => ((string)text).Substring(start, length);
-        internal static object zaq(object text, char[] chars) => ((string)text).TrimStart(chars);
-        internal static int zal(object a, object b, StringComparison comparison) => string.Compare((string)a, (string)b, comparison);
-        internal static char zar(char c) => char.ToLowerInvariant(c);
-        internal static Guid zau() => Guid.NewGuid();
-        internal static object yzs(object format, object[] args) => string.Format((string)format, args);
-        internal static long yvv(object file) => ((FileInfo)file).Length;
+        internal static bool IsNullOrEmptyString(object text) => string.IsNullOrEmpty((string)text);
+        internal static object ConcatTexts(object a, object b, object c, object d) => string.Concat((string)a, (string)b, (string)c, (string)d);
+        internal static object ConcatTexts(object a, object b, object c) => string.Concat((string)a, (string)b, (string)c);
+        internal static int GetLengthOfText(object text) => ((string)text).Length;
+        internal static char CharAt(object text, int index) => ((string)text)[index];
+        internal static bool IsDigit(char c) => char.IsDigit(c);
+        internal static object GetSubstring(object text, int start, int length) => ((string)text).Substring(start, length);
+        internal static object TrimStartChars(object text, char[] chars) => ((string)text).TrimStart(chars);
+        internal static int CompareStrings(object a, object b, StringComparison comparison) => string.Compare((string)a, (string)b, comparison);
+        internal static char ToLowerChar(char c) => char.ToLowerInvariant(c);
+        internal static Guid NewGuid() => Guid.NewGuid();
+        internal static object FormatWithArgs(object format, object[] args) => string.Format((string)format, args);
+        internal static long GetFileLength(object file) => ((FileInfo)file).Length;
         internal static object GetFileName(object path) => Path.GetFileName((string)path);
         internal static object GetErrorMessage(object exception) => ((Exception)exception).Message;
-        internal static object ymh(object text) => Localization.CultureSettings.ResolveCultureName(text);
+        internal static object TranslateText(object text) => Localization.CultureSettings.ResolveCultureName(text);
 
         internal static void DisposeObject(object target) => ((IDisposable)target).Dispose();
         internal static void SetControlText(object control, object text) => ((Control)control).Text = (string)text;
-        internal static bool yea(object control) => ((Control)control).Visible;
-        internal static void ylb(object content) => ((DockContent)content).Hide();
-        internal static object zas(object content) => ((DockContent)content).DockPanel;
-        internal static bool zat(object content) => ((DockContent)content).IsHidden;
-        internal static DockState yev(object content) => ((DockContent)content).DockState;
-        internal static void ytx(object content, object dockPanel) => ((DockContent)content).Show((DockPanel)dockPanel);
-        internal static void ytx(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
-        internal static void yla(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
+        internal static bool GetControlVisible(object control) => ((Control)control).Visible;
+        internal static void HideDockContent(object content) => ((DockContent)content).Hide();
+        internal static object GetDockPanel(object content) => ((DockContent)content).DockPanel;
+        internal static bool IsContentHidden(object content) => ((DockContent)content).IsHidden;
+        internal static DockState GetContentDockState(object content) => ((DockContent)content).DockState;
+        internal static void ShowInDockPanel(object content, object dockPanel) => ((DockContent)content).Show((DockPanel)dockPanel);
+        internal static void ShowInDockPanel(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
+        internal static void ShowDocked(object content, object dockPanel, DockState state) => ((DockContent)content).Show((DockPanel)dockPanel, state);
 
         // The progress window of a batch of raw files (Installer.SetupForm).
-        internal static int zax(object bar) => ((ProgressBar)bar).Value;
-        internal static int zay(object bar) => ((ProgressBar)bar).Maximum;
-        internal static void zaz(object bar, int value) => ((ProgressBar)bar).Value = value;
-        internal static void zba(object bar, int maximum) => ((ProgressBar)bar).Maximum = maximum;
-        internal static void ygs(object control, bool enabled) => ((Control)control).Enabled = enabled;
-        internal static void yxp(object form) => ((Form)form).Show();
-        internal static void ylz(object form, object owner) => ((Form)form).Owner = (Form)owner;
-        internal static void yjh(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
-        internal static void zbb(object form) => ((Form)form).Refresh();
+        internal static int GetProgressValue(object bar) => ((ProgressBar)bar).Value;
+        internal static int GetProgressMaximum(object bar) => ((ProgressBar)bar).Maximum;
+        internal static void SetProgressValue(object bar, int value) => ((ProgressBar)bar).Value = value;
+        internal static void SetProgressMaximum(object bar, int maximum) => ((ProgressBar)bar).Maximum = maximum;
+        internal static void SetEnabled(object control, bool enabled) => ((Control)control).Enabled = enabled;
+        internal static void ShowFormWindow(object form) => ((Form)form).Show();
+        internal static void SetFormOwner(object form, object owner) => ((Form)form).Owner = (Form)owner;
+        internal static void SetStartPosition(object form, FormStartPosition position) => ((Form)form).StartPosition = position;
+        internal static void RefreshForm(object form) => ((Form)form).Refresh();
         // Each image of a batch of raw files is saved as it is counted.
-        internal static object yxe() => System.Drawing.Imaging.ImageFormat.Png;
-        internal static void yxx(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
+        internal static object GetPngFormat() => System.Drawing.Imaging.ImageFormat.Png;
+        internal static void SaveImageAs(object image, object path, object format) => ((Image)image).Save((string)path, (System.Drawing.Imaging.ImageFormat)format);
 
         /// <summary>The cursor shows the work in progress until EndWork.</summary>
         private void BeginWork() => Cursor.Current = Cursors.WaitCursor;
@@ -75,37 +75,37 @@ namespace App.Docking4
         private void EndWork() => Cursor.Current = Cursors.Default;
 
         // The raw-open dialog (FilterPanel) and what a document takes over from it.
-        internal static bool zav(object panel, bool showErrors) => ((FilterPanel)panel).TryValidateSource(showErrors);
-        internal static object zaw(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
-        internal static void yza(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
-        internal static void yma(object panel) => ((FilterPanel)panel).RefreshDisplay2();
-        internal static int ysj(object panel) => ((FilterPanel)panel).ValidateConfiguration();
+        internal static bool TryValidateSource(object panel, bool showErrors) => ((FilterPanel)panel).TryValidateSource(showErrors);
+        internal static object ExportImageFiles(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).ExportImageFiles(request);
+        internal static void RunExport(object panel, FilterPanel.DecodeRequest request) => ((FilterPanel)panel).RunExport(request);
+        internal static void RefreshPanelDisplay(object panel) => ((FilterPanel)panel).RefreshDisplay2();
+        internal static int ValidateConfiguration(object panel) => ((FilterPanel)panel).ValidateConfiguration();
         internal static object GetPanelImage(object panel) => panel is FilterPanel filter ? filter.OverlayBitmap : ((AnimatedImagePanel)panel).Image;
-        internal static object yze(object panel) => ((FilterPanel)panel).PreviewBitmap;
-        internal static object yzg(object panel) => ((FilterPanel)panel).OverlayBitmap;
-        internal static object yzi(object panel) => ((FilterPanel)panel).MaskBitmap;
+        internal static object GetPanelPreviewBitmap(object panel) => ((FilterPanel)panel).PreviewBitmap;
+        internal static object GetPanelOverlayBitmap(object panel) => ((FilterPanel)panel).OverlayBitmap;
+        internal static object GetPanelMaskBitmap(object panel) => ((FilterPanel)panel).MaskBitmap;
         internal static object GetPanelHost(object panel) => ((FilterPanel)panel).PixelData;
         internal static object GetPanelMetadata(object panel) => ((FilterPanel)panel).ColorTable;
-        internal static object yzm(object panel) => ((FilterPanel)panel).ScaledPixels;
-        internal static object yzn(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
+        internal static object GetPanelScaledPixels(object panel) => ((FilterPanel)panel).ScaledPixels;
+        internal static object ParseSource(FilterPanel.DecodeRequest request) => global::Imaging.Metadata.ImageDescriptor.ParseSource(request);
         internal static void SetDocumentImage(object content, object image) => ((ImageDockContent)content).NormalImage((Bitmap)image);
         internal static void SetContentImage(object content, object image) => ((ImageDockContent)content).Image = (Image)image;
         internal static void SetDocumentOriginal(object content, object image) => ((ImageDockContent)content).SourceImage = image;
-        internal static void yzf(object content, object image) => ((ImageDockContent)content).HoverImage((Bitmap)image);
-        internal static void yzj(object content, object image) => ((ImageDockContent)content).DisabledImage((Bitmap)image);
-        internal static void yzh(object content, object image) => ((ImageDockContent)content).PressedImage((Bitmap)image);
+        internal static void SetHoverImage(object content, object image) => ((ImageDockContent)content).HoverImage((Bitmap)image);
+        internal static void SetDisabledImage(object content, object image) => ((ImageDockContent)content).DisabledImage((Bitmap)image);
+        internal static void SetPressedImage(object content, object image) => ((ImageDockContent)content).PressedImage((Bitmap)image);
         /// <summary>the document takes the decoded samples; it describes them itself from its Options</summary>
-        internal static void yzo(object content, object pixels, object descriptor) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
+        internal static void SetSourceData(object content, object pixels, object descriptor) => ((ImageDockContent)content).SetSourceData((ushort[])pixels);
         internal static void SetDocumentFlag(object content, bool value) => ((ImageDockContent)content).IsSelected(value);
         internal static void SetColorCount(object content, int count) => ((ImageDockContent)content).Index(count);
         internal static void SetRawWidth(object content, int width) => ((ImageDockContent)content).Rows(width);
-        internal static void yuk(object content, object path) => ((ImageDockContent)content).SetLabel((string)path);
-        internal static string yyg(object content) => ((ImageDockContent)content).GetLabel();
-        internal static bool ymc(object content) => ((ImageDockContent)content).IsSelected();
-        internal static void zbc(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
+        internal static void SetDocumentLabel(object content, object path) => ((ImageDockContent)content).SetLabel((string)path);
+        internal static string GetDocumentLabel(object content) => ((ImageDockContent)content).GetLabel();
+        internal static bool IsDocumentSelected(object content) => ((ImageDockContent)content).IsSelected();
+        internal static void AttachSource(object content, object player, bool deferOutputReady) => ((ImageDockContent)content).AttachSource((Rendering2.AnimationPlayer)player, deferOutputReady);
 
         /// <summary>Shows one of the program's own images (by resource name) as the document's icon.</summary>
-        internal static void yvr(object content, object name)
+        internal static void SetIconFromResource(object content, object name)
         {
             Bitmap image = PixelScope.Properties.Resources.ResourceManager.GetObject((string)name) as Bitmap;
             if (image != null)
@@ -114,11 +114,11 @@ namespace App.Docking4
             }
         }
 
-        internal static hp.ImageKind zbe(object source) => ((hu.FrameSource)source).Kind;
-        internal static int zbf(object source) => ((hu.FrameSource)source).FrameCount;
-        internal static int yvw(object header) => ((Imaging7.ImageHeader)header).GetPaletteSize();
-        internal static int yvx(object header) => ((Imaging7.ImageHeader)header).GetByteCount();
-        internal static object zbg(object value) => Convert.ToString(value);
+        internal static hp.ImageKind GetSourceKind(object source) => ((hu.FrameSource)source).Kind;
+        internal static int GetSourceFrameCount(object source) => ((hu.FrameSource)source).FrameCount;
+        internal static int GetPaletteSize(object header) => ((Imaging7.ImageHeader)header).GetPaletteSize();
+        internal static int GetByteCount(object header) => ((Imaging7.ImageHeader)header).GetByteCount();
+        internal static object ConvertToString(object value) => Convert.ToString(value);
 
         /// <summary>Applies the settings a series of files shares, once its first file was accepted.</summary>
         private void LoadOptions(FormOptions options)
@@ -140,19 +140,19 @@ namespace App.Docking4
         }
 
         internal static string xwr(int id) => ResourceStrings.GetString(id);
-        internal static string yba(object a, object b) => string.Concat((string)a, (string)b);
-        internal static bool xwf(object path) => File.Exists((string)path);
-        internal static bool ynf(object a, object b) => string.Equals((string)a, (string)b);
-        internal static bool xwj(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
-        internal static string ygh(Type type) => type.ToString();
-        internal static string ytk(object path) => Path.GetExtension((string)path);
-        internal static Color yya() => SystemColors.AppWorkspace;
-        internal static long yyt(long start) => (Stopwatch.GetTimestamp() - start) * 1000 / Stopwatch.Frequency;
-        internal static string yyu(object format, object value) => string.Format((string)format, value);
-        internal static void xek() => Application.DoEvents();
+        internal static string ConcatTexts(object a, object b) => string.Concat((string)a, (string)b);
+        internal static bool FileExists(object path) => File.Exists((string)path);
+        internal static bool StringsEqual(object a, object b) => string.Equals((string)a, (string)b);
+        internal static bool StringsEqual(object a, object b, StringComparison comparison) => string.Equals((string)a, (string)b, comparison);
+        internal static string TypeToString(Type type) => type.ToString();
+        internal static string GetPathExtension(object path) => Path.GetExtension((string)path);
+        internal static Color GetAppWorkspaceColor() => SystemColors.AppWorkspace;
+        internal static long ElapsedMilliseconds(long start) => (Stopwatch.GetTimestamp() - start) * 1000 / Stopwatch.Frequency;
+        internal static string FormatWithValue(object format, object value) => string.Format((string)format, value);
+        internal static void DoApplicationEvents() => Application.DoEvents();
 
         /// <summary>The file holds at least the bytes before the image that its settings skip.</summary>
-        internal static bool yyw(object path, int offset, object name) => File.Exists((string)path) && new FileInfo((string)path).Length > offset;
+        internal static bool IsFileLongerThan(object path, int offset, object name) => File.Exists((string)path) && new FileInfo((string)path).Length > offset;
 
         /// <summary>A licensed feature: true when the licence covers it, else the licence message shows.</summary>
         internal static bool EnsureDockState(object owner, fu.DockState2 state) => Session.SessionGuard.ShowConfirmation(owner, state);
@@ -161,26 +161,26 @@ namespace App.Docking4
 
         private bool IsInDockState(fu.DockState2 state) => EnsureDockState(this, state);
 
-        private void yyp() => ((DockPanel)dockPanel).SuspendLayout(true);
+        private void SuspendDockLayout() => ((DockPanel)dockPanel).SuspendLayout(true);
 
-        private void yyr() => ((DockPanel)dockPanel).ResumeLayout(true, true);
+        private void ResumeDockLayout() => ((DockPanel)dockPanel).ResumeLayout(true, true);
 
         internal static void SetContentText(object content, object text) => ((DockContent)content).Text = (string)text;
         internal static void AddDockStateChangedHandler(object content, EventHandler handler) => ((DockContent)content).DockStateChanged += handler;
         internal static void AddSettingsChangedHandler(object content, EventHandler handler) => ((DockContent)content).VisibleChanged += handler;
-        internal static void yxz(object panel, object files) => ((AnimatedImagePanel)panel).SetActiveItem((string[])files);
+        internal static void SetActiveItem(object panel, object files) => ((AnimatedImagePanel)panel).SetActiveItem((string[])files);
 
         // A document's own events, subscribed when it opens and removed when it closes.
-        internal static void yyb(object document, EventHandler handler) => ((DockContent)document).DockStateChanged += handler;
+        internal static void AddDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged += handler;
         internal static void RemoveDocumentDocked(object document, EventHandler handler) => ((DockContent)document).DockStateChanged -= handler;
-        internal static void yyc(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
+        internal static void AddDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).AddResized(handler);
         internal static void RemoveDocumentResized(object document, EventHandler handler) => ((ImageDockContent)document).RemoveResized(handler);
         // The pointer handler follows the drawn selection; the preview's hover (OnContentDragged) the cell under the mouse.
-        internal static void yyd(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
+        internal static void AddDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItemLoop(handler);
         internal static void RemoveDocumentActivated(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).ExchangeTrailItem(handler);
-        internal static void yye(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
+        internal static void AddDocumentStateChanged(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddStateChanged(handler);
         internal static void RemoveDocumentDropped(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveStateChanged(handler);
-        internal static void yyf(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
+        internal static void AddDocumentClosing(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).AddClosing(handler);
         internal static void RemoveDocumentPosition(object document, ImageDockContent.ChangeHandler handler) => ((ImageDockContent)document).RemoveClosing(handler);
 
         /// <summary>A document with several layers was activated: menus and toolbar follow it.</summary>
@@ -195,14 +195,14 @@ namespace App.Docking4
             else
                 ((Form)document).Activate();
         }
-        internal static void yuc(object document) => ((ImageDockContent)document).CenterImage();
-        internal static void ygk(object document) => ((Control)document).Invalidate();
-        internal static void yyx(object document) => ((ImageDockContent)document).ResetDirty();
-        internal static void yyy(object document) => ((ImageDockContent)document).ClearPendingFlags();
-        internal static bool yjz(object document) => ((ImageDockContent)document).FrameSource != null;
-        internal static bool yyz(object document, bool useCache) => ((ImageDockContent)document).TryQueueLoad(false, null);
-        internal static void yym(object document) => ((ImageDockContent)document).UpdateState();
-        internal static void yjv(object document) => ((DockContent)document).Activate();
+        internal static void CenterImage(object document) => ((ImageDockContent)document).CenterImage();
+        internal static void InvalidateDocument(object document) => ((Control)document).Invalidate();
+        internal static void ResetDirty(object document) => ((ImageDockContent)document).ResetDirty();
+        internal static void ClearPendingFlags(object document) => ((ImageDockContent)document).ClearPendingFlags();
+        internal static bool HasFrameSource(object document) => ((ImageDockContent)document).FrameSource != null;
+        internal static bool TryQueueLoad(object document, bool useCache) => ((ImageDockContent)document).TryQueueLoad(false, null);
+        internal static void UpdateDocumentState(object document) => ((ImageDockContent)document).UpdateState();
+        internal static void ActivateDockContent(object document) => ((DockContent)document).Activate();
         internal static void ApplyRenderer(object document, object renderer) => ((ImageDockContent)document).ActiveImage((Bitmap)renderer);
         internal static object GetDefaultRenderer(object document) => ((ImageDockContent)document).NormalImage();
         internal static object GetPrimaryRenderer(object document) => ((ImageDockContent)document).HoverImage();
@@ -386,55 +386,55 @@ namespace App.Docking4
         internal static void BeginInvokeAction(object control, Action action) => ((Control)control).BeginInvoke(action);
 
         // The view buttons of the bottom tool strip (one a BitmapCacheKey).
-        internal static int zin(List<ToolStripButton> list) => list.Count;
-        internal static void zio(List<ToolStripButton> list) => list.Clear();
-        internal static object zef(object item) => ((ToolStripItem)item).Owner;
-        internal static ToolStripItemCollection xxo(object strip) => ((ToolStrip)strip).Items;
-        internal static void zim(ToolStripItemCollection items, object item) => items.Remove((ToolStripItem)item);
-        internal static int zik(ToolStripItemCollection items, object item) => items.IndexOf((ToolStripItem)item);
-        internal static void zil(ToolStripItemCollection items, int index, object item) => items.Insert(index, (ToolStripItem)item);
-        internal static void ypn(object item, object name) => ((ToolStripItem)item).Name = (string)name;
-        internal static void ypx(object item, ToolStripItemDisplayStyle style) => ((ToolStripItem)item).DisplayStyle = style;
-        internal static void yqj(object item, bool autoSize) => ((ToolStripItem)item).AutoSize = autoSize;
-        internal static void ypq(object item, Size size) => ((ToolStripItem)item).Size = size;
-        internal static void ypo(object item, Padding margin) => ((ToolStripItem)item).Margin = margin;
-        internal static void ypp(object item, Padding padding) => ((ToolStripItem)item).Padding = padding;
-        internal static void ymi(object item, object text) => ((ToolStripItem)item).Text = (string)text;
-        internal static void ypu(object item, object text) => ((ToolStripItem)item).AccessibleName = (string)text;
-        internal static void ymj(object item, object text) => ((ToolStripItem)item).ToolTipText = (string)text;
-        internal static void yqk(object item, object tag) => ((ToolStripItem)item).Tag = tag;
-        internal static object ymk(object item) => ((ToolStripItem)item).Tag;
-        internal static void yqf(object button, bool checkOnClick) => ((ToolStripButton)button).CheckOnClick = checkOnClick;
-        internal static void ypv(object item, ToolStripItemAlignment alignment) => ((ToolStripItem)item).Alignment = alignment;
-        internal static void zdm(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
-        internal static void ypt(object item, EventHandler handler) => ((ToolStripItem)item).Click += handler;
-        internal static void yql(object item, PaintEventHandler handler) => ((ToolStripItem)item).Paint += handler;
-        internal static int zgb(object item) => ((ToolStripItem)item).Width;
-        internal static int zgc(object item) => ((ToolStripItem)item).Height;
-        internal static bool zgd(object item) => ((ToolStripItem)item).Pressed;
-        internal static bool zgg(object item) => ((ToolStripItem)item).Selected;
-        internal static bool zgh(object button) => button is ToolStripMenuItem item ? item.Checked : ((ToolStripButton)button).Checked;
-        internal static object yaa(PaintEventArgs args) => args.Graphics;
-        internal static void yna(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
-        internal static void yfs(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
-        internal static Color xzd(int red, int green, int blue) => Color.FromArgb(red, green, blue);
-        internal static void yfy(object graphics, object brush, Rectangle bounds) => ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
-        internal static void zis(object graphics, object pen, Rectangle bounds) => ((Graphics)graphics).DrawRectangle((Pen)pen, bounds);
-        internal static Rectangle zge(Rectangle bounds, int dx, int dy) => Rectangle.Inflate(bounds, dx, dy);
-        internal static int xyl(int a, int b) => Math.Max(a, b);
-        internal static object ybh(object builder, object text) => ((System.Text.StringBuilder)builder).Append((string)text);
-        internal static object ybf(object builder, char c) => ((System.Text.StringBuilder)builder).Append(c);
+        internal static int GetButtonCount(List<ToolStripButton> list) => list.Count;
+        internal static void ClearButtonList(List<ToolStripButton> list) => list.Clear();
+        internal static object GetItemOwner(object item) => ((ToolStripItem)item).Owner;
+        internal static ToolStripItemCollection GetStripItems(object strip) => ((ToolStrip)strip).Items;
+        internal static void RemoveItem(ToolStripItemCollection items, object item) => items.Remove((ToolStripItem)item);
+        internal static int IndexOfItem(ToolStripItemCollection items, object item) => items.IndexOf((ToolStripItem)item);
+        internal static void InsertItem(ToolStripItemCollection items, int index, object item) => items.Insert(index, (ToolStripItem)item);
+        internal static void SetItemName(object item, object name) => ((ToolStripItem)item).Name = (string)name;
+        internal static void SetDisplayStyle(object item, ToolStripItemDisplayStyle style) => ((ToolStripItem)item).DisplayStyle = style;
+        internal static void SetItemAutoSize(object item, bool autoSize) => ((ToolStripItem)item).AutoSize = autoSize;
+        internal static void SetItemSize(object item, Size size) => ((ToolStripItem)item).Size = size;
+        internal static void SetItemMargin(object item, Padding margin) => ((ToolStripItem)item).Margin = margin;
+        internal static void SetItemPadding(object item, Padding padding) => ((ToolStripItem)item).Padding = padding;
+        internal static void SetButtonText(object item, object text) => ((ToolStripItem)item).Text = (string)text;
+        internal static void SetAccessibleName(object item, object text) => ((ToolStripItem)item).AccessibleName = (string)text;
+        internal static void SetToolTipText(object item, object text) => ((ToolStripItem)item).ToolTipText = (string)text;
+        internal static void SetItemTag(object item, object tag) => ((ToolStripItem)item).Tag = tag;
+        internal static object GetItemTag(object item) => ((ToolStripItem)item).Tag;
+        internal static void SetCheckOnClick(object button, bool checkOnClick) => ((ToolStripButton)button).CheckOnClick = checkOnClick;
+        internal static void SetItemAlignment(object item, ToolStripItemAlignment alignment) => ((ToolStripItem)item).Alignment = alignment;
+        internal static void SetButtonChecked(object button, bool isChecked) => ((ToolStripButton)button).Checked = isChecked;
+        internal static void AddClickHandler(object item, EventHandler handler) => ((ToolStripItem)item).Click += handler;
+        internal static void AddItemPaintHandler(object item, PaintEventHandler handler) => ((ToolStripItem)item).Paint += handler;
+        internal static int GetToolItemWidth(object item) => ((ToolStripItem)item).Width;
+        internal static int GetToolItemHeight(object item) => ((ToolStripItem)item).Height;
+        internal static bool IsItemPressed(object item) => ((ToolStripItem)item).Pressed;
+        internal static bool IsItemSelected(object item) => ((ToolStripItem)item).Selected;
+        internal static bool IsItemChecked(object button) => button is ToolStripMenuItem item ? item.Checked : ((ToolStripButton)button).Checked;
+        internal static object GetGraphics(PaintEventArgs args) => args.Graphics;
+        internal static void ApplySmoothingMode(object graphics, SmoothingMode mode) => ((Graphics)graphics).SmoothingMode = mode;
+        internal static void ApplyPixelOffsetMode(object graphics, PixelOffsetMode mode) => ((Graphics)graphics).PixelOffsetMode = mode;
+        internal static Color RgbColor(int red, int green, int blue) => Color.FromArgb(red, green, blue);
+        internal static void FillRectangle(object graphics, object brush, Rectangle bounds) => ((Graphics)graphics).FillRectangle((Brush)brush, bounds);
+        internal static void DrawRectangle(object graphics, object pen, Rectangle bounds) => ((Graphics)graphics).DrawRectangle((Pen)pen, bounds);
+        internal static Rectangle InflateRectangle(Rectangle bounds, int dx, int dy) => Rectangle.Inflate(bounds, dx, dy);
+        internal static int Max(int a, int b) => Math.Max(a, b);
+        internal static object AppendText(object builder, object text) => ((System.Text.StringBuilder)builder).Append((string)text);
+        internal static object AppendCharacter(object builder, char c) => ((System.Text.StringBuilder)builder).Append(c);
 
         /// <summary>Width of a view button: the colour strips of the three-channel views are wider.</summary>
-        internal static Size zip(BitmapCacheKey kind) => kind == BitmapCacheKey.Rgb || kind == BitmapCacheKey.Bayer ? new Size(30, 20) : new Size(20, 20);
+        internal static Size GetViewButtonSize(BitmapCacheKey kind) => kind == BitmapCacheKey.Rgb || kind == BitmapCacheKey.Bayer ? new Size(30, 20) : new Size(20, 20);
 
-        internal static string ziq(BitmapCacheKey kind) => kind.ToString();
+        internal static string GetViewKindName(BitmapCacheKey kind) => kind.ToString();
 
         private string GetTooltipText(ImageDockContent content, BitmapCacheKey kind) =>
             content == null ? kind.ToString() : string.Concat(kind.ToString(), " - ", content.Text);
 
         /// <summary>The colour a single-colour view button is filled with.</summary>
-        internal static Color ziv(BitmapCacheKey kind)
+        internal static Color GetViewButtonColor(BitmapCacheKey kind)
         {
             switch (kind)
             {
@@ -450,7 +450,7 @@ namespace App.Docking4
         }
 
         /// <summary>The gradient of a grey, alpha or heat map view button.</summary>
-        internal static void ziu(object graphics, Rectangle bounds, BitmapCacheKey kind)
+        internal static void FillViewButtonGradient(object graphics, Rectangle bounds, BitmapCacheKey kind)
         {
             Color start = kind == BitmapCacheKey.Heatmap ? Color.FromArgb(40, 60, 200) : Color.Black;
             Color end = kind == BitmapCacheKey.Heatmap ? Color.FromArgb(230, 60, 40) : Color.White;
@@ -461,13 +461,13 @@ namespace App.Docking4
         }
 
         /// <summary>The views a document offers: the channels of a colour image, the filter planes of a raw one, the comparisons of an overlay.</summary>
-        private BitmapCacheKey[] xno(ImageDockContent content)
+        private BitmapCacheKey[] GetAvailableViews(ImageDockContent content)
         {
             if (content == null)
                 return new BitmapCacheKey[0];
             if (HasOverlay(content))
                 return new[] { BitmapCacheKey.SplitLeft, BitmapCacheKey.SplitTop, BitmapCacheKey.SplitRight, BitmapCacheKey.SplitBottom, BitmapCacheKey.Difference, BitmapCacheKey.Blend };
-            if (ymc(content))
+            if (IsDocumentSelected(content))
                 return new[] { BitmapCacheKey.Bayer, BitmapCacheKey.Plane0, BitmapCacheKey.Plane1, BitmapCacheKey.Plane2, BitmapCacheKey.Plane3 };
             Image image = GetDisplayedImage(content) as Image;
             if (image != null && (image.PixelFormat == PixelFormat.Format8bppIndexed || image.PixelFormat == PixelFormat.Format16bppGrayScale))
@@ -488,7 +488,7 @@ namespace App.Docking4
                 return kind;
             if (contentToolMap.TryGetValue(content, out kind))
                 return kind;
-            BitmapCacheKey[] kinds = xno(content);
+            BitmapCacheKey[] kinds = GetAvailableViews(content);
             return kinds.Length == 0 ? BitmapCacheKey.Rgb : kinds[0];
         }
 
@@ -556,36 +556,36 @@ namespace App.Docking4
         }
 
         // Moving the borderless window by its menu strip, and the trace of it.
-        internal static DateTime ycr() => DateTime.Now;
-        internal static string yaz() => Environment.NewLine;
-        internal static string yaw() => Application.ExecutablePath;
-        internal static string yax(object path) => Path.GetDirectoryName((string)path);
-        internal static string xwi(object directory, object name) => Path.Combine((string)directory, (string)name);
-        internal static void ycd(object path, object text) => File.AppendAllText((string)path, (string)text);
-        internal static string ybt(string[] parts) => string.Concat(parts);
-        internal static Point xxz(MouseEventArgs args) => args.Location;
-        internal static MouseButtons ydb(MouseEventArgs args) => args.Button;
-        internal static int ydc(MouseEventArgs args) => args.Clicks;
-        internal static int ydd(MouseEventArgs args) => args.X;
-        internal static int yde(MouseEventArgs args) => args.Y;
-        internal static string ydf(object control) => ((Control)control).Name;
-        internal static void yaf(object form) => ((Form)form).Activate();
-        internal static Point xyi(object control, Point point) => ((Control)control).PointToClient(point);
-        internal static Point ydi(object control, Point point) => ((Control)control).PointToClient(point);
-        internal static void ydg(object control) => ((Control)control).Update();
-        internal static object xya(object strip, Point point) => ((ToolStrip)strip).GetItemAt(point);
-        internal static bool ydh(object control) => ((Control)control).Visible;
-        internal static object ycq(Point point) => Screen.FromPoint(point);
-        internal static Rectangle xyr(object control) => ((Control)control).ClientRectangle;
-        internal static bool ycx() => (Control.MouseButtons & MouseButtons.Left) == MouseButtons.Left;
-        internal static void xxm(object timer, int interval) => ((Timer)timer).Interval = interval;
-        internal static void xxn(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
-        internal static void xyf(object timer) => ((Timer)timer).Start();
-        internal static void xye(object timer) => ((Timer)timer).Stop();
-        internal static bool ydj(object control) => ((Control)control).IsDisposed;
-        internal static bool ybw(object control) => ((Control)control).IsHandleCreated;
-        internal static Point xyt() => Control.MousePosition;
-        internal static IntPtr xwl(object control) => ((Control)control).Handle;
+        internal static DateTime CurrentTime() => DateTime.Now;
+        internal static string NewLineText() => Environment.NewLine;
+        internal static string GetApplicationPath() => Application.ExecutablePath;
+        internal static string GetParentDirectory(object path) => Path.GetDirectoryName((string)path);
+        internal static string CombinePaths(object directory, object name) => Path.Combine((string)directory, (string)name);
+        internal static void AppendAllText(object path, object text) => File.AppendAllText((string)path, (string)text);
+        internal static string ConcatParts(string[] parts) => string.Concat(parts);
+        internal static Point GetEventLocation(MouseEventArgs args) => args.Location;
+        internal static MouseButtons GetEventButton(MouseEventArgs args) => args.Button;
+        internal static int GetClickCount(MouseEventArgs args) => args.Clicks;
+        internal static int GetEventX(MouseEventArgs args) => args.X;
+        internal static int GetEventY(MouseEventArgs args) => args.Y;
+        internal static string ReadControlName(object control) => ((Control)control).Name;
+        internal static void ActivateForm(object form) => ((Form)form).Activate();
+        internal static Point ScreenToClientPoint(object control, Point point) => ((Control)control).PointToClient(point);
+        internal static Point ToClientPoint(object control, Point point) => ((Control)control).PointToClient(point);
+        internal static void UpdateControlNow(object control) => ((Control)control).Update();
+        internal static object GetStripItemAt(object strip, Point point) => ((ToolStrip)strip).GetItemAt(point);
+        internal static bool IsControlShown(object control) => ((Control)control).Visible;
+        internal static object ScreenFromPoint(Point point) => Screen.FromPoint(point);
+        internal static Rectangle GetClientArea(object control) => ((Control)control).ClientRectangle;
+        internal static bool IsLeftMouseButtonDown() => (Control.MouseButtons & MouseButtons.Left) == MouseButtons.Left;
+        internal static void SetInterval(object timer, int interval) => ((Timer)timer).Interval = interval;
+        internal static void AddTickHandler(object timer, EventHandler handler) => ((Timer)timer).Tick += handler;
+        internal static void StartTicking(object timer) => ((Timer)timer).Start();
+        internal static void StopTicking(object timer) => ((Timer)timer).Stop();
+        internal static bool HasBeenDisposed(object control) => ((Control)control).IsDisposed;
+        internal static bool HasHandle(object control) => ((Control)control).IsHandleCreated;
+        internal static Point GetMousePosition() => Control.MousePosition;
+        internal static IntPtr GetHandle(object control) => ((Control)control).Handle;
         internal static string DescribeWindow(IntPtr handle) => "0x" + handle.ToInt64().ToString("X");
 
         private void SetStripToolTip(Control control, string text)
@@ -890,38 +890,38 @@ namespace App.Docking4
         }
 
         // Opening a sequence of raw frames through the image options dialog (App.Imaging5.ImageHeader).
-        internal static object yvs(object array) => ((Array)array).Clone();
-        internal static string yvz(object path) => Path.GetExtension((string)path);
-        internal static int ywb(object header) => ((App.Imaging5.ImageHeader)header).Width;
-        internal static int ywc(object header) => ((App.Imaging5.ImageHeader)header).Height;
-        internal static string ywdc(object header) => ((App.Imaging5.ImageHeader)header).GetCompression();
-        internal static int ywe(object header) => ((App.Imaging5.ImageHeader)header).BitDepth;
-        internal static int ywf(object header) => ((App.Imaging5.ImageHeader)header).Stride;
-        internal static bool ywg(object header) => ((App.Imaging5.ImageHeader)header).Planar;
-        internal static long ywq(object header) => ((App.Imaging5.ImageHeader)header).GetDataSize();
-        internal static Rendering5.MatchMode ywh(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetPalette();
-        internal static int ywi(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetScale();
-        internal static bool ywj(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Repeat;
-        internal static int ywk(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetWidth();
-        internal static int ywl(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetHeight();
-        internal static int ywm(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).BitDepth;
-        internal static string ywn(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetFormat();
-        internal static int ywo(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Stride;
-        internal static bool ywp(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Planar;
-        internal static string yun(string[] files, Rendering5.MatchMode mode, int frameCount) =>
+        internal static object CopyArray(object array) => ((Array)array).Clone();
+        internal static string GetFileExtension(object path) => Path.GetExtension((string)path);
+        internal static int GetHeaderWidth(object header) => ((App.Imaging5.ImageHeader)header).Width;
+        internal static int GetHeaderHeight(object header) => ((App.Imaging5.ImageHeader)header).Height;
+        internal static string GetHeaderCompression(object header) => ((App.Imaging5.ImageHeader)header).GetCompression();
+        internal static int GetHeaderBitDepth(object header) => ((App.Imaging5.ImageHeader)header).BitDepth;
+        internal static int GetHeaderStride(object header) => ((App.Imaging5.ImageHeader)header).Stride;
+        internal static bool IsHeaderPlanar(object header) => ((App.Imaging5.ImageHeader)header).Planar;
+        internal static long GetHeaderDataSize(object header) => ((App.Imaging5.ImageHeader)header).GetDataSize();
+        internal static Rendering5.MatchMode GetDialogPalette(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetPalette();
+        internal static int GetDialogScale(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetScale();
+        internal static bool GetDialogRepeat(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Repeat;
+        internal static int GetDialogWidth(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetWidth();
+        internal static int GetDialogHeight(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetHeight();
+        internal static int GetDialogBitDepth(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).BitDepth;
+        internal static string GetDialogFormat(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).GetFormat();
+        internal static int GetDialogStride(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Stride;
+        internal static bool IsDialogPlanar(object dialog) => ((ImageDialogs.ImageOptionsDialog)dialog).Planar;
+        internal static string GetSequenceTitle(string[] files, Rendering5.MatchMode mode, int frameCount) =>
             string.Concat(Path.GetFileName(files[0]), " (", frameCount.ToString(), ")");
-        internal static void yuo(object content, object player) => ((ImageDockContent)content).Attach((Rendering2.AnimationPlayer)player);
-        internal static void yuh(object player) => ((Rendering2.AnimationPlayer)player).SeekToNow();
-        internal static object yws(object text, object pattern) => System.Text.RegularExpressions.Regex.Match((string)text, (string)pattern);
-        internal static bool yrw(object match) => ((System.Text.RegularExpressions.Match)match).Success;
-        internal static object yrx(object match) => ((System.Text.RegularExpressions.Match)match).Groups;
-        internal static object yry(object groups, int index) => ((System.Text.RegularExpressions.GroupCollection)groups)[index];
-        internal static object yrz(object group) => ((System.Text.RegularExpressions.Group)group).Value;
+        internal static void AttachPlayer(object content, object player) => ((ImageDockContent)content).Attach((Rendering2.AnimationPlayer)player);
+        internal static void SeekToNow(object player) => ((Rendering2.AnimationPlayer)player).SeekToNow();
+        internal static object MatchRegex(object text, object pattern) => System.Text.RegularExpressions.Regex.Match((string)text, (string)pattern);
+        internal static bool IsMatchSuccess(object match) => ((System.Text.RegularExpressions.Match)match).Success;
+        internal static object GetMatchGroups(object match) => ((System.Text.RegularExpressions.Match)match).Groups;
+        internal static object GetGroup(object groups, int index) => ((System.Text.RegularExpressions.GroupCollection)groups)[index];
+        internal static object GetGroupValue(object group) => ((System.Text.RegularExpressions.Group)group).Value;
 
         // Following the panes and floating windows of the dock panel.
 
         internal static bool IsControlVisible(object control) => ((Control)control).Visible;
-        internal static int zgbc(object control) => ((Control)control).Width;
+        internal static int GetControlWidth(object control) => ((Control)control).Width;
         internal static object GetActiveAutoHideContent(object dockPanel) => ((DockPanel)dockPanel).ActiveAutoHideContent;
         internal static Rectangle GetClientBounds(object control) => ((Control)control).ClientRectangle;
         internal static Rectangle ToScreenBounds(object control, Rectangle bounds) => ((Control)control).RectangleToScreen(bounds);
@@ -951,7 +951,7 @@ namespace App.Docking4
             else
                 ((Control)item).Visible = visible;
         }
-        internal static object ycqc(object control) => Screen.FromControl((Control)control);
+        internal static object ScreenFromControl(object control) => Screen.FromControl((Control)control);
         internal static Size GetFrameBorderSize() => SystemInformation.FrameBorderSize;
         internal static void ResizePane(object content, int size) => ((DockContent)content).AutoHidePortion = size;
 

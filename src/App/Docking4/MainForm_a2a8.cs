@@ -452,8 +452,8 @@ namespace App.Docking4
                             // main form. It is shown before TopMost is set, so it covers the main
                             // window on that monitor.
                             SetBorderStyle(fullScreenViewer, FormBorderStyle.None);
-                            yjh(fullScreenViewer, FormStartPosition.CenterScreen);
-                            Screen screen = (Screen)ycqc(mainForm);
+                            SetStartPosition(fullScreenViewer, FormStartPosition.CenterScreen);
+                            Screen screen = (Screen)ScreenFromControl(mainForm);
                             SetDesktopBounds(fullScreenViewer, GetScreenBounds(screen));
                             SetFormWindowState(fullScreenViewer, FormWindowState.Maximized);
                             FocusControl(fullScreenViewer);
