@@ -27,7 +27,7 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RefreshActiveContent()
 		{
-			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
+			DockContent activeDocument = (dockPanel != null) ? (GetPanelActiveDocument(dockPanel) as DockContent) : null;
 			ImageDockContent content = activeDocument as ImageDockContent;
 			if (content == null)
 			{
@@ -48,7 +48,7 @@ namespace App.Docking4
 			{
 				return;
 			}
-			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
+			DockContent activeDocument = (dockPanel != null) ? (GetPanelActiveDocument(dockPanel) as DockContent) : null;
 			AttachHostContent(ActiveContent, activeDocument as ImageDockContent);
 		}
 
@@ -57,7 +57,7 @@ namespace App.Docking4
 		{
 			// Logging runs only when one of the two settings compares equal to the enabling value,
 			// ignoring case.
-			if (!xwj(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !xwj(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
+			if (!xwj(ReadEnvironmentVariable(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !xwj(ReadEnvironmentVariable(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
 			{
 				return;
 			}
@@ -120,11 +120,11 @@ namespace App.Docking4
 			BitmapSource source = (BitmapSource)GetBitmapSource(content);
 			if (source != null && source.TryGetRaster(out RasterBuffer raster))
 			{
-				pixels = (ushort[])yvm(raster);
-				width = yvi(raster);
-				height = yvj(raster);
-				counter = yvk(raster);
-				size = yvl(raster);
+				pixels = (ushort[])GetRasterSamples(raster);
+				width = GetRasterWidth(raster);
+				height = GetRasterHeight(raster);
+				counter = GetRasterBitDepth(raster);
+				size = GetRasterStorageFormat(raster);
 			}
 			// Falls back to reading from disk when the in-memory raster is missing, empty, or too
 			// short for width times height. Example: 640x480 needs at least 307200 samples.
@@ -161,7 +161,7 @@ namespace App.Docking4
 			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
-			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, xyn(2, content.Options.Contrast));
+			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, Min(2, content.Options.Contrast));
 			MatchMode mode = (MatchMode)modeValue;
 			string[] paths = null;
 			int frameIndex = 0;

@@ -35,19 +35,19 @@ namespace App.Docking4
                     continue;
                 }
 
-                // Only contents flagged by yjz with a yvf value that passes zev get their zoom
+                // Only contents flagged by yjz with a GetContentFrameSource value that passes zev get their zoom
                 // reset; e is never reset, and a null e means every qualifying content is reset.
                 if (yjz(o) == false)
                     continue;
                 if (o == e)
                     continue;
-                if (yvf(o) == null)
+                if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(yvf(o)) == false)
+                if (zev(GetContentFrameSource(o)) == false)
                     continue;
 
                 TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
-                ResetZoom(yvf(o));
+                ResetZoom(GetContentFrameSource(o));
             }
         }
 
@@ -321,13 +321,13 @@ namespace App.Docking4
                     continue;
                 if (o == e)
                     continue;
-                if (yvf(o) == null)
+                if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(yvf(o)) == false)
+                if (zev(GetContentFrameSource(o)) == false)
                     continue;
 
                 TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
-                ResetZoom(yvf(o));
+                ResetZoom(GetContentFrameSource(o));
             }
         }
 
@@ -351,12 +351,12 @@ namespace App.Docking4
 
                 if (yjz(o) == false)
                     continue;
-                if (yvf(o) == null)
+                if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(yvf(o)) == false)
+                if (zev(GetContentFrameSource(o)) == false)
                     continue;
 
-                ResetZoom(yvf(o));
+                ResetZoom(GetContentFrameSource(o));
             }
             // The view mode is updated only after the whole loop has finished.
             UpdateViewMode(false);
@@ -387,15 +387,15 @@ namespace App.Docking4
 
                 if (yjz(o) == false)
                     continue;
-                if (yvf(o) == null)
+                if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(yvf(o)) == false)
+                if (zev(GetContentFrameSource(o)) == false)
                     continue;
                 // Contents for which ymc is true keep their zoom.
                 if (ymc(o))
                     continue;
 
-                ResetZoom(yvf(o));
+                ResetZoom(GetContentFrameSource(o));
             }
             UpdateViewMode(false);
         }

@@ -35,7 +35,7 @@ namespace App.Docking4
                 return false;
             }
 
-            AnimationPlayer player = (AnimationPlayer)yvf(content);
+            AnimationPlayer player = (AnimationPlayer)GetContentFrameSource(content);
             if (player == null)
             {
                 error = (string)xwr(220414);
@@ -43,7 +43,7 @@ namespace App.Docking4
             }
 
             this.UpdatePageProgress(content, 600);
-            string targetLog = (string)yua(content);
+            string targetLog = (string)GetContentText(content);
 
             // Exact log matching is needed only while content has focus and the colour count is
             // between 0 and 3. Otherwise the page is accepted as soon as it is the active document
@@ -53,7 +53,7 @@ namespace App.Docking4
             bool hasDetails;
             // A page that is not the dock panel's active content, or that opened while the status
             // item is set, is rejected even if it rendered.
-            if (yci(this.dockPanel) != (object)content)
+            if (GetPanelActiveDocument(this.dockPanel) != (object)content)
             {
                 hasDetails = false;
             }
@@ -63,7 +63,7 @@ namespace App.Docking4
             }
             else
             {
-                hasDetails = !xyd(yvg(content));
+                hasDetails = !xyd(GetContentLabel(content));
             }
 
             bool accepted;
@@ -90,24 +90,24 @@ namespace App.Docking4
                 (string)xwr(220542),
                 targetLog,
                 (string)xwr(220608),
-                (yci(this.dockPanel) == (object)content).ToString(),
+                (GetPanelActiveDocument(this.dockPanel) == (object)content).ToString(),
                 (string)xwr(198618),
                 (this.StatusItem != null && yea(this.StatusItem)).ToString(),
                 (string)xwr(198660),
-                (string)(yvg(content) ?? string.Empty),
+                (string)(GetContentLabel(content) ?? string.Empty),
                 (string)xwr(220078),
                 accepted.ToString()
             }));
 
             if (!accepted)
             {
-                error = string.Concat((string)xwr(220644), targetLog, (string)xwr(198660), (string)(yvg(content) ?? string.Empty));
+                error = string.Concat((string)xwr(220644), targetLog, (string)xwr(198660), (string)(GetContentLabel(content) ?? string.Empty));
                 return false;
             }
 
             // This optional pass re-runs the RGB conversion on the raster's own dimensions. Its
             // bitmap is used only as a check and is disposed straight away.
-            if (!yrr(yav(xwr(157544))))
+            if (!IsTrueSetting(ReadEnvironmentVariable(xwr(157544))))
             {
                 BitmapSource source = (BitmapSource)GetBitmapSource(content);
                 RasterBuffer raster;
@@ -121,15 +121,15 @@ namespace App.Docking4
                 // colour count are replaced with the raster's values, so the conversion matches
                 // the data that was actually decoded.
                 FilterPanel.DecodeRequest settings = ImageCodec.ExtractSettings(content, true);
-                settings.RawHeight = yvi(raster);
-                settings.TopMargin = yvj(raster);
-                settings.RawWidth = yvk(raster);
-                settings.ColorCount = yvl(raster);
+                settings.RawHeight = GetRasterWidth(raster);
+                settings.TopMargin = GetRasterHeight(raster);
+                settings.RawWidth = GetRasterBitDepth(raster);
+                settings.ColorCount = GetRasterStorageFormat(raster);
 
                 Bitmap bitmap;
                 BitmapConverter.BitmapResult result;
                 string convertError;
-                if (!BitmapConverter.RunAdjustedRgbBufferProcess(settings, yvm(raster), content.Source2, out bitmap, out result, out convertError))
+                if (!BitmapConverter.RunAdjustedRgbBufferProcess(settings, GetRasterSamples(raster), content.Source2, out bitmap, out result, out convertError))
                 {
                     error = (string)xwr(220922) + convertError;
                     return false;
@@ -143,7 +143,7 @@ namespace App.Docking4
             }
 
             this.RunBenchmark(content, player, this.borderWidth, this.captionHeight, new Action<string>(this.LogWarning));
-            this.LogWarning((string)xwr(221066) + yua(content));
+            this.LogWarning((string)xwr(221066) + GetContentText(content));
             return true;
         }
 
@@ -175,7 +175,7 @@ namespace App.Docking4
                 SetColorCount(content, request.ColorCount);
                 SetRawWidth(content, request.RawWidth);
                 yuk(content, files[0]);
-                SetControlText(content, yvpn(files, mode));
+                SetControlText(content, FormatStackTitle(files, mode));
                 SetDocumentFlag(content, true);
 
                 StackSampler sampler;
@@ -241,7 +241,7 @@ namespace App.Docking4
                 // The step runs before each read of the log so that the log text can move on
                 // between polls.
                 xek();
-                string log = (string)yua(content);
+                string log = (string)GetContentText(content);
                 // A log line is written only when the rendering log text changes, which keeps
                 // repeated polls out of the warning log.
                 if (!string.Equals(log, lastLog, StringComparison.Ordinal))
@@ -335,11 +335,11 @@ namespace App.Docking4
             SetColorCount(content, request.ColorCount);
             SetRawWidth(content, request.RawWidth);
             yuk(content, files[0]);
-            SetControlText(content, yvpn(files, MatchMode.Multiple));
+            SetControlText(content, FormatStackTitle(files, MatchMode.Multiple));
             SetDocumentFlag(content, true);
 
             StackSampler sampler;
-            if (!ResultResolver.TryDispatchResult(request, MatchMode.Multiple, files, yvt(request), yvu(request), content, out sampler, out error))
+            if (!ResultResolver.TryDispatchResult(request, MatchMode.Multiple, files, GetShutterCount(request), HasRequestThumbnail(request), content, out sampler, out error))
             {
                 DisposeObject(content);
                 content = null;
@@ -469,7 +469,7 @@ namespace App.Docking4
             SetDocumentFlag(content, true);
 
             StackSampler sampler;
-            if (!ResultResolver.TryDispatchResult(settings, MatchMode.Sequence, new string[] { path }, yvt(settings), yvu(settings), content, out sampler, out error))
+            if (!ResultResolver.TryDispatchResult(settings, MatchMode.Sequence, new string[] { path }, GetShutterCount(settings), HasRequestThumbnail(settings), content, out sampler, out error))
             {
                 DisposeObject(content);
                 content = null;

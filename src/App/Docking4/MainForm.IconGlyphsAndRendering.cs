@@ -24,16 +24,16 @@ namespace App.Docking4
                 SetPenLineJoin(pen, LineJoin.Round);
                 using (GraphicsPath outline = new GraphicsPath())
                 {
-                    zhs(outline);
+                    StartPathFigure(outline);
                     // The path runs from the lower left around the bottom to the right edge at
                     // 12.9 and is left open at the top.
-                    zii(outline, 5.2f, 8.7f, 4.2f, 7.7f);
-                    zij(outline, 4.2f, 7.7f, 3.3f, 7f, 2.7f, 8f, 3.3f, 9f);
-                    zii(outline, 3.3f, 9f, 5f, 12.1f);
-                    zij(outline, 5f, 12.1f, 5.8f, 13.7f, 7.9f, 14.5f, 10.1f, 14f);
-                    zij(outline, 10.1f, 14f, 12.4f, 13.5f, 13f, 12f, 12.9f, 9.5f);
-                    zii(outline, 12.9f, 9.5f, 12.9f, 5.3f);
-                    zhp(graphics, pen, outline);
+                    AddPathLine(outline, 5.2f, 8.7f, 4.2f, 7.7f);
+                    AddPathBezier(outline, 4.2f, 7.7f, 3.3f, 7f, 2.7f, 8f, 3.3f, 9f);
+                    AddPathLine(outline, 3.3f, 9f, 5f, 12.1f);
+                    AddPathBezier(outline, 5f, 12.1f, 5.8f, 13.7f, 7.9f, 14.5f, 10.1f, 14f);
+                    AddPathBezier(outline, 10.1f, 14f, 12.4f, 13.5f, 13f, 12f, 12.9f, 9.5f);
+                    AddPathLine(outline, 12.9f, 9.5f, 12.9f, 5.3f);
+                    DrawPenPath(graphics, pen, outline);
                 }
                 DrawPenLine(graphics, pen, 5.4f, 9f, 5.4f, 4.5f);
                 DrawPenLine(graphics, pen, 7.3f, 8.7f, 7.3f, 3.2f);
@@ -121,12 +121,12 @@ namespace App.Docking4
                     SetPenLineJoin(pen, LineJoin.Round);
                     // Each arc ends in a straight run whose end lies under an arrowhead, for
                     // example the upper run ends at 9.9 inside the head spanning 10.6 to 14.
-                    zht(upperPath, new PointF(3f, 8.6f), new PointF(3f, 5.5f), new PointF(4.8f, 3.7f), new PointF(7.2f, 3.7f));
-                    zii(upperPath, 7.2f, 3.7f, 9.9f, 3.7f);
-                    zht(lowerPath, new PointF(13f, 7.4f), new PointF(13f, 10.5f), new PointF(11.2f, 12.3f), new PointF(8.8f, 12.3f));
-                    zii(lowerPath, 8.8f, 12.3f, 6.1f, 12.3f);
-                    zhp(graphics, pen, upperPath);
-                    zhp(graphics, pen, lowerPath);
+                    AddPathBezierPoints(upperPath, new PointF(3f, 8.6f), new PointF(3f, 5.5f), new PointF(4.8f, 3.7f), new PointF(7.2f, 3.7f));
+                    AddPathLine(upperPath, 7.2f, 3.7f, 9.9f, 3.7f);
+                    AddPathBezierPoints(lowerPath, new PointF(13f, 7.4f), new PointF(13f, 10.5f), new PointF(11.2f, 12.3f), new PointF(8.8f, 12.3f));
+                    AddPathLine(lowerPath, 8.8f, 12.3f, 6.1f, 12.3f);
+                    DrawPenPath(graphics, pen, upperPath);
+                    DrawPenPath(graphics, pen, lowerPath);
                 }
             }
             finally { if (pen != null) pen.Dispose(); }
@@ -210,9 +210,9 @@ namespace App.Docking4
             try
             {
                 using (Pen thinPen = new Pen(color, 1.25f))
-                using (Pen fadedPen = (Pen)CreatePen(ymy(150, color)))
-                using (SolidBrush mediumBrush = new SolidBrush(ymy(96, color)))
-                using (SolidBrush lightBrush = new SolidBrush(ymy(44, color)))
+                using (Pen fadedPen = (Pen)CreatePen(WithAlpha(150, color)))
+                using (SolidBrush mediumBrush = new SolidBrush(WithAlpha(96, color)))
+                using (SolidBrush lightBrush = new SolidBrush(WithAlpha(44, color)))
                 {
                     // Miter joins keep the frame's corners square even though the shared pen may
                     // use other joins.
@@ -253,7 +253,7 @@ namespace App.Docking4
         {
             // A new brush is made for each fill and disposed even if the fill throws.
             SolidBrush brush = new SolidBrush(color);
-            try { zif(graphics, brush, shape); }
+            try { FillPath(graphics, brush, shape); }
             finally { if (brush != null) brush.Dispose(); }
         }
 
@@ -275,7 +275,7 @@ namespace App.Docking4
             }
             else
             {
-                index = xyn(yet(xxo(BottomToolStrip)), 6);
+                index = Min(GetToolItemCount(xxo(BottomToolStrip)), 6);
             }
             zil(xxo(BottomToolStrip), index, Selection);
             // The new separator is inserted hidden, and the state update keeps it hidden as well,

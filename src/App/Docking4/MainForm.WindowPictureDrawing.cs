@@ -80,17 +80,17 @@ namespace App.Docking4
             // + Height stay within size.Width - 1. Likewise, Margin + Padding + Scale stay within
             // size.Height.
             int maxWidth = xyl(0, size.Width - 1);
-            layout.Width = xyn(layout.Width, maxWidth);
-            layout.Height = xyn(layout.Height, xyl(0, maxWidth - layout.Width));
-            layout.OffsetX = xyn(layout.OffsetX, maxWidth);
-            layout.OffsetY = xyn(layout.OffsetY, xyl(0, maxWidth - layout.OffsetX));
-            layout.Margin = xyn(layout.Margin, size.Height);
-            layout.Padding = xyn(layout.Padding, xyl(0, size.Height - layout.Margin));
-            layout.Scale = xyn(layout.Scale, xyl(0, size.Height - layout.Margin - layout.Padding));
+            layout.Width = Min(layout.Width, maxWidth);
+            layout.Height = Min(layout.Height, xyl(0, maxWidth - layout.Width));
+            layout.OffsetX = Min(layout.OffsetX, maxWidth);
+            layout.OffsetY = Min(layout.OffsetY, xyl(0, maxWidth - layout.OffsetX));
+            layout.Margin = Min(layout.Margin, size.Height);
+            layout.Padding = Min(layout.Padding, xyl(0, size.Height - layout.Margin));
+            layout.Scale = Min(layout.Scale, xyl(0, size.Height - layout.Margin - layout.Padding));
             int freeWidth = xyl(0, size.Width - layout.OffsetX - layout.OffsetY);
             // Dpi is derived from the free width, bounded by three times Scale with a floor of 36.
             // For example, Scale 20 gives a bound of 60.
-            layout.Dpi = xyn(freeWidth, xyl(36, layout.Scale * 3));
+            layout.Dpi = Min(freeWidth, xyl(36, layout.Scale * 3));
             return layout;
         }
 
@@ -114,9 +114,9 @@ namespace App.Docking4
         {
             // The span is the smaller of the two sizes. start takes up to the whole span and end
             // only what start leaves, so start + end never exceeds span.
-            int span = xyl(0, xyn(available, limit));
-            start = xyl(0, xyn(start, span));
-            end = xyl(0, xyn(end, span - start));
+            int span = xyl(0, Min(available, limit));
+            start = xyl(0, Min(start, span));
+            end = xyl(0, Min(end, span - start));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -145,7 +145,7 @@ namespace App.Docking4
             {
                 return;
             }
-            int width = xyn(source.Width, destination.Width);
+            int width = Min(source.Width, destination.Width);
             // When the target is taller than the source, the top rows are copied as they are. One
             // source row then fills the gap, and the last row is drawn last so that the bottom
             // edge is kept.
@@ -181,12 +181,12 @@ namespace App.Docking4
             {
                 return;
             }
-            int height = xyn(source.Height, destination.Height);
+            int height = Min(source.Height, destination.Height);
             // The cap is limited so that it never exceeds either width. The body then takes what
             // remains of the narrower of the two, so the right cap stays pinned to
             // destination.Right.
-            int cap = xyl(0, xyn(capWidth, xyn(source.Width, destination.Width)));
-            int bodyWidth = xyn(xyl(0, source.Width - cap), xyl(0, destination.Width - cap));
+            int cap = xyl(0, Min(capWidth, Min(source.Width, destination.Width)));
+            int bodyWidth = Min(xyl(0, source.Width - cap), xyl(0, destination.Width - cap));
             yfl(graphics, image, new Rectangle(destination.X, destination.Y, bodyWidth, height), new Rectangle(source.X, source.Y, bodyWidth, height));
             yfl(graphics, image, new Rectangle(destination.Right - cap, destination.Y, cap, height), new Rectangle(source.Right - cap, source.Y, cap, height));
         }
@@ -200,8 +200,8 @@ namespace App.Docking4
             }
             // Anything larger than the destination is cropped symmetrically from the source's
             // middle rather than scaled.
-            int width = xyn(source.Width, destination.Width);
-            int height = xyn(source.Height, destination.Height);
+            int width = Min(source.Width, destination.Width);
+            int height = Min(source.Height, destination.Height);
             yfl(graphics, image,
                 new Rectangle(destination.X + (destination.Width - width) / 2, destination.Y + (destination.Height - height) / 2, width, height),
                 new Rectangle(source.X + (source.Width - width) / 2, source.Y + (source.Height - height) / 2, width, height));
@@ -241,8 +241,8 @@ namespace App.Docking4
             // The scroll offset is only taken from the document's location when the content is
             // wider than the target. When the content fits, the offset is unused and the content
             // is centred instead.
-            int scrollX = xyn(xyl(0, layout.Location.X), xyl(0, contentWidth - targetArea.Width));
-            int scrollY = xyn(xyl(0, layout.Location.Y), xyl(0, contentHeight - targetArea.Height));
+            int scrollX = Min(xyl(0, layout.Location.X), xyl(0, contentWidth - targetArea.Width));
+            int scrollY = Min(xyl(0, layout.Location.Y), xyl(0, contentHeight - targetArea.Height));
             // Content larger than the target is shifted back by the scroll offset. Smaller content
             // is centred. For example, a target 300 wide with content 200 wide gives X = 50.
             Rectangle contentRect = new Rectangle(
@@ -284,8 +284,8 @@ namespace App.Docking4
 
             int left = xyl(clientLeft, contentLeft);
             int top = xyl(clientTop, contentTop);
-            int right = xyn(clientRight, contentRight);
-            int bottom = xyn(clientBottom, contentBottom);
+            int right = Min(clientRight, contentRight);
+            int bottom = Min(clientBottom, contentBottom);
             // There is no overlap between the client and content spans, so nothing is drawn.
             if (right <= left || bottom <= top)
             {

@@ -1037,21 +1037,21 @@ namespace App.Docking4
         private string ReadPrefixText(object pane) => ((ImageViewer3.PreviewDockContent)pane).SecondaryState;
 
         // Documents opened from a stack of files (MainForm.FileStackOpening).
-        internal static object yvf(object content) => ((ImageDockContent)content).FrameSource;
-        internal static string yua(object content) => ((Control)content).Text;
-        internal static object yci(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
-        internal static string yvg(object content) => ((ImageDockContent)content).GetLabel();
-        internal static string yav(object name) => Environment.GetEnvironmentVariable((string)name);
-        internal static bool yrr(object value) => string.Equals((string)value, "1", StringComparison.Ordinal) || string.Equals((string)value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
-        internal static int yvi(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
-        internal static int yvj(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
-        internal static int yvk(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
-        internal static int yvl(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetStorageFormat();
-        internal static object yvm(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
-        internal static string yvpn(string[] files, Rendering5.MatchMode mode) =>
+        internal static object GetContentFrameSource(object content) => ((ImageDockContent)content).FrameSource;
+        internal static string GetContentText(object content) => ((Control)content).Text;
+        internal static object GetPanelActiveDocument(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
+        internal static string GetContentLabel(object content) => ((ImageDockContent)content).GetLabel();
+        internal static string ReadEnvironmentVariable(object name) => Environment.GetEnvironmentVariable((string)name);
+        internal static bool IsTrueSetting(object value) => string.Equals((string)value, "1", StringComparison.Ordinal) || string.Equals((string)value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
+        internal static int GetRasterWidth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
+        internal static int GetRasterHeight(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
+        internal static int GetRasterBitDepth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
+        internal static int GetRasterStorageFormat(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetStorageFormat();
+        internal static object GetRasterSamples(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
+        internal static string FormatStackTitle(string[] files, Rendering5.MatchMode mode) =>
             files.Length == 1 ? Path.GetFileName(files[0]) : string.Concat(Path.GetFileName(files[0]), " (", files.Length.ToString(), ")");
-        internal static int yvt(FilterPanel.DecodeRequest request) => request.ShutterCount;
-        internal static bool yvu(FilterPanel.DecodeRequest request) => request.HasThumbnail;
+        internal static int GetShutterCount(FilterPanel.DecodeRequest request) => request.ShutterCount;
+        internal static bool HasRequestThumbnail(FilterPanel.DecodeRequest request) => request.HasThumbnail;
 
         // Drawing on the 16-unit icon grid (BeginIconState).
         internal static object SaveGraphics(object graphics) => ((Graphics)graphics).Save();
@@ -1078,15 +1078,15 @@ namespace App.Docking4
             }
         }
 
-        internal static void zhs(object path) => ((GraphicsPath)path).StartFigure();
-        internal static void zii(object path, float x1, float y1, float x2, float y2) => ((GraphicsPath)path).AddLine(x1, y1, x2, y2);
-        internal static void zij(object path, float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4) => ((GraphicsPath)path).AddBezier(x1, y1, x2, y2, x3, y3, x4, y4);
-        internal static void zht(object path, PointF p1, PointF p2, PointF p3, PointF p4) => ((GraphicsPath)path).AddBezier(p1, p2, p3, p4);
-        internal static void zhp(object graphics, object pen, object path) => ((Graphics)graphics).DrawPath((Pen)pen, (GraphicsPath)path);
-        internal static void zif(object graphics, object brush, object path) => ((Graphics)graphics).FillPath((Brush)brush, (GraphicsPath)path);
-        internal static Color ymy(int alpha, Color color) => Color.FromArgb(alpha, color);
-        internal static int xyn(int a, int b) => Math.Min(a, b);
-        internal static int yet(ToolStripItemCollection items) => items.Count;
+        internal static void StartPathFigure(object path) => ((GraphicsPath)path).StartFigure();
+        internal static void AddPathLine(object path, float x1, float y1, float x2, float y2) => ((GraphicsPath)path).AddLine(x1, y1, x2, y2);
+        internal static void AddPathBezier(object path, float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4) => ((GraphicsPath)path).AddBezier(x1, y1, x2, y2, x3, y3, x4, y4);
+        internal static void AddPathBezierPoints(object path, PointF p1, PointF p2, PointF p3, PointF p4) => ((GraphicsPath)path).AddBezier(p1, p2, p3, p4);
+        internal static void DrawPenPath(object graphics, object pen, object path) => ((Graphics)graphics).DrawPath((Pen)pen, (GraphicsPath)path);
+        internal static void FillPath(object graphics, object brush, object path) => ((Graphics)graphics).FillPath((Brush)brush, (GraphicsPath)path);
+        internal static Color WithAlpha(int alpha, Color color) => Color.FromArgb(alpha, color);
+        internal static int Min(int a, int b) => Math.Min(a, b);
+        internal static int GetToolItemCount(ToolStripItemCollection items) => items.Count;
 
         // The icons of the tool buttons whose art the other icon routines do not draw.
         private static void DrawViewImageIcon(Graphics g, Rectangle rect, bool list, Color stroke, Color fill)
