@@ -285,13 +285,13 @@ namespace App.Docking4
             var batch = new DocumentBatchOne();
             batch.Owner = this;
             batch.list = this.GetRecentContents(2);
-            if (yel(batch.list) < 2)
+            if (CountItems(batch.list) < 2)
             {
                 return;
             }
             NotifyItems(this.DockPanes);
             SetLayoutVisible(true);
-            var count = yel(batch.list);
+            var count = CountItems(batch.list);
             var engineStates = new bool[count];
             var restored = false;
             ToggleRedraw();
@@ -313,11 +313,11 @@ namespace App.Docking4
                         }
                         else if (index == 1)
                         {
-                            zdq(content, yeo(batch.list[0]), DockAlignment.Right, 0.50);
+                            ShowBesidePane(content, GetOwningPane(batch.list[0]), DockAlignment.Right, 0.50);
                         }
                         else
                         {
-                            ShowDockContentInPane(content, yeo(batch.list[0]), null);
+                            ShowDockContentInPane(content, GetOwningPane(batch.list[0]), null);
                         }
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
@@ -358,13 +358,13 @@ namespace App.Docking4
             var batch = new DocumentBatchTwo();
             batch.Owner = this;
             batch.list = this.GetRecentContents(3);
-            if (yel(batch.list) < 3)
+            if (CountItems(batch.list) < 3)
             {
                 return;
             }
             NotifyItems(this.DockPanes);
             SetLayoutVisible(true);
-            var count = yel(batch.list);
+            var count = CountItems(batch.list);
             ToggleRedraw();
             try
             {
@@ -377,15 +377,15 @@ namespace App.Docking4
                         }
                         else if (index == 1)
                         {
-                            zdq(content, yeo(batch.list[0]), DockAlignment.Right, 0.50);
+                            ShowBesidePane(content, GetOwningPane(batch.list[0]), DockAlignment.Right, 0.50);
                         }
                         else if (index == 2)
                         {
-                            zdq(content, yeo(batch.list[1]), DockAlignment.Bottom, 0.50);
+                            ShowBesidePane(content, GetOwningPane(batch.list[1]), DockAlignment.Bottom, 0.50);
                         }
                         else
                         {
-                            ShowDockContentInPane(content, yeo(batch.list[0]), null);
+                            ShowDockContentInPane(content, GetOwningPane(batch.list[0]), null);
                         }
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
@@ -408,13 +408,13 @@ namespace App.Docking4
             var batch = new DocumentBatchThree();
             batch.Owner = this;
             batch.list = this.GetRecentContents(4);
-            if (yel(batch.list) < 4)
+            if (CountItems(batch.list) < 4)
             {
                 return;
             }
             NotifyItems(this.DockPanes);
             SetLayoutVisible(true);
-            var count = yel(batch.list);
+            var count = CountItems(batch.list);
             ToggleRedraw();
             try
             {
@@ -427,22 +427,22 @@ namespace App.Docking4
                         }
                         else if (index == 1)
                         {
-                            zdq(content, yeo(batch.list[0]), DockAlignment.Right, 0.50);
+                            ShowBesidePane(content, GetOwningPane(batch.list[0]), DockAlignment.Right, 0.50);
                         }
                         else if (index == 2)
                         {
                             // The third content splits the first content's pane and the fourth
                             // splits the second content's pane, which gives a 2x2 grid with the
                             // first content top-left.
-                            zdq(content, yeo(batch.list[0]), DockAlignment.Bottom, 0.50);
+                            ShowBesidePane(content, GetOwningPane(batch.list[0]), DockAlignment.Bottom, 0.50);
                         }
                         else if (index == 3)
                         {
-                            zdq(content, yeo(batch.list[1]), DockAlignment.Bottom, 0.50);
+                            ShowBesidePane(content, GetOwningPane(batch.list[1]), DockAlignment.Bottom, 0.50);
                         }
                         else
                         {
-                            ShowDockContentInPane(content, yeo(batch.list[0]), null);
+                            ShowDockContentInPane(content, GetOwningPane(batch.list[0]), null);
                         }
                     }
                 this.ShowContentsAround(batch.list, batch.list[0]);
@@ -465,17 +465,17 @@ namespace App.Docking4
             var batch = new DocumentBatchFour();
             batch.Owner = this;
             batch.list = new List<ImageDockContent>(this.DockPanes);
-            if (yel(batch.list) >= 1)
+            if (CountItems(batch.list) >= 1)
             {
                 NotifyItems(batch.list);
-                var count = yel(batch.list);
+                var count = CountItems(batch.list);
                 ToggleRedraw();
                 try
                 {
                     yla(batch.list[0], this.dockPanel, DockState.Document);
                     for (var index = 1; index < count; index++)
                     {
-                        ShowDockContentInPane(batch.list[index], yeo(batch.list[0]), null);
+                        ShowDockContentInPane(batch.list[index], GetOwningPane(batch.list[0]), null);
                     }
                     yeq(this.contentList);
                 }

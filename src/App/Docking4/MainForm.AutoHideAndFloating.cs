@@ -225,9 +225,9 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private bool TryRestoreLayout()
         {
-            // An existing hover region that is still open and passes zcl short-circuits the
+            // An existing hover region that is still open and passes IsVisibleContent short-circuits the
             // search, so no new pair is chosen.
-            if (this.hoverRegion != null && !IsControlDisposed(this.hoverRegion) && zcl(this.hoverRegion))
+            if (this.hoverRegion != null && !IsControlDisposed(this.hoverRegion) && IsVisibleContent(this.hoverRegion))
                 return true;
 
             ImageDockContent e, h;
@@ -265,10 +265,10 @@ namespace App.Docking4
             if (i == null || j == null)
                 return false;
 
-            if (!zcm(i, j))
+            if (!HaveSameImageSize(i, j))
                 return false;
 
-            // Stored only after zcm accepts the pair; ActivateContent later consumes and clears
+            // Stored only after HaveSameImageSize accepts the pair; ActivateContent later consumes and clears
             // it.
             this.hoverRegion = i;
 
@@ -294,8 +294,8 @@ namespace App.Docking4
             if (IsControlDisposed(current))
                 return false;
 
-            bool h = zcl(current);
-            // Applies the pending image regardless of the zcl result, which is captured first and
+            bool h = IsVisibleContent(current);
+            // Applies the pending image regardless of the IsVisibleContent result, which is captured first and
             // returned.
             current.ApplyPendingImage(true);
             this.UpdateCaption(this.dockPanel == null ? null : ((DockPanel)this.dockPanel).ActiveContent as ImageDockContent);
@@ -313,7 +313,7 @@ namespace App.Docking4
             e.WindowState = FormWindowState.Maximized;
             RefreshDocument(e);
             yxp(e);
-            yjj(e, true);
+            ApplyShowInTaskbar(e, true);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void ConfigureContentWindow(App.Imaging.ImageViewer4 e)
@@ -324,7 +324,7 @@ namespace App.Docking4
             e.FormBorderStyle = FormBorderStyle.None;
             e.WindowState = FormWindowState.Maximized;
             yxp(e);
-            yjj(e, true);
+            ApplyShowInTaskbar(e, true);
             RefreshDocument(e);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -351,9 +351,9 @@ namespace App.Docking4
             if (h == null)
                 return h;
 
-            zco(h, false);
-            zcp(h, false);
-            zcq(h, false);
+            SetAutoLevels(h, false);
+            SetDenoise(h, false);
+            SetSharpenEnabled(h, false);
             return h;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -161,13 +161,13 @@ namespace App.Docking4
 			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
-			int modeValue = isSequence ? (int)yxb(clip) : xyl(0, Min(2, content.Options.Contrast));
+			int modeValue = isSequence ? (int)GetClipSheet(clip) : xyl(0, Min(2, content.Options.Contrast));
 			MatchMode mode = (MatchMode)modeValue;
 			string[] paths = null;
 			int frameIndex = 0;
 			if (isSequence)
 			{
-				paths = (string[])zcy(clip);
+				paths = (string[])GetClipTags(clip);
 				frameIndex = xyl(0, GetPageIndex(clip));
 			}
 			// If the sequence gives no paths, the single path from the options is used. If that is
@@ -251,10 +251,10 @@ namespace App.Docking4
 			}
 			if (HasMetrics(content))
 			{
-				return yxu(content);
+				return GetContentIndex(content);
 			}
 			AnimationClip clip = (AnimationClip)GetClip(content);
-			if (clip == null || !ywy(clip))
+			if (clip == null || !ClipHasMultipleFrames(clip))
 			{
 				return int.MinValue;
 			}
@@ -321,7 +321,7 @@ namespace App.Docking4
 			string text = (string)yyg(content);
 			// With default options, stored metadata whose size matches the bitmap is returned
 			// directly, and the thumbnail cache is left untouched.
-			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap) && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
+			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == ReadImageWidth(bitmap) && GetLayerHeight(content.CurrentMetadata) == ReadImageHeight(bitmap))
 			{
 				SetLayerName(content.CurrentMetadata, yyg(content));
 				return (ImageDescriptor)content.CurrentMetadata;

@@ -11,7 +11,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void TraverseAndActivate(ImageDockContent e)
         {
-            // Walks the dock panel's contents from last to first, so removing one with zbl/zbt
+            // Walks the dock panel's contents from last to first, so removing one with DetachContentSource/ReleaseContentResources
             // does not shift the indexes still to be visited.
             for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
@@ -22,20 +22,20 @@ namespace App.Docking4
 
                 ImageDockContent o = (ImageDockContent)GetItem(GetContents(dockPanel), i);
 
-                // Contents flagged by yjy, other than e, are removed with zbl then zbt when zeu
-                // allows it; those that zeu refuses are left alone and skip the zoom reset below.
+                // Contents flagged by yjy, other than e, are removed with DetachContentSource then ReleaseContentResources when IsContentRunning
+                // allows it; those that IsContentRunning refuses are left alone and skip the zoom reset below.
                 if (HasMetrics(o) == true && o != e)
                 {
-                    if (zeu(o) == false)
+                    if (IsContentRunning(o) == false)
                         continue;
 
                     TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
-                    zbl(o);
-                    zbt(o);
+                    DetachContentSource(o);
+                    ReleaseContentResources(o);
                     continue;
                 }
 
-                // Only contents flagged by yjz with a GetContentFrameSource value that passes zev get their zoom
+                // Only contents flagged by yjz with a GetContentFrameSource value that passes IsPlayerRunning get their zoom
                 // reset; e is never reset, and a null e means every qualifying content is reset.
                 if (yjz(o) == false)
                     continue;
@@ -43,7 +43,7 @@ namespace App.Docking4
                     continue;
                 if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(GetContentFrameSource(o)) == false)
+                if (IsPlayerRunning(GetContentFrameSource(o)) == false)
                     continue;
 
                 TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
@@ -89,16 +89,16 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void PlaceContent(ImageDockContent e, ImageDockContent h, bool i)
         {
-            // The thumbnail refresh and the zea call on CurrentItem only happen when e is usable;
+            // The thumbnail refresh and the RefreshPane call on CurrentItem only happen when e is usable;
             // h is handled on its own and is shown even when e is null.
             if (e != null && !IsControlDisposed(e) && HasMetrics(e))
             {
                 RefreshThumbnail(e, true);
 
-                // When i is true, zea runs on CurrentItem, which may be a different content from
+                // When i is true, RefreshPane runs on CurrentItem, which may be a different content from
                 // e.
                 if (i && CurrentItem != null && !IsControlDisposed(CurrentItem))
-                    zea(CurrentItem);
+                    RefreshPane(CurrentItem);
             }
 
             if (h != null)
@@ -130,7 +130,7 @@ namespace App.Docking4
                 panes++;
                 if (yea(o) && yev(o) != DockState.Hidden)
                     shown++;
-                if (zeu(o))
+                if (IsContentRunning(o))
                     closable++;
                 if (IsEngineBusy(o))
                     busy++;
@@ -149,7 +149,7 @@ namespace App.Docking4
             long activeUsed = e != null ? GetEngineUsedBytes(e) : 0L;
             bool pendingShown = pendingContent != null && !IsControlDisposed(pendingContent) && yea(pendingContent);
             bool activeShown = activeDocument != null && !IsControlDisposed(activeDocument) && yea(activeDocument);
-            bool hasImage = xoo(e);
+            bool hasImage = HasActiveImage(e);
 
             // The process object is passed to xxy in the finally block, so it is released even
             // when reading the figures or formatting the string throws.
@@ -308,12 +308,12 @@ namespace App.Docking4
 
                 if (HasMetrics(o) == true && o != e)
                 {
-                    if (zeu(o) == false)
+                    if (IsContentRunning(o) == false)
                         continue;
 
                     TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
-                    zbl(o);
-                    zbt(o);
+                    DetachContentSource(o);
+                    ReleaseContentResources(o);
                     continue;
                 }
 
@@ -323,7 +323,7 @@ namespace App.Docking4
                     continue;
                 if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(GetContentFrameSource(o)) == false)
+                if (IsPlayerRunning(GetContentFrameSource(o)) == false)
                     continue;
 
                 TraceLine("PaneCloseAll: Tab③:" + o + "|#:" + (e != null ? e.ToString() : "NULL"));
@@ -334,7 +334,7 @@ namespace App.Docking4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void DisposeContents()
         {
-            // Runs backward for the same reason as the other loops, because zbl and zbt can remove
+            // Runs backward for the same reason as the other loops, because DetachContentSource and ReleaseContentResources can remove
             // the current item. Unlike HideContent, no content is spared.
             for (int i = GetCount(GetContents(dockPanel)) - 1; i >= 0; i--)
             {
@@ -342,10 +342,10 @@ namespace App.Docking4
                 if (o == null)
                     continue;
 
-                if (HasMetrics(o) == true && zeu(o) == true)
+                if (HasMetrics(o) == true && IsContentRunning(o) == true)
                 {
-                    zbl(o);
-                    zbt(o);
+                    DetachContentSource(o);
+                    ReleaseContentResources(o);
                     continue;
                 }
 
@@ -353,7 +353,7 @@ namespace App.Docking4
                     continue;
                 if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(GetContentFrameSource(o)) == false)
+                if (IsPlayerRunning(GetContentFrameSource(o)) == false)
                     continue;
 
                 ResetZoom(GetContentFrameSource(o));
@@ -376,12 +376,12 @@ namespace App.Docking4
                 if (o == null)
                     continue;
 
-                // Here every content flagged by yjy is removed, without the zeu check that the
+                // Here every content flagged by yjy is removed, without the IsContentRunning check that the
                 // other loops use.
                 if (HasMetrics(o) == true)
                 {
-                    zbl(o);
-                    zbt(o);
+                    DetachContentSource(o);
+                    ReleaseContentResources(o);
                     continue;
                 }
 
@@ -389,7 +389,7 @@ namespace App.Docking4
                     continue;
                 if (GetContentFrameSource(o) == null)
                     continue;
-                if (zev(GetContentFrameSource(o)) == false)
+                if (IsPlayerRunning(GetContentFrameSource(o)) == false)
                     continue;
                 // Contents for which ymc is true keep their zoom.
                 if (ymc(o))

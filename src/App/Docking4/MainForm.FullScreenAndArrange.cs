@@ -15,10 +15,10 @@ namespace App.Docking4
             // whose bounds equal the screen rectangle counts.
             if (WindowState != FormWindowState.Maximized)
             {
-                if (ycv(this) != FormBorderStyle.None)
+                if (ReadBorderStyle(this) != FormBorderStyle.None)
                     return false;
                 var screenBounds = GetScreenBounds(ycqc(this));
-                return ycw(this).Equals(screenBounds);
+                return ReadFormBounds(this).Equals(screenBounds);
             }
 
             return true;
@@ -53,7 +53,7 @@ namespace App.Docking4
                 allowResize = true;
                 isCaptureEnabled = false;
                 SetMaximizedBounds(this, restoreBounds);
-                ydy(this, true);
+                ApplyTopMost(this, true);
                 SetMenuItemChecked(cachedSlot94, true);
                 SetButtonImage(RightControl, AlternateState);
                 UpdateFullScreenButton();
@@ -95,7 +95,7 @@ namespace App.Docking4
                 LayoutContents();
                 foundMaximizedApp = true;
                 // Passes the value saved from IsFormTopMost on entry, where true was passed.
-                ydy(this, isWindowStateChanged);
+                ApplyTopMost(this, isWindowStateChanged);
                 allowResize = false;
                 ApplyBorderStyle(FormBorderStyle.None, false);
                 if (restoringToScreenMaximized)
@@ -163,15 +163,15 @@ namespace App.Docking4
         {
             var dh = new MainForm.DockLayoutContext();
             dh.Owner = this;
-            if (yel(DockPanes) == 0)
+            if (CountItems(DockPanes) == 0)
                 return;
             NotifyItems(DockPanes);
             // The layout is shown only when there are two or more panes.
-            SetLayoutVisible(yel(DockPanes) >= 2);
+            SetLayoutVisible(CountItems(DockPanes) >= 2);
             int rows = 0;
             int cols = 0;
             dh.list = new List<ImageDockContent>(DockPanes);
-            ComputeGridSize(yel(DockPanes), ref rows, ref cols);
+            ComputeGridSize(CountItems(DockPanes), ref rows, ref cols);
             // Each cell holds an index into documents, not a width.
             var width = new int[rows, cols];
             var ration = 1.0;
@@ -194,15 +194,15 @@ namespace App.Docking4
             ToggleRedraw();
             try
             {
-                if (rows * cols == yel(DockPanes))
+                if (rows * cols == CountItems(DockPanes))
                 {
-                    for (int n = 0; n < yel(DockPanes); n++)
+                    for (int n = 0; n < CountItems(DockPanes); n++)
                     {
                         if (refs.TryGetValue(DockPanes[n], out var dci))
-                            znn(width, n / cols, n - n / cols * cols, dci);
+                            SetGridCell(width, n / cols, n - n / cols * cols, dci);
                     }
 
-                    ShowContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
+                    ShowContent((ImageDockContent)documents[GetGridCell(width, 0, 0)], dockPanel, DockState.Document);
                     for (int c = 1; c < cols; c++)
                     {
                         var rc = ration;
@@ -211,9 +211,9 @@ namespace App.Docking4
                         // column ends at 1/cols. With 3 columns the splits are 2/3 then 1/2, and
                         // ration goes 1, 2/3, 1/3.
                         ration = (ration - 1d / cols) / ration;
-                        var left = (ImageDockContent)documents[zno(width, 0, c - 1)];
-                        var document = (ImageDockContent)documents[zno(width, 0, c)];
-                        zdq(document, yeo(left), DockAlignment.Right, ration);
+                        var left = (ImageDockContent)documents[GetGridCell(width, 0, c - 1)];
+                        var document = (ImageDockContent)documents[GetGridCell(width, 0, c)];
+                        ShowBesidePane(document, GetOwningPane(left), DockAlignment.Right, ration);
                         ration = rc * ration;
                     }
 
@@ -226,9 +226,9 @@ namespace App.Docking4
                         ration = (ration - 1d / rows) / ration;
                         for (int c = 0; c < cols; c++)
                         {
-                            var above = (ImageDockContent)documents[zno(width, r - 1, c)];
-                            var document = (ImageDockContent)documents[zno(width, r, c)];
-                            zdq(document, yeo(above), DockAlignment.Bottom, ration);
+                            var above = (ImageDockContent)documents[GetGridCell(width, r - 1, c)];
+                            var document = (ImageDockContent)documents[GetGridCell(width, r, c)];
+                            ShowBesidePane(document, GetOwningPane(above), DockAlignment.Bottom, ration);
                         }
 
                         ration = rc * ration;
@@ -236,7 +236,7 @@ namespace App.Docking4
                 }
                 else
                 {
-                    var len = yel(DockPanes);
+                    var len = CountItems(DockPanes);
                     for (int lc = 0; lc < len; lc++)
                     {
                         if (!refs.TryGetValue(DockPanes[lc], out var dci))
@@ -246,20 +246,20 @@ namespace App.Docking4
                         // documents in a 2x3 grid, four fill the 2x2 block and one sits alone on
                         // the right.
                         if (lc >= rows * (cols - 1))
-                            znn(width, lc - rows * (cols - 1), cols - 1, dci);
+                            SetGridCell(width, lc - rows * (cols - 1), cols - 1, dci);
                         else
-                            znn(width, lc / (cols - 1), lc - lc / (cols - 1) * (cols - 1), dci);
+                            SetGridCell(width, lc / (cols - 1), lc - lc / (cols - 1) * (cols - 1), dci);
                     }
 
                     ration = 1.0;
-                    ShowContent((ImageDockContent)documents[zno(width, 0, 0)], dockPanel, DockState.Document);
+                    ShowContent((ImageDockContent)documents[GetGridCell(width, 0, 0)], dockPanel, DockState.Document);
                     for (int c = 1; c < cols; c++)
                     {
                         var rc = ration;
                         ration = (ration - 1d / cols) / ration;
-                        var left = (ImageDockContent)documents[zno(width, 0, c - 1)];
-                        var document = (ImageDockContent)documents[zno(width, 0, c)];
-                        zdq(document, yeo(left), DockAlignment.Right, ration);
+                        var left = (ImageDockContent)documents[GetGridCell(width, 0, c - 1)];
+                        var document = (ImageDockContent)documents[GetGridCell(width, 0, c)];
+                        ShowBesidePane(document, GetOwningPane(left), DockAlignment.Right, ration);
                         ration = rc * ration;
                     }
 
@@ -270,15 +270,15 @@ namespace App.Docking4
                         ration = (ration - 1d / rows) / ration;
                         for (int c = 0; c < cols - 1; c++)
                         {
-                            var above = (ImageDockContent)documents[zno(width, r - 1, c)];
-                            var document = (ImageDockContent)documents[zno(width, r, c)];
-                            zdq(document, yeo(above), DockAlignment.Bottom, ration);
+                            var above = (ImageDockContent)documents[GetGridCell(width, r - 1, c)];
+                            var document = (ImageDockContent)documents[GetGridCell(width, r, c)];
+                            ShowBesidePane(document, GetOwningPane(above), DockAlignment.Bottom, ration);
                         }
 
                         ration = rc * ration;
                     }
 
-                    yjv((ImageDockContent)documents[zno(width, 0, cols - 1)]);
+                    yjv((ImageDockContent)documents[GetGridCell(width, 0, cols - 1)]);
                     // The last column holds fewer documents than there are rows, so its splits
                     // divide by last instead of rows.
                     var last = len - rows * (cols - 1);
@@ -287,9 +287,9 @@ namespace App.Docking4
                     {
                         var rc = ration;
                         ration = (ration - 1d / last) / ration;
-                        var above = (ImageDockContent)documents[zno(width, r - 1, cols - 1)];
-                        var document = (ImageDockContent)documents[zno(width, r, cols - 1)];
-                        zdq(document, yeo(above), DockAlignment.Bottom, ration);
+                        var above = (ImageDockContent)documents[GetGridCell(width, r - 1, cols - 1)];
+                        var document = (ImageDockContent)documents[GetGridCell(width, r, cols - 1)];
+                        ShowBesidePane(document, GetOwningPane(above), DockAlignment.Bottom, ration);
                         ration = rc * ration;
                     }
                 }
@@ -307,11 +307,11 @@ namespace App.Docking4
             dh.Owner = this;
             dh.list = GetRecentContents(2);
             // Stacking needs at least two recent documents. With fewer, nothing changes.
-            if (yel(dh.list) < 2)
+            if (CountItems(dh.list) < 2)
                 return;
             NotifyItems(DockPanes);
             SetLayoutVisible(true);
-            var count = yel(dh.list);
+            var count = CountItems(dh.list);
             ToggleRedraw();
             try
             {
@@ -323,9 +323,9 @@ namespace App.Docking4
                     if (column == 0)
                         ShowContent(document, dockPanel, DockState.Document);
                     else if (column == 1)
-                        zdq(document, yeo(dh.list[0]), DockAlignment.Bottom, 0.5);
+                        ShowBesidePane(document, GetOwningPane(dh.list[0]), DockAlignment.Bottom, 0.5);
                     else
-                        ShowDockContentInPane(document, yeo(dh.list[0]), null);
+                        ShowDockContentInPane(document, GetOwningPane(dh.list[0]), null);
                 }
 
                 ShowContentsAround(dh.list, dh.list[0]);

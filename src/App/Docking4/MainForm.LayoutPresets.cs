@@ -16,13 +16,13 @@ namespace App.Docking4
 			DocumentBatchSeven batch = new DocumentBatchSeven();
 			batch.Owner = this;
 			batch.list = GetRecentContents(3);
-			if (yel(batch.list) < 3)
+			if (CountItems(batch.list) < 3)
 			{
 				return;
 			}
 			NotifyItems(DockPanes);
 			SetLayoutVisible(true);
-			int count = yel(batch.list);
+			int count = CountItems(batch.list);
 			ToggleRedraw();
 			try
 			{
@@ -38,11 +38,11 @@ namespace App.Docking4
 						// Docking the second image below the first at 2/3, then the third below
 						// the second at 0.5, gives three equal rows: 2/3 split in half leaves 1/3
 						// each.
-						zdq(content, GetContentPane(batch.list[0]), DockAlignment.Bottom, 0.6666666666666666);
+						ShowBesidePane(content, GetContentPane(batch.list[0]), DockAlignment.Bottom, 0.6666666666666666);
 					}
 					else if (index == 2)
 					{
-						zdq(content, GetContentPane(batch.list[1]), DockAlignment.Bottom, 0.5);
+						ShowBesidePane(content, GetContentPane(batch.list[1]), DockAlignment.Bottom, 0.5);
 					}
 					else
 					{
@@ -76,13 +76,13 @@ namespace App.Docking4
 			DocumentBatchEight batch = new DocumentBatchEight();
 			batch.Owner = this;
 			batch.list = GetRecentContents(3);
-			if (yel(batch.list) < 3)
+			if (CountItems(batch.list) < 3)
 			{
 				return;
 			}
 			NotifyItems(DockPanes);
 			SetLayoutVisible(true);
-			int count = yel(batch.list);
+			int count = CountItems(batch.list);
 			ToggleRedraw();
 			try
 			{
@@ -97,11 +97,11 @@ namespace App.Docking4
 					{
 						// 2/3 to the right of the first image, then half of that for the third,
 						// gives three columns of 1/3 each.
-						zdq(content, GetContentPane(batch.list[0]), DockAlignment.Right, 0.6666666666666666);
+						ShowBesidePane(content, GetContentPane(batch.list[0]), DockAlignment.Right, 0.6666666666666666);
 					}
 					else if (index == 2)
 					{
-						zdq(content, GetContentPane(batch.list[1]), DockAlignment.Right, 0.5);
+						ShowBesidePane(content, GetContentPane(batch.list[1]), DockAlignment.Right, 0.5);
 					}
 					else
 					{
@@ -127,13 +127,13 @@ namespace App.Docking4
 			DocumentBatchNine batch = new DocumentBatchNine();
 			batch.Owner = this;
 			batch.list = GetRecentContents(6);
-			if (yel(batch.list) < 6)
+			if (CountItems(batch.list) < 6)
 			{
 				return;
 			}
 			NotifyItems(DockPanes);
 			SetLayoutVisible(true);
-			int count = yel(batch.list);
+			int count = CountItems(batch.list);
 			ToggleRedraw();
 			try
 			{
@@ -148,25 +148,25 @@ namespace App.Docking4
 					{
 						// Indexes 1 and 2 build three equal columns in the same way as the stack
 						// layout.
-						zdq(content, GetContentPane(batch.list[0]), DockAlignment.Right, 0.6666666666666666);
+						ShowBesidePane(content, GetContentPane(batch.list[0]), DockAlignment.Right, 0.6666666666666666);
 					}
 					else if (index == 2)
 					{
-						zdq(content, GetContentPane(batch.list[1]), DockAlignment.Right, 0.5);
+						ShowBesidePane(content, GetContentPane(batch.list[1]), DockAlignment.Right, 0.5);
 					}
 					else if (index == 3)
 					{
 						// Indexes 3 to 5 split each column in half vertically, in column order,
 						// giving a 2x3 grid.
-						zdq(content, GetContentPane(batch.list[0]), DockAlignment.Bottom, 0.5);
+						ShowBesidePane(content, GetContentPane(batch.list[0]), DockAlignment.Bottom, 0.5);
 					}
 					else if (index == 4)
 					{
-						zdq(content, GetContentPane(batch.list[1]), DockAlignment.Bottom, 0.5);
+						ShowBesidePane(content, GetContentPane(batch.list[1]), DockAlignment.Bottom, 0.5);
 					}
 					else if (index == 5)
 					{
-						zdq(content, GetContentPane(batch.list[2]), DockAlignment.Bottom, 0.5);
+						ShowBesidePane(content, GetContentPane(batch.list[2]), DockAlignment.Bottom, 0.5);
 					}
 					else
 					{

@@ -320,7 +320,7 @@ namespace App.Docking4
 			{
 				// With the left pane present the preview takes the top quarter of that pane;
 				// otherwise it docks on the left by itself.
-				zdq(content, GetContentPane(pendingContent), DockAlignment.Top, 0.25);
+				ShowBesidePane(content, GetContentPane(pendingContent), DockAlignment.Top, 0.25);
 				return;
 			}
 			ShowContent(content, dockPanel, DockState.DockLeft);
@@ -337,7 +337,7 @@ namespace App.Docking4
 			{
 				// Placed in the bottom three quarters of the right pane's window when that pane is
 				// shown.
-				zdq(panel, GetContentPane(activeContent), DockAlignment.Bottom, 0.75);
+				ShowBesidePane(panel, GetContentPane(activeContent), DockAlignment.Bottom, 0.75);
 				return;
 			}
 			ShowContent(panel, dockPanel, DockState.DockLeft);

@@ -27,7 +27,7 @@ namespace App.Docking4
             int stride = content.Metrics.YRowStride;
             int rows = content.Metrics.Height;
             int depth = content.Metrics.Format;
-            int index = yxu(content);
+            int index = GetContentIndex(content);
             // The stride, row count and bit depth are part of the key, so a content object whose
             // metrics changed in place still misses the cache even though it is the same
             // reference.
@@ -148,8 +148,8 @@ namespace App.Docking4
             // reused directly once its width and height agree with the bitmap's.
             if (mode == ImageOptions.eNone
                 && content.CurrentMetadata != null
-                && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap)
-                && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
+                && GetLayerWidth(content.CurrentMetadata) == ReadImageWidth(bitmap)
+                && GetLayerHeight(content.CurrentMetadata) == ReadImageHeight(bitmap))
             {
                 // The layer name is refreshed on every hit so the returned descriptor carries the
                 // content's current name.

@@ -126,7 +126,7 @@ namespace App.Docking4
             {
                 return;
             }
-            int sourceWidth = zgbImg(image);
+            int sourceWidth = ReadImageWidth(image);
             // Clamps the left and right edge widths so that together they fit within the narrower
             // of the source and target widths. The middle then gets the rest on each side and is
             // stretched from sourceMiddle to targetMiddle.

@@ -1470,11 +1470,11 @@ namespace App.Docking4
         private void CompleteCapture(ImageDockContent content) => content.Invalidate(true);
 
         // The layouts of the documents (MainForm.FullScreenAndArrange) and the side panes shown beside them.
-        internal static int yel<T>(List<T> list) => list.Count;
-        internal static void znn(int[,] grid, int row, int column, int value) => grid[row, column] = value;
-        internal static int zno(int[,] grid, int row, int column) => grid[row, column];
-        internal static void zdq(object content, object pane, DockAlignment alignment, double proportion) => ((DockContent)content).Show((DockPane)pane, alignment, proportion);
-        internal static object yeo(object content) => ((DockContent)content).Pane;
+        internal static int CountItems<T>(List<T> list) => list.Count;
+        internal static void SetGridCell(int[,] grid, int row, int column, int value) => grid[row, column] = value;
+        internal static int GetGridCell(int[,] grid, int row, int column) => grid[row, column];
+        internal static void ShowBesidePane(object content, object pane, DockAlignment alignment, double proportion) => ((DockContent)content).Show((DockPane)pane, alignment, proportion);
+        internal static object GetOwningPane(object content) => ((DockContent)content).Pane;
         internal static bool IsContentVisible(object content) => ((DockContent)content).Visible && !((DockContent)content).IsHidden;
         internal static bool NeedsInvoke(object control) => ((Control)control).InvokeRequired;
         internal static void RunAction(Action action) => action();
@@ -1505,10 +1505,10 @@ namespace App.Docking4
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
         internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
 
-        internal static FormBorderStyle ycv(object form) => ((Form)form).FormBorderStyle;
-        internal static Rectangle ycw(object form) => ((Form)form).Bounds;
+        internal static FormBorderStyle ReadBorderStyle(object form) => ((Form)form).FormBorderStyle;
+        internal static Rectangle ReadFormBounds(object form) => ((Form)form).Bounds;
         internal static bool IsFormTopMost(object form) => ((Form)form).TopMost;
-        internal static void ydy(object form, bool topMost) => ((Form)form).TopMost = topMost;
+        internal static void ApplyTopMost(object form, bool topMost) => ((Form)form).TopMost = topMost;
 
         // The colours, images and handlers the window is built with (InitializeLayout2).
         internal static Color GetPanelColor() => Charcoal;
@@ -1592,16 +1592,16 @@ namespace App.Docking4
             machine.builder.Start(ref machine);
         }
 
-        internal static bool zcl(object content) => IsContentVisible(content);
+        internal static bool IsVisibleContent(object content) => IsContentVisible(content);
 
         /// <summary>Two documents can be laid over each other when their images have the same size.</summary>
-        internal static bool zcm(ImageDockContent first, ImageDockContent second) =>
+        internal static bool HaveSameImageSize(ImageDockContent first, ImageDockContent second) =>
             first.ActiveImage() != null && second.ActiveImage() != null && first.ActiveImage().Size == second.ActiveImage().Size;
 
-        internal static void yjj(object form, bool value) => ((Form)form).ShowInTaskbar = value;
-        internal static void zco(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetAutoLevels(value);
-        internal static void zcp(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetDenoise(value);
-        internal static void zcq(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetSharpenEnabled(value);
+        internal static void ApplyShowInTaskbar(object form, bool value) => ((Form)form).ShowInTaskbar = value;
+        internal static void SetAutoLevels(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetAutoLevels(value);
+        internal static void SetDenoise(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetDenoise(value);
+        internal static void SetSharpenEnabled(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetSharpenEnabled(value);
 
         // Reading a raw document again from its source (MainForm.RawDecoding).
         internal static long GetSourceOffset(object content) => ((ImageDockContent)content).Options.CropX;
@@ -1619,12 +1619,12 @@ namespace App.Docking4
         internal static object GetImageResourceNine() => ResourceImage("ribbon9");
 
         // Stopping what other documents play or render (TraverseAndActivate).
-        internal static bool zeu(object content) => ((ImageDockContent)content).IsRunning();
-        internal static void zbl(object content) => ((ImageDockContent)content).DetachSource();
-        internal static void zbt(object content) => ((ImageDockContent)content).ReleaseResources();
-        internal static bool zev(object player) => ((Rendering2.AnimationPlayer)player).IsRunning();
-        internal static void zea(object pane) => ((Control)pane).Refresh();
-        internal static bool xoo(object content) => content != null && ((ImageDockContent)content).ActiveImage() != null;
+        internal static bool IsContentRunning(object content) => ((ImageDockContent)content).IsRunning();
+        internal static void DetachContentSource(object content) => ((ImageDockContent)content).DetachSource();
+        internal static void ReleaseContentResources(object content) => ((ImageDockContent)content).ReleaseResources();
+        internal static bool IsPlayerRunning(object player) => ((Rendering2.AnimationPlayer)player).IsRunning();
+        internal static void RefreshPane(object pane) => ((Control)pane).Refresh();
+        internal static bool HasActiveImage(object content) => content != null && ((ImageDockContent)content).ActiveImage() != null;
 
         internal static void CloseContentForm(object form) => ((Form)form).Close();
         internal static object GetInnerControl(object container) => ((ToolStripContainer)container).ContentPanel;
@@ -1672,12 +1672,12 @@ namespace App.Docking4
         }
 
         // Sequences of frames behind a document (AnimationClip).
-        internal static Rendering5.MatchMode yxb(object clip) => ((Animation.AnimationClip)clip).GetSheet();
-        internal static object zcy(object clip) => ((Animation.AnimationClip)clip).GetTags();
-        internal static bool ywy(object clip) => ((Animation.AnimationClip)clip).FrameCount > 1;
-        internal static int yxu(object content) => ((ImageDockContent)content).CurrentIndex;
-        internal static int zgbImg(object image) => ((Image)image).Width;
-        internal static int zgcImg(object image) => ((Image)image).Height;
+        internal static Rendering5.MatchMode GetClipSheet(object clip) => ((Animation.AnimationClip)clip).GetSheet();
+        internal static object GetClipTags(object clip) => ((Animation.AnimationClip)clip).GetTags();
+        internal static bool ClipHasMultipleFrames(object clip) => ((Animation.AnimationClip)clip).FrameCount > 1;
+        internal static int GetContentIndex(object content) => ((ImageDockContent)content).CurrentIndex;
+        internal static int ReadImageWidth(object image) => ((Image)image).Width;
+        internal static int ReadImageHeight(object image) => ((Image)image).Height;
 
         // Start-up (OnFormLoad): the settings and the dock layout of the last session.
         internal static void SetDockPanelTheme(object dockPanel, object theme) => ((DockPanel)dockPanel).Theme = (ThemeBase)theme;
