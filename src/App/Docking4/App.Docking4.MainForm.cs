@@ -27,12 +27,12 @@ namespace App.Docking4
         {
             if (RightControl != null)
             {
-                xyu(RightControl, false);
+                SetTabStop(RightControl, false);
                 SetCausesValidation(RightControl, false);
             }
             if (RightBadge != null)
             {
-                xyu(RightBadge, false);
+                SetTabStop(RightBadge, false);
                 SetCausesValidation(RightBadge, false);
             }
         }
@@ -45,13 +45,13 @@ namespace App.Docking4
         {
             if (RightControl != null)
             {
-                xxd(RightControl, new MouseEventHandler(this.HandleMouseDown));
-                xxg(RightControl, new MouseEventHandler(this.HandleMouseDown));
+                AddMouseDownHandler(RightControl, new MouseEventHandler(this.HandleMouseDown));
+                AddMouseUpHandler(RightControl, new MouseEventHandler(this.HandleMouseDown));
             }
             if (RightBadge != null)
             {
-                xxd(RightBadge, new MouseEventHandler(this.HandleMouseDown));
-                xxg(RightBadge, new MouseEventHandler(this.HandleMouseDown));
+                AddMouseDownHandler(RightBadge, new MouseEventHandler(this.HandleMouseDown));
+                AddMouseUpHandler(RightBadge, new MouseEventHandler(this.HandleMouseDown));
             }
         }
 
@@ -82,12 +82,12 @@ namespace App.Docking4
             }
             RemoveEnterHandler(control, new EventHandler(this.HandleControlActivated));
             AddEnterHandler(control, new EventHandler(this.HandleControlActivated));
-            var enumerator = (System.Collections.IEnumerator)xxp(yai(control));
+            var enumerator = (System.Collections.IEnumerator)GetCollectionEnumerator(GetChildControls(control));
             try
             {
-                while (xxx(enumerator))
+                while (MoveEnumeratorNext(enumerator))
                 {
-                    var child = (Control)xxq(enumerator);
+                    var child = (Control)GetEnumeratorCurrent(enumerator);
                     this.SubscribeDescendants(child);
                 }
             }
@@ -477,7 +477,7 @@ namespace App.Docking4
                     {
                         ShowDockContentInPane(batch.list[index], GetOwningPane(batch.list[0]), null);
                     }
-                    yeq(this.contentList);
+                    ClearContentList(this.contentList);
                 }
                 finally
                 {

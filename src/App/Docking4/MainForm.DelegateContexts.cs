@@ -119,7 +119,7 @@ namespace App.Docking4
                 // was chosen and never lays anything out itself.
                 if (fitToScreen)
                 {
-                    Owner.xec();
+                    Owner.FitAllToScreen();
                 }
                 else
                 {

@@ -12,7 +12,7 @@ namespace App.Docking4
         {
             if (Selection == null) { return; }
             ImageDockContent element = FindHostContent();
-            bool hasContent = element != null && ysb(element) != null;
+            bool hasContent = element != null && GetContentActiveImage(element) != null;
             SetControlVisible(Selection, false);
             if (!hasContent)
             {

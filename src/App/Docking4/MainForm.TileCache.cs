@@ -164,7 +164,7 @@ namespace App.Docking4
                 || lastHandle != (object)bitmap
                 || hashValue != hash
                 || lastClickX != clickX
-                || yyh(pendingLabel, label)
+                || StringsDiffer(pendingLabel, label)
                 || yeh(lastRegion, region)
                 || lastStatus != mode)
             {
@@ -340,8 +340,8 @@ namespace App.Docking4
         [MethodImpl(MethodImplOptions.NoInlining)]
         private void QueueWork(CacheEntry entry)
         {
-            // Nothing is queued for a null entry or while ydj or yjm is true for this form.
-            if (entry == null || ydj(this) || yjm(this))
+            // Nothing is queued for a null entry or while ydj or IsControlDisposing is true for this form.
+            if (entry == null || ydj(this) || IsControlDisposing(this))
             {
                 return;
             }

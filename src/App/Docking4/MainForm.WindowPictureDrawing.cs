@@ -106,7 +106,7 @@ namespace App.Docking4
             {
                 return;
             }
-            yfk(graphics, image, destination, source, GraphicsUnit.Pixel);
+            DrawImageWithUnit(graphics, image, destination, source, GraphicsUnit.Pixel);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -133,9 +133,9 @@ namespace App.Docking4
             ClampSpan(sourceWidth, targetWidth, ref left, ref right);
             int sourceMiddle = sourceWidth - left - right;
             int targetMiddle = targetWidth - left - right;
-            yfl(graphics, image, new Rectangle(0, targetY, left, height), new Rectangle(0, sourceY, left, height));
-            yfl(graphics, image, new Rectangle(left, targetY, targetMiddle, height), new Rectangle(left, sourceY, sourceMiddle, height));
-            yfl(graphics, image, new Rectangle(targetWidth - right, targetY, right, height), new Rectangle(sourceWidth - right, sourceY, right, height));
+            DrawImageRegion(graphics, image, new Rectangle(0, targetY, left, height), new Rectangle(0, sourceY, left, height));
+            DrawImageRegion(graphics, image, new Rectangle(left, targetY, targetMiddle, height), new Rectangle(left, sourceY, sourceMiddle, height));
+            DrawImageRegion(graphics, image, new Rectangle(targetWidth - right, targetY, right, height), new Rectangle(sourceWidth - right, sourceY, right, height));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -152,7 +152,7 @@ namespace App.Docking4
             if (destination.Height > source.Height)
             {
                 int topHeight = xyl(0, source.Height - 1);
-                yfl(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
+                DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
                 // The minus one reserves the target's last row for the bottom edge drawn after the
                 // if/else.
                 int stretchHeight = destination.Height - topHeight - 1;
@@ -161,17 +161,17 @@ namespace App.Docking4
                     // This takes the row just above the bottom edge. A source only one row high
                     // has no such row, so its top row is used.
                     int stretchY = source.Height > 1 ? source.Bottom - 2 : source.Y;
-                    yfl(graphics, image, new Rectangle(destination.X, destination.Y + topHeight, width, stretchHeight), new Rectangle(source.X, stretchY, width, 1));
+                    DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y + topHeight, width, stretchHeight), new Rectangle(source.X, stretchY, width, 1));
                 }
             }
             else
             {
                 int topHeight = xyl(0, destination.Height - 1);
-                yfl(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
+                DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
             }
             // The bottom edge row is drawn in both branches, so it always lands on the
             // destination's last row.
-            yfl(graphics, image, new Rectangle(destination.X, destination.Bottom - 1, width, 1), new Rectangle(source.X, source.Bottom - 1, width, 1));
+            DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Bottom - 1, width, 1), new Rectangle(source.X, source.Bottom - 1, width, 1));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -187,8 +187,8 @@ namespace App.Docking4
             // destination.Right.
             int cap = xyl(0, Min(capWidth, Min(source.Width, destination.Width)));
             int bodyWidth = Min(xyl(0, source.Width - cap), xyl(0, destination.Width - cap));
-            yfl(graphics, image, new Rectangle(destination.X, destination.Y, bodyWidth, height), new Rectangle(source.X, source.Y, bodyWidth, height));
-            yfl(graphics, image, new Rectangle(destination.Right - cap, destination.Y, cap, height), new Rectangle(source.Right - cap, source.Y, cap, height));
+            DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y, bodyWidth, height), new Rectangle(source.X, source.Y, bodyWidth, height));
+            DrawImageRegion(graphics, image, new Rectangle(destination.Right - cap, destination.Y, cap, height), new Rectangle(source.Right - cap, source.Y, cap, height));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -202,7 +202,7 @@ namespace App.Docking4
             // middle rather than scaled.
             int width = Min(source.Width, destination.Width);
             int height = Min(source.Height, destination.Height);
-            yfl(graphics, image,
+            DrawImageRegion(graphics, image,
                 new Rectangle(destination.X + (destination.Width - width) / 2, destination.Y + (destination.Height - height) / 2, width, height),
                 new Rectangle(source.X + (source.Width - width) / 2, source.Y + (source.Height - height) / 2, width, height));
         }
@@ -215,7 +215,7 @@ namespace App.Docking4
             // to scroll against, so the whole image is drawn by the plain path instead.
             if (!layout.IsVisible || layout.MinimumSize.Width <= 0 || layout.MinimumSize.Height <= 0)
             {
-                yfm(graphics, image, source, destination);
+                DrawImageRegionFromSource(graphics, image, source, destination);
                 return;
             }
 
@@ -279,7 +279,7 @@ namespace App.Docking4
                 frame.Offset(destination.Location);
                 Rectangle content = contentRect;
                 content.Offset(destination.Location);
-                yfo(layout.Tag, graphics, frame, content);
+                PaintContentOutsideArea(layout.Tag, graphics, frame, content);
             }
 
             int left = xyl(clientLeft, contentLeft);
@@ -295,7 +295,7 @@ namespace App.Docking4
             int height = bottom - top;
             // The same left/top offset is applied to both rectangles, so source and destination
             // stay the same size and this part is copied without scaling.
-            yfl(graphics, image,
+            DrawImageRegion(graphics, image,
                 new Rectangle(destination.X + contentRect.X + left, destination.Y + contentRect.Y + top, width, height),
                 new Rectangle(source.X + clientArea.X + left, source.Y + clientArea.Y + top, width, height));
         }

@@ -1326,19 +1326,19 @@ namespace App.Docking4
         // The compare windows (ImageViewer2.ImageViewerForm, App.Imaging.ImageViewer4).
         internal static void ShowMessageBox(object text) =>
             MessageDialogs.ShowMessage((string)text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
-        internal static object CallEqr(object document) => App.Layout.FrameLayout.FromHandle(document);
+        internal static object GetFrameLayout(object document) => App.Layout.FrameLayout.FromHandle(document);
         // What the texture compare window takes from each document: the native renderer's cached
         // texture, the image size, its stamp, rotation and the two flips.
-        internal static bool CheckUbb(object document) => ((ImageDockContent)document).HasStampSource();
-        internal static uint GetUba(object document) => ((ImageDockContent)document).CacheStamp();
-        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).PreferredSize();
-        internal static uint GetUbrValue(object document) => (uint)((ImageDockContent)document).GetStamp();
-        internal static int GetUasState(object document) => (int)((ImageDockContent)document).DragState();
-        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsDragging2();
-        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsResizing();
-        internal static bool CallXhn(object left, object right, object leftSource, object rightSource) =>
+        internal static bool HasStampSource(object document) => ((ImageDockContent)document).HasStampSource();
+        internal static uint GetCacheStamp(object document) => ((ImageDockContent)document).CacheStamp();
+        internal static Size GetDocumentPreferredSize(object document) => ((ImageDockContent)document).PreferredSize();
+        internal static uint GetDocumentStamp(object document) => (uint)((ImageDockContent)document).GetStamp();
+        internal static int GetDocumentDragState(object document) => (int)((ImageDockContent)document).DragState();
+        internal static bool IsDocumentDragging(object document) => ((ImageDockContent)document).IsDragging2();
+        internal static bool IsDocumentResizing(object document) => ((ImageDockContent)document).IsResizing();
+        internal static bool HaveSameFilePath(object left, object right, object leftSource, object rightSource) =>
             string.Equals(((ImageDockContent)left).FilePath, ((ImageDockContent)right).FilePath, StringComparison.OrdinalIgnoreCase);
-        internal static bool CheckNf3(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
+        internal static bool HasMultipleSourceFrames(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
         internal static void FocusControl(object control) => ((Control)control).Focus();
         internal static void ShowControl(object control) => ((Control)control).Show();
         internal static void SetTopMost(object form, bool value) => ((Form)form).TopMost = value;
@@ -1761,23 +1761,23 @@ namespace App.Docking4
             Environment.ProcessorCount > 1 ? mode : ei.DemosaicMode.Bilinear;
 
         // Events of the caption buttons and the walk over the child controls.
-        internal static void xyu(object control, bool value) => ((Control)control).TabStop = value;
-        internal static void xxd(object control, MouseEventHandler handler) => ((Control)control).MouseDown += handler;
-        internal static void xxg(object control, MouseEventHandler handler) => ((Control)control).MouseUp += handler;
-        internal static object yai(object control) => ((Control)control).Controls;
-        internal static object xxp(object collection) => ((System.Collections.IEnumerable)collection).GetEnumerator();
-        internal static bool xxx(object enumerator) => ((System.Collections.IEnumerator)enumerator).MoveNext();
-        internal static object xxq(object enumerator) => ((System.Collections.IEnumerator)enumerator).Current;
-        internal static void yeq(List<ImageDockContent> list) => list.Clear();
+        internal static void SetTabStop(object control, bool value) => ((Control)control).TabStop = value;
+        internal static void AddMouseDownHandler(object control, MouseEventHandler handler) => ((Control)control).MouseDown += handler;
+        internal static void AddMouseUpHandler(object control, MouseEventHandler handler) => ((Control)control).MouseUp += handler;
+        internal static object GetChildControls(object control) => ((Control)control).Controls;
+        internal static object GetCollectionEnumerator(object collection) => ((System.Collections.IEnumerable)collection).GetEnumerator();
+        internal static bool MoveEnumeratorNext(object enumerator) => ((System.Collections.IEnumerator)enumerator).MoveNext();
+        internal static object GetEnumeratorCurrent(object enumerator) => ((System.Collections.IEnumerator)enumerator).Current;
+        internal static void ClearContentList(List<ImageDockContent> list) => list.Clear();
 
         // Drawing the window's picture in parts (MainForm.WindowPictureDrawing).
         internal static Rectangle IntersectBounds(Rectangle a, Rectangle b) => Rectangle.Intersect(a, b);
-        internal static void yfk(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
-        internal static void yfl(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
-        internal static void yfm(object graphics, object image, Rectangle source, Rectangle target) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
-        internal static void yfo(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOutsideArea((Graphics)graphics, frame, area);
+        internal static void DrawImageWithUnit(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
+        internal static void DrawImageRegion(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
+        internal static void DrawImageRegionFromSource(object graphics, object image, Rectangle source, Rectangle target) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
+        internal static void PaintContentOutsideArea(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOutsideArea((Graphics)graphics, frame, area);
         /// <summary>fit to screen: every open document is fitted to its window and refreshed</summary>
-        private void xec() => TerminateItems(allContents);
+        private void FitAllToScreen() => TerminateItems(allContents);
 
         /// <summary>set while the borderless or maximized style is applied, so the events it raises don't re-enter</summary>
         private bool isChangingWindowState;
@@ -1866,9 +1866,9 @@ namespace App.Docking4
             activeContent.Refresh();
         }
 
-        internal static bool yyh(string first, string second) => !string.Equals(first, second);
+        internal static bool StringsDiffer(string first, string second) => !string.Equals(first, second);
 
-        internal static bool yjm(object control) => ((Control)control).Disposing;
+        internal static bool IsControlDisposing(object control) => ((Control)control).Disposing;
 
         private ImageOptions GetImageOptions(ImageDockContent document) => GetCropMode(document);
 
@@ -1876,7 +1876,7 @@ namespace App.Docking4
 
         private App.Rendering.ImageDescriptor GetScaledBitmap(ImageDockContent document, Rectangle region, ImageOptions mode) => GetTileDescriptor(document, region, mode);
 
-        internal static object ysb(object content) => GetDisplayedImage(content);
+        internal static object GetContentActiveImage(object content) => GetDisplayedImage(content);
 
         /// <summary>the raw-open dialog, made on first use</summary>
         private FilterPanel GetOrCreateOptionsDialog()

@@ -440,7 +440,7 @@ namespace App.Docking4
                             ImageViewerForm fullScreenViewer;
                             try
                             {
-                                fullScreenViewer = new ImageViewerForm(mainForm.leftDocument, mainForm.rightDocument, mainForm, (ImageAdjustments)FindPane(comparePair.leftDoc), (ImageAdjustments)FindPane(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
+                                fullScreenViewer = new ImageViewerForm(mainForm.leftDocument, mainForm.rightDocument, mainForm, (ImageAdjustments)FindPane(comparePair.leftDoc), (ImageAdjustments)FindPane(comparePair.rightDoc), (FrameLayout)GetFrameLayout(comparePair.leftDoc), (FrameLayout)GetFrameLayout(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
                             }
                             catch (Exception ex)
                             {
@@ -463,12 +463,12 @@ namespace App.Docking4
                             return;
                         }
                         imageHolder = new MainForm.ImageHolder();
-                        // This path is taken only when neither document passes CheckTzm or
-                        // CheckTzu and both pass CheckUbb. The viewer is then built from
+                        // This path is taken only when neither document passes IsRawDocument or
+                        // IsFrameDocument and both pass HasStampSource. The viewer is then built from
                         // per-document state rather than from frame sources or rendered bitmaps.
-                        if (!IsRawDocument(comparePair.leftDoc) && !IsRawDocument(comparePair.rightDoc) && !IsFrameDocument(comparePair.leftDoc) && !IsFrameDocument(comparePair.rightDoc) && CheckUbb(comparePair.leftDoc) && CheckUbb(comparePair.rightDoc))
+                        if (!IsRawDocument(comparePair.leftDoc) && !IsRawDocument(comparePair.rightDoc) && !IsFrameDocument(comparePair.leftDoc) && !IsFrameDocument(comparePair.rightDoc) && HasStampSource(comparePair.leftDoc) && HasStampSource(comparePair.rightDoc))
                         {
-                            App.Imaging.ImageViewer4 stateViewer = new App.Imaging.ImageViewer4(GetUba(comparePair.leftDoc), GetUbtSize(comparePair.leftDoc), GetUbrValue(comparePair.leftDoc), (uint)(int)GetUasState(comparePair.leftDoc), CheckUat(comparePair.leftDoc), CheckUau(comparePair.leftDoc), GetUba(comparePair.rightDoc), GetUbtSize(comparePair.rightDoc), GetUbrValue(comparePair.rightDoc), (uint)(int)GetUasState(comparePair.rightDoc), CheckUat(comparePair.rightDoc), CheckUau(comparePair.rightDoc), (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
+                            App.Imaging.ImageViewer4 stateViewer = new App.Imaging.ImageViewer4(GetCacheStamp(comparePair.leftDoc), GetDocumentPreferredSize(comparePair.leftDoc), GetDocumentStamp(comparePair.leftDoc), (uint)(int)GetDocumentDragState(comparePair.leftDoc), IsDocumentDragging(comparePair.leftDoc), IsDocumentResizing(comparePair.leftDoc), GetCacheStamp(comparePair.rightDoc), GetDocumentPreferredSize(comparePair.rightDoc), GetDocumentStamp(comparePair.rightDoc), (uint)(int)GetDocumentDragState(comparePair.rightDoc), IsDocumentDragging(comparePair.rightDoc), IsDocumentResizing(comparePair.rightDoc), (string)GetText(comparePair.leftDoc), (string)GetText(comparePair.rightDoc));
                             mainForm.ConfigureContentWindow(stateViewer);
                             SetCompleted();
                             return;
@@ -483,15 +483,15 @@ namespace App.Docking4
                         bool hasSources = mainForm.TryGetContentInfo(comparePair.leftDoc, out leftSource, out leftName) && mainForm.TryGetContentInfo(comparePair.rightDoc, out rightSource, out rightName);
                         // Whether the sources match is evaluated only when both sources were
                         // obtained.
-                        bool sourcesMatch = hasSources && CallXhn(comparePair.leftDoc, comparePair.rightDoc, leftSource, rightSource);
+                        bool sourcesMatch = hasSources && HaveSameFilePath(comparePair.leftDoc, comparePair.rightDoc, leftSource, rightSource);
                         if (hasSources)
                         {
-                            if (sourcesMatch || CheckNf3(leftSource) || CheckNf3(rightSource) || IsRawDocument(comparePair.leftDoc) || IsRawDocument(comparePair.rightDoc) || IsFrameDocument(comparePair.leftDoc) || IsFrameDocument(comparePair.rightDoc))
+                            if (sourcesMatch || HasMultipleSourceFrames(leftSource) || HasMultipleSourceFrames(rightSource) || IsRawDocument(comparePair.leftDoc) || IsRawDocument(comparePair.rightDoc) || IsFrameDocument(comparePair.leftDoc) || IsFrameDocument(comparePair.rightDoc))
                             {
                                 ImageViewerForm sourceViewer;
                                 try
                                 {
-                                    sourceViewer = new ImageViewerForm(leftSource, rightSource, mainForm, (ImageAdjustments)FindPane(comparePair.leftDoc), (ImageAdjustments)FindPane(comparePair.rightDoc), (FrameLayout)CallEqr(comparePair.leftDoc), (FrameLayout)CallEqr(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
+                                    sourceViewer = new ImageViewerForm(leftSource, rightSource, mainForm, (ImageAdjustments)FindPane(comparePair.leftDoc), (ImageAdjustments)FindPane(comparePair.rightDoc), (FrameLayout)GetFrameLayout(comparePair.leftDoc), (FrameLayout)GetFrameLayout(comparePair.rightDoc), comparePair.leftDoc, comparePair.rightDoc);
                                     // Once the viewer is constructed it is taken to own both
                                     // sources. Nulling the locals stops the cleanup code below
                                     // from disposing sources the viewer is still using.
