@@ -75,7 +75,7 @@ namespace App.Docking4
                         }
                         SetOwner(this, owner);
                         SetBounds(this, bounds);
-                        IntPtr handle = xwl(this);
+                        IntPtr handle = GetFormHandle(this);
                         bool redrawSuspended = false;
                         bool positioned = false;
                         try
@@ -383,7 +383,7 @@ namespace App.Docking4
                 ((Form)target).ShowInTaskbar = value;
             }
 
-            internal static void yjh(object target, FormStartPosition value)
+            internal static void SetStartPosition(object target, FormStartPosition value)
             {
                 ((Form)target).StartPosition = value;
             }
@@ -418,7 +418,7 @@ namespace App.Docking4
                 return ((CaptureContext)target).IsValid();
             }
 
-            internal static IntPtr xwl(object target)
+            internal static IntPtr GetFormHandle(object target)
             {
                 return ((Control)target).Handle;
             }

@@ -30,13 +30,13 @@ namespace App.Docking4
                 // The pending flag is cleared before any other checks. This lets every early
                 // return below queue a fresh update.
                 Owner.isLayoutPending = false;
-                if (IsOwnerDisposed(Owner) || !ybw(Owner))
+                if (IsOwnerDisposed(Owner) || !IsOwnerHandleCreated(Owner))
                 {
                     return;
                 }
                 // The window handle was recreated since this update was queued. Layout work is
                 // queued again against the new handle instead of being applied now.
-                if (HandlesDiffer(xwl(Owner), queuedHandle))
+                if (HandlesDiffer(GetOwnerHandle(Owner), queuedHandle))
                 {
                     if (Owner.hasPendingLayout)
                     {
@@ -69,13 +69,13 @@ namespace App.Docking4
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static bool ybw(object e)
+            internal static bool IsOwnerHandleCreated(object e)
             {
                 return ((Control)e).IsHandleCreated;
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static IntPtr xwl(object e)
+            internal static IntPtr GetOwnerHandle(object e)
             {
                 return ((Control)e).Handle;
             }
