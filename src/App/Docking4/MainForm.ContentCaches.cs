@@ -27,7 +27,7 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void RefreshActiveContent()
 		{
-			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
+			DockContent activeDocument = (dockPanel != null) ? (GetPanelActiveDocument(dockPanel) as DockContent) : null;
 			ImageDockContent content = activeDocument as ImageDockContent;
 			if (content == null)
 			{
@@ -48,7 +48,7 @@ namespace App.Docking4
 			{
 				return;
 			}
-			DockContent activeDocument = (dockPanel != null) ? (yci(dockPanel) as DockContent) : null;
+			DockContent activeDocument = (dockPanel != null) ? (GetPanelActiveDocument(dockPanel) as DockContent) : null;
 			AttachHostContent(ActiveContent, activeDocument as ImageDockContent);
 		}
 
@@ -57,7 +57,7 @@ namespace App.Docking4
 		{
 			// Logging runs only when one of the two settings compares equal to the enabling value,
 			// ignoring case.
-			if (!StringsEqual(yav(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !StringsEqual(yav(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
+			if (!StringsEqual(ReadEnvironmentVariable(xwr(193234)), xwr(124864), StringComparison.OrdinalIgnoreCase) && !StringsEqual(ReadEnvironmentVariable(xwr(193180)), xwr(124864), StringComparison.OrdinalIgnoreCase))
 			{
 				return;
 			}
@@ -120,11 +120,11 @@ namespace App.Docking4
 			BitmapSource source = (BitmapSource)GetBitmapSource(content);
 			if (source != null && source.TryGetRaster(out RasterBuffer raster))
 			{
-				pixels = (ushort[])yvm(raster);
-				width = yvi(raster);
-				height = yvj(raster);
-				counter = yvk(raster);
-				size = yvl(raster);
+				pixels = (ushort[])GetRasterSamples(raster);
+				width = GetRasterWidth(raster);
+				height = GetRasterHeight(raster);
+				counter = GetRasterBitDepth(raster);
+				size = GetRasterStorageFormat(raster);
 			}
 			// Falls back to reading from disk when the in-memory raster is missing, empty, or too
 			// short for width times height. Example: 640x480 needs at least 307200 samples.
@@ -161,13 +161,13 @@ namespace App.Docking4
 			bool isSequence = clip != null && GetImageKind(clip) == ImageKind.Sequence;
 			// For a sequence the mode comes from the clip. Otherwise it is taken from the options
 			// value, clamped to the range 0 to 2.
-			int modeValue = isSequence ? (int)yxb(clip) : Max(0, xyn(2, content.Options.Contrast));
+			int modeValue = isSequence ? (int)GetClipSheet(clip) : Max(0, Min(2, content.Options.Contrast));
 			MatchMode mode = (MatchMode)modeValue;
 			string[] paths = null;
 			int frameIndex = 0;
 			if (isSequence)
 			{
-				paths = (string[])zcy(clip);
+				paths = (string[])GetClipTags(clip);
 				frameIndex = Max(0, GetPageIndex(clip));
 			}
 			// If the sequence gives no paths, the single path from the options is used. If that is
@@ -200,7 +200,7 @@ namespace App.Docking4
 				content.PreviewOwner = pixels;
 				SetRawWidth(content, GetFrameBitDepth(frame));
 				SetColorCount(content, GetFrameChannelCount(frame));
-				// Width, height and bit depth from the frame fill in only values that are not yet
+				// Width, height and bit depth from the frame fill in only values that are not GetToolItemCount
 				// positive, so settings the user has entered take precedence. Row bytes are always
 				// overwritten.
 				if (content.Options.RawHeight <= 0)
@@ -251,10 +251,10 @@ namespace App.Docking4
 			}
 			if (HasMetrics(content))
 			{
-				return yxu(content);
+				return GetContentIndex(content);
 			}
 			AnimationClip clip = (AnimationClip)GetClip(content);
-			if (clip == null || !ywy(clip))
+			if (clip == null || !ClipHasMultipleFrames(clip))
 			{
 				return int.MinValue;
 			}
@@ -321,7 +321,7 @@ namespace App.Docking4
 			string text = (string)GetDocumentLabel(content);
 			// With default options, stored metadata whose size matches the bitmap is returned
 			// directly, and the thumbnail cache is left untouched.
-			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == zgbImg(bitmap) && GetLayerHeight(content.CurrentMetadata) == zgcImg(bitmap))
+			if (options == default(ImageOptions) && content.CurrentMetadata != null && GetLayerWidth(content.CurrentMetadata) == ReadImageWidth(bitmap) && GetLayerHeight(content.CurrentMetadata) == ReadImageHeight(bitmap))
 			{
 				SetLayerName(content.CurrentMetadata, GetDocumentLabel(content));
 				return (ImageDescriptor)content.CurrentMetadata;

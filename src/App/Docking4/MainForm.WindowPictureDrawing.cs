@@ -80,17 +80,17 @@ namespace App.Docking4
             // + Height stay within size.Width - 1. Likewise, Margin + Padding + Scale stay within
             // size.Height.
             int maxWidth = Max(0, size.Width - 1);
-            layout.Width = xyn(layout.Width, maxWidth);
-            layout.Height = xyn(layout.Height, Max(0, maxWidth - layout.Width));
-            layout.OffsetX = xyn(layout.OffsetX, maxWidth);
-            layout.OffsetY = xyn(layout.OffsetY, Max(0, maxWidth - layout.OffsetX));
-            layout.Margin = xyn(layout.Margin, size.Height);
-            layout.Padding = xyn(layout.Padding, Max(0, size.Height - layout.Margin));
-            layout.Scale = xyn(layout.Scale, Max(0, size.Height - layout.Margin - layout.Padding));
+            layout.Width = Min(layout.Width, maxWidth);
+            layout.Height = Min(layout.Height, Max(0, maxWidth - layout.Width));
+            layout.OffsetX = Min(layout.OffsetX, maxWidth);
+            layout.OffsetY = Min(layout.OffsetY, Max(0, maxWidth - layout.OffsetX));
+            layout.Margin = Min(layout.Margin, size.Height);
+            layout.Padding = Min(layout.Padding, Max(0, size.Height - layout.Margin));
+            layout.Scale = Min(layout.Scale, Max(0, size.Height - layout.Margin - layout.Padding));
             int freeWidth = Max(0, size.Width - layout.OffsetX - layout.OffsetY);
             // Dpi is derived from the free width, bounded by three times Scale with a floor of 36.
             // For example, Scale 20 gives a bound of 60.
-            layout.Dpi = xyn(freeWidth, Max(36, layout.Scale * 3));
+            layout.Dpi = Min(freeWidth, Max(36, layout.Scale * 3));
             return layout;
         }
 
@@ -106,7 +106,7 @@ namespace App.Docking4
             {
                 return;
             }
-            yfk(graphics, image, destination, source, GraphicsUnit.Pixel);
+            DrawImageWithUnit(graphics, image, destination, source, GraphicsUnit.Pixel);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -114,9 +114,9 @@ namespace App.Docking4
         {
             // The span is the smaller of the two sizes. start takes up to the whole span and end
             // only what start leaves, so start + end never exceeds span.
-            int span = Max(0, xyn(available, limit));
-            start = Max(0, xyn(start, span));
-            end = Max(0, xyn(end, span - start));
+            int span = Max(0, Min(available, limit));
+            start = Max(0, Min(start, span));
+            end = Max(0, Min(end, span - start));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -126,16 +126,16 @@ namespace App.Docking4
             {
                 return;
             }
-            int sourceWidth = zgbImg(image);
+            int sourceWidth = ReadImageWidth(image);
             // Clamps the left and right edge widths so that together they fit within the narrower
             // of the source and target widths. The middle then gets the rest on each side and is
             // stretched from sourceMiddle to targetMiddle.
             ClampSpan(sourceWidth, targetWidth, ref left, ref right);
             int sourceMiddle = sourceWidth - left - right;
             int targetMiddle = targetWidth - left - right;
-            yfl(graphics, image, new Rectangle(0, targetY, left, height), new Rectangle(0, sourceY, left, height));
-            yfl(graphics, image, new Rectangle(left, targetY, targetMiddle, height), new Rectangle(left, sourceY, sourceMiddle, height));
-            yfl(graphics, image, new Rectangle(targetWidth - right, targetY, right, height), new Rectangle(sourceWidth - right, sourceY, right, height));
+            DrawImageRegion(graphics, image, new Rectangle(0, targetY, left, height), new Rectangle(0, sourceY, left, height));
+            DrawImageRegion(graphics, image, new Rectangle(left, targetY, targetMiddle, height), new Rectangle(left, sourceY, sourceMiddle, height));
+            DrawImageRegion(graphics, image, new Rectangle(targetWidth - right, targetY, right, height), new Rectangle(sourceWidth - right, sourceY, right, height));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -145,14 +145,14 @@ namespace App.Docking4
             {
                 return;
             }
-            int width = xyn(source.Width, destination.Width);
+            int width = Min(source.Width, destination.Width);
             // When the target is taller than the source, the top rows are copied as they are. One
             // source row then fills the gap, and the last row is drawn last so that the bottom
             // edge is kept.
             if (destination.Height > source.Height)
             {
                 int topHeight = Max(0, source.Height - 1);
-                yfl(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
+                DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
                 // The minus one reserves the target's last row for the bottom edge drawn after the
                 // if/else.
                 int stretchHeight = destination.Height - topHeight - 1;
@@ -161,17 +161,17 @@ namespace App.Docking4
                     // This takes the row just above the bottom edge. A source only one row high
                     // has no such row, so its top row is used.
                     int stretchY = source.Height > 1 ? source.Bottom - 2 : source.Y;
-                    yfl(graphics, image, new Rectangle(destination.X, destination.Y + topHeight, width, stretchHeight), new Rectangle(source.X, stretchY, width, 1));
+                    DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y + topHeight, width, stretchHeight), new Rectangle(source.X, stretchY, width, 1));
                 }
             }
             else
             {
                 int topHeight = Max(0, destination.Height - 1);
-                yfl(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
+                DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y, width, topHeight), new Rectangle(source.X, source.Y, width, topHeight));
             }
             // The bottom edge row is drawn in both branches, so it always lands on the
             // destination's last row.
-            yfl(graphics, image, new Rectangle(destination.X, destination.Bottom - 1, width, 1), new Rectangle(source.X, source.Bottom - 1, width, 1));
+            DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Bottom - 1, width, 1), new Rectangle(source.X, source.Bottom - 1, width, 1));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -181,14 +181,14 @@ namespace App.Docking4
             {
                 return;
             }
-            int height = xyn(source.Height, destination.Height);
+            int height = Min(source.Height, destination.Height);
             // The cap is limited so that it never exceeds either width. The body then takes what
             // remains of the narrower of the two, so the right cap stays pinned to
             // destination.Right.
-            int cap = Max(0, xyn(capWidth, xyn(source.Width, destination.Width)));
-            int bodyWidth = xyn(Max(0, source.Width - cap), Max(0, destination.Width - cap));
-            yfl(graphics, image, new Rectangle(destination.X, destination.Y, bodyWidth, height), new Rectangle(source.X, source.Y, bodyWidth, height));
-            yfl(graphics, image, new Rectangle(destination.Right - cap, destination.Y, cap, height), new Rectangle(source.Right - cap, source.Y, cap, height));
+            int cap = Max(0, Min(capWidth, Min(source.Width, destination.Width)));
+            int bodyWidth = Min(Max(0, source.Width - cap), Max(0, destination.Width - cap));
+            DrawImageRegion(graphics, image, new Rectangle(destination.X, destination.Y, bodyWidth, height), new Rectangle(source.X, source.Y, bodyWidth, height));
+            DrawImageRegion(graphics, image, new Rectangle(destination.Right - cap, destination.Y, cap, height), new Rectangle(source.Right - cap, source.Y, cap, height));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -200,9 +200,9 @@ namespace App.Docking4
             }
             // Anything larger than the destination is cropped symmetrically from the source's
             // middle rather than scaled.
-            int width = xyn(source.Width, destination.Width);
-            int height = xyn(source.Height, destination.Height);
-            yfl(graphics, image,
+            int width = Min(source.Width, destination.Width);
+            int height = Min(source.Height, destination.Height);
+            DrawImageRegion(graphics, image,
                 new Rectangle(destination.X + (destination.Width - width) / 2, destination.Y + (destination.Height - height) / 2, width, height),
                 new Rectangle(source.X + (source.Width - width) / 2, source.Y + (source.Height - height) / 2, width, height));
         }
@@ -215,7 +215,7 @@ namespace App.Docking4
             // to scroll against, so the whole image is drawn by the plain path instead.
             if (!layout.IsVisible || layout.MinimumSize.Width <= 0 || layout.MinimumSize.Height <= 0)
             {
-                yfm(graphics, image, source, destination);
+                DrawImageRegionFromSource(graphics, image, source, destination);
                 return;
             }
 
@@ -241,8 +241,8 @@ namespace App.Docking4
             // The scroll offset is only taken from the document's location when the content is
             // wider than the target. When the content fits, the offset is unused and the content
             // is centred instead.
-            int scrollX = xyn(Max(0, layout.Location.X), Max(0, contentWidth - targetArea.Width));
-            int scrollY = xyn(Max(0, layout.Location.Y), Max(0, contentHeight - targetArea.Height));
+            int scrollX = Min(Max(0, layout.Location.X), Max(0, contentWidth - targetArea.Width));
+            int scrollY = Min(Max(0, layout.Location.Y), Max(0, contentHeight - targetArea.Height));
             // Content larger than the target is shifted back by the scroll offset. Smaller content
             // is centred. For example, a target 300 wide with content 200 wide gives X = 50.
             Rectangle contentRect = new Rectangle(
@@ -279,13 +279,13 @@ namespace App.Docking4
                 frame.Offset(destination.Location);
                 Rectangle content = contentRect;
                 content.Offset(destination.Location);
-                yfo(layout.Tag, graphics, frame, content);
+                PaintContentOutsideArea(layout.Tag, graphics, frame, content);
             }
 
             int left = Max(clientLeft, contentLeft);
             int top = Max(clientTop, contentTop);
-            int right = xyn(clientRight, contentRight);
-            int bottom = xyn(clientBottom, contentBottom);
+            int right = Min(clientRight, contentRight);
+            int bottom = Min(clientBottom, contentBottom);
             // There is no overlap between the client and content spans, so nothing is drawn.
             if (right <= left || bottom <= top)
             {
@@ -295,7 +295,7 @@ namespace App.Docking4
             int height = bottom - top;
             // The same left/top offset is applied to both rectangles, so source and destination
             // stay the same size and this part is copied without scaling.
-            yfl(graphics, image,
+            DrawImageRegion(graphics, image,
                 new Rectangle(destination.X + contentRect.X + left, destination.Y + contentRect.Y + top, width, height),
                 new Rectangle(source.X + clientArea.X + left, source.Y + clientArea.Y + top, width, height));
         }

@@ -1037,21 +1037,21 @@ namespace App.Docking4
         private string ReadPrefixText(object pane) => ((ImageViewer3.PreviewDockContent)pane).SecondaryState;
 
         // Documents opened from a stack of files (MainForm.FileStackOpening).
-        internal static object yvf(object content) => ((ImageDockContent)content).FrameSource;
-        internal static string yua(object content) => ((Control)content).Text;
-        internal static object yci(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
-        internal static string yvg(object content) => ((ImageDockContent)content).GetLabel();
-        internal static string yav(object name) => Environment.GetEnvironmentVariable((string)name);
-        internal static bool yrr(object value) => string.Equals((string)value, "1", StringComparison.Ordinal) || string.Equals((string)value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
-        internal static int yvi(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
-        internal static int yvj(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
-        internal static int yvk(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
-        internal static int yvl(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetStorageFormat();
-        internal static object yvm(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
-        internal static string yvpn(string[] files, Rendering5.MatchMode mode) =>
+        internal static object GetContentFrameSource(object content) => ((ImageDockContent)content).FrameSource;
+        internal static string GetContentText(object content) => ((Control)content).Text;
+        internal static object GetPanelActiveDocument(object dockPanel) => ((DockPanel)dockPanel).ActiveDocument;
+        internal static string GetContentLabel(object content) => ((ImageDockContent)content).GetLabel();
+        internal static string ReadEnvironmentVariable(object name) => Environment.GetEnvironmentVariable((string)name);
+        internal static bool IsTrueSetting(object value) => string.Equals((string)value, "1", StringComparison.Ordinal) || string.Equals((string)value, bool.TrueString, StringComparison.OrdinalIgnoreCase);
+        internal static int GetRasterWidth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Width;
+        internal static int GetRasterHeight(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).Height;
+        internal static int GetRasterBitDepth(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).BitDepth;
+        internal static int GetRasterStorageFormat(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetStorageFormat();
+        internal static object GetRasterSamples(object raster) => ((global::Imaging.Raster.RasterBuffer)raster).GetSamples();
+        internal static string FormatStackTitle(string[] files, Rendering5.MatchMode mode) =>
             files.Length == 1 ? Path.GetFileName(files[0]) : string.Concat(Path.GetFileName(files[0]), " (", files.Length.ToString(), ")");
-        internal static int yvt(FilterPanel.DecodeRequest request) => request.ShutterCount;
-        internal static bool yvu(FilterPanel.DecodeRequest request) => request.HasThumbnail;
+        internal static int GetShutterCount(FilterPanel.DecodeRequest request) => request.ShutterCount;
+        internal static bool HasRequestThumbnail(FilterPanel.DecodeRequest request) => request.HasThumbnail;
 
         // Drawing on the 16-unit icon grid (BeginIconState).
         internal static object SaveGraphics(object graphics) => ((Graphics)graphics).Save();
@@ -1078,15 +1078,15 @@ namespace App.Docking4
             }
         }
 
-        internal static void zhs(object path) => ((GraphicsPath)path).StartFigure();
-        internal static void zii(object path, float x1, float y1, float x2, float y2) => ((GraphicsPath)path).AddLine(x1, y1, x2, y2);
-        internal static void zij(object path, float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4) => ((GraphicsPath)path).AddBezier(x1, y1, x2, y2, x3, y3, x4, y4);
-        internal static void zht(object path, PointF p1, PointF p2, PointF p3, PointF p4) => ((GraphicsPath)path).AddBezier(p1, p2, p3, p4);
-        internal static void zhp(object graphics, object pen, object path) => ((Graphics)graphics).DrawPath((Pen)pen, (GraphicsPath)path);
-        internal static void zif(object graphics, object brush, object path) => ((Graphics)graphics).FillPath((Brush)brush, (GraphicsPath)path);
-        internal static Color ymy(int alpha, Color color) => Color.FromArgb(alpha, color);
-        internal static int xyn(int a, int b) => Math.Min(a, b);
-        internal static int yet(ToolStripItemCollection items) => items.Count;
+        internal static void StartPathFigure(object path) => ((GraphicsPath)path).StartFigure();
+        internal static void AddPathLine(object path, float x1, float y1, float x2, float y2) => ((GraphicsPath)path).AddLine(x1, y1, x2, y2);
+        internal static void AddPathBezier(object path, float x1, float y1, float x2, float y2, float x3, float y3, float x4, float y4) => ((GraphicsPath)path).AddBezier(x1, y1, x2, y2, x3, y3, x4, y4);
+        internal static void AddPathBezierPoints(object path, PointF p1, PointF p2, PointF p3, PointF p4) => ((GraphicsPath)path).AddBezier(p1, p2, p3, p4);
+        internal static void DrawPenPath(object graphics, object pen, object path) => ((Graphics)graphics).DrawPath((Pen)pen, (GraphicsPath)path);
+        internal static void FillPath(object graphics, object brush, object path) => ((Graphics)graphics).FillPath((Brush)brush, (GraphicsPath)path);
+        internal static Color WithAlpha(int alpha, Color color) => Color.FromArgb(alpha, color);
+        internal static int Min(int a, int b) => Math.Min(a, b);
+        internal static int GetToolItemCount(ToolStripItemCollection items) => items.Count;
 
         // The icons of the tool buttons whose art the other icon routines do not draw.
         private static void DrawViewImageIcon(Graphics g, Rectangle rect, bool list, Color stroke, Color fill)
@@ -1326,19 +1326,19 @@ namespace App.Docking4
         // The compare windows (ImageViewer2.ImageViewerForm, App.Imaging.ImageViewer4).
         internal static void ShowMessageBox(object text) =>
             MessageDialogs.ShowMessage((string)text, Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, true);
-        internal static object CallEqr(object document) => App.Layout.FrameLayout.FromHandle(document);
+        internal static object GetFrameLayout(object document) => App.Layout.FrameLayout.FromHandle(document);
         // What the texture compare window takes from each document: the native renderer's cached
         // texture, the image size, its stamp, rotation and the two flips.
-        internal static bool CheckUbb(object document) => ((ImageDockContent)document).HasStampSource();
-        internal static uint GetUba(object document) => ((ImageDockContent)document).CacheStamp();
-        internal static Size GetUbtSize(object document) => ((ImageDockContent)document).PreferredSize();
-        internal static uint GetUbrValue(object document) => (uint)((ImageDockContent)document).GetStamp();
-        internal static int GetUasState(object document) => (int)((ImageDockContent)document).DragState();
-        internal static bool CheckUat(object document) => ((ImageDockContent)document).IsDragging2();
-        internal static bool CheckUau(object document) => ((ImageDockContent)document).IsResizing();
-        internal static bool CallXhn(object left, object right, object leftSource, object rightSource) =>
+        internal static bool HasStampSource(object document) => ((ImageDockContent)document).HasStampSource();
+        internal static uint GetCacheStamp(object document) => ((ImageDockContent)document).CacheStamp();
+        internal static Size GetDocumentPreferredSize(object document) => ((ImageDockContent)document).PreferredSize();
+        internal static uint GetDocumentStamp(object document) => (uint)((ImageDockContent)document).GetStamp();
+        internal static int GetDocumentDragState(object document) => (int)((ImageDockContent)document).DragState();
+        internal static bool IsDocumentDragging(object document) => ((ImageDockContent)document).IsDragging2();
+        internal static bool IsDocumentResizing(object document) => ((ImageDockContent)document).IsResizing();
+        internal static bool HaveSameFilePath(object left, object right, object leftSource, object rightSource) =>
             string.Equals(((ImageDockContent)left).FilePath, ((ImageDockContent)right).FilePath, StringComparison.OrdinalIgnoreCase);
-        internal static bool CheckNf3(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
+        internal static bool HasMultipleSourceFrames(object source) => ((Reading.IFrameSource)source).FrameCount > 1;
         internal static void FocusControl(object control) => ((Control)control).Focus();
         internal static void ShowControl(object control) => ((Control)control).Show();
         internal static void SetTopMost(object form, bool value) => ((Form)form).TopMost = value;
@@ -1470,11 +1470,11 @@ namespace App.Docking4
         private void CompleteCapture(ImageDockContent content) => content.Invalidate(true);
 
         // The layouts of the documents (MainForm.FullScreenAndArrange) and the side panes shown beside them.
-        internal static int yel<T>(List<T> list) => list.Count;
-        internal static void znn(int[,] grid, int row, int column, int value) => grid[row, column] = value;
-        internal static int zno(int[,] grid, int row, int column) => grid[row, column];
-        internal static void zdq(object content, object pane, DockAlignment alignment, double proportion) => ((DockContent)content).Show((DockPane)pane, alignment, proportion);
-        internal static object yeo(object content) => ((DockContent)content).Pane;
+        internal static int CountItems<T>(List<T> list) => list.Count;
+        internal static void SetGridCell(int[,] grid, int row, int column, int value) => grid[row, column] = value;
+        internal static int GetGridCell(int[,] grid, int row, int column) => grid[row, column];
+        internal static void ShowBesidePane(object content, object pane, DockAlignment alignment, double proportion) => ((DockContent)content).Show((DockPane)pane, alignment, proportion);
+        internal static object GetOwningPane(object content) => ((DockContent)content).Pane;
         internal static bool IsContentVisible(object content) => ((DockContent)content).Visible && !((DockContent)content).IsHidden;
         internal static bool NeedsInvoke(object control) => ((Control)control).InvokeRequired;
         internal static void RunAction(Action action) => action();
@@ -1505,10 +1505,10 @@ namespace App.Docking4
         internal static object GetElementSource(object content) => ((ImageDockContent)content).SourceImage;
         internal static bool IsSourceEmpty(object source) => !(source is Image image) || image.Width == 0 || image.Height == 0;
 
-        internal static FormBorderStyle ycv(object form) => ((Form)form).FormBorderStyle;
-        internal static Rectangle ycw(object form) => ((Form)form).Bounds;
+        internal static FormBorderStyle ReadBorderStyle(object form) => ((Form)form).FormBorderStyle;
+        internal static Rectangle ReadFormBounds(object form) => ((Form)form).Bounds;
         internal static bool IsFormTopMost(object form) => ((Form)form).TopMost;
-        internal static void ydy(object form, bool topMost) => ((Form)form).TopMost = topMost;
+        internal static void ApplyTopMost(object form, bool topMost) => ((Form)form).TopMost = topMost;
 
         // The colours, images and handlers the window is built with (InitializeLayout2).
         internal static Color GetPanelColor() => Charcoal;
@@ -1592,16 +1592,16 @@ namespace App.Docking4
             machine.builder.Start(ref machine);
         }
 
-        internal static bool zcl(object content) => IsContentVisible(content);
+        internal static bool IsVisibleContent(object content) => IsContentVisible(content);
 
         /// <summary>Two documents can be laid over each other when their images have the same size.</summary>
-        internal static bool zcm(ImageDockContent first, ImageDockContent second) =>
+        internal static bool HaveSameImageSize(ImageDockContent first, ImageDockContent second) =>
             first.ActiveImage() != null && second.ActiveImage() != null && first.ActiveImage().Size == second.ActiveImage().Size;
 
-        internal static void yjj(object form, bool value) => ((Form)form).ShowInTaskbar = value;
-        internal static void zco(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetAutoLevels(value);
-        internal static void zcp(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetDenoise(value);
-        internal static void zcq(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetSharpenEnabled(value);
+        internal static void ApplyShowInTaskbar(object form, bool value) => ((Form)form).ShowInTaskbar = value;
+        internal static void SetAutoLevels(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetAutoLevels(value);
+        internal static void SetDenoise(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetDenoise(value);
+        internal static void SetSharpenEnabled(ImageProcessing.ImageAdjustments adjustments, bool value) => adjustments.SetSharpenEnabled(value);
 
         // Reading a raw document again from its source (MainForm.RawDecoding).
         internal static long GetSourceOffset(object content) => ((ImageDockContent)content).Options.CropX;
@@ -1619,12 +1619,12 @@ namespace App.Docking4
         internal static object GetImageResourceNine() => ResourceImage("ribbon9");
 
         // Stopping what other documents play or render (TraverseAndActivate).
-        internal static bool zeu(object content) => ((ImageDockContent)content).IsRunning();
-        internal static void zbl(object content) => ((ImageDockContent)content).DetachSource();
-        internal static void zbt(object content) => ((ImageDockContent)content).ReleaseResources();
-        internal static bool zev(object player) => ((Rendering2.AnimationPlayer)player).IsRunning();
-        internal static void zea(object pane) => ((Control)pane).Refresh();
-        internal static bool xoo(object content) => content != null && ((ImageDockContent)content).ActiveImage() != null;
+        internal static bool IsContentRunning(object content) => ((ImageDockContent)content).IsRunning();
+        internal static void DetachContentSource(object content) => ((ImageDockContent)content).DetachSource();
+        internal static void ReleaseContentResources(object content) => ((ImageDockContent)content).ReleaseResources();
+        internal static bool IsPlayerRunning(object player) => ((Rendering2.AnimationPlayer)player).IsRunning();
+        internal static void RefreshPane(object pane) => ((Control)pane).Refresh();
+        internal static bool HasActiveImage(object content) => content != null && ((ImageDockContent)content).ActiveImage() != null;
 
         internal static void CloseContentForm(object form) => ((Form)form).Close();
         internal static object GetInnerControl(object container) => ((ToolStripContainer)container).ContentPanel;
@@ -1672,12 +1672,12 @@ namespace App.Docking4
         }
 
         // Sequences of frames behind a document (AnimationClip).
-        internal static Rendering5.MatchMode yxb(object clip) => ((Animation.AnimationClip)clip).GetSheet();
-        internal static object zcy(object clip) => ((Animation.AnimationClip)clip).GetTags();
-        internal static bool ywy(object clip) => ((Animation.AnimationClip)clip).FrameCount > 1;
-        internal static int yxu(object content) => ((ImageDockContent)content).CurrentIndex;
-        internal static int zgbImg(object image) => ((Image)image).Width;
-        internal static int zgcImg(object image) => ((Image)image).Height;
+        internal static Rendering5.MatchMode GetClipSheet(object clip) => ((Animation.AnimationClip)clip).GetSheet();
+        internal static object GetClipTags(object clip) => ((Animation.AnimationClip)clip).GetTags();
+        internal static bool ClipHasMultipleFrames(object clip) => ((Animation.AnimationClip)clip).FrameCount > 1;
+        internal static int GetContentIndex(object content) => ((ImageDockContent)content).CurrentIndex;
+        internal static int ReadImageWidth(object image) => ((Image)image).Width;
+        internal static int ReadImageHeight(object image) => ((Image)image).Height;
 
         // Start-up (OnFormLoad): the settings and the dock layout of the last session.
         internal static void SetDockPanelTheme(object dockPanel, object theme) => ((DockPanel)dockPanel).Theme = (ThemeBase)theme;
@@ -1761,23 +1761,23 @@ namespace App.Docking4
             Environment.ProcessorCount > 1 ? mode : ei.DemosaicMode.Bilinear;
 
         // Events of the caption buttons and the walk over the child controls.
-        internal static void xyu(object control, bool value) => ((Control)control).TabStop = value;
-        internal static void xxd(object control, MouseEventHandler handler) => ((Control)control).MouseDown += handler;
-        internal static void xxg(object control, MouseEventHandler handler) => ((Control)control).MouseUp += handler;
-        internal static object yai(object control) => ((Control)control).Controls;
-        internal static object xxp(object collection) => ((System.Collections.IEnumerable)collection).GetEnumerator();
-        internal static bool xxx(object enumerator) => ((System.Collections.IEnumerator)enumerator).MoveNext();
-        internal static object xxq(object enumerator) => ((System.Collections.IEnumerator)enumerator).Current;
-        internal static void yeq(List<ImageDockContent> list) => list.Clear();
+        internal static void SetTabStop(object control, bool value) => ((Control)control).TabStop = value;
+        internal static void AddMouseDownHandler(object control, MouseEventHandler handler) => ((Control)control).MouseDown += handler;
+        internal static void AddMouseUpHandler(object control, MouseEventHandler handler) => ((Control)control).MouseUp += handler;
+        internal static object GetChildControls(object control) => ((Control)control).Controls;
+        internal static object GetCollectionEnumerator(object collection) => ((System.Collections.IEnumerable)collection).GetEnumerator();
+        internal static bool MoveEnumeratorNext(object enumerator) => ((System.Collections.IEnumerator)enumerator).MoveNext();
+        internal static object GetEnumeratorCurrent(object enumerator) => ((System.Collections.IEnumerator)enumerator).Current;
+        internal static void ClearContentList(List<ImageDockContent> list) => list.Clear();
 
         // Drawing the window's picture in parts (MainForm.WindowPictureDrawing).
         internal static Rectangle IntersectBounds(Rectangle a, Rectangle b) => Rectangle.Intersect(a, b);
-        internal static void yfk(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
-        internal static void yfl(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
-        internal static void yfm(object graphics, object image, Rectangle source, Rectangle target) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
-        internal static void yfo(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOutsideArea((Graphics)graphics, frame, area);
+        internal static void DrawImageWithUnit(object graphics, object image, Rectangle target, Rectangle source, GraphicsUnit unit) => ((Graphics)graphics).DrawImage((Image)image, target, source, unit);
+        internal static void DrawImageRegion(object graphics, object image, Rectangle target, Rectangle source) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
+        internal static void DrawImageRegionFromSource(object graphics, object image, Rectangle source, Rectangle target) => ((Graphics)graphics).DrawImage((Image)image, target, source, GraphicsUnit.Pixel);
+        internal static void PaintContentOutsideArea(object content, object graphics, Rectangle frame, Rectangle area) => ((ImageDockContent)content).PaintOutsideArea((Graphics)graphics, frame, area);
         /// <summary>fit to screen: every open document is fitted to its window and refreshed</summary>
-        private void xec() => TerminateItems(allContents);
+        private void FitAllToScreen() => TerminateItems(allContents);
 
         /// <summary>set while the borderless or maximized style is applied, so the events it raises don't re-enter</summary>
         private bool isChangingWindowState;
@@ -1866,9 +1866,9 @@ namespace App.Docking4
             activeContent.Refresh();
         }
 
-        internal static bool yyh(string first, string second) => !string.Equals(first, second);
+        internal static bool StringsDiffer(string first, string second) => !string.Equals(first, second);
 
-        internal static bool yjm(object control) => ((Control)control).Disposing;
+        internal static bool IsControlDisposing(object control) => ((Control)control).Disposing;
 
         private ImageOptions GetImageOptions(ImageDockContent document) => GetCropMode(document);
 
@@ -1876,7 +1876,7 @@ namespace App.Docking4
 
         private App.Rendering.ImageDescriptor GetScaledBitmap(ImageDockContent document, Rectangle region, ImageOptions mode) => GetTileDescriptor(document, region, mode);
 
-        internal static object ysb(object content) => GetDisplayedImage(content);
+        internal static object GetContentActiveImage(object content) => GetDisplayedImage(content);
 
         /// <summary>the raw-open dialog, made on first use</summary>
         private FilterPanel GetOrCreateOptionsDialog()
