@@ -17,7 +17,7 @@ namespace App.Docking4
         private void PruneContents()
         {
             // Iterates backwards so RemoveAt does not shift entries that have not been visited
-            // GetToolItemCount.
+            // yet.
             for (int e = this.allContents.Count - 1; e >= 0; e--)
                 if (this.ResolvePane(this.allContents[e]) == null)
                     this.allContents.RemoveAt(e);

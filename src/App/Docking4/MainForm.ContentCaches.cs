@@ -200,7 +200,7 @@ namespace App.Docking4
 				content.PreviewOwner = pixels;
 				SetRawWidth(content, GetFrameBitDepth(frame));
 				SetColorCount(content, GetFrameChannelCount(frame));
-				// Width, height and bit depth from the frame fill in only values that are not GetToolItemCount
+				// Width, height and bit depth from the frame fill in only values that are not yet
 				// positive, so settings the user has entered take precedence. Row bytes are always
 				// overwritten.
 				if (content.Options.RawHeight <= 0)

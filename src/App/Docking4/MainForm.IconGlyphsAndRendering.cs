@@ -260,7 +260,7 @@ namespace App.Docking4
         private void RebuildMenuItems()
         {
             // Runs at most once: the separator is created only while the toolbar exists and no
-            // separator is held GetToolItemCount.
+            // separator is held yet.
             if (BottomToolStrip == null) { return; }
             if (Selection != null) { return; }
             Selection = new ToolStripSeparator();
