@@ -107,6 +107,20 @@ namespace Tests.P6
             }
         }
 
+        [Fact]
+        public void TheSameImageAfterNoImageIsCountedAgain()
+        {
+            using (HistogramPanel panel = CreatePanel())
+            {
+                Bitmap bitmap = RedRamp();
+                panel.SetBitmap(bitmap);
+                panel.SetBitmap(null);
+                panel.SetBitmap(bitmap);
+                SelectItem(Part<ComboBox>(panel, "ItemList"), "_149912");
+                Assert.Equal(RedCounts(), ChartValues(Part<SparkChart>(panel, "ValueSource")));
+            }
+        }
+
         // Pixels of the chart's plot that are drawn in something other than the background.
         private static int LitPixels(SparkChart chart)
         {

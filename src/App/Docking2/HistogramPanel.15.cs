@@ -8,8 +8,8 @@ namespace App.Docking2
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public void ComputeStatistics(Bitmap e, int h, Point i, int j)
         {
-            // A null image clears the display and leaves the previous statistics and the repeat
-            // key untouched.
+            // A null image clears the display and the repeat key, and leaves the previous
+            // statistics untouched.
             if (e == null)
             {
                 SetBitmap(null);

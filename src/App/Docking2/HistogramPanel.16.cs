@@ -29,6 +29,10 @@ namespace App.Docking2
                 }
                 PendingCount = bitmap.GetHashCode();
             }
+            else
+            {
+                PendingCount = 0;
+            }
             // 计算图像直方图数据
             SetCaptureEnabled(this, true);
             detailSeries = bitmap == null ? null : new ImageStatistics(bitmap);
