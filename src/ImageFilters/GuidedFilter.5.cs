@@ -414,7 +414,7 @@ namespace ImageFilters
 		[MethodImpl(MethodImplOptions.NoInlining)] internal static double CeilingDouble(double value) { return Math.Ceiling(value); }
 		[MethodImpl(MethodImplOptions.NoInlining)] internal static double RoundDouble(double value) { return Math.Round(value); }
 		[MethodImpl(MethodImplOptions.NoInlining)] internal static void CopyArray(object source, object destination, int length) { Array.Copy((Array)source, (Array)destination, length); }
-		[MethodImpl(MethodImplOptions.NoInlining)] internal static void DrawBitmapUnscaled(object graphics, object image, int x, int y) { ((Graphics)graphics).DrawImageUnscaled((Image)image, x, y); }
+		[MethodImpl(MethodImplOptions.NoInlining)] internal static void DrawBitmapUnscaled(object graphics, object image, int x, int y) { ((Graphics)graphics).DrawImage((Image)image, x, y, ((Image)image).Width, ((Image)image).Height); }
 		[MethodImpl(MethodImplOptions.NoInlining)] internal static object GetLookupObject(int id) { return ir.ResourceStrings.agwv(id); }
 
 		/// <summary>

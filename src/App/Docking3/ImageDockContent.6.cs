@@ -65,7 +65,7 @@ namespace App.Docking3
                         converted = new System.Drawing.Bitmap(size.Width, size.Height, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
                         using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(converted))
                         {
-                            graphics.DrawImage(bitmap, 0, 0);
+                            graphics.DrawImage(bitmap, 0, 0, size.Width, size.Height);
                         }
                         bitmap = converted;
                         // Size and format are taken from the copy, because from here on the copy
