@@ -222,7 +222,7 @@ namespace App.Docking3
 			// The area is checked before use. An area outside the image is reported and discarded.
 			if (CropArea.X < 0 || CropArea.Y < 0
 				|| CropArea.Width > GetImageWidth(SourceImage)
-				|| CropArea.Height > contentHeight
+				|| CropArea.Height > GetImageHeight(SourceImage)
 				|| CropArea.X + CropArea.Width > GetImageWidth(SourceImage)
 				|| CropArea.Y + CropArea.Height > GetImageHeight(SourceImage))
 			{
