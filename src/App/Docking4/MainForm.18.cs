@@ -47,7 +47,7 @@ namespace App.Docking4 {
 				// Remembers the normal bounds only the first time and only when they have a real
 				// size, so a later maximize cannot overwrite them with the working-area rectangle.
 				if (previousBounds.IsEmpty) {
-					Rectangle bounds = Bounds;
+					Rectangle bounds = RestoreBounds;
 					if (bounds.Width > 0 && bounds.Height > 0) {
 						previousBounds = bounds;
 					}
