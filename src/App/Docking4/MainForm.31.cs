@@ -229,8 +229,9 @@ namespace App.Docking4
                 // 1440.
                 if (GetToolbarRenderer().State.Orientation > 1)
                 {
-                    GetToolbarRenderer().State.RawHeight = GetToolbarRenderer().State.RawHeight * GetToolbarRenderer().State.ShutterCount;
-                    pendingFiles = (string[])zaw(GetToolbarRenderer(), GetToolbarRenderer().State);
+                    FilterPanel.DecodeRequest seriesRequest = ImageCodec.CopyState(GetToolbarRenderer().State, true);
+                    seriesRequest.RawHeight = seriesRequest.RawHeight * seriesRequest.ShutterCount;
+                    pendingFiles = (string[])zaw(GetToolbarRenderer(), seriesRequest);
                     ProcessFiles(pendingFiles);
                     // A null result forces the dialog on and reopens the same path without files
                     // or options. Only the dialog can break this repeat, by being cancelled or by
