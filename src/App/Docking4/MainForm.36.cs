@@ -163,7 +163,7 @@ namespace App.Docking4
                     // Transparent pixels end up white rather than black once alpha is dropped.
                     gfx.Clear(Color.White);
                     // Drawn unscaled at the origin so the copy keeps the source pixel size.
-                    gfx.DrawImageUnscaled(image, 0, 0);
+                    gfx.DrawImage(image, new Rectangle(0, 0, image.Width, image.Height));
                 }
                 converted.Save(path, format);
             }
@@ -206,7 +206,7 @@ namespace App.Docking4
             PreviewDockContent preview = sender as PreviewDockContent;
 
             // The toolbar check mirrors the preview's hidden state before the visibility check.
-            if (ToolbarHost != null)
+            if (ToolbarHost != null && preview != null)
                 ToolbarHost.Checked = preview.IsHidden;
 
             if (preview == null || !preview.Visible)
