@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using WeifenLuo.WinFormsUI.Docking;
 using Docking.Views;
@@ -166,8 +167,23 @@ namespace App.Docking4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private int GetDwmInt(IntPtr intPtr, DwmAttribute attr, int vAttrValue)
 		{
-			return DwmSetWindowAttribute(intPtr, attr, ref vAttrValue, 4);
+			int value;
+			// Without dwmapi (not Windows) the read fails like an unsupported attribute.
+			try
+			{
+				return DwmGetWindowAttributeInt(intPtr, attr, out value, 4) >= 0 ? value : vAttrValue;
+			}
+			catch (DllNotFoundException)
+			{
+			}
+			catch (EntryPointNotFoundException)
+			{
+			}
+			return vAttrValue;
 		}
+
+		[DllImport("dwmapi.dll", EntryPoint = "DwmGetWindowAttribute")]
+		private static extern int DwmGetWindowAttributeInt(IntPtr hwnd, DwmAttribute attr, out int pvAttribute, int cbAttribute);
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SetDwmFlag(DwmAttribute attr, bool value)
