@@ -17,7 +17,7 @@ namespace App.Docking5
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public int RenderFromBytes(byte[] data, DeviceState state)
 		{
-			if (data == null || data.Length == 0)
+			if (data == null || data.Length == 0 || data.Length < ComputeLength(state))
 			{
 				return -1;
 			}
@@ -38,7 +38,7 @@ namespace App.Docking5
 		[global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public int RenderIntoBitmap(byte[] data, DeviceState state, Bitmap bitmap)
 		{
-			if (data == null || data.Length == 0 || bitmap == null)
+			if (data == null || data.Length == 0 || bitmap == null || data.Length < ComputeLength(state))
 			{
 				return -1;
 			}
