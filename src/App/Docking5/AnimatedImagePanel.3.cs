@@ -43,6 +43,8 @@ namespace App.Docking5
                 return;
             }
             DeviceState state = ReadState();
+            state.Width = width;
+            state.Height = height;
             ImageInfo info;
             string error;
             if (!ImageInfo.TryParseHeader(state, out info, out error))
