@@ -229,10 +229,16 @@ namespace App.Editing
         }
 
         /// <summary>
-        /// There is room only for a positive direction and only when the footer reports ready.
+        /// For a positive direction there is room only when the footer reports ready. For a
+        /// negative direction there is room while the view is scrolled below the top.
         /// </summary>
         private bool HasScrollRoom()
         {
+            if (RowCount < 0)
+            {
+                return scrollHost != null && -((ScrollableControl)scrollHost).AutoScrollPosition.Y > 0;
+            }
+
             return RowCount > 0 && IsMxReady(FooterControl);
         }
 
