@@ -40,7 +40,7 @@ namespace Tests.P17d
                 Assert.Equal(Color.FromArgb(239, 104, 41), pixel());
                 standard.SetSelectedIndex(2);
                 Pump(600);
-                Assert.Equal(Color.FromArgb(232, 96, 40), pixel());
+                Assert.Equal(Color.FromArgb(234, 95, 38), pixel());
                 standard.SetSelectedIndex(0);
                 Pump(600);
                 Assert.Equal(Color.FromArgb(229, 93, 43), pixel());

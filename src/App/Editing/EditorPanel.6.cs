@@ -20,12 +20,12 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(mode==2) {
    hfk(matrix,0,0,1024);
    hfk(matrix,0,1,0);
-   hfk(matrix,0,2,1474);
+   hfk(matrix,0,2,1509);
    hfk(matrix,1,0,1024);
-   hfk(matrix,1,1,-165);
-   hfk(matrix,1,2,-571);
+   hfk(matrix,1,1,-169);
+   hfk(matrix,1,2,-585);
    hfk(matrix,2,0,1024);
-   hfk(matrix,2,1,1881);
+   hfk(matrix,2,1,1926);
    hfk(matrix,2,2,0);
    return matrix;
   }
