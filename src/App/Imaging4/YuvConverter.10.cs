@@ -12,8 +12,9 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public unsafe static void ConvertYuvToRgbLinear(System.IntPtr source, int width, int height, int stride, ref nint buffer)
         {
-            // The buffer is replaced on every call, and its size comes from width and height only.
-            buffer = AllocateBuffer(width * height * 3);
+            // The buffer is replaced on every call, and its size covers height rows of the wider of
+            // stride and width * 3.
+            buffer = AllocateBuffer(Math.Max(width * 3, stride) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)buffer;
             int planeSize = width * height;
@@ -85,7 +86,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public unsafe static void ConvertYuvToRgbInterleaved2(System.IntPtr source, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(width * 3, stride) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)buffer;
             int planeSize = width * height;
@@ -140,7 +141,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public unsafe static void ConvertYuvToRgbPlanar2(System.IntPtr source, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(width * 3, stride) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)buffer;
             int planeSize = width * height;
@@ -196,7 +197,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public unsafe static void ConvertYuvToRgbStrided(System.IntPtr source, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(width * 3, stride) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)buffer;
             int planeSize = width * height;
@@ -250,7 +251,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public unsafe static void ConvertYuvToRgbPacked(System.IntPtr source, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(width * 3, stride) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)buffer;
             int planeSize = width * height;
