@@ -25,7 +25,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuv420ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
         {
-            output = AllocateBuffer(width * height * 3);
+            output = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)output.ToPointer();
             int lumaSize = width * height;
@@ -73,7 +73,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuv420ToBgr(IntPtr source, int width, int height, int stride, ref IntPtr output)
         {
-            output = AllocateBuffer(width * height * 3);
+            output = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)output.ToPointer();
             int lumaSize = width * height;
@@ -112,7 +112,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuv422ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
         {
-            output = AllocateBuffer(width * height * 3);
+            output = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)output.ToPointer();
             int lumaSize = width * height;
@@ -152,7 +152,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuv444ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
         {
-            output = AllocateBuffer(width * height * 3);
+            output = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)output.ToPointer();
             int lumaSize = width * height;
@@ -190,7 +190,7 @@ namespace App.Imaging4
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public static unsafe void ConvertNv12ToRgb2(IntPtr source, int width, int height, int stride, ref IntPtr output)
         {
-            output = AllocateBuffer(width * height * 3);
+            output = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)output.ToPointer();
             int lumaSize = width * height;
