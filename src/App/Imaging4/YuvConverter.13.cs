@@ -36,7 +36,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbStraight(IntPtr source, int width, int height, int stride, ref IntPtr destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination.ToPointer();
             int lumaSize = width * height;
@@ -84,7 +84,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbMirrored(IntPtr source, int width, int height, int stride, ref IntPtr destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination.ToPointer();
             int lumaSize = width * height;
@@ -124,7 +124,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbChromaFirst(IntPtr source, int width, int height, int stride, ref IntPtr destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination.ToPointer();
             int lumaSize = width * height;
@@ -160,7 +160,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbPacked2(IntPtr source, int width, int height, int stride, ref IntPtr destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination.ToPointer();
 
@@ -185,7 +185,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbPlanar3(IntPtr source, int width, int height, int stride, ref IntPtr destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination.ToPointer();
             int lumaSize = width * height;
