@@ -14,7 +14,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvFrameToBuffer(IntPtr frame, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* source = (byte*)frame.ToPointer();
             byte* target = (byte*)buffer;
             int u = 0;
@@ -57,7 +57,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvFrameToBufferAlt(IntPtr frame, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* source = (byte*)frame.ToPointer();
             byte* target = (byte*)buffer;
             int v = 0;
@@ -96,7 +96,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvFrameToRgbaBuffer(IntPtr frame, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* source = (byte*)frame.ToPointer();
             byte* target = (byte*)buffer;
             int u = 0;
@@ -129,7 +129,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvFrameToSwizzledBuffer(IntPtr frame, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* source = (byte*)frame.ToPointer();
             byte* target = (byte*)buffer;
             int u = 0;
@@ -167,7 +167,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvFrameToArgbBuffer(IntPtr frame, int width, int height, int stride, ref nint buffer)
         {
-            buffer = AllocateBuffer(width * height * 3);
+            buffer = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* source = (byte*)frame.ToPointer();
             byte* target = (byte*)buffer;
             int u = 0;
