@@ -31,7 +31,7 @@ namespace App.Imaging4
       int stride,
       ref nint output)
     {
-      output = AllocateBuffer(width * height * 3);
+      output = AllocateBuffer(Math.Max(stride, width * 3) * height);
       byte* src = (byte*) source.ToPointer();
       byte* dst = (byte*) output;
       for (int row = height - 1; row >= 0; row--)
@@ -39,7 +39,7 @@ namespace App.Imaging4
         // Each source pixel takes two bytes, with luma at even offsets, so row r starts at r *
         // width * 2.
         int srcIndex = row * width * 2;
-        // Rows are written at the caller's stride, and the buffer holds width * height * 3 bytes.
+        // Rows are written at the caller's stride, and the buffer holds height rows of that stride.
         int dstIndex = row * stride;
         for (int col = 0; col < width; col++)
         {
@@ -63,7 +63,7 @@ namespace App.Imaging4
       int stride,
       ref nint output)
     {
-      output = AllocateBuffer(width * height * 3);
+      output = AllocateBuffer(Math.Max(stride, width * 3) * height);
       byte* src = (byte*) source.ToPointer();
       byte* dst = (byte*) output;
       int u = 0;
@@ -99,7 +99,7 @@ namespace App.Imaging4
       int stride,
       ref nint output)
     {
-      output = AllocateBuffer(width * height * 3);
+      output = AllocateBuffer(Math.Max(stride, width * 3) * height);
       byte* src = (byte*) source.ToPointer();
       byte* dst = (byte*) output;
       int v = 0;
@@ -133,7 +133,7 @@ namespace App.Imaging4
       int stride,
       ref nint output)
     {
-      output = AllocateBuffer(width * height * 3);
+      output = AllocateBuffer(Math.Max(stride, width * 3) * height);
       byte* src = (byte*) source.ToPointer();
       byte* dst = (byte*) output;
       int u = 0;
@@ -165,7 +165,7 @@ namespace App.Imaging4
       int stride,
       ref nint output)
     {
-      output = AllocateBuffer(width * height * 3);
+      output = AllocateBuffer(Math.Max(stride, width * 3) * height);
       byte* src = (byte*) source.ToPointer();
       byte* dst = (byte*) output;
       int v = 0;
