@@ -6,8 +6,8 @@ internal partial class YuvConverter
 	{
 		// The caller owns the returned buffer, and it is replaced on every call. The source must
 		// hold width*height*2 bytes and width should be even, because each pair of pixels reads
-		// four bytes. The stride must be at most width*3 or the last rows overrun the buffer.
-		destination = AllocateBuffer(width * height * 3);
+		// four bytes. The buffer is sized from the larger of stride and width*3 so every row fits.
+		destination = AllocateBuffer(System.Math.Max(stride, width * 3) * height);
 		var input = (byte*)source.ToPointer();
 		var output = (byte*)destination;
 		int u = 0;
@@ -67,7 +67,7 @@ internal partial class YuvConverter
 
 	public static unsafe void ConvertYuvToRgbPassTwo(System.IntPtr source, int width, int height, int stride, ref nint destination)
 	{
-		destination = AllocateBuffer(width * height * 3);
+		destination = AllocateBuffer(System.Math.Max(stride, width * 3) * height);
 		var input = (byte*)source.ToPointer();
 		var output = (byte*)destination;
 		int u = 0;
@@ -122,7 +122,7 @@ internal partial class YuvConverter
 
 	public static unsafe void ConvertYuvToRgbPassThree(System.IntPtr source, int width, int height, int stride, ref nint destination)
 	{
-		destination = AllocateBuffer(width * height * 3);
+		destination = AllocateBuffer(System.Math.Max(stride, width * 3) * height);
 		var input = (byte*)source.ToPointer();
 		var output = (byte*)destination;
 
@@ -167,7 +167,7 @@ internal partial class YuvConverter
 
 	public static unsafe void ConvertYuvToRgbPassFour(System.IntPtr source, int width, int height, int stride, ref nint destination)
 	{
-		destination = AllocateBuffer(width * height * 3);
+		destination = AllocateBuffer(System.Math.Max(stride, width * 3) * height);
 		var input = (byte*)source.ToPointer();
 		var output = (byte*)destination;
 		int u = 0;
@@ -216,7 +216,7 @@ internal partial class YuvConverter
 
 	public static unsafe void ConvertYuvToRgbPassFive(System.IntPtr source, int width, int height, int stride, ref nint destination)
 	{
-		destination = AllocateBuffer(width * height * 3);
+		destination = AllocateBuffer(System.Math.Max(stride, width * 3) * height);
 		var input = (byte*)source.ToPointer();
 		var output = (byte*)destination;
 		int v = 0;
