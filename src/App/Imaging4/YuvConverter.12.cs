@@ -36,7 +36,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void DecodeFrameRows(IntPtr source, int width, int height, int stride, ref nint destination)
 		{
-			destination = AllocateBuffer(width * height * 3);
+			destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)destination;
 			int chromaBase = width * height;
@@ -72,7 +72,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void DecodeFrameColumns(IntPtr source, int width, int height, int stride, ref nint destination)
 		{
-			destination = AllocateBuffer(width * height * 3);
+			destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)destination;
 			for (int row = height - 1; row >= 0; row--)
@@ -94,7 +94,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void DecodeFrameTiles(IntPtr source, int width, int height, int stride, ref nint destination)
 		{
-			destination = AllocateBuffer(width * height * 3);
+			destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)destination;
 			int chromaBase = width * height;
@@ -125,7 +125,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void DecodeFrameBlocks(IntPtr source, int width, int height, int stride, ref nint destination)
 		{
-			destination = AllocateBuffer(width * height * 3);
+			destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)destination;
 			int chromaBase = width * height;
@@ -156,7 +156,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void DecodeFrameStrided(IntPtr source, int width, int height, int stride, ref nint destination)
 		{
-			destination = AllocateBuffer(width * height * 3);
+			destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)destination;
 			int chromaBase = width * height;

@@ -10,7 +10,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuv420ToRgbRowMajor(IntPtr source, int width, int height, int stride, ref nint output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output;
 			int chromaOffset = width * height;
@@ -52,7 +52,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuv420ToBgrRowMajor(IntPtr source, int width, int height, int stride, ref nint output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output;
 			int chromaOffset = width * height;
@@ -85,7 +85,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuv420ToRgbColumnMajor(IntPtr source, int width, int height, int stride, ref nint output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output;
 			int chromaOffset = width * height;
@@ -119,7 +119,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuv420ToBgrColumnMajor(IntPtr source, int width, int height, int stride, ref nint output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output;
 			int chromaOffset = width * height;
@@ -153,7 +153,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuv420ToRgbChromaSwapped(IntPtr source, int width, int height, int stride, ref nint output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output;
 			int chromaOffset = width * height;

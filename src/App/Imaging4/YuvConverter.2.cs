@@ -13,9 +13,8 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertI420ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
 		{
-			// The buffer holds width * height * 3 bytes, so it is sized for rows of exactly width
-			// * 3 bytes.
-			output = AllocateBuffer(width * height * 3);
+			// The buffer holds height rows of the larger of stride and width * 3 bytes.
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output.ToPointer();
 			int planeSize = width * height;
@@ -55,7 +54,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertI420ToBgr(IntPtr source, int width, int height, int stride, ref IntPtr output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output.ToPointer();
 			int planeSize = width * height;
@@ -88,7 +87,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertNv12ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output.ToPointer();
 			int planeSize = width * height;
@@ -122,7 +121,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertNv21ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output.ToPointer();
 			int planeSize = width * height;
@@ -162,7 +161,7 @@ namespace App.Imaging4
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static unsafe void ConvertYuy2ToRgb(IntPtr source, int width, int height, int stride, ref IntPtr output)
 		{
-			output = AllocateBuffer(width * height * 3);
+			output = AllocateBuffer(Math.Max(stride, width * 3) * height);
 			byte* src = (byte*)source.ToPointer();
 			byte* dst = (byte*)output.ToPointer();
 			int planeSize = width * height;

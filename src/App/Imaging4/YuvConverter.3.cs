@@ -6,12 +6,12 @@ namespace App.Imaging4 {
     internal partial class YuvConverter {
 
         /// <summary>
-        /// Fills rgb with a newly allocated width*height*3 buffer of bottom-up BGR rows; Y is the
+        /// Fills rgb with a newly allocated height*stride buffer of bottom-up BGR rows; Y is the
         /// full plane, U and V planes follow it, each (width/2)*height bytes.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         unsafe static public void ConvertYuvToRgbVariant1(IntPtr yuv_buffer, int width, int height, int stride, ref IntPtr rgb) {
-            rgb = AllocateBuffer(width * height * 3);
+            rgb = AllocateBuffer(Math.Max(stride, width * 3) * height);
 
             byte* yuv = (byte*)yuv_buffer.ToPointer();
             byte* rgbOut = (byte*)rgb.ToPointer();
@@ -31,9 +31,8 @@ namespace App.Imaging4 {
                 // V starts after Y plus one U plane of sizeOfY/2 bytes, so sizeOfY/2 must match
                 // the U plane size, which holds only for even width.
                 int positionOfV = sizeOfY + (sizeOfY >> 1) + j * (width >> 1);
-                // The output offset uses stride, not width*3, so stride must be at least width*3
-                // and stride*height must fit in the width*height*3 buffer; a larger stride runs
-                // past it.
+                // The output offset uses stride, not width*3, so stride must be at least width*3;
+                // the buffer holds height rows of stride bytes.
                 int numberOfPixel = j * stride;
 
                 for (int i = 0; i < width; i++) {
@@ -92,7 +91,7 @@ namespace App.Imaging4 {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         unsafe static public void ConvertYuvToRgbVariant2(IntPtr yuv_buffer, int width, int height, int stride, ref IntPtr rgb) {
-            rgb = AllocateBuffer(width * height * 3);
+            rgb = AllocateBuffer(Math.Max(stride, width * 3) * height);
 
             byte* yuv = (byte*)yuv_buffer.ToPointer();
             byte* rgbOut = (byte*)rgb.ToPointer();
@@ -154,7 +153,7 @@ namespace App.Imaging4 {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         unsafe static public void ConvertYuvToRgbVariant3(IntPtr yuv_buffer, int width, int height, int stride, ref IntPtr rgb) {
-            rgb = AllocateBuffer(width * height * 3);
+            rgb = AllocateBuffer(Math.Max(stride, width * 3) * height);
 
             byte* yuv = (byte*)yuv_buffer.ToPointer();
             byte* rgbOut = (byte*)rgb.ToPointer();
@@ -212,7 +211,7 @@ namespace App.Imaging4 {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         unsafe static public void ConvertYuvToRgbVariant4(IntPtr yuv_buffer, int width, int height, int stride, ref IntPtr rgb) {
-            rgb = AllocateBuffer(width * height * 3);
+            rgb = AllocateBuffer(Math.Max(stride, width * 3) * height);
 
             byte* yuv = (byte*)yuv_buffer.ToPointer();
             byte* rgbOut = (byte*)rgb.ToPointer();
@@ -268,7 +267,7 @@ namespace App.Imaging4 {
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         unsafe static public void ConvertYuvToRgbVariant5(IntPtr yuv_buffer, int width, int height, int stride, ref IntPtr rgb) {
-            rgb = AllocateBuffer(width * height * 3);
+            rgb = AllocateBuffer(Math.Max(stride, width * 3) * height);
 
             byte* yuv = (byte*)yuv_buffer.ToPointer();
             byte* rgbOut = (byte*)rgb.ToPointer();

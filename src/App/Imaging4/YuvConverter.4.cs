@@ -29,9 +29,9 @@ namespace App.Imaging4
         public static unsafe void ConvertYuvToBgr(
             IntPtr yuv, int width, int height, int stride, ref IntPtr bgrData)
         {
-            // Output rows are addressed by stride while the buffer holds width * height * 3 bytes,
-            // so callers pass a stride matching that packing.
-            bgrData = AllocateBuffer(width * height * 3);
+            // Output rows are addressed by stride, and the buffer holds height rows of the larger
+            // of stride and width * 3 bytes.
+            bgrData = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)yuv.ToPointer();
             byte* dst = (byte*)bgrData.ToPointer();
             int y_base = width * height;
@@ -101,7 +101,7 @@ namespace App.Imaging4
         public static unsafe void ConvertYuvToRgb(
             IntPtr yuv, int width, int height, int stride, ref IntPtr bgrData)
         {
-            bgrData = AllocateBuffer(width * height * 3);
+            bgrData = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)yuv.ToPointer();
             byte* dst = (byte*)bgrData.ToPointer();
             int y_base = width * height;
@@ -160,7 +160,7 @@ namespace App.Imaging4
         public static unsafe void ConvertYuvToRgbInterleaved(
             IntPtr yuv, int width, int height, int stride, ref IntPtr bgrData)
         {
-            bgrData = AllocateBuffer(width * height * 3);
+            bgrData = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)yuv.ToPointer();
             byte* dst = (byte*)bgrData.ToPointer();
             int vv = 0;
@@ -218,7 +218,7 @@ namespace App.Imaging4
         public static unsafe void ConvertYuvToRgbPlanar(
             IntPtr yuv, int width, int height, int stride, ref IntPtr bgrData)
         {
-            bgrData = AllocateBuffer(width * height * 3);
+            bgrData = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)yuv.ToPointer();
             byte* dst = (byte*)bgrData.ToPointer();
             int vv = 0;
@@ -276,7 +276,7 @@ namespace App.Imaging4
         public static unsafe void ConvertYuvToArgb(
             IntPtr yuv, int width, int height, int stride, ref IntPtr bgrData)
         {
-            bgrData = AllocateBuffer(width * height * 3);
+            bgrData = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)yuv.ToPointer();
             byte* dst = (byte*)bgrData.ToPointer();
             int vv = 0;

@@ -11,9 +11,9 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbA(IntPtr pYUV, int width, int height, int linesize, ref IntPtr oRGB)
         {
-            // The output holds width*height*3 bytes, three bytes per pixel in blue, green, red
-            // order, and is handed back through oRGB.
-            IntPtr val = AllocateBuffer(width * height * 3);
+            // The output holds height rows of linesize bytes, three bytes per pixel in blue,
+            // green, red order, and is handed back through oRGB.
+            IntPtr val = AllocateBuffer(Math.Max(linesize, width * 3) * height);
             byte* ptr = (byte*)(void*)pYUV;
             byte* ptr2 = (byte*)(void*)val;
             int u = 0;
@@ -84,7 +84,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbB(IntPtr pYUV, int width, int height, int linesize, ref IntPtr oRGB)
         {
-            IntPtr val = AllocateBuffer(width * height * 3);
+            IntPtr val = AllocateBuffer(Math.Max(linesize, width * 3) * height);
             byte* ptr = (byte*)(void*)pYUV;
             byte* ptr2 = (byte*)(void*)val;
             int v = 0;
@@ -146,7 +146,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbC(IntPtr pYUV, int width, int height, int linesize, ref IntPtr oRGB)
         {
-            IntPtr val = AllocateBuffer(width * height * 3);
+            IntPtr val = AllocateBuffer(Math.Max(linesize, width * 3) * height);
             byte* ptr = (byte*)(void*)pYUV;
             byte* ptr2 = (byte*)(void*)val;
             int u = 0;
@@ -209,7 +209,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbD(IntPtr pYUV, int width, int height, int linesize, ref IntPtr oRGB)
         {
-            IntPtr val = AllocateBuffer(width * height * 3);
+            IntPtr val = AllocateBuffer(Math.Max(linesize, width * 3) * height);
             byte* ptr = (byte*)(void*)pYUV;
             byte* ptr2 = (byte*)(void*)val;
             // In I420 the Y plane fills the first width*height bytes, followed by the U plane and
@@ -283,7 +283,7 @@ namespace App.Imaging4
         {
             // Only the Y plane is read, so any buffer holding at least width*height bytes is
             // enough for this view.
-            IntPtr val = AllocateBuffer(width * height * 3);
+            IntPtr val = AllocateBuffer(Math.Max(linesize, width * 3) * height);
             byte* ptr = (byte*)(void*)pYUV;
             byte* ptr2 = (byte*)(void*)val;
             for (int row = height - 1; row >= 0; row--)

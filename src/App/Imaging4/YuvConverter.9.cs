@@ -13,9 +13,9 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public unsafe static void DecodeFrameRowsA(IntPtr _in, int w, int h, int stride, ref IntPtr _out)
         {
-            // The output is w*h*3 bytes, but rows are written at hh*stride, so stride must be
-            // exactly w*3 for the last row to stay inside the buffer.
-            _out = AllocateBuffer(w * h * 3);
+            // Rows are written at hh*stride, so the output holds h rows of the larger of stride
+            // and w*3 bytes.
+            _out = AllocateBuffer(Math.Max(stride, w * 3) * h);
 
             unsafe
             {
@@ -110,7 +110,7 @@ namespace App.Imaging4
         {
             // Same layout and fixed-point scheme as DecodeFrameRowsA, but it reads only the V
             // plane.
-            _out = AllocateBuffer(w * h * 3);
+            _out = AllocateBuffer(Math.Max(stride, w * 3) * h);
 
             unsafe
             {
@@ -186,7 +186,7 @@ namespace App.Imaging4
         public unsafe static void DecodeFrameRowsC(IntPtr _in, int w, int h, int stride, ref IntPtr _out)
         {
             // Same as DecodeFrameRowsA, but it uses the real luma in place of the fixed 128.
-            _out = AllocateBuffer(w * h * 3);
+            _out = AllocateBuffer(Math.Max(stride, w * 3) * h);
 
             unsafe
             {
@@ -264,7 +264,7 @@ namespace App.Imaging4
         public unsafe static void DecodeFrameRowsD(IntPtr _in, int w, int h, int stride, ref IntPtr _out)
         {
             // Same as DecodeFrameRowsC, but it takes chroma from the V plane.
-            _out = AllocateBuffer(w * h * 3);
+            _out = AllocateBuffer(Math.Max(stride, w * 3) * h);
 
             unsafe
             {
@@ -339,7 +339,7 @@ namespace App.Imaging4
         public unsafe static void DecodeFrameRowsE(IntPtr _in, int w, int h, int stride, ref IntPtr _out)
         {
             // Uses both chroma planes over a fixed mid-grey luma.
-            _out = AllocateBuffer(w * h * 3);
+            _out = AllocateBuffer(Math.Max(stride, w * 3) * h);
 
             unsafe
             {

@@ -13,10 +13,10 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbFirst(IntPtr source, int width, int height, int stride, ref nint destination)
         {
-            // A new buffer of width * height * 3 bytes is allocated on every call and its address
+            // A new buffer of stride * height bytes (at least width * 3 per row) is allocated on every call and its address
             // is returned through destination. A zero width or height leaves the loops without
             // writing.
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination;
 
@@ -74,7 +74,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbSecond(IntPtr source, int width, int height, int stride, ref nint destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination;
             int planeSize = width * height;
@@ -138,7 +138,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbThird(IntPtr source, int width, int height, int stride, ref nint destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination;
             int planeSize = width * height;
@@ -192,7 +192,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbFourth(IntPtr source, int width, int height, int stride, ref nint destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination;
             int planeSize = width * height;
@@ -247,7 +247,7 @@ namespace App.Imaging4
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static unsafe void ConvertYuvToRgbFifth(IntPtr source, int width, int height, int stride, ref nint destination)
         {
-            destination = AllocateBuffer(width * height * 3);
+            destination = AllocateBuffer(Math.Max(stride, width * 3) * height);
             byte* src = (byte*)source.ToPointer();
             byte* dst = (byte*)destination;
             int planeSize = width * height;
