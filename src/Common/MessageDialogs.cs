@@ -696,12 +696,13 @@ namespace Common
             #endregion
 
             #region 最终处理
-            // Only a close while the accept button is the active control runs the listeners;
-            // closing by Cancel, Escape or the title bar skips them and keeps the dialog result as
-            // set by that action.
+            // Pending debounced edits are written first. Only a close carrying the accept
+            // button's result runs the listeners; closing by Cancel, Escape or the title bar skips
+            // them and keeps the dialog result as set by that action.
             form.FormClosing += (sender, e) =>
             {
-                if ((object)form.ActiveControl != form.AcceptButton) return;
+                FlushDebounce(form);
+                if (form.DialogResult != form.AcceptButton?.DialogResult) return;
 
                 ConfigEntry.ChangeEventArgs closingArgs = new ConfigEntry.ChangeEventArgs(null);
                 // Every listener shares one args object, so any listener setting Cancel keeps the
@@ -770,14 +771,28 @@ namespace Common
             // The tick handler stops its own timer and removes the map entry before running the
             // action, so the action fires once and a change made inside the action starts a fresh
             // timer instead of colliding with a stale key.
-            timer.Tick += (sender, e) =>
+            Action fire = () =>
             {
                 timer.Stop();
                 _debounceTimers.Remove(control);
                 action(control);
             };
+            timer.Tag = fire;
+            timer.Tick += (sender, e) => fire();
             timer.Start();
             _debounceTimers.Add(control, timer);
+        }
+
+        /// <summary>
+        /// 立即执行指定控件下所有待执行的防抖动作
+        /// </summary>
+        private static void FlushDebounce(Control owner)
+        {
+            if (_debounceTimers == null) return;
+            foreach (Timer pending in _debounceTimers.Where(p => owner.Contains(p.Key)).Select(p => p.Value).ToList())
+            {
+                ((Action)pending.Tag)();
+            }
         }
 
         /// <summary>
