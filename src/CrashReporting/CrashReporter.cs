@@ -138,6 +138,9 @@ namespace CrashReporting
                     }
                 }
             }
+            catch
+            {
+            }
             finally
             {
                 // Reset in finally so an exception or early return never leaves flushing blocked
