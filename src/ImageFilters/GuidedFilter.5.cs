@@ -277,7 +277,7 @@ namespace ImageFilters
 				// Weights are left unnormalised; weightTotal is kept so each row can divide by it.
 				// A sigma of zero makes variance zero, so every offset other than 0 yields exp of
 				// negative infinity, which is 0.
-				double weight = GuidedFilter.ExpDouble(-0.5 * offset * offset / variance);
+				double weight = offset == 0 ? 1.0 : GuidedFilter.ExpDouble(-0.5 * offset * offset / variance);
 				state.kernel[offset + state.radius] = weight;
 				state.weightTotal = state.weightTotal + weight;
 			}
