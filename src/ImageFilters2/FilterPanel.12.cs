@@ -186,6 +186,10 @@ namespace ImageFilters2
 				int column = x + n;
 				int i = row_offset + column;
 				bool even = (column & 1) == 0;
+				// Row below; on the last row the pixel itself stands in, as in the other demosaic paths.
+				int below = y < height_minus_1 ? i + width : i;
+				int below_left = y < height_minus_1 ? below - 1 : i;
+				int below_right = y < height_minus_1 ? below + 1 : i;
 
 				if (even_row && even)
 				{
@@ -195,13 +199,13 @@ namespace ImageFilters2
 					{
 						red_p[i] = raw_p[i + 1];
 						green_p[i] = raw_p[i];
-						blue_p[i] = raw_p[i + width];
+						blue_p[i] = raw_p[below];
 					}
 					else
 					{
 						red_p[i] = (byte)(raw_p[i - 1] + raw_p[i + 1] >> 1);
 						green_p[i] = raw_p[i];
-						blue_p[i] = (byte)(raw_p[i - width] + raw_p[i + width] >> 1);
+						blue_p[i] = (byte)(raw_p[i - width] + raw_p[below] >> 1);
 					}
 				}
 				else if (even_row)
@@ -212,14 +216,14 @@ namespace ImageFilters2
 					{
 						red_p[i] = raw_p[i];
 						green_p[i] = raw_p[i - 1];
-						blue_p[i] = raw_p[i + width - 1];
+						blue_p[i] = raw_p[below_left];
 					}
 					else
 					{
 						red_p[i] = raw_p[i];
-						green_p[i] = (byte)(raw_p[i - width] + raw_p[i + width] + raw_p[i - 1] + raw_p[i + 1] >> 2);
+						green_p[i] = (byte)(raw_p[i - width] + raw_p[below] + raw_p[i - 1] + raw_p[i + 1] >> 2);
 						blue_p[i] = (byte)(raw_p[i - width - 1] + raw_p[i - width + 1]
-							+ raw_p[i + width - 1] + raw_p[i + width + 1] >> 2);
+							+ raw_p[below_left] + raw_p[below_right] >> 2);
 					}
 				}
 				else if (even)
