@@ -126,13 +126,13 @@ namespace ImageFilters2
 
                         int greenValue;
                         // Compares one sum against three quarters of the other, using a right
-                        // shift by 2 for the division by 4. For example, with vertical 40 the
-                        // limit is 30, so a horizontal sum of 31 selects estimates[2].
-                        if (horizontal > (vertical * 3 >> 2))
+                        // shift by 2 for the division by 4. For example, with horizontal 40 the
+                        // limit is 30, so a vertical sum of 29 selects estimates[2].
+                        if (vertical < (horizontal * 3 >> 2))
                         {
                             greenValue = estimates[2];
                         }
-                        else if (vertical > (horizontal * 3 >> 2))
+                        else if (horizontal < (vertical * 3 >> 2))
                         {
                             greenValue = estimates[1];
                         }
