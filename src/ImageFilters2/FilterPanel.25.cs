@@ -193,9 +193,9 @@ namespace ImageFilters2
                             index += 2;
                         }
 
-                        // The odd-offset branch adds one neighbour per direction, so halving
-                        // diffSum puts both branches on the same scale.
-                        diffSum *= 0.5f;
+                        // The odd-offset branch adds one neighbour per direction, so doubling
+                        // neighbourSum puts both branches on the same scale.
+                        neighbourSum *= 2f;
                     }
 
                     // No direction can pass only if a gradient is NaN, and in that case the green
