@@ -97,10 +97,9 @@ namespace ImageFilters2
 						{
 							for (int col = 0; col < request.RawHeight; col++)
 							{
-								// Unlike the other planes, the first plane adds a further IsoSpeed
-								// * rowStride here. With IsoSpeed 1, RawHeight 100 and 3 planes,
-								// that skips 300 extra samples.
-								int index = offset + request.IsoSpeed * rowStride + row * rowStride + col;
+								// Like the other planes, the first plane starts at its run offset
+								// within each row.
+								int index = offset + row * rowStride + col;
 								firstPlane[row * request.RawHeight + col] = samples[index];
 							}
 						}

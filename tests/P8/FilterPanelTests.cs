@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using ImageFilters2;
 using Xunit;
@@ -155,6 +156,46 @@ namespace Tests.P8
                 Assert.Equal(16, first.Length);
                 Assert.Equal(5, first[10] | first[11] << 8);
                 Assert.Equal(995, second[10] | second[11] << 8);
+            }
+        }
+
+        [Fact]
+        public void ThreePlanesReadBackWhenTheFirstIsNotTheFirstRun()
+        {
+            // Three 2x2 planes side by side in every row: run r holds r * 100 + row * 2 + col.
+            string path = Path.Combine(folder, "three.raw");
+            byte[] data = new byte[2 * 6 * 2];
+            for (int row = 0; row < 2; row++)
+                for (int col = 0; col < 6; col++)
+                {
+                    int value = col / 2 * 100 + row * 2 + col % 2;
+                    data[(row * 6 + col) * 2] = (byte)value;
+                    data[(row * 6 + col) * 2 + 1] = (byte)(value >> 8);
+                }
+            File.WriteAllBytes(path, data);
+            using (FilterPanel panel = new FilterPanel(null))
+            using (Timer closer = new Timer { Interval = 50 })
+            {
+                // A failed export reports itself in a message, closed here as the user would.
+                closer.Tick += (s, e) =>
+                {
+                    foreach (Form message in Application.OpenForms.Cast<Form>().Where(f => f != panel && f.Visible).ToArray())
+                        message.Close();
+                };
+                closer.Start();
+                panel.State.Make = path;
+                FilterPanel.DecodeRequest request = panel.State;
+                request.RawHeight = 2;
+                request.TopMargin = 2;
+                request.Orientation = 3;
+                request.IsoSpeed = 2;
+                request.FocalLength = 0;
+                request.ApertureCode = 1;
+                string[] files = panel.ExportImageFiles(request);
+
+                Assert.NotNull(files);
+                byte[] first = File.ReadAllBytes(files[0]);
+                Assert.Equal(new byte[] { 200, 0, 201, 0, 202, 0, 203, 0 }, first);
             }
         }
     }
