@@ -248,7 +248,7 @@ namespace ImageViewer2
             imagePoint = new Point(x, y);
             // The snapped point is the pixel's top-left corner on screen, so later drag math can
             // work in screen space.
-            snappedPoint = PointToScreen(new Point((int)(x * zoomFactor + left), (int)(y * zoomFactor + top)));
+            snappedPoint = panel.PointToScreen(new Point((int)(x * zoomFactor + left), (int)(y * zoomFactor + top)));
         }
 
         /// <summary>
@@ -270,7 +270,7 @@ namespace ImageViewer2
             x = (int)((x - left) / RightZoom);
             y = (int)((y - top) / RightZoom);
             imagePoint = new Point(x, y);
-            snappedPoint = PointToScreen(new Point((int)(x * RightZoom + left), (int)(y * RightZoom + top)));
+            snappedPoint = panel.PointToScreen(new Point((int)(x * RightZoom + left), (int)(y * RightZoom + top)));
         }
 
         /// <summary>
