@@ -312,7 +312,7 @@ namespace ImageViewer3
 			// A null host or a non-image active document leaves the current pane in place rather
 			// than clearing it.
 			object content = hostContext == null ? null : GetActiveDocument(hostContext);
-			ImageDockContent pane = (ImageDockContent)content;
+			ImageDockContent pane = content as ImageDockContent;
 			if (pane == null || activePane == (object)pane)
 			{
 				return;
