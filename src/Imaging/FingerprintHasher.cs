@@ -73,9 +73,12 @@ namespace Imaging
                     h = h * 31 + ((System.Char[])ReadPayload(e))[y];
                 }
                 // The last element is always mixed in, even when the stride skips it. This read
-                // needs a table of length 1 or more. The cast requires the table to be a char[]
+                // is skipped for an empty table. The cast requires the table to be a char[]
                 // and throws InvalidCastException for any other array type.
-                h = h * 31 + ((System.Char[])ReadPayload(e))[((System.Array)ReadPayload(e)).Length - 1];
+                if (((System.Array)ReadPayload(e)).Length > 0)
+                {
+                    h = h * 31 + ((System.Char[])ReadPayload(e))[((System.Array)ReadPayload(e)).Length - 1];
+                }
             }
             h = h * 31 + ReadEdgeFlag(e).GetHashCode();
             h = h * 31 + ReadRadiusA(e).GetHashCode();
