@@ -90,7 +90,8 @@ namespace Imaging3
                 StringBuilder message = (StringBuilder)CreateDefaultState();
                 ProcessStats stats = new ProcessStats { Entries = new HistogramBin[32] };
                 Stopwatch watch = (Stopwatch)StartStopwatch();
-                int status = DmscProcessDcbAtlas(nativeHandle, samples, ref parameters, output, ref stats, message, GetBuilderCapacity(message));
+                int status;
+                lock (stateLock) status = DmscProcessDcbAtlas(nativeHandle, samples, ref parameters, output, ref stats, message, GetBuilderCapacity(message));
                 StopStopwatch(watch);
                 // The elapsed time is recorded before the status check, so a failed run still
                 // reports its duration.
@@ -154,7 +155,8 @@ namespace Imaging3
                 output = new float[width * height * 3];
                 ShortConvertParams parameters = new ShortConvertParams { Span01 = (uint)width, Span02 = (uint)height, Span03 = (uint)layout, Span04 = (uint)stage };
                 StringBuilder message = (StringBuilder)CreateDefaultState();
-                int status = DmscProcessVng4Debug(nativeHandle, samples, ref parameters, output, message, GetBuilderCapacity(message));
+                int status;
+                lock (stateLock) status = DmscProcessVng4Debug(nativeHandle, samples, ref parameters, output, message, GetBuilderCapacity(message));
                 if (status != 0)
                 {
                     error = message.ToString();
@@ -227,7 +229,8 @@ namespace Imaging3
                 ProcessStats stats = new ProcessStats { Entries = new HistogramBin[32] };
                 Stopwatch watch = (Stopwatch)StartStopwatch();
                 // A null curve is passed with length 0.
-                int status = DmscProcessDcbVngFinalRgb888(nativeHandle, first, second, weights, (uint)width, (uint)height, curve, (uint)(curve == null ? 0 : curve.Length), rgb, ref stats, message, GetBuilderCapacity(message));
+                int status;
+                lock (stateLock) status = DmscProcessDcbVngFinalRgb888(nativeHandle, first, second, weights, (uint)width, (uint)height, curve, (uint)(curve == null ? 0 : curve.Length), rgb, ref stats, message, GetBuilderCapacity(message));
                 StopStopwatch(watch);
                 result.Minimum = GetElapsedTime(watch).TotalMilliseconds;
                 if (status != 0)
@@ -301,7 +304,8 @@ namespace Imaging3
                 ProcessStats stats = new ProcessStats { Entries = new HistogramBin[32] };
                 StringBuilder message = (StringBuilder)CreateDefaultState();
                 Stopwatch watch = (Stopwatch)StartStopwatch();
-                int status = DmscProcessAdvanceDcbVngRgb888(nativeHandle, samples, ref parameters, curve, (uint)(curve == null ? 0 : curve.Length), rgb, firstPlane, secondPlane, weightPlane, ref stats, message, GetBuilderCapacity(message));
+                int status;
+                lock (stateLock) status = DmscProcessAdvanceDcbVngRgb888(nativeHandle, samples, ref parameters, curve, (uint)(curve == null ? 0 : curve.Length), rgb, firstPlane, secondPlane, weightPlane, ref stats, message, GetBuilderCapacity(message));
                 StopStopwatch(watch);
                 result.Minimum = GetElapsedTime(watch).TotalMilliseconds;
                 if (status != 0)

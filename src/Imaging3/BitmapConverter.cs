@@ -40,7 +40,8 @@ namespace Imaging3
                 var watch = (Stopwatch)StartStopwatch();
                 // The native call writes into output, stats and message. A nonzero status means
                 // failure, and the native text in message becomes the error.
-                int status = DmscPreprocessRawTo14(nativeHandle, (ushort[])rawData, ref handle, output, ref stats, message, GetBuilderCapacity(message));
+                int status;
+                lock (stateLock) status = DmscPreprocessRawTo14(nativeHandle, (ushort[])rawData, ref handle, output, ref stats, message, GetBuilderCapacity(message));
                 // Result.Minimum holds the native processing time in milliseconds. It is recorded
                 // before the status check, so failures still report timing.
                 StopStopwatch(watch); result.Minimum = GetElapsedTime(watch).TotalMilliseconds;
@@ -84,7 +85,8 @@ namespace Imaging3
                 var message = (StringBuilder)CreateDefaultState();
                 var stats = new ProcessStats { Entries = new HistogramBin[32] };
                 var watch = (Stopwatch)StartStopwatch();
-                int status = DmscProcessDecodedRawWithStats(nativeHandle, (ushort[])rawData, ref handle, ref buffer, samples, ref stats, message, GetBuilderCapacity(message));
+                int status;
+                lock (stateLock) status = DmscProcessDecodedRawWithStats(nativeHandle, (ushort[])rawData, ref handle, ref buffer, samples, ref stats, message, GetBuilderCapacity(message));
                 StopStopwatch(watch); result.Minimum = GetElapsedTime(watch).TotalMilliseconds;
                 if (status != 0) { error = message.ToString(); return false; }
                 result.Average = stats.Minimum; result.Spread = stats.Maximum; result.Total = stats.Mean; result.IsComplete = stats.SampleCount != 0; result.Ratio = stats.Deviation; result.ItemLimit = stats.EntryCount; result.Items = stats.Entries;
@@ -123,7 +125,8 @@ namespace Imaging3
                 var message = (StringBuilder)CreateDefaultState();
                 var stats = new ProcessStats { Entries = new HistogramBin[32] };
                 var watch = (Stopwatch)StartStopwatch();
-                int status = DmscProcessDecodedRawWithToneCurveStats(nativeHandle, (ushort[])rawData, ref handle, ref buffer, (ushort[])toneCurve, (uint)((ushort[])toneCurve).Length, output,
+                int status;
+                lock (stateLock) status = DmscProcessDecodedRawWithToneCurveStats(nativeHandle, (ushort[])rawData, ref handle, ref buffer, (ushort[])toneCurve, (uint)((ushort[])toneCurve).Length, output,
                              ref stats, message, GetBuilderCapacity(message));
                 StopStopwatch(watch); result.Minimum = GetElapsedTime(watch).TotalMilliseconds;
                 if (status != 0) { error = message.ToString(); output = null; return false; }
