@@ -63,6 +63,7 @@ namespace InfoPanels
             summaryLabel.Text = flag ? ReportBuilder.BuildSummary(e.Options) : GetResourceString(139050);
             FillRows(fileInfoRows, flag ? ReportBuilder.BuildFileInfoRows(e) : null);
             FillRows(statsRows, flag ? ReportBuilder.BuildStatsRows(e.Options) : null);
+            OnResize(EventArgs.Empty);
             Invalidate(true);
         }
 
