@@ -745,8 +745,14 @@ namespace PixelScope2
                 return false;
             }
 
-            // Unlike the bitmap paths, this does not check the source length against requiredSize.
+            // Like the bitmap paths, this checks the source length against requiredSize.
             int requiredSize = GetRequiredSize(frame);
+            if (((Array)source).Length < requiredSize)
+            {
+                message = LookupText(243022);
+                SetLastError(message);
+                return false;
+            }
             YuvFrameDescriptor contract = CreateContract(frame, requiredSize, 4u, interpolation);
 
             AdjustmentParameters parameters = default(AdjustmentParameters);
@@ -1245,9 +1251,10 @@ namespace PixelScope2
                 return false;
             }
 
-            // Sequence and the colour-map fields stay at zero here. The LUT and RGBA arrays are
-            // null, since ApplyColorMap is not called.
+            // Sequence stays at zero here. ApplyColorMap with no map fills the colour-map fields
+            // and arrays with their defaults.
             AdjustmentParameters parameters = default(AdjustmentParameters);
+            ApplyColorMap(ref parameters, null);
             parameters.BlockCount = (uint)surfaceWidth;
             parameters.TargetHeight = (uint)surfaceHeight;
             parameters.OffsetX = destinationRectangle.X;
