@@ -103,10 +103,25 @@ namespace Reporting
         public void PopulateInfo(ImageDescriptor descriptor)
         {
             // Both the table and the grid are emptied before the null check, so passing null
-            // leaves the panel blank; the summary and detail fields still hold the removed labels,
-            // and text set on them afterwards is not shown.
+            // leaves the panel blank; the summary and detail fields are reset, so text set
+            // afterwards is not shown.
+            var oldPanels = new Control[_infoTable.Controls.Count];
+            _infoTable.Controls.CopyTo(oldPanels, 0);
             _infoTable.Controls.Clear();
+            _summaryValue = null;
+            _detailValue = null;
+            foreach (var oldPanel in oldPanels)
+            {
+                var oldTitleFont = oldPanel.Controls.Count > 1 ? oldPanel.Controls[1].Font : null;
+                var oldValueFont = oldPanel.Controls.Count > 0 ? oldPanel.Controls[0].Font : null;
+                oldPanel.Dispose();
+                oldTitleFont?.Dispose();
+                oldValueFont?.Dispose();
+            }
+            var oldRowFonts = new Font[_channelsGrid.Rows.Count];
+            for (var i = 0; i < oldRowFonts.Length; i++) oldRowFonts[i] = _channelsGrid.Rows[i].Cells[0].Style.Font;
             _channelsGrid.Rows.Clear();
+            foreach (var oldRowFont in oldRowFonts) oldRowFont?.Dispose();
             if (descriptor == null)
             {
                 return;
