@@ -20,12 +20,12 @@ public partial class EditorPanel : System.Windows.Forms.UserControl, Contracts.I
   if(mode==2) {
    SetArrayItem(matrix,0,0,1024);
    SetArrayItem(matrix,0,1,0);
-   SetArrayItem(matrix,0,2,1474);
+   SetArrayItem(matrix,0,2,1509);
    SetArrayItem(matrix,1,0,1024);
-   SetArrayItem(matrix,1,1,-165);
-   SetArrayItem(matrix,1,2,-571);
+   SetArrayItem(matrix,1,1,-169);
+   SetArrayItem(matrix,1,2,-585);
    SetArrayItem(matrix,2,0,1024);
-   SetArrayItem(matrix,2,1,1881);
+   SetArrayItem(matrix,2,1,1926);
    SetArrayItem(matrix,2,2,0);
    return matrix;
   }
