@@ -52,7 +52,7 @@ public partial class MainForm : Form, IDockHost
 		{
 			CaptureMouse();
 			Point current = GetCursorPosition();
-			if (IsWithinDragThreshold(current))
+			if (HasPassedDragThreshold(current))
 			{
 				isDragging2 = false;
 				WriteLog((string)ResolveString(195734));
@@ -66,7 +66,7 @@ public partial class MainForm : Form, IDockHost
 			Point position = GetCursorPosition();
 			int x = Math.Abs(position.X - dragOrigin.X);
 			int y = Math.Abs(position.Y - dragOrigin.Y);
-			if (!IsWithinDragThreshold(position))
+			if (!HasPassedDragThreshold(position))
 			{
 				return;
 			}

@@ -369,7 +369,7 @@ namespace App.Docking4
 			return (GetAsyncKeyState(1) & 0x8000) != 0;
 		}
 
-		private bool IsWithinDragThreshold(Point e)
+		private bool HasPassedDragThreshold(Point e)
 		{
 			int num = GetAbsoluteValue(e.X - dragOrigin.X);
 			int num2 = GetAbsoluteValue(e.Y - dragOrigin.Y);
