@@ -406,7 +406,7 @@ namespace App.Docking2
             return TextRenderer.MeasureText((string)text, (Font)font);
         }
 
-        internal static int GetSampleCount(object stats)
+        internal static int GetPeakLevel(object stats)
         {
             return ((LatencyStats)stats).GetTailCount();
         }

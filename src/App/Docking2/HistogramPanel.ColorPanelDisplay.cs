@@ -32,7 +32,7 @@ namespace App.Docking2
 			SetControlText(RowFourValue, GetMaximum(GetRed(e)).ToString());
 			// Only this row is guarded, so the sample count shows only when the row exists.
 			if (RowFiveValue != null)
-				SetControlText(RowFiveValue, GetSampleCount(GetRed(e)).ToString());
+				SetControlText(RowFiveValue, GetPeakLevel(GetRed(e)).ToString());
 
 			SetDataArray(autoHideCheckBox, rawValues);
 			SetControlText(blueMeanLabel, GetMean(GetBlueSum(e)).ToString((string)LookupString(157784)));

@@ -71,7 +71,7 @@ namespace App.Docking2
          SetQuartileHigh(stats, FindPercentileBin(histogram, count, 95));
          SetPercentile99(stats, FindPercentileBin(histogram, count, 99));
          SetPercentile95(stats, FindPeakIndex(histogram));
-         SetSum(stats, GetSampleCount(stats) >= 0 ? histogram[GetSampleCount(stats)] : 0L);
+         SetSum(stats, GetPeakLevel(stats) >= 0 ? histogram[GetPeakLevel(stats)] : 0L);
          SetSumOfSquares(stats, histogram[0]);
          SetRange(stats, histogram[255]);
          return stats;

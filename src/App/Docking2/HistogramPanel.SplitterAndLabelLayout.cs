@@ -287,7 +287,7 @@ namespace App.Docking2
             ApplyDataSeries((long[])GetBins(rec), tc,
                 GetMean(rec), GetStandardDeviation(rec),
                 GetMedian(rec), GetMinimum(rec), GetMaximum(rec),
-                GetPixelTotal(rec), GetSampleCount(rec));
+                GetPixelTotal(rec), GetPeakLevel(rec));
         }
 
         private void ApplyValues(long[] data, Color tc,
