@@ -95,7 +95,7 @@ public partial class FilterPanel : DockContent
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public static int GetBitsPerPixel(BayerPattern whGen, int iBits)
+	public static int GetBytesPerPixel(BayerPattern whGen, int iBits)
 	{
 		// When the pattern is unset (zero), the class is derived from the bit count, so 8 gives 1
 		// byte, 12 gives 2 and 20 gives 4; an unrecognized nonzero pattern yields 0.
@@ -115,7 +115,7 @@ public partial class FilterPanel : DockContent
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public static int GetBitCount(DecodeRequest src)
 	{
-		return GetBitsPerPixel(src.Pattern, src.RawWidth);
+		return GetBytesPerPixel(src.Pattern, src.RawWidth);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

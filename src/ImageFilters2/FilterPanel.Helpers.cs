@@ -102,8 +102,8 @@ namespace ImageFilters2
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetRequestBitCount(DecodeRequest request) { return GetBitCount(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int ComputeWhiteLevel(DecodeRequest request) { return GetBitCount(request); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static BayerPattern GetSampleFormat(DecodeRequest request) { return GetEffectiveDepth(request); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetBytesPerSample(BayerPattern format, int bits) { return GetBitsPerPixel(format, bits); }
-        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetSampleSize(BayerPattern format, int bits) { return GetBitsPerPixel(format, bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetBytesPerSample(BayerPattern format, int bits) { return GetBytesPerPixel(format, bits); }
+        [MethodImpl(MethodImplOptions.NoInlining)] private static int GetSampleSize(BayerPattern format, int bits) { return GetBytesPerPixel(format, bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int BitLength(int bits) { return ScaleFrom16Bit(bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetShift(int bits) { return ScaleDownFrom16(bits); }
         [MethodImpl(MethodImplOptions.NoInlining)] private static int GetRequestDuration(DecodeRequest request) { return GetClampedDuration(request); }

@@ -188,7 +188,7 @@ namespace Imaging7
                 default:
                     // Any format not listed relies on FilterPanel for a per-pixel size; zero or
                     // negative means the format has no fixed size and is reported by name.
-                    int bytesPerPixel = FilterPanel.GetBitsPerPixel(format, bitDepth);
+                    int bytesPerPixel = FilterPanel.GetBytesPerPixel(format, bitDepth);
                     if (bytesPerPixel <= 0)
                     {
                         errorMessage = GetMessage(262560) + format.ToString();

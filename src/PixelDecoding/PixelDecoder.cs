@@ -102,7 +102,7 @@ namespace PixelDecoding
                 return 16;
             if (format == FilterPanel.BayerPattern.Mono32)
                 return 32;
-            return FilterPanel.GetBitsPerPixel(format, bitDepth) * 8;
+            return FilterPanel.GetBytesPerPixel(format, bitDepth) * 8;
         }
 
         /// <summary>
