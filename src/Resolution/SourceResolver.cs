@@ -72,27 +72,27 @@ namespace Resolution
 		}
 
 		/// <summary>
-		/// 获取页面内容的帧数量
+		/// 获取页面内容的帧大小（字节）
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static int GetFrameCount(object e)
+		public static int GetFrameSize(object e)
 		{
 			if (e == null)
 			{
 				return 0;
 			}
-			return SourceResolver.CountFrames(((App.Docking3.ImageDockContent)e).Metrics);
+			return SourceResolver.GetStateFrameSize(((App.Docking3.ImageDockContent)e).Metrics);
 		}
 
 		/// <summary>
-		/// 从设备状态的头信息读取帧数量
+		/// 从设备状态的头信息读取帧大小（字节）
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static int ReadFrameCount(App.Docking5.AnimatedImagePanel.DeviceState e)
+		public static int ReadFrameSize(App.Docking5.AnimatedImagePanel.DeviceState e)
 		{
 			Imaging9.ImageInfo h;
 			string text;
-			// Any header failure is reported as zero frames and its message is dropped.
+			// Any header failure is reported as a zero frame size and its message is dropped.
 			if (!Imaging9.ImageInfo.TryParseHeader(e, out h, out text))
 			{
 				return 0;
@@ -198,12 +198,12 @@ namespace Resolution
 		}
 
 		/// <summary>
-		/// 获取设备状态的帧数量
+		/// 获取设备状态的帧大小（字节）
 		/// </summary>
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		internal static int CountFrames(App.Docking5.AnimatedImagePanel.DeviceState e)
+		internal static int GetStateFrameSize(App.Docking5.AnimatedImagePanel.DeviceState e)
 		{
-			return SourceResolver.ReadFrameCount(e);
+			return SourceResolver.ReadFrameSize(e);
 		}
 
 		/// <summary>

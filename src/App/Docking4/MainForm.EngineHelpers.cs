@@ -128,7 +128,7 @@ public partial class MainForm : Form, IDockHost
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
   internal static int ReadTrackedObject(object source)
   {
-    return SourceResolver.GetFrameCount(source);
+    return SourceResolver.GetFrameSize(source);
   }
 
   [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

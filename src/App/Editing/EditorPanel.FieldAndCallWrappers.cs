@@ -160,7 +160,7 @@ namespace App.Editing
         [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetAfyoIndex(object target) { return ((Imaging7.ImageHeader)target).GetByteCount(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static bool IsGlfValid(object value) { return IsValidHandle(value); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetWnzValue(object target) { return ((App.Docking4.MainForm)target).GetDockTheme(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static int GetAgoaCode(App.Docking5.AnimatedImagePanel.DeviceState state) { return Resolution.SourceResolver.ReadFrameCount(state); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static int ReadFrameSize(App.Docking5.AnimatedImagePanel.DeviceState state) { return Resolution.SourceResolver.ReadFrameSize(state); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void InvokeUex(object target) { ((App.Docking3.ImageDockContent)target).SuspendUpdates(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void InvokeUko(object target) { ((App.Docking3.ImageDockContent)target).RefreshOverlay(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void InvokeUmi(object target) { ((App.Docking3.ImageDockContent)target).RecycleFrames(); }
