@@ -66,5 +66,22 @@ namespace Tests.MainWindowPanes
             Assert.Equal(Color.FromArgb(200, 10, 20).ToArgb(), copy.ImageSnapshot.GetPixel(5, 5).ToArgb());
             Assert.Equal(Color.FromArgb(30, 40, 250).ToArgb(), copy.ImageSnapshot.GetPixel(60, 40).ToArgb());
         }
+
+        [Fact]
+        public void TheChannelItemsExtractTheChannelTheyName()
+        {
+            // Image menu, extract red on a (200,10,20) | (30,40,250) image: the red of each half
+            // as grey; then extract blue on a second one: the blue of each half.
+            OpenDocuments(WriteImage("red", Color.FromArgb(200, 10, 20), Color.FromArgb(30, 40, 250)));
+            MenuItem("cachedSlot60").PerformClick();
+            Pump();
+            Assert.Equal(200, ActiveDocument.ImageSnapshot.GetPixel(5, 5).R);
+            Assert.Equal(30, ActiveDocument.ImageSnapshot.GetPixel(60, 40).G);
+            OpenDocuments(WriteImage("blue", Color.FromArgb(200, 10, 20), Color.FromArgb(30, 40, 250)));
+            MenuItem("cachedSlot58").PerformClick();
+            Pump();
+            Assert.Equal(20, ActiveDocument.ImageSnapshot.GetPixel(5, 5).R);
+            Assert.Equal(250, ActiveDocument.ImageSnapshot.GetPixel(60, 40).B);
+        }
     }
 }

@@ -222,9 +222,9 @@ namespace App.Docking4
         {
             DockContent _dc = (DockContent)GetActiveDocument(dockPanel);
             ImageDockContent va = (null == _dc ? null : (_dc as ImageDockContent));
-            // Index 2 picks the blue channel, in the order red 0, green 1, blue 2 used by the
-            // three RGB handlers.
-            if (!(null == va)) { ApplyEngineFilter(va, new ExtractChannel((short)2)); }
+            // Index 0 picks the blue channel, in the library's order blue 0, green 1, red 2 used by
+            // the three RGB handlers.
+            if (!(null == va)) { ApplyEngineFilter(va, new ExtractChannel((short)0)); }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnExtractGreenChannel(System.Object? e, System.EventArgs? h)
@@ -238,7 +238,7 @@ namespace App.Docking4
         {
             DockContent _dc = (DockContent)GetActiveDocument(dockPanel);
             ImageDockContent va = (null == _dc ? null : (_dc as ImageDockContent));
-            if (!(null == va)) { ApplyEngineFilter(va, new ExtractChannel((short)0)); }
+            if (!(null == va)) { ApplyEngineFilter(va, new ExtractChannel((short)2)); }
         }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         private void OnExtractLuma(System.Object? e, System.EventArgs? h)
