@@ -119,5 +119,21 @@ namespace Tests.EditorSections
             Assert.Equal(Color.FromArgb(160, 80, 40).ToArgb(), document.ImageSnapshot.GetPixel(3, 2).ToArgb());
             Assert.Equal(before, messages.Count);
         }
+
+        [Fact]
+        public void TheEdgeStrengthSetInManualDemosaicStaysAndReachesTheDocument()
+        {
+            // Manual demosaic picked, then 40 set in its edge spinner: after the debounce the
+            // document decodes with 40, and the spinner still shows it.
+            Field<Widgets2.ComboBoxPanel>(editor, "ExtraB").SetSelectedIndex(3);
+            Pump();
+            Assert.Equal(ei.DemosaicMode.Manual, document.Options.Exif);
+            bs.PercentSpinner edge = Field<bs.PercentSpinner>(editor, "ExtraC");
+            Assert.True(edge.Enabled);
+            Field<NumericUpDown>(edge, "spinner").Value = 40m;
+            Pump(600);
+            Assert.Equal(40f, document.Options.Saturation);
+            Assert.Equal(40m, edge.Value);
+        }
     }
 }

@@ -353,11 +353,12 @@ namespace App.Editing
                 return;
 
             // The demosaic choice is shown only in the default render mode. The saturation control
-            // is enabled only for manual demosaic and is reset to 0 there, or 100 otherwise.
+            // is enabled only for manual demosaic and keeps its value there, or shows 100 otherwise.
             bool isDefault = renderMode == RenderMode.Default;
             SetActivated(ExtraB, isDefault);
             SetShown(ExtraB, isDefault);
-            SetNumericValue(ExtraC, ToDecimal(demosaicMode == DemosaicMode.Manual ? 0 : 100));
+            if (demosaicMode != DemosaicMode.Manual)
+                SetNumericValue(ExtraC, ToDecimal(100));
             SetActivated(ExtraC, isDefault && demosaicMode == DemosaicMode.Manual);
             if (FileNode != null)
                 InvokeIbp(FileNode);
