@@ -211,6 +211,29 @@ namespace Tests.RawAndYuvJobs
             Assert.InRange(points[3], 0.7f, 0.8f);
         }
 
+        /// <summary>Extracts red, as the Image menu's item does, keeping the bitmap it was given.</summary>
+        private sealed class RecordingFilter : AForge.Imaging.Filters.IFilter
+        {
+            public Bitmap Input;
+            public Bitmap Apply(Bitmap image) => new AForge.Imaging.Filters.ExtractChannel(AForge.Imaging.RGB.R).Apply(Input = image);
+            public Bitmap Apply(System.Drawing.Imaging.BitmapData imageData) => throw new NotSupportedException();
+            public AForge.Imaging.UnmanagedImage Apply(AForge.Imaging.UnmanagedImage image) => throw new NotSupportedException();
+            public void Apply(AForge.Imaging.UnmanagedImage sourceImage, AForge.Imaging.UnmanagedImage destinationImage) => throw new NotSupportedException();
+        }
+
+        [Fact]
+        public void AFilterOnTheRawDocumentFreesTheDecodedCopyItFiltered()
+        {
+            // The raw document hands the filter a fresh decoded copy of what it shows; once the
+            // filtered image is placed, the copy is freed and the document's own image is not.
+            RecordingFilter filter = new RecordingFilter();
+            Call(form, "ApplyEngineFilter", document, filter);
+            Pump();
+            Assert.NotSame(document.ImageSnapshot, filter.Input);
+            Assert.Throws<ArgumentException>(() => filter.Input.Width);
+            Assert.Equal(160, Documents(form).Last().ImageSnapshot.GetPixel(3, 2).R);
+        }
+
         private static void Mouse(Control control, string method, Point at)
         {
             typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { typeof(MouseEventArgs) }, null)

@@ -29,6 +29,10 @@ namespace App.Docking3 {
                 if (bitmapToDisplay == null) return;
 
                 Bitmap filtered = (Bitmap)filter.Apply(bitmapToDisplay);
+                // While its own image can be shown, a selected document hands over either that
+                // image or a fresh processed copy; the copy is no longer needed now.
+                if (IsSelected() && IsRenderable(SourceImage) && (object)bitmapToDisplay != SourceImage)
+                    bitmapToDisplay.Dispose();
 
                 // In these cases the filtered bitmap goes to a new document and the current
                 // SourceImage is left untouched. The new document takes ownership of the filtered
