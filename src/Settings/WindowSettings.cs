@@ -544,6 +544,8 @@ namespace Settings
                     }
                     Device.Mode = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(117842)));
                     Device.Format = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(242086)));
+                    // The factor is worked out again from the loaded format in ValidateDeviceSettings.
+                    Device.Scale = 0.0;
                     Device.Width = Convert.ToInt16(xmlTextReader.GetAttribute(LoadResource(151254)));
                     // Uses a second attribute as fallback when the height attribute is missing or
                     // empty.

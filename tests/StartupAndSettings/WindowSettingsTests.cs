@@ -24,6 +24,7 @@ namespace Tests.StartupAndSettings
                 saved.RawDecode.RawHeight = 640;
                 saved.RawDecode.NoiseLevel = 25;
                 saved.Device.Width = 1280;
+                saved.Device.Format = 5;
                 saved.Device.Repeat = true;
                 saved.Device.ColorMatrix[1, 2] = 7;
                 saved.Save(path);
@@ -39,6 +40,8 @@ namespace Tests.StartupAndSettings
                 Assert.Equal(640, loaded.RawDecode.RawHeight);
                 Assert.Equal(25, loaded.RawDecode.NoiseLevel);
                 Assert.Equal(1280, loaded.PanelState.Width);
+                // The bytes a pixel follow the loaded format (5: 2 bytes), not the default one.
+                Assert.Equal(2.0, loaded.Device.Scale);
                 Assert.True(loaded.Device.Repeat);
                 Assert.Equal(7, loaded.Device.ColorMatrix[1, 2]);
                 // The grid view pane is not kept across starts.
