@@ -33,14 +33,14 @@ namespace App.Docking2
             exportMode = j;
             IsLive = true;
 
-            // The same bitmap is not analysed twice. This is keyed on the hash code only, so a
-            // different bitmap whose hash matches the previous one is skipped too.
-            if (PendingCount == e.GetHashCode())
+            // The same bitmap with the same layout, offset and depth is not analysed twice. This is
+            // keyed on hash codes only, so a different call whose key matches is skipped too.
+            if (PendingCount == new { e, h, i, j }.GetHashCode())
             {
                 return;
             }
 
-            PendingCount = e.GetHashCode();
+            PendingCount = new { e, h, i, j }.GetHashCode();
             // Capture stays switched on only while the masked statistics are being computed.
             SetCaptureEnabled(this, true);
 
