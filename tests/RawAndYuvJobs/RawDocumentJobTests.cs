@@ -232,6 +232,15 @@ namespace Tests.RawAndYuvJobs
             Assert.NotSame(document.ImageSnapshot, filter.Input);
             Assert.Throws<ArgumentException>(() => filter.Input.Width);
             Assert.Equal(160, Documents(form).Last().ImageSnapshot.GetPixel(3, 2).R);
+
+            // The same for the document's own filter run, which its crop takes, once it is shown
+            // again.
+            document.Activate();
+            Pump();
+            RecordingFilter own = new RecordingFilter();
+            document.ApplyFilter(own);
+            Assert.NotSame(document.ImageSnapshot, own.Input);
+            Assert.Throws<ArgumentException>(() => own.Input.Width);
         }
 
         private static void Mouse(Control control, string method, Point at)

@@ -442,6 +442,9 @@ namespace App.Docking3
                 if (IsValidBitmap(liveBitmap) == false)
                     return;
                 Bitmap LocalBitmap = (Bitmap)ApplyFilter(filter, liveBitmap);
+                // A fresh processed copy from LoadCurrentBitmap is no longer needed once filtered.
+                if ((object)liveBitmap != cachedBitmap2 && IsSelected() && IsRenderable(SourceImage) && (object)liveBitmap != SourceImage)
+                    liveBitmap.Dispose();
                 // A null result leaves the current image untouched and raises no change
                 // notification.
                 if (LocalBitmap == null)
